@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+
+/// <summary>
+/// This component has no members, so attaching it adds no behaviour.
+/// </summary>
+public class AchievementUI : MonoBehaviour
+{        
+}

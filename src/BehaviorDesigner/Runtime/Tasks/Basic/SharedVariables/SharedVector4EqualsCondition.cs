@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace BehaviorDesigner.Runtime.Tasks.Basic.SharedVariables
+{
+	[TaskCategory("Basic/SharedVariable")]
+	[TaskDescription("Returns success if the variable value is equal to the compareTo value.")]
+	public class SharedVector4EqualsCondition : Conditional
+	{
+		[Tooltip("The first variable to compare")]
+		public SharedVector4 FirstVariable;
+		[Tooltip("The variable to compare to")]
+		public SharedVector4 SecondVariable;
+
+		public override TaskStatus OnUpdate()
+		{
+			// Equals compares components exactly, unlike Unity's == which allows a tiny tolerance;
+			// a component of 0.000001 matches zero with == but fails here.
+			if (!FirstVariable.Value.Equals(SecondVariable.Value)) {
+				return TaskStatus.Failure;
+			}
+
+			return TaskStatus.Success;
+		}
+
+		public override void OnReset()
+		{
+			// Both zero, so a reset task succeeds.
+			FirstVariable = SharedVector4.FromVector4(Vector4.zero);
+			SecondVariable = SharedVector4.FromVector4(Vector4.zero);
+		}
+	}
+}

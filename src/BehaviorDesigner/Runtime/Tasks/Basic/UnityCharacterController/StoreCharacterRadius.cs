@@ -1,0 +1,52 @@
+using BehaviorDesigner.Runtime.Tasks;
+using UnityEngine;
+
+namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityCharacterController
+{
+    /// <summary>
+    /// Copies the CharacterController radius. Fails with a warning when there is no controller.
+    /// </summary>
+    [TaskCategory("Basic/CharacterController")]
+    [TaskDescription("Stores the radius of the CharacterController. Returns Success.")]
+    public class StoreCharacterRadius : Action
+    {
+        [Tooltip("The GameObject that the task operates on. If null the task GameObject is used.")]
+        public SharedGameObject TargetObject;
+        [Tooltip("The radius of the CharacterController")]
+        [RequiredField]
+        public SharedFloat Radius;
+
+        private CharacterController characterController;
+        private GameObject prevGameObject;
+
+        /// <summary>
+        /// The controller lookup is cached per object and is redone only when the resolved object
+        /// differs from the last one.
+        /// </summary>
+        public override void OnStart()
+        {
+            var currentGameObject = GetDefaultGameObject(TargetObject.Value);
+            if (currentGameObject != prevGameObject) {
+                characterController = currentGameObject.GetComponent<CharacterController>();
+                prevGameObject = currentGameObject;
+            }
+        }
+        
+        public override TaskStatus OnUpdate()
+        {
+            // Returning Failure signals to the tree that there was no controller to read.
+            if (characterController == null) {
+                Debug.LogWarning("CharacterController is null");
+                return TaskStatus.Failure;
+            }
+            Radius.Value = characterController.radius;
+            return TaskStatus.Success;
+        }
+
+        public override void OnReset()
+        {
+            TargetObject = null;
+            Radius = SharedFloat.FromFloat(0f);
+        }
+    }
+}

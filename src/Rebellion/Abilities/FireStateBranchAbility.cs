@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+
+using KVLib;
+
+using UnityEngine;
+
+using Utils;
+
+namespace Rebellion.Abilities
+{
+    /// <summary>
+    /// Runs OnTrue when the target carries the Fire modifier flag, otherwise runs OnFalse. Both
+    /// lists receive the same target.
+    /// </summary>
+    public sealed class FireStateBranchAbility : AbilityAction2
+    {
+        private List<AbilityAction2> onTrueActions;
+        private List<AbilityAction2> onFalseActions;
+
+        public FireStateBranchAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
+        {
+            var actionKv = data["OnTrue"];
+            if (actionKv != null)
+            {
+                onTrueActions = new List<AbilityAction2>();
+                TargetResolver.LoadComponents(actionKv,onTrueActions, context);
+            }
+            
+            var actionKv2 = data["OnFalse"];
+            if (actionKv2 != null)
+            {
+                onFalseActions = new List<AbilityAction2>();
+                TargetResolver.LoadComponents(actionKv2,onFalseActions, context);
+            }
+        }
+
+        public override void Execute(Unit2 target = null)
+        {
+            bool condition = false;
+
+            // With no target the condition stays false, so OnFalse runs.
+            if (target != null)
+            {
+                var modifierCmp = target.GetSceneComponent<UnitModifierCmp>();
+                // Only the Fire bit is tested, so other flags set alongside it do not change the
+                // result.
+                if (modifierCmp != null && (modifierCmp.CombinedAttributes&ModifierFlags.Fire) != 0)
+                {
+                    condition = true;
+                }
+            }
+
+
+            // If the chosen branch has no list, nothing runs and the other branch is not tried.
+            if (condition)
+            {
+                if (onTrueActions != null)
+                {
+                    foreach (var action in onTrueActions)
+                    {
+                        action.Execute(target);
+                    }
+                   
+                }
+            }
+            else
+            {
+                if (onFalseActions != null)
+                {
+                    foreach (var action in onFalseActions)
+                    {
+                        action.Execute(target);
+                    }
+                   
+                }
+            }
+        }
+
+        /// <summary>
+        /// Both branches are reset, regardless of which one ran last.
+        /// </summary>
+        public override void Initialize()
+        {
+            if (onTrueActions != null)
+            {
+                foreach (var action in onTrueActions)
+                {
+                    action.Initialize();
+                }
+            }
+            
+            if (onFalseActions != null)
+            {
+                foreach (var action in onFalseActions)
+                {
+                    action.Initialize();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using KVLib;
+using UnityEngine;
+
+namespace Rebellion.Abilities
+{
+    /// <summary>
+    /// Picks one index by weight. That index runs its OnSuccess list, and every other index runs
+    /// its OnFailure list.
+    /// </summary>
+    public class RandomChoiceAbility : AbilityAction2
+    {
+        private float[] chances;
+
+        private Dictionary<int, List<AbilityAction2>> successActions;
+
+        private Dictionary<int, List<AbilityAction2>> failureActions;
+
+        public RandomChoiceAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
+        {
+            // Chance is a comma-separated list of weights, one per branch index starting at 0.
+            string s = "";
+            owner.ReadString(config["Chance"], ref s);
+            string[] array = s.Split(new char[]
+            {
+                ','
+            });
+            chances = new float[array.Length];
+            for (int i = 0; i < array.Length; i++)
+            {
+                // float.Parse uses the current culture and throws on any entry that is not a
+                // number. This includes an empty Chance, which splits into one empty entry.
+                chances[i] = float.Parse(array[i]);
+            }
+            // Only OnSuccess0..n-1 and OnFailure0..n-1 are read, with n being the weight count. A
+            // key such as OnSuccess3 is ignored when only three weights exist.
+            for (int j = 0; j < array.Length; j++)
+            {
+                KeyValue keyValue = config["OnSuccess" + j.ToString()];
+                if (keyValue != null)
+                {
+                    if (successActions == null)
+                    {
+                        successActions = new Dictionary<int, List<AbilityAction2>>();
+                    }
+                    List<AbilityAction2> list = new List<AbilityAction2>();
+                    TargetResolver.LoadComponents(keyValue, list, context);
+                    successActions.Add(j, list);
+                }
+                KeyValue keyValue2 = config["OnFailure" + j.ToString()];
+                if (keyValue2 != null)
+                {
+                    if (failureActions == null)
+                    {
+                        failureActions = new Dictionary<int, List<AbilityAction2>>();
+                    }
+                    List<AbilityAction2> list2 = new List<AbilityAction2>();
+                    TargetResolver.LoadComponents(keyValue2, list2, context);
+                    failureActions.Add(j, list2);
+                }
+            }
+        }
+
+        public override void Execute(Unit2 caster = null)
+        {
+            // For example, with Chance "1,1,2" and index 2 picked, OnSuccess2 runs, then
+            // OnFailure0 and OnFailure1.
+            int num = global::Utils.RandomHelper.WeightedIndex(chances);
+            List<AbilityAction2> list;
+            if (successActions != null && successActions.TryGetValue(num, out list))
+            {
+                foreach (AbilityAction2 action in list)
+                {
+                    action.Execute(caster);
+                }
+            }
+            // Failure lists run after the success list. An index with no OnFailure entry simply
+            // contributes nothing.
+            if (failureActions != null)
+            {
+                foreach (KeyValuePair<int, List<AbilityAction2>> keyValuePair in failureActions)
+                {
+                    if (keyValuePair.Key != num)
+                    {
+                        foreach (AbilityAction2 action2 in keyValuePair.Value)
+                        {
+                            action2.Execute(caster);
+                        }
+                    }
+                }
+            }
+        }
+
+        public override void Initialize()
+        {
+            if (successActions != null)
+            {
+                foreach (List<AbilityAction2> list in successActions.Values)
+                {
+                    foreach (AbilityAction2 action in list)
+                    {
+                        action.Initialize();
+                    }
+                }
+            }
+            if (failureActions != null)
+            {
+                foreach (List<AbilityAction2> list2 in failureActions.Values)
+                {
+                    foreach (AbilityAction2 action2 in list2)
+                    {
+                        action2.Initialize();
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rebellion.Abilities
+{
+    /// <summary>
+    /// This type declares no handlers or state.
+    /// </summary>
+    public class TransformerAbility
+    {
+    }
+}

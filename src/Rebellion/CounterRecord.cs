@@ -1,0 +1,25 @@
+namespace Rebellion
+{
+    /// <summary>
+    /// No field needs JSON conversion, so both methods do nothing.
+    /// </summary>
+    public class CounterRecord
+    {
+        private int iv_ID;
+        private int iv_Phase;
+        private int iv_PhaseIndex;
+        private int iv_Count;
+        public int ID { get => iv_ID; set => iv_ID = value; }
+        public int Phase { get => iv_Phase; set => iv_Phase = value; }
+        public int PhaseIndex { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
+        public int Count { get => iv_Count; set => iv_Count = value; }
+
+        public void ProgressJson()
+        {
+        }
+
+        public void RevertJson()
+        {
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rebellion
+{
+    /// <summary>
+    /// Ring of five fire copies around this object that turns with it, while each copy stays
+    /// upright.
+    /// </summary>
+    public sealed class GhostFire : BaseEffect, IFireEmitter
+    {
+        public GameObject Fire;
+        public float RotationSpeed;
+
+        float radius;
+
+        List<Vector2> pos = new List<Vector2>();
+
+        public float SetRadius(float radius)
+        {
+            // An unchanged radius spawns nothing. Both paths return 1.
+            if (radius == this.radius)
+            {
+                return 1;
+            }
+            this.radius = radius;
+            global::Utils.GeometryUtils.SpreadPointsOnCircle(transform.position, Vector2.right, radius, 5, pos, -1f);
+            // The template is activated so clones start active, then hidden again so it is never
+            // shown itself.
+            Fire.SetActive(true);
+            foreach (var p in pos)
+            {
+                Instantiate(Fire, p, Quaternion.identity).transform.SetParent(transform);
+            }
+            Fire.SetActive(false);
+            return 1f;
+        }
+
+        void Update()
+        {
+            transform.Rotate(0f, 0f, RotationSpeed * Time.deltaTime);
+            foreach (Transform child in transform)
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    // Resetting world rotation makes children orbit without spinning.
+                    child.rotation = Quaternion.identity;
+                }
+            }
+        }
+    }
+}

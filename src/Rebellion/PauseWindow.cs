@@ -1,0 +1,541 @@
+using DG.Tweening;
+using Rebellion;
+using Rebellion.AssetBundles;
+using Rebellion.Item;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityWeld.Binding;
+
+namespace Rebellion
+{
+    /// <summary>
+    /// Pause screen view-model. SetHero fills every bound value, and closing the window always puts
+    /// Time.timeScale back to 1.
+    /// </summary>
+    [Binding]
+    public sealed class PauseWindow : NotifyPropertyWindow
+    {
+        private const string whiteItemBg = "ui/whiteitembg";
+
+        private const string greenItemBg = "ui/greenitembg";
+
+        private const string blueItemBg = "ui/blueitembg";
+
+        private const string purpleItemBg = "ui/purpleitembg";
+
+        private const string goldenItemBg = "ui/goldenitembg";
+
+        public Sprite whitebg;
+
+        public Sprite greenbg;
+
+        public Sprite bluebg;
+
+        public Sprite purplebg;
+
+        public Sprite goldenbg;
+
+        [SerializeField]
+        private GameObject _noWeapon2Obj;
+
+        [SerializeField]
+        private GameObject _hasWeapon2Obj;
+
+        private Sprite _avatarSprite;
+
+        private Sprite _weapon1Sprite;
+
+        private Sprite _weapon2Sprite;
+
+        private string _weapon1Name;
+
+        private string _weapon2Name;
+
+        private Sprite _weapon1ColorSprite;
+
+        private Sprite _weapon2ColorSprite;
+
+        private int _heroLevel;
+
+        private UnitController _unit;
+
+        public Transform weapon1IconTrans;
+
+        public Transform weapon2IconTrans;
+
+        public Transform tarotTrans;
+
+        public Transform ornamentTrans;
+
+        [Binding]
+        public Sprite AvatarSprite
+        {
+            get
+            {
+                return _avatarSprite;
+            }
+            set
+            {
+                // Unity object equality, so a destroyed sprite compares equal to null. Sprite,
+                // avatar and level setters notify only on a change; the name and colour setters
+                // always notify.
+                if (!(_avatarSprite == value))
+                {
+                    _avatarSprite = value;
+                    RaisePropertyChanged2("AvatarSprite");
+                }
+            }
+        }
+
+        [Binding]
+        public Sprite Weapon1Sprite
+        {
+            get
+            {
+                return _weapon1Sprite;
+            }
+            set
+            {
+                if (!(_weapon1Sprite == value))
+                {
+                    _weapon1Sprite = value;
+                    RaisePropertyChanged2("Weapon1Sprite");
+                }
+            }
+        }
+
+        [Binding]
+        public Sprite Weapon2Sprite
+        {
+            get
+            {
+                return _weapon2Sprite;
+            }
+            set
+            {
+                if (!(_weapon2Sprite == value))
+                {
+                    _weapon2Sprite = value;
+                    RaisePropertyChanged2("Weapon2Sprite");
+                }
+            }
+        }
+
+        [Binding]
+        public string Weapon1Name
+        {
+            get
+            {
+                return _weapon1Name;
+            }
+            set
+            {
+                _weapon1Name = value;
+                RaisePropertyChanged2("Weapon1Name");
+            }
+        }
+
+        [Binding]
+        public string Weapon2Name
+        {
+            get
+            {
+                return _weapon2Name;
+            }
+            set
+            {
+                _weapon2Name = value;
+                RaisePropertyChanged2("Weapon2Name");
+            }
+        }
+
+        [Binding]
+        public Sprite Weapon1ColorSprite
+        {
+            get
+            {
+                return _weapon1ColorSprite;
+            }
+            set
+            {
+                _weapon1ColorSprite = value;
+                RaisePropertyChanged2("Weapon1ColorSprite");
+            }
+        }
+
+        [Binding]
+        public Sprite Weapon2ColorSprite
+        {
+            get
+            {
+                return _weapon2ColorSprite;
+            }
+            set
+            {
+                _weapon2ColorSprite = value;
+                RaisePropertyChanged2("Weapon2ColorSprite");
+            }
+        }
+
+        [Binding]
+        public int HeroLevel
+        {
+            get
+            {
+                return _heroLevel;
+            }
+            set
+            {
+                if (_heroLevel != value)
+                {
+                    _heroLevel = value;
+                    RaisePropertyChanged2("HeroLevel");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Needs a unit whose controller has HeroWeaponCmp and HeroCmp, plus SingleStat and
+        /// HeroDataHolder on the data. Call it before any click handler, because they all read
+        /// _unit. The tarot and ornament containers each need at least one child to clone from.
+        /// </summary>
+        public void SetHero(Unit2 runtimeData)
+        {
+            _unit = runtimeData.GetController();
+            string resGroup = "hero_icon";
+            string resName = "head_";
+            int iD = runtimeData.Rank;
+            string name = resName + iD;
+            Sprite sprite = AssetBundleManager.LoadAsset<Sprite>(resGroup, name);
+            // If the head icon fails to load, the previous avatar stays.
+            if ((bool)sprite)
+            {
+                AvatarSprite = sprite;
+            }
+            HeroWeaponCmp component = _unit.GetComponent<HeroWeaponCmp>();
+            WeaponItem weapon = component.GetWeapon(0);
+            // With no equipped weapon, the weapon 1 sprite, name, colour and icons keep whatever
+            // they showed before.
+            if (weapon != null)
+            {
+                Weapon1Sprite = AssetBundleManager.LoadAsset<Sprite>(weapon.WeaponConfig.Texture);
+                Weapon1Name = weapon.WeaponConfig.Name;
+                Weapon1ColorSprite = GetColorSprite(weapon.Quality);
+                KVLib.KeyValue[] randomAbilityDatas = weapon.RandomAbilityDatas;
+                if (randomAbilityDatas != null)
+                {
+                    weapon1IconTrans.gameObject.SetActive(true);
+                    // "icons" must have at least as many children as there are ability entries, or
+                    // GetChild throws. Children past the array's length are left as they were.
+                    Transform transform = weapon1IconTrans.Find("icons");
+                    int num = randomAbilityDatas.Length;
+                    for (int i = 0; i < num; i++)
+                    {
+                        KVLib.KeyValue keyValue = randomAbilityDatas[i];
+                        // A null entry is an empty ability slot, so its icon is hidden.
+                        if (keyValue == null)
+                        {
+                            transform.GetChild(i).GetComponent<Image>().enabled = false;
+                            continue;
+                        }
+                        transform.GetChild(i).GetComponent<Image>().enabled = true;
+                        string des = Localization.Translate(keyValue.Key + GameConfig.DescriptionSuffix);
+                        transform.GetChild(i).GetComponent<PauseUISelectAbilityItemController>().description = des;
+                        KVLib.KeyValue keyValue2 = keyValue["AbilityTexture"];
+                        transform.GetChild(i).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue2.Value);
+                    }
+                }
+                else
+                {
+                    weapon1IconTrans.gameObject.SetActive(false);
+                }
+            }
+            WeaponItem backpackWeapon = component.GetBackpackWeapon(0);
+            if (backpackWeapon != null)
+            {
+                _hasWeapon2Obj.SetActive(true);
+                _noWeapon2Obj.SetActive(false);
+                Weapon2Sprite = AssetBundleManager.LoadAsset<Sprite>(backpackWeapon.WeaponConfig.Texture);
+                Weapon2Name = backpackWeapon.WeaponConfig.Name;
+                Weapon2ColorSprite = GetColorSprite(backpackWeapon.Quality);
+                KVLib.KeyValue[] randomAbilityDatas2 = backpackWeapon.RandomAbilityDatas;
+                if (randomAbilityDatas2 != null)
+                {
+                    weapon2IconTrans.gameObject.SetActive(true);
+                    Transform transform2 = weapon2IconTrans.Find("icons");
+                    int num2 = randomAbilityDatas2.Length;
+                    for (int j = 0; j < num2; j++)
+                    {
+                        KVLib.KeyValue keyValue3 = randomAbilityDatas2[j];
+                        if (keyValue3 == null)
+                        {
+                            transform2.GetChild(j).GetComponent<Image>().enabled = false;
+                            continue;
+                        }
+                        transform2.GetChild(j).GetComponent<Image>().enabled = true;
+                        string des2 = Localization.Translate(keyValue3.Key + GameConfig.DescriptionSuffix);
+                        transform2.GetChild(j).GetComponent<PauseUISelectAbilityItemController>().description = des2;
+                        KVLib.KeyValue keyValue4 = keyValue3["AbilityTexture"];
+                        transform2.GetChild(j).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue4.Value);
+                    }
+                }
+                else
+                {
+                    weapon2IconTrans.gameObject.SetActive(false);
+                }
+            }
+            else
+            {
+                _hasWeapon2Obj.SetActive(false);
+                _noWeapon2Obj.SetActive(true);
+                Transform transform3 = weapon2IconTrans.Find("icons");
+                int childCount = transform3.childCount;
+                for (int k = 0; k < childCount; k++)
+                {
+                    transform3.GetChild(k).GetComponent<Image>().enabled = false;
+                }
+                Weapon2ColorSprite = GetColorSprite(ItemQuality.white);
+            }
+            SingleStat abstractComponent = runtimeData.FindComponent<SingleStat>();
+            HeroLevel = abstractComponent.Value;
+            _ = runtimeData.FindComponent<HeroDataHolder>().Hero;
+            PlayerProfile.Instance.GetHero(runtimeData.Rank);
+            // Runs after both weapon sprites are assigned above, so each resize works on the
+            // current sprites.
+            WeaponImageResize[] componentsInChildren = GetComponentsInChildren<WeaponImageResize>();
+            WeaponImageResize[] array = componentsInChildren;
+            foreach (WeaponImageResize weaponImageResize in array)
+            {
+                weaponImageResize.Resize();
+            }
+            // Tarot slots form a pool that only grows, by cloning the first child. Example: 3
+            // children and 5 tarots give 2 clones and 5 slots. With 2 tarots, slots 3 to 5 stay
+            // but are hidden.
+            List<string> tarotList = _unit.GetComponent<HeroCmp>().GetTarotList();
+            GameObject gameObject = tarotTrans.GetChild(0).gameObject;
+            int num3 = tarotTrans.childCount;
+            if (tarotList.Count > num3)
+            {
+                int num4 = tarotList.Count - tarotTrans.childCount;
+                for (int l = 0; l < num4; l++)
+                {
+                    Object.Instantiate(gameObject).transform.SetParent(tarotTrans);
+                    num3++;
+                }
+            }
+            for (int m = 0; m < num3; m++)
+            {
+                // The icon of a tarot slot is the slot's first child, not the slot itself.
+                Transform child = tarotTrans.GetChild(m).GetChild(0);
+                if (m < tarotList.Count)
+                {
+                    child.GetComponent<Image>().enabled = true;
+                    KVLib.KeyValue ability = ConfigManager.Instance.GetAbility("Tarot/tarot_abilities", tarotList[m]);
+                    string des3 = Localization.Translate(ability.Key + GameConfig.DescriptionSuffix);
+                    child.GetComponent<PauseUISelectAbilityItemController>().description = des3;
+                    KVLib.KeyValue keyValue5 = ability["AbilityTexture"];
+                    child.GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue5.Value);
+                }
+                else
+                {
+                    child.GetComponent<Image>().enabled = false;
+                }
+            }
+            Inventory[] ornaments = component.GetOrnaments();
+            GameObject gameObject2 = ornamentTrans.GetChild(0).gameObject;
+            int num5 = ornamentTrans.childCount;
+            List<Inventory> list = new List<Inventory>();
+            if (ornaments != null)
+            {
+                for (int n = 0; n < ornaments.Length; n++)
+                {
+                    Inventory ornamentRuntimeData = ornaments[n];
+                    // Null ornaments and ornaments with Slot -1 are skipped, so they take no icon.
+                    // A null ornament array hides every slot.
+                    if (ornamentRuntimeData != null && ornamentRuntimeData.Slot != -1)
+                    {
+                        list.Add(ornamentRuntimeData);
+                    }
+                }
+                if (list.Count > num5)
+                {
+                    int num6 = list.Count - num5;
+                    for (int num7 = 0; num7 < num6; num7++)
+                    {
+                        GameObject obj = Object.Instantiate(gameObject2);
+                        obj.transform.SetParent(ornamentTrans);
+                        // SetParent keeps the world scale by default, which would carry the canvas
+                        // scale into the clone. The scale is reset so it matches the existing
+                        // slots.
+                        obj.transform.localScale = Vector3.one;
+                        num5++;
+                    }
+                }
+            }
+            for (int num8 = 0; num8 < num5; num8++)
+            {
+                Transform transform4 = ornamentTrans.GetChild(num8);
+                Image component2 = transform4.GetComponent<Image>();
+                Text component3 = transform4.Find("Text").GetComponent<Text>();
+                if (num8 < list.Count)
+                {
+                    component2.enabled = true;
+                    OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(list[num8].Slot);
+                    // Only the first ability of the ornament supplies the description.
+                    string des4 = Localization.Translate(ornamentData.Abilities[0] + GameConfig.DescriptionSuffix);
+                    transform4.GetComponent<PauseUISelectAbilityItemController>().description = des4;
+                    string texture = ornamentData.Texture;
+                    component2.sprite = AssetBundleManager.LoadAsset<Sprite>(texture);
+                    // A count is shown only for stacks. Example: 3 items show "3", while 1 item
+                    // shows nothing.
+                    if (list[num8].Items.Count > 1)
+                    {
+                        component3.text = list[num8].Items.Count.ToString();
+                    }
+                    else
+                    {
+                        component3.text = "";
+                    }
+                }
+                else
+                {
+                    component2.enabled = false;
+                    component3.text = "";
+                }
+            }
+        }
+
+        /// <summary>
+        /// Any quality outside these five gives null, which leaves the bound frame without a
+        /// sprite.
+        /// </summary>
+        private Sprite GetColorSprite(ItemQuality quality)
+        {
+            Sprite result = null;
+            switch (quality)
+            {
+                case ItemQuality.white:
+                    result = whitebg;
+                    break;
+                case ItemQuality.green:
+                    result = greenbg;
+                    break;
+                case ItemQuality.blue:
+                    result = bluebg;
+                    break;
+                case ItemQuality.purple:
+                    result = purplebg;
+                    break;
+                case ItemQuality.golden:
+                    result = goldenbg;
+                    break;
+            }
+            return result;
+        }
+
+        public void OnWeapon1Clicked(GameObject effect)
+        {
+            Singleton<SoundManager>.Instance.PlaySound(9008, false);
+            HeroWeaponCmp component = _unit.GetComponent<HeroWeaponCmp>();
+            ShowWeaponInfo(component.GetWeapon(0), effect);
+        }
+
+        public void OnWeapon2Clicked(GameObject effect)
+        {
+            Singleton<SoundManager>.Instance.PlaySound(9008, false);
+            HeroWeaponCmp component = _unit.GetComponent<HeroWeaponCmp>();
+            ShowWeaponInfo(component.GetBackpackWeapon(0), effect);
+        }
+
+        /// <summary>
+        /// A null weapon, such as an empty backpack slot, opens no popup.
+        /// </summary>
+        private void ShowWeaponInfo(Rebellion.Item.WeaponItem magicWeapon, GameObject effect)
+        {
+            if (magicWeapon == null)
+            {
+                return;
+            }
+            Canvas componentInParent = GetComponentInParent<Canvas>();
+            WeaponInfoToast component = WeaponInfoToast.Create(magicWeapon, componentInParent.transform);
+            component.SetWeaponInfo(magicWeapon);
+            RectTransform component2 = effect.GetComponent<RectTransform>();
+            Vector3[] array = new Vector3[4];
+            // Corners come back in the order bottom-left, top-left, top-right, bottom-right, so
+            // index 2 is the top-right of the clicked element.
+            component2.GetWorldCorners(array);
+            // MultiplyVector ignores translation. The (10, 10) canvas-local offset is turned into
+            // a world-space offset that scales with the canvas.
+            Vector3 a = componentInParent.transform.localToWorldMatrix.MultiplyVector(new Vector3(10f, 10f, 0f));
+            Vector2 position = array[2] + a;
+            component.SetPosition(position, new Vector2(1f, 1f));
+        }
+
+        public void OnHeadClicked(GameObject effect)
+        {
+            Singleton<SoundManager>.Instance.PlaySound(9008, false);
+            ShowHeroInfo(_unit.Data, effect);
+        }
+
+        private void ShowHeroInfo(Unit2 unit, GameObject effect)
+        {
+            Canvas componentInParent = GetComponentInParent<Canvas>();
+            HeroInfoToast component = HeroInfoToast.Create(unit, componentInParent.transform);
+            RectTransform component2 = effect.GetComponent<RectTransform>();
+            Vector3[] array = new Vector3[4];
+            component2.GetWorldCorners(array);
+            // Same anchoring as the weapon popup, but shifted 300 canvas units to the right.
+            Vector3 a = componentInParent.transform.localToWorldMatrix.MultiplyVector(new Vector3(300f, 10f, 0f));
+            Vector2 position = array[2] + a;
+            component.SetPosition(position, new Vector2(1f, 1f));
+        }
+
+        public override void CloseWindow()
+        {
+            base.CloseWindow();
+            // Runs after the base close, so every way out of the window restores normal game
+            // speed.
+            Time.timeScale = 1f;
+        }
+
+        public void OnResumeClicked()
+        {
+            Singleton<SoundManager>.Instance.PlaySound(9008, false);
+            CloseWindow();
+        }
+
+        public void OnHomeClicked()
+        {
+            Popup popup = Popup.Create("是否要退出？", null, 0);
+            popup.AddAction(Localization.Translate("button_ok"), delegate
+            {
+                Singleton<SoundManager>.Instance.PlaySound(9008, false);
+                Singleton<SoundManager>.Instance.StopMusic();
+                MapSystem.Instance2.CurChapterType(GameController.Instance.GameMode);
+                // Time.timeScale is global and survives scene loads, so it is reset before
+                // leaving. Otherwise the start scene would run at the paused scale.
+                Time.timeScale = 1f;
+                SceneManager.LoadScene("StartScene");
+                // LoadScene finishes on a later frame, so this window still exists here and can
+                // close itself.
+                CloseWindow();
+            });
+            // Cancel has no callback and only dismisses the confirmation.
+            popup.AddAction(Localization.Translate("button_cancel"), null);
+        }
+
+        public void OnSettingClicked()
+        {
+            Singleton<SoundManager>.Instance.PlaySound(9008, false);
+            // The settings window opens under the same parent as this window.
+            Singleton<WindowManager>.Instance.OpenWindow(WindowId.Setting, base.transform.parent, 0.8f);
+        }
+
+        public void OnRecordClicked()
+        {
+            Singleton<SoundManager>.Instance.PlaySound(9008, false);
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using DG.Tweening;
+using LitJson;
+
+namespace Rebellion {
+	public class SearchTargetAction : EAI.BehaviourAction {
+		private int m_type = 0;
+		private float m_interval = 1.0f;
+		private float m_acc = 0f;
+
+		public override void Execute(EAI.AgentContext context, float dt) {
+
+		}
+
+		public override void OnExit(EAI.AgentContext context, bool isActive) {
+			base.OnExit(context, isActive);
+			context.Target.GetSceneComponent<AimTargetCmp>().SearchEnabled = isActive;
+		}
+
+		/// <summary>
+		/// Search is off on enter; OnExit sets it to isActive.
+		/// </summary>
+		public override void OnEnter(EAI.AgentContext context) {
+			IsFinished = false;
+
+			var aimTarget = context.Target.GetSceneComponent<AimTargetCmp>();
+			aimTarget.SearchEnabled = false;
+			aimTarget.SearchInterval = m_interval;
+			// A null target from the event does not finish the action.
+			aimTarget.FindTargetEvent += (target) => {
+				if (target != null) {
+					if (context.Memory.OnDoFinish != null) {
+						context.Memory.OnDoFinish(context);
+					}
+				}
+			};
+		}
+
+		/// <summary>
+		/// Takes only combatants or boss organs, and only while the action is active.
+		/// </summary>
+		public void OnTargetFound(EAI.AgentContext context, Unit2 target, DamageInfo eventData) {
+			if (!IsActive) {
+				return;
+			}
+
+			if (target.IsCombatant() || target.Kind == UnitKind2.BossOrgan) {
+				context.Target.GetSceneComponent<AimTargetCmp>().CurrentTarget = target;
+				if (context.Memory.OnDoFinish != null) {
+					context.Memory.OnDoFinish(context);
+				}
+			}
+		}
+
+		public override void LoadConfig(JsonData jsonData) {
+			base.LoadConfig(jsonData);
+
+			JsonData child;
+			jsonData.TryGetValue("type", out child);
+			// A missing key leaves child null, so the defaults of 0 and 1 second stay.
+			if (child != null) {
+				m_type = (int)child;
+			}
+
+			jsonData.TryGetValue("interval", out child);
+			if (child != null) {
+				m_interval = (float)child;
+			}
+		}
+	}
+}

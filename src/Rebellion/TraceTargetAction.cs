@@ -1,0 +1,46 @@
+using DG.Tweening;
+
+namespace Rebellion {
+	/// <summary>
+	/// Heads straight for the target's closest bounds point each tick, and fails with no target or
+	/// once it leaves the search radius.
+	/// </summary>
+	public class TraceTargetAction : EAI.BehaviourAction {
+		public override void Execute(EAI.AgentContext context, float dt) {
+			var aimTarget = context.Target.GetSceneComponent<AimTargetCmp>();
+			var hpEntity = aimTarget.CurrentTarget;
+			if (hpEntity != null) {
+				var monster = context.Target.GetController();
+				var hpModel = hpEntity.GetSceneComponent<ModelCmp>();
+				var line = EAI.GeometryUtil.ClosestPoint((UnityEngine.Vector2)monster.transform.position, EAI.GeometryUtil.ToRect(hpModel.RootBounds));
+
+				var searchTarget = context.Target.GetSceneComponent<SearchTarget>();
+				if (line.Offset.sqrMagnitude > UnityEngine.Mathf.Pow(searchTarget.Radius, 2)) {
+					// Cleared before failing so that SearchTargetDecision sees no target.
+					aimTarget.CurrentTarget = null;
+					if (context.Memory.OnDoFailed != null) {
+						context.Memory.OnDoFailed(context);
+					}
+					return;
+				}
+
+				var input = context.Target.GetSceneComponent<InputCmp>();
+				input.Move((UnityEngine.Vector2)line.Offset);
+			} else {
+				if (context.Memory.OnDoFailed != null) {
+					context.Memory.OnDoFailed(context);
+				}
+			}
+		}
+
+		public override void OnExit(EAI.AgentContext context, bool isActive) {
+			base.OnExit(context, isActive);
+
+			// The unit stands only on an inactive exit.
+			if (!isActive) {
+				var input = context.Target.GetSceneComponent<InputCmp>();
+				input.Stand();
+			}
+		}
+	}
+}

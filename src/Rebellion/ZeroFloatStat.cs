@@ -1,0 +1,38 @@
+namespace Rebellion
+{
+    /// <summary>
+    /// 總攻擊的次數
+    /// </summary>
+    public sealed class ZeroFloatStat : StatBase
+    {
+        /// <summary>
+        /// 基礎值
+        /// </summary>
+        public float BaseValue { get; private set; }
+
+        /// <summary>
+        /// 最終值
+        /// </summary>
+        public float Value { get; set; }
+
+        /// <summary>
+        /// 攻擊次數 初始化
+        /// </summary>
+        public ZeroFloatStat()
+        {
+            // Starts at 0 unless a value is given. BaseValue can't change afterwards, and Value
+            // has no range check.
+            this.BaseValue = 0;
+            this.Value = this.BaseValue;
+        }
+        /// <summary>
+        /// 攻擊次數 初始化
+        /// </summary>
+        /// <param name="initValue"></param>
+        public ZeroFloatStat(float initValue)
+        {
+            this.BaseValue = initValue;
+            this.Value = initValue;
+        }
+    }
+}

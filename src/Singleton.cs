@@ -1,0 +1,22 @@
+/// <summary>
+/// C#  the definition of a general singleton class
+/// </summary>
+public class Singleton<T> where T : new()
+{
+    
+	private static T _instance;
+	
+	public static T Instance
+	{
+		get
+		{
+			// Created on first access and then reused.
+			if(_instance == null) 
+			{
+				// init instance
+				_instance = new T();
+			}
+			return _instance;
+		}
+	}
+}
