@@ -368,3 +368,117 @@ namespace Rebellion
         }
     }
 }
+
+namespace Geometry
+{
+    public delegate void SearchContextCallback(AiAgent agent);
+
+    /// <summary>
+    /// One action of an AI state. AiBrain creates it by name from the JSON and loads its
+    /// parameters; the state activates it on entry, updates it on each tick while it is active,
+    /// and deactivates it on exit.
+    /// </summary>
+    public abstract class AiAction
+    {
+        protected bool IsActive;
+        protected bool IsFinished;
+
+        /// <summary>
+        /// Read by AiPlan on each tick: an active action is updated.
+        /// </summary>
+        public bool EGMADHABMMB
+        {
+            get { return IsActive; }
+        }
+
+        /// <summary>
+        /// Called by AiPlan on each tick; runs Update.
+        /// </summary>
+        public void MCECOJBFBPE(AiAgent agent, float deltaTime)
+        {
+            Update(agent, deltaTime);
+        }
+
+        /// <summary>
+        /// Runs Execute, unless an action overrides its own per-tick work.
+        /// </summary>
+        public virtual void Update(AiAgent agent, float deltaTime)
+        {
+            Execute(agent, deltaTime);
+        }
+
+        public virtual void Execute(AiAgent agent, float deltaTime)
+        {
+        }
+
+        public virtual void OnEnter(AiAgent agent)
+        {
+        }
+
+        public virtual void OnExit(AiAgent agent)
+        {
+        }
+
+        public virtual void SetActive(AiAgent agent, bool isActive)
+        {
+            this.IsActive = isActive;
+        }
+
+        /// <summary>
+        /// As for a transition's decision, resetting an action exits it.
+        /// </summary>
+        public virtual void Reset(AiAgent agent)
+        {
+            OnExit(agent);
+        }
+
+        /// <summary>
+        /// The action's own keys of its JSON object; the base reads none.
+        /// </summary>
+        public virtual void LoadParameters(LitJson.JsonData data)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The named events of an agent. Actions raise them, decisions and abilities subscribe to
+    /// them; an event is named by the property that raises it, e.g. "OnFinished".
+    /// </summary>
+    public class AiMemory
+    {
+        private readonly Dictionary<string, SearchContextCallback> events = new Dictionary<string, SearchContextCallback>();
+
+        public void Subscribe(string eventName, SearchContextCallback callback)
+        {
+            SearchContextCallback current;
+            events.TryGetValue(eventName, out current);
+            events[eventName] = current + callback;
+        }
+
+        private SearchContextCallback Get(string eventName)
+        {
+            SearchContextCallback callback;
+            events.TryGetValue(eventName, out callback);
+            return callback;
+        }
+
+        private void Set(string eventName, SearchContextCallback callback)
+        {
+            events[eventName] = callback;
+        }
+
+        public SearchContextCallback OnActionFinished { get { return Get("OnActionFinished"); } set { Set("OnActionFinished", value); } }
+        public SearchContextCallback OnDamaged { get { return Get("OnDamaged"); } set { Set("OnDamaged", value); } }
+        public SearchContextCallback OnDoFailed { get { return Get("OnDoFailed"); } set { Set("OnDoFailed", value); } }
+        public SearchContextCallback OnDoFinish { get { return Get("OnDoFinish"); } set { Set("OnDoFinish", value); } }
+        public SearchContextCallback OnDoSuccess { get { return Get("OnDoSuccess"); } set { Set("OnDoSuccess", value); } }
+        public SearchContextCallback OnFail { get { return Get("OnFail"); } set { Set("OnFail", value); } }
+        public SearchContextCallback OnFailed { get { return Get("OnFailed"); } set { Set("OnFailed", value); } }
+        public SearchContextCallback OnFinish { get { return Get("OnFinish"); } set { Set("OnFinish", value); } }
+        public SearchContextCallback OnFinished { get { return Get("OnFinished"); } set { Set("OnFinished", value); } }
+        public SearchContextCallback OnSearch { get { return Get("OnSearch"); } set { Set("OnSearch", value); } }
+        public SearchContextCallback OnWakeFinished { get { return Get("OnWakeFinished"); } set { Set("OnWakeFinished", value); } }
+        public SearchContextCallback onFailure { get { return Get("onFailure"); } set { Set("onFailure", value); } }
+        public SearchContextCallback onNotMove { get { return Get("onNotMove"); } set { Set("onNotMove", value); } }
+    }
+}

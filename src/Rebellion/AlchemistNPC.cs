@@ -95,7 +95,7 @@ namespace Rebellion
 					if (Random.value < _prob1)
 					{
 						var data = ConfigManager.Instance.GetOrnamentData(_ornamentId);
-						MapSystem.Instance2.DropItemManager.UseItemDropEffectInWorldMapPos(transform.position + new Vector3(1.5f, -1.5f),
+						MapSystem.Instance2.DropItemManager.DropOrnament(transform.position + new Vector3(1.5f, -1.5f),
 							data.Id);
 						Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null)
 							.PopDialogAutoHide("不要来这个地下了，这里会让你付出生命代价的，年轻人！",
@@ -113,7 +113,7 @@ namespace Rebellion
 					if (Random.value < _prob2)
 					{
 						var data = ConfigManager.Instance.GetOrnamentData(_ornamentId);
-						MapSystem.Instance2.DropItemManager.UseItemDropEffectInWorldMapPos(transform.position + new Vector3(1.5f, -1.5f),
+						MapSystem.Instance2.DropItemManager.DropOrnament(transform.position + new Vector3(1.5f, -1.5f),
 							data.Id);
 						Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null)
 							.PopDialogAutoHide("不要来这个地下了，这里会让你付出生命代价的，年轻人！",

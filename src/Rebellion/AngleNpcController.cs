@@ -68,7 +68,7 @@ namespace Rebellion
 	            .DropItemInWorldMapPos(_places[0].position, new ItemBase(dropItem, 1, ItemQuality.white), true).Show(9053);
 	        var data = ConfigManager.Instance.GetOrnamentData(_ornamentId);
 
-	        var item = MapSystem.Instance2.DropItemManager.DropItemInWorldMapPos(_places[0].position, new ItemBase(data, 1, ItemQuality.white), true);
+	        var item = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(_places[0].position, new ItemBase(data, 1, ItemQuality.white), true);
 	        // The ornament stays hidden and shows 0.2 s after the first drop. The check skips it
 	        // if it was destroyed in the meantime.
 	        item.gameObject.SetActive(false);

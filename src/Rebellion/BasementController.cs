@@ -281,7 +281,7 @@ namespace Rebellion
             // below.
             if (ModuleLocator.Get<PlayerData>().ChallengeUnlocked)
             {
-                ModeText = Localization.Translate(_gameMode.ToString()) + Localization.Translate("mode");
+                ModeText = LocalizationManager.Translate(_gameMode.ToString()) + LocalizationManager.Translate("mode");
 
             }
 
@@ -644,7 +644,7 @@ namespace Rebellion
                         }
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_pet"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_pet"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
                         break;
                     }
@@ -660,7 +660,7 @@ namespace Rebellion
                         }
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_pet"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_pet"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
                         break;
                     }
@@ -676,7 +676,7 @@ namespace Rebellion
                         }
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_pet"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_pet"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
 
                         break;
@@ -702,7 +702,7 @@ namespace Rebellion
 
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_pet"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_pet"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
 
                         break;
@@ -728,7 +728,7 @@ namespace Rebellion
 
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_luckydraw"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_luckydraw"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
 
                         break;
@@ -740,7 +740,7 @@ namespace Rebellion
                         // The modulo folds any other starting value into that pair.
                         _gameMode = (GameMode)(((int)_gameMode + 1) % 2);
 
-                        ModeText = Localization.Translate(_gameMode.ToString()) + Localization.Translate("mode");
+                        ModeText = LocalizationManager.Translate(_gameMode.ToString()) + LocalizationManager.Translate("mode");
                         GoToMode(_gameMode);
 
                         if (_gameMode == GameMode.Easy)
@@ -780,7 +780,7 @@ namespace Rebellion
                         }
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_collections"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_collections"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
                         break;
                     }
@@ -811,7 +811,7 @@ namespace Rebellion
                     }
                 case PropType.Advertisement:
                     {
-                        Popup.Create("广告接口已关闭", null).AddAction(Localization.Translate("button_ok"));
+                        Popup.Create("广告接口已关闭", null).AddAction(LocalizationManager.Translate("button_ok"));
                         
                         break;
                     }
@@ -826,7 +826,7 @@ namespace Rebellion
                         }
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_achievement"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_achievement"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
                         break;
                     }
@@ -840,7 +840,7 @@ namespace Rebellion
                         }
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_forge"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_forge"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
                         break;
                     }
@@ -854,7 +854,7 @@ namespace Rebellion
                         }
                         else
                         {
-                            Popup.Create(Localization.Translate("tips_locksystem_dailychallenge"), null).AddAction(Localization.Translate("button_ok"));
+                            Popup.Create(LocalizationManager.Translate("tips_locksystem_dailychallenge"), null).AddAction(LocalizationManager.Translate("button_ok"));
                         }
                         break;
                     }
@@ -1007,7 +1007,7 @@ namespace Rebellion
 
             if (profile.HasFirstAchievementProgress())
             {
-                Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide(Localization.Translate("select_hero_" + _playerUnit.Data.Rank), _playerUnit.transform, new Vector3(0f, 1.36f), 0.85f);
+                Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide(LocalizationManager.Translate("select_hero_" + _playerUnit.Data.Rank), _playerUnit.transform, new Vector3(0f, 1.36f), 0.85f);
             }
         }
 

@@ -327,22 +327,22 @@ namespace Rebellion {
                                                 itemState.AddRandomAbilityDatas(itemInfo.Properties) ;
                                                 
 
-                                                MapSystem.Instance2.DropItemManager.DropWeaponItem(pos, itemState);
+                                                MapSystem.Instance2.DropItemManager.DropManualItem(pos, itemState);
                                                 break;
 
                                             case ItemKind.Ornament:
-                                            MapSystem.Instance2.DropItemManager.DropOrnamentItem(pos, itemInfo.Id);
+                                            MapSystem.Instance2.DropItemManager.DropOrnament(pos, itemInfo.Id);
                                             break;
                                         }
                                     }
                                     if (UnityEngine.Random.value < 0.5f)
                                     {
                                        
-                                        MapSystem.Instance2.DropItemManager.DropWorthMoney(pos, 5, default, default, 3);
+                                        MapSystem.Instance2.DropItemManager.SpawnCoins(pos, 5, default, default, 3);
                                     }
                                     else
                                     {
-                                        MapSystem.Instance2.DropItemManager.DropSmallHealthBottle(pos);
+                                        MapSystem.Instance2.DropItemManager.DropLifeFlask(pos, 0);
                                     }
                                 };
                                 // With a guard creep, the chest object is removed and the slot

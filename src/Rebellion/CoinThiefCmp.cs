@@ -49,7 +49,7 @@ namespace Rebellion
             {
                 if (countCoinGroups > 0)
                 {
-                    MapSystem.Instance2.DropItemManager.DropCoinGroup(transform.position, countCoinGroups, null, offset, 3f);
+                    MapSystem.Instance2.DropItemManager.SpawnCoins(transform.position, countCoinGroups, null, offset, 3f);
                 }
             }
             else
@@ -63,7 +63,7 @@ namespace Rebellion
                 // Damage that crosses no further group boundary drops nothing.
                 if (changed <= 0) return;
                 countCoinGroups -= changed;
-                MapSystem.Instance2.DropItemManager.DropCoinGroup(transform.position, changed, null, offset, 3f);
+                MapSystem.Instance2.DropItemManager.SpawnCoins(transform.position, changed, null, offset, 3f);
 
             }
         }

@@ -73,14 +73,14 @@ namespace Rebellion
 
                     {
                         RandomItemAbilityData id = ConfigManager.Instance.GetRandomItemAbilityData(_randomItems[0]);
-                        MapSystem.Instance2.DropItemManager.BEODICGAGLC(_places[0].position, new ItemBase(id, 1, ItemQuality.white), true).Show(9053);
+                        MapSystem.Instance2.DropItemManager.SpawnShiningPickup(_places[0].position, new ItemBase(id, 1, ItemQuality.white), true).Show(9053);
                         this._places[0].gameObject.SetActive(false);
                     }
 
                     // 第二个必出项。
                     {
                         RandomItemAbilityData id = ConfigManager.Instance.GetRandomItemAbilityData(_randomItems[1]);
-                        ShiningItemPickupCmp cmp = MapSystem.Instance2.DropItemManager.BEODICGAGLC(_places[1].position, new ItemBase(id, 1, ItemQuality.white), true);
+                        ShiningItemPickupCmp cmp = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(_places[1].position, new ItemBase(id, 1, ItemQuality.white), true);
                         // The second drop stays hidden and appears half a second after the first.
                         cmp.gameObject.SetActive(false);
                         StartCoroutine(Utils.CoroutineHelper.WaitSecondsThen(0.5f, ()=>

@@ -467,7 +467,7 @@ namespace Rebellion
 
 				this.PriceGold = (int)tempData ["ornament_gold"];
 				// The description key is the first ability's name plus "_description".
-				this.desText.text = Localization.Translate(data.Abilities[0] + "_description");
+				this.desText.text = LocalizationManager.Translate(data.Abilities[0] + "_description");
 				this.WeaponName = data.Name;
 				break;
 			case ForgeItemState.Open:
@@ -479,7 +479,7 @@ namespace Rebellion
 				this._partPanel.SetActive(false);
 				JsonData tempData2 = ConfigManager.Instance.UpgradeData["other_made"];
 				this.PriceDiamond = (int)tempData2 ["ornament_unlock"];
-				this.desText.text = Localization.Translate(data.Abilities[0] + "_description");
+				this.desText.text = LocalizationManager.Translate(data.Abilities[0] + "_description");
 				this.WeaponName = data.Name;
 				break;
 			case ForgeItemState.Unknow:
@@ -524,8 +524,8 @@ namespace Rebellion
 				this._barIcon.fillAmount = barFillAmount;
 				this._countValueText.text = had + "/" + componentPartCount;
 				this.PriceGold = (int)tempData2 ["component_gold"];
-				this.desText.text = Localization.Translate(data.Key + "_description");
-				this.WeaponName = Localization.Translate(data.Key);
+				this.desText.text = LocalizationManager.Translate(data.Key + "_description");
+				this.WeaponName = LocalizationManager.Translate(data.Key);
 				break;
 			case ForgeItemState.Open:
 				this.IconMaterial = null;
@@ -536,8 +536,8 @@ namespace Rebellion
 				this._partPanel.SetActive(false);
 				JsonData tempData1 = ConfigManager.Instance.UpgradeData["other_made"];
 				this.PriceDiamond = (int)tempData1 ["component_unlock"];
-				this.desText.text = Localization.Translate(data.Key + "_description");
-				this.WeaponName = Localization.Translate(data.Key);
+				this.desText.text = LocalizationManager.Translate(data.Key + "_description");
+				this.WeaponName = LocalizationManager.Translate(data.Key);
 				break;
 			case ForgeItemState.Unknow:
 				this.IconMaterial = Singleton<MaterialCache>.Instance.GetMaterial(MaterialCache.BlackImageShader);
@@ -619,12 +619,12 @@ namespace Rebellion
 				// toast. Nothing is spent in this method; that is left to UnlockSmithyItem.
 				if (playerInventory.Diamond < num)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				if (!playerInventory.WeaponCardIds.Contains (data1.Id))
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				GameObject ui = AssetBundleManager.GetRecycledGameObject ("ui/ForgeEffect", true);
@@ -663,12 +663,12 @@ namespace Rebellion
 				int num = (int)tempData2 ["ornament_unlock"];
 				if (playerInventory.Diamond < num)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				if (!playerInventory.OrnamentCardIds.Contains (data2.Id))
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				GameObject ui = AssetBundleManager.GetRecycledGameObject ("ui/ForgeEffect", true);
@@ -699,12 +699,12 @@ namespace Rebellion
 				int num = (int)tempData3 ["component_unlock"];
 				if (playerInventory.Diamond < num)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				if (!playerInventory.ComponentCardIds.Contains (data3.Id))
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				GameObject ui = AssetBundleManager.GetRecycledGameObject ("ui/ForgeEffect", true);
@@ -761,12 +761,12 @@ namespace Rebellion
 				int num2 = (int)ConfigManager.Instance.UpgradeData ["weapon_part"][index];
 				if (playerInventory.Gold < num1)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				if (playerInventory.WeaponParts < num2)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				GameObject ui = AssetBundleManager.GetRecycledGameObject ("ui/ForgeEffect", true);
@@ -804,12 +804,12 @@ namespace Rebellion
 				int num2 = (int)tempData2 ["ornament_part"];
 				if (playerInventory.Gold < num1)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				if (playerInventory.OrnamentParts < num2)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				GameObject ui = AssetBundleManager.GetRecycledGameObject ("ui/ForgeEffect", true);
@@ -843,12 +843,12 @@ namespace Rebellion
 				int num2 = (int)tempData3 ["component_part"];
 				if (playerInventory.Gold < num1)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				if (playerInventory.ComponentParts < num2)
 				{
-					Toast.Create (Localization.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
+					Toast.Create (LocalizationManager.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
 					return;
 				}
 				GameObject ui = AssetBundleManager.GetRecycledGameObject ("ui/ForgeEffect", true);
@@ -917,15 +917,15 @@ namespace Rebellion
 				switch (_selectPanel) {
 				case 0:
 					index = Singleton<NpcChoicePool>.Instance.TotalCount;
-					InfoText = Localization.Translate ("tips_help_random_weapon");
+					InfoText = LocalizationManager.Translate ("tips_help_random_weapon");
 					break;
 				case 1:
 					index = Singleton<OrnamentCollection>.Instance.TotalCount;
-					InfoText = Localization.Translate ("tips_help_random_weapon");
+					InfoText = LocalizationManager.Translate ("tips_help_random_weapon");
 					break;
 				case 2:
 					index = Singleton<RandomItemAbilityPool>.Instance.TotalCount;
-					InfoText = Localization.Translate ("tips_help_random_weapon");
+					InfoText = LocalizationManager.Translate ("tips_help_random_weapon");
 					break;
 				default:
 					break;

@@ -104,14 +104,14 @@ namespace Rebellion
 						Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide("给你，给你", this.transform.position + new Vector3(0f, 1.36f), 0.85f);
 						// The cast truncates: a price of 33 gives 49 gold, and a price of 100
 						// gives 150.
-						MapSystem.Instance2.DropItemManager.DLHJKOHLFGA(this.transform.position, (int)(_costToSampleRandomItem * 1.5f), dir * 5f, 15f, 3f);
+						MapSystem.Instance2.DropItemManager.SpawnSpreadCoins(this.transform.position, (int)(_costToSampleRandomItem * 1.5f), dir * 5f, 15f, 3f);
 
 						break;
 					}
 				case 2:
 					{
 						Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide("给你，给你", this.transform.position + new Vector3(0f, 1.36f), 0.85f);
-						MapSystem.Instance2.DropItemManager.DLHJKOHLFGA(this.transform.position, (int)(_costToSampleRandomItem * 2f), dir * 5f, 15f, 3f);
+						MapSystem.Instance2.DropItemManager.SpawnSpreadCoins(this.transform.position, (int)(_costToSampleRandomItem * 2f), dir * 5f, 15f, 3f);
 						break;
 					}
 			}

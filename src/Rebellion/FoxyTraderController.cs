@@ -115,13 +115,13 @@ namespace Rebellion
 						ChestReward equipConfig = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, weaponChest, false);
 						// The slot count depends on both the chapter and the current unit.
 						int weaponSlotCount = ConfigManager.Instance.CalcWeaponSlotCount(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.CurrentUnit.KCEMMAMHKAO);
-						MapSystem.Instance2.DropItemManager.LLAALKNFOHA(equipConfig.Id, 1, weaponSlotCount, this.transform.position);
+						MapSystem.Instance2.DropItemManager.DropWeapon(equipConfig.Id, 1, weaponSlotCount, this.transform.position);
 						break;
                     }
 				case 1:
 					// //给你技能
 					Utils.RandomHelper.WeightedIndex(new float[] { 70f, 30f});
-					MapSystem.Instance2.DropItemManager.CMCAJIKPLGD(this.transform.position, this.RandomOutPos(), 0);
+					MapSystem.Instance2.DropItemManager.DropAmmo(this.transform.position, this.RandomOutPos(), 0);
 					break;
 				case 2:
 					{
@@ -136,7 +136,7 @@ namespace Rebellion
 							},
 						}, false);
 						ChestReward index = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, chest, false);
-						MapSystem.Instance2.DropItemManager.NEPBACKBLNO(this.transform.position, index.Id, this.RandomOutPos());
+						MapSystem.Instance2.DropItemManager.DropOrnament(this.transform.position, index.Id, this.RandomOutPos());
 						break;
 					}
 				case 3:
@@ -145,14 +145,14 @@ namespace Rebellion
 					if (abilityCategories.Count > 0)
 					{
                         int abilityId = ConfigManager.Instance.GetRandomItemAbilityId(abilityCategories[0].Key);
-                        MapSystem.Instance2.DropItemManager.HPOHEEHHILM((Vector2)transform.position, abilityId, this.RandomOutPos(), false);
+                        MapSystem.Instance2.DropItemManager.DropAbility((Vector2)transform.position, abilityId, this.RandomOutPos(), false);
                     }
                     break;
 				case 4:
 					{
 						//给你宝石
 						int gemLv = Utils.RandomHelper.WeightedIndex(new float[] { 80f, 20f});
-						MapSystem.Instance2.DropItemManager.ECHJAHMNDHK(this.transform.position, this.RandomOutPos(), gemLv);
+						MapSystem.Instance2.DropItemManager.DropLifeFlask(this.transform.position, this.RandomOutPos(), gemLv);
 						break;
 					}
             }

@@ -65,7 +65,7 @@ namespace Rebellion
 				}
 				sfxOn = value;
 				PlayerPrefs.SetInt(SfxKey, (sfxOn ? 1 : 0));
-				OnPropertyChanged(SfxKey);
+				OnPropertyChanged("SfxOn");
 			}
 		}
 		public bool LightingEnabled

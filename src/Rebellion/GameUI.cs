@@ -490,17 +490,17 @@ namespace Rebellion
 
         public void ShowTicketTip(GameObject obj)
         {
-            MessageToast.Create(transform.parent, Localization.Translate("ticket_des_tip"), obj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+            MessageToast.Create(transform.parent, LocalizationManager.Translate("ticket_des_tip"), obj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
         }
 
         public void ShowGoldTip(GameObject obj)
         {
-            MessageToast.Create(transform.parent, Localization.Translate("gold_des_tip"), obj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+            MessageToast.Create(transform.parent, LocalizationManager.Translate("gold_des_tip"), obj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
         }
         
         public void ShowDiamondTip(GameObject obj)
         {
-            MessageToast.Create(transform.parent, Localization.Translate("diamond_des_tip"), obj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+            MessageToast.Create(transform.parent, LocalizationManager.Translate("diamond_des_tip"), obj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
         }
 
         /// <summary>
@@ -1198,7 +1198,7 @@ namespace Rebellion
             else
             {
                 Debug.Log("ad video not ready");
-                Popup.Create(Localization.Translate("tips_ad_notready"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_ad_notready"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return false;
             }
         }
@@ -1218,7 +1218,7 @@ namespace Rebellion
                     break;
                 case ShowResult.Failed:
                     Debug.LogError("The ad failed to be shown.");
-                    Popup.Create(Localization.Translate("tips_ad_fail"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                    Popup.Create(LocalizationManager.Translate("tips_ad_fail"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                     break;
             }
         }

@@ -63,7 +63,7 @@ public class GunChangeOrnameController : MonoBehaviour {
         var pos = MapSystem.Instance2.Maps.MapBoundary.maxRect.center;
         var pos2 = (Vector2)gameObject.transform.position + new Vector2(2, 2);
         var velocity = new Vector3(-0, 6, -10);
-        MapSystem.Instance2.DropItemManager.DropWeaponItem(pos, itemId, velocity);
+        MapSystem.Instance2.DropItemManager.DropOrnament(pos, itemId, velocity);
     }
     public void Disappear()
     {

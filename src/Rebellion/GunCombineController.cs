@@ -186,7 +186,7 @@ namespace Rebellion
         {
             Debug.LogError("合成完毕");
             var position = new Vector3(0, -5, -10);
-            MapSystem.Instance2.DropItemManager.DropItem(point.position, position, comItem);
+            MapSystem.Instance2.DropItemManager.DropManualItem(point.position, position, comItem);
         }
 
 

@@ -300,8 +300,8 @@ namespace Rebellion
             HeroName = heroData.Name;
             // Abilities[0] is treated as the active ability. Its description key is the name key
             // plus DescriptionSuffix.
-            ActiveAbilityName = Localization.Translate(heroData.Abilities[0]);
-            ActiveAbilityDescription = Localization.Translate(heroData.Abilities[0] + GameConfig.DescriptionSuffix);
+            ActiveAbilityName = LocalizationManager.Translate(heroData.Abilities[0]);
+            ActiveAbilityDescription = LocalizationManager.Translate(heroData.Abilities[0] + GameConfig.DescriptionSuffix);
         }
 
         private void UpdateComparationData(HeroData heroData)
@@ -445,7 +445,7 @@ namespace Rebellion
                     nextLevelProgress.text = string.Format("{0}/{1}", heroPieceCount, nextLevelPiece);
                 }
                 string nextAbility = ConfigManager.Instance.GetHeroData(heroDesc.HeroId).LevelAbilities[index];
-                UpgradeInfo = Localization.Translate(nextAbility + GameConfig.DescriptionSuffix);
+                UpgradeInfo = LocalizationManager.Translate(nextAbility + GameConfig.DescriptionSuffix);
             }
             else
             {
@@ -576,7 +576,7 @@ namespace Rebellion
             Debug.Log("Unlock failed " + type);
             if (type == UnlockType2.Soul)
             {
-                Popup.Create(Localization.Translate("tips_unlock_insufficient_soul"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_unlock_insufficient_soul"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
             }
         }
 
@@ -610,7 +610,7 @@ namespace Rebellion
             {
                 Debug.Log("has:" + guildData.Gold + ",need:" + UpgradePrice);
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
-                Popup.Create(Localization.Translate("tips_insufficient_gold"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_insufficient_gold"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
             int pieceCount = 0;
@@ -618,7 +618,7 @@ namespace Rebellion
             if (pieceCount < nextLevelPiece)
             {
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
-                Popup.Create(Localization.Translate("tips_insufficient_hero_part"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_insufficient_hero_part"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
 

@@ -35,7 +35,7 @@ namespace Rebellion
                 UpgradePrice = (int)config[speedLv]["price"];
                 ProgressText = $"{speedLv}/{GameConfig.ConfigInt06}";
                 Progress = (float)speedLv / (float)GameConfig.ConfigInt06;
-                Description = string.Format(Localization.Translate("basement_hero_speed_upgrade_description"),
+                Description = string.Format(LocalizationManager.Translate("basement_hero_speed_upgrade_description"),
                     (float)config[speedLv]["speed"]);
             }
         }
@@ -47,8 +47,8 @@ namespace Rebellion
             if (PlayerProfile.Instance.Currency < upgradePriceValue)
             {
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
-                Popup.Create(Localization.Translate("tips_insufficient_soul"), null, 0)
-                    .AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_insufficient_soul"), null, 0)
+                    .AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
 

@@ -230,8 +230,8 @@ namespace Rebellion
                     // enabled, so it can still be tapped and still wobbles.
                     if (config != null)
                     {
-                        abilityNames[i].text = Localization.Translate(config.Key);
-                        abilityDescs[i].text = Localization.Translate(config.Key + GameConfig.DescriptionSuffix);
+                        abilityNames[i].text = LocalizationManager.Translate(config.Key);
+                        abilityDescs[i].text = LocalizationManager.Translate(config.Key + GameConfig.DescriptionSuffix);
                         abilityIcons[i].enabled = true;
                         // If AbilityTexture is missing, the icon keeps whatever sprite it had
                         // before.
@@ -270,14 +270,14 @@ namespace Rebellion
         private string GetSpeedText(float attackInterval)
         {
             if (attackInterval < 0.19f)
-                return Localization.Translate("very_fast");
+                return LocalizationManager.Translate("very_fast");
             if (attackInterval < 0.42f)
-                return Localization.Translate("fast");
+                return LocalizationManager.Translate("fast");
             if (attackInterval < 0.6f)
-                return Localization.Translate("middle");
+                return LocalizationManager.Translate("middle");
             if (attackInterval < 0.72f)
-                return Localization.Translate("slow");
-            return Localization.Translate("very_slow");
+                return LocalizationManager.Translate("slow");
+            return LocalizationManager.Translate("very_slow");
         }
 
         private void ChangeBg(ItemQuality buglv)

@@ -103,12 +103,12 @@ namespace Rebellion
             {
                 // Vector3.back lowers z by one relative to Center. Picking the item switches the
                 // table off.
-                item = MapSystem.Instance2.DropItemManager.DropAmmoBox(Center.position + Vector3.back, 0, true);
+                item = MapSystem.Instance2.DropItemManager.SpawnAmmoNoDrop(Center.position + Vector3.back, 0, true);
                 item.GetComponent<APickupCmp>().Picked += OnItemPicked;
             }
             else
             {
-                item = MapSystem.Instance2.DropItemManager.DropAmmoBox(Center.position + Vector3.back, 0, true);
+                item = MapSystem.Instance2.DropItemManager.SpawnAmmoNoDrop(Center.position + Vector3.back, 0, true);
                 item.GetComponent<APickupCmp>().Picked += OnItemPicked;
             }
         }
@@ -121,7 +121,7 @@ namespace Rebellion
             switch (itemType)
             {
                 case ItemKind.Ammo:
-                    item = MapSystem.Instance2.DropItemManager.DropAmmoBox(Center.position + Vector3.back, id, true);
+                    item = MapSystem.Instance2.DropItemManager.SpawnAmmoNoDrop(Center.position + Vector3.back, id, true);
                     item.GetComponent<APickupCmp>().Picked += OnItemPicked;
                     break;
                 case ItemKind.LifeFlask:
@@ -133,7 +133,7 @@ namespace Rebellion
                     item.GetComponent<APickupCmp>().Picked += OnItemPicked;
                     break;
                 case ItemKind.Ability:
-                    item = MapSystem.Instance2.DropItemManager.DropEquipment(Center.position + Vector3.back, id, true);
+                    item = MapSystem.Instance2.DropItemManager.SpawnAbilityNoDrop(Center.position + Vector3.back, id, true);
                     item.GetComponent<APickupCmp>().Picked += OnItemPicked;
                     break;
                 default:

@@ -82,7 +82,7 @@ namespace Rebellion
                     health.UnitData.Value -= _health1;
                     // Integer range gives offsets from -3 to 2.
                     var point = new Vector3(Random.Range(-3, 3), Random.Range(-3, 3), -10);
-                    mapsys.DropItemManager.DropItem(dropItemId, 1, 3, transform.position, point);
+                    mapsys.DropItemManager.DropWeapon(dropItemId, 1, 3, transform.position, point);
                     Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide("虽然有点虚弱，我已经好不少了。", transform.position+Vector3.up, 0.85f);
                     skeletonAnimation.state.SetAnimation(0, "idle2", false);
                     skeletonAnimation.state.AddAnimation(0, "idle3", true, 0);

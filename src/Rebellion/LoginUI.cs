@@ -23,7 +23,7 @@ namespace Rebellion
             _QQbtnobj = this.transform.Find("Buttons").GetChild(2).gameObject;
             // The button shows only when a LoginManager is registered and the login type is EWAN.
             // Otherwise it stays hidden.
-            if (ModuleLocator.Get<LoginManager>() != null && LoginManager.CurrentLoginType == PLATFORM_TYPE.EWAN)
+            if (ModuleLocator.Get<LoginManager>() != null && LoginManager.CurrentLoginType == LoginType.EWAN)
             {
                 _QQbtnobj.SetActive(true);
             }
@@ -82,8 +82,8 @@ namespace Rebellion
             // shown.
             if (!string.IsNullOrEmpty(LoginManager.GuestSession))
             {
-                var popup = Popup.Create(Localization.Translate("guest_bind_tip"));
-                popup.AddAction(Localization.Translate("button_ok"), () =>
+                var popup = Popup.Create(LocalizationManager.Translate("guest_bind_tip"));
+                popup.AddAction(LocalizationManager.Translate("button_ok"), () =>
                 {
                     LoginManager loginManager = ModuleLocator.Get<LoginManager>();
                     if (loginManager != null)
@@ -95,7 +95,7 @@ namespace Rebellion
                     }
                 });
                 // Cancel runs no action, so the guest account stays unbound.
-                popup.AddAction(Localization.Translate("button_cancel"), () => { });
+                popup.AddAction(LocalizationManager.Translate("button_cancel"), () => { });
             }
         }
 
@@ -104,8 +104,8 @@ namespace Rebellion
         /// </summary>
         public void ClickGuest()
         {
-            var popup = Popup.Create(Localization.Translate("guest_login_tip"));
-            popup.AddAction(Localization.Translate("button_ok"), () =>
+            var popup = Popup.Create(LocalizationManager.Translate("guest_login_tip"));
+            popup.AddAction(LocalizationManager.Translate("button_ok"), () =>
             {
                 LoginManager loginManager = ModuleLocator.Get<LoginManager>();
                 if (loginManager != null)
@@ -117,7 +117,7 @@ namespace Rebellion
                     });
                 }
             });
-            popup.AddAction(Localization.Translate("button_cancel"), () => { });
+            popup.AddAction(LocalizationManager.Translate("button_cancel"), () => { });
         }
     }
 

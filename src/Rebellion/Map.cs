@@ -241,7 +241,7 @@ namespace Rebellion
                 // adds the group position back. Example: world center (10,5) with the group at
                 // (8,0) is stored as (2,5). After the group moves to (12,0), AreaRect reports
                 // (14,5).
-                this.mapBounds.DIPHIAABIPH.center -= (Vector2)this.TargetGroup.transform.position;
+                this.mapBounds.WorldRect.center -= (Vector2)this.TargetGroup.transform.position;
             }
         }
 
@@ -249,7 +249,7 @@ namespace Rebellion
         {
             get
             {
-                Rect rect = this.mapBounds.DIPHIAABIPH;
+                Rect rect = this.mapBounds.WorldRect;
                 if (this.TargetGroup != null)
                 {
                     rect.center += (Vector2)this.TargetGroup.transform.position;
@@ -258,8 +258,8 @@ namespace Rebellion
             }
             set
             {
-                this.mapBounds.DIPHIAABIPH = value;
-                this.mapBounds.DIPHIAABIPH.center -= (Vector2)this.TargetGroup.transform.position;
+                this.mapBounds.WorldRect = value;
+                this.mapBounds.WorldRect.center -= (Vector2)this.TargetGroup.transform.position;
             }
         }
 
@@ -267,11 +267,11 @@ namespace Rebellion
         {
             get
             {
-                return this.mapBounds.EOCDHGNMEIK;
+                return this.mapBounds.CellRect;
             }
             set
             {
-                this.mapBounds.EOCDHGNMEIK = value;
+                this.mapBounds.CellRect = value;
             }
         }
 

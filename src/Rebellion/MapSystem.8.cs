@@ -108,10 +108,10 @@ namespace Rebellion {
         /// </summary>
         public static MapBounds CalcMapBounds(Tilemap map) {
             MapBounds bounds = new MapBounds();
-            bounds.GridRect.MinX = map.MinGridX;
-            bounds.GridRect.MinY = map.MinGridY;
-            bounds.GridRect.MaxX = map.MaxGridX;
-            bounds.GridRect.MaxY = map.MaxGridY;
+            bounds.CellRect.MinX = map.MinGridX;
+            bounds.CellRect.MinY = map.MinGridY;
+            bounds.CellRect.MaxX = map.MaxGridX;
+            bounds.CellRect.MaxY = map.MaxGridY;
             // Grid positions are treated as cell centres, so the box is widened by half a cell on
             // each side. With cell size 1, centres (0.5, 0.5) and (9.5, 4.5) give a rect at (0, 0)
             // of size 10 × 5.
@@ -128,7 +128,7 @@ namespace Rebellion {
             maxX += halfSize.x;
             minY -= halfSize.y;
             maxY += halfSize.y;
-            bounds.Bounds = new Rect(minX, minY, maxX - minX, maxY - minY);
+            bounds.WorldRect = new Rect(minX, minY, maxX - minX, maxY - minY);
             return bounds;
         }
 

@@ -16,7 +16,7 @@ namespace Rebellion
         /// <summary>
         /// 获取服务
         /// </summary>
-        public static T Get<T>() where T : GameModule
+        public static T Get<T>() where T : class, GameModule
         {
             GameModule service;
             // The key is the exact type argument used at registration. A module registered as a
@@ -33,7 +33,7 @@ namespace Rebellion
         /// <summary>
         /// 添加服务
         /// </summary>
-        public static void Register<T>(T module) where T : GameModule
+        public static void Register<T>(T module) where T : class, GameModule
         {
             if (!_modules.ContainsKey(typeof(T)))
             {
@@ -46,7 +46,7 @@ namespace Rebellion
         /// <summary>
         /// 移除服务
         /// </summary>
-        public static void Unregister<T>() where T : GameModule
+        public static void Unregister<T>() where T : class, GameModule
         {
             // Removing a type that was never registered does nothing.
             _modules.Remove(typeof(T));

@@ -1,3 +1,4 @@
+using Geometry;
 using UnityEngine;
 using LitJson;
 
@@ -6,15 +7,15 @@ namespace Rebellion {
 	/// Wanders m_moveCount times, each leg a random distance in a random direction, snapped to free
 	/// space inside the current room.
 	/// </summary>
-	public class MoveAction : EAI.BehaviourAction {
+	public class MoveAction : AiAction {
 		private int m_moveCount = 1;
 		private float[] m_moveRange;
 
-		public override void Execute(EAI.AgentContext context, float dt) {
+		public override void Execute(AiAgent context, float dt) {
 			OnStartNode(context, m_moveCount);
 		}
 
-		private void OnStartNode(EAI.AgentContext context, int count) {
+		private void OnStartNode(AiAgent context, int count) {
 			var movement = context.Target.GetSceneComponent<MovementCmp>();
 			if (movement.CanMove()) {
 				// With a single "range" value min equals max, so every leg has the same length.
@@ -72,24 +73,24 @@ namespace Rebellion {
 			}
 		}
 
-		public override void OnEnter(EAI.AgentContext context) {
+		public override void OnEnter(AiAgent context) {
 			base.OnEnter(context);
 			IsFinished = false;
 		}
 
-		public override void OnExit(EAI.AgentContext context, bool isActive) {
-			base.OnExit(context, isActive);
+		public override void SetActive(AiAgent context, bool isActive) {
+			base.SetActive(context, isActive);
 			if (!isActive) {
 				var monster = context.Target.GetSceneComponent<MovementCmp>();
 				monster.StopMove();
 			}
 		}
 
-		public override void Reset(EAI.AgentContext context) {
+		public override void Reset(AiAgent context) {
 		}
 
-		public override void LoadConfig(JsonData jsonData) {
-			base.LoadConfig(jsonData);
+		public override void LoadParameters(JsonData jsonData) {
+			base.LoadParameters(jsonData);
 			// Missing keys leave a bound at 0.
 			m_moveRange = new float[2];
 			JsonData childData;

@@ -1,3 +1,4 @@
+using Geometry;
 using UnityEngine;
 using DG.Tweening;
 using LitJson;
@@ -7,16 +8,16 @@ namespace Rebellion {
 	/// Walks to a free cell beside the target's bounds on whichever side is nearer, and succeeds
 	/// once within stopRange on both axes.
 	/// </summary>
-	public class MoveToAttackPointAction : EAI.BehaviourAction {
+	public class MoveToAttackPointAction : AiAction {
 		private float stopRange = 0.3f;
 
-		public override void Execute(EAI.AgentContext context, float dt) {
+		public override void Execute(AiAgent context, float dt) {
 			var aimTarget = context.Target.GetSceneComponent<AimTargetCmp>();
 			var hpEntity = aimTarget.CurrentTarget;
 			if (hpEntity != null) {
 				var monster = context.Target.GetController();
 				var hpModel = hpEntity.GetSceneComponent<ModelCmp>();
-				var line = EAI.GeometryUtil.ClosestPoint((Vector2)monster.transform.position, EAI.GeometryUtil.ToRect(hpModel.RootBounds));
+				var line = GeometryUtil.ClosestPoint((Vector2)monster.transform.position, GeometryUtil.ToRect(hpModel.RootBounds));
 
 				var searchTarget = context.Target.GetSceneComponent<SearchTarget>();
 				// Drops the target once its closest bounds point is beyond the search radius;
@@ -29,7 +30,7 @@ namespace Rebellion {
 				float entityScale = context.Target.FindComponent<FloatStat2>().Value;
 				var input = context.Target.GetSceneComponent<InputCmp>();
 
-				var worldRect = EAI.GeometryUtil.ToRect(hpModel.RootBounds);
+				var worldRect = GeometryUtil.ToRect(hpModel.RootBounds);
 
 				var startPos = worldRect.center;
 				// Side points sit entityScale past each edge; e.g. center x 5, width 2, scale 1
@@ -169,8 +170,8 @@ namespace Rebellion {
 			}
 		}
 
-		public override void OnExit(EAI.AgentContext context, bool isActive) {
-			base.OnExit(context, isActive);
+		public override void SetActive(AiAgent context, bool isActive) {
+			base.SetActive(context, isActive);
 			// Both branches call ToggleFlip with context.Tag; only an active exit also turns the
 			// model toward the target.
 			if (!isActive) {

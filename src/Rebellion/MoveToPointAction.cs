@@ -1,3 +1,4 @@
+using Geometry;
 using UnityEngine;
 
 namespace Rebellion {
@@ -5,10 +6,10 @@ namespace Rebellion {
 	/// Steps toward the point held by MoveToPointCmp, failing when blocked by object or
 	/// bullet-object colliders.
 	/// </summary>
-	public class MoveToPointAction : EAI.BehaviourAction {
+	public class MoveToPointAction : AiAction {
 		private float stopRange = 0.3f;
 
-		public override void Execute(EAI.AgentContext context, float dt) {
+		public override void Execute(AiAgent context, float dt) {
 			Vector3 move = context.Target.GetSceneComponent<MoveToPointCmp>().GetPoint() -
 				(Vector3)(context.Target.GetController().transform.position);
 

@@ -1,11 +1,12 @@
+using Geometry;
 using UnityEngine;
 
 namespace Rebellion {
 	/// <summary>
 	/// True only when a point is set and the unit can move; a missing component gives false.
 	/// </summary>
-	public class MoveToPointDecision : EAI.BehaviourDecision {
-		public override bool Evaluate(EAI.AgentContext context, float dt) {
+	public class MoveToPointDecision : BehaviourNode {
+		public override bool CanRun(AiAgent context, float dt) {
 			var comp = context.Target.GetSceneComponent<MoveToPointCmp>();
 			if (comp != null) {
 				if (comp.HasPoint()) {

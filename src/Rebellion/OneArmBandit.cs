@@ -68,17 +68,17 @@ namespace Rebellion
                 {
                     case 1:
                         {
-                            MapSystem.Instance2.DropItemManager.CMCAJIKPLGD(Vector3, 1);
+                            MapSystem.Instance2.DropItemManager.DropAmmo(Vector3, 1);
                         }
                         break;
                     case 0:
                         {
-                            MapSystem.Instance2.DropItemManager.ECHJAHMNDHK(Vector3, 0);
+                            MapSystem.Instance2.DropItemManager.DropLifeFlask(Vector3, 0);
                         }
                         break;
                     case 2:
                         {
-                            MapSystem.Instance2.DropItemManager.DNIPBDBJGJL(Vector3);
+                            MapSystem.Instance2.DropItemManager.DropTempArmor(Vector3);
                         }
                         break;
                     case 3:
@@ -87,7 +87,7 @@ namespace Rebellion
                             mapDef.mapId = new int[] { MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex };
                             var chest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[] { new ChestItemRequest() { MNOJFMLMMEL = Rebellion.Item.ItemKind.Ornament, FOHJDAKAJHJ = 1f } }, false);
                             var reward = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, chest, false);
-                            MapSystem.Instance2.DropItemManager.NEPBACKBLNO(Vector3, reward.Id);
+                            MapSystem.Instance2.DropItemManager.DropOrnament(Vector3, reward.Id);
                         }
                         break;
                     case 4:
@@ -96,7 +96,7 @@ namespace Rebellion
                             mapDef.mapId = new int[] { MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex};
                             var chest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[] { new ChestItemRequest() { MNOJFMLMMEL = Rebellion.Item.ItemKind.Ability, FOHJDAKAJHJ = 1f } }, false);
                             var reward = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, chest, false);
-                            MapSystem.Instance2.DropItemManager.HPOHEEHHILM(Vector3, reward.Id);
+                            MapSystem.Instance2.DropItemManager.DropAbility(Vector3, reward.Id);
                         }
                         break;
                     case 5:
@@ -115,7 +115,7 @@ namespace Rebellion
                             // starting at 1.
                             var quality = (ItemQuality)(RandomHelper.WeightedIndex(weights) + 1);
                             var Level = Singleton<NpcChoicePool>.Instance.EMOHEMCBIGP(5, quality);
-                            MapSystem.Instance2.DropItemManager.LLAALKNFOHA(Level, 1, 3, Vector3);
+                            MapSystem.Instance2.DropItemManager.DropWeapon(Level, 1, 3, Vector3);
                         }
                         break;
                 }

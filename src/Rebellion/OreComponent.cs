@@ -60,18 +60,18 @@ namespace Rebellion {
                     // Slots 4 to 6 match no case and drop nothing.
                     switch (dropItemIndex) {
                         case 0:
-                            MapSystem.Instance2.DropItemManager.CreateNorItem(transform.position, 0); // drop id 0
+                            MapSystem.Instance2.DropItemManager.DropAmmo(transform.position, 0); // drop id 0
                             break;
                         case 1:
-                            MapSystem.Instance2.DropItemManager.CreateNorItem(transform.position, 0); // drop id 0
+                            MapSystem.Instance2.DropItemManager.DropAmmo(transform.position, 0); // drop id 0
                             break;
                         case 2:
                             // Gold scales with chapter: chapter 3 gives 15 here and 30 in the next
                             // case.
-                            MapSystem.Instance2.DropItemManager.CreateGoldItem(pos, MapSystem.Instance2.ChapterIndex * 5, atker);
+                            MapSystem.Instance2.DropItemManager.SpawnCoins(pos, MapSystem.Instance2.ChapterIndex * 5, atker);
                             break;
                         case 3:
-                            MapSystem.Instance2.DropItemManager.CreateGoldItem(pos, MapSystem.Instance2.ChapterIndex * 10, atker);
+                            MapSystem.Instance2.DropItemManager.SpawnCoins(pos, MapSystem.Instance2.ChapterIndex * 10, atker);
                             break;
                     }
                     break;
@@ -84,11 +84,11 @@ namespace Rebellion {
                     itemIdx = global::Utils.RandomHelper.WeightedIndex(new float[] { 80f, 20f });
                     for (int i = 0; i < itemIdx + 1; i++)
                     {
-                        MapSystem.Instance2.DropItemManager.CreateNorItem(transform.position, 0);
+                        MapSystem.Instance2.DropItemManager.DropAmmo(transform.position, 0);
                     }                    
                     // Chapter 3 gives 20 + 30 = 50 gold.
                     gold = 20 + MapSystem.Instance2.ChapterIndex * 10;
-                    MapSystem.Instance2.DropItemManager.CreateGoldItem(pos1, gold, atker);                    
+                    MapSystem.Instance2.DropItemManager.SpawnCoins(pos1, gold, atker);                    
                     break;
             }
         }

@@ -241,7 +241,7 @@ namespace Rebellion
                             continue;
                         }
                         transform.GetChild(i).GetComponent<Image>().enabled = true;
-                        string des = Localization.Translate(keyValue.Key + GameConfig.DescriptionSuffix);
+                        string des = LocalizationManager.Translate(keyValue.Key + GameConfig.DescriptionSuffix);
                         transform.GetChild(i).GetComponent<PauseUISelectAbilityItemController>().description = des;
                         KVLib.KeyValue keyValue2 = keyValue["AbilityTexture"];
                         transform.GetChild(i).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue2.Value);
@@ -275,7 +275,7 @@ namespace Rebellion
                             continue;
                         }
                         transform2.GetChild(j).GetComponent<Image>().enabled = true;
-                        string des2 = Localization.Translate(keyValue3.Key + GameConfig.DescriptionSuffix);
+                        string des2 = LocalizationManager.Translate(keyValue3.Key + GameConfig.DescriptionSuffix);
                         transform2.GetChild(j).GetComponent<PauseUISelectAbilityItemController>().description = des2;
                         KVLib.KeyValue keyValue4 = keyValue3["AbilityTexture"];
                         transform2.GetChild(j).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue4.Value);
@@ -333,7 +333,7 @@ namespace Rebellion
                 {
                     child.GetComponent<Image>().enabled = true;
                     KVLib.KeyValue ability = ConfigManager.Instance.GetAbility("Tarot/tarot_abilities", tarotList[m]);
-                    string des3 = Localization.Translate(ability.Key + GameConfig.DescriptionSuffix);
+                    string des3 = LocalizationManager.Translate(ability.Key + GameConfig.DescriptionSuffix);
                     child.GetComponent<PauseUISelectAbilityItemController>().description = des3;
                     KVLib.KeyValue keyValue5 = ability["AbilityTexture"];
                     child.GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue5.Value);
@@ -384,7 +384,7 @@ namespace Rebellion
                     component2.enabled = true;
                     OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(list[num8].Slot);
                     // Only the first ability of the ornament supplies the description.
-                    string des4 = Localization.Translate(ornamentData.Abilities[0] + GameConfig.DescriptionSuffix);
+                    string des4 = LocalizationManager.Translate(ornamentData.Abilities[0] + GameConfig.DescriptionSuffix);
                     transform4.GetComponent<PauseUISelectAbilityItemController>().description = des4;
                     string texture = ornamentData.Texture;
                     component2.sprite = AssetBundleManager.LoadAsset<Sprite>(texture);
@@ -509,7 +509,7 @@ namespace Rebellion
         public void OnHomeClicked()
         {
             Popup popup = Popup.Create("是否要退出？", null, 0);
-            popup.AddAction(Localization.Translate("button_ok"), delegate
+            popup.AddAction(LocalizationManager.Translate("button_ok"), delegate
             {
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
                 Singleton<SoundManager>.Instance.StopMusic();
@@ -523,7 +523,7 @@ namespace Rebellion
                 CloseWindow();
             });
             // Cancel has no callback and only dismisses the confirmation.
-            popup.AddAction(Localization.Translate("button_cancel"), null);
+            popup.AddAction(LocalizationManager.Translate("button_cancel"), null);
         }
 
         public void OnSettingClicked()

@@ -37,7 +37,7 @@ namespace Rebellion
                 // max level.
                 Progress = (float)petTalentData.AttackLevel / GameConfig.ConfigInt04;
 
-                Description = string.Format(Localization.Translate("basement_pet_attack_upgrade_description"), (int)jsonData[petTalentData.AttackLevel]["percent"]);
+                Description = string.Format(LocalizationManager.Translate("basement_pet_attack_upgrade_description"), (int)jsonData[petTalentData.AttackLevel]["percent"]);
             }
         }
 
@@ -47,7 +47,7 @@ namespace Rebellion
             {
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
 
-                Popup.Create(Localization.Translate("tips_insufficient_soul"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_insufficient_soul"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
         }

@@ -214,11 +214,11 @@ namespace Rebellion
                     {
                         icon = AssetBundleManager.LoadAsset<Sprite>(abilityTextureKeyValue.Value);
                     }
-                    Debug.Log(Localization.Translate(abilityDescId));
+                    Debug.Log(LocalizationManager.Translate(abilityDescId));
 
                     // Ability i is enabled when i < Level - 1. For example, level 3 enables
                     // abilities 0 and 1.
-                    _abilityItems.Add(new PetAbilityViewModel(i < petProgress.Level - 1, icon, Localization.Translate(abilityDescId)));
+                    _abilityItems.Add(new PetAbilityViewModel(i < petProgress.Level - 1, icon, LocalizationManager.Translate(abilityDescId)));
                     hasAbility = true;
                 }
             }
@@ -230,7 +230,7 @@ namespace Rebellion
         {
             // The description key is "pet_" + Id + DescriptionSuffix. The toast is parented to
             // this panel.
-            MessageToast.Create(transform, Localization.Translate("pet_" + _petData.Id + GameConfig.DescriptionSuffix), _descBulletObj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+            MessageToast.Create(transform, LocalizationManager.Translate("pet_" + _petData.Id + GameConfig.DescriptionSuffix), _descBulletObj.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
         }
 
         public void OnSelectClicked()

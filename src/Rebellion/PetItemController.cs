@@ -98,7 +98,7 @@ namespace Rebellion
             int cost = petProgress.SkillIds[petProgress.Level];
             if (playerData.Gold < cost)
             {
-                Popup.Create(Localization.Translate("gold_not_enough"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("gold_not_enough"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
 
@@ -112,7 +112,7 @@ namespace Rebellion
             int cost = petProgress.SkillIds[petProgress.Level];
             if (playerData.Gold < cost)
             {
-                Popup.Create(Localization.Translate("gold_not_enough"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("gold_not_enough"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
 

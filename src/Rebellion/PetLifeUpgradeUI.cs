@@ -43,7 +43,7 @@ namespace Rebellion
                 // level.
                 Progress = (float)petTalentData.LifeLevel / GameConfig.ConfigInt03;
 
-                Description = string.Format(Localization.Translate("basement_pet_life_upgrade_description"), (int)jsonData[petTalentData.LifeLevel]["percent"]);
+                Description = string.Format(LocalizationManager.Translate("basement_pet_life_upgrade_description"), (int)jsonData[petTalentData.LifeLevel]["percent"]);
             }
         }
 
@@ -53,7 +53,7 @@ namespace Rebellion
             {
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
 
-                Popup.Create(Localization.Translate("tips_insufficient_soul"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_insufficient_soul"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
         }

@@ -40,7 +40,7 @@ namespace Rebellion
                 UpgradePrice = petProgress.SkillIds[petProgress.Level + 1];
                 ProgressText = $"{petProgress.Level + 1}/{GameConfig.ConfigInt05}";
                 Progress = (float)(petProgress.Level + 1) / GameConfig.ConfigInt05;
-                Description = Localization.Translate(petData.LevelAbilities[petProgress.Level]);
+                Description = LocalizationManager.Translate(petData.LevelAbilities[petProgress.Level]);
             }
         }
 
@@ -50,7 +50,7 @@ namespace Rebellion
             {
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
 
-                Popup.Create(Localization.Translate("tips_insufficient_soul"), null, 0).AddAction(Localization.Translate("button_ok"), null);
+                Popup.Create(LocalizationManager.Translate("tips_insufficient_soul"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
 

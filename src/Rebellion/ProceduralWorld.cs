@@ -592,5 +592,20 @@ namespace Rebellion
 		
 		public float			Rarity;
 		public MapType_Chance[]	MapTypeChances;
+
+		// The route parser and the map code name some fields otherwise; these are those names.
+		public ItemInLink[]		ItemInLinks { get => ItemsInLink; set => ItemsInLink = value; }
+		public ItemInLink[]		FollowItems { get => ItemsInLink; set => ItemsInLink = value; }
+		public ItemInMap[]		ItemInMaps { get => ItemsInMap; set => ItemsInMap = value; }
+		public ItemInMap[]		MapItems { get => ItemsInMap; set => ItemsInMap = value; }
+		public ItemInMapType[]	ItemInMapTypes { get => ItemsInMapType; set => ItemsInMapType = value; }
+		public ItemInMapType[]	MapTypeItems { get => ItemsInMapType; set => ItemsInMapType = value; }
+		public AbilityType_Chance[] AbilityTypeChances { get => AbilityChances; set => AbilityChances = value; }
+		public MapType_Chance[]	InsertExtraMaps { get => MapTypeChances; set => MapTypeChances = value; }
+		public MonsterModify[]	MonsterModifiers { get => MonsterModifies; set => MonsterModifies = value; }
+		public bool				IsTempRoom => IsHidden;
+		public bool				CharacterLevel => IsHidden;
+		public bool				WaveLevel => IsHidden;
+		public bool				KCEMMAMHKAO => IsHidden;
 	}
 }

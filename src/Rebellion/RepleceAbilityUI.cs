@@ -104,8 +104,8 @@ namespace Rebellion {
 			this.abilityName = abilityName;
 			// The ability must exist in "Item/rand_abilities" with an AbilityTexture entry.
 			string abilityTexture = ConfigManager.Instance.GetAbility("Item/rand_abilities", abilityName)["AbilityTexture"].Value;
-			var parsedAbilityName = Localization.Translate(abilityName);
-			string parsedAbilityDesc = Localization.Translate(abilityName + GameConfig.DescriptionSuffix);
+			var parsedAbilityName = LocalizationManager.Translate(abilityName);
+			string parsedAbilityDesc = LocalizationManager.Translate(abilityName + GameConfig.DescriptionSuffix);
 			this.abilityTitle.text = parsedAbilityName;
 			this.abilityDesc.text = parsedAbilityDesc;
 			Sprite sprite = AssetBundleManager.LoadAsset<Sprite>(abilityTexture);
@@ -226,7 +226,7 @@ namespace Rebellion {
 					itemMessageUI2.AbilityIconShake(abilityIndex);
 				});
 			} else {
-				Singleton<DialogManager>.Instance.Find<GameMessageUI>(null).Show(Localization.Translate("weapon_cant_replece_this_ability"), 2f);
+				Singleton<DialogManager>.Instance.Find<GameMessageUI>(null).Show(LocalizationManager.Translate("weapon_cant_replece_this_ability"), 2f);
 				// 提示无法更改
 			}
 		}

@@ -27,7 +27,7 @@ namespace Rebellion
 				// The rect is stored relative to the tilemap, so the tilemap's current position is
 				// subtracted here and added back in WorldBounds. Tilemap must be set before this
 				// assignment.
-				this.layout.DIPHIAABIPH.center -= (Vector2)this.Tilemap.transform.position;
+				this.layout.WorldRect.center -= (Vector2)this.Tilemap.transform.position;
 			}
 		}
 
@@ -37,7 +37,7 @@ namespace Rebellion
 			// of (105,5). With no Tilemap, the stored rect is returned as is.
 			get
 			{
-				Rect result = this.layout.DIPHIAABIPH;
+				Rect result = this.layout.WorldRect;
 				if (this.Tilemap != null)
 				{
 					result.center += (Vector2)this.Tilemap.transform.position;
@@ -47,8 +47,8 @@ namespace Rebellion
 			set
 			{
 				// Unlike the getter, this needs a non-null Tilemap.
-				this.layout.DIPHIAABIPH = value;
-				this.layout.DIPHIAABIPH.center -= (Vector2)this.Tilemap.transform.position;
+				this.layout.WorldRect = value;
+				this.layout.WorldRect.center -= (Vector2)this.Tilemap.transform.position;
 			}
 		}
 
@@ -56,11 +56,11 @@ namespace Rebellion
 		{
 			get
 			{
-				return this.layout.EOCDHGNMEIK;
+				return this.layout.CellRect;
 			}
 			set
 			{
-				this.layout.EOCDHGNMEIK = value;
+				this.layout.CellRect = value;
 			}
 		}
 

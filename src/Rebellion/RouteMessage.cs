@@ -31,7 +31,7 @@ namespace Rebellion
         {
             gameObject.SetActive(true);
             routeName.text = mapInfo.Title;
-            routeDesc.text = Localization.Translate(mapInfo.Chapter + "_description");
+            routeDesc.text = LocalizationManager.Translate(mapInfo.Chapter + "_description");
             routeIcon.sprite = AssetBundleManager.LoadAsset<Sprite>("map/" + mapInfo.Description);
         }
 

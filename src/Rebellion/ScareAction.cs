@@ -1,9 +1,10 @@
+using Geometry;
 using UnityEngine;
 using DG.Tweening;
 
 namespace Rebellion {
-	public class ScareAction : EAI.BehaviourAction {
-		public override void Execute(EAI.AgentContext context, float dt) {
+	public class ScareAction : AiAction {
+		public override void Execute(AiAgent context, float dt) {
 		}
 	}
 }

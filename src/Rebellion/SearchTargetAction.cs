@@ -1,25 +1,26 @@
+using Geometry;
 using DG.Tweening;
 using LitJson;
 
 namespace Rebellion {
-	public class SearchTargetAction : EAI.BehaviourAction {
+	public class SearchTargetAction : AiAction {
 		private int m_type = 0;
 		private float m_interval = 1.0f;
 		private float m_acc = 0f;
 
-		public override void Execute(EAI.AgentContext context, float dt) {
+		public override void Execute(AiAgent context, float dt) {
 
 		}
 
-		public override void OnExit(EAI.AgentContext context, bool isActive) {
-			base.OnExit(context, isActive);
+		public override void SetActive(AiAgent context, bool isActive) {
+			base.SetActive(context, isActive);
 			context.Target.GetSceneComponent<AimTargetCmp>().SearchEnabled = isActive;
 		}
 
 		/// <summary>
-		/// Search is off on enter; OnExit sets it to isActive.
+		/// Search is off on enter; SetActive sets it to isActive.
 		/// </summary>
-		public override void OnEnter(EAI.AgentContext context) {
+		public override void OnEnter(AiAgent context) {
 			IsFinished = false;
 
 			var aimTarget = context.Target.GetSceneComponent<AimTargetCmp>();
@@ -38,7 +39,7 @@ namespace Rebellion {
 		/// <summary>
 		/// Takes only combatants or boss organs, and only while the action is active.
 		/// </summary>
-		public void OnTargetFound(EAI.AgentContext context, Unit2 target, DamageInfo eventData) {
+		public void OnTargetFound(AiAgent context, Unit2 target, DamageInfo eventData) {
 			if (!IsActive) {
 				return;
 			}
@@ -51,8 +52,8 @@ namespace Rebellion {
 			}
 		}
 
-		public override void LoadConfig(JsonData jsonData) {
-			base.LoadConfig(jsonData);
+		public override void LoadParameters(JsonData jsonData) {
+			base.LoadParameters(jsonData);
 
 			JsonData child;
 			jsonData.TryGetValue("type", out child);

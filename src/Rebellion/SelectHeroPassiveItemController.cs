@@ -100,7 +100,7 @@ namespace Rebellion
             var kv = _viewModel.Ability;
             var texture = kv["AbilityTexture"].Value;
             
-            var tips = Localization.Translate(kv.Key + GameConfig.DescriptionSuffix);
+            var tips = LocalizationManager.Translate(kv.Key + GameConfig.DescriptionSuffix);
             // The toast is parented to the enclosing canvas at the item's position, with its arrow
             // pointing up.
             MessageToast.Create(GetComponentInParent<Canvas>().transform, tips, transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);

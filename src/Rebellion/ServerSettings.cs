@@ -72,7 +72,7 @@ namespace Rebellion
 
             // The offset is taken once per sync and stays fixed until the next call, so local
             // clock drift between syncs shows up in ServerTime.
-            ServerTimeOffset = DateTime.UtcNow.Subtract(serverDateTime);
+            ServerTimeOffset = serverDateTime.Subtract(DateTime.UtcNow);
         }
 
         //委托的最大数量

@@ -323,7 +323,7 @@ namespace Rebellion
             // reports the drop as handled.
             if (Singleton<NpcChoicePool>.Instance.FLLKOEBDCOM(new int[] { 10095 }).Length != 0)
             {
-                MapSystem.Instance2.DropItemManager.LLAALKNFOHA(10095, 1, 3, position, direction);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10095, 1, 3, position, direction);
                 return true;
             }
             return false;

@@ -71,7 +71,7 @@ namespace Rebellion
 			else
 			{
 				Debug.LogError("ad video not ready");
-				Popup.Create(Localization.Translate("tips_ad_notready"), null).AddAction(Localization.Translate("button_ok"));
+				Popup.Create(LocalizationManager.Translate("tips_ad_notready"), null).AddAction(LocalizationManager.Translate("button_ok"));
 				isClickingAds = false;
 				return false;
 			}
@@ -91,7 +91,7 @@ namespace Rebellion
 					break;
 				case ShowResult.Failed:
 					Debug.LogError("The ad failed to be shown.");
-					Popup.Create(Localization.Translate("tips_ad_fail"), null).AddAction(Localization.Translate("button_ok"));
+					Popup.Create(LocalizationManager.Translate("tips_ad_fail"), null).AddAction(LocalizationManager.Translate("button_ok"));
 					break;
 			}
 

@@ -78,7 +78,7 @@ namespace Rebellion
 			{
 				Debug.LogError("ad video not ready");
 				isClickingAds = false;
-				Popup.Create(Localization.Translate("tips_ad_notready"), null).AddAction(Localization.Translate("button_ok"));
+				Popup.Create(LocalizationManager.Translate("tips_ad_notready"), null).AddAction(LocalizationManager.Translate("button_ok"));
 				return false;
 			}
 		}
@@ -97,7 +97,7 @@ namespace Rebellion
 					break;
 				case ShowResult.Failed:
 					Debug.LogError("The ad failed to be shown.");
-					Popup.Create(Localization.Translate("tips_ad_fail"), null).AddAction(Localization.Translate("button_ok"));
+					Popup.Create(LocalizationManager.Translate("tips_ad_fail"), null).AddAction(LocalizationManager.Translate("button_ok"));
 					break;
 			}
 			isClickingAds = false;

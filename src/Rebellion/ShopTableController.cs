@@ -333,7 +333,7 @@ namespace Rebellion
                                 {
                                     return;
                                 }
-                                Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(Localization.Translate("ammo")
+                                Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(LocalizationManager.Translate("ammo")
                                     , CurrentItem.Count.ToString(), skin_.position + new Vector3(0, 0.2f));
                             }
                             return;
@@ -343,7 +343,7 @@ namespace Rebellion
                                 {
                                     return;
                                 }
-                                Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(Localization.Translate("life_flask")
+                                Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(LocalizationManager.Translate("life_flask")
                                     , CurrentItem.Count.ToString(), skin_.position + new Vector3(0, 0.2f));
                             }
                             return;
@@ -357,8 +357,8 @@ namespace Rebellion
                                 {
                                     // Ability and ornament text is anchored to the table itself
                                     // rather than to the skin.
-                                    Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(Localization.Translate(data.Key) + ":"
-                                        + Localization.Translate(data.Key + GameConfig.DescriptionSuffix), transform.position + new Vector3(0, 0.2f));
+                                    Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(LocalizationManager.Translate(data.Key) + ":"
+                                        + LocalizationManager.Translate(data.Key + GameConfig.DescriptionSuffix), transform.position + new Vector3(0, 0.2f));
                                     GameUI.Instance.AbilityDisplay.Show();
                                 }
                             }
@@ -372,8 +372,8 @@ namespace Rebellion
                                 var ornamentData = ConfigManager.Instance.GetOrnamentData(CurrentItem.Id);
                                 // Only the first listed ability is described, so an ornament needs
                                 // at least one.
-                                Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(Localization.Translate(ornamentData.Name) + ":"
-                                 + Localization.Translate(ornamentData.Abilities[0] + GameConfig.DescriptionSuffix), transform.position + new Vector3(0, 0.2f));
+                                Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(LocalizationManager.Translate(ornamentData.Name) + ":"
+                                 + LocalizationManager.Translate(ornamentData.Abilities[0] + GameConfig.DescriptionSuffix), transform.position + new Vector3(0, 0.2f));
                             }
                             return;
                         default:

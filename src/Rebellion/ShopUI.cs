@@ -112,17 +112,17 @@ namespace Rebellion
 
 		public void ShowTicketTip(GameObject ui)
 		{
-			MessageToast.Create(transform.parent, Localization.Translate("ticket_des_tip"), ui.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+			MessageToast.Create(transform.parent, LocalizationManager.Translate("ticket_des_tip"), ui.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
 		}
 
 		public void ShowGoldTip(GameObject ui)
 		{
-			MessageToast.Create(transform.parent, Localization.Translate("gold_des_tip"), ui.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+			MessageToast.Create(transform.parent, LocalizationManager.Translate("gold_des_tip"), ui.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
 		}
 
 		public void ShowDiamondTip(GameObject ui)
 		{
-			MessageToast.Create(transform.parent, Localization.Translate("diamond_des_tip"), ui.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+			MessageToast.Create(transform.parent, LocalizationManager.Translate("diamond_des_tip"), ui.transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
 		}
 
 		private void InitShopItem(List<ShopOffer> dataTemp)

@@ -1,11 +1,12 @@
+using Geometry;
 using DG.Tweening;
 
 namespace Rebellion {
-	public class SleepAction : EAI.BehaviourAction {
+	public class SleepAction : AiAction {
 		/// <summary>
 		/// Sends the Sleep event on every Execute call.
 		/// </summary>
-		public override void Execute(EAI.AgentContext context, float dt) {
+		public override void Execute(AiAgent context, float dt) {
 			context.Target.GetSceneComponent<StateMachineCmp>().HandleEvent(StateEvent2.Sleep, null);
 		}
 	}

@@ -70,7 +70,7 @@ namespace Rebellion
             // quality 1.
             ItemQuality rare = (ItemQuality)(RandomHelper.WeightedIndex(weights) + 1);
             var itemId = Singleton<NpcChoicePool>.Instance.GetRandomItemId(1, rare);
-            MapSystem.Instance2.DropItemManager.DropItem(itemId, 1, 3, transform.position);
+            MapSystem.Instance2.DropItemManager.DropWeapon(itemId, 1, 3, transform.position);
             // Set only after the item drops, so a later pick-up gets the sold-out line.
             soldOut_ = true;
         }

@@ -949,7 +949,7 @@ namespace Rebellion
                                 };
                                 var types = new[] { itemPair.Item1Type };
 
-                                pickupCmp1 = m_MapSystem.DropItemManager.SpawnShiningPickups(spos1, types)[0];
+                                pickupCmp1 = m_MapSystem.DropItemManager.CreateShiningPickups(spos1, types)[0];
                                 pickupCmp1.Show(9053);
                             }
                             else
@@ -961,7 +961,7 @@ namespace Rebellion
                                 };
                                 var types2 = new[] {itemPair.Item1Type, itemPair.Item2Type};
 
-                                List<ShiningItemPickupCmp> pickups = m_MapSystem.DropItemManager.SpawnShiningPickups(spos2, types2);
+                                List<ShiningItemPickupCmp> pickups = m_MapSystem.DropItemManager.CreateShiningPickups(spos2, types2);
                                 pickupCmp1 = pickups[0];
                                 pickupCmp1.Show(9053);
                                 pickupCmp2 = pickups[1];
@@ -1051,7 +1051,7 @@ namespace Rebellion
                         ChestReward chest = ConfigManager.Instance.OpenChest(m_MapSystem.ChapterIndex, chestJson,
                             map.IsHidden);
                         if (chest != null)
-                            m_MapSystem.DropItemManager.DropChestItem(chest.Id, 1, 3, pos);
+                            m_MapSystem.DropItemManager.DropWeapon(chest.Id, 1, 3, pos);
                         break;
                     case ItemKind.Ability:
                         // The ability category is picked first by its weight, and then one ability

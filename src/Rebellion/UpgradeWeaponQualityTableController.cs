@@ -66,7 +66,7 @@ namespace Rebellion
             // 1. 武器插槽数量达到上限 2. 金币不足
             if (currentWeapon.SlotCount >= GameConfig.ConfigInt09)
             {
-                PopDialog(Localization.Translate("change_gun_open_slot_tip1"), transform.position+Vector3.up*2);
+                PopDialog(LocalizationManager.Translate("change_gun_open_slot_tip1"), transform.position+Vector3.up*2);
                 _wp=null;
                 _curUnitController = null;
                 return false;
@@ -78,7 +78,7 @@ namespace Rebellion
             // way, so the charge matches the shown price while the map stays the same.
             price = ConfigManager.Instance.ItemPrices.CalcPrice(chapter, ItemQuality.white, 2);
             if (goldCmp.CurrentGold() < price) {
-                string str = string.Format(Localization.Translate("change_gun_open_slot_tip3"), price);
+                string str = string.Format(LocalizationManager.Translate("change_gun_open_slot_tip3"), price);
                 PopDialog(str, transform.position + Vector3.up*2);
                 _curUnitController = null;
                 return false;
@@ -135,7 +135,7 @@ namespace Rebellion
 
                 if (_active_use)
                 {
-                    PopDialog(Localization.Translate("cannot_help_tip"), transform.position+Vector3.up*2);
+                    PopDialog(LocalizationManager.Translate("cannot_help_tip"), transform.position+Vector3.up*2);
                     // This keeps the index inside the list. With one entry it stays 0.
                     _dialogIndex %= _dialogList.Length;
                     return;
@@ -149,9 +149,9 @@ namespace Rebellion
             // The game is paused while the popup is open. Both buttons set the time scale back to
             // 1.
             Time.timeScale = 0;
-            var p= Popup.Create( string.Format(Localization.Translate("change_gun_open_slot_tip2"), price), null, 0);
-            p.AddAction(Localization.Translate("button_ok"), OkChoiceClicked);
-            p.AddAction(Localization.Translate("button_cancel"), CancelChoiceClicked);
+            var p= Popup.Create( string.Format(LocalizationManager.Translate("change_gun_open_slot_tip2"), price), null, 0);
+            p.AddAction(LocalizationManager.Translate("button_ok"), OkChoiceClicked);
+            p.AddAction(LocalizationManager.Translate("button_cancel"), CancelChoiceClicked);
         }
 
 

@@ -102,7 +102,7 @@ namespace Rebellion
             MapSystem.Instance2.OpenCurrentMapDoors();
             // Drops at the creep's death position, so DropItemId must be assigned before the creep
             // dies.
-            MapSystem.Instance2.DropItemManager.DropEquipByPercent(DropItemId, 1, 3, data.GetController().transform.position);
+            MapSystem.Instance2.DropItemManager.DropWeapon(DropItemId, 1, 3, data.GetController().transform.position);
         }
 
         public void OnPickUp(UnitController player)

@@ -177,7 +177,7 @@ namespace Rebellion
                         if (keyValue != null)
                         {
                             m_abilityInfoUIList[i].gameObject.SetActive(true);
-                            string abilityText = Localization.Translate(keyValue.Key + GameConfig.DescriptionSuffix);
+                            string abilityText = LocalizationManager.Translate(keyValue.Key + GameConfig.DescriptionSuffix);
                             m_abilityInfoUIList[i].SetAbilityInfo(keyValue["AbilityTexture"].Value, abilityText);
                             // Only non-null abilities add height. Example: base 220 with two shown
                             // abilities gives 220 + 2 × 130 = 480.

@@ -43,14 +43,14 @@ namespace Rebellion
 			// The mask is instantiated before the window, so the window becomes a later sibling
 			// and draws over the mask.
 			GameObject maskProto = Resources.Load<GameObject>("Prefab/Mask");
-			GameObject maskInstance = Instantiate(maskProto);
+			GameObject maskInstance = UnityEngine.Object.Instantiate(maskProto);
 			if(am_pParent)
 			{
 				maskInstance.transform.SetParent(am_pParent, false);
 			}
 			maskInstance.GetComponent<UnityEngine.UI.Image>().color = new Color(0, 0, 0, maskAlfa);
 
-			GameObject windowInstance = Instantiate(window_proto);
+			GameObject windowInstance = UnityEngine.Object.Instantiate(window_proto);
 			if (am_pParent)
 			{
 				windowInstance.transform.SetParent(maskInstance.transform.parent, false);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rebellion.Utils;
 
 namespace Rebellion.Abilities {
 	public static class Abilities2

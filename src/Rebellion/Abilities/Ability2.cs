@@ -10,18 +10,18 @@ namespace Rebellion.Abilities
 	public class Ability2 : IEquatable<global::Rebellion.Abilities.Ability2>
 	{
 		private static global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.AbilityOperation> operationsByName;
-		private static global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.StatType> statsByName;
+		private static global::System.Collections.Generic.Dictionary<string, global::Rebellion.StatType> statsByName;
 		private static global::System.Collections.Generic.Dictionary<string, global::Rebellion.UnitState2> statesByName;
 		/// <summary>
 		/// Handlers for config keys that start with "On", keyed by that name. They are disposed and
 		/// cleared in Remove.
 		/// </summary>
 		protected global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.EventAbility> TriggerHandlers = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.EventAbility>();
-		protected global::Rebellion.Abilities.GameUnit CasterUnit;
-		protected global::Rebellion.Abilities.GameUnit AffectedUnit;
+		protected global::Rebellion.Unit2 CasterUnit;
+		protected global::Rebellion.Unit2 AffectedUnit;
 		protected global::Rebellion.Abilities.Ability3 ModifierSource;
 		protected global::AbilityTarget Target;
-		protected global::System.Collections.Generic.Dictionary<global::Rebellion.Abilities.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.Abilities.StatType>> Properties;
+		protected global::System.Collections.Generic.Dictionary<global::Rebellion.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType>> Properties;
 		protected global::System.Collections.Generic.Dictionary<global::Rebellion.UnitState2, global::Rebellion.Abilities.ImmunityEntry> States;
 		protected string Key;
 		/// <summary>
@@ -322,7 +322,7 @@ namespace Rebellion.Abilities
 			add => Events.AddListener(global::Rebellion.Abilities.ModifierTokens.MarkerZulu, value);
 			remove => Events.RemoveListener(global::Rebellion.Abilities.ModifierTokens.MarkerZulu, value);
 		}
-		public global::Rebellion.Abilities.GameUnit Caster => CasterUnit;
+		public global::Rebellion.Unit2 Caster => CasterUnit;
 		public global::AbilityTarget TargetType => Target;
 		public string AbilityKey => Key;
 		public float DurationSeconds
@@ -358,7 +358,7 @@ namespace Rebellion.Abilities
 			private set => attachToDeathUnit = value;
 		}
 		public bool RoraEnabled => roraEnabled;
-		public static global::Rebellion.Abilities.Ability2 Create(global::Rebellion.Abilities.GameUnit caster, global::Rebellion.Abilities.GameUnit affectedUnit, string key, global::Rebellion.Abilities.Ability3 source, global::KVLib.KeyValue data)
+		public static global::Rebellion.Abilities.Ability2 Create(global::Rebellion.Unit2 caster, global::Rebellion.Unit2 affectedUnit, string key, global::Rebellion.Abilities.Ability3 source, global::KVLib.KeyValue data)
 		{
 			// "Aura" is checked before "OrdinalType", so data with both builds an AuraModifier.
 			// Data with neither builds a plain Ability2.
@@ -376,13 +376,13 @@ namespace Rebellion.Abilities
 		/// With no source and no config, Properties, States and SpawnedEffects stay null until set,
 		/// and Duration and ThinkInterval stay at -1.
 		/// </summary>
-		public Ability2(global::Rebellion.Abilities.GameUnit caster, global::Rebellion.Abilities.GameUnit affectedUnit, string key)
+		public Ability2(global::Rebellion.Unit2 caster, global::Rebellion.Unit2 affectedUnit, string key)
 		{
 			CasterUnit = caster;
 			AffectedUnit = affectedUnit;
 			Key = key;
 		}
-		public Ability2(global::Rebellion.Abilities.GameUnit caster, global::Rebellion.Abilities.GameUnit affectedUnit, string key, global::Rebellion.Abilities.Ability3 source, global::KVLib.KeyValue data)
+		public Ability2(global::Rebellion.Unit2 caster, global::Rebellion.Unit2 affectedUnit, string key, global::Rebellion.Abilities.Ability3 source, global::KVLib.KeyValue data)
 		{
 			ModifierSource = source;
 			Key = key;
@@ -561,7 +561,7 @@ namespace Rebellion.Abilities
 		}
 		protected void ParseProperties(global::KVLib.KeyValue properties)
 		{
-			Properties = new global::System.Collections.Generic.Dictionary<global::Rebellion.Abilities.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.Abilities.StatType>>();
+			Properties = new global::System.Collections.Generic.Dictionary<global::Rebellion.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType>>();
 			// The prefix "MODIFIER_PROPERTY_" is 18 characters. For
 			// "MODIFIER_PROPERTY_DAMAGE_BONUS_PERCENT" the last underscore is at 30 and the one
 			// before it at 24. "BONUS" sits between them, so the operation is "BONUS_PERCENT" and
@@ -625,7 +625,7 @@ namespace Rebellion.Abilities
 				}
 				// A stat listed twice keeps the later entry. Text stays the raw string; no number
 				// is parsed here.
-				Properties[value2] = new global::Rebellion.Abilities.ParsedValue<global::Rebellion.Abilities.StatType> { Value = value2, Source = value, Text = text };
+				Properties[value2] = new global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType> { Value = value2, Source = value, Text = text };
 			}
 		}
 		protected void ParseStates(global::KVLib.KeyValue states)
@@ -647,15 +647,15 @@ namespace Rebellion.Abilities
 				States[value] = new global::Rebellion.Abilities.ImmunityEntry { State = value, Enabled = enabled };
 			}
 		}
-		public void SetProperty(global::Rebellion.Abilities.StatType stat, global::Rebellion.Abilities.AbilityOperation operation, string value)
+		public void SetProperty(global::Rebellion.StatType stat, global::Rebellion.Abilities.AbilityOperation operation, string value)
 		{
 			// The table is created on demand. ParseProperties replaces the whole table, so any
 			// entries set here earlier are lost if a Properties block is parsed afterwards.
 			if (Properties == null)
 			{
-				Properties = new global::System.Collections.Generic.Dictionary<global::Rebellion.Abilities.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.Abilities.StatType>>();
+				Properties = new global::System.Collections.Generic.Dictionary<global::Rebellion.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType>>();
 			}
-			Properties[stat] = new global::Rebellion.Abilities.ParsedValue<global::Rebellion.Abilities.StatType> { Value = stat, Source = operation, Text = value };
+			Properties[stat] = new global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType> { Value = stat, Source = operation, Text = value };
 		}
 		public void SetState(global::Rebellion.UnitState2 state, bool enabled)
 		{
@@ -669,11 +669,11 @@ namespace Rebellion.Abilities
 		{
 			return ModifierSource;
 		}
-		public global::Rebellion.Abilities.GameUnit GetCaster()
+		public global::Rebellion.Unit2 GetCaster()
 		{
 			return CasterUnit;
 		}
-		public global::Rebellion.Abilities.GameUnit GetAffectedUnit()
+		public global::Rebellion.Unit2 GetAffectedUnit()
 		{
 			return AffectedUnit;
 		}
@@ -848,11 +848,11 @@ namespace Rebellion.Abilities
 				yield return new global::UnityEngine.WaitForSeconds(ThinkInterval);
 			}
 		}
-		public global::Rebellion.Abilities.ParsedValue<global::Rebellion.Abilities.StatType> GetProperty(global::Rebellion.Abilities.StatType stat)
+		public global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType> GetProperty(global::Rebellion.StatType stat)
 		{
 			return Properties[stat];
 		}
-		public bool HasProperty(global::Rebellion.Abilities.StatType stat)
+		public bool HasProperty(global::Rebellion.StatType stat)
 		{
 			if (Properties == null)
 			{
@@ -860,7 +860,7 @@ namespace Rebellion.Abilities
 			}
 			return Properties.ContainsKey(stat);
 		}
-		public void SetPropertyFloat(global::Rebellion.Abilities.StatType stat, float amount)
+		public void SetPropertyFloat(global::Rebellion.StatType stat, float amount)
 		{
 			if (Properties.TryGetValue(stat, out var value))
 			{
@@ -869,7 +869,7 @@ namespace Rebellion.Abilities
 				Properties[stat] = value;
 			}
 		}
-		public void SetPropertyInt(global::Rebellion.Abilities.StatType stat, int amount)
+		public void SetPropertyInt(global::Rebellion.StatType stat, int amount)
 		{
 			if (Properties.TryGetValue(stat, out var value))
 			{
@@ -877,7 +877,7 @@ namespace Rebellion.Abilities
 				Properties[stat] = value;
 			}
 		}
-		public global::System.Collections.Generic.Dictionary<global::Rebellion.Abilities.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.Abilities.StatType>> GetProperties()
+		public global::System.Collections.Generic.Dictionary<global::Rebellion.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType>> GetProperties()
 		{
 			return Properties;
 		}
@@ -927,7 +927,7 @@ namespace Rebellion.Abilities
 			// Two modifiers are equal when they have the same host (both null counts as the same),
 			// the same caster and the same key, compared ordinally.
 			bool flag = (ModifierSource == null && other.GetModifierHost() == null) || (ModifierSource != null && ModifierSource.Equals(other.GetModifierHost()));
-			global::Rebellion.Abilities.GameUnit otherCaster = other.GetCaster();
+			global::Rebellion.Unit2 otherCaster = other.GetCaster();
 			bool num = CasterUnit.Equals(otherCaster);
 			bool flag2 = string.Equals(Key, other.AbilityKey, StringComparison.Ordinal);
 			// The affected unit is not compared, so the same modifier from the same caster on two
@@ -947,53 +947,53 @@ namespace Rebellion.Abilities
 			dictionary.Add("PERCENT", global::Rebellion.Abilities.AbilityOperation.Percent);
 			dictionary.Add("BONUS_PERCENT", global::Rebellion.Abilities.AbilityOperation.BonusPercent);
 			operationsByName = dictionary;
-			global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.StatType> dictionary2 = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.StatType>();
-			dictionary2.Add("DAMAGE", global::Rebellion.Abilities.StatType.Damage);
-			dictionary2.Add("CRIT_CHANCE", global::Rebellion.Abilities.StatType.CritChance);
-			dictionary2.Add("CRIT_MULTIPLIER", global::Rebellion.Abilities.StatType.CritMultiplier);
-			dictionary2.Add("MAX_HEALTH", global::Rebellion.Abilities.StatType.MaxHealth);
-			dictionary2.Add("MOVEMENT_SPEED", global::Rebellion.Abilities.StatType.MovementSpeed);
-			dictionary2.Add("MAX_ARMOR", global::Rebellion.Abilities.StatType.MaxArmor);
-			dictionary2.Add("DAMAGE_ALLEVIATION", global::Rebellion.Abilities.StatType.DamageAlleviation);
-			dictionary2.Add("DISCOUNT_RATE", global::Rebellion.Abilities.StatType.Discount);
-			dictionary2.Add("SOUL_RATE", global::Rebellion.Abilities.StatType.SoulRate);
-			dictionary2.Add("GOLD", global::Rebellion.Abilities.StatType.Gold);
-			dictionary2.Add("AIM_ACCURACY", global::Rebellion.Abilities.StatType.AimAccuracy);
-			dictionary2.Add("RESPAWN_TIME", global::Rebellion.Abilities.StatType.RespawnTime);
-			dictionary2.Add("HAZARD_BUFF_DAMAGE_MULTIPLIER", global::Rebellion.Abilities.StatType.HazardBuffDamageMultiplier);
-			dictionary2.Add("HEALTH_FLASK", global::Rebellion.Abilities.StatType.HealthFlaskBonus);
-			dictionary2.Add("BODYSIZE", global::Rebellion.Abilities.StatType.BodySize);
-			dictionary2.Add("FIRE_DAMAGE_MULTIPLIER", global::Rebellion.Abilities.StatType.FireDamageMultiplier);
-			dictionary2.Add("BULLET_SPEED_MULTIPLIER", global::Rebellion.Abilities.StatType.BulletSpeedMultiplier);
-			dictionary2.Add("FIRE_CHANCE", global::Rebellion.Abilities.StatType.FireChance);
-			dictionary2.Add("POISON_CHANCE", global::Rebellion.Abilities.StatType.PoisonChance);
-			dictionary2.Add("POISON_MULTIPLIER", global::Rebellion.Abilities.StatType.PoisonMultiplier);
-			dictionary2.Add("ICE_CHANCE", global::Rebellion.Abilities.StatType.IceChance);
-			dictionary2.Add("ICE_MULTIPLIER", global::Rebellion.Abilities.StatType.IceMultiplier);
-			dictionary2.Add("ICE_DURATION", global::Rebellion.Abilities.StatType.IceDuration);
-			dictionary2.Add("ICE_FIRST_FREEZE", global::Rebellion.Abilities.StatType.IceFirstFreeze);
-			dictionary2.Add("ICE_BREAK_FREEZE", global::Rebellion.Abilities.StatType.IceBreakFreeze);
-			dictionary2.Add("ICE_OUT_FREEZE_BOMB", global::Rebellion.Abilities.StatType.IceOutFreezeBomb);
-			dictionary2.Add("ICE_BOMB_MULTIPLIER", global::Rebellion.Abilities.StatType.IceBombMultiplier);
-			dictionary2.Add("SLOW_CHANCE", global::Rebellion.Abilities.StatType.SlowChance);
-			dictionary2.Add("SLOW_MULTIPLIER", global::Rebellion.Abilities.StatType.SlowMultiplier);
-			dictionary2.Add("SLOW_DURATION", global::Rebellion.Abilities.StatType.SlowDuration);
-			dictionary2.Add("FIRE_RADIUS", global::Rebellion.Abilities.StatType.FireRadius);
-			dictionary2.Add("FIRE_INFECT", global::Rebellion.Abilities.StatType.FireInfect);
-			dictionary2.Add("ABILITY_CRIT_CHANCE", global::Rebellion.Abilities.StatType.AbilityCritChance);
-			dictionary2.Add("DAMAGE_REDUCE", global::Rebellion.Abilities.StatType.DamageReduce);
-			dictionary2.Add("ORNAMENT_SLOT_COUNT", global::Rebellion.Abilities.StatType.OrnamentSlotCount);
-			dictionary2.Add("SHOT_RANGE", global::Rebellion.Abilities.StatType.ShotRange);
-			dictionary2.Add("MAX_TEMP_ARMOR", global::Rebellion.Abilities.StatType.MaxTempArmor);
-			dictionary2.Add("SEARCH_RANGE", global::Rebellion.Abilities.StatType.SearchRange);
-			dictionary2.Add("ATTACK_SPEED", global::Rebellion.Abilities.StatType.AttackSpeed);
-			dictionary2.Add("STUN_CHANCE", global::Rebellion.Abilities.StatType.StunChance);
-			dictionary2.Add("STUN_DURATION", global::Rebellion.Abilities.StatType.StunDuration);
-			dictionary2.Add("HEADSHOT_CHANCE", global::Rebellion.Abilities.StatType.HeadShotChance);
-			dictionary2.Add("BODYAURA_DAMAGE", global::Rebellion.Abilities.StatType.BodyAuraDamage);
-			dictionary2.Add("SUMMON_DAMAGE", global::Rebellion.Abilities.StatType.SummonDamage);
-			dictionary2.Add("MIN_TAKE_DAMAGE", global::Rebellion.Abilities.StatType.MinTakeDamage);
-			dictionary2.Add("MAX_TAKE_DAMAGE", global::Rebellion.Abilities.StatType.MaxTakeDamage);
+			global::System.Collections.Generic.Dictionary<string, global::Rebellion.StatType> dictionary2 = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.StatType>();
+			dictionary2.Add("DAMAGE", global::Rebellion.StatType.Damage);
+			dictionary2.Add("CRIT_CHANCE", global::Rebellion.StatType.CritChance);
+			dictionary2.Add("CRIT_MULTIPLIER", global::Rebellion.StatType.CritMultiplier);
+			dictionary2.Add("MAX_HEALTH", global::Rebellion.StatType.MaxHealth);
+			dictionary2.Add("MOVEMENT_SPEED", global::Rebellion.StatType.MovementSpeed);
+			dictionary2.Add("MAX_ARMOR", global::Rebellion.StatType.MaxArmor);
+			dictionary2.Add("DAMAGE_ALLEVIATION", global::Rebellion.StatType.DamageAlleviation);
+			dictionary2.Add("DISCOUNT_RATE", global::Rebellion.StatType.Discount);
+			dictionary2.Add("SOUL_RATE", global::Rebellion.StatType.SoulRate);
+			dictionary2.Add("GOLD", global::Rebellion.StatType.Gold);
+			dictionary2.Add("AIM_ACCURACY", global::Rebellion.StatType.AimAccuracy);
+			dictionary2.Add("RESPAWN_TIME", global::Rebellion.StatType.RespawnTime);
+			dictionary2.Add("HAZARD_BUFF_DAMAGE_MULTIPLIER", global::Rebellion.StatType.HazardBuffDamageMultiplier);
+			dictionary2.Add("HEALTH_FLASK", global::Rebellion.StatType.HealthFlaskBonus);
+			dictionary2.Add("BODYSIZE", global::Rebellion.StatType.BodySize);
+			dictionary2.Add("FIRE_DAMAGE_MULTIPLIER", global::Rebellion.StatType.FireDamageMultiplier);
+			dictionary2.Add("BULLET_SPEED_MULTIPLIER", global::Rebellion.StatType.BulletSpeedMultiplier);
+			dictionary2.Add("FIRE_CHANCE", global::Rebellion.StatType.FireChance);
+			dictionary2.Add("POISON_CHANCE", global::Rebellion.StatType.PoisonChance);
+			dictionary2.Add("POISON_MULTIPLIER", global::Rebellion.StatType.PoisonMultiplier);
+			dictionary2.Add("ICE_CHANCE", global::Rebellion.StatType.IceChance);
+			dictionary2.Add("ICE_MULTIPLIER", global::Rebellion.StatType.IceMultiplier);
+			dictionary2.Add("ICE_DURATION", global::Rebellion.StatType.IceDuration);
+			dictionary2.Add("ICE_FIRST_FREEZE", global::Rebellion.StatType.IceFirstFreeze);
+			dictionary2.Add("ICE_BREAK_FREEZE", global::Rebellion.StatType.IceBreakFreeze);
+			dictionary2.Add("ICE_OUT_FREEZE_BOMB", global::Rebellion.StatType.IceOutFreezeBomb);
+			dictionary2.Add("ICE_BOMB_MULTIPLIER", global::Rebellion.StatType.IceBombMultiplier);
+			dictionary2.Add("SLOW_CHANCE", global::Rebellion.StatType.SlowChance);
+			dictionary2.Add("SLOW_MULTIPLIER", global::Rebellion.StatType.SlowMultiplier);
+			dictionary2.Add("SLOW_DURATION", global::Rebellion.StatType.SlowDuration);
+			dictionary2.Add("FIRE_RADIUS", global::Rebellion.StatType.FireRadius);
+			dictionary2.Add("FIRE_INFECT", global::Rebellion.StatType.FireInfect);
+			dictionary2.Add("ABILITY_CRIT_CHANCE", global::Rebellion.StatType.AbilityCritChance);
+			dictionary2.Add("DAMAGE_REDUCE", global::Rebellion.StatType.DamageReduce);
+			dictionary2.Add("ORNAMENT_SLOT_COUNT", global::Rebellion.StatType.OrnamentSlotCount);
+			dictionary2.Add("SHOT_RANGE", global::Rebellion.StatType.ShotRange);
+			dictionary2.Add("MAX_TEMP_ARMOR", global::Rebellion.StatType.MaxTempArmor);
+			dictionary2.Add("SEARCH_RANGE", global::Rebellion.StatType.SearchRange);
+			dictionary2.Add("ATTACK_SPEED", global::Rebellion.StatType.AttackSpeed);
+			dictionary2.Add("STUN_CHANCE", global::Rebellion.StatType.StunChance);
+			dictionary2.Add("STUN_DURATION", global::Rebellion.StatType.StunDuration);
+			dictionary2.Add("HEADSHOT_CHANCE", global::Rebellion.StatType.HeadShotChance);
+			dictionary2.Add("BODYAURA_DAMAGE", global::Rebellion.StatType.BodyAuraDamage);
+			dictionary2.Add("SUMMON_DAMAGE", global::Rebellion.StatType.SummonDamage);
+			dictionary2.Add("MIN_TAKE_DAMAGE", global::Rebellion.StatType.MinTakeDamage);
+			dictionary2.Add("MAX_TAKE_DAMAGE", global::Rebellion.StatType.MaxTakeDamage);
 			statsByName = dictionary2;
 			global::System.Collections.Generic.Dictionary<string, global::Rebellion.UnitState2> dictionary3 = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.UnitState2>();
 			dictionary3.Add("KNOCK_OFF_BULLET", global::Rebellion.UnitState2.KnockOffBullet);

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using B83.ExpressionParser;
 using Rebellion.Item;
 using RSG;
+using KVLib;
+using Promises;
 using UnityEngine;
 using Utils;
 using Object = UnityEngine.Object;

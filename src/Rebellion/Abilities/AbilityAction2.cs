@@ -51,7 +51,7 @@ namespace Rebellion.Abilities
         /// unit is the unit the action runs for, if any; container actions pass it on to their
         /// children or replace it with each resolved target.
         /// </summary>
-        public abstract void Execute(GameUnit unit = null);
+        public abstract void Execute(Unit2 unit = null);
         /// <summary>
         /// No-op by default; actions holding nested actions override it to forward the call to
         /// every child.

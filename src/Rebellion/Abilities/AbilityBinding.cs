@@ -125,7 +125,7 @@ namespace Rebellion.Abilities
         /// <summary>
         /// Get caster.
         /// </summary>
-        public override GameUnit GetCasterUnit()
+        public override Unit2 GetCasterUnit()
         {
             // A CasterUnit that has been set takes precedence over the ability's own caster.
             if (CasterUnit != null)
@@ -138,7 +138,7 @@ namespace Rebellion.Abilities
         /// <summary>
         /// Get current target.
         /// </summary>
-        public override GameUnit GetTargetUnit()
+        public override Unit2 GetTargetUnit()
         {
             return TargetUnit;
         }
@@ -146,7 +146,7 @@ namespace Rebellion.Abilities
         /// <summary>
         /// Get ability owner.
         /// </summary>
-        public override GameUnit GetAuxUnit()
+        public override Unit2 GetAuxUnit()
         {
             // The ability's source unit; "OWNER" selectors resolve to this.
             return mCaster.GetSourceUnit();

@@ -41,7 +41,7 @@ namespace Rebellion.Abilities
             }
         }
 
-        public override void Execute(GameUnit unit = null)
+        public override void Execute(Unit2 unit = null)
         {
             // The flag is read from the owning ability, not from the unit passed in; that unit is
             // only forwarded to the chosen branch.

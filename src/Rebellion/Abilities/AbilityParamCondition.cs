@@ -64,7 +64,7 @@ namespace Rebellion.Abilities
             }
         }
 
-        public override void Execute(GameUnit unit = null)
+        public override void Execute(Unit2 unit = null)
         {
             bool test = false;
 

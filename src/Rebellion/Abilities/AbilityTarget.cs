@@ -10,9 +10,9 @@ namespace Rebellion.Abilities
 			Point
 		}
 		public AbilityTarget.TargetKind Kind;
-		public GameUnit TargetUnit;
+		public Unit2 TargetUnit;
 		public Vector2? Point4;
-		public AbilityTarget(GameUnit unit)
+		public AbilityTarget(Unit2 unit)
 		{
 			this.Kind = AbilityTarget.TargetKind.Unit;
 			this.TargetUnit = unit;

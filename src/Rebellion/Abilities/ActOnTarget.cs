@@ -27,7 +27,7 @@ namespace Rebellion.Abilities
             }
         }
 
-        public override void Execute(GameUnit unit = null)
+        public override void Execute(Unit2 unit = null)
         {
             // No Action block means nothing runs, not even target resolution.
             if (actions == null)

@@ -18,7 +18,7 @@ namespace Rebellion.Abilities
             owner.TryGetInt(keyValue["AddAmount"], ref addAmount);
         }
 
-        public override void Execute(GameUnit unit = null)
+        public override void Execute(Unit2 unit = null)
         {
             List<AbilityTarget> list = ListPool<AbilityTarget>.Get();
             TargetResolver.ResolveTargets(list, targetData, owner, context, unit);

@@ -35,7 +35,7 @@ namespace Rebellion.Abilities
 			get { return auraObject; }
 		}
 
-		public AuraModifier(GameUnit caster, GameUnit target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
+		public AuraModifier(Unit2 caster, Unit2 target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
 		{
 			TargetTeam targetTeam = TargetTeam.None;
 			UnitKind2 targetType = UnitKind2.None;
@@ -137,7 +137,7 @@ namespace Rebellion.Abilities
 		/// Returns false when the target is null, filtered out, has no UnitModifierCmp or is
 		/// immune; otherwise true.
 		/// </summary>
-		public bool ApplyAura(GameUnit target) {
+		public bool ApplyAura(Unit2 target) {
 			// The event reaches the holder's modifiers before any filtering, so it is raised even
 			// for targets rejected below. The pooled args are released straight after.
 			UnitModifierCmp component = AffectedUnit.GetSceneComponent<UnitModifierCmp>();
@@ -271,7 +271,7 @@ namespace Rebellion.Abilities
 			return true;
 		}
 
-		public bool RemoveAura(GameUnit target) {
+		public bool RemoveAura(Unit2 target) {
 			UnitModifierCmp component = AffectedUnit.GetSceneComponent<UnitModifierCmp>();
 			if (component) {
 				UnitEventArgs args = ObjectPool<UnitEventArgs>.Get().Initialize(target);

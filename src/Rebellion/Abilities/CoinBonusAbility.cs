@@ -14,7 +14,7 @@ namespace Rebellion.Abilities
     {
         private float coin;
 
-        private BonusOp operation;
+        private AbilityOperation operation;
         
         public CoinBonusAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
         {
@@ -25,12 +25,12 @@ namespace Rebellion.Abilities
                 switch (kv.Value)
                 {
                     case "BONUS":
-                        operation = BonusOp.Bonus;
+                        operation = AbilityOperation.Bonus;
                         break;
                     // Op is matched as an exact, case-sensitive string, so the data must use this
                     // spelling.
                     case "BONUSP_ERCENT":
-                        operation = BonusOp.BonusPercent;
+                        operation = AbilityOperation.BonusPercent;
                         break;
                 }
             }
@@ -46,17 +46,17 @@ namespace Rebellion.Abilities
             foreach (var op in operatorHashSet)
             {
                 // Targets of any other kind are skipped.
-                if (op.Kind == JIFJGFLBNOB.Creep)
+                if (op.TargetUnit.Kind == UnitKind2.Creep)
                 {
                     var goldCmp = op.TargetUnit.GetSceneComponent<GoldCmp>();
                     if (goldCmp)
                     {
                         switch (operation)
                         {
-                            case BonusOp.Bonus:
+                            case AbilityOperation.Bonus:
                                 goldCmp.GetGold((int)coin);
                                 break;
-                            case BonusOp.BonusPercent:
+                            case AbilityOperation.BonusPercent:
                                 var currentCoin = goldCmp.CurrentGold();
                                 // Coin is a factor here, not a percent. With 200 gold and Coin 0.5
                                 // the target gets 100, and the cast truncates any fraction.

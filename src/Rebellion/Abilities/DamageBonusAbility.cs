@@ -13,7 +13,7 @@ namespace Rebellion.Abilities
     {
         private EnemyType[] enemyTypes;
         
-        private BonusOp operation = BonusOp.Bonus;
+        private AbilityOperation operation = AbilityOperation.Bonus;
         
         private float damage;
         
@@ -52,10 +52,10 @@ namespace Rebellion.Abilities
                 switch (kv.Value)
                 {
                     case "BONUS":
-                        operation = BonusOp.Bonus;
+                        operation = AbilityOperation.Bonus;
                         break;
                     case "BONUSP_ERCENT":
-                        operation = BonusOp.BonusPercent;
+                        operation = AbilityOperation.BonusPercent;
                         break;
                 }
             }
@@ -70,8 +70,8 @@ namespace Rebellion.Abilities
         
             foreach (var op in operatorHashSet)
             {
-                // Only targets whose Kind is JIFJGFLBNOB.Creep are examined.
-                if (op.Kind == JIFJGFLBNOB.Creep)
+                // Only targets whose unit Kind is UnitKind2.Creep are examined.
+                if (op.TargetUnit.Kind == UnitKind2.Creep)
                 {
                     var unit = op.TargetUnit;
                     if (unit.Kind == UnitKind2.Creep)
@@ -83,14 +83,14 @@ namespace Rebellion.Abilities
                         {
                             if ((int) enemyTypes[i] == creepData.EliteType)
                             {
-                                var damageInfo = context.Modifiers.AOLHMAMEMHA["Damage"] as DamageInfo;
+                                var damageInfo = context.Modifiers.Data["Damage"] as DamageInfo;
 
                                 switch (operation)
                                 {
-                                    case BonusOp.Bonus:
+                                    case AbilityOperation.Bonus:
                                         damageInfo.BonusValue += damage;
                                         break;
-                                    case BonusOp.BonusPercent:
+                                    case AbilityOperation.BonusPercent:
                                         // Damage is a percent of the base: 20 on a base of 50 adds
                                         // 10. The bonus accumulates on BonusValue, so each
                                         // matching target adds it again.
@@ -112,13 +112,13 @@ namespace Rebellion.Abilities
                         {
                             if (enemyTypes[i] == EnemyType.Boss)
                             {
-                                var damageInfo = context.Modifiers.AOLHMAMEMHA["Damage"] as DamageInfo;
+                                var damageInfo = context.Modifiers.Data["Damage"] as DamageInfo;
                                 switch (operation)
                                 {
-                                    case BonusOp.Bonus:
+                                    case AbilityOperation.Bonus:
                                         damageInfo.BonusValue += damage;
                                         break;
-                                    case BonusOp.BonusPercent:
+                                    case AbilityOperation.BonusPercent:
                                         // damage is a float, so this is float division, the same
                                         // as the creep case.
                                         damageInfo.BonusValue += damageInfo.BaseValue*(damage/100);

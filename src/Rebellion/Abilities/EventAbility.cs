@@ -232,7 +232,7 @@ namespace Rebellion.Abilities
             return hero.GetModifierHost();
         }
         public Ability2 GetHero() { return hero; }
-        public override GameUnit GetCasterUnit()
+        public override Unit2 GetCasterUnit()
         {
             // A caster set on this ability takes precedence over the owner's caster.
             if (CasterUnit != null)
@@ -241,11 +241,11 @@ namespace Rebellion.Abilities
             }
             return hero.GetCaster();
         }
-        public override GameUnit GetTargetUnit()
+        public override Unit2 GetTargetUnit()
         {
             return TargetUnit;
         }
-        public override GameUnit GetAuxUnit()
+        public override Unit2 GetAuxUnit()
         {
             return hero.GetAffectedUnit();
         }

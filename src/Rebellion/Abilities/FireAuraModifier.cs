@@ -11,10 +11,10 @@ namespace Rebellion.Abilities
 		/// Spawns a thinker at the target's position hosting a one-second enemy-only fire
 		/// AuraModifier; the Fire attribute sends ApplyAura into its fire debuff branch.
 		/// </summary>
-		public static void SpawnFireAura(GameUnit caster, GameUnit target, Ability3 ability, float radius = 0.8f)
+		public static void SpawnFireAura(Unit2 caster, Unit2 target, Ability3 ability, float radius = 0.8f)
 		{
 			float duration = 1f;
-			GameUnit thinker = UnitSpawnMgr.Instance.CreateThinker(caster, target.GetController().transform.position);
+			Unit2 thinker = UnitSpawnMgr.Instance.CreateThinker(caster, target.GetController().transform.position);
 			KeyValue keyValue = new KeyValue("modifier_fire_aura_debuff");
 			KeyValue keyValue2 = new KeyValue("EffectName");
 			keyValue2.Set("ability/HitFire");
@@ -39,7 +39,7 @@ namespace Rebellion.Abilities
 			UnitSpawnMgr.Instance.InitThinker(thinker, aura, duration, null);
 		}
 
-		public FireAuraModifier(GameUnit caster, GameUnit target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
+		public FireAuraModifier(Unit2 caster, Unit2 target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
 		{
 		}
 

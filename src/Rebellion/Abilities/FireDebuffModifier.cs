@@ -13,7 +13,7 @@ namespace Rebellion.Abilities
 		/// level picks a DamageByLevel entry after clamping; heroDamage replaces it when the
 		/// affected unit is on the hero team.
 		/// </summary>
-		public static FireDebuffModifier CreateFireDebuff(GameUnit caster, GameUnit target, Ability3 ability, int level, int heroDamage = 1, bool infectious = false)
+		public static FireDebuffModifier CreateFireDebuff(Unit2 caster, Unit2 target, Ability3 ability, int level, int heroDamage = 1, bool infectious = false)
 		{
 			FireDebuffModifier fireDebuff = new FireDebuffModifier(caster, target, "modifier_fire_debuff", ability, null, infectious);
 			// Must be set before SetStacks, which reads it.
@@ -22,7 +22,7 @@ namespace Rebellion.Abilities
 			return fireDebuff;
 		}
 
-		public FireDebuffModifier(GameUnit caster, GameUnit target, string name, Ability3 ability, KeyValue config, bool infectious = false) : base(caster, target, name, ability, config)
+		public FireDebuffModifier(Unit2 caster, Unit2 target, string name, Ability3 ability, KeyValue config, bool infectious = false) : base(caster, target, name, ability, config)
 		{
 			Attributes = AbilityAttribute.Fire;
 			if (infectious)

@@ -9,7 +9,7 @@ namespace Rebellion.Abilities
 		/// For hero casters with a positive Charge, removal deals IceAdd damage of Damage2.Value *
 		/// Ceiling / 100 to the target: 200 and 50 give 100.
 		/// </summary>
-		public static IceDebuffModifier CreateIceDebuff(GameUnit caster, GameUnit target, Ability3 ability)
+		public static IceDebuffModifier CreateIceDebuff(Unit2 caster, Unit2 target, Ability3 ability)
 		{
 			var iceDebuff = new IceDebuffModifier(caster, target, "modifier_ice_debuff", ability, null);
 			if (caster.Kind == UnitKind2.Hero)
@@ -40,7 +40,7 @@ namespace Rebellion.Abilities
 			return iceDebuff;
 		}
 
-		public IceDebuffModifier(GameUnit caster, GameUnit target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
+		public IceDebuffModifier(Unit2 caster, Unit2 target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
 		{
 			Attributes = AbilityAttribute.Ice;
 			KeyValue keyValue = new KeyValue("EffectName");

@@ -967,7 +967,7 @@ namespace Rebellion.Abilities
             // gold_per_attack needs a nonzero value in the ability data, because its fallback here
             // is 0. With 250 gold and gold_per_attack 50 the damage bonus is 5.
             var v = gold.Value / goldPerAttack;
-            modifier.SetProperty(StatType.Damage, BonusOp.Bonus, v.ToString());
+            modifier.SetProperty(StatType.Damage, AbilityOperation.Bonus, v.ToString());
             caster.GetSceneComponent<UnitModifierCmp>().AddModifier(modifier);
         }
 
@@ -2741,9 +2741,9 @@ namespace Rebellion.Abilities
                         // range anyway. Full ammo gives 100 and an empty magazine gives 71. Half
                         // ammo gives ratio 0.346, t 0.865, lerp 74.9, truncated to 74.
                         int targetPercent = (int) Mathf.Lerp(100, minPercent, level / 0.4f);
-                        modifier.SetModifier(ModifierFunction.AttackInterval, BonusOp.Percent,
+                        modifier.SetModifier(ModifierProperty.AttackInterval, AbilityOperation.Percent,
                             targetPercent.ToString());
-                        weapon.ApplyModifierFlags(ModifierFunction.AttackInterval);
+                        weapon.ApplyModifierFlags(ModifierProperty.AttackInterval);
                     }
                 }
             }
@@ -2981,7 +2981,7 @@ namespace Rebellion.Abilities
                                     // below empties the gun.
                                     int percentage = (int) ((temp.TotalAmmoCount - 1) * 10f);
                                     modifier.SetProperty(StatType.Damage,
-                                        BonusOp.BonusPercent,
+                                        AbilityOperation.BonusPercent,
                                         percentage.ToString());
                                     modifierCmp.AddModifier(modifier);
                                 }

@@ -63,9 +63,9 @@ namespace Rebellion.Abilities
                     for (int n = 0; n < ModifierNames.Length; n++)
                     {
                         string modifierName = ModifierNames[n];
-                        // Modifier data is looked up by name in owner.GOFNMDLIOJP.
+                        // Modifier data is looked up by name in owner.ModifierData.
                         // ItemAbility.Create returning null skips only that name.
-                        var modifierdata = owner.GOFNMDLIOJP[modifierName];
+                        var modifierdata = owner.ModifierData[modifierName];
                         var dataModifier = ItemAbility.Create(weapon, modifierName, null, modifierdata);
 
                         if (dataModifier == null)
@@ -76,7 +76,7 @@ namespace Rebellion.Abilities
                         KeyValue rora = modifierdata["RORA"];
                         EventHandler eventAutoRemove = null;
 
-                        // A RORA value of "true" (any case) adds a handler on owner.HGMGLJGNMFD
+                        // A RORA value of "true" (any case) adds a handler on owner.Disposing
                         // that takes this modifier off the weapon when that event is raised.
                         if (rora != null)
                         {
@@ -94,7 +94,7 @@ namespace Rebellion.Abilities
                                         weapon.RemoveModifier(dataModifier);
                                     }
                                 };
-                                owner.HGMGLJGNMFD += eventAutoRemove;
+                                owner.Disposing += eventAutoRemove;
                             }
                         }
                         weapon.AddModifier(dataModifier);
@@ -119,7 +119,7 @@ namespace Rebellion.Abilities
                         for (int n = 0; n < ModifierNames.Length; n++)
                         {
                             string modifierName = ModifierNames[n];
-                            var dataModifier = Ability2.Create(context.GetCasterUnit(), target.TargetUnit, modifierName, owner, owner.GOFNMDLIOJP[modifierName]);
+                            var dataModifier = Ability2.Create(context.GetCasterUnit(), target.TargetUnit, modifierName, owner, owner.ModifierData[modifierName]);
                             if (dataModifier == null)
                             {
                                 Debug.Log("Didn't find modifier " + modifierName);
@@ -131,7 +131,7 @@ namespace Rebellion.Abilities
                             if (Duration > 0)
                             {
                                 dataModifier.DurationSeconds = Duration;
-                                var src = owner.JIOEBBBCKHL();
+                                var src = owner.GetCaster();
                                 if (src != null)
                                 {
                                     // The multiplier is only set when Duration > 0, the source has
@@ -144,7 +144,7 @@ namespace Rebellion.Abilities
                                         {
                                             if (modDic.ContainsKey(UnitState2.Stun))
                                             {
-                                                if (modDic[UnitState2.Stun].BJOIOHPJBEN)
+                                                if (modDic[UnitState2.Stun].Enabled)
                                                 {
                                                     dataModifier.DurationMultiplier = 2;
                                                 }

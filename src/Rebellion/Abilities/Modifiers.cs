@@ -17,7 +17,7 @@ namespace Rebellion.Abilities
 			owner.TryGetInt(values["Percent"], ref Percent);
 		}
 
-		public override void Execute(GameUnit hitData = null)
+		public override void Execute(Unit2 hitData = null)
 		{
 			// The pooled list has to go back through Release once the targets are handled.
 			var list = ListPool<AbilityTarget>.Get();
@@ -54,7 +54,7 @@ namespace Rebellion.Abilities
             bItem = baseClass.Equals("Item", System.StringComparison.Ordinal); //判断目标为Unit（默认），目标为Item（传Item）
         }
 
-        public override void Execute(GameUnit hitData = null)
+        public override void Execute(Unit2 hitData = null)
         {
             var list = ListPool<AbilityTarget>.Get();
 
@@ -121,14 +121,14 @@ namespace Rebellion.Abilities
 			owner.TryGetInt(values["ConstDamageValue"], ref ConstDamageValue);
 		}
 
-		public override void Execute(GameUnit hitData = null)
+		public override void Execute(Unit2 hitData = null)
 		{
 			var damData = context.Modifiers.GetData("Damage") as DamageInfo;
 
 			var list = ListPool<AbilityTarget>.Get();
 			TargetResolver.ResolveTargets(list, targetData, owner, context, hitData); //伤害源
 
-            GameUnit FireUnit = context.GetCasterUnit();
+            Unit2 FireUnit = context.GetCasterUnit();
             // Read once from the caster's weapon slot 0 before the loop and truncated to int, so
             // every target takes the same amount; it stays 0 when there is no caster.
             int weaponDamageValue = 0;
@@ -268,7 +268,7 @@ namespace Rebellion.Abilities
 			methodInfo = type.GetMethod(funcName);
 		}
 
-		public override void Execute(GameUnit hitData = null)
+		public override void Execute(Unit2 hitData = null)
 		{
             paras[0] = this.data;
 			paras[1] = this.context;
@@ -350,7 +350,7 @@ namespace Rebellion.Abilities
             }
         }
 
-        public override void Execute(GameUnit hitData = null)
+        public override void Execute(Unit2 hitData = null)
         {
             if (ability == null)
             {
@@ -378,7 +378,7 @@ namespace Rebellion.Abilities
 		{
 		}
 
-		public override void Execute(GameUnit hitData = null)
+		public override void Execute(Unit2 hitData = null)
 		{
 			var caster = owner.GetCaster();
 			
@@ -414,7 +414,7 @@ namespace Rebellion.Abilities
             owner.TryGetBool(values["Rand"], ref Rand);
         }
 
-        public override void Execute(GameUnit hitData = null)
+        public override void Execute(Unit2 hitData = null)
         {
             Vector3 off;
             if (Rand)
@@ -471,7 +471,7 @@ namespace Rebellion.Abilities
 		{
 		}
 
-		public override void Execute(GameUnit hitData = null)
+		public override void Execute(Unit2 hitData = null)
 		{
 			// Only the item this ability belongs to is flagged; without one nothing happens.
 			if (owner != null && owner.AbilityItem != null)
@@ -493,7 +493,7 @@ namespace Rebellion.Abilities
             owner.TryGetBool(values["Rand"], ref bRand);
         }
 
-        public override void Execute(GameUnit hitData = null)
+        public override void Execute(Unit2 hitData = null)
         {
 
             float _Degree;
@@ -549,7 +549,7 @@ namespace Rebellion.Abilities
             owner.TryGetFloat(values["Duration"], ref Duration);
         }
 
-        public override void Execute(GameUnit hitData = null)
+        public override void Execute(Unit2 hitData = null)
         {
 
             CameraController.Instance.Shake(Amplitude, Dampling, Frequency, Duration, m_ShakeType);

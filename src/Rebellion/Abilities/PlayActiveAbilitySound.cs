@@ -15,7 +15,7 @@ namespace Rebellion.Abilities
             owner.TryGetInt(keyValue["Part"], ref part);
         }
 
-        public override void Execute(GameUnit insCmp = null)
+        public override void Execute(Unit2 insCmp = null)
         {
             List<AbilityTarget> targets = ListPool<AbilityTarget>.Get();
             TargetResolver.ResolveTargets(targets, targetData, owner, context, insCmp);
@@ -24,7 +24,7 @@ namespace Rebellion.Abilities
                 // Only hero targets play the sound; other kinds are skipped.
                 if (target.Kind == EUnitCategory.Hero)
                 {
-                    GameUnit unitInstanceCmp = target.TargetUnit;
+                    Unit2 unitInstanceCmp = target.TargetUnit;
                     Singleton<SoundManager>.Instance.PlayAbility(unitInstanceCmp.Rank, unitInstanceCmp.GetController().transform.position, this.part);
                 }
             }

@@ -11,7 +11,7 @@ namespace Rebellion.Abilities
 		/// heroDamage is set in the initializer before SetDamageTier runs, because SetDamageTier
 		/// reads it to pick a hero's damage.
 		/// </summary>
-		public static PoisonDebuff Create(GameUnit caster, GameUnit target, Ability3 ability, int tier, int heroDamage = 0)
+		public static PoisonDebuff Create(Unit2 caster, Unit2 target, Ability3 ability, int tier, int heroDamage = 0)
 		{
 			var modifier = new PoisonDebuff(caster, target, "modifier_poison_debuff", ability, null)
 			{
@@ -21,7 +21,7 @@ namespace Rebellion.Abilities
 			return modifier;
 		}
 
-		public PoisonDebuff(GameUnit caster, GameUnit target, string name, Ability3 ability, KVLib.KeyValue keyValues) : base(caster, target, name, ability, keyValues)
+		public PoisonDebuff(Unit2 caster, Unit2 target, string name, Ability3 ability, KVLib.KeyValue keyValues) : base(caster, target, name, ability, keyValues)
 		{
 			Attributes = AbilityAttribute.Poison;
 			// particle

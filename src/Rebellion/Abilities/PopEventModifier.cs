@@ -19,7 +19,7 @@ namespace Rebellion.Abilities
 				return this.ordinal;
 			}
 		}
-		public PopEventModifier(GameUnit caster, GameUnit target, string name, Ability3 ability, KVLib.KeyValue keyValues) : base(caster, target, name, ability, keyValues)
+		public PopEventModifier(Unit2 caster, Unit2 target, string name, Ability3 ability, KVLib.KeyValue keyValues) : base(caster, target, name, ability, keyValues)
 		{
 			// With no key values, ordinal stays Disposable and no events are hooked.
 			if (keyValues != null)

@@ -32,7 +32,7 @@ namespace Rebellion.Abilities
             }
         }
 
-        public override void Execute(GameUnit unit = null)
+        public override void Execute(Unit2 unit = null)
         {
             // Pooled list; it goes back to the pool once the loop ends.
             List<AbilityTarget> targets = ListPool<AbilityTarget>.Get();

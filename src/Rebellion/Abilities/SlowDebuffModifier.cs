@@ -5,12 +5,12 @@ namespace Rebellion.Abilities
 {
 	public class SlowDebuffModifier : Ability2
 	{
-		public static SlowDebuffModifier CreateSlowDebuff(GameUnit caster, GameUnit target, Ability3 ability)
+		public static SlowDebuffModifier CreateSlowDebuff(Unit2 caster, Unit2 target, Ability3 ability)
 		{
 			return new SlowDebuffModifier(caster, target, "modifier_slow_debuff", ability, null);
 		}
 
-		public SlowDebuffModifier(GameUnit caster, GameUnit target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
+		public SlowDebuffModifier(Unit2 caster, Unit2 target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
 		{
 			Attributes = AbilityAttribute.Slow;
 			KeyValue keyValue = new KeyValue("EffectName");

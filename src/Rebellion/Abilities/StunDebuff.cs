@@ -7,11 +7,11 @@ namespace Rebellion.Abilities
 	/// </summary>
 	public class StunDebuff : Ability2
 	{
-		public static StunDebuff Create(GameUnit caster, GameUnit target, Ability3 ability)
+		public static StunDebuff Create(Unit2 caster, Unit2 target, Ability3 ability)
 		{
 			return new StunDebuff(caster, target, "modifier_stun_debuff", ability, null);
 		}
-		public StunDebuff(GameUnit caster, GameUnit target, string name, Ability3 ability, KVLib.KeyValue keyValues) : base(caster, target, name, ability, keyValues)
+		public StunDebuff(Unit2 caster, Unit2 target, string name, Ability3 ability, KVLib.KeyValue keyValues) : base(caster, target, name, ability, keyValues)
 		{
 			Attributes = AbilityAttribute.Stun;
 			KVLib.KeyValue keyValue = new KVLib.KeyValue("MODIFIER_STATE_STUN");

@@ -164,7 +164,7 @@ namespace Rebellion.Abilities
         }
 
         public static void ResolveTargets(List<AbilityTarget> targets, KeyValue cfg, Ability3 caster, 
-                                      AbilityBase ability, GameUnit currentTarget = null)
+                                      AbilityBase ability, Unit2 currentTarget = null)
         {
             // The list is cleared first, so it only ever holds the results of this call.
             targets.Clear();
@@ -208,7 +208,7 @@ namespace Rebellion.Abilities
         /// method is missing, it returns silently and leaves targets empty.
         /// </summary>
         private static void GetTargetsByScript(List<AbilityTarget> targets, KeyValue cfg, Ability3 caster, 
-                                               AbilityBase ability, GameUnit selectTarget)
+                                               AbilityBase ability, Unit2 selectTarget)
         {
             var nameSpace = typeof(SelectTargets).Namespace;
             var className = cfg["Class"].Value;
@@ -226,7 +226,7 @@ namespace Rebellion.Abilities
                 return;
             }
             List<object> paraList = new List<object> { targets, cfg, caster, ability };
-            GameUnit target = null;
+            Unit2 target = null;
             var targetCfg = cfg["Target"];
             if (targetCfg != null)
             {
@@ -242,7 +242,7 @@ namespace Rebellion.Abilities
         /// Center leaves the center at the world origin.
         /// </summary>
         private static void GetTargetsByArea(List<AbilityTarget> targets, KeyValue cfg, 
-                                             Ability3 caster, AbilityBase ability, GameUnit selectTarget)
+                                             Ability3 caster, AbilityBase ability, Unit2 selectTarget)
         {
             var team = TargetTeam.None;
             var unitType = UnitKind2.None;
@@ -301,14 +301,14 @@ namespace Rebellion.Abilities
             {
                 // The pooled list must be released before returning. The early return keeps the
                 // single-unit and point fallbacks from also adding targets.
-                var nearUnits = Utils.ListPool<GameUnit>.Get();
+                var nearUnits = Utils.ListPool<Unit2>.Get();
                 UnitSpawnMgr.Instance.FindUnitsOfArea(nearUnits, (UnityEngine.Vector2)center, radius, simuatedCaster,
                     new TargetFilter(team, unitType, flag, excludeUnitType));
                 foreach (var unit in nearUnits)
                 {
                     targets.Add(new AbilityTarget(unit));
                 }
-                Utils.ListPool<GameUnit>.Release(nearUnits);
+                Utils.ListPool<Unit2>.Release(nearUnits);
                 return;
             }
             // Without a Radius, only a center that is a unit is filtered. ExcludeTypes is not
@@ -329,7 +329,7 @@ namespace Rebellion.Abilities
         /// <summary>
         /// The names are matched case-sensitively. Any unknown name targets the caster.
         /// </summary>
-        private static AbilityTarget ParseSelectTargetType(string targetType, AbilityBase ability, GameUnit currentOwner)
+        private static AbilityTarget ParseSelectTargetType(string targetType, AbilityBase ability, Unit2 currentOwner)
         {
             switch (targetType)
             {
@@ -371,7 +371,7 @@ namespace Rebellion.Abilities
             }
         }
 
-        public static UnityEngine.Vector2 ResolvePoint(KeyValue cfg, AbilityBase ability, GameUnit currentOwner)
+        public static UnityEngine.Vector2 ResolvePoint(KeyValue cfg, AbilityBase ability, Unit2 currentOwner)
         {
             if (cfg != null)
             {
@@ -384,7 +384,7 @@ namespace Rebellion.Abilities
         /// The conversion from Vector3 to Vector2 drops z. An unknown name or a null configuration
         /// behaves like "OWNER".
         /// </summary>
-        private static UnityEngine.Vector2 ParseCenterType(string targetType, AbilityBase ability, GameUnit selectTarget)
+        private static UnityEngine.Vector2 ParseCenterType(string targetType, AbilityBase ability, Unit2 selectTarget)
         {
             switch (targetType)
             {

@@ -70,7 +70,7 @@ namespace Rebellion.Abilities
             var targets = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
             // The same caster is teleported for every resolved target, so several targets schedule
             // several teleports of one unit.
-            var sender = owner.JIOEBBBCKHL();
+            var sender = owner.GetCaster();
             TargetResolver.ResolveTargets(targets, targetData, owner, context, Initiator);
             foreach (var target in targets)
             {

@@ -86,7 +86,7 @@ namespace Common.Geometry.Shapes
                 maximum = value;
             }
         }
-        public BoundingBox(double min, double max)
+        public BoundingBox(double min, double max) : this()
         {
             this.Min = new Vector3d(min);
             this.Max = new Vector3d(max);
@@ -94,22 +94,22 @@ namespace Common.Geometry.Shapes
         /// <summary>
         /// Arguments go per axis as min then max, not Min vector then Max vector.
         /// </summary>
-        public BoundingBox(double minX, double maxX, double minY, double maxY, double minZ, double maxZ)
+        public BoundingBox(double minX, double maxX, double minY, double maxY, double minZ, double maxZ) : this()
         {
             this.Min = new Vector3d(minX, minY, minZ);
             this.Max = new Vector3d(maxX, maxY, maxZ);
         }
-        public BoundingBox(Vector3d min, Vector3d max)
+        public BoundingBox(Vector3d min, Vector3d max) : this()
         {
             this.Min = min;
             this.Max = max;
         }
-        public BoundingBox(Vector3i min, Vector3i max)
+        public BoundingBox(Vector3i min, Vector3i max) : this()
         {
             this.Min = new Vector3d(min.X, min.Y, min.Z);
             this.Max = new Vector3d(max.X, max.Y, max.Z);
         }
-        public BoundingBox(BoundingBox other)
+        public BoundingBox(BoundingBox other) : this()
         {
             this.Min = other.Min;
             this.Max = other.Max;

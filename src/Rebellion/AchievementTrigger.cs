@@ -1,0 +1,11 @@
+namespace Rebellion
+{
+    /// <summary>
+    /// Events that advance achievement counters.
+    /// </summary>
+    public enum AchievementTrigger
+    {
+        Gold,
+        KillCreap
+    }
+}

@@ -1,0 +1,12 @@
+namespace Rebellion
+{
+    /// <summary>
+    /// A priority: of targets to pick, of units to spawn.
+    /// </summary>
+    public enum ActionMode
+    {
+        Low,
+        Normal,
+        High,
+    }
+}

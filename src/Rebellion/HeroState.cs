@@ -1,0 +1,12 @@
+namespace Rebellion
+{
+    /// <summary>
+    /// What the hero's action button does now.
+    /// </summary>
+    public enum HeroState
+    {
+        Normal,
+        Attack,
+        Pickup,
+    }
+}

@@ -1,0 +1,24 @@
+namespace Rebellion.Item
+{
+    /// <summary>
+    /// Kind of an item; ItemDataBase.Type holds its int value. Gun is the weapon kind under
+    /// another name.
+    /// </summary>
+    public enum ItemKind
+    {
+        Weapon,
+        Ammo,
+        Coin,
+        LifeFlask,
+        Ornament,
+        Ability,
+        Blueprint,
+        CoinBag,
+        MaxLife,
+        MaxArmor,
+        TempArmor,
+        Potion,
+        SoulPiece,
+        Gun = Weapon
+    }
+}

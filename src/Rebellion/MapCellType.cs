@@ -1,0 +1,58 @@
+namespace Rebellion
+{
+    /// <summary>
+    /// Kind of a room cell in a map layout; map tables store its int value.
+    /// </summary>
+    public enum MapCellType
+    {
+        Normal,
+        Branch,
+        Destination,
+        Boss,
+        Chest,
+        Start,
+        Shop,
+        Gamble,
+        Upgrade,
+        Supply,
+        RepleceAbility,
+        SuperMarket,
+        Vault,
+        Hori_Pass,
+        Vert_Pass,
+        Health_Shop,
+        Mining,
+        OreChoose,
+        GunChoose,
+        GunUpgrade,
+        GunOrname,
+        GunNpc,
+        Sacrifices,
+        SacrificesNPC,
+        NormalNpc,
+        Coin,
+        Empty,
+        HitCoin,
+        GunCombine,
+        AngleNpc,
+        DevilNpc,
+        SumAbilityShop,
+        AlchemistNpc,
+        Death,
+        Trap,
+        Tarot,
+        Ability,
+        CommonChoose,
+        HealOrCombineNPC,
+        WantedMan,
+        Ornaments,
+        Tarot2,
+        OABandit,
+        NewShop,
+        SmuggleTrader,
+        RecycleMan,
+        BlackDoctor,
+        GambleManNPC,
+        RepleceOrnamentNPC
+    }
+}

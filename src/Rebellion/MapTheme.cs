@@ -1,0 +1,11 @@
+namespace Rebellion
+{
+    /// <summary>
+    /// Theme of a chain map; StageFactory makes the stage that decorates it.
+    /// </summary>
+    public enum MapTheme
+    {
+        Lake,
+        Star
+    }
+}

@@ -1,0 +1,36 @@
+// Stands in for KVLib's KV1 reader: parses KV1 text with ValveKeyValue and stores it as a KeyValue tree.
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using ValveKeyValue;
+
+namespace KVLib.Storage
+{
+    public class KV1Reader
+    {
+        /// <summary>
+        /// Parses the text and returns its root node. Repeated keys and their order are kept;
+        /// malformed text throws.
+        /// </summary>
+        public KeyValue Parse(string text)
+        {
+            KVSerializer serializer = KVSerializer.Create(KVSerializationFormat.KeyValues1Text);
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(text)))
+            {
+                KVObject root = serializer.Deserialize(stream, new KVSerializerOptions { HasEscapeSequences = true });
+                return Convert(root);
+            }
+        }
+
+        private static KeyValue Convert(KVObject node)
+        {
+            if (node.Value.ValueType != KVValueType.Collection)
+                return new KeyValue(node.Name, node.Value.ToString(null));
+
+            var children = new List<KeyValue>();
+            foreach (KVObject child in node.Children)
+                children.Add(Convert(child));
+            return new KeyValue(node.Name, children);
+        }
+    }
+}

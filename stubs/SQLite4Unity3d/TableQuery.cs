@@ -1,0 +1,15 @@
+// Stands in for SQLite4Unity3d's TableQuery<T>: sqlite-net-pcl's query over one table.
+using System.Linq;
+
+namespace SQLite4Unity3d
+{
+    public class TableQuery<T> : SQLite.TableQuery<T>
+    {
+        public TableQuery(SQLite.SQLiteConnection connection) : base(connection)
+        {
+        }
+
+        /// <summary>The first row, or null when the table is empty.</summary>
+        public T JMGOEDJGEPE() => FirstOrDefault();
+    }
+}

@@ -1,0 +1,354 @@
+// Stand-in for the Spine runtime (Spine): skeleton data (animations, slots, skins) and the skeleton instance, without bones to draw.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Spine
+{
+    /// <summary>A growable array whose Items can be read directly.</summary>
+    public class ItemList<T> : IEnumerable<T>
+    {
+        public T[] Items = new T[4];
+
+        public int Count { get; private set; }
+
+        public T this[int index]
+        {
+            get { return Items[index]; }
+            set { Items[index] = value; }
+        }
+
+        public void Add(T item)
+        {
+            if (Count == Items.Length)
+                Array.Resize(ref Items, Items.Length * 2);
+            Items[Count++] = item;
+        }
+
+        public void Clear()
+        {
+            Array.Clear(Items, 0, Count);
+            Count = 0;
+        }
+
+        public T Find(Predicate<T> match)
+        {
+            for (int i = 0; i < Count; i++)
+                if (match(Items[i]))
+                    return Items[i];
+            return default(T);
+        }
+
+        public Enumerator GetEnumerator()
+        {
+            return new Enumerator(this);
+        }
+
+        IEnumerator<T> IEnumerable<T>.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public struct Enumerator : IEnumerator<T>
+        {
+            private readonly ItemList<T> list;
+            private int index;
+
+            internal Enumerator(ItemList<T> list)
+            {
+                this.list = list;
+                index = -1;
+            }
+
+            public T Current
+            {
+                get { return list.Items[index]; }
+            }
+
+            object IEnumerator.Current
+            {
+                get { return Current; }
+            }
+
+            public bool MoveNext()
+            {
+                return ++index < list.Count;
+            }
+
+            public void Reset()
+            {
+                index = -1;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+
+    public abstract class Timeline
+    {
+    }
+
+    /// <summary>The events of an animation, each at its own time.</summary>
+    public class EventTimeline : Timeline
+    {
+        public SpineEventArgs[] Events;
+
+        public EventTimeline(params SpineEventArgs[] events)
+        {
+            Events = events;
+        }
+    }
+
+    /// <summary>An animation of a skeleton: its name, length and timelines.</summary>
+    public class AnimationEntry
+    {
+        public string Name { get; private set; }
+        public float Duration { get; set; }
+        public ItemList<Timeline> Timelines { get; private set; }
+
+        public AnimationEntry(string name, ItemList<Timeline> timelines, float duration)
+        {
+            Name = name;
+            Timelines = timelines;
+            Duration = duration;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    public class EventData
+    {
+        public string Name { get; private set; }
+        public int Int { get; set; }
+        public float Float { get; set; }
+        public string String { get; set; }
+
+        /// <summary>Name under the name some callers use.</summary>
+        public string PHFOMGNNJBK
+        {
+            get { return Name; }
+        }
+
+        public EventData(string name)
+        {
+            Name = name;
+        }
+    }
+
+    /// <summary>An event keyed in an animation, fired as its time passes.</summary>
+    public class SpineEventArgs
+    {
+        public EventData Data { get; private set; }
+        public float Time { get; private set; }
+        public int Int { get; set; }
+        public float Float { get; set; }
+        public string String { get; set; }
+
+        /// <summary>Data under the name some callers use.</summary>
+        public EventData AOLHMAMEMHA
+        {
+            get { return Data; }
+        }
+
+        public SpineEventArgs(float time, EventData data)
+        {
+            Time = time;
+            Data = data;
+            Int = data.Int;
+            Float = data.Float;
+            String = data.String;
+        }
+    }
+
+    public abstract class Attachment
+    {
+        public string Name { get; private set; }
+
+        protected Attachment(string name)
+        {
+            Name = name;
+        }
+    }
+
+    /// <summary>An image shown in a slot.</summary>
+    public class RegionAttachment : Attachment
+    {
+        public float Rotation;
+        public object RendererObject;
+
+        public RegionAttachment(string name) : base(name)
+        {
+        }
+    }
+
+    /// <summary>Attachments by slot and name.</summary>
+    public class Skin
+    {
+        private readonly Dictionary<KeyValuePair<int, string>, Attachment> attachments = new Dictionary<KeyValuePair<int, string>, Attachment>();
+
+        public string Name { get; private set; }
+
+        public Skin(string name)
+        {
+            Name = name;
+        }
+
+        public void SetAttachment(int slotIndex, string name, Attachment attachment)
+        {
+            attachments[new KeyValuePair<int, string>(slotIndex, name)] = attachment;
+        }
+
+        public Attachment GetAttachment(int slotIndex, string name)
+        {
+            Attachment attachment;
+            attachments.TryGetValue(new KeyValuePair<int, string>(slotIndex, name), out attachment);
+            return attachment;
+        }
+    }
+
+    public class SlotData
+    {
+        public int Index { get; private set; }
+        public string Name { get; private set; }
+        public string AttachmentName { get; set; }
+
+        public SlotData(int index, string name)
+        {
+            Index = index;
+            Name = name;
+        }
+    }
+
+    /// <summary>A slot of a skeleton: the attachment it shows and its tint.</summary>
+    public class Slot
+    {
+        public SlotData Data { get; private set; }
+        public Skeleton Skeleton { get; private set; }
+        public Attachment Attachment { get; set; }
+        public float R = 1f, G = 1f, B = 1f, A = 1f;
+
+        public Slot(SlotData data, Skeleton skeleton)
+        {
+            Data = data;
+            Skeleton = skeleton;
+        }
+
+        public void SetToSetupPose()
+        {
+            R = G = B = A = 1f;
+            Attachment = Data.AttachmentName == null ? null : Skeleton.GetAttachment(Data.Index, Data.AttachmentName);
+        }
+    }
+
+    /// <summary>
+    /// What a skeleton asset holds. The project ships no Spine art, so its lists start empty; an
+    /// animation that the game plays by name is added as a blank placeholder of PlaceholderDuration.
+    /// </summary>
+    public class SkeletonData
+    {
+        public const float PlaceholderDuration = 1f;
+
+        public string Name { get; set; }
+        public ItemList<AnimationEntry> Animations { get; private set; }
+        public ItemList<SlotData> Slots { get; private set; }
+        public Skin DefaultSkin { get; set; }
+
+        public SkeletonData()
+        {
+            Animations = new ItemList<AnimationEntry>();
+            Slots = new ItemList<SlotData>();
+        }
+
+        public AnimationEntry FindAnimation(string animationName)
+        {
+            return Animations.Find(a => a.Name == animationName);
+        }
+
+        internal AnimationEntry FindOrAddPlaceholder(string animationName)
+        {
+            if (animationName == null)
+                throw new ArgumentNullException("animationName");
+            AnimationEntry animation = FindAnimation(animationName);
+            if (animation == null)
+            {
+                animation = new AnimationEntry(animationName, new ItemList<Timeline>(), PlaceholderDuration);
+                Animations.Add(animation);
+            }
+            return animation;
+        }
+    }
+
+    /// <summary>One instance of a skeleton: its slots, skin, flip and tint.</summary>
+    public class Skeleton
+    {
+        public SkeletonData Data { get; private set; }
+        public ItemList<Slot> Slots { get; private set; }
+        public Skin Skin { get; private set; }
+        public bool FlipX;
+        public float R = 1f, G = 1f, B = 1f, A = 1f;
+
+        public Skeleton(SkeletonData data)
+        {
+            Data = data;
+            Slots = new ItemList<Slot>();
+            foreach (SlotData slotData in data.Slots)
+                Slots.Add(new Slot(slotData, this));
+        }
+
+        /// <summary>FlipX under the name some callers use.</summary>
+        public bool HOEFOAGDHLL
+        {
+            get { return FlipX; }
+            set { FlipX = value; }
+        }
+
+        public Slot FindSlot(string slotName)
+        {
+            return Slots.Find(s => s.Data.Name == slotName);
+        }
+
+        public int FindSlotIndex(string slotName)
+        {
+            for (int i = 0; i < Slots.Count; i++)
+                if (Slots.Items[i].Data.Name == slotName)
+                    return i;
+            return -1;
+        }
+
+        public void SetSkin(Skin newSkin)
+        {
+            Skin = newSkin;
+        }
+
+        internal Attachment GetAttachment(int slotIndex, string attachmentName)
+        {
+            Attachment attachment = Skin == null ? null : Skin.GetAttachment(slotIndex, attachmentName);
+            if (attachment == null && Data.DefaultSkin != null)
+                attachment = Data.DefaultSkin.GetAttachment(slotIndex, attachmentName);
+            return attachment;
+        }
+
+        /// <summary>Each slot shows its setup attachment, looked up in the current skin first.</summary>
+        public void SetSlotsToSetupPose()
+        {
+            for (int i = 0; i < Slots.Count; i++)
+                Slots.Items[i].SetToSetupPose();
+        }
+
+        /// <summary>The stand-in has no bones, so this resets the slots.</summary>
+        public void SetToSetupPose()
+        {
+            SetSlotsToSetupPose();
+        }
+    }
+}

@@ -1,0 +1,260 @@
+// Stand-in for the Spine Unity runtime (Spine.Unity): skeleton assets and the components that play them each frame; nothing is drawn.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Spine.Unity
+{
+    /// <summary>A skeleton asset. The project ships no Spine files, so a new asset holds blank skeleton data.</summary>
+    public class SkeletonDataAsset : ScriptableObject
+    {
+        public float defaultMix;
+
+        private SkeletonData skeletonData;
+        private AnimationStateData stateData;
+        private Skeleton skeleton;
+
+        internal SkeletonData Data
+        {
+            get
+            {
+                if (skeletonData == null)
+                    skeletonData = new SkeletonData { Name = name };
+                return skeletonData;
+            }
+        }
+
+        /// <summary>A skeleton made from the asset's data (its Data lists the animations).</summary>
+        public Skeleton GetSkeletonData(bool quiet = false)
+        {
+            if (skeleton == null)
+                skeleton = new Skeleton(Data);
+            return skeleton;
+        }
+
+        public AnimationStateData GetAnimationStateData()
+        {
+            if (stateData == null)
+                stateData = new AnimationStateData(Data) { DefaultMix = defaultMix };
+            return stateData;
+        }
+    }
+
+    public interface IAnimationStateComponent
+    {
+        AnimationState AnimationState { get; }
+    }
+
+    /// <summary>Holds a skeleton made from skeletonDataAsset; a missing asset gives a blank one.</summary>
+    public class SkeletonRenderer : MonoBehaviour
+    {
+        public SkeletonDataAsset skeletonDataAsset;
+        public string initialSkinName;
+        public bool valid;
+        public Skeleton skeleton;
+
+        public Skeleton Skeleton
+        {
+            get
+            {
+                Initialize(false);
+                return skeleton;
+            }
+        }
+
+        public SkeletonDataAsset SkeletonDataAsset
+        {
+            get { return skeletonDataAsset; }
+        }
+
+        public virtual void Awake()
+        {
+            Initialize(false);
+        }
+
+        /// <summary>Builds the skeleton (again, with overwrite) from the asset.</summary>
+        public virtual void Initialize(bool overwrite)
+        {
+            if (valid && !overwrite)
+                return;
+            if (skeletonDataAsset == null)
+                skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            skeleton = new Skeleton(skeletonDataAsset.GetAnimationStateData().SkeletonData);
+            valid = true;
+        }
+
+        public virtual void LateUpdate()
+        {
+        }
+    }
+
+    /// <summary>A skeleton whose AnimationState advances every frame by the frame's time times timeScale.</summary>
+    public class SkeletonAnimation : SkeletonRenderer, IAnimationStateComponent
+    {
+        public AnimationState state;
+        public bool loop;
+        public float timeScale = 1f;
+
+        private string animationName;
+
+        public AnimationState AnimationState
+        {
+            get
+            {
+                Initialize(false);
+                return state;
+            }
+        }
+
+        /// <summary>The animation on track 0; setting it plays that animation (null clears the track).</summary>
+        public string AnimationName
+        {
+            get
+            {
+                if (!valid)
+                    return animationName;
+                TrackEntry entry = state.GetCurrent(0);
+                return entry == null ? null : entry.Animation.Name;
+            }
+            set
+            {
+                animationName = value;
+                if (!valid)
+                    return;
+                if (string.IsNullOrEmpty(value))
+                    state.ClearTrack(0);
+                else
+                    state.SetAnimation(0, value, loop);
+            }
+        }
+
+        public override void Initialize(bool overwrite)
+        {
+            if (valid && !overwrite)
+                return;
+            base.Initialize(overwrite);
+            state = new AnimationState(skeletonDataAsset.GetAnimationStateData());
+            if (!string.IsNullOrEmpty(animationName))
+                state.SetAnimation(0, animationName, loop);
+        }
+
+        public void Update()
+        {
+            Update(Time.deltaTime);
+        }
+
+        public void Update(float deltaTime)
+        {
+            if (!valid)
+                return;
+            state.Update(deltaTime * timeScale);
+            state.Apply(skeleton);
+        }
+    }
+
+    /// <summary>A skeleton shown in the UI; plays like SkeletonAnimation.</summary>
+    public class SkeletonGraphic : MaskableGraphic, IAnimationStateComponent
+    {
+        public SkeletonDataAsset skeletonDataAsset;
+        public string initialSkinName;
+        public string startingAnimation;
+        public bool startingLoop;
+        public float timeScale = 1f;
+        public bool freeze;
+        public bool unscaledTime;
+
+        private Skeleton skeleton;
+        private AnimationState state;
+
+        public SkeletonDataAsset SkeletonDataAsset
+        {
+            get { return skeletonDataAsset; }
+        }
+
+        public bool IsValid
+        {
+            get { return skeleton != null; }
+        }
+
+        public Skeleton Skeleton
+        {
+            get
+            {
+                Initialize(false);
+                return skeleton;
+            }
+        }
+
+        public AnimationState AnimationState
+        {
+            get
+            {
+                Initialize(false);
+                return state;
+            }
+        }
+
+        /// <summary>A new GameObject under parent holding a SkeletonGraphic of the asset.</summary>
+        public static SkeletonGraphic NewSkeletonGraphicGameObject(SkeletonDataAsset skeletonDataAsset, Transform parent)
+        {
+            var go = new GameObject("New Spine GameObject");
+            go.transform.SetParent(parent, false);
+            var graphic = go.AddComponent<SkeletonGraphic>();
+            graphic.skeletonDataAsset = skeletonDataAsset;
+            graphic.Initialize(false);
+            return graphic;
+        }
+
+        public void Initialize(bool overwrite)
+        {
+            if (IsValid && !overwrite)
+                return;
+            if (skeletonDataAsset == null)
+                skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            AnimationStateData data = skeletonDataAsset.GetAnimationStateData();
+            skeleton = new Skeleton(data.SkeletonData);
+            state = new AnimationState(data);
+            if (!string.IsNullOrEmpty(startingAnimation))
+                state.SetAnimation(0, startingAnimation, startingLoop);
+        }
+
+        public void Update()
+        {
+            Update(unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+        }
+
+        public void Update(float deltaTime)
+        {
+            if (!IsValid || freeze)
+                return;
+            state.Update(deltaTime * timeScale);
+            state.Apply(skeleton);
+        }
+    }
+
+    /// <summary>Keeps its GameObject on a bone of a skeleton; the stand-in's skeletons have no bones, so it stays put.</summary>
+    public class BoneFollower : MonoBehaviour
+    {
+        public SkeletonRenderer skeletonRenderer;
+        public string boneName;
+
+        public void LateUpdate()
+        {
+        }
+    }
+
+    public static class SkeletonExtensions
+    {
+        public static void SetColor(this Skeleton skeleton, Color color)
+        {
+            skeleton.R = color.r;
+            skeleton.G = color.g;
+            skeleton.B = color.b;
+            skeleton.A = color.a;
+        }
+
+        public static Color GetColor(this Skeleton skeleton)
+        {
+            return new Color(skeleton.R, skeleton.G, skeleton.B, skeleton.A);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the Umeng analytics SDK: a service that is not rebuilt; it records nothing and sends nothing.
+using System.Collections.Generic;
+
+namespace Umeng
+{
+    public static class AnalyticsTracker
+    {
+        public static void Initialize(string appKey, string channelId)
+        {
+        }
+
+        public static void Start(string appKey, string channelId)
+        {
+        }
+
+        public static void TrackEvent(string eventId, Dictionary<string, object> attributes)
+        {
+        }
+
+        public static void LogEvent(string eventId, Dictionary<string, object> attributes)
+        {
+        }
+
+        public static void OnEventWithParameters(string eventId, Dictionary<string, object> attributes)
+        {
+        }
+
+        public static void OAEDOIBKGAH(string eventId, Dictionary<string, object> attributes)
+        {
+        }
+    }
+}

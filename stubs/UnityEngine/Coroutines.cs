@@ -1,0 +1,114 @@
+// Stand-in for the engine's coroutine types: Coroutine, YieldInstruction and the yield instructions, AsyncOperation.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    /// <summary>A running coroutine; the Engine resumes it each frame until its enumerator ends.</summary>
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour m_Owner;
+        internal IEnumerator m_Root;
+        internal string m_MethodName;
+        internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
+        internal bool m_Done;
+        // what it waits for
+        internal Engine.WaitKind m_Wait;
+        internal float m_WaitUntil;
+        internal int m_WaitFrame;
+        internal object m_WaitObject;
+
+        internal Coroutine() { }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float m_Seconds;
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        float m_WaitUntilTime = -1f;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (m_WaitUntilTime < 0f) m_WaitUntilTime = Time.realtimeSinceStartup + waitTime;
+                bool wait = Time.realtimeSinceStartup < m_WaitUntilTime;
+                if (!wait) m_WaitUntilTime = -1f;
+                return wait;
+            }
+        }
+        public override void Reset() { m_WaitUntilTime = -1f; }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> m_Predicate;
+        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
+        public override bool keepWaiting => !m_Predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> m_Predicate;
+        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
+        public override bool keepWaiting => m_Predicate();
+    }
+
+    /// <summary>An operation that completes later; a coroutine that yields it resumes once isDone.</summary>
+    public class AsyncOperation : YieldInstruction
+    {
+        bool m_IsDone;
+        Action<AsyncOperation> m_Completed;
+
+        public virtual bool isDone => m_IsDone;
+        public virtual float progress => isDone ? 1f : 0f;
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (isDone) value(this);
+                else m_Completed += value;
+            }
+            remove { m_Completed -= value; }
+        }
+
+        /// <summary>Marks the operation done and calls the completed handlers.</summary>
+        protected internal void SetDone()
+        {
+            if (m_IsDone) return;
+            m_IsDone = true;
+            Action<AsyncOperation> handlers = m_Completed;
+            m_Completed = null;
+            handlers?.Invoke(this);
+        }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+        public Object asset => m_Asset;
+    }
+}

@@ -1,0 +1,246 @@
+// Stands in for Unity's 2D physics queries and contact values: queries answer from the enabled colliders' bounds (box casts ignore the angle); nothing is simulated.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Physics2D
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+
+        public static bool queriesStartInColliders { get; set; } = true;
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit2D[] hits = Cast(origin, Vector2.zero, direction, distance, ContactFilter2D.ForMask(layerMask), null);
+            return hits.Length > 0 ? hits[0] : default;
+        }
+
+        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity) =>
+            Copy(Cast(origin, Vector2.zero, direction, distance, contactFilter, null), results);
+
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Copy(Cast(origin, Vector2.zero, direction, distance, ContactFilter2D.ForMask(layerMask), null), results);
+
+        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) =>
+            Raycast(start, end - start, (end - start).magnitude, layerMask);
+
+        public static int BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity) =>
+            Copy(Cast(origin, size, direction, distance, contactFilter, null), results);
+
+        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Cast(origin, size, direction, distance, ContactFilter2D.ForMask(layerMask), null);
+
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
+        {
+            foreach (Collider2D collider in Colliders(ContactFilter2D.ForMask(layerMask), null))
+                if (collider.OverlapPoint(point))
+                    return collider;
+            return null;
+        }
+
+        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, Collider2D[] results) =>
+            Overlap(contactFilter, null, results, c => c.OverlapPoint(point));
+
+        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
+            Overlap(ContactFilter2D.ForMask(layerMask), null, results, c =>
+            {
+                Bounds b = c.bounds;
+                Vector2 closest = new Vector2(Mathf.Clamp(point.x, b.min.x, b.max.x), Mathf.Clamp(point.y, b.min.y, b.max.y));
+                return (closest - point).sqrMagnitude <= radius * radius;
+            });
+
+        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, Collider2D[] results) =>
+            Overlap(contactFilter, null, results, c => Intersects(c.bounds, point, size * 0.5f));
+
+        internal static bool Intersects(Bounds b, Vector2 center, Vector2 extents) =>
+            b.min.x <= center.x + extents.x && b.max.x >= center.x - extents.x &&
+            b.min.y <= center.y + extents.y && b.max.y >= center.y - extents.y;
+
+        /// <summary>The enabled colliders on active objects that the filter lets through, less one.</summary>
+        internal static IEnumerable<Collider2D> Colliders(ContactFilter2D filter, Collider2D except)
+        {
+            foreach (Collider2D collider in Collider2D.All())
+            {
+                if (collider != except && collider.isActiveAndEnabled && filter.Matches(collider))
+                    yield return collider;
+            }
+        }
+
+        internal static int Overlap(ContactFilter2D filter, Collider2D except, Collider2D[] results, Func<Collider2D, bool> test)
+        {
+            int count = 0;
+            foreach (Collider2D collider in Colliders(filter, except))
+            {
+                if (count >= results.Length)
+                    break;
+                if (test(collider))
+                    results[count++] = collider;
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// Sweeps a box of the given size (a point when zero) along the direction and returns the
+        /// colliders that it meets, nearest first.
+        /// </summary>
+        internal static RaycastHit2D[] Cast(Vector2 origin, Vector2 size, Vector2 direction, float distance, ContactFilter2D filter, Collider2D except)
+        {
+            var hits = new List<RaycastHit2D>();
+            Vector2 dir = direction.normalized;
+            Vector2 half = size * 0.5f;
+            foreach (Collider2D collider in Colliders(filter, except))
+            {
+                Bounds b = collider.bounds;
+                Vector2 min = new Vector2(b.min.x - half.x, b.min.y - half.y);
+                Vector2 max = new Vector2(b.max.x + half.x, b.max.y + half.y);
+                if (!Enter(origin, dir, min, max, out float t, out Vector2 normal))
+                    continue;
+                if (t > distance)
+                    continue;
+                if (t <= 0f && !queriesStartInColliders)
+                    continue;
+                Vector2 centroid = origin + dir * t;
+                hits.Add(new RaycastHit2D
+                {
+                    centroid = centroid,
+                    point = new Vector2(Mathf.Clamp(centroid.x, b.min.x, b.max.x), Mathf.Clamp(centroid.y, b.min.y, b.max.y)),
+                    normal = normal,
+                    distance = t,
+                    fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance,
+                    collider = collider,
+                });
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits.ToArray();
+        }
+
+        /// <summary>Where a ray first enters a box; 0 when it starts inside.</summary>
+        private static bool Enter(Vector2 origin, Vector2 dir, Vector2 min, Vector2 max, out float t, out Vector2 normal)
+        {
+            t = 0f;
+            normal = -dir;
+            if (origin.x >= min.x && origin.x <= max.x && origin.y >= min.y && origin.y <= max.y)
+                return true;
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            Vector2 nMin = Vector2.zero;
+            for (int axis = 0; axis < 2; axis++)
+            {
+                float o = axis == 0 ? origin.x : origin.y;
+                float d = axis == 0 ? dir.x : dir.y;
+                float lo = axis == 0 ? min.x : min.y;
+                float hi = axis == 0 ? max.x : max.y;
+                if (Mathf.Approximately(d, 0f))
+                {
+                    if (o < lo || o > hi)
+                        return false;
+                    continue;
+                }
+                float t1 = (lo - o) / d, t2 = (hi - o) / d;
+                Vector2 n = axis == 0 ? new Vector2(-Mathf.Sign(d), 0f) : new Vector2(0f, -Mathf.Sign(d));
+                if (t1 > t2)
+                {
+                    float swap = t1;
+                    t1 = t2;
+                    t2 = swap;
+                }
+                if (t1 > tMin)
+                {
+                    tMin = t1;
+                    nMin = n;
+                }
+                tMax = Mathf.Min(tMax, t2);
+            }
+            if (tMin > tMax || tMax < 0f)
+                return false;
+            t = tMin;
+            normal = nMin;
+            return true;
+        }
+
+        private static int Copy(RaycastHit2D[] hits, RaycastHit2D[] results)
+        {
+            int count = Mathf.Min(hits.Length, results.Length);
+            Array.Copy(hits, results, count);
+            return count;
+        }
+    }
+
+    public struct ContactFilter2D
+    {
+        public bool useTriggers;
+        public bool useLayerMask;
+        public LayerMask layerMask;
+
+        public void SetLayerMask(LayerMask layerMask)
+        {
+            this.layerMask = layerMask;
+            useLayerMask = true;
+        }
+
+        internal static ContactFilter2D ForMask(int mask) =>
+            new ContactFilter2D { useTriggers = true, useLayerMask = true, layerMask = mask };
+
+        internal bool Matches(Collider2D collider) =>
+            (useTriggers || !collider.isTrigger) &&
+            (!useLayerMask || (layerMask.value & (1 << collider.gameObject.layer)) != 0);
+    }
+
+    public struct RaycastHit2D
+    {
+        public Vector2 centroid { get; set; }
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+        public float distance { get; set; }
+        public float fraction { get; set; }
+        public Collider2D collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+
+        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
+    }
+
+    public struct ColliderDistance2D
+    {
+        public Vector2 pointA { get; set; }
+        public Vector2 pointB { get; set; }
+        public Vector2 normal { get; set; }
+        public float distance { get; set; }
+        public bool isValid { get; set; }
+    }
+
+    /// <summary>Handed to OnCollisionEnter2D and the like by the host.</summary>
+    public class Collision2D
+    {
+        public Collider2D collider { get; set; }
+        public Collider2D otherCollider { get; set; }
+        public ContactPoint2D[] contacts { get; set; } = Array.Empty<ContactPoint2D>();
+        public Vector2 relativeVelocity { get; set; }
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+
+    public struct ContactPoint2D
+    {
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+    }
+
+    public enum ForceMode2D
+    {
+        Force,
+        Impulse,
+    }
+
+    public enum RigidbodyInterpolation2D
+    {
+        None,
+        Interpolate,
+        Extrapolate,
+    }
+
+    public class PhysicsMaterial2D : Object
+    {
+        public float friction { get; set; } = 0.4f;
+        public float bounciness { get; set; }
+    }
+}

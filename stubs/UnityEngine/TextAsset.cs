@@ -1,0 +1,25 @@
+// Stand-in for UnityEngine.TextAsset: the text or bytes of a file in the data folder.
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        byte[] m_Bytes;
+
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(string name, byte[] bytes) { this.name = name; m_Bytes = bytes; }
+
+        public byte[] bytes => m_Bytes;
+        public string text
+        {
+            get
+            {
+                int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
+                return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
+            }
+        }
+        public override string ToString() => text;
+    }
+}
