@@ -18,6 +18,19 @@ public class Popup : MonoBehaviour {
 	private int _ai;
 
 	/// <summary>
+	/// popType values that callers name: a single button, or two choices.
+	/// </summary>
+	public static class Type
+	{
+		public const int Simple = 0;
+	}
+
+	public static class PopupType
+	{
+		public const int Bomb = 1;
+	}
+
+	/// <summary>
 	/// Creates a popup
 	/// </summary>
 	/// <param name="message"> message in popup's panel </param>

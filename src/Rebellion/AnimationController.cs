@@ -35,7 +35,7 @@ namespace Rebellion
 
         private float               m_angle;
         private Vector2             m_movementDirection;
-        private Item.HandSide       m_currentAttachedHand;
+        private HandSide       m_currentAttachedHand;
 
         private Renderer            m_renderer;
         
@@ -249,7 +249,7 @@ namespace Rebellion
 
             // The left-hand sword variant "name-2" takes precedence over mixed and direction
             // playback, so no aim layer is set for it.
-            if( animationDef.isSword && m_currentAttachedHand == Item.HandSide.Left)
+            if( animationDef.isSword && m_currentAttachedHand == HandSide.Left)
             {
                 track_Entry = skeletonAnimation.state.SetAnimation( animationDef.trackIndex, animationName + SWORD_IDENTIFIER, bLoop );
             }
@@ -579,7 +579,7 @@ namespace Rebellion
             return skeletonAnimation.skeleton.FlipX;
         }
 
-        public void ChangeAttachedHand(Item.HandSide handType)
+        public void ChangeAttachedHand(HandSide handType)
         {
             if(handType == m_currentAttachedHand)
                 return;
@@ -595,7 +595,7 @@ namespace Rebellion
 
                 TrackEntry trackEntry = skeletonAnimation.state.GetCurrent(0);
 
-                if(m_currentAttachedHand == Item.HandSide.Left)
+                if(m_currentAttachedHand == HandSide.Left)
                 {
                     // Swaps to the "-2" variant and carries over TrackTime so the swing continues
                     // mid-way. Track 1 is cleared because the sword variant has no aim layer.

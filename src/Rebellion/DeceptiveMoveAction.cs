@@ -198,9 +198,9 @@ namespace Rebellion
         private static readonly Quaternion ROTATE60 = Quaternion.Euler(0f, 0f, 60f);
         private static readonly Quaternion ROTATE30 = Quaternion.Euler(0f, 0f, 30f);
 
-        public override void LoadFromJson(LitJson.JsonData json)
+        public override void LoadParameters(LitJson.JsonData json)
         {
-            base.LoadFromJson(json);
+            base.LoadParameters(json);
 
             LitJson.JsonData data;
             if (json.TryGetValue("off", out data))

@@ -38,9 +38,9 @@ namespace Rebellion
             if (IsActive) info.Target.GetSceneComponent<MovementCmp>().StopMove();
         }
 
-        public override void LoadFromJson(JsonData data)
+        public override void LoadParameters(JsonData data)
         {
-            base.LoadFromJson(data);
+            base.LoadParameters(data);
         }
     }
 }

@@ -66,9 +66,9 @@ namespace Rebellion
             if (IsActive) info.Target.GetSceneComponent<MovementCmp>().StopMove();
         }
 
-        public override void LoadFromJson(JsonData data)
+        public override void LoadParameters(JsonData data)
         {
-            base.LoadFromJson(data);
+            base.LoadParameters(data);
             JsonData jsonData;
             data.TryGetValue("range", out jsonData);
             range = (float)jsonData;

@@ -3,7 +3,7 @@ using System.Collections;
 using Rebellion.Abilities;
 using Rebellion.AssetBundles;
 using Rebellion.Item;
-using Rebellion.Umeng;
+using Umeng;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

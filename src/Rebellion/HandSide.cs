@@ -1,11 +1,12 @@
 namespace Rebellion
 {
     /// <summary>
-    /// Which hand of a two-handed boss (StoneStatueHandController.HandType).
+    /// A hand: a boss hand's side (StoneStatueHandController.HandType) or the hand a weapon is
+    /// held in (AnimationController; WeaponData.AttachedHand 1 is the left hand).
     /// </summary>
     public enum HandSide
     {
-        Left = 0,
-        Right = 1
+        Right = 0,
+        Left = 1
     }
 }

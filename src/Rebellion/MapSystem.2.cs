@@ -130,6 +130,7 @@ namespace Rebellion
                     case Direction2.Left:
                         {
                             Room current = neighbor;
+                            bool moved;
                             do
                             {
                                 int shifted = --current.GridPosition.X;
@@ -140,7 +141,7 @@ namespace Rebellion
                                 {
                                     minX = shifted;
                                 }
-                                bool moved = false;
+                                moved = false;
                                 for (Direction2 side = Direction2.Left;
                                     side < Direction2.End;
                                     side++)
@@ -159,6 +160,7 @@ namespace Rebellion
                     case Direction2.Bottom:
                         {
                             Room current = neighbor;
+                            bool moved;
                             do
                             {
                                 int shifted = --current.GridPosition.Y;
@@ -166,7 +168,7 @@ namespace Rebellion
                                 {
                                     minY = shifted;
                                 }
-                                bool moved = false;
+                                moved = false;
                                 for (Direction2 side = Direction2.Left;
                                     side < Direction2.End;
                                     side++)
@@ -185,10 +187,11 @@ namespace Rebellion
                     case Direction2.Right:
                         {
                             Room current = neighbor;
+                            bool moved;
                             do
                             {
                                 current.GridPosition.X++;
-                                bool moved = false;
+                                moved = false;
                                 for (Direction2 side = Direction2.Left;
                                     side < Direction2.End;
                                     side++)
@@ -207,10 +210,11 @@ namespace Rebellion
                     case Direction2.Top:
                         {
                             Room current = neighbor;
+                            bool moved;
                             do
                             {
                                 current.GridPosition.Y++;
-                                bool moved = false;
+                                moved = false;
                                 for (Direction2 side = Direction2.Left;
                                     side < Direction2.End;
                                     side++)
@@ -329,8 +333,8 @@ namespace Rebellion
                 AssetBundleManager.LoadAsset<GameObject>(bundleName,
                     GetNormalRegion(chapterIndex).RegionType + "_Vertical_Link");
 
-            GridRect horizontalBounds = CalcMapBounds(EdgeAnchor.PrimaryMarker.GetComponent<TilemapGroup>().FindTilemapByName(GROUND)).GridRect;
-            GridRect verticalBounds = CalcMapBounds(EdgeAnchor.SecondaryMarker.GetComponent<TilemapGroup>().FindTilemapByName(GROUND)).GridRect;
+            GridRect horizontalBounds = CalcMapBounds(EdgeAnchor.PrimaryMarker.GetComponent<TilemapGroup>().FindTilemapByName(GROUND)).CellRect;
+            GridRect verticalBounds = CalcMapBounds(EdgeAnchor.SecondaryMarker.GetComponent<TilemapGroup>().FindTilemapByName(GROUND)).CellRect;
             // Bounds are inclusive, hence the +1. MinX 0 and MaxX 9 give 10 cells. The left and
             // right values come from the vertical link, and top and bottom from the horizontal
             // link.

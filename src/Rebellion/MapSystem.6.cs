@@ -347,7 +347,7 @@ namespace Rebellion
 			var redNpc = go.GetComponent<LittleRedHatGirlNPC>();
 			int[] nomralIdList = new[] { 10072, 10073, 10074, 10109, 10092, 10100, 10102, 10103, 10146, 10144, 10147, 10148, 10141, 10068 };
 			// Sampling one id assumes the pool lookup leaves at least one candidate.
-			nomralIdList = Singleton<NpcChoicePool>.Instance.GetModelDataId(nomralIdList);
+			nomralIdList = Singleton<NpcChoicePool>.Instance.FilterUnlocked(nomralIdList);
 			int rewId = RandomHelper.Sample(nomralIdList, 1)[0];
 			redNpc.Init(rewId);
 		}
@@ -447,7 +447,7 @@ namespace Rebellion
 			{
 				case 0:
 					int[] nomralIdList = new[] { 10143, 10141, 10142 };
-					nomralIdList = Singleton<NpcChoicePool>.Instance.GetModelDataId(nomralIdList);
+					nomralIdList = Singleton<NpcChoicePool>.Instance.FilterUnlocked(nomralIdList);
 					int rewId = RandomHelper.Sample(nomralIdList, 1)[0];
 					WeaponData weaponItemData = ConfigManager.Instance.GetWeaponItemData(rewId);
 					DeathTable.Init(weaponItemData);
@@ -537,7 +537,7 @@ namespace Rebellion
 			Rect originBound;
 			var tlMap = mapPrefab.GetComponent<Tilemap>();
 			if (tlMap)
-				originBound = CalcMapBounds(tlMap).TileBounds;
+				originBound = CalcMapBounds(tlMap).WorldRect;
 			else
 				originBound = CalcMapGroupBounds(mapPrefab.GetComponent<TilemapGroup>());
 

@@ -34,13 +34,13 @@ namespace Rebellion
 			// 塔罗牌id
 			var tarotIds = new List<string>();
 			var tarots = ConfigManager.Instance.GetAbilities("Tarot/tarot_abilities").Keys;
-			var heroCmp = GameController.Instance.HeroEntity.GetEntity<HeroCmp>();
-			foreach (var tarot in tarots)
+			var heroCmp = GameController.Instance.HeroEntity.GetSceneComponent<HeroCmp>();
+			foreach (var tarotId in tarots)
 			{
 				// Tarots the hero already holds are excluded from the candidates.
-				if (!heroCmp.GetTarotList().Contains(tarot))
+				if (!heroCmp.GetTarotList().Contains(tarotId))
 				{
-					tarotIds.Add(tarot);
+					tarotIds.Add(tarotId);
 				}
 			}
 
@@ -104,7 +104,7 @@ namespace Rebellion
 				var es = StatTracker.Instance.DropTarotMessage;
 				var ps = new Dictionary<string, object>();
 				ps.Add("tarot_id", selectedTarotIds[i]);
-				ps.Add("tarot", Localization.Translate(selectedTarotIds[i]));
+				ps.Add("tarot", LocalizationManager.Translate(selectedTarotIds[i]));
 				Umeng.AnalyticsTracker.LogEvent(es, ps);
 			}
 		}
@@ -260,13 +260,13 @@ namespace Rebellion
 					{
 						// Equal weights over two indexes, plus 1, give 1 or 2 with even odds.
 						int num = RandomHelper.WeightedIndex(new float[] { 1f, 1f }) + 1;
-						shopTable.PlaceItem(new ChestReward(ItemKind.Ammo, num));
+						shopTable.PlaceItem(new ChestReward(ItemKind.Ammo, num, 1, ItemQuality.white, null));
 					}
 						break;
 					case 2: //生命水壶
 					{
 						int num = RandomHelper.WeightedIndex(new float[] { 1f, 1f });
-						shopTable.PlaceItem(new ChestReward(ItemKind.LifeFlask, num));
+						shopTable.PlaceItem(new ChestReward(ItemKind.LifeFlask, num, 1, ItemQuality.white, null));
 					}
 						break;
 				}
@@ -610,7 +610,7 @@ namespace Rebellion
 							// Child links are stored as indexes into this flattened traversal
 							// list, so a loader must rebuild nodes in the same traversal order. A
 							// child not found in the list gives -1.
-							qc.Ids[j] = nodes.FindIndex(o => o == item.Node[j]);
+							qc.Ids[j] = nodes.FindIndex(o => o == item[j]);
 						}
 					}
 
@@ -660,7 +660,7 @@ namespace Rebellion
 						{
 							// This uses the same index scheme as the save version, so both formats
 							// must keep one traversal order.
-							qc.Ids[j] = nodes.FindIndex(o => o == item.Node[j]);
+							qc.Ids[j] = nodes.FindIndex(o => o == item[j]);
 						}
 					}
 

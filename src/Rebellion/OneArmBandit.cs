@@ -114,7 +114,7 @@ namespace Rebellion
                             // The +1 shifts the zero-based weighted index to ItemQuality values
                             // starting at 1.
                             var quality = (ItemQuality)(RandomHelper.WeightedIndex(weights) + 1);
-                            var Level = Singleton<NpcChoicePool>.Instance.EMOHEMCBIGP(5, quality);
+                            var Level = Singleton<NpcChoicePool>.Instance.GetRandomWeaponId(5, quality);
                             MapSystem.Instance2.DropItemManager.DropWeapon(Level, 1, 3, Vector3);
                         }
                         break;

@@ -83,9 +83,9 @@ namespace Rebellion
                 var vm = GetComponent<UnityWeld.Binding.Template>().GetViewModel() as PassiveAbilityViewModel;
 
                 var kv = vm.Ability;
-                Name = Localization.Translate(kv.Key);
+                Name = LocalizationManager.Translate(kv.Key);
                 // The description key is the ability key plus DescriptionSuffix.
-                Description = Localization.Translate(kv.Key + GameConfig.DescriptionSuffix);
+                Description = LocalizationManager.Translate(kv.Key + GameConfig.DescriptionSuffix);
 
                 var str = kv["AbilityTexture"].Value;
                 // An empty texture name keeps whatever sprite is already set.

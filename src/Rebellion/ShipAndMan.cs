@@ -321,7 +321,7 @@ namespace Rebellion
         {
             // Item 10095 drops only when the pool lookup returns a non-empty array. Returning true
             // reports the drop as handled.
-            if (Singleton<NpcChoicePool>.Instance.FLLKOEBDCOM(new int[] { 10095 }).Length != 0)
+            if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10095 }).Length != 0)
             {
                 MapSystem.Instance2.DropItemManager.DropWeapon(10095, 1, 3, position, direction);
                 return true;

@@ -69,7 +69,7 @@ namespace Rebellion
             // The weight index starts at 0 and quality values start at 1, so index 0 becomes
             // quality 1.
             ItemQuality rare = (ItemQuality)(RandomHelper.WeightedIndex(weights) + 1);
-            var itemId = Singleton<NpcChoicePool>.Instance.GetRandomItemId(1, rare);
+            var itemId = Singleton<NpcChoicePool>.Instance.GetRandomWeaponId(1, rare);
             MapSystem.Instance2.DropItemManager.DropWeapon(itemId, 1, 3, transform.position);
             // Set only after the item drops, so a later pick-up gets the sold-out line.
             soldOut_ = true;

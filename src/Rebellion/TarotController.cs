@@ -105,8 +105,8 @@ namespace Rebellion
             // Face-down cards show no description.
             if (!back) {
                 Singleton<DialogManager>.Instance.Find<ItemMessageUI>(null).ShowItemMessage(
-                    Localization.Translate(_abilityId) + ": " +
-                    Localization.Translate(_abilityId + GameConfig.DescriptionSuffix),
+                    LocalizationManager.Translate(_abilityId) + ": " +
+                    LocalizationManager.Translate(_abilityId + GameConfig.DescriptionSuffix),
                     transform.position + Vector3.up);
             }
         }

@@ -1,3 +1,4 @@
+using Geometry;
 using DG.Tweening;
 
 namespace Rebellion {
@@ -5,14 +6,14 @@ namespace Rebellion {
 	/// Heads straight for the target's closest bounds point each tick, and fails with no target or
 	/// once it leaves the search radius.
 	/// </summary>
-	public class TraceTargetAction : EAI.BehaviourAction {
-		public override void Execute(EAI.AgentContext context, float dt) {
+	public class TraceTargetAction : AiAction {
+		public override void Execute(AiAgent context, float dt) {
 			var aimTarget = context.Target.GetSceneComponent<AimTargetCmp>();
 			var hpEntity = aimTarget.CurrentTarget;
 			if (hpEntity != null) {
 				var monster = context.Target.GetController();
 				var hpModel = hpEntity.GetSceneComponent<ModelCmp>();
-				var line = EAI.GeometryUtil.ClosestPoint((UnityEngine.Vector2)monster.transform.position, EAI.GeometryUtil.ToRect(hpModel.RootBounds));
+				var line = GeometryUtil.ClosestPoint((UnityEngine.Vector2)monster.transform.position, GeometryUtil.ToRect(hpModel.RootBounds));
 
 				var searchTarget = context.Target.GetSceneComponent<SearchTarget>();
 				if (line.Offset.sqrMagnitude > UnityEngine.Mathf.Pow(searchTarget.Radius, 2)) {
@@ -33,8 +34,8 @@ namespace Rebellion {
 			}
 		}
 
-		public override void OnExit(EAI.AgentContext context, bool isActive) {
-			base.OnExit(context, isActive);
+		public override void SetActive(AiAgent context, bool isActive) {
+			base.SetActive(context, isActive);
 
 			// The unit stands only on an inactive exit.
 			if (!isActive) {

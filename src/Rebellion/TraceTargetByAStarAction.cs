@@ -1,3 +1,4 @@
+using Geometry;
 using System.Collections.Generic;
 using DG.Tweening;
 using LitJson;
@@ -6,13 +7,13 @@ namespace Rebellion {
 	/// <summary>
 	/// Plans a grid path every m_interval seconds and hands it to MovementCmp.
 	/// </summary>
-	public class TraceTargetByAStarAction : EAI.BehaviourAction {
+	public class TraceTargetByAStarAction : AiAction {
 		private float m_interval;
 		private float m_acc = 0f;
 
 		private List<UnityEngine.Vector2> m_pathList = new List<UnityEngine.Vector2>();
 
-		public override void Execute(EAI.AgentContext context, float dt) {
+		public override void Execute(AiAgent context, float dt) {
 			var target = context.Target.GetSceneComponent<AimTargetCmp>().CurrentTarget;
 			if (target == null) {
 				return;
@@ -35,7 +36,7 @@ namespace Rebellion {
 			}
 		}
 
-		private void StartPathFind(EAI.AgentContext context) {
+		private void StartPathFind(AiAgent context) {
 			m_pathList.Clear();
 			var aimTarget = context.Target.GetSceneComponent<AimTargetCmp>();
 			var target = aimTarget.CurrentTarget.GetController();
@@ -72,7 +73,7 @@ namespace Rebellion {
 		private Algorithms.PathFinder m_astar = Algorithms.PathFinder2.NewAstar();
 
 
-		public override void Reset(EAI.AgentContext context) {
+		public override void Reset(AiAgent context) {
 			// Setting the timer to the interval makes the next Execute plan at once.
 			m_acc = m_interval;
 			m_pathList.Clear();
@@ -81,8 +82,8 @@ namespace Rebellion {
 			}
 		}
 
-		public override void OnExit(EAI.AgentContext context, bool isActive) {
-			base.OnExit(context, isActive);
+		public override void SetActive(AiAgent context, bool isActive) {
+			base.SetActive(context, isActive);
 			if (!isActive) {
 				var input = context.Target.GetSceneComponent<MovementCmp>();
 				input.StopMove();
@@ -91,8 +92,8 @@ namespace Rebellion {
 			m_acc = m_interval;
 		}
 
-		public override void LoadConfig(JsonData jsonData) {
-			base.LoadConfig(jsonData);
+		public override void LoadParameters(JsonData jsonData) {
+			base.LoadParameters(jsonData);
 			JsonData child;
 			jsonData.TryGetValue("interval", out child);
 			m_interval = (float)child;

@@ -537,7 +537,7 @@ namespace Rebellion
             Dictionary<string, object> param = new Dictionary<string, object>();
             param.Add("user_id", PlayerProfile.Instance.DeviceId);
             param.Add("hero_id", GameController.Instance.HeroEntity.Rank);
-            param.Add("boss_id", Localization.Translate(bossCtrl.Name));
+            param.Add("boss_id", LocalizationManager.Translate(bossCtrl.Name));
             Umeng.AnalyticsTracker.TrackEvent(currentMap, param);
         }
         public UnitController SpawnUnit(Unit2 owner, int newUnitId, string prefab, Vector2 pos, bool newIsCreep = false, bool bActiveAi = true, bool seekPos = true)
@@ -654,7 +654,7 @@ namespace Rebellion
             Dictionary<string, object> param = new Dictionary<string, object>();
             param.Add("user_id", PlayerProfile.Instance.DeviceId);
             param.Add("hero_id", GameController.Instance.HeroEntity.Rank);
-            param.Add("boss_id", Localization.Translate(boss.Name));
+            param.Add("boss_id", LocalizationManager.Translate(boss.Name));
             Umeng.AnalyticsTracker.TrackEvent(currentMap, param);
 
 

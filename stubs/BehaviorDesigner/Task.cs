@@ -271,7 +271,10 @@ namespace BehaviorDesigner.Runtime.Tasks
     public class ObjectDrawerAttribute : Attribute
     {
     }
+}
 
+namespace BehaviorDesigner.Runtime
+{
     /// <summary>The text the editor shows for a task field.</summary>
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
     public class TooltipAttribute : Attribute

@@ -15,6 +15,8 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
+    public delegate void TweenCallback<in T>(T value);
+
     /// <summary>
     /// A timed change. Position counts the time played after the delay, across all loops; the value
     /// shown is worked out from it, so a tween can be moved to any time (sequences, Yoyo, Complete).
@@ -30,6 +32,7 @@ namespace DG.Tweening
         public TweenCallback onStepComplete;
         public TweenCallback onComplete;
         public TweenCallback onKill;
+        public TweenCallback<int> onWaypointChange;
 
         internal float delay;
         internal float duration;
@@ -383,12 +386,6 @@ namespace DG.Tweening
             return Tweener.Create(getter, setter, endValue, duration, (a, b, f) => a + (b - a) * f, (a, b) => a + b);
         }
 
-        public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
-        {
-            return Tweener.Create(getter, setter, endValue, duration,
-                (a, b, f) => (int)Math.Round(a + (b - a) * (double)f), (a, b) => a + b);
-        }
-
         /// <summary>Tweens a virtual float from one value to another, handing each step to setter.</summary>
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration)
         {
@@ -398,6 +395,12 @@ namespace DG.Tweening
                 value = x;
                 setter(x);
             }, endValue, duration);
+        }
+
+        /// <summary>DOTween.To with the setter given before the getter, as some callers write it.</summary>
+        public static Tweener To(DOSetter<float> setter, DOGetter<float> getter, float endValue, float duration)
+        {
+            return To(getter, setter, endValue, duration);
         }
 
         /// <summary>Kills every tween whose id or target equals targetOrId; returns how many.</summary>

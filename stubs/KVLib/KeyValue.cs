@@ -1,4 +1,4 @@
-// Stands in for KVLib's KeyValue: one node of a Valve KeyValues (KV1) tree with its children and typed reads.
+// Stands in for KVLib's KeyValue: one node of a Valve KeyValues (KV1) tree, a key with a text value or with child nodes, and its typed reads.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,29 +7,21 @@ namespace KVLib
 {
     public class KeyValue
     {
-        private readonly List<KeyValue> children;
+        private List<KeyValue> children;
 
-        /// <summary>A leaf: a key with a text value.</summary>
-        public KeyValue(string key, string value)
+        public KeyValue(string key)
         {
             Key = key;
-            Value = value;
-        }
-
-        /// <summary>A block: a key with child nodes, in file order, repeated keys kept.</summary>
-        public KeyValue(string key, IEnumerable<KeyValue> children)
-        {
-            Key = key;
-            this.children = new List<KeyValue>(children);
         }
 
         public string Key { get; }
 
         /// <summary>The text of a leaf; null for a block.</summary>
-        public string Value { get; }
+        public string Value { get; private set; }
 
         public bool HasChildren => children != null && children.Count > 0;
 
+        /// <summary>The child nodes in file order, repeated keys kept.</summary>
         public IEnumerable<KeyValue> Children => (IEnumerable<KeyValue>)children ?? Array.Empty<KeyValue>();
 
         /// <summary>The first child with this key, or null.</summary>
@@ -49,17 +41,29 @@ namespace KVLib
             }
         }
 
+        /// <summary>Makes the node a leaf with this text.</summary>
+        public void Set(string value)
+        {
+            children = null;
+            Value = value;
+        }
+
+        public void Set(int value) => Set(value.ToString(CultureInfo.InvariantCulture));
+
+        /// <summary>Makes the node a block, if it was not one, and appends the child.</summary>
+        public void AddChild(KeyValue child)
+        {
+            Value = null;
+            if (children == null)
+                children = new List<KeyValue>();
+            children.Add(child);
+        }
+
         public bool TryGet(out int value) =>
             int.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
 
         public bool TryGet(out float value) =>
             float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
-
-        public bool TryGet(out bool value)
-        {
-            value = string.Equals(Value, "true", StringComparison.OrdinalIgnoreCase) || Value == "1";
-            return value || string.Equals(Value, "false", StringComparison.OrdinalIgnoreCase) || Value == "0";
-        }
 
         /// <summary>The value as a whole number; 0 when it is not one.</summary>
         public int GetInt() => TryGet(out int value) ? value : 0;
@@ -68,11 +72,9 @@ namespace KVLib
         public float GetFloat() => TryGet(out float value) ? value : 0f;
 
         /// <summary>True for "1" and "true" in any case.</summary>
-        public bool GetBool()
-        {
-            TryGet(out bool value);
-            return value;
-        }
+        public bool GetBool() => Value == "1" || string.Equals(Value, "true", StringComparison.OrdinalIgnoreCase);
+
+        public string GetString() => Value;
 
         public override string ToString() => HasChildren ? Key : Key + " = " + Value;
     }

@@ -8,6 +8,12 @@ namespace DigitalRuby.LightningBolt
     {
         public List<Vector3> KeyPoints = new List<Vector3>();
 
+        /// <summary>The bolt's sprite sheet: seconds per row, rows, the row its loop restarts at, and the fade-out time.</summary>
+        public float Duration = 0.05f;
+        public int Rows = 1;
+        public int LoopStartRow;
+        public float TrailTime;
+
         public bool Running { get; private set; }
 
         public LineRenderer LineRend

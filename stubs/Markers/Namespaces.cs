@@ -78,3 +78,13 @@ namespace UnityEditor
 {
     internal static class NamespaceMarker { }
 }
+
+namespace CoreSystem.UI
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace DanmakuStoryJumpLevel.Utils
+{
+    internal static class NamespaceMarker { }
+}

@@ -9,6 +9,7 @@ namespace Shockingly
         public Vector3 To;
         public Color Color;
         public float Life;
+        public float MinWidth;
 
         public void Initialize(Vector3 start, Vector3 end, Color color, float life)
         {

@@ -4,10 +4,6 @@ using System.Collections.Generic;
 
 namespace Spine
 {
-    public delegate void TrackEntryDelegate(TrackEntry trackEntry);
-
-    public delegate void TrackEntryEventDelegate(TrackEntry trackEntry, SpineEventArgs e);
-
     /// <summary>One animation playing (or queued) on a track.</summary>
     public class TrackEntry
     {
@@ -53,15 +49,15 @@ namespace Spine
             }
         }
 
-        public event TrackEntryDelegate Start;
-        public event TrackEntryDelegate Interrupt;
-        public event TrackEntryDelegate End;
-        public event TrackEntryDelegate Dispose;
-        public event TrackEntryDelegate Complete;
-        public event TrackEntryEventDelegate Event;
+        public event AnimationState.TrackEntryHandler Start;
+        public event AnimationState.TrackEntryHandler Interrupt;
+        public event AnimationState.TrackEntryHandler End;
+        public event AnimationState.TrackEntryHandler Dispose;
+        public event AnimationState.TrackEntryHandler Complete;
+        public event AnimationState.AnimationEventHandler Event;
 
         /// <summary>The Complete event under the name some callers use.</summary>
-        public event TrackEntryDelegate IOBAFNBPKDC
+        public event AnimationState.TrackEntryHandler IOBAFNBPKDC
         {
             add { Complete += value; }
             remove { Complete -= value; }
@@ -112,6 +108,10 @@ namespace Spine
     /// </summary>
     public class AnimationState
     {
+        public delegate void TrackEntryHandler(TrackEntry trackEntry);
+
+        public delegate void AnimationEventHandler(TrackEntry trackEntry, SpineEventArgs e);
+
         private static readonly AnimationEntry EmptyAnimation = new AnimationEntry("<empty>", new ItemList<Timeline>(), 0f);
 
         private readonly ItemList<TrackEntry> tracks = new ItemList<TrackEntry>();
@@ -124,12 +124,12 @@ namespace Spine
             get { return tracks; }
         }
 
-        public event TrackEntryDelegate Start;
-        public event TrackEntryDelegate Interrupt;
-        public event TrackEntryDelegate End;
-        public event TrackEntryDelegate Dispose;
-        public event TrackEntryDelegate Complete;
-        public event TrackEntryEventDelegate Event;
+        public event AnimationState.TrackEntryHandler Start;
+        public event AnimationState.TrackEntryHandler Interrupt;
+        public event AnimationState.TrackEntryHandler End;
+        public event AnimationState.TrackEntryHandler Dispose;
+        public event AnimationState.TrackEntryHandler Complete;
+        public event AnimationState.AnimationEventHandler Event;
 
         public AnimationState(AnimationStateData data)
         {
@@ -195,6 +195,12 @@ namespace Spine
             }
             entry.Delay = delay;
             return entry;
+        }
+
+        /// <summary>SetEmptyAnimation under the name some callers use.</summary>
+        public TrackEntry EmptyTrack(int trackIndex, float mixDuration)
+        {
+            return SetEmptyAnimation(trackIndex, mixDuration);
         }
 
         public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)

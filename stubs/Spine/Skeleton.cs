@@ -113,6 +113,12 @@ namespace Spine
         public float Duration { get; set; }
         public ItemList<Timeline> Timelines { get; private set; }
 
+        /// <summary>Duration under the name some callers use.</summary>
+        public float duration
+        {
+            get { return Duration; }
+        }
+
         public AnimationEntry(string name, ItemList<Timeline> timelines, float duration)
         {
             Name = name;
@@ -315,6 +321,11 @@ namespace Spine
         public Slot FindSlot(string slotName)
         {
             return Slots.Find(s => s.Data.Name == slotName);
+        }
+
+        public AnimationEntry FindAnimation(string animationName)
+        {
+            return Data.FindAnimation(animationName);
         }
 
         public int FindSlotIndex(string slotName)

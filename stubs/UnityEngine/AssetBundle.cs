@@ -1,21 +1,29 @@
-// Stands in for Unity's AssetBundle and its requests: a bundle is loaded from a file under the data folder, and its assets come from Resources.
-using System;
-
+// Stands in for Unity's AssetBundle: a bundle is the folder of the data folder named after it, its assets come from Resources, and it has no dependencies.
 namespace UnityEngine
 {
     public class AssetBundle : Object
     {
-    }
+        internal AssetBundle(string bundleName)
+        {
+            name = bundleName;
+        }
 
-    public class AssetBundleRequest : AsyncOperation
-    {
-    }
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            if (typeof(T) == typeof(AssetBundleManifest))
+                return (T)(Object)new AssetBundleManifest();
+            return (T)Resources.Load(this.name + "/" + name, typeof(T));
+        }
 
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
+        public bool Contains(string name) => Resources.Load(this.name + "/" + name) != null;
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+        }
     }
 
     public class AssetBundleManifest : Object
     {
+        public string[] GetAllDependencies(string assetBundleName) => new string[0];
     }
 }

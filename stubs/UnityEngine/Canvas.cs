@@ -4,6 +4,7 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public Camera worldCamera { get; set; }
+        public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
     }

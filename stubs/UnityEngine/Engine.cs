@@ -409,7 +409,7 @@ namespace UnityEngine
             if (original is ScriptableObject so)
             {
                 var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopyFields(so, copy, new Dictionary<Object, Object>(), false);
+                CopyFields(so, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), false);
                 copy.name = so.name + "(Clone)";
                 CallMessage(copy, "Awake");
                 CallMessage(copy, "OnEnable");
@@ -425,10 +425,10 @@ namespace UnityEngine
             BeginDefer();
             try
             {
-                var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+                var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
                 GameObject root = CloneStructure(original, map);
                 root.name = original.name + "(Clone)";
-                foreach (var pair in map)
+                foreach (var pair in new List<KeyValuePair<object, object>>(map))
                     if (pair.Key is Component src && !(src is Transform))
                         CopyFields(src, (Component)pair.Value, map, true);
                 Transform rt = root.m_Transform;
@@ -444,7 +444,7 @@ namespace UnityEngine
             finally { EndDefer(); }
         }
 
-        static GameObject CloneStructure(GameObject src, Dictionary<Object, Object> map)
+        static GameObject CloneStructure(GameObject src, Dictionary<object, object> map)
         {
             var go = new GameObject(src.name, false)
             {
@@ -494,7 +494,7 @@ namespace UnityEngine
 
         /// <summary>Copies what the engine would serialize: for the game's scripts the public and [SerializeField] fields,
         /// for the stand-ins' own components all their fields. References into the cloned hierarchy point at the clones.</summary>
-        static void CopyFields(Object src, Object dst, Dictionary<Object, Object> map, bool isComponent)
+        static void CopyFields(Object src, Object dst, Dictionary<object, object> map, bool isComponent)
         {
             if (src is Behaviour sb) ((Behaviour)dst).m_Enabled = sb.m_Enabled;
             for (Type cur = src.GetType(); cur != null && cur != typeof(MonoBehaviour) && cur != typeof(Behaviour) && cur != typeof(Component)
@@ -528,15 +528,17 @@ namespace UnityEngine
             return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract;
         }
 
-        static object CloneValue(object value, Dictionary<Object, Object> map, int depth)
+        static object CloneValue(object value, Dictionary<object, object> map, int depth)
         {
             if (value == null) return null;
-            if (value is Object o) return map.TryGetValue(o, out Object clone) ? clone : o;
+            if (value is Object o) return map.TryGetValue(o, out object clone) ? clone : o;
             Type t = value.GetType();
-            if (t.IsPrimitive || t.IsEnum || value is string || depth > 10) return value;
+            if (t.IsPrimitive || t.IsEnum || value is string || value is Delegate || value is Type || depth > 10) return value;
+            if (!t.IsValueType && map.TryGetValue(value, out object done)) return done;
             if (value is Array arr)
             {
                 var copy = (Array)arr.Clone();
+                map[value] = copy;
                 if (arr.Rank == 1 && !t.GetElementType().IsPrimitive)
                     for (int i = 0; i < arr.Length; i++) copy.SetValue(CloneValue(arr.GetValue(i), map, depth + 1), i);
                 return copy;
@@ -544,21 +546,33 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(t);
+                map[value] = list;
                 foreach (object item in (IList)value) list.Add(CloneValue(item, map, depth + 1));
                 return list;
             }
-            if (t.Assembly == s_StubAssembly || !t.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(t)) return value;
-            // a serializable class or struct of the game: copied by value, field by field
+            bool stub = t.Assembly == s_StubAssembly;
+            if (stub && t.IsValueType) return value;
+            if (stub && value is IDictionary dict && !t.IsValueType)
+            {
+                var copy = (IDictionary)Activator.CreateInstance(t);
+                map[value] = copy;
+                foreach (DictionaryEntry e in dict) copy[CloneValue(e.Key, map, depth + 1)] = CloneValue(e.Value, map, depth + 1);
+                return copy;
+            }
+            if (!stub && (t.Assembly == typeof(object).Assembly || !t.IsDefined(typeof(SerializableAttribute), false))) return value;
+            // a serializable class or struct of the game (its serialized fields), or a stand-in's own
+            // helper object such as an event or a curve (all its fields): copied by value
             object target;
             if (t.IsValueType) target = value;
             else
             {
                 try { target = Activator.CreateInstance(t, true); }
                 catch (MissingMethodException) { target = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t); }
+                map[value] = target;
             }
             for (Type cur = t; cur != null && cur != typeof(object) && cur != typeof(ValueType); cur = cur.BaseType)
                 foreach (FieldInfo f in cur.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerializedField(f)) f.SetValue(target, CloneValue(f.GetValue(value), map, depth + 1));
+                    if (cur.Assembly == s_StubAssembly ? !f.IsLiteral : IsSerializedField(f)) f.SetValue(target, CloneValue(f.GetValue(value), map, depth + 1));
             return target;
         }
 

@@ -5,6 +5,10 @@ namespace UnityEngine
     {
         public static bool Button(Rect position, string text) => false;
 
+        public static void Label(Rect position, string text)
+        {
+        }
+
         public static void Label(Rect position, string text, GUIStyle style)
         {
         }

@@ -73,6 +73,8 @@ namespace UnityEngine
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
 
         public int positionCount
         {
@@ -155,6 +157,13 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
 
+        public Color color
+        {
+            get => properties.TryGetValue("_Color", out object value) ? (Color)value : Color.white;
+            set => properties["_Color"] = value;
+        }
+
+        public void SetColor(string name, Color value) => properties[name] = value;
         public void SetFloat(string name, float value) => properties[name] = value;
         public void SetVector(string name, Vector4 value) => properties[name] = value;
     }
@@ -259,6 +268,17 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
 
+        /// <summary>The sprite's box in world units around its pivot.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Vector2 size = rect.size / pixelsPerUnit;
+                Vector2 center = (rect.size * 0.5f - pivot) / pixelsPerUnit;
+                return new Bounds(center, size);
+            }
+        }
+
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
     }
@@ -322,9 +342,24 @@ namespace UnityEngine
 
     public class Light : Behaviour
     {
+        public LightType type { get; set; } = LightType.Point;
+        public float range { get; set; } = 10f;
         public int cullingMask { get; set; } = -1;
         public LightShadows shadows { get; set; }
         public float spotAngle { get; set; } = 30f;
+    }
+
+    public enum LightType
+    {
+        Spot,
+        Directional,
+        Point,
+        Area,
+    }
+
+    public static class RenderSettings
+    {
+        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
     }
 
     public enum LightShadows

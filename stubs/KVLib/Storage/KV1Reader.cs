@@ -1,5 +1,4 @@
 // Stands in for KVLib's KV1 reader: parses KV1 text with ValveKeyValue and stores it as a KeyValue tree.
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using ValveKeyValue;
@@ -24,13 +23,13 @@ namespace KVLib.Storage
 
         private static KeyValue Convert(KVObject node)
         {
+            var result = new KeyValue(node.Name);
             if (node.Value.ValueType != KVValueType.Collection)
-                return new KeyValue(node.Name, node.Value.ToString(null));
-
-            var children = new List<KeyValue>();
-            foreach (KVObject child in node.Children)
-                children.Add(Convert(child));
-            return new KeyValue(node.Name, children);
+                result.Set(node.Value.ToString(null));
+            else
+                foreach (KVObject child in node.Children)
+                    result.AddChild(Convert(child));
+            return result;
         }
     }
 }
