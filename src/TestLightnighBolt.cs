@@ -37,7 +37,7 @@ public class TestLightnighBolt : MonoBehaviour
             // A fresh array on each pass, sized to VertCount so positionCount and the positions
             // match.
             Vector3[] verts = new Vector3[VertCount];
-            EHLNAGABALG.GMIPJEOJFMM(Begin, End, Sway, ref verts, VertCount, false);
+            Rebellion.PathUtility.GenerateCurve(Begin, End, Sway, ref verts, VertCount, false);
             lineRenderer.positionCount = VertCount;
             lineRenderer.SetPositions(verts);
 

@@ -45,6 +45,8 @@ public class TrashManRecycleBin
 
     public GameObject SpawnNewOne() => spawnInstance();
 
+    public GameObject InvokeSpawn() => spawnInstance();
+
     public GameObject nextInstance() => spawnInstance();
 
     /// <summary>Deactivates go and keeps it for the next spawn.</summary>

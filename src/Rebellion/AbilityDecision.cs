@@ -32,10 +32,10 @@ namespace Rebellion
 
 
 
-                if(target != null && ability.IsUnitTarget() && ability.TargetInRange(target, true))return true;
+                if(target != null && ability.IsUnitTarget() && ability.CanDoAbility(target, true))return true;
                 //是否在释放范围，方法有三种不同情况：指定目标，自己为中心，指定地点
-                if(ability.IsNoTarget() && ability.TargetInRange())return true;
-                if(target != null && ability.IsPointTarget() && ability.TargetInRange(target.GetController().transform.position, true))return true;
+                if(ability.IsNoTarget() && ability.CanDoAbility())return true;
+                if(target != null && ability.IsPointTarget() && ability.CanDoAbility(target.GetController().transform.position, true))return true;
                 
                 // The chosen ability alone decides the result; later abilities are never checked.
                 return false;

@@ -65,7 +65,7 @@ namespace Rebellion
 	        Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide("神说欲望乃原罪。撒旦说欲望乃原动力。", _dialogPos.position, 0.85f);
 	        var dropItem = ConfigManager.Instance.GetRandomItemAbilityData(_itemAbilityId);
 	        MapSystem.Instance2.DropItemManager
-	            .DropItemInWorldMapPos(_places[0].position, new ItemBase(dropItem, 1, ItemQuality.white), true).Show(9053);
+	            .SpawnShiningPickup(_places[0].position, new ItemBase(dropItem, 1, ItemQuality.white), true).Show(9053);
 	        var data = ConfigManager.Instance.GetOrnamentData(_ornamentId);
 
 	        var item = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(_places[0].position, new ItemBase(data, 1, ItemQuality.white), true);

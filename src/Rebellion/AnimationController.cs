@@ -199,7 +199,7 @@ namespace Rebellion
                 skeletonAnimation.AnimationState.TimeScale = timeScale;
         }
 
-        public Promise2<bool> PlayAnimationWithPromise(string animationName, bool bLoop, float timeScale = 1)
+        public Promise2<bool> PlayAnimationWithPromise(string animationName, bool bLoop = false, float timeScale = 1)
         {
             Promise2<bool>   promise = new Promise2<bool>();
             Spine.TrackEntry trackEntry = PlayAnimation(animationName, bLoop, timeScale);

@@ -99,7 +99,7 @@ namespace Rebellion
 				if (killer != null && killer.Kind == UnitKind2.Summon)
 				{
 					PlayerData playerData = ModuleLocator.Get<PlayerData>();
-					if (playerData.GetOrCreateAchievement(100).MOOKFPNIJEJ < 1)
+					if (playerData.GetOrCreateAchievement(100).Count < 1)
 					{
 						Dictionary<int, int> achievements = new Dictionary<int, int>();
 						achievements.Add(100, 1);
@@ -263,7 +263,7 @@ namespace Rebellion
 
 			// These drops happen even in the chapter where DropRandomLoot returns early.
 			for (int i = 0; i < 3; i++) //掉落治疗器
-			MapSystem.Instance2.DropItemManager.ECHJAHMNDHK(this.transform.position, 0);
+			MapSystem.Instance2.DropItemManager.DropLifeFlask(this.transform.position, 0);
 		}
 
 		public void ShowProtal()
@@ -292,7 +292,7 @@ namespace Rebellion
 		{
 			var map = MapSystem.Instance2;
 			RouteType type = GameController.Instance.GameMode == GameMode.Daily ? RouteType.FJIPFBHLNML : RouteType.ODDHCBCCBGH;
-			int num = ConfigManager.Instance.Coins.IECDOFJABIA(map.ChapterIndex, map.RegionIndex, type);
+			int num = ConfigManager.Instance.Coins.RollCoins(map.ChapterIndex, map.RegionIndex, type);
 			int num2 = 3;
 			Unit.Controller.Data.AddComponent(new GoldStat(num));
 			Unit.Controller.Data.AddComponent(new AmmoStat(num2));
@@ -306,7 +306,7 @@ namespace Rebellion
 			AmmoStat ammo = Unit.Controller.Data.FindComponent<AmmoStat>();
 			if (gold != null && gold.Value > 0)
 			{
-				MapSystem.Instance2.DropItemManager.DLHJKOHLFGA(position, gold.Value, offset, spreadX, spreadY);
+				MapSystem.Instance2.DropItemManager.SpawnSpreadCoins(position, gold.Value, offset, spreadX, spreadY);
 			}
 			// Ten pickups drop whenever the ammo stat exists with a value of at least 0. The count
 			// does not follow the ammo value.
@@ -314,7 +314,7 @@ namespace Rebellion
 			{
 				for (int i = 0; i < 10; i++)
 				{
-					MapSystem.Instance2.DropItemManager.CMCAJIKPLGD(position, offset);
+					MapSystem.Instance2.DropItemManager.DropAmmo(position, offset, 0);
 				}
 			}
 		}
@@ -325,13 +325,13 @@ namespace Rebellion
 			AmmoStat ammo = Unit.Controller.Data.FindComponent<AmmoStat>();
 			if (gold != null && gold.Value > 0)
 			{
-				MapSystem.Instance2.DropItemManager.DLHJKOHLFGA(position, gold.Value);
+				MapSystem.Instance2.DropItemManager.SpawnCoins(position, gold.Value);
 			}
 			if (ammo != null && ammo.Value > -1)
 			{
 				for (int i = 0; i < 10; i++)
 				{
-					MapSystem.Instance2.DropItemManager.CMCAJIKPLGD(position);
+					MapSystem.Instance2.DropItemManager.DropAmmo(position, 0);
 				}
 			}
 		}
@@ -344,7 +344,7 @@ namespace Rebellion
 			if (MapSystem.Instance2.ChapterIndex == GameConfig.ConfigInt01) return;
 
 			// Loot lands around the centre of the map bounds, not at the boss.
-			var area = MapSystem.Instance2.Maps.HHPDIMFEFFM.WorldBounds;
+			var area = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds;
 			Vector2 center = area.center;
 			// The int overload excludes the max, so the x offset is -2, -1, 0 or 1.
 			Vector3 weaponOffset = new Vector3(UnityEngine.Random.Range(-2, 2),
@@ -404,7 +404,7 @@ namespace Rebellion
 			{
 				// Assumes PickOrnaments returns at least one entry; an empty result throws here.
 				OrnamentData ornament = Singleton<OrnamentCollection>.Instance.PickOrnaments(0, 1, 0)[0];
-				MapSystem.Instance2.DropItemManager.NEPBACKBLNO(position, ornament.Id, offset);
+				MapSystem.Instance2.DropItemManager.DropOrnament(position, ornament.Id, offset);
 				return true;
 			}
 

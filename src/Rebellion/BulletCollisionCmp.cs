@@ -61,7 +61,7 @@ namespace Rebellion
 
 		public bool Filter(Unit2 unit)
 		{
-			return ContactFilter.Check(controller.Owner, unit);
+			return ContactFilter.IsTargetType(controller.Owner, unit);
 		}
 
 		private void OnTriggerEnter2D(Collider2D other)

@@ -57,17 +57,17 @@ namespace Rebellion
                 }
                 else if (ability.IsNoTarget())
                 {
-                    canCast = ability.CanCast();
+                    canCast = ability.CanDoAbility();
                 }
                 else if (ability.IsUnitTarget())
                 {
                     // For abilities that target a unit, the target is pd.Caster. It is stored as
                     // mTarget and cast on.
-                    canCast = ability.CanCast(pd.Caster, false);
+                    canCast = ability.CanDoAbility(pd.Caster, false);
                 }
                 else if (ability.IsPointTarget())
                 {
-                    canCast = ability.CanCast(pd.TargetPoint, false);
+                    canCast = ability.CanDoAbility(pd.TargetPoint, false);
                 }
             }
             // Fields are set only when the cast is accepted, so a refused request leaves the

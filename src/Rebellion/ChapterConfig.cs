@@ -4,7 +4,7 @@ namespace Rebellion
 {
     /// <summary>
     /// One chapter of the chapter configs (ChapterEditor): its place, kind, lighting colours and
-    /// the boss rooms that its stages may use.
+    /// the bosses that its stages may use.
     /// </summary>
     [System.Serializable]
     public class ChapterConfig
@@ -15,17 +15,6 @@ namespace Rebellion
         public ChapterType ChapterType;
         public Color[] EnvironmentLightings;
         public bool DisableLargeMap;
-        public BossRoom[] BossConfig;
-
-        /// <summary>
-        /// A boss room: its room number in the boss map names; test marks the one BossSelect
-        /// picked.
-        /// </summary>
-        [System.Serializable]
-        public class BossRoom
-        {
-            public int RoomNo;
-            public bool test;
-        }
+        public ChapterBossConfig[] BossConfig;
     }
 }

@@ -298,7 +298,7 @@ namespace Rebellion {
                             //出怪点
                             if (BoxMonsterID != -1) {
                                 AssetBundleManager.GetRecycledGameObject(SpawnCreepEffect, true).transform.position = transform.position;
-                                var mapInfo = MapSystem.Instance2.Maps.GetRoomInfo(transform.position);
+                                var mapInfo = MapSystem.Instance2.Maps.FindRoomAt(transform.position);
 
                                 var monster = UnitSpawnMgr.Instance.SpawnCreep(BoxMonsterID, transform.position, mapInfo, UnitKind.Creep,true);
                                 // The count and a copy of the rewards are taken before the chest
@@ -318,7 +318,7 @@ namespace Rebellion {
                                             case ItemKind.Weapon:
                                             var weaponData = ConfigManager.Instance.GetWeaponData(itemInfo.Id);
                                             WeaponItem itemState = null;
-                                            if (weaponData.WeaponType == WeaponType.Gun) {
+                                            if ((WeaponKind)weaponData.WeaponType == WeaponKind.Gun) {
                                                 itemState = new GunItem(weaponData as GunData,  itemInfo.Count, (ItemQuality)weaponData.Quality, itemInfo.Properties.Length);
                                             } else {
                                                 itemState = new SwordItem(weaponData as SwordData,  itemInfo.Count, (ItemQuality)weaponData.Quality, itemInfo.Properties.Length);

@@ -13,6 +13,24 @@ namespace Rebellion
         public int Phase { get => iv_Phase; set => iv_Phase = value; }
         public int PhaseIndex { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
         public int Count { get => iv_Count; set => iv_Count = value; }
+        // The names under which a saved ornament slot is read and written: its ornament id,
+        // level, quality and item count.
+        [SQLite4Unity3d.Ignore]
+        public int mOrnamentId { get => iv_ID; set => iv_ID = value; }
+        [SQLite4Unity3d.Ignore]
+        public int KCOMJLDAEBA { get => iv_ID; set => iv_ID = value; }
+        [SQLite4Unity3d.Ignore]
+        public int mLevel { get => iv_Phase; set => iv_Phase = value; }
+        [SQLite4Unity3d.Ignore]
+        public int MNNNILCJGEC { get => iv_Phase; set => iv_Phase = value; }
+        [SQLite4Unity3d.Ignore]
+        public int mQuality { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
+        [SQLite4Unity3d.Ignore]
+        public int COKNKBPHGAF { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
+        [SQLite4Unity3d.Ignore]
+        public int mCount { get => iv_Count; set => iv_Count = value; }
+        [SQLite4Unity3d.Ignore]
+        public int HCJHFNOKCHO { get => iv_Count; set => iv_Count = value; }
 
         public void ProgressJson()
         {

@@ -49,7 +49,7 @@ namespace Rebellion
                     j++;
                 }
             }
-            _localItemDataList = localItemDataList;
+            ItemData = localItemDataList;
 
             // The first cell is selected when the list opens, so the info panel starts filled.
             var firstCell = FirstCell();

@@ -115,7 +115,7 @@ namespace Rebellion{
             }
             
             // Any running Charger is ended before weapons are removed.
-            if(GameUI.Instance.Charger.IsRunning){
+            if(GameUI.Instance.Charger.IsCharging){
                 GameUI.Instance.Charger.End();
             }
             hwc.RemoveWeapon(0);
@@ -149,7 +149,7 @@ namespace Rebellion{
         public static DailyChallengeElement.ActionCallback ChangeHero(){
             Debug.Log("替换英雄");
 
-            if(GameUI.Instance.Charger.IsRunning){
+            if(GameUI.Instance.Charger.IsCharging){
                 GameUI.Instance.Charger.End();
             }
             List<int> heroes = PlayerProfile.Instance.GetHeroIds();

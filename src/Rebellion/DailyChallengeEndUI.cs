@@ -341,7 +341,7 @@ namespace Rebellion
             GameController.Instance.GameMode = GameMode.Daily;
             GameController.Instance.RemainingLife = 2;
             GameController.Instance.DeathCount = 0;
-            GameController.Instance.DailyChallenge.Clear();
+            GameController.Instance.DailyChallenge.DeactivateChallenges();
             Time.timeScale = 1;
             GameController.Instance
                 .LoadDailyChallenge(1, 1, Direction2.Bottom, -1, true)

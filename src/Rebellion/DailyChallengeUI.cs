@@ -68,7 +68,7 @@ public sealed class DailyChallengeUI : WindowBase
 		_tipButton.GetComponent<Text>().text = LocalizationManager.Translate("daily_challenge_cost_tip1") + ServerSettings.PageSize;
 		_ticket = rightPanel.Find("StartButton/ticket").GetComponent<Text>();
 
-		List<int> buffIDs = GameController.Instance.DailyChallenge.GetDCUnlockBuff();
+		List<int> buffIDs = GameController.Instance.DailyChallenge.GetChallengeIds();
 		var showIndex = 0;
 		// Buff slots are filled in hierarchy order. Slots beyond the number of unlocked buffs are
 		// hidden and blanked.
@@ -383,7 +383,7 @@ public sealed class DailyChallengeUI : WindowBase
 	{
 		GameController.Instance.DestoryBasement();
 		GameController.Instance.GameMode = GameMode.Daily;
-		GameController.Instance.DailyChallenge.SetAllBuffs();
+		GameController.Instance.DailyChallenge.ActivateChallenges();
 		GameController.Instance.LoadDailyChallenge(1, 1, Direction2.Bottom, -1, true);
 		CloseWindow();
 	}

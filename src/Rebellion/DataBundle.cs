@@ -44,6 +44,46 @@ namespace Rebellion
         public int GVisitCount { get => iv_GVisitCount; set => iv_GVisitCount = value; }
         public int FortuneTellModelID { get => iv_fortuneTellModelID; set => iv_fortuneTellModelID = value; }
 
+        // The names under which the hero's save is read and written: the hero id, gold, health,
+        // max and base max health, armor, max and base max armor, deaths and lives left, then the
+        // health to come back with, in the order of the stored fields above.
+        [Ignore]
+        public int mHeroId { get => iv_GroupID; set => iv_GroupID = value; }
+        [Ignore]
+        public int mGold { get => iv_personInfoID; set => iv_personInfoID = value; }
+        [Ignore]
+        public int mHealth { get => iv_dialogID; set => iv_dialogID = value; }
+        [Ignore]
+        public int mMaxHealth { get => iv_cardID; set => iv_cardID = value; }
+        [Ignore]
+        public int mBaseMaxHealth { get => iv_scriptID; set => iv_scriptID = value; }
+        [Ignore]
+        public int mArmor { get => iv_SSetID; set => iv_SSetID = value; }
+        [Ignore]
+        public int mMaxArmor { get => iv_SSetIndex; set => iv_SSetIndex = value; }
+        [Ignore]
+        public int mBaseMaxArmor { get => iv_SSetImageIndex; set => iv_SSetImageIndex = value; }
+        [Ignore]
+        public int mDeadCount { get => iv_sVisitCount; set => iv_sVisitCount = value; }
+        [Ignore]
+        public int mRemainingLife { get => iv_GVisitCount; set => iv_GVisitCount = value; }
+        [Ignore]
+        public int preHealth { get => iv_fortuneTellModelID; set => iv_fortuneTellModelID = value; }
+        [Ignore]
+        public int HeroId { get => iv_GroupID; set => iv_GroupID = value; }
+        [Ignore]
+        public int health { get => iv_dialogID; set => iv_dialogID = value; }
+        [Ignore]
+        public int armor { get => iv_SSetID; set => iv_SSetID = value; }
+        [Ignore]
+        public int maxArmor { get => iv_SSetIndex; set => iv_SSetIndex = value; }
+        [Ignore]
+        public List<TagRecord> mWeapons { get => iv_TagRecords; set => iv_TagRecords = value; }
+        [Ignore]
+        public List<CounterRecord> mOrnaments { get => iv_CounterRecords; set => iv_CounterRecords = value; }
+        [Ignore]
+        public NameListRecord mTarots { get => iv_NameList; set => iv_NameList = value; }
+
         public void LoadTagRecords()
         {
             // Always replaced, even by an empty list. JSON is parsed into arrays after loading.

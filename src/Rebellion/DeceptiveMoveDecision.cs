@@ -27,10 +27,10 @@ namespace Rebellion
                 if (!ability.IsPassive)
                     if (idx++ == abilityIndex)
                     {
-                        if (t != null && ability.IsUnitTarget() && ability.CanCast(t, true))
+                        if (t != null && ability.IsUnitTarget() && ability.CanDoAbility(t, true))
                             return true;
 
-                        if (ability.IsNoTarget() && ability.CanCast())
+                        if (ability.IsNoTarget() && ability.CanDoAbility())
                             return true;
 
                         return false;

@@ -110,7 +110,7 @@ namespace Rebellion
 			// build's pieces.
 			ClearDoor();
 			exitPoint.Door = this;
-			GridRect exitRect = maps.Grid.WorldToGridRect(exitPoint.WorldRect);
+			GridRect exitRect = maps.Grid.ToCellRegion(exitPoint.WorldRect);
 			GridRect doorRect;
 			int center;
 			switch (side)
@@ -148,10 +148,10 @@ namespace Rebellion
 				doorRect.MaxY = (doorRect.MinY = exitRect.MaxY);
 				break;
 			}
-			Vector2 bottomLeft = maps.Grid.GridToWorld(doorRect.MinX, doorRect.MinY, 0f, 0f);
-			Vector2 bottomRight = maps.Grid.GridToWorld(doorRect.MaxX, doorRect.MinY, 1f, 0f);
-			Vector2 topLeft = maps.Grid.GridToWorld(doorRect.MinX, doorRect.MaxY, 0f, 1f);
-			Vector2 topRight = maps.Grid.GridToWorld(doorRect.MaxX, doorRect.MaxY, 1f, 1f);
+			Vector2 bottomLeft = maps.Grid.ToWorldWithinCell(doorRect.MinX, doorRect.MinY, 0f, 0f);
+			Vector2 bottomRight = maps.Grid.ToWorldWithinCell(doorRect.MaxX, doorRect.MinY, 1f, 0f);
+			Vector2 topLeft = maps.Grid.ToWorldWithinCell(doorRect.MinX, doorRect.MaxY, 0f, 1f);
+			Vector2 topRight = maps.Grid.ToWorldWithinCell(doorRect.MaxX, doorRect.MaxY, 1f, 1f);
 			// Trailing 0/1 arguments take opposite cell corners, so bounds covers the first
 			// through the last cell of doorRect.
 			bounds = new Rect(bottomLeft, topRight - bottomLeft);
@@ -165,7 +165,7 @@ namespace Rebellion
 					for (int j = doorRect.MinY; j < doorRect.MaxY + 1; j++)
 					{
 						GameObject doorObject = UnityEngine.Object.Instantiate(HoriDoorPrefabs);
-						doorObject.transform.position = maps.Grid.GridToWorld(i, j, 1f, 0f);
+						doorObject.transform.position = maps.Grid.ToWorldWithinCell(i, j, 1f, 0f);
 						doorObject.transform.parent = base.transform;
 						Transform doorTransform = doorObject.transform.Find("Door");
 						// doorAnimations, shadowAnimations and blockAnimations gain one entry per
@@ -193,22 +193,22 @@ namespace Rebellion
 				{
 					GameObject startEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					startEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					startEdge.transform.position = maps.Grid.GridToWorld(doorRect.MinX, doorRect.MinY + 1, 0.5f, 0f);
+					startEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MinX, doorRect.MinY + 1, 0.5f, 0f);
 					startEdge.transform.parent = base.transform;
 					GameObject endEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					endEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					endEdge.transform.position = maps.Grid.GridToWorld(doorRect.MaxX, doorRect.MinY + 1, 0.5f, 0f);
+					endEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MaxX, doorRect.MinY + 1, 0.5f, 0f);
 					endEdge.transform.parent = base.transform;
 				}
 				else
 				{
 					GameObject startEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					startEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					startEdge.transform.position = maps.Grid.GridToWorld(doorRect.MinX, doorRect.MaxY - 1, 0.5f, 0f);
+					startEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MinX, doorRect.MaxY - 1, 0.5f, 0f);
 					startEdge.transform.parent = base.transform;
 					GameObject endEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					endEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					endEdge.transform.position = maps.Grid.GridToWorld(doorRect.MaxX, doorRect.MaxY - 1, 0.5f, 0f);
+					endEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MaxX, doorRect.MaxY - 1, 0.5f, 0f);
 					endEdge.transform.parent = base.transform;
 				}
 				break;
@@ -218,7 +218,7 @@ namespace Rebellion
 					for (int l = doorRect.MinX; l < doorRect.MaxX + 1; l++)
 					{
 						GameObject doorObject = UnityEngine.Object.Instantiate(VertDoorPrefabs);
-						doorObject.transform.position = maps.Grid.GridToWorld(l, k, 0.5f, 0f);
+						doorObject.transform.position = maps.Grid.ToWorldWithinCell(l, k, 0.5f, 0f);
 						doorObject.transform.parent = base.transform;
 						Transform doorTransform = doorObject.transform.Find("Door");
 						doorAnimations.Add(doorTransform.GetComponent<SkeletonAnimation>());
@@ -242,22 +242,22 @@ namespace Rebellion
 				{
 					GameObject startEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					startEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					startEdge.transform.position = maps.Grid.GridToWorld(doorRect.MinX + 1, doorRect.MinY, 0.5f, 0f);
+					startEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MinX + 1, doorRect.MinY, 0.5f, 0f);
 					startEdge.transform.parent = base.transform;
 					GameObject endEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					endEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					endEdge.transform.position = maps.Grid.GridToWorld(doorRect.MinX + 1, doorRect.MaxY, 0.5f, 0f);
+					endEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MinX + 1, doorRect.MaxY, 0.5f, 0f);
 					endEdge.transform.parent = base.transform;
 				}
 				else
 				{
 					GameObject startEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					startEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					startEdge.transform.position = maps.Grid.GridToWorld(doorRect.MaxX - 1, doorRect.MinY, 0.5f, 0f);
+					startEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MaxX - 1, doorRect.MinY, 0.5f, 0f);
 					startEdge.transform.parent = base.transform;
 					GameObject endEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					endEdge.transform.localScale = new Vector2(edgeScale, edgeScale);
-					endEdge.transform.position = maps.Grid.GridToWorld(doorRect.MaxX - 1, doorRect.MaxY, 0.5f, 0f);
+					endEdge.transform.position = maps.Grid.ToWorldWithinCell(doorRect.MaxX - 1, doorRect.MaxY, 0.5f, 0f);
 					endEdge.transform.parent = base.transform;
 				}
 				break;

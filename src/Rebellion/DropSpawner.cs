@@ -345,7 +345,7 @@ namespace Rebellion
             GameObject go = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupDropItem", true);
             go.transform.position = position;
             go.transform.SetParent(this.DropRoot);
-            go.transform.localScale = new Vector3(weapon.ItemData.Scale, weapon.ItemData.Scale, go.transform.localScale.z);
+            go.transform.localScale = new Vector3(weapon.ItemDataBase.Scale, weapon.ItemDataBase.Scale, go.transform.localScale.z);
             lightContext.DropView = go.GetComponent<DropItemCmp>();
             lightContext.DropView.Init(weapon);
             // The weapon is initialised on the view before the throw, and its light is shown only
@@ -379,7 +379,7 @@ namespace Rebellion
                     {
                         // Coin, life flask and ammo picks are weighted draws over the current
                         // MapSelect list, using each entry's Chance as its weight.
-                        List<Id_Chance> list5 = ConfigManager.Instance.MapSelect.ADPGHNFMKEN();
+                        List<Id_Chance> list5 = ConfigManager.Instance.MapSelect.GetSecondIdChances();
                         float[] floats = new float[list5.Count];
                         for (int num5 = 0; num5 < list5.Count; num5++)
                         {
@@ -402,7 +402,7 @@ namespace Rebellion
                     }
                     case ItemKind.LifeFlask:
                     {
-                        List<Id_Chance> list2_2 = ConfigManager.Instance.MapSelect.NLAPCGPDHLB();
+                        List<Id_Chance> list2_2 = ConfigManager.Instance.MapSelect.GetFirstIdChances();
                         float[] floats2 = new float[list2_2.Count];
                         for (int num2 = 0; num2 < list2_2.Count; num2++)
                         {
@@ -414,7 +414,7 @@ namespace Rebellion
                     }
                     case ItemKind.Ammo:
                     {
-                        List<Id_Chance> list6 = ConfigManager.Instance.MapSelect.AIECFEGFOKL();
+                        List<Id_Chance> list6 = ConfigManager.Instance.MapSelect.GetThirdIdChances();
                         float[] floats = new float[list6.Count];
                         for (int num6 = 0; num6 < list6.Count; num6++)
                         {

@@ -82,7 +82,7 @@ namespace Rebellion {
 
                 // Restarts growth from the current position with _dtime reset to 0.
                 this.BeginExpand(dir.normalized, dir.magnitude);
-                _bulletCmp.AdjustShadowPosition(_bulletCmp.Shadow);
+                _bulletCmp.AdjustShadowPosition(_bulletCmp.ShadowHeight);
 
                 return true;
             }

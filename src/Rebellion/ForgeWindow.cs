@@ -360,7 +360,7 @@ namespace Rebellion
 				WeaponAttack = ((int)Item.WeaponItem.CalculationWeaponLv(data.Damage, 0, 1f)).ToString ();
 				// Shown as attacks per second: an interval of 0.5 shows "2".
 				AttackSpeed = (1 / data.AttackInterval).ToString ();
-				if (data.WeaponType == WeaponType.Gun) {
+				if ((Item.WeaponKind)data.WeaponType == Item.WeaponKind.Gun) {
 					GunData tempData = data as GunData;
 					// Only the first ammo value is shown.
 					Ammo = tempData.Ammo [0].ToString ();

@@ -94,7 +94,7 @@ namespace Rebellion
                 #region 物品价格
                 var level = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
                 var basePrice = ConfigManager.Instance.ItemPrices.GetGambleTablePrice(level);
-                var propInfo = GameController.Instance.HeroEntity.GetProperty<IntPairStat>();
+                var propInfo = GameController.Instance.HeroEntity.FindComponent<IntPairStat>();
                 // 100 keeps the base price unchanged when the hero has no IntPairStat.
                 var lv = 100;
                 if (propInfo != null) lv = propInfo.Value;

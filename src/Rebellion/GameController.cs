@@ -781,7 +781,7 @@ namespace Rebellion
                         heroRoom = maps.CurrentRoom;
                         if (!this.MapSys.IsGuideChapter())
                             this.MapSys.CloseCurrentMapDoors().Then(new System.Action(this.OnMapDoorsClosed));
-                        if (heroRoom.Timer.Mode == MapSpawnMode.Interval)
+                        if (heroRoom.Timer.Kind == MapSpawnMode.Interval)
                             this.SpawnMgr.SequenceSpawnCreeps();
                         HeroCmp component = this._Hero.GetSceneComponent<HeroCmp>();
                         if (component.HeroUnit != null)

@@ -124,9 +124,9 @@ namespace Rebellion
                 // The three calls on player run only when a row was returned.
                 if (this.player != null)
                 {
-                    this.player.GNPEANPFDID();
-                    this.player.PEFAODIHJAA();
-                    this.player.HAAKPLOFKBK();
+                    this.player.LoadTagRecords();
+                    this.player.LoadCounterRecords();
+                    this.player.LoadNameList();
                 }
 
                 this.session = database.GetTable<StatsRecord>().JMGOEDJGEPE();
@@ -143,9 +143,9 @@ namespace Rebellion
 
             database.DeleteAll<DataBundle>();
             // These calls run before Insert, so the written row comes after them.
-            this.player.NGAKBFDHICL();
-            this.player.JCFBALNOJAO();
-            this.player.KDILNIGOMDJ();
+            this.player.SaveNameList();
+            this.player.SaveTagRecords();
+            this.player.SaveCounterRecords();
             database.Insert(this.player, true);
 
             database.DeleteAll<StatsRecord>();
@@ -201,6 +201,10 @@ namespace Rebellion
             database.DeleteAll<IntListRecord>();
 
         }
+
+        // Other names under which callers start a new save.
+        public void DeleteMetaSaveData() => Reset();
+        public void ClearCollections() => Reset();
     }
 
 

@@ -1074,7 +1074,7 @@ namespace Rebellion
                 if (GameController.Instance.GameMode == GameMode.Daily)
                 {
                     GameController.Instance.OnFinishDailyChallenge(false);
-                    GameController.Instance.DailyChallenge.QuitChallenge();
+                    GameController.Instance.DailyChallenge.DeactivateChallenges();
                 }
             }
             

@@ -54,7 +54,7 @@ namespace Rebellion
 
             // This is set only when the full amount is taken off.
             bool nailed = false;
-            if (Controller.Unit.HasStatus(UnitState2.LastCoin))
+            if (Controller.Data.HasStatus(UnitState2.LastCoin))
             {
                 // Under LastCoin, a spend that would leave less than MIN_GOLD sets the balance to
                 // MIN_GOLD instead. For example, 12 gold spending 10 ends at 5, not 2.

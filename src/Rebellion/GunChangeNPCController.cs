@@ -76,7 +76,7 @@ namespace Rebellion
         {
             // Drops the ability picked in DrawAbility, so _dropedKey must be set before the
             // machine raises Cast.
-            var spawnPos = MapSystem.Instance2.Maps.CurrentRoom.Bounds.center;
+            var spawnPos = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
             spawnPos.y += 0f;
             spawnPos.x += 0f;
             var dir = new Vector3(7, 0, -10f);
@@ -230,7 +230,7 @@ namespace Rebellion
         {
             wepsCount = 0;
             weponIdx = -1;
-            var weapon = GameController.Instance.HeroEntity.GetUnitComponent<HeroWeaponCmp>();
+            var weapon = GameController.Instance.HeroEntity.GetSceneComponent<HeroWeaponCmp>();
             var mainGunAbility = weapon.GetWeapon(0);
             if (mainGunAbility != null)
             {

@@ -52,7 +52,7 @@ namespace Rebellion
         private void InitSkin()
         {
             Debug.LogError("InitSkin");
-            Texture2D texture = AssetBundles.AssetBundleManager.LoadAsset<Texture2D>(comItem.ItemData.Texture);
+            Texture2D texture = AssetBundles.AssetBundleManager.LoadAsset<Texture2D>(comItem.ItemDataBase.Texture);
             Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             sprite.name = texture.name;
             spineAttacher.Attach(sprite);

@@ -481,7 +481,7 @@ namespace Rebellion
         {
             // The model, the slot, the spine and the listeners are updated together so they always
             // show the same weapon.
-            switchWeaponModel.Switch(weapon, controller.CBIDGEEMKLO);
+            switchWeaponModel.Switch(weapon, controller.Data);
             EquipWeapon(weapon, 0);
             Spine.SwitchWeapon(weapon);
             Singleton<SoundManager>.Instance.PlayItemPickup(weapon, transform.position);

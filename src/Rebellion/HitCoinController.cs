@@ -66,13 +66,13 @@ namespace Rebellion
 
         private void GenerateThiefs(int groups)
         {
-            var gi = MapSystem.Instance2.Maps.GetMapIndexByPos(transform.position);
-            Room mapSize = MapSystem.Instance2.Maps.MapSize(gi);
+            var gi = MapSystem.Instance2.Maps.FindRoomAt(transform.position);
+            Room mapSize = MapSystem.Instance2.Maps.GetRoom(gi);
             var rect = mapSize.WorldBounds;
-            float lb = mapSize.LeftDoor.Bounds.width;
-            float rb = mapSize.RightDoor.Bounds.width;
-            float tb = mapSize.TopDoor.Bounds.height;
-            float bb = mapSize.BottomDoor.Bounds.height;
+            float lb = mapSize.LeftDoor.WorldRect.width;
+            float rb = mapSize.RightDoor.WorldRect.width;
+            float tb = mapSize.TopDoor.WorldRect.height;
+            float bb = mapSize.BottomDoor.WorldRect.height;
             // The spawn area is the room bounds shrunk by the door depth on every side, so thieves
             // never appear in a doorway.
             rect.position += new Vector2(lb, bb);
@@ -141,7 +141,7 @@ namespace Rebellion
         {
             // MapEntered fires for every room, so only this room's entry counts. Unsubscribing
             // makes the release happen once.
-            if (MapSystem.Instance2.Maps.GetMapIndexByPos(transform.position) == MapSystem.Instance2.Maps.CurrentMapIdx)
+            if (MapSystem.Instance2.Maps.FindRoomAt(transform.position) == MapSystem.Instance2.Maps.CurrentRoomIndex)
             {
                 GameController.Instance.MapEntered -= Plot;
                 for (int i = 0; i < thieves.Count; i++)

@@ -340,7 +340,7 @@ namespace Rebellion
 
             // Armor is used only while it has armor or health left. It returns the amount that
             // passes through.
-            if (hasArmor && !ignoreArmor && armor.Armor.Value + armor.Health.Value > 0)
+            if (hasArmor && !ignoreArmor && armor.Armor.ArmorValue + armor.Health.TempArmorValue > 0)
             {
                 damage = armor.TakeDamage(damage, armorAddOne, false);
             }

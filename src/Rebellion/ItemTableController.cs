@@ -125,11 +125,11 @@ namespace Rebellion
                     item.GetComponent<APickupCmp>().Picked += OnItemPicked;
                     break;
                 case ItemKind.LifeFlask:
-                    item = MapSystem.Instance2.DropItemManager.DropLifeFlask(Center.position + Vector3.back, 3, true);
+                    item = MapSystem.Instance2.DropItemManager.SpawnLifeFlaskNoDrop(Center.position + Vector3.back, 3, true);
                     item.GetComponent<APickupCmp>().Picked += OnItemPicked;
                     break;
                 case ItemKind.Ornament:
-                    item = MapSystem.Instance2.DropItemManager.DropOrnament(Center.position + Vector3.back, id, true);
+                    item = MapSystem.Instance2.DropItemManager.SpawnOrnamentNoDrop(Center.position + Vector3.back, id, true);
                     item.GetComponent<APickupCmp>().Picked += OnItemPicked;
                     break;
                 case ItemKind.Ability:

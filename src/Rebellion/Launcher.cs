@@ -139,8 +139,8 @@ namespace Rebellion
                 if (double.Parse(GameConfig.Version) < ServerSettings.TimeScale)
                 {
                     _panel.SetActive(false);
-                    Popup.Create(Localization.Translate("version_low_tip"))
-                    .AddAction(Localization.Translate("button_ok"), () => Application.Quit());
+                    Popup.Create(LocalizationManager.Translate("version_low_tip"))
+                    .AddAction(LocalizationManager.Translate("button_ok"), () => Application.Quit());
                     return;
                 }
                 _panel.SetActive(true);
@@ -282,7 +282,7 @@ namespace Rebellion
                             }
                             else
                             {
-                                Popup.Create(message).AddAction(Localization.Translate("button_ok"), () => { });
+                                Popup.Create(message).AddAction(LocalizationManager.Translate("button_ok"), () => { });
                             }
                         }
                         else
@@ -391,7 +391,7 @@ namespace Rebellion
             var localPlayer = ModuleLocator.Get<LoginManager>();
             if (localPlayer == null)
                 return false;
-            if (!localPlayer.IsLoggedIn && LoginManager.CurrentLoginType == LoginManager.LoginType.None)
+            if (!localPlayer.IsLoggedIn && LoginManager.CurrentLoginType == LoginType.None)
             {
                 ClickChangeAccount();
                 return false;

@@ -15,6 +15,8 @@ namespace Rebellion
         /// </summary>
         private const float sqrDeterminant = 1.4142135f;
 
+        private bool decided;
+
         public override void Execute(AiAgent info, float deltaTime)
         {
             var model = info.Target.GetSceneComponent<ModelCmp>();

@@ -63,7 +63,7 @@ namespace Rebellion {
 
                 // Speed is kept, because reflecting a unit vector keeps its length.
                 this.BeginMove(dir, currentSpeed);
-                _bulletCmp.AdjustShadowPosition(_bulletCmp.Shadow);
+                _bulletCmp.AdjustShadowPosition(_bulletCmp.ShadowHeight);
 
                 return true;
             }

@@ -8,14 +8,12 @@ namespace Rebellion
     // 整数
     class KeyIntRecord
     {
-        [SQLite4Unity3d.AutoIncrement]
         public string Key { get; set; }
         public int IntValue { get; set; }
     }
     // 浮点
     class KeyFloatRecord
     {
-        [SQLite4Unity3d.AutoIncrement]
         public string Key { get; set; }
         public float FloatValue { get; set; }
     }
@@ -132,6 +130,15 @@ namespace Rebellion
             connection.Insert(new KeyIntRecord() { Key = key, IntValue = value });
             if (notify && DataChanged != null)
                 DataChanged();
+        }
+
+        /// <summary>
+        /// The value last stored for key, or defaultValue when none was.
+        /// </summary>
+        public int GetIntSetting(string key, int defaultValue)
+        {
+            var rows = connection.Query<KeyIntRecord>("SELECT * FROM KeyIntRecord WHERE Key = ? ORDER BY rowid DESC LIMIT 1", key);
+            return rows.Count > 0 ? rows[0].IntValue : defaultValue;
         }
 
         public void SetFloatSetting(string key, float value, bool notify = true)

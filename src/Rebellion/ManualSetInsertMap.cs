@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace Rebellion
 {
     /// <summary>
-    /// Builds one toggle per MapType, labelled "displayName-value". SetInsertMap reads the value
+    /// Builds one toggle per MapCellType, labelled "displayName-value". SetInsertMap reads the value
     /// back from that label.
     /// </summary>
     public class ManualSetInsertMap : WindowBase
@@ -23,7 +23,7 @@ namespace Rebellion
 
         public void Init()
         {
-            foreach (MapType t in System.Enum.GetValues(typeof( MapType)))
+            foreach (MapCellType t in System.Enum.GetValues(typeof( MapCellType)))
             {
                 // Clones stay active even though the prototype may be inactive. They are appended
                 // under _panel in enum order.
@@ -38,7 +38,7 @@ namespace Rebellion
 
         public void SetInsertMap()
         {
-            List<MapType> types = new List<MapType>();
+            List<MapCellType> types = new List<MapCellType>();
             // Starts at 1 to skip the first child, which is expected to be the prototype toggle.
             for (int i = 1; i < _panel.transform.childCount; i++)
             {
@@ -53,7 +53,7 @@ namespace Rebellion
                     int  id;
                     if (index != -1 && int.TryParse(text.text.Substring(index+1), out id))
                     {
-                        types.Add((MapType) id);
+                        types.Add((MapCellType) id);
                     }
                 }
             }

@@ -80,9 +80,9 @@ namespace Rebellion
         private void SetRouteMark()
         {
             // Only destination rooms get a marking.
-            foreach (Room node in MapSystem.Instance2.Maps.FABCKGJGEEN )
+            foreach (Room node in MapSystem.Instance2.Maps.RoomConfigs )
             {
-                if (node.Kind == MapType.Destination)
+                if (node.Kind == MapCellType.Destination)
                 {
                     var routes = MapSystem.Instance2.CurrentHolder;
                     var map = MapSystem.Instance2.RouteLengths;

@@ -90,7 +90,7 @@ namespace Rebellion
                     pool = new TrashManRecycleBin(AssetBundleManager.LoadAsset<GameObject>(prefabName), prefabName);
                     TrashMan.manageRecycleBin(pool);
                 }
-                GameObject p = pool.IOCJIALMPHN();
+                GameObject p = pool.spawn();
                 // Activated before returning, so callers get an active object.
                 p.SetActive(true);
                 return p;
@@ -346,7 +346,7 @@ namespace Rebellion
         private void Start()
         {
             MapSystem = GetComponent<MapSystem>();
-            _ = MapSystem.Maps.FABCKGJGEEN;
+            _ = MapSystem.Maps.RoomConfigs;
         }
 
         public void SpawnObjects()
@@ -365,7 +365,7 @@ namespace Rebellion
 
         void RandomSpawn()
         {
-            foreach (var map in MapSystem.Maps.FABCKGJGEEN)
+            foreach (var map in MapSystem.Maps.RoomConfigs)
             {
                 Transform bornPoints = map.Tilemap.transform.Find("Statue");
                 if (bornPoints)

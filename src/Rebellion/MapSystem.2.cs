@@ -105,7 +105,7 @@ namespace Rebellion
             }
             int minX = config.X;
             int minY = config.Y;
-            Room newRoom = MapConfigStructSerializable.CreateRoom(config);
+            Room newRoom = MapConfigStructSerializable.ToRoom(config);
 
             Direction2 opposite = ExitPoint.Opposite(direction);
             // Without a neighbour on that side, the room is only created and is not added to
@@ -548,11 +548,11 @@ namespace Rebellion
 
                 float[] probs = new float[]
                 {
-                    GetChapterMapSizeProbs(chapterIndex, CurrentChapterLower, SizeProbabilityKind.Normal,
+                    GetChapterMapSizeProbs(chapterIndex, CurrentChapterLower, MonsterType.Normal,
                         MapSize.Little),
-                    GetChapterMapSizeProbs(chapterIndex, CurrentChapterLower, SizeProbabilityKind.Normal,
+                    GetChapterMapSizeProbs(chapterIndex, CurrentChapterLower, MonsterType.Normal,
                         MapSize.Medium),
-                    GetChapterMapSizeProbs(chapterIndex, CurrentChapterLower, SizeProbabilityKind.Normal,
+                    GetChapterMapSizeProbs(chapterIndex, CurrentChapterLower, MonsterType.Normal,
                         MapSize.Large),
                 };
                 if (GameController.Instance.GameMode == GameMode.Daily &&
@@ -615,7 +615,7 @@ namespace Rebellion
         {
             Vector2 min = Layout.Origin;
             Vector2 max =
-                Layout.CellToWorld(Layout.Cells.GetUpperBound(0), Layout.Cells.GetUpperBound(1));
+                Layout.ToWorld(Layout.Cells.GetUpperBound(0), Layout.Cells.GetUpperBound(1));
             Vector2 center = (max + min) / 2.0f;
             MapCollider.center = new Vector3(center.x, center.y, 0.5f);
 

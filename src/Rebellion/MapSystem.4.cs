@@ -19,7 +19,7 @@ namespace Rebellion
             var areaRect=ChapterMap_data.AreaRect;
             var bottomOffset = ChapterMap_data.BottomOffset;
 
-            if (ChapterMap_data.Orientation ==ExitSide.出口在右侧)
+            if (ChapterMap_data.Orientation ==Orientation.horizontal)
             {
                 // Growth is the difference in cells between the new length and the current width.
                 // It becomes world units through the cell size. Example: width 20, new length 26,
@@ -72,7 +72,7 @@ namespace Rebellion
             bool reachedEnd = false;
 
             //错开地图计算
-            if (ChapterMap_data.Orientation == ExitSide.出口在右侧)
+            if (ChapterMap_data.Orientation == Orientation.horizontal)
             {
                 float sizen = Maps.Grid.CellSize.x;
                 float minx = areaRect.xMin + sizen / 2;

@@ -361,7 +361,7 @@ namespace Rebellion
             // A single request with probability 1 makes the hidden chest always roll a weapon.
             var itemData = new[] {new ChestItemRequest {ItemKind = Item.ItemKind.Weapon, Probability = 1f}};
 
-            var item = ConfigManager.Instance.GetChestObject(mapDef, itemData, ChestKind.Hidden);
+            var item = ConfigManager.Instance.GetChestObject(mapDef, itemData, CurrentUnit.IsHidden);
             item.transform.parent = map.Tilemap.transform;
             item.transform.position = chestPos;
 

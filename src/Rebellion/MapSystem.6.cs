@@ -97,7 +97,7 @@ namespace Rebellion
 
 					return;
 				case 2:
-					ItemPriceStruct itemPriceStruct = ConfigManager.Instance.ItemPrices.GetItemPriceByChapter(new Chapter(chapterIndex, CurrentChapterLower));
+					ItemPriceStruct itemPriceStruct = ConfigManager.Instance.ItemPrices.FindItemPrice(new Chapter(chapterIndex, CurrentChapterLower));
 					DropItemManager.SpawnCoins(map.WorldBounds.center, itemPriceStruct.Base, null, Vector3.zero, 3f);
 					break;
 				default:
@@ -366,7 +366,7 @@ namespace Rebellion
 				coinTrap.transform.parent = map.Tilemap.transform;
 				coinTrap.transform.position = cCenter;
 			}
-			ItemPriceStruct itemPriceStruct = ConfigManager.Instance.ItemPrices.GetItemPriceByChapter(new Chapter(chapterIndex, CurrentChapterLower));
+			ItemPriceStruct itemPriceStruct = ConfigManager.Instance.ItemPrices.FindItemPrice(new Chapter(chapterIndex, CurrentChapterLower));
 			DropItemManager.DropCoinBag(cCenter, itemPriceStruct.Base * chackBase, null, Vector3.zero, 0.5f);
 		}
 
@@ -602,7 +602,7 @@ namespace Rebellion
 						nc.Upgrade();
 					break;
 				case 2:
-					ItemPriceStruct itemPriceStruct = ConfigManager.Instance.ItemPrices.GetItemPriceByChapter(new Chapter(chapterIndex, CurrentChapterLower));
+					ItemPriceStruct itemPriceStruct = ConfigManager.Instance.ItemPrices.FindItemPrice(new Chapter(chapterIndex, CurrentChapterLower));
 					DropItemManager.DropCoinBag(map.WorldBounds.center, itemPriceStruct.Base, null, Vector3.zero, 0.5f);
 					break;
 				default:

@@ -58,7 +58,7 @@ namespace Rebellion
 			var z = room.Tilemap.GetComponentInChildren<MapItemMark>();
 			Vector3 tablePosition = z.transform.localToWorldMatrix.MultiplyPoint3x4(z.Point.center);
 			// The marker centre is snapped to the centre of the grid cell that contains it.
-			var mCenter = Layout.ConvertToCenter(Layout.PointToCell(tablePosition));
+			var mCenter = Layout.ToWorld(Layout.ToCell(tablePosition));
 			var center = mCenter;
 			// 特殊桌子
 			MapItemMark[] markers = new MapItemMark[count];
@@ -124,7 +124,7 @@ namespace Rebellion
 			MapItemMark marker = room.Tilemap.GetComponentInChildren<MapItemMark>();
 			Vector3 tablePosition = marker.transform.localToWorldMatrix.MultiplyPoint3x4(marker.Point.center);
 
-			var mCenter = Layout.ConvertToCenter(Layout.PointToCell(tablePosition));
+			var mCenter = Layout.ToWorld(Layout.ToCell(tablePosition));
 			//三顿货架
 			itemTables = new ItemTableController[3];
 			GameObject itemTable = AssetBundleManager.LoadAsset<GameObject>("map/ItemTable");
@@ -174,7 +174,7 @@ namespace Rebellion
 			// 大厅的放置区
 			var marker = room.Tilemap.GetComponentInChildren<MapItemMark>();
 			Vector3 tablePosition = marker.transform.localToWorldMatrix.MultiplyPoint3x4(marker.Point.center);
-			var mCenter = Layout.ConvertToCenter(Layout.PointToCell(tablePosition));
+			var mCenter = Layout.ToWorld(Layout.ToCell(tablePosition));
 			//三顿货架
 			itemTables = new ItemTableController[3];
 			GameObject itemTable = AssetBundleManager.LoadAsset<GameObject>("map/ItemTable");
@@ -556,10 +556,10 @@ namespace Rebellion
 				var room = Maps.GetRoom(i);
 				var mapConfigData = new RawMapConfig();
 				mapConfigData.Type = (int) room.Kind;
-				mapConfigData.Top = room.TopDoor.Direction;
-				mapConfigData.Bottom = room.BottomDoor.Direction;
-				mapConfigData.Left = room.LeftDoor.Direction;
-				mapConfigData.Right = room.RightDoor.Direction;
+				mapConfigData.Top = room.TopDoor.SourceMapId;
+				mapConfigData.Bottom = room.BottomDoor.SourceMapId;
+				mapConfigData.Left = room.LeftDoor.SourceMapId;
+				mapConfigData.Right = room.RightDoor.SourceMapId;
 				mapConfigData.MapName = room.Description;
 				mapConfigData.X = room.GridPosition.X;
 				mapConfigData.Y = room.GridPosition.Y;
@@ -787,11 +787,11 @@ namespace Rebellion
 				}
 			}
 
-			Maps.Grid.MinBounds = new Vector2(minx, miny);
-			Maps.Grid.MaxBounds = new Vector2(maxx, maxy);
+			Maps.Grid.Origin = new Vector2(minx, miny);
+			Maps.Grid.Pivot = new Vector2(maxx, maxy);
 
-			Point2D topLeft = Maps.Grid.PointToCell(minx, miny);
-			Point2D bottomRight = Maps.Grid.PointToCell(maxx, maxy);
+			Point2D topLeft = Maps.Grid.ToCell(minx, miny);
+			Point2D bottomRight = Maps.Grid.ToCell(maxx, maxy);
 
 			// Both ends are inclusive, hence the +1 on each dimension.
 			Maps.Grid.Cells =

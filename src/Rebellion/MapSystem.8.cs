@@ -42,7 +42,7 @@ namespace Rebellion {
 
             for (int k = 0; k < Maps.RoomObjectCount; ++k) {
                 var rf = Maps.GetRoomObject(k);
-                if (rf.Bounds.Contains(p)) {
+                if (rf.AreaRect.Contains(p)) {
                     Maps.Grid.Cells[X,Y] = (byte)CellGrid.CellState.Bound;
                     return;
                 }

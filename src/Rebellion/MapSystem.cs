@@ -286,7 +286,7 @@ public partial class MapSystem : MonoBehaviour {
           // 锁门，但是不关传送门
           promises.Add(node.Door.CloseTheDoor());
         }
-        rects.Add(node.Door.GridRect);
+        rects.Add(node.Door.Bounds);
       }
     }
 
@@ -312,7 +312,7 @@ public partial class MapSystem : MonoBehaviour {
               // 锁门，但是不关传送门
               node.Door.CloseTheDoor();
             }
-            rects.Add(node.Door.GridRect);
+            rects.Add(node.Door.Bounds);
           }
         }
       }

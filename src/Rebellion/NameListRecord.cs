@@ -14,6 +14,9 @@ namespace Rebellion
         [Ignore]
         public string[] AIPersonArray { get => iv_AIPersonArray; set => iv_AIPersonArray = value; }
         public string AIPersonJson { get => iv_AIPersonJson; set => iv_AIPersonJson = value; }
+        // The tarot names of a hero save, under the name HeroCmp uses.
+        [Ignore]
+        public string[] Names { get => iv_AIPersonArray; set => iv_AIPersonArray = value; }
 
         public void ProgressJson()
         {

@@ -160,7 +160,7 @@ namespace Rebellion
             if (UnityEngine.Random.Range(0, 1f) < 0.5f)
             {
                 item.gameObject.SetActive(false);
-                int level = MapSystem.Instance2.Maps.CurrentLvl;
+                int level = MapSystem.Instance2.Maps.CurrentRoomIndex;
                 int[] Ids = new int[]
                 {
                     10083, 10084

@@ -178,21 +178,8 @@ namespace Rebellion {
         }
 
         /// <summary>
-        /// Restores the slot 0 weapon level and the current health; GetSave writes the same fields.
+        /// Restores the slot 0 weapon level and the current health; GetArchive writes the same fields.
         /// </summary>
-        public void SetSave(StatsRecord archivedata) {
-            // set weapon and health
-            var unit = controller.Data;
-            if (_wpnCmp) {
-                var wpn = _wpnCmp.GetWeapon(0);
-                wpn.Level = archivedata.MNNNILCJGEC;
-                controller.UpdateProperty(StatType.Damage);
-            }
-            var health = unit.FindComponent<Health2>();
-            if (health != null) {
-                health.Current = archivedata.FCBGCBBLDJP;
-            }
-        }
         public void SetSave(PetArchive archivedata) {
             // set weapon and health
             var unit = controller.Data;
@@ -205,20 +192,6 @@ namespace Rebellion {
             if (health != null) {
                 health.Current = archivedata.Health;
             }
-        }
-        public StatsRecord GetSave() {
-            var unit = controller.Data;
-            StatsRecord save = new StatsRecord();
-            save.CPMGEKDLDGK = unit.Rank;
-            if (_wpnCmp) {
-                var wpn = _wpnCmp.GetWeapon(0);
-                save.MNNNILCJGEC = wpn.Level;
-            }
-            var health = unit.FindComponent<Health2>();
-            if (health != null) {
-                save.FCBGCBBLDJP = health.Current;
-            }
-            return save;
         }
 
         public PetArchive GetArchive() {

@@ -21,7 +21,6 @@ namespace Rebellion
         /// <summary>
         /// 用户Id
         /// </summary>
-        [AutoIncrement]
         public int OwnerId
         {
             get { return ownerId; }

@@ -70,7 +70,7 @@ namespace Rebellion
 			bgGO.SetActive(true);
 			// Parented to the camera so the background moves with the view.
 			bgGO.transform.parent = cc.transform;
-			Rect rt = cc.GetCameraLookAtGroundRect();
+			Rect rt = cc.GetCameraLookAtGroundRect(0f);
 			bgGO.transform.position = rt.center;
 			var lkLine = bgGO.GetComponent<LineRenderer>();
 			// The line is as wide as the view and runs from +height/2 to -height/2 around the
@@ -83,7 +83,7 @@ namespace Rebellion
 			this.goLight = bgGO;
 
 			var mapSys = MapSystem.Instance2;
-			var maps = mapSys.Maps.Maps;
+			var maps = mapSys.Maps.Rooms;
 			Vector2 gridSize = mapSys.Layout.CellSize;
 			float borderDelta = 0.1f;
 			foreach(var m in maps)
@@ -342,7 +342,7 @@ namespace Rebellion
 
 		public override void Update()
 		{
-			Rect camGroundRect = CameraController.Instance.GetCameraLookAtGroundRect();
+			Rect camGroundRect = CameraController.Instance.GetCameraLookAtGroundRect(0f);
             foreach (var collisionInfo in this.collisionInfos)
             {
             	// The island transform sits at the block centre, so half the padded size is
@@ -389,7 +389,7 @@ namespace Rebellion
 				TrashMan.manageRecycleBin(trashManStar);
 			}
 			var cc = CameraController.Instance;
-			var rect = cc.GetCameraLookAtGroundRect();
+			var rect = cc.GetCameraLookAtGroundRect(0f);
 
 			int starCount = 30;
 			// 30 stars are parented to the camera and stay in view; the 100 below are parented to
@@ -398,7 +398,7 @@ namespace Rebellion
 			{
 				float x	= Random.Range(rect.xMin, rect.xMax);
 				float y	= Random.Range(rect.yMin, rect.yMax);
-				var go	= trashManStar.spawnGameObject();
+				var go	= trashManStar.spawn();
 				go.SetActive(true);
 				go.transform.parent = cc.transform;
 				go.transform.position = new Vector2(x, y);
@@ -412,7 +412,7 @@ namespace Rebellion
 			{
 				float x = Random.Range(lbPos.x, ruPos.x);
 				float y = Random.Range(lbPos.y, ruPos.y);
-				var go  = trashManStar.spawnGameObject();
+				var go  = trashManStar.spawn();
 				go.SetActive(true);
 				go.transform.parent = MapSystem.Instance2.MapParent.transform;
 				go.transform.position = new Vector2(x, y);

@@ -254,10 +254,10 @@ namespace Rebellion
 				    switch (GameController.Instance.GameMode)
 				    {
 					    case GameMode.Daily:
-						    GameController.Instance.GotoNextDailyChapter(NextChapter, MapSystem.Instance2.Maps.Type);
+						    GameController.Instance.GotoNextDailyChapter(NextChapter, MapSystem.Instance2.Maps.CurrentRoomIndex);
 						    break;
 					    default:
-						    GameController.Instance.GotoNextChapter(NextChapter, MapSystem.Instance2.Maps.Type);
+						    GameController.Instance.GotoNextChapter(NextChapter, MapSystem.Instance2.Maps.CurrentRoomIndex);
 						    break;
 				    }
 				    ModuleLocator.Get<GameStatistics>().IncrementStat(StatType2.UsedPortal, 1L);

@@ -144,11 +144,11 @@ namespace Rebellion
 			{
 				if (GameController.Instance.GameMode == GameMode.Daily)
 				{
-					GameController.Instance.GotoNextDailyChapter(Direction2.Bottom, MapSystem.Instance2.Maps.IBMGAKFHDEA);
+					GameController.Instance.GotoNextDailyChapter(Direction2.Bottom, MapSystem.Instance2.Maps.CurrentRoomIndex);
 				}
 				else
 				{
-					GameController.Instance.GotoNextChapter(Direction2.Bottom, MapSystem.Instance2.Maps.IBMGAKFHDEA);
+					GameController.Instance.GotoNextChapter(Direction2.Bottom, MapSystem.Instance2.Maps.CurrentRoomIndex);
 				}
 				ModuleLocator.Get<GameStatistics>().IncrementStat(StatType2.UsedPortal, 1L);
 			}
@@ -184,7 +184,7 @@ namespace Rebellion
 			UnitController component = other.GetComponent<UnitController>();
 			if (!component)
 				return;
-			if (component.Data.HGPKLFOCMJD != UnitKind2.Hero)
+			if (component.Data.Kind != UnitKind2.Hero)
 				return;
 
 			// Chapter portals wait for the pick-up action; other portals teleport on contact.
@@ -212,7 +212,7 @@ namespace Rebellion
 			UnitController component = other.GetComponent<UnitController>();
 			if (!component)
 				return;
-			if (component.Data.HGPKLFOCMJD != UnitKind2.Hero)
+			if (component.Data.Kind != UnitKind2.Hero)
 				return;
 			if (TransferToNextChapter)
 			{

@@ -271,7 +271,7 @@ namespace Rebellion
 			UnitController component = other.GetComponentInParent<UnitController>();
 			if ((bool)component)
 			{
-				if (component.Data.HGPKLFOCMJD != UnitKind2.Hero)
+				if (component.Data.Kind != UnitKind2.Hero)
 				{
 					return;
 				}
@@ -286,7 +286,7 @@ namespace Rebellion
 			var uc = other.GetComponentInParent<UnitController>();
 			if (uc)
 			{
-				var group = uc.Data.HGPKLFOCMJD;
+				var group = uc.Data.Kind;
 			}
 		}
 
@@ -295,7 +295,7 @@ namespace Rebellion
 			UnitController component = other.GetComponentInParent<UnitController>();
 			if ((bool)component)
 			{
-				if (component.Data.HGPKLFOCMJD != UnitKind2.Hero)
+				if (component.Data.Kind != UnitKind2.Hero)
 				{
 					return;
 				}

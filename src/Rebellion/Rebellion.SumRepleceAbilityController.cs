@@ -233,7 +233,7 @@ namespace Rebellion
             int level = 1;
             ItemQuality quality = (ItemQuality)weaponData.Quality;
 
-            int availableSlotCount = ConfigManager.Instance.CalcWeaponSlotCount(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.CurrentUnit.StageIndex);
+            int availableSlotCount = ConfigManager.Instance.CalcWeaponSlotCount(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.CurrentUnit.IsHidden);
             return weaponCmp.CreateWeapon(weaponData, level, quality, availableSlotCount);
         }
 

@@ -80,7 +80,7 @@ namespace Rebellion
                     CloseWindow();
                     // Time is set running again before the new hero spawns.
                     Time.timeScale = 1f;
-                    HeroCmp component = UnitSpawnMgr.Instance.SpawnHero(saveData, spawnPosition, isAvatar: true).GetComponent<HeroCmp>();
+                    HeroCmp component = UnitSpawnMgr.Instance.SpawnHero(saveData, spawnPosition, showSpawnAnim: true).GetComponent<HeroCmp>();
                     component.HeroUnit = heroUnit;
                     mainCamera.GetComponent<CameraController>().FollowTarget = component.CameraLookAt;
                     Singleton<SoundManager>.Instance.PlayThrottled(9041, component.transform.position, false);
@@ -100,7 +100,7 @@ namespace Rebellion
         {
             CloseWindow();
             Time.timeScale = 1f;
-            HeroCmp component = UnitSpawnMgr.Instance.SpawnHero(saveData, spawnPosition, isAvatar: true).GetComponent<HeroCmp>();
+            HeroCmp component = UnitSpawnMgr.Instance.SpawnHero(saveData, spawnPosition, showSpawnAnim: true).GetComponent<HeroCmp>();
             component.HeroUnit = heroUnit;
             mainCamera.GetComponent<CameraController>().FollowTarget = component.CameraLookAt;
             GameController.Instance.SkipCameraPan = true;
@@ -131,8 +131,8 @@ namespace Rebellion
             GameUI.Instance.ClearData();
             if (GameController.Instance.GameMode == GameMode.Daily)
             {
-                GameController.Instance.OnFinishDailyChallenge(isWin: false);
-                GameController.Instance.DailyChallenge.Finish();
+                GameController.Instance.OnFinishDailyChallenge(false);
+                GameController.Instance.DailyChallenge.DeactivateChallenges();
             }
             GameUI.Instance.ResetHasShowGameOverUI();
             GameUI.Instance.ShowGameOver();

@@ -313,7 +313,7 @@ namespace Rebellion
                 var hurt = other.GetComponent<HurtBaseCmp>();
                 if (hurt)
                 {
-                    var holder = hurt.Controller.Unit.Kind;
+                    var holder = hurt.Controller.Data.Kind;
                     // Damage scales with node count. With 4 nodes a Hero takes 4 and a Creep or
                     // BossOrgan takes 1200. Each hit ends the snake.
                     if (holder == UnitKind2.Hero) //受到等于尾巴长度的伤害

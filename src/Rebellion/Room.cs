@@ -123,28 +123,28 @@ namespace Rebellion
 			}
 			if (this.TopDoor.Door)
 			{
-				if (this.TopDoor.Door.LBBOKDCMHHI.Contains(point))
+				if (this.TopDoor.Door.Bounds.Contains(point))
 				{
 					return false;
 				}
 			}
 			if (this.BottomDoor.Door)
 			{
-				if (this.BottomDoor.Door.LBBOKDCMHHI.Contains(point))
+				if (this.BottomDoor.Door.Bounds.Contains(point))
 				{
 					return false;
 				}
 			}
 			if (this.LeftDoor.Door)
 			{
-				if (this.LeftDoor.Door.LBBOKDCMHHI.Contains(point))
+				if (this.LeftDoor.Door.Bounds.Contains(point))
 				{
 					return false;
 				}
 			}
 			if (this.RightDoor.Door)
 			{
-				if (this.RightDoor.Door.LBBOKDCMHHI.Contains(point))
+				if (this.RightDoor.Door.Bounds.Contains(point))
 				{
 					return false;
 				}

@@ -44,7 +44,7 @@ namespace Rebellion
 				var abilityData = ConfigManager.Instance.GetRandomItemAbilityData(tableId);
 				// The price depends on the current chapter, the region and the drawn ability's
 				// quality.
-				var price = ConfigManager.Instance.ItemPrices.KCOGCJKFFIG(chapter, (ItemQuality)abilityData.Quality);
+				var price = ConfigManager.Instance.ItemPrices.GetRandomQualityPrice(chapter, (ItemQuality)abilityData.Quality);
                 var gold = picker.GetComponent<GoldCmp>();
 
                 

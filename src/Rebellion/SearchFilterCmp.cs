@@ -26,7 +26,7 @@ namespace Rebellion
 
         public bool Filter(Unit2 unit)
         {
-            return _Filter.Filter(controller.Data, unit);
+            return _Filter.IsTargetType(controller.Data, unit);
         }
     }
 }

@@ -76,7 +76,7 @@ namespace Rebellion
                 var targetModelCmp = bodyController.ModelCmp;
                 var unitController = targetModelCmp.Controller;
                 if (unitController == controller) continue;
-                if (!campRelationPack.IsMatch(controller.Data, unitController.Data)) continue;
+                if (!campRelationPack.IsTargetType(controller.Data, unitController.Data)) continue;
 
                 var searchFilterCmp = unitController.GetComponent<SearchFilterCmp>();
                 if (searchFilterCmp && !searchFilterCmp.Filter(controller.Data)) continue;
@@ -119,7 +119,7 @@ namespace Rebellion
 
                             var hitModelCmp = hitBoController.ModelCmp;
                             if (hitModelCmp.GetInstanceID() == gameObject.GetInstanceID()) continue;
-                            if (!campRelationPack.IsMatch(controller.Data, hitModelCmp.Controller.Data)) continue;
+                            if (!campRelationPack.IsTargetType(controller.Data, hitModelCmp.Controller.Data)) continue;
 
                             canView = unitController == hitModelCmp.Controller;
                             if (!canView) break; // 遇到障碍物后不考虑下一个
@@ -147,7 +147,7 @@ namespace Rebellion
 
                                 var hitModelCmp = hitBoController.ModelCmp;
                                 if (hitModelCmp.GetInstanceID() == gameObject.GetInstanceID()) continue;
-                                if (!campRelationPack.IsMatch(controller.Data, hitModelCmp.Controller.Data)) continue;
+                                if (!campRelationPack.IsTargetType(controller.Data, hitModelCmp.Controller.Data)) continue;
 
                                 canView = unitController == hitModelCmp.Controller;
                                 if (!canView) break; // 遇到障碍物后不考虑下一个

@@ -86,7 +86,7 @@ namespace Rebellion
 			if (ang > 90) {
 				Vector3 velocity = Vector3.Reflect (_velocity, surface);
 				StartShake (velocity.normalized, velocity.magnitude);
-				_bulletCmp.AdjustShadowPosition (_bulletCmp.Body);
+				_bulletCmp.AdjustShadowPosition (_bulletCmp.ShadowHeight);
 				
 				return true;
 			} else {

@@ -86,7 +86,7 @@ namespace Rebellion
                     {
                         // Only units the AllEnemies filter accepts against the owner cause a
                         // flash.
-                        if (!filter.IsTarget(m_Unit, attacker)) return;
+                        if (!filter.IsTargetType(m_Unit, attacker)) return;
                         ShowShield(0.3f).Then(() => HideShield(0.3f));
                     }
                 }
@@ -95,7 +95,7 @@ namespace Rebellion
             if (col.CompareTag(Tags.BulletTag))
             {
                 var controller = col.GetComponent<UnitController>();
-                if (!filter.IsTarget(m_Unit, controller.Data)) return;
+                if (!filter.IsTargetType(m_Unit, controller.Data)) return;
 
                 ShowShield(0.3f).Then(() => HideShield(0.3f));
             }

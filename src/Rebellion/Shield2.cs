@@ -105,7 +105,7 @@ namespace Rebellion
                     var attacker = controller.Owner;
                     if (attacker != null)
                     {
-                        if (!filter.IsTarget(m_Unit, attacker)) return;
+                        if (!filter.IsTargetType(m_Unit, attacker)) return;
                         if(!AlwaysShow){
                             ShowShield(0.3f).Then(() => HideShield(0.3f));
                         }
@@ -116,7 +116,7 @@ namespace Rebellion
             if (col.CompareTag(Tags.BulletTag))
             {
                 var controller = col.GetComponent<UnitController>();
-                if (!filter.IsTarget(m_Unit, controller.Data)) return;
+                if (!filter.IsTargetType(m_Unit, controller.Data)) return;
                 if(!AlwaysShow){
                     ShowShield(0.3f).Then(() => HideShield(0.3f));
                 }

@@ -357,7 +357,7 @@ namespace Rebellion
 			StartCoroutine(CoroutineExtensions.YieldWaitUntilThenDelay(this, () =>
 			{
 				Vector3 position = bulletPoints[Index + 3].position;
-				int mapIndex = maps.Maps.AFCLALGMAIL(position);
+				int mapIndex = maps.Maps.FindRoomAt(position);
 				UnitController leftCreep = unitSpawner.SpawnCreep(CreepUnitId, position, mapIndex, UnitKind.Creep, true);
 				leftCreep.GetComponent<AiBrain>().ResumeAi();
 				leftCreep.Owner = UnitCmp.Controller.Data;
@@ -366,7 +366,7 @@ namespace Rebellion
 				if (++creepCount >= MaxCreepCount) return true;
 
 				position = bulletPoints[Index + 6].position;
-				mapIndex = maps.Maps.AFCLALGMAIL(position);
+				mapIndex = maps.Maps.FindRoomAt(position);
 				UnitController rightCreep = unitSpawner.SpawnCreep(CreepUnitId, position, mapIndex, UnitKind.Creep, true);
 				rightCreep.GetComponent<AiBrain>().ResumeAi();
 				rightCreep.Owner = UnitCmp.Controller.Data;
@@ -470,7 +470,7 @@ namespace Rebellion
 			StartCoroutine(CoroutineExtensions.YieldWaitUntilThenDelay(this, () =>
 			{
 				Vector3 position = bulletPoints[Index + 3].position;
-				int mapIndex = maps.Maps.AFCLALGMAIL(position);
+				int mapIndex = maps.Maps.FindRoomAt(position);
 				UnitController leftCreep = unitSpawner.SpawnCreep(10044, position, mapIndex, UnitKind.Creep, true);
 				leftCreep.GetComponent<AiBrain>().ResumeAi();
 				leftCreep.Owner = UnitCmp.Controller.Data;
@@ -479,7 +479,7 @@ namespace Rebellion
 				if (++creepCount >= MaxCreepCount) return true;
 
 				position = bulletPoints[Index + 6].position;
-				mapIndex = maps.Maps.AFCLALGMAIL(position);
+				mapIndex = maps.Maps.FindRoomAt(position);
 				UnitController rightCreep = unitSpawner.SpawnCreep(10044, position, mapIndex, UnitKind.Creep, true);
 				rightCreep.GetComponent<AiBrain>().ResumeAi();
 				rightCreep.Owner = UnitCmp.Controller.Data;

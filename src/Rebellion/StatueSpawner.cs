@@ -19,7 +19,7 @@ namespace Rebellion {
                 TrashMan.manageRecycleBin(bin);
             }
 
-            var go = bin.IOCJIALMPHN();
+            var go = bin.spawn();
             go.transform.SetPositionAndRotation(transform.position, transform.rotation);
             // Parented to the spawner's parent so the statue survives the Destroy below.
             go.transform.SetParent(transform.parent);

@@ -94,7 +94,7 @@ namespace Rebellion
 			{
 				Vector2 vector = Vector2.Reflect(moveDirection, normal);
 				Move(vector.normalized, vector.magnitude);
-				_bulletCmp.AdjustShadowPosition(_bulletCmp.NJIADBHBEFB);
+				_bulletCmp.AdjustShadowPosition(_bulletCmp.ShadowHeight);
 				return true;
 			}
 			return false;

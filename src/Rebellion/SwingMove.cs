@@ -95,7 +95,7 @@ namespace Rebellion
 				BeginMove(move, currentSpeed);
 				SetupSwing(move, currentSpeed);
 				elapsed = 0f;
-				_bulletCmp.AdjustShadowPosition(_bulletCmp.NJIADBHBEFB);
+				_bulletCmp.AdjustShadowPosition(_bulletCmp.ShadowHeight);
 				return true;
 			}
 			return false;

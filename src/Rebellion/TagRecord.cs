@@ -20,6 +20,24 @@ namespace Rebellion
         public int Phase { get => iv_Phase; set => iv_Phase = value; }
         public int PhaseIndex { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
         public string AIPersonJson { get => iv_AIPersonJson; set => iv_AIPersonJson = value; }
+        // The names under which a saved weapon is read and written: its id, ability ids, level
+        // and quality.
+        [Ignore]
+        public int Id { get => iv_ID; set => iv_ID = value; }
+        [Ignore]
+        public int KCOMJLDAEBA { get => iv_ID; set => iv_ID = value; }
+        [Ignore]
+        public string[] Abilities { get => iv_AIPersonArray; set => iv_AIPersonArray = value; }
+        [Ignore]
+        public string[] HCKBDHBAIGE { get => iv_AIPersonArray; set => iv_AIPersonArray = value; }
+        [Ignore]
+        public int Level { get => iv_Phase; set => iv_Phase = value; }
+        [Ignore]
+        public int MNNNILCJGEC { get => iv_Phase; set => iv_Phase = value; }
+        [Ignore]
+        public int Quality { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
+        [Ignore]
+        public int COKNKBPHGAF { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
 
         public void ProgressJson()
         {

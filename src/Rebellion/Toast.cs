@@ -10,7 +10,7 @@ namespace Rebellion {
         private static GameObject toastPrefab;
         private Text text;
 
-        public static Toast Create(string message, Transform parent) {
+        public static Toast Create(string message, Transform parent = null) {
             if (parent == null) {
                 var go = GameObject.FindGameObjectWithTag("UICanvas");
                 if (go != null) {

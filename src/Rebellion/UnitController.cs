@@ -47,6 +47,13 @@ namespace Rebellion
 			set{ _entity = value; }
 		}
 
+		/// <summary>
+		/// The same unit as Data, under the name that the unit components read.
+		/// </summary>
+		public Unit2 Unit{
+			get { return _entity; }
+		}
+
 		public UnitModifierCmp Modifier{ get{ return _unitModifierCmp;} }
 
 		public event System.Action<UnitState2> StateChanged;

@@ -178,9 +178,9 @@ namespace Rebellion
 
             ordinalModifiers.RemoveAt(0);
 
-            // Only Removable entries leave the active list when popped. Retaining entries stay
+            // Only Disposable entries leave the active list when popped. Retaining entries stay
             // active after they leave the queue.
-            if (modifier.Ordinal == Abilities.PopEventModifier.OrdinalType.Removable)
+            if (modifier.Ordinal == Abilities.PopEventModifier.OrdinalType.Disposable)
             {
                 modifiers.Remove(
                     modifier);

@@ -62,7 +62,7 @@ namespace Rebellion
             // pre-spawned, with AI off.
             for (Direction2 direction = Direction2.Left; direction < Direction2.Max; ++direction)
             {
-                int mapIndex = mapData.GetDoor(direction).TargetRoomIndex;
+                int mapIndex = mapData.GetDoor(direction).SourceMapId;
                 if (mapIndex != -1)
                 {
                     mapDef = m_MapSystem.Maps.GetRoom(mapIndex);
@@ -80,7 +80,7 @@ namespace Rebellion
         /// </summary>
         public void DecideAllCreeps()
         {
-            List<Room> lstMaps = m_MapSystem.Maps.Rooms.FindAll(room => room.Kind == MapCellType.Normal);
+            List<Room> lstMaps = m_MapSystem.Maps.RoomConfigs.FindAll(room => room.Kind == MapCellType.Normal);
 
             List<GridPosition> lstMonsters = new List<GridPosition>();
             float monsterNumRate = m_MapSystem.CurrentUnit.MinDifficulty;
@@ -150,7 +150,7 @@ namespace Rebellion
                 }
 
                 int endIndex = lstMonsters.Count;
-                LifeFlaskDropInMapStruct lifeFlaskDropInMapData = ConfigManager.Instance.LifeFlaskDrops.GetDrop(m_MapSystem.ChapterIndex, m_MapSystem.RegionIndex, m_MapSystem.CurrentUnit.Boss);
+                LifeFlaskDropInMapStruct lifeFlaskDropInMapData = ConfigManager.Instance.LifeFlaskDrops.Find(m_MapSystem.ChapterIndex, m_MapSystem.RegionIndex, m_MapSystem.CurrentUnit.Boss);
                 // The four weights map to flask choices 0, 1, 2 and none. The switch below maps
                 // these to the Group values 0, 1 and 3; choosing none leaves flaskId at -1 and
                 // nothing is assigned.
@@ -189,7 +189,7 @@ namespace Rebellion
                 float rawGoldRate = m_MapSystem.CurrentUnit.MaxDifficulty;
                 // The per-room roll is multiplied by the room count, then scaled by MaxDifficulty.
                 // For example, 20 coins times 5 rooms times 1.25 gives 125.
-                int mapGold = lstgold.RollCoins(m_MapSystem.ChapterIndex, m_MapSystem.RegionIndex, m_MapSystem.CurrentHolder.Definition.Chapter) * lstMaps.Count;
+                int mapGold = lstgold.RollCoins(m_MapSystem.ChapterIndex, m_MapSystem.RegionIndex, m_MapSystem.CurrentHolder.Value.Chapter) * lstMaps.Count;
                 mapGold = Mathf.RoundToInt(mapGold * rawGoldRate);
 
                 Debug.Log("关卡总金币：" + mapGold);
@@ -220,7 +220,7 @@ namespace Rebellion
                 list = new List<GridPosition>(lstMonsters);
                 var lstAmmo = ConfigManager.Instance.Ammo;
                 int mapAmmo = lstAmmo.RollAmmo(m_MapSystem.ChapterIndex, m_MapSystem.RegionIndex,
-                    m_MapSystem.CurrentHolder.Definition.Chapter) * lstMaps.Count;
+                    m_MapSystem.CurrentHolder.Value.Chapter) * lstMaps.Count;
                 mapAmmo = Mathf.RoundToInt(mapAmmo);
                 Debug.Log("关卡总弹夹：" + mapAmmo);
                 if (mapAmmo > 0)
@@ -286,10 +286,10 @@ namespace Rebellion
             Umeng.AnalyticsTracker.TrackEvent(currentMap, param);
 
             Rect spawnArea = mapDef.WorldBounds;
-            float width = mapDef.LeftDoor.Bounds.width;
-            float newWidth = mapDef.RightDoor.Bounds.width;
-            float height = mapDef.BottomDoor.Bounds.height;
-            float newHeight = mapDef.TopDoor.Bounds.height;
+            float width = mapDef.LeftDoor.WorldRect.width;
+            float newWidth = mapDef.RightDoor.WorldRect.width;
+            float height = mapDef.BottomDoor.WorldRect.height;
+            float newHeight = mapDef.TopDoor.WorldRect.height;
             // The room bounds are shrunk by the door strips on every side so creeps never land in
             // a doorway. A room 20 wide with 1-wide left and right doors gives an area 18 wide,
             // starting 1 in from the left.
@@ -543,7 +543,7 @@ namespace Rebellion
         public UnitController SpawnUnit(Unit2 owner, int newUnitId, string prefab, Vector2 pos, bool newIsCreep = false, bool bActiveAi = true, bool seekPos = true)
         {
             owner.GetController();
-            int mapIndex = m_MapSystem.Maps.GetRoomIndex(pos);
+            int mapIndex = m_MapSystem.Maps.FindRoomAt(pos);
             UnitKind type = owner.Team;
             // Forcing Creep here and setting Team again after the spawn makes summons fight on the
             // creep side whatever the owner's team is.
@@ -583,14 +583,14 @@ namespace Rebellion
             // free point.
             if (formIndex == -1)
             {
-                if (m_MapSystem.Layout.Grid == null)
+                if (m_MapSystem.Layout.Cells == null)
                 {
                     Debug.LogWarning("no space to spawn!");
                     newUnitCtrl.transform.position = pos;
                 }
                 else
                 {
-                    var newPos = m_MapSystem.Layout.FindEmptyPoint(pos, 3, 0);
+                    var newPos = m_MapSystem.Layout.FindNearestSpaceFromWorld(pos, 3, 0);
                     if (newPos != null) newUnitCtrl.transform.position = newPos.Value;
                     else
                     {
@@ -601,7 +601,7 @@ namespace Rebellion
             }
             else
             {
-                if (m_MapSystem.Layout.Grid == null)
+                if (m_MapSystem.Layout.Cells == null)
                 {
                     Debug.LogWarning("no space to spawn!");
                     newUnitCtrl.transform.position = pos;
@@ -863,7 +863,7 @@ namespace Rebellion
             }
 
             Room mapDef = m_MapSystem.Maps.CurrentRoom;
-            if (inCurMap && mapDef.Timer.Kind == WaveTriggerType.NPC)
+            if (inCurMap && mapDef.Timer.Kind == MapSpawnMode.Overlap)
             {
                 // UnitThreshold was already advanced when this wave spawned, so the wave now in
                 // play is UnitThreshold - 1.
@@ -871,9 +871,9 @@ namespace Rebellion
                 if (spawnCreeps != null)
                 {
                     // Fraction of the current wave still alive, counted after this kill was
-                    // removed. With a wave of 8 and a Timer.Value of 0.25, the next wave comes
+                    // removed. With a wave of 8 and a Timer.Amount of 0.25, the next wave comes
                     // when 2 or fewer remain.
-                    if (((float)mapDef.UnitCount / (float)spawnCreeps.Count) <= mapDef.Timer.Value)
+                    if (((float)mapDef.UnitCount / (float)spawnCreeps.Count) <= mapDef.Timer.Amount)
                     {
                         if (mapDef.Kind == MapCellType.Normal)
                         {
@@ -926,7 +926,7 @@ namespace Rebellion
                                 : MonsterType.Normal;
 
 
-                        List<MapSelectItemPairStruct> items = ConfigManager.Instance.MapSelect.GetItemPairs(m_MapSystem.ChapterIndex, m_MapSystem.RegionIndex, daType);
+                        List<MapSelectItemPairStruct> items = ConfigManager.Instance.MapSelect.FindItemPairs(m_MapSystem.ChapterIndex, m_MapSystem.RegionIndex, daType);
                         if (items != null && items.Count > 0)
                         {
                             // 可以把权重数据存在数组里 
@@ -1125,7 +1125,7 @@ namespace Rebellion
             // the current one.
             if ((state & UnitState2.BetterTreasureBox) != 0)
             {
-                foreach (Room map in m_MapSystem.Maps.Rooms)
+                foreach (Room map in m_MapSystem.Maps.RoomConfigs)
                 {
                     if (map.Kind == MapCellType.Chest)
                     {
@@ -1258,9 +1258,9 @@ namespace Rebellion
         public void SequenceSpawnCreeps()
         {
             Room mapDef = m_MapSystem.Maps.CurrentRoom;
-            // This waits Timer.Value seconds, spawns the next wave in the room that is current
+            // This waits Timer.Amount seconds, spawns the next wave in the room that is current
             // when the wait ends, and reschedules itself while waves remain.
-            StartCoroutine(WaitThenInvoke(mapDef.Timer.Value, () =>
+            StartCoroutine(WaitThenInvoke(mapDef.Timer.Amount, () =>
             {
                 SpawnCreeps(m_MapSystem.Maps.CurrentRoomIndex);
                 if (mapDef.UnitThreshold < mapDef.EnemyCount)

@@ -93,7 +93,7 @@ namespace Rebellion
 
                 for (int i = 0; i < count; i++)
                 {
-                    var go = recycleBin.IOCJIALMPHN();
+                    var go = recycleBin.spawn();
                     go.transform.position = pos;
                     go.SetActive(true);
                     var unit = go.GetComponent<IBulletTarget>();

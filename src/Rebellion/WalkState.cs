@@ -169,7 +169,7 @@ namespace Rebellion
             }
         }
 
-        private void SwitchEvent(TrackEntry obj, SpineEventArgs e)
+        private void SwitchEvent(TrackEntry obj)
         {
             // Toggled rather than set, so a second Start on the same entry flips it back to the
             // live target.

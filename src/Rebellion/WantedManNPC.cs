@@ -73,7 +73,7 @@ namespace Rebellion
 
             // 怪物出現
             gameObject.SetActive(false);
-            var mapId = MapSystem.Instance2.Maps.ID;
+            var mapId = MapSystem.Instance2.Maps.CurrentRoomIndex;
             const int uid = 19902;
             var pos = this.transform.position;
 

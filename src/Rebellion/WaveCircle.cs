@@ -55,7 +55,7 @@ namespace Rebellion
                 DeathComponent death = other.GetComponent<DeathComponent>();
                 // Only bullets with a DeathComponent on the same object are checked, filtered
                 // against the owner.
-                if (death && _filter.HHGIDBHLBBJ(_owner, death.Controller.Data))
+                if (death && _filter.IsTargetType(_owner, death.Controller.Data))
                 {
                     death.Die(null, null, true);
                 }                

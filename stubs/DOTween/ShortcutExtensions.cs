@@ -258,6 +258,15 @@ namespace DG.Tweening
             return tweener.Targeting(target);
         }
 
+        public static Tweener DOColor(this LineRenderer target, Color2 startValue, Color2 endValue, float duration)
+        {
+            return DOTween.To(() => 0f, (float f) =>
+            {
+                target.startColor = startValue.ca + (endValue.ca - startValue.ca) * f;
+                target.endColor = startValue.cb + (endValue.cb - startValue.cb) * f;
+            }, 1f, duration).Targeting(target);
+        }
+
         /// <summary>Kills the tweens of this target; with complete they first jump to their end.</summary>
         public static int DOKill(this Component target, bool complete = false)
         {

@@ -128,11 +128,19 @@ namespace DG.Tweening
                 loop = LoopOf(newPosition);
                 inLoop = newPosition - loop * duration;
             }
+            // Each loop passed on the way is first shown at its end, so what sits at the end of a
+            // loop (a sequence's last callback) is not skipped.
+            for (int passed = previousLoop; passed < loop && active; passed++)
+            {
+                Render(duration, passed);
+                if (onStepComplete != null) onStepComplete();
+            }
+            if (!active)
+                return;
             Render(inLoop, loop);
             if (onUpdate != null) onUpdate();
-            int crossed = (reachesEnd ? loop + 1 : loop) - previousLoop;
-            for (int i = 0; i < crossed && active; i++)
-                if (onStepComplete != null) onStepComplete();
+            if (reachesEnd && active && onStepComplete != null)
+                onStepComplete();
             if (!reachesEnd)
             {
                 complete = false;

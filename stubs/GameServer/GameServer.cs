@@ -27,7 +27,28 @@ namespace GameServerStandIn
             public int ArchiveId;
             public string Archive = "";
             public readonly Dictionary<int, int> Stock = new Dictionary<int, int>();
+            /// <summary>Achievement progress by id, and the ids whose reward was received.</summary>
+            public readonly Dictionary<int, int> Achievements = new Dictionary<int, int>();
+            public readonly HashSet<int> AchievementsReceived = new HashSet<int>();
+            /// <summary>Server day (UTC date) of the last daily reward.</summary>
+            public DateTime DailyAwardDay = DateTime.MinValue;
         }
+
+        /// <summary>An achievement of the game's table (data folder achievement/achievement.json).</summary>
+        public class AchievementDef
+        {
+            public int Id { get; set; }
+            public int Count { get; set; }
+            public int Award { get; set; }
+            public int AwardType { get; set; }
+        }
+
+        private class AchievementTable
+        {
+            public List<AchievementDef> Achievements { get; set; }
+        }
+
+        private List<AchievementDef> _achievements;
 
         /// <summary>
         /// One shop offer: its list group, price in gold or diamonds (or in money, which the store
@@ -58,6 +79,9 @@ namespace GameServerStandIn
         /// <summary>Whether the beta test has ended ("testEnd").</summary>
         public bool TestEnded { get; set; }
 
+        /// <summary>Souls (diamonds) of the daily reward.</summary>
+        public int DailyAwardSoul { get; set; } = 10;
+
         /// <summary>Today's shop.</summary>
         public readonly List<Offer> Offers = new List<Offer>
         {
@@ -81,7 +105,10 @@ namespace GameServerStandIn
                 { "login/session", f => WithAccount(f, UserReply) },
                 { "login/merge", f => WithAccount(f, a => Ok("")) },
                 { "testEnd", f => Ok("\"end\":" + (TestEnded ? "true" : "false")) },
-                { "user/info", f => WithAccount(f, a => Ok("\"gold\":" + a.Gold + ",\"diamond\":" + a.Diamond + ",\"ticket\":" + a.Ticket + ",\"achievement\":[]")) },
+                { "user/info", f => WithAccount(f, UserInfo) },
+                { "achievement/set", f => WithAccount(f, a => SetAchievements(a, f)) },
+                { "achievement/receive", f => WithAccount(f, a => ReceiveAchievement(a, f)) },
+                { "mission/dailyAward", f => WithAccount(f, DailyAward) },
                 { "archive/get", f => WithAccount(f, a => Ok("\"aid\":" + a.ArchiveId + ",\"data\":" + Quote(a.Archive))) },
                 { "archive/set", f => WithAccount(f, a => SetArchive(a, f)) },
                 { "archive/use", f => WithAccount(f, a => Ok("")) },
@@ -143,6 +170,74 @@ namespace GameServerStandIn
         private static string UserReply(Account account)
         {
             return Ok("\"session\":\"" + account.Session + "\",\"uid\":" + account.Uid + ",\"nickname\":\"" + account.Nickname + "\",\"avatar\":\"\"");
+        }
+
+        private string UserInfo(Account account)
+        {
+            var achievements = new List<string>();
+            foreach (var pair in account.Achievements)
+                achievements.Add("{\"id\":" + pair.Key + ",\"value\":" + pair.Value + ",\"receive\":" + (account.AchievementsReceived.Contains(pair.Key) ? "true" : "false") + "}");
+            return Ok("\"gold\":" + account.Gold + ",\"diamond\":" + account.Diamond + ",\"ticket\":" + account.Ticket
+                + ",\"daily_award\":" + (account.DailyAwardDay != DateTime.UtcNow.Date ? "true" : "false")
+                + ",\"achievement\":[" + string.Join(",", achievements) + "]");
+        }
+
+        private string SetAchievements(Account account, IDictionary<string, string> fields)
+        {
+            string json;
+            if (!fields.TryGetValue("achievement", out json))
+                return Error(BadRequest);
+            var values = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, int>>(json);
+            foreach (var pair in values)
+                account.Achievements[int.Parse(pair.Key, CultureInfo.InvariantCulture)] = pair.Value;
+            return Ok("");
+        }
+
+        /// <summary>
+        /// Grants an achievement's award once its progress reaches the table's count: AwardType 0
+        /// is gold, any other type diamonds.
+        /// </summary>
+        private string ReceiveAchievement(Account account, IDictionary<string, string> fields)
+        {
+            string idText;
+            int id;
+            if (!fields.TryGetValue("achievement_id", out idText) || !int.TryParse(idText, out id))
+                return Error(BadRequest);
+            AchievementDef def = Achievements().Find(a => a.Id == id);
+            int progress;
+            account.Achievements.TryGetValue(id, out progress);
+            if (def == null || progress < def.Count || account.AchievementsReceived.Contains(id))
+                return Error(NotEnough);
+            account.AchievementsReceived.Add(id);
+            if (def.AwardType == 0)
+            {
+                account.Gold += def.Award;
+                return Ok("\"gold\":" + def.Award);
+            }
+            account.Diamond += def.Award;
+            return Ok("\"diamond\":" + def.Award);
+        }
+
+        private List<AchievementDef> Achievements()
+        {
+            if (_achievements == null)
+            {
+                string path = System.IO.Path.Combine(UnityEngine.Application.dataPath, "achievement", "achievement.json");
+                _achievements = System.IO.File.Exists(path)
+                    ? System.Text.Json.JsonSerializer.Deserialize<AchievementTable>(System.IO.File.ReadAllText(path)).Achievements
+                    : new List<AchievementDef>();
+            }
+            return _achievements;
+        }
+
+        /// <summary>The daily reward, once a server day.</summary>
+        private string DailyAward(Account account)
+        {
+            if (account.DailyAwardDay == DateTime.UtcNow.Date)
+                return Error(SoldOut);
+            account.DailyAwardDay = DateTime.UtcNow.Date;
+            account.Diamond += DailyAwardSoul;
+            return Ok("\"soul\":" + DailyAwardSoul);
         }
 
         private string SetArchive(Account account, IDictionary<string, string> fields)

@@ -49,6 +49,7 @@ namespace KVLib
         }
 
         public void Set(int value) => Set(value.ToString(CultureInfo.InvariantCulture));
+        public void Set(float value) => Set(value.ToString(CultureInfo.InvariantCulture));
 
         /// <summary>Makes the node a block, if it was not one, and appends the child.</summary>
         public void AddChild(KeyValue child)
@@ -65,6 +66,13 @@ namespace KVLib
         public bool TryGet(out float value) =>
             float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
+        /// <summary>True for "1" and "true", false for "0" and "false", in any case; else not read.</summary>
+        public bool TryGet(out bool value)
+        {
+            value = Value == "1" || string.Equals(Value, "true", StringComparison.OrdinalIgnoreCase);
+            return value || Value == "0" || string.Equals(Value, "false", StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>The value as a whole number; 0 when it is not one.</summary>
         public int GetInt() => TryGet(out int value) ? value : 0;
 
@@ -72,7 +80,11 @@ namespace KVLib
         public float GetFloat() => TryGet(out float value) ? value : 0f;
 
         /// <summary>True for "1" and "true" in any case.</summary>
-        public bool GetBool() => Value == "1" || string.Equals(Value, "true", StringComparison.OrdinalIgnoreCase);
+        public bool GetBool()
+        {
+            TryGet(out bool value);
+            return value;
+        }
 
         public string GetString() => Value;
 

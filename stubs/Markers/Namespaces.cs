@@ -34,11 +34,6 @@ namespace SUIFW
     internal static class NamespaceMarker { }
 }
 
-namespace Virtlink
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace RSG
 {
     internal static class NamespaceMarker { }

@@ -71,4 +71,16 @@ namespace Spine.Unity
             this.fallbackToTextField = fallbackToTextField;
         }
     }
+
+    /// <summary>Marks a field holding the name of an event of the skeleton.</summary>
+    public class EventNameAttribute : SpineAttributeBase
+    {
+        public EventNameAttribute(string startsWith = "", string dataField = "", bool includeNone = true, bool fallbackToTextField = false)
+        {
+            this.startsWith = startsWith;
+            this.dataField = dataField;
+            this.includeNone = includeNone;
+            this.fallbackToTextField = fallbackToTextField;
+        }
+    }
 }

@@ -29,4 +29,16 @@ namespace Umeng
         {
         }
     }
+
+    /// <summary>Level analytics; records nothing.</summary>
+    public static class LevelTracker
+    {
+        public static void SignIn(string userId)
+        {
+        }
+
+        public static void StartLevel(string level)
+        {
+        }
+    }
 }

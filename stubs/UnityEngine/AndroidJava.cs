@@ -21,19 +21,12 @@ namespace UnityEngine
 
         internal AndroidJavaObject(string className, bool model) { m_ClassName = className; }
 
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            m_ClassName = className;
-            throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
-        }
-
         public T Get<T>(string fieldName)
         {
             if (!m_Fields.TryGetValue(fieldName, out object value))
                 throw new AndroidJavaException("java.lang.NoSuchFieldError: no field " + fieldName + " in " + m_ClassName);
             return (T)value;
         }
-        public void Set<T>(string fieldName, T val) => m_Fields[fieldName] = val;
 
         public void Call(string methodName, params object[] args) => Invoke(methodName, args);
         public T Call<T>(string methodName, params object[] args) => (T)Invoke(methodName, args);
@@ -57,9 +50,6 @@ namespace UnityEngine
         }
 
         public T GetStatic<T>(string fieldName) => Get<T>(fieldName);
-        public void SetStatic<T>(string fieldName, T val) => Set(fieldName, val);
-        public void CallStatic(string methodName, params object[] args) => Call(methodName, args);
-        public T CallStatic<T>(string methodName, params object[] args) => Call<T>(methodName, args);
     }
 
     /// <summary>The player's activity: package name and package info (from Application.version), the window and its decor view.</summary>

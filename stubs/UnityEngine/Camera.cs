@@ -31,8 +31,6 @@ namespace UnityEngine
         }
 
         public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float aspect => (float)Screen.width / Screen.height;
 
         public Matrix4x4 projectionMatrix
@@ -48,8 +46,9 @@ namespace UnityEngine
             Matrix4x4 m = Matrix4x4.identity;
             m.m00 = 1f / (orthographicSize * aspect);
             m.m11 = 1f / orthographicSize;
-            m.m22 = -2f / (farClipPlane - nearClipPlane);
-            m.m23 = -(farClipPlane + nearClipPlane) / (farClipPlane - nearClipPlane);
+            // Unity's default clip planes: near 0.3, far 1000.
+            m.m22 = -2f / (1000f - 0.3f);
+            m.m23 = -(1000f + 0.3f) / (1000f - 0.3f);
             return m;
         }
 

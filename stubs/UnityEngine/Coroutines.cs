@@ -78,37 +78,11 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool m_IsDone;
-        Action<AsyncOperation> m_Completed;
 
         public virtual bool isDone => m_IsDone;
         public virtual float progress => isDone ? 1f : 0f;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
 
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value(this);
-                else m_Completed += value;
-            }
-            remove { m_Completed -= value; }
-        }
-
-        /// <summary>Marks the operation done and calls the completed handlers.</summary>
-        protected internal void SetDone()
-        {
-            if (m_IsDone) return;
-            m_IsDone = true;
-            Action<AsyncOperation> handlers = m_Completed;
-            m_Completed = null;
-            handlers?.Invoke(this);
-        }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        public Object asset => m_Asset;
+        /// <summary>Marks the operation done.</summary>
+        protected internal void SetDone() { m_IsDone = true; }
     }
 }

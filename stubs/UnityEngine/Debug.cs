@@ -16,31 +16,20 @@ namespace UnityEngine
     public interface ILogger
     {
         bool logEnabled { get; set; }
-        LogType filterLogType { get; set; }
         void Log(LogType logType, object message);
     }
 
     public class Logger : ILogger
     {
         public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
-
-        public bool IsLogTypeAllowed(LogType logType)
-        {
-            if (!logEnabled) return false;
-            if (logType == LogType.Exception) return true;
-            if (filterLogType == LogType.Exception) return false;
-            return logType <= filterLogType;
-        }
 
         public void Log(LogType logType, object message)
         {
-            if (!IsLogTypeAllowed(logType)) return;
+            if (!logEnabled) return;
             string text = message == null ? "Null" : message.ToString();
             string line = logType == LogType.Log ? text : "[" + logType + "] " + text;
             if (logType == LogType.Log) Console.Out.WriteLine(line);
             else Console.Error.WriteLine(line);
-            Application.RaiseLogMessage(text, logType);
         }
     }
 
@@ -49,7 +38,6 @@ namespace UnityEngine
         static readonly Logger s_Logger = new Logger();
 
         public static ILogger unityLogger => s_Logger;
-        public static bool isDebugBuild => true;
 
         public static void Log(object message) => s_Logger.Log(LogType.Log, message);
         public static void Log(object message, Object context) => s_Logger.Log(LogType.Log, message);
@@ -64,7 +52,6 @@ namespace UnityEngine
         public static void LogErrorFormat(string format, params object[] args) => s_Logger.Log(LogType.Error, string.Format(CultureInfo.InvariantCulture, format, args));
         public static void LogErrorFormat(Object context, string format, params object[] args) => LogErrorFormat(format, args);
         public static void LogException(Exception exception) => s_Logger.Log(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => s_Logger.Log(LogType.Exception, exception);
         public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -33,7 +32,6 @@ namespace UnityEngine
 
         sealed class SceneDef { public string Name; public int BuildIndex; public Action Setup; }
         sealed class LoadedScene { public string Name; public int BuildIndex; public bool Loaded; }
-        sealed class PendingLoad { public SceneDef Def; public LoadSceneMode Mode; public AsyncOperation Op; }
         sealed class InvokeEntry { public MonoBehaviour Target; public string Method; public double Time; public float Repeat; public int Frame; public bool Cancelled; }
         sealed class DestroyEntry { public Object Target; public double Time; }
 
@@ -48,11 +46,10 @@ namespace UnityEngine
         static readonly List<Component> s_Deferred = new List<Component>();
         static readonly List<SceneDef> s_SceneDefs = new List<SceneDef>();
         static readonly Dictionary<int, LoadedScene> s_Scenes = new Dictionary<int, LoadedScene>();
-        static readonly List<PendingLoad> s_PendingLoads = new List<PendingLoad>();
+        static readonly List<SceneDef> s_PendingLoads = new List<SceneDef>();
         static readonly Dictionary<(Type, string), MethodInfo> s_MessageCache = new Dictionary<(Type, string), MethodInfo>();
         static int s_DeferDepth;
         static int s_ActiveScene;
-        static int s_CreationScene;
         static int s_NextSceneHandle;
         static bool s_InFrame;
 
@@ -166,7 +163,6 @@ namespace UnityEngine
             s_NextSceneHandle = 1;
             s_Scenes[s_NextSceneHandle] = new LoadedScene { Name = "", BuildIndex = -1, Loaded = true };
             s_ActiveScene = s_NextSceneHandle;
-            s_CreationScene = 0;
             s_Scenes[DontDestroyHandle] = new LoadedScene { Name = "DontDestroyOnLoad", BuildIndex = -1, Loaded = true };
             QuitRequested = false;
             FrameTime = 1f / 60f;
@@ -194,7 +190,7 @@ namespace UnityEngine
         internal static void RegisterGameObject(GameObject go)
         {
             if (go.m_IsAsset) return;
-            go.m_SceneHandle = s_CreationScene != 0 ? s_CreationScene : s_ActiveScene;
+            go.m_SceneHandle = s_ActiveScene;
             s_GameObjects.Add(go);
         }
 
@@ -928,7 +924,7 @@ namespace UnityEngine
         // Scenes
         // =====================================================================
 
-        internal static AsyncOperation RequestSceneLoad(string name, int buildIndex, LoadSceneMode mode)
+        internal static void RequestSceneLoad(string name, int buildIndex)
         {
             SceneDef def = null;
             foreach (SceneDef d in s_SceneDefs)
@@ -938,75 +934,40 @@ namespace UnityEngine
                 Debug.LogError(name != null
                     ? "Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded."
                     : "Cannot load scene: Invalid scene index " + buildIndex);
-                return null;
+                return;
             }
-            var op = new AsyncOperation();
-            s_PendingLoads.Add(new PendingLoad { Def = def, Mode = mode, Op = op });
-            return op;
+            s_PendingLoads.Add(def);
         }
 
         static void ProcessSceneLoads()
         {
             for (int guard = 0; guard < 16 && s_PendingLoads.Count > 0; guard++)
             {
-                PendingLoad load = s_PendingLoads.Find(p => p.Op.allowSceneActivation);
-                if (load == null) return;
-                s_PendingLoads.Remove(load);
-                LoadNow(load);
+                SceneDef def = s_PendingLoads[0];
+                s_PendingLoads.RemoveAt(0);
+                LoadNow(def);
             }
         }
 
-        static void LoadNow(PendingLoad load)
+        /// <summary>Destroys every root object not kept by DontDestroyOnLoad, then runs the scene's set-up.</summary>
+        static void LoadNow(SceneDef def)
         {
-            Scene oldActive = new Scene(s_ActiveScene);
-            if (load.Mode == LoadSceneMode.Single)
-            {
-                foreach (GameObject go in LiveGameObjects())
-                    if (go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad && go.m_SceneHandle != DontDestroyHandle)
-                        DestroyNow(go);
-                s_DestroyQueue.RemoveAll(e => Object.IsDead(e.Target));
-                foreach (var pair in s_Scenes)
-                {
-                    if (pair.Key == DontDestroyHandle || !pair.Value.Loaded) continue;
-                    pair.Value.Loaded = false;
-                    SceneManager.RaiseUnloaded(new Scene(pair.Key));
-                }
-            }
+            foreach (GameObject go in LiveGameObjects())
+                if (go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad && go.m_SceneHandle != DontDestroyHandle)
+                    DestroyNow(go);
+            s_DestroyQueue.RemoveAll(e => Object.IsDead(e.Target));
+            foreach (var pair in s_Scenes)
+                if (pair.Key != DontDestroyHandle) pair.Value.Loaded = false;
             int handle = ++s_NextSceneHandle;
-            s_Scenes[handle] = new LoadedScene { Name = load.Def.Name, BuildIndex = load.Def.BuildIndex, Loaded = true };
-            if (load.Mode == LoadSceneMode.Single)
-            {
-                s_ActiveScene = handle;
-                Time.s_LevelLoadTime = Time.s_Time;
-            }
-            int previousCreation = s_CreationScene;
-            s_CreationScene = handle;
+            s_Scenes[handle] = new LoadedScene { Name = def.Name, BuildIndex = def.BuildIndex, Loaded = true };
+            s_ActiveScene = handle;
             BeginDefer();
-            try { load.Def.Setup?.Invoke(); }
+            try { def.Setup?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
-            finally
-            {
-                s_CreationScene = previousCreation;
-                EndDefer();
-            }
-            if (load.Mode == LoadSceneMode.Single) SceneManager.RaiseActiveChanged(oldActive, new Scene(handle));
-            SceneManager.RaiseLoaded(new Scene(handle), load.Mode);
-            load.Op.SetDone();
+            finally { EndDefer(); }
         }
 
         internal static string SceneName(int handle) => s_Scenes.TryGetValue(handle, out LoadedScene s) ? s.Name : null;
-        internal static int SceneBuildIndex(int handle) => s_Scenes.TryGetValue(handle, out LoadedScene s) ? s.BuildIndex : -1;
-        internal static bool SceneIsLoaded(int handle) => s_Scenes.TryGetValue(handle, out LoadedScene s) && s.Loaded;
         internal static int ActiveSceneHandle => s_ActiveScene;
-        internal static int RegisteredSceneCount => s_SceneDefs.Count;
-        internal static int LoadedSceneCount
-        {
-            get
-            {
-                int n = 0;
-                foreach (var pair in s_Scenes) if (pair.Key != DontDestroyHandle && pair.Value.Loaded) n++;
-                return n;
-            }
-        }
     }
 }

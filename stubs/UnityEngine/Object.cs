@@ -5,20 +5,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
     public class Object
     {
         static int s_NextInstanceId;
@@ -30,7 +16,6 @@ namespace UnityEngine
         public Object() { m_InstanceId = Interlocked.Increment(ref s_NextInstanceId); }
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_InstanceId;
 
         internal static bool IsDead(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
@@ -84,12 +69,5 @@ namespace UnityEngine
             foreach (Object o in Engine.FindObjects(type, false)) return o;
             return null;
         }
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (Object o in Engine.FindObjects(typeof(T), false)) list.Add((T)o);
-            return list.ToArray();
-        }
-        public static Object[] FindObjectsOfType(Type type) => new List<Object>(Engine.FindObjects(type, false)).ToArray();
     }
 }

@@ -212,7 +212,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; set; }
-        public Collider2D otherCollider { get; set; }
         public ContactPoint2D[] contacts { get; set; } = Array.Empty<ContactPoint2D>();
         public Vector2 relativeVelocity { get; set; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
@@ -240,7 +239,5 @@ namespace UnityEngine
 
     public class PhysicsMaterial2D : Object
     {
-        public float friction { get; set; } = 0.4f;
-        public float bounciness { get; set; }
     }
 }

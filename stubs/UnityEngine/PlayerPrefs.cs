@@ -7,11 +7,6 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public static class PlayerPrefs
     {
         const string FileName = "PlayerPrefs.txt";
@@ -93,7 +88,6 @@ namespace UnityEngine
         public static string GetString(string key) => Get(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (s_Lock) Values.Remove(key); }
         public static void DeleteAll() { lock (s_Lock) Values.Clear(); }
 
         /// <summary>Writes all values to the file.</summary>

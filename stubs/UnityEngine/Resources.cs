@@ -39,54 +39,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var list = new List<T>();
-            foreach (Object o in LoadAll(path, typeof(T))) list.Add((T)o);
-            return list.ToArray();
-        }
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            path = Normalize(path ?? "");
-            var result = new List<Object>();
-            var seen = new HashSet<string>();
-            string prefix = path.Length == 0 ? "" : path + "/";
-            foreach (var pair in s_Registered)
-            {
-                if ((prefix.Length == 0 || pair.Key.StartsWith(prefix, StringComparison.Ordinal)) && !Object.IsDead(pair.Value) && systemTypeInstance.IsInstanceOfType(pair.Value))
-                {
-                    result.Add(pair.Value);
-                    seen.Add(pair.Key);
-                }
-            }
-            string dir = Path.Combine(Application.dataPath, path);
-            if (Directory.Exists(dir))
-            {
-                var files = new List<string>(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
-                files.Sort(StringComparer.Ordinal);
-                foreach (string file in files)
-                {
-                    if (file.EndsWith(".meta", StringComparison.OrdinalIgnoreCase)) continue;
-                    string rel = Normalize(Path.GetRelativePath(Application.dataPath, file));
-                    string assetPath = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
-                    if (seen.Contains(assetPath)) continue;
-                    Object asset = FromFile(assetPath, file, systemTypeInstance);
-                    if (asset != null) result.Add(asset);
-                }
-            }
-            return result.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest { m_Asset = Load(path, type) };
-            request.SetDone();
-            return request;
-        }
-
         public static void UnloadAsset(Object assetToUnload)
         {
             if (assetToUnload is GameObject || assetToUnload is Component)

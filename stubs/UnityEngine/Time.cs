@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class Time
     {
-        internal static double s_Time, s_UnscaledTime, s_FixedTime, s_LevelLoadTime;
+        internal static double s_Time, s_UnscaledTime, s_FixedTime;
         internal static float s_DeltaTime, s_UnscaledDeltaTime;
         internal static bool s_InFixedStep;
         internal static int s_FrameCount;
@@ -11,7 +11,7 @@ namespace UnityEngine
 
         internal static void ResetAll()
         {
-            s_Time = s_UnscaledTime = s_FixedTime = s_LevelLoadTime = 0.0;
+            s_Time = s_UnscaledTime = s_FixedTime = 0.0;
             s_DeltaTime = s_UnscaledDeltaTime = 0f;
             s_InFixedStep = false;
             s_FrameCount = 0;
@@ -22,12 +22,8 @@ namespace UnityEngine
 
         public static float time => (float)(s_InFixedStep ? s_FixedTime : s_Time);
         public static float deltaTime => s_InFixedStep ? fixedDeltaTime : s_DeltaTime;
-        public static float smoothDeltaTime => s_DeltaTime;
-        public static float unscaledTime => (float)s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-        public static float fixedTime => (float)s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => s_TimeScale > 0f ? fixedDeltaTime / s_TimeScale : fixedDeltaTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale
         {
@@ -41,6 +37,5 @@ namespace UnityEngine
         public static int frameCount => s_FrameCount;
         /// <summary>Seconds since start: the sum of the fixed frame steps, unscaled (not the wall clock, so runs repeat).</summary>
         public static float realtimeSinceStartup => (float)s_UnscaledTime;
-        public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoadTime);
     }
 }

@@ -441,7 +441,7 @@ namespace Rebellion.Abilities {
             if (mIsBusy) {
                 return false;
             }
-            if (!mCastTargetRestriction.IsVaildTarget(GetCaster(), target)) {
+            if (!mCastTargetRestriction.IsTargetType(GetCaster(), target)) {
                 return false;
             }
             

@@ -224,13 +224,13 @@ namespace Rebellion.Abilities
         private void OnLegacyEventDamageHandle(DamageEventArgs arg)
         {
             SetTargetUnit(arg.Unit);
-            ModifierStore.Add("Damage", arg.Damage);
+            ModifierStore.Set("Damage", arg.Damage);
         }
 
         private void OnLegacyEventIntHandle(ItemEventArgs arg)
         {
             // The item is stored under the "Weapon" key, whatever kind of item it is.
-            ModifierStore.Add("Weapon", arg.Item);
+            ModifierStore.Set("Weapon", arg.Item);
         }
 
         private void OnLegacyEventAttackHandle(AttackEventArgs arg)
@@ -240,7 +240,7 @@ namespace Rebellion.Abilities
             SetTargetUnit(arg.Source);
             SetLastUnit(arg.Target);
             SetTargetPosition(arg.Point);
-            ModifierStore.Add("Damage", arg.Damage);
+            ModifierStore.Set("Damage", arg.Damage);
         }
 
         private void OnLegacyEventColliderHandle(ColliderEventArgs arg)
@@ -248,7 +248,7 @@ namespace Rebellion.Abilities
             // The collided unit becomes the last unit, so "BULLET" selectors resolve to it.
             SetLastUnit(arg.Target);
             SetTargetPosition(arg.HitPoint);
-            ModifierStore.Add("Collider", arg.Collider);
+            ModifierStore.Set("Collider", arg.Collider);
         }
     }
 }

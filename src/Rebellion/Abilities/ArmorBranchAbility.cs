@@ -46,7 +46,7 @@ namespace Rebellion.Abilities
                 var armorCmp = caster.GetSceneComponent<ArmorCmp>();
                 // Reads the caster's armour, not the target's. Any value other than 0 counts as
                 // false.
-                if (armorCmp != null && armorCmp.Armor.Current == 0)
+                if (armorCmp != null && armorCmp.Armor.ArmorValue == 0)
                 {
                     condition = true;
                 }

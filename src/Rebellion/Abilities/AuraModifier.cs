@@ -147,7 +147,7 @@ namespace Rebellion.Abilities
 				ObjectPool<UnitEventArgs>.Release(args);
 			}
 
-			if (target == null || !targetFilter.Matches(CasterUnit, target)) return false;
+			if (target == null || !targetFilter.IsTargetType(CasterUnit, target)) return false;
 			UnitModifierCmp component2 = target.GetSceneComponent<UnitModifierCmp>();
 			if (!component2) return false;
 			if (Attributes == AbilityAttribute.Poison)
@@ -279,7 +279,7 @@ namespace Rebellion.Abilities
 				ObjectPool<UnitEventArgs>.Release(args);
 			}
 
-			if (target == null || !targetFilter.Matches(CasterUnit, target)) return false;
+			if (target == null || !targetFilter.IsTargetType(CasterUnit, target)) return false;
 			UnitModifierCmp component2 = target.GetSceneComponent<UnitModifierCmp>();
 			if (!component2) return false;
 			Ability2 modifierByNameAndCasterAndAbility = component2.GetModifierByNameAndCasterAndAbility(auraModifierName, CasterUnit, ModifierSource);

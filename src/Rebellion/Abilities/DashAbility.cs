@@ -17,7 +17,7 @@ namespace Rebellion.Abilities
 
         public DashAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            owner.ReadFloat(config["Duration"], ref duration);
+            owner.TryGetFloat(config["Duration"], ref duration);
             KeyValue keyValue = config["OnDashEnd"];
             if (keyValue != null)
             {

@@ -20,7 +20,7 @@ namespace Rebellion.Abilities
 
         public DelayedActionAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            owner.ReadFloat(config["Delay"], ref delay);
+            owner.TryGetFloat(config["Delay"], ref delay);
             KeyValue keyValue = config["Action"];
             if (keyValue != null)
             {

@@ -344,13 +344,13 @@ namespace Rebellion.Abilities
             SetTargetUnit(damageEvent.Unit);
             // Uses the same "Damage" key as the attack handler, so either event type supplies the
             // value under one name.
-            ModifierStore.SetValue("Damage", damageEvent.Damage);
+            ModifierStore.Set("Damage", damageEvent.Damage);
 
         }
 
         private void HandleItemEvent(ItemEventArgs itemEvent)
         {
-            ModifierStore.SetValue("Weapon", itemEvent.Item);
+            ModifierStore.Set("Weapon", itemEvent.Item);
         }
 
         private void HandleAttackEvent(AttackEventArgs attackEvent)
@@ -359,7 +359,7 @@ namespace Rebellion.Abilities
             SetTargetUnit(attackEvent.Source);
             SetLastUnit(attackEvent.Target);
             SetTargetPosition(attackEvent.Point);
-            ModifierStore.SetValue("Damage", attackEvent.Damage);
+            ModifierStore.Set("Damage", attackEvent.Damage);
         }
 
         private void HandleColliderEvent(ColliderEventArgs colliderEvent)
@@ -367,7 +367,7 @@ namespace Rebellion.Abilities
             // The unit hit becomes the last unit; no target unit is set for collider events.
             SetLastUnit(colliderEvent.Target);
             SetTargetPosition(colliderEvent.HitPoint);
-            ModifierStore.SetValue("Collider", colliderEvent.Collider);
+            ModifierStore.Set("Collider", colliderEvent.Collider);
         }
         #endregion
     }

@@ -44,7 +44,7 @@ namespace Rebellion.Abilities
                 var modifierCmp = target.GetSceneComponent<UnitModifierCmp>();
                 // Only the Fire bit is tested, so other flags set alongside it do not change the
                 // result.
-                if (modifierCmp != null && (modifierCmp.CombinedAttributes&ModifierFlags.Fire) != 0)
+                if (modifierCmp != null && (modifierCmp.CombinedAttributes&AbilityAttribute.Fire) != 0)
                 {
                     condition = true;
                 }

@@ -211,7 +211,7 @@ namespace Rebellion.Abilities
             e.GetParamReader().TryGetSpecialInt("damageCount", ref damageCount);
             int reduce = 1;
             e.GetParamReader().TryGetSpecialInt("reduce", ref reduce);
-            if ((((e.Modifiers.GetContext("Damage")) as DamageInfo).Total >= damageCount))
+            if ((((e.Modifiers.Get("Damage")) as DamageInfo).Total >= damageCount))
             {
                 UnitController ut = e.GetCasterUnit().GetController();
                 Ability3 ab = e.GetParamReader();

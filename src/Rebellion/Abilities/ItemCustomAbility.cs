@@ -60,7 +60,7 @@ namespace Rebellion.Abilities
                     // qualifying targets give ×4.
                     if (health.Current / (float)health.Max > healthPercent/100f)
                     {
-                        (e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo).Total *= 2;
+                        (e.Modifiers.Get("Damage") as DamageInfo).Total *= 2;
                     }
                 }
             }
@@ -232,7 +232,7 @@ namespace Rebellion.Abilities
 
             foreach (var modifier in modifierCmp.GetModifiers())
             {
-                if ((modifier.CurrentAttributes & ModifierFlags.Poison) != 0)
+                if ((modifier.CurrentAttributes & AbilityAttribute.Poison) != 0)
                 {
                     contains = true;
                     currentModifier = modifier;
@@ -345,11 +345,11 @@ namespace Rebellion.Abilities
 
             foreach (var modifier in modifierCmp.GetModifiers())
             {
-                if ((modifier.CurrentAttributes & ModifierFlags.Fire) != 0)
+                if ((modifier.CurrentAttributes & AbilityAttribute.Fire) != 0)
                 {
                     contains = true;
                     currentModifier = modifier;
-                    if ((modifier.CurrentAttributes & ModifierFlags.InfectFire) != 0)
+                    if ((modifier.CurrentAttributes & AbilityAttribute.InfectFire) != 0)
                     {
                         isInfectFire = true;
                     }
@@ -495,7 +495,7 @@ namespace Rebellion.Abilities
 
             foreach (var modifier in modifierCmp.GetModifiers())
             {
-                if ((modifier.CurrentAttributes & ModifierFlags.Ice) != 0)
+                if ((modifier.CurrentAttributes & AbilityAttribute.Ice) != 0)
                 {
                     contains = true;
                     currentModifier = modifier;
@@ -623,7 +623,7 @@ namespace Rebellion.Abilities
 
             foreach (var modifier in modifierCmp.GetModifiers())
             {
-                if ((modifier.CurrentAttributes & ModifierFlags.Slow) != 0)
+                if ((modifier.CurrentAttributes & AbilityAttribute.Slow) != 0)
                 {
                     contains = true;
                     currentModifier = modifier;
@@ -688,7 +688,7 @@ namespace Rebellion.Abilities
 
             foreach (var modifier in modifierCmp.GetModifiers())
             {
-                if ((modifier.CurrentAttributes & ModifierFlags.Stun) != 0)
+                if ((modifier.CurrentAttributes & AbilityAttribute.Stun) != 0)
                 {
                     contains = true;
                     currentModifier = modifier;
@@ -719,7 +719,7 @@ namespace Rebellion.Abilities
             var pct = 100;
             e.GetParamReader().TryGetSpecialInt("damage_bonus_percent", ref pct);
             var pctFloat = pct / 100f;
-            var targetType = ModifierFlags.Ice;
+            var targetType = AbilityAttribute.Ice;
             foreach (var vtargetData in list)
             {
                 UnitModifierCmp unitModifierCmp = vtargetData.TargetUnit.GetSceneComponent<UnitModifierCmp>();
@@ -730,7 +730,7 @@ namespace Rebellion.Abilities
 
                 if ((unitModifierCmp.CombinedAttributes & targetType) != 0)
                 {
-                    var modifierEntry = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+                    var modifierEntry = e.Modifiers.Get("Damage") as DamageInfo;
                     {
                         if (modifierEntry != null)
                             modifierEntry.Total = (int) (modifierEntry.Total * pctFloat);
@@ -749,7 +749,7 @@ namespace Rebellion.Abilities
             var pct = 100;
             e.GetParamReader().TryGetSpecialInt("damage_bonus_percent", ref pct);
             var pctFloat = pct / 100f;
-            var targetType = ModifierFlags.Poison;
+            var targetType = AbilityAttribute.Poison;
             foreach (var vtargetData in list)
             {
                 UnitModifierCmp unitModifierCmp = vtargetData.TargetUnit.GetSceneComponent<UnitModifierCmp>();
@@ -760,7 +760,7 @@ namespace Rebellion.Abilities
 
                 if ((unitModifierCmp.CombinedAttributes & targetType) != 0)
                 {
-                    var modifierEntry = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+                    var modifierEntry = e.Modifiers.Get("Damage") as DamageInfo;
                     {
                         if (modifierEntry != null)
                         {
@@ -790,7 +790,7 @@ namespace Rebellion.Abilities
             var pct = 100;
             e.GetParamReader().TryGetSpecialInt("poison_duration_times_pct", ref pct);
             var pctFloat = pct / 100f;
-            var targetType = ModifierFlags.Poison;
+            var targetType = AbilityAttribute.Poison;
             foreach (var vtargetData in list)
             {
                 UnitModifierCmp unitModifierCmp = vtargetData.TargetUnit.GetSceneComponent<UnitModifierCmp>();
@@ -803,7 +803,7 @@ namespace Rebellion.Abilities
                 {
                     foreach (var modifier in unitModifierCmp.GetModifiers())
                     {
-                        if ((modifier.CurrentAttributes & ModifierFlags.Poison) != 0)
+                        if ((modifier.CurrentAttributes & AbilityAttribute.Poison) != 0)
                         {
                             // Sets rather than multiplies, and only on the first poison found. A
                             // pct of 300 gives 3 and replaces any 2 from PoisonDoubleDuration.
@@ -824,7 +824,7 @@ namespace Rebellion.Abilities
             var pct = 100;
             e.GetParamReader().TryGetSpecialInt("fire_duration_times_pct", ref pct);
             var pctFloat = pct / 100f;
-            var targetType = ModifierFlags.Fire;
+            var targetType = AbilityAttribute.Fire;
             foreach (var vtargetData in list)
             {
                 UnitModifierCmp unitModifierCmp = vtargetData.TargetUnit.GetSceneComponent<UnitModifierCmp>();
@@ -837,7 +837,7 @@ namespace Rebellion.Abilities
                 {
                     foreach (var modifier in unitModifierCmp.GetModifiers())
                     {
-                        if ((modifier.CurrentAttributes & ModifierFlags.Fire) != 0)
+                        if ((modifier.CurrentAttributes & AbilityAttribute.Fire) != 0)
                         {
                             // Same rule for fire: the first fire modifier's multiplier becomes pct
                             // / 100, replacing any earlier value.
@@ -861,7 +861,7 @@ namespace Rebellion.Abilities
             e.GetParamReader().TryGetSpecialInt("damage_bonus_percent", ref pct);
             var pctFloat = pct / 100f;
             // Any one of fire, ice or poison on the target is enough.
-            var targetType = ModifierFlags.Fire | ModifierFlags.Ice | ModifierFlags.Poison;
+            var targetType = AbilityAttribute.Fire | AbilityAttribute.Ice | AbilityAttribute.Poison;
             foreach (var vtargetData in list)
             {
                 UnitModifierCmp unitModifierCmp = vtargetData.TargetUnit.GetSceneComponent<UnitModifierCmp>();
@@ -872,7 +872,7 @@ namespace Rebellion.Abilities
 
                 if ((unitModifierCmp.CombinedAttributes & targetType) != 0)
                 {
-                    var modifierEntry = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+                    var modifierEntry = e.Modifiers.Get("Damage") as DamageInfo;
                     {
                         if (modifierEntry != null)
                             modifierEntry.Total = (int) (modifierEntry.Total * pctFloat);
@@ -892,7 +892,7 @@ namespace Rebellion.Abilities
             // scale and truncate Total once per poisoned target.
             e.GetParamReader().TryGetSpecialInt("pct", ref pct);
             var pctFloat = pct / 100f;
-            var targetType = ModifierFlags.Poison;
+            var targetType = AbilityAttribute.Poison;
             foreach (var vtargetData in list)
             {
                 UnitModifierCmp unitModifierCmp = vtargetData.TargetUnit.GetSceneComponent<UnitModifierCmp>();
@@ -903,7 +903,7 @@ namespace Rebellion.Abilities
 
                 if ((unitModifierCmp.CombinedAttributes & targetType) != 0)
                 {
-                    var modifierEntry = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+                    var modifierEntry = e.Modifiers.Get("Damage") as DamageInfo;
                     {
                         if (modifierEntry != null)
                             modifierEntry.Total = (int) (modifierEntry.Total * pctFloat);
@@ -921,7 +921,7 @@ namespace Rebellion.Abilities
             var pct = 100;
             e.GetParamReader().TryGetSpecialInt("damage_bonus_pct", ref pct);
             var pctFloat = pct / 100f;
-            var targetType = ModifierFlags.Poison;
+            var targetType = AbilityAttribute.Poison;
             foreach (var vtargetData in list)
             {
                 UnitModifierCmp unitModifierCmp = vtargetData.TargetUnit.GetSceneComponent<UnitModifierCmp>();
@@ -932,7 +932,7 @@ namespace Rebellion.Abilities
 
                 if ((unitModifierCmp.CombinedAttributes & targetType) != 0)
                 {
-                    var modifierEntry = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+                    var modifierEntry = e.Modifiers.Get("Damage") as DamageInfo;
                     {
                         if (modifierEntry != null)
                             modifierEntry.Total = (int) (modifierEntry.Total * pctFloat);
@@ -2350,7 +2350,7 @@ namespace Rebellion.Abilities
                     continue;
                 }
 
-                var modifierEntry = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+                var modifierEntry = e.Modifiers.Get("Damage") as DamageInfo;
 
                 if (modifierEntry != null)
                 {
@@ -3048,7 +3048,7 @@ namespace Rebellion.Abilities
             
 
             List<AbilityTarget> list = ListPool<AbilityTarget>.Get();
-            DamageInfo eventArg = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+            DamageInfo eventArg = e.Modifiers.Get("Damage") as DamageInfo;
             TargetResolver.ResolveTargets(list, data["Target"], ability, e, target);
             foreach (var vtargetData in list)
             {
@@ -3074,7 +3074,7 @@ namespace Rebellion.Abilities
         {
             Ability3 ability = e.GetParamReader();
             List<AbilityTarget> list = ListPool<AbilityTarget>.Get();
-            DamageInfo eventArg = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+            DamageInfo eventArg = e.Modifiers.Get("Damage") as DamageInfo;
             TargetResolver.ResolveTargets(list, data["Target"], ability, e, target);
             foreach (var vtargetData in list)
             {
@@ -3134,7 +3134,7 @@ namespace Rebellion.Abilities
         {
             Ability3 ability = e.GetParamReader();
             List<AbilityTarget> list = ListPool<AbilityTarget>.Get();
-            DamageInfo eventArg = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+            DamageInfo eventArg = e.Modifiers.Get("Damage") as DamageInfo;
             TargetResolver.ResolveTargets(list, data["Target"], ability, e, target);
             foreach (var vtargetData in list)
             {
@@ -3271,7 +3271,7 @@ namespace Rebellion.Abilities
             Unit2 target)
         {
             Ability3 ability = e.GetParamReader();
-            DamageInfo eventArg = e.Modifiers.GetNamedTransferableEntry("Damage") as DamageInfo;
+            DamageInfo eventArg = e.Modifiers.Get("Damage") as DamageInfo;
             List<AbilityTarget> list = ListPool<AbilityTarget>.Get();
             TargetResolver.ResolveTargets(list, data["Target"], ability, e, target);
             foreach (var vtargetData in list)

@@ -18,10 +18,10 @@ namespace Rebellion.Abilities
 
         public ModifierStackAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            owner.ReadInt(config["Stack"], ref stack);
+            owner.TryGetInt(config["Stack"], ref stack);
             // A missing ModifierName is only logged. Construction continues and lookups use the
             // unset name.
-            if (!owner.ReadString(config["ModifierName"], ref modifierName))
+            if (!owner.TryGetString(config["ModifierName"], ref modifierName))
             {
                 Debug.LogError("No ModifierName");
             }

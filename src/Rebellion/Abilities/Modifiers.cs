@@ -123,7 +123,7 @@ namespace Rebellion.Abilities
 
 		public override void Execute(Unit2 hitData = null)
 		{
-			var damData = context.Modifiers.GetData("Damage") as DamageInfo;
+			var damData = context.Modifiers.Get("Damage") as DamageInfo;
 
 			var list = ListPool<AbilityTarget>.Get();
 			TargetResolver.ResolveTargets(list, targetData, owner, context, hitData); //伤害源
@@ -158,9 +158,9 @@ namespace Rebellion.Abilities
                     var healthComponent = target.TargetUnit.GetSceneComponent<HealthCmp>();
 					if (healthComponent != null)
 					{
-                        // CurHP is the current value, so the damage shrinks as the target weakens,
-                        // e.g. CurHP 800 at 25 percent gives 200.
-                        int MaxHealth = healthComponent.UnitData.CurHP; //敌人最大血量
+                        // Current is the current value, so the damage shrinks as the target weakens,
+                        // e.g. Current 800 at 25 percent gives 200.
+                        int MaxHealth = healthComponent.UnitData.Current; //敌人最大血量
                         if (hurtComponent != null)
 						{
 							hurtComponent.TakeDamage(context.GetCasterUnit(), new DamageInfo((int)(MaxHealth * (AttackerRemainHealthPercent / 100f)), 0f, damData.IsCrit, DamageKind.Normal, true));
@@ -176,7 +176,7 @@ namespace Rebellion.Abilities
 							if (bossController != null)
 							{
 								var bossHurtCmp = bossController.GetComponentInChildren<HurtBaseCmp>(); //Boss本体的交互Cmp
-                                int MaxHealth = bossController.Stats.CurHP; //Boss本体最大血量
+                                int MaxHealth = bossController.Stats.Current; //Boss本体最大血量
 								bossHurtCmp.TakeDamage(context.GetCasterUnit(), new DamageInfo((int)(MaxHealth * (AttackerRemainHealthPercent2 / 100f)), 0f, damData.IsCrit, DamageKind.Normal, true));
 							}
 						}
@@ -192,7 +192,7 @@ namespace Rebellion.Abilities
 						var healthComponent = target.TargetUnit.GetSceneComponent<HealthCmp>();
 						if (healthComponent != null)
 						{
-                            int MaxHealth = healthComponent.UnitData.CurHP; //敌人最大血量
+                            int MaxHealth = healthComponent.UnitData.Current; //敌人最大血量
                             if (hurtComponent != null)
 							{
 								hurtComponent.TakeDamage(context.GetCasterUnit(), new DamageInfo(weaponDamageValue, 0f, damData.IsCrit, DamageKind.Normal, true));
@@ -207,7 +207,7 @@ namespace Rebellion.Abilities
 								if (bossController != null)
 								{
 									var bossHurtCmp = bossController.GetComponentInChildren<HurtBaseCmp>();
-									var MaxHealth = bossController.Stats.CurHP;
+									var MaxHealth = bossController.Stats.Current;
 									bossHurtCmp.TakeDamage(context.GetCasterUnit(), new DamageInfo(weaponDamageValue, 0f, damData.IsCrit, DamageKind.Normal, true));
 								}
 							}
@@ -223,7 +223,7 @@ namespace Rebellion.Abilities
 					var healthComponent = target.TargetUnit.GetSceneComponent<HealthCmp>();
 					if (healthComponent != null)
 					{
-						int MaxHealth = healthComponent.UnitData.CurHP; //敌人最大血量
+						int MaxHealth = healthComponent.UnitData.Current; //敌人最大血量
 						if (hurtComponent != null)
 						{
 							hurtComponent.TakeDamage(context.GetCasterUnit(), new DamageInfo(ConstDamageValue, 0f, damData.IsCrit, DamageKind.Normal, true));

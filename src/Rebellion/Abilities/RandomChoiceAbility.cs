@@ -20,7 +20,7 @@ namespace Rebellion.Abilities
         {
             // Chance is a comma-separated list of weights, one per branch index starting at 0.
             string s = "";
-            owner.ReadString(config["Chance"], ref s);
+            owner.TryGetString(config["Chance"], ref s);
             string[] array = s.Split(new char[]
             {
                 ','

@@ -10,7 +10,7 @@ namespace Rebellion.Abilities
 
         public RemoveTargetsAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            owner.ReadBool(config["Remove"], ref remove);
+            owner.TryGetBool(config["Remove"], ref remove);
         }
 
         public override void Execute(Unit2 caster = null)

@@ -37,7 +37,7 @@ namespace Rebellion.Abilities
             abilityBase.GetParamReader().TryGetSpecialInt("damageCount", ref damageCount);
             int reduce = 1;
             abilityBase.GetParamReader().TryGetSpecialInt("reduce", ref reduce);
-            var dameagaData = (abilityBase.Modifiers.GetData("Damage") as DamageInfo);
+            var dameagaData = (abilityBase.Modifiers.Get("Damage") as DamageInfo);
             // Only a single hit whose total reaches damageCount cuts the cooldown. Both values
             // default to 1 when unset.
             if (dameagaData.Total >= damageCount)

@@ -19,7 +19,7 @@ namespace Rebellion.Abilities
 
         public ShieldAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            owner.ReadFloat(config["Duration"], ref duration);
+            owner.TryGetFloat(config["Duration"], ref duration);
         }
 
         public override void Execute(Unit2 caster = null)

@@ -463,7 +463,7 @@ namespace Rebellion.Abilities
             {
                 // The unit dies whenever the caster's main ability activates. The handler stays
                 // attached after that.
-                createIdx.GetController().GetComponent<AbilityCmp>().GetAbilityByName(mMainAbilityName).Activated += (_, _) =>
+                createIdx.GetController().GetComponent<AbilityCmp>().GetAbilityByName(mMainAbilityName).CastStarted += (_, _) =>
                 {
                     dieCmp.Die(null, null, true);
                 };
@@ -490,7 +490,7 @@ namespace Rebellion.Abilities
             if (mListenMasterAbilityStartInCoolDown)
             {
                 // Every ability start on the owner raises MarkerMike on this unit's modifiers.
-                owner.AbilityStartEvent += (_, _) =>
+                owner.CastStarted += (_, _) =>
                 {
                     var t3 = global::Utils.ObjectPool<UnitEventArgs>.Get().Initialize(unit.Data);
                     modifierCmp.ForEach((modifier) =>

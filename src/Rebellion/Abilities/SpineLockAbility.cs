@@ -22,7 +22,7 @@ namespace Rebellion.Abilities
 
         public SpineLockAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            owner.ReadFloat(config["Duration"], ref duration);
+            owner.TryGetFloat(config["Duration"], ref duration);
             lockOn = true;
             // LockOn defaults to true. Only the text "false", in any letter case, turns it off.
             if (config["LockOn"] != null && string.Equals(config["LockOn"].Value, "false", StringComparison.OrdinalIgnoreCase))

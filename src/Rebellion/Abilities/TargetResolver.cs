@@ -315,7 +315,7 @@ namespace Rebellion.Abilities
             // passed here, only Teams, Types and Flags.
             if (centerTarget != null && centerTarget.TargetUnit != null)
             {
-                if (new TargetFilter(team, unitType, flag, UnitKind2.None).Matches(simuatedCaster, centerTarget.TargetUnit))
+                if (new TargetFilter(team, unitType, flag, UnitKind2.None).IsTargetType(simuatedCaster, centerTarget.TargetUnit))
                 {
                     targets.Add(centerTarget);
                 }

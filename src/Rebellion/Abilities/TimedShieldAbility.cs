@@ -25,11 +25,11 @@ namespace Rebellion.Abilities
 
         public TimedShieldAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            owner.ReadFloat(config["Duration"], ref duration);
+            owner.TryGetFloat(config["Duration"], ref duration);
             // The definition key is spelled "AllwaysShow", and the data must use that exact
             // spelling.
-            owner.ReadBool(config["AllwaysShow"], ref alwaysShow);
-            owner.ReadFloat(config["ShowTime"], ref showTime);
+            owner.TryGetBool(config["AllwaysShow"], ref alwaysShow);
+            owner.TryGetFloat(config["ShowTime"], ref showTime);
         }
 
         public override void Execute(Unit2 caster = null)

@@ -158,7 +158,7 @@ namespace Rebellion.Danmaku {
             // -1 means no configured damage. It is taken from the owner's Damage2 stat on the
             // first emit and then kept for all later emits.
             if (this.BulletDamage == -1) {
-                Damage2 damage = this.owner.Unit.GetStat<Damage2>();
+                Damage2 damage = this.owner.Unit.FindComponent<Damage2>();
                 this.BulletDamage = (int)damage.Value;
             }
 
@@ -254,7 +254,7 @@ namespace Rebellion.Danmaku {
             // Here the fallback is weapon damage slot 0. With no WeaponCmp it stays -1 and the
             // lookup is tried again on the next emit.
             if (this.BulletDamage == -1) {
-                WeaponCmp weaponCmp = this.owner.Unit.GetCmp<WeaponCmp>();
+                WeaponCmp weaponCmp = this.owner.Unit.GetSceneComponent<WeaponCmp>();
                 if (weaponCmp != null) {
                     float weaponDamage = weaponCmp.GetWeaponDamage(0);
                     this.BulletDamage = (int)weaponDamage;

@@ -75,7 +75,7 @@ namespace Rebellion.DropItem
                 case ItemKind.Weapon:
                     {
                         WeaponItem weapon = item as WeaponItem;
-                        Singleton<DialogManager>.Instance.Find<ItemMessageUI>().ShowItemMessage(weapon.EGKIIBGOBJD.Name, weapon.Level.ToString(),pos);
+                        Singleton<DialogManager>.Instance.Find<ItemMessageUI>().ShowItemMessage(weapon.ItemDataBase.Name, weapon.Level.ToString(),pos);
                         Singleton<DialogManager>.Instance.Find<ItemMessageUI2>().ShowItemMessage(item as Rebellion.Item.Item);
                         break;
                     }

@@ -34,7 +34,7 @@ namespace Rebellion.Item
             if (HasCrit)
                 isCrit = Crit.IsCritical(true);
 
-            var bulletMod = weaponController.WeaponItem.GetProperty<LevelProperty>();
+            var bulletMod = weaponController.Data.GetProperty<LevelProperty>();
             if (bulletMod != null)
             {
                 // The fan size comes from MaxLevel and the spacing from MaxValue in degrees. A
@@ -93,7 +93,7 @@ namespace Rebellion.Item
             unitController.Owner = weaponController.Owner;
 
             var bullet = unitController.GetComponent<BulletCmp>();
-            bullet.InitBullet(weaponController.WeaponItem);
+            bullet.InitBullet(weaponController.Data);
 
             ///setup bullet damage
             float adddmg = 100;
@@ -146,7 +146,7 @@ namespace Rebellion.Item
         /// </summary>
         protected virtual UnitController SpawnUnit(Vector3 pos)
         {
-            UnitKind owner = weaponController.WeaponItem.Owner.Team;
+            UnitKind owner = weaponController.Data.Owner.Team;
 
             var unitController = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(BulletInfo.Prefab, _buleltId, owner, pos);
 
@@ -176,10 +176,10 @@ namespace Rebellion.Item
 
             var bullet = unitController.GetComponent<BulletCmp>();
 
-            bullet.InitBullet(weaponController.WeaponItem as GunItem);
+            bullet.InitBullet(weaponController.Data as GunItem);
 
             ///This is an action that should be done after the delay.
-            var startAction = (() =>
+            System.Action startAction = (() =>
             {
                 bullet.StartMoveBullet(dir);
             });

@@ -194,7 +194,7 @@ namespace Rebellion.Item
             // firepoint's right axis, scaled by RecoilIntensity.
             if (_hasMovementCmp && _itemData.Type == ItemType.Item_Gun_Primary && weaponController.Owner.Kind == UnitKind2.Hero)
             {
-                _movementCmp.ForceKnockback(-_firepoint.right * (_itemData as GunItem).RecoilIntensity);
+                _movementCmp.ForceKnockback(-_firepoint.right * (_itemData as GunItem).Recoil);
             }
 
             if (_hasShake && (!weaponController.Owner.HasStatus(UnitState2.NoCameraShake)))

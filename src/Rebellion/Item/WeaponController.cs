@@ -31,13 +31,13 @@ namespace Rebellion.Item
 
         public bool HasAnimation => _hasAnimationEventScript;
         /// <summary>
-        /// Cooling down while _currentCDTime is nonzero. Setting true stores the interval scaled by
-        /// attack speed: RawAttackInterval 2 at speed 1.25 gives 1.6.
+        /// Cooling down while CD is nonzero. Setting true stores the interval scaled by
+        /// attack speed: AttackInterval 2 at speed 1.25 gives 1.6.
         /// </summary>
         public bool IsCoolingDown {
-            get => _props._currentCDTime != 0;
+            get => _props.CD != 0;
             set {
-                _props._currentCDTime = value ? (_props.RawAttackInterval / _heroLevelCmp.Value) : 0;
+                _props.CD = value ? (_props.AttackInterval / _heroLevelCmp.Value) : 0;
             }
         }
 
@@ -104,9 +104,9 @@ namespace Rebellion.Item
             }
 
             IPromise<bool> deferred = null;
-            // JustShootChance is a percentage. At 100 every multi-shot weapon bursts; at 0 a burst
+            // ContinuousFireChance is a percentage. At 100 every multi-shot weapon bursts; at 0 a burst
             // happens only on a roll of exactly 0.
-            if (_props.BurstCountPerAttack > 1 && _props.JustShootChance >= UnityEngine.Random.Range(0.0f, 100.0f))
+            if (_props.ContinuousFireCount > 1 && _props.ContinuousFireChance >= UnityEngine.Random.Range(0.0f, 100.0f))
             {
                 var promise = new Promise2<bool>();
                 // Coroutines cannot start on an inactive object, so the promise resolves false at
@@ -115,7 +115,7 @@ namespace Rebellion.Item
                 {
                     // Example: interval 2, speed 1 and 4 shots gives 2 / 1 / 8 = 0.25 s, so the
                     // burst spans half the cooldown.
-                    var interval = _props.BurstInterval > 0 ? _props.BurstInterval : _props.RawAttackInterval / _heroLevelCmp.Value / (2 * _props.BurstCountPerAttack);
+                    var interval = _props.ContinuousFireInterval > 0 ? _props.ContinuousFireInterval : _props.AttackInterval / _heroLevelCmp.Value / (2 * _props.ContinuousFireCount);
                     // Stored so Unequip can resolve the burst early. It clears the field after
                     // running.
                     onInterruptChain = () =>
@@ -123,7 +123,7 @@ namespace Rebellion.Item
                         promise.Resolve(HasAnimation);
                         onInterruptChain = null;
                     };
-                    StartCoroutine(BurstAttack(_props.BurstCountPerAttack, interval, attackBegin, attackEnd, onInterruptChain));
+                    StartCoroutine(BurstAttack(_props.ContinuousFireCount, interval, attackBegin, attackEnd, onInterruptChain));
                 }
                 else
                 {
@@ -153,7 +153,7 @@ namespace Rebellion.Item
                 // With an animation, the attack effects run from the animation callback. Without
                 // one, they run immediately.
                 if (HasAnimation)
-                    deferred = PlayAnimation(attack, _props.RawAttackInterval / _heroLevelCmp.Value); //播放攻击动作
+                    deferred = PlayAnimation(attack, _props.AttackInterval / _heroLevelCmp.Value); //播放攻击动作
                 else
                     attack(); //如果不能播放动画武器直接执行攻击事件
                 if (deferred == null)
@@ -289,7 +289,7 @@ namespace Rebellion.Item
         void __ShowAttackInterval()
         {
             // Needs Init first, since it reads the attack speed stat.
-            Debug.LogError("AttackInterval:" + (this.Data.RawAttackInterval / _heroLevelCmp.Value));
+            Debug.LogError("AttackInterval:" + (this.Data.AttackInterval / _heroLevelCmp.Value));
         }
     }
 }

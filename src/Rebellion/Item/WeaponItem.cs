@@ -22,6 +22,10 @@ namespace Rebellion.Item
         protected float _baseAttackInterval;
         private float _attackInterval;
         public float ExtraValue;
+        /// <summary>
+        /// Seconds of attack cooldown left; the weapon component counts it down.
+        /// </summary>
+        public float CD;
         private WeaponData _weaponData;
         private int _baseContinuousFireCount;
         private int _continuousFireCount;

@@ -48,7 +48,7 @@ namespace Rebellion.Item
 				modelCmp.AimTransform = gunPoint;
 			}
 
-			if (weaponData.Type == WeaponKind.Sword)
+			if (weaponData.WeaponKind == WeaponKind.Sword)
 			{
 				var swordCollision = GetComponent<SwordCollisionCmp>();
 				if (swordCollision)

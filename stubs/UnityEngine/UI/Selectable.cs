@@ -49,8 +49,6 @@ namespace UnityEngine.UI
     {
         private float value_;
 
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1f;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float value
@@ -58,11 +56,10 @@ namespace UnityEngine.UI
             get => value_;
             set
             {
-                float clamped = Mathf.Clamp(value, minValue, maxValue);
-                if (value_ == clamped)
+                if (value_ == value)
                     return;
-                value_ = clamped;
-                onValueChanged.Invoke(clamped);
+                value_ = value;
+                onValueChanged.Invoke(value);
             }
         }
 
@@ -178,7 +175,6 @@ namespace UnityEngine.UI
             }
 
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         [Serializable]

@@ -70,5 +70,18 @@ namespace Rebellion.Tests
             Assert.InRange((ServerSettings.ServerTime - ahead).TotalSeconds, -5, 5);
             ServerSettings.ServerTimeOffset = TimeSpan.Zero;
         }
+
+        [Fact]
+        public void GameCenterSignInReportsAnErrorAndNoPayload()
+        {
+            Part7Setup.Fresh();
+            LoginPayload payload = null;
+            string error = null;
+
+            GameCenterAuth.Instance.BeginAuthenticate(p => payload = p, e => error = e);
+
+            Assert.Null(payload);
+            Assert.False(string.IsNullOrEmpty(error));
+        }
     }
 }

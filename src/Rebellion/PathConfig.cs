@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace Rebellion
+{
+    /// <summary>
+    /// The fallback data folder, root + "/" + app folder, that GameStartupResCheck uses when
+    /// persistentDataPath does not exist.
+    /// </summary>
+    public static class PathConfig
+    {
+        /// <summary>
+        /// The root folder.
+        /// </summary>
+        public static string DKOELCJCDIF => Application.temporaryCachePath;
+
+        /// <summary>
+        /// The app's folder under the root.
+        /// </summary>
+        public static string HKLMAOECJDA => "Rebellion";
+    }
+}

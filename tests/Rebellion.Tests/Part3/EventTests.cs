@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    public class EventTests
+    {
+        private int loads;
+        private void Load() => loads++;
+
+        [Fact]
+        public void EventBusListenerRemovedThroughANewDelegateToTheSameMethod()
+        {
+            // ConfigManager registers Load under UPDATE_FINISH and later removes a new delegate to it.
+            EventBus.RegisterMsg("P3_UPDATE_FINISH", new LoadCallback(Load));
+            EventBus.Raise("P3_UPDATE_FINISH");
+            EventBus.RemoveListener("P3_UPDATE_FINISH", new LoadCallback(Load));
+            EventBus.EJLEMEMOEPL("P3_UPDATE_FINISH");
+            Assert.Equal(1, loads);
+        }
+
+        [Fact]
+        public void EventBusDataReachesOnlyListenersOfThatType()
+        {
+            var got = new List<int>();
+            MessageHandler<int> handler = v => got.Add(v);
+            EventBus.Register("P3_GoldUpdate", handler);
+            EventBus.EJLEMEMOEPL("P3_GoldUpdate", 7);
+            EventBus.EJLEMEMOEPL("P3_GoldUpdate", "text");
+            EventBus.Raise("P3_GoldUpdate");
+            EventBus.Unregister("P3_GoldUpdate", handler);
+            EventBus.EJLEMEMOEPL("P3_GoldUpdate", 8);
+            Assert.Equal(new[] { 7 }, got);
+
+            var actionGot = new List<int>();
+            System.Action<int> action = v => actionGot.Add(v);
+            EventBus.AddListener("P3_TicketUpdate", action);
+            EventBus.Raise("P3_TicketUpdate", 3);
+            EventBus.RemoveListener("P3_TicketUpdate", action);
+            EventBus.Raise("P3_TicketUpdate", 4);
+            Assert.Equal(new[] { 3 }, actionGot);
+        }
+
+        [Fact]
+        public void NotificationCenterPostsReachLaterHandlersPastAFailingOne()
+        {
+            var log = new List<string>();
+            NotificationCenter.ParamsHandler failing = args => throw new System.Exception("x");
+            NotificationCenter.ParamsHandler counting = args => log.Add("args" + args.Length);
+            NotificationCenter.AddObserver("p3.note", failing);
+            NotificationCenter.AddObserver("p3.note", counting);
+            NotificationCenter.PostNotification("p3.note", new object[] { 1, 2 });
+            NotificationCenter.RemoveObserver("p3.note", counting);
+            NotificationCenter.PostNotification("p3.note", new object[] { 3 });
+            Assert.Equal(new[] { "args2" }, log);
+        }
+    }
+
+    public class ModuleLocatorTests
+    {
+        private sealed class P3Module : GameModule { }
+
+        [Fact]
+        public void FirstRegisteredModuleStaysUntilUnregistered()
+        {
+            ModuleLocator.Unregister<P3Module>();
+            Assert.Null(ModuleLocator.Get<P3Module>());
+            var first = new P3Module();
+            ModuleLocator.Register(first);
+            ModuleLocator.Register(new P3Module());
+            Assert.Same(first, ModuleLocator.Get<P3Module>());
+            ModuleLocator.Unregister<P3Module>();
+            Assert.Null(ModuleLocator.Get<P3Module>());
+        }
+    }
+}

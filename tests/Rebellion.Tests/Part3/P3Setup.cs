@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// Fresh engine state for the framework tests: the repository's data folder, a new persistent
+    /// data folder and a reset engine.
+    /// </summary>
+    internal static class P3Setup
+    {
+        public static string Fresh([CallerFilePath] string callerPath = "")
+        {
+            string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "..", "src", "Resources"));
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", resources);
+            string persistent = Path.Combine(Path.GetTempPath(), "RebellionPart3Tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(persistent);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
+            Engine.Reset();
+            return persistent;
+        }
+    }
+}
