@@ -19,4 +19,7 @@ public class Singleton<T> where T : new()
 			return _instance;
 		}
 	}
+
+	/// <summary>The same instance, under the name some callers use.</summary>
+	public static T Instance2 => Instance;
 }

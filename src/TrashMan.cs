@@ -47,6 +47,10 @@ public class TrashManRecycleBin
 
     public GameObject InvokeSpawn() => spawnInstance();
 
+    public GameObject RetainGameObject() => spawnInstance();
+
+    public GameObject IOCJIALMPHN() => spawnInstance();
+
     public GameObject nextInstance() => spawnInstance();
 
     /// <summary>Deactivates go and keeps it for the next spawn.</summary>

@@ -33,6 +33,7 @@ namespace Promises
 
         // Other names under which callers add a completion handler.
         IPromise<T> Subscribe(Action<T> onResolved);
+        IPromise<T> OnResolved(Action<T> onResolved);
         IPromise<T> OnComplete(Action<T> onResolved);
         IPromise<T> OnFinished(Action<T> onResolved);
         IPromise<T> PGPAELNFNHM(Action<T> onResolved);
@@ -297,6 +298,7 @@ namespace Promises
         }
 
         public IPromise<T> Subscribe(Action<T> onResolved) => Then(onResolved);
+        public IPromise<T> OnResolved(Action<T> onResolved) => Then(onResolved);
         public IPromise<T> OnComplete(Action<T> onResolved) => Then(onResolved);
         public IPromise<T> OnFinished(Action<T> onResolved) => Then(onResolved);
         public IPromise<T> PGPAELNFNHM(Action<T> onResolved) => Then(onResolved);

@@ -62,7 +62,7 @@ namespace Rebellion
             DamageSource = new DamageInfo(3f, 0f, false, DamageKind.Normal, true);
             // The hurt component is pointed at the boss's health, so hits on this organ count
             // against the boss.
-            HurtCmp.Health = bossController.Health;
+            HurtCmp.HealthComponent = bossController.Health;
         }
 
         // 根据当前区域和时间随机一个目标点
@@ -220,7 +220,7 @@ namespace Rebellion
             // The move takes at most the animation's length, so the boss stops drifting about when
             // attack6 ends. MoveTo plays no move animation here, so the attack animation is not
             // replaced.
-            float animationTime = SpineModel.GetAnimationInfo("attack6").Duration;
+            float animationTime = SpineModel.GetAnimationInfo("attack6").duration;
             Vector2 randomDirect = RandomMovePosition(animationTime);
 
             MoveTo(randomDirect, 1, false);
@@ -343,7 +343,7 @@ namespace Rebellion
             };
             int hitCount = 0;
 
-            float animationTime = SpineModel.GetAnimationInfo("attack1").Duration;
+            float animationTime = SpineModel.GetAnimationInfo("attack1").duration;
             Vector2 randomDirect = RandomMovePosition(animationTime);
 
             MoveTo(randomDirect, 1, false);
@@ -682,7 +682,7 @@ namespace Rebellion
                 bossController.TurnAbilities(bossController.Phase, true);
             }
 
-            var health = bossController.Health.Stats;
+            var health = bossController.Health.UnitData;
             // Death is triggered here when the boss's shared health reaches zero or below.
             if (health.Current <= 0)
             {

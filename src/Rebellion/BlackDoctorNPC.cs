@@ -59,8 +59,8 @@ namespace Rebellion
             var modifierCmp = unitCtrl.GetComponent<UnitModifierCmp>();
             // Option 1 needs more max health than it costs. With _loseMaxHealth 1, a hero at
             // MaxHealth 1 cannot take it.
-            var conditionA = healthCmp.UnitData.MaxHealth <= _loseMaxHealth;//判断生命上限够不够
-            var conditionB = healthCmp.UnitData.Health <= _loseHealth;//判断生命够不够
+            var conditionA = healthCmp.UnitData.Max <= _loseMaxHealth;//判断生命上限够不够
+            var conditionB = healthCmp.UnitData.Current <= _loseHealth;//判断生命够不够
             // The hero is turned away only when both trades are unaffordable. If just one is, that
             // entry is shown disabled through Enabled.
             if (conditionA && conditionB)
@@ -80,7 +80,7 @@ namespace Rebellion
                     modifierCmp.AddModifier(a);
                     // This reads MaxHealth after the modifier was added, so the heal depends on
                     // what UnitData reports at this point.
-                    var healAmount = _getHealth == -1 ? healthCmp.UnitData.MaxHealth - healthCmp.UnitData.Health : _getHealth;
+                    var healAmount = _getHealth == -1 ? healthCmp.UnitData.Max - healthCmp.UnitData.Current : _getHealth;
                     healthCmp.Heal(healAmount, true);
                     // From here on, each later hero also loses max health and gets a heal, as done
                     // in DecreaseMaxHealthHandler.
@@ -122,7 +122,7 @@ namespace Rebellion
             a.SetProperty(StatType.MaxHealth, AbilityOperation.Bonus, "-" + _loseMaxHealth);
             hero.GetSceneComponent<UnitModifierCmp>().AddModifier(a);
             var healthCmp = hero.GetSceneComponent<HealthCmp>();
-            healthCmp.Heal(healthCmp.UnitData.MaxHealth, true);
+            healthCmp.Heal(healthCmp.UnitData.Max, true);
         }
 
         /// <summary>

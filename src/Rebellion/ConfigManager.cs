@@ -20,6 +20,24 @@ namespace Rebellion
     public class ConfigManager : MonoBehaviour
     {
         /// <summary>
+        /// What an honor tier (rongyao) awards; RongYaoItemConfig.AwardType holds it as an int.
+        /// </summary>
+        public enum RongYaoAwardType
+        {
+            Gold,
+            Diamond,
+            FreeHero,
+            GetHero,
+            RandHero,
+            OpenSystem,
+            OpenHero,
+            DoubleBoxCoin,
+            DailyChallengeTicket,
+            Hero,
+            HeroItem,
+        }
+
+        /// <summary>
         /// 普通箱子配置包装器。
         /// </summary>
         private ChestGenerator _NormalChestWrapper;

@@ -584,4 +584,68 @@ namespace Rebellion
         }
         #endregion
     }
+
+    /// <summary>
+    /// A run saved in the middle of a chapter, kept as JSON by GameSessionManager.
+    /// </summary>
+    public class ArchiveRecord
+    {
+        public string ticket { get; set; }
+        public int ChapterUpper { get; set; }
+        public int ChapterLower { get; set; }
+        public int BossIndex { get; set; }
+        public int GameMode { get; set; }
+        public int Chapter1TilesetTextureIndex { get; set; }
+        public HeroArchive HeroArchive { get; set; }
+        public MapArchive MapArchive { get; set; }
+        public bool beHurt { get; set; }
+        public bool useWeaponAbility { get; set; }
+    }
+
+    /// <summary>
+    /// The hero's state in a saved run.
+    /// </summary>
+    public class HeroArchive
+    {
+        public int HeroId { get; set; }
+        public int Gold { get; set; }
+        public int Health { get; set; }
+        public int MaxHealth { get; set; }
+        public int BaseMaxHealth { get; set; }
+        public int Armor { get; set; }
+        public int MaxArmor { get; set; }
+        public int BaseMaxArmor { get; set; }
+        public int TempArmor { get; set; }
+        public int DeadCount { get; set; }
+        public int RemainingLife { get; set; }
+        public List<HeroData3> Weapons { get; set; }
+        public List<OrnamentSaveData> Ornaments { get; set; }
+        public List<AbilityEntry> Tarots { get; set; }
+        public PetArchive Pet { get; set; }
+    }
+
+    /// <summary>
+    /// An ornament slot in a saved run: its ornament id, level, quality and stack count.
+    /// </summary>
+    public class OrnamentSaveData
+    {
+        public int Id { get; set; }
+        public int Level { get; set; }
+        public int Quality { get; set; }
+        public int Count { get; set; }
+    }
+
+    /// <summary>
+    /// The generated maps and route of a saved chapter.
+    /// </summary>
+    public class MapArchive
+    {
+        public RawMapConfig[] MapConfig { get; set; }
+        public RouteNodeDefinition[] RouteConfig { get; set; }
+        public MapEntryRecord[] NextRoute { get; set; }
+
+        public void SetMapConfig(RawMapConfig[] config) => MapConfig = config;
+        public void SetRouteConfig(RouteNodeDefinition[] config) => RouteConfig = config;
+        public void SetNextRoute(MapEntryRecord[] route) => NextRoute = route;
+    }
 }

@@ -122,7 +122,7 @@ namespace Rebellion
             var gold = heroWeapon.GetComponent<GoldCmp>();
             //消耗金币
             var level = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-            var basePrice = ConfigManager.Instance.ItemPrices.GetAbilityPrice(level, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
+            var basePrice = ConfigManager.Instance.ItemPrices.GetPriceByQuality(level, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
             if(gold.CurrentGold() < basePrice)
             {
                 //不够钱不让捡
@@ -337,7 +337,7 @@ namespace Rebellion
                 }
             }
             var gold = _hero.GetComponent<HeroWeaponCmp>().GetComponent<GoldCmp>();
-            _price = ConfigManager.Instance.ItemPrices.GetChangeGunPrice(1);
+            _price = ConfigManager.Instance.ItemPrices.GetFlatPrice(1);
             if (gold.CurrentGold() < _price)
             {
                 var msg = string.Format(LocalizationManager.Translate("change_gun_npc_slot_tip2"), _price);

@@ -255,7 +255,7 @@ public class GunChooseController : MonoBehaviour {
     {
         GoldCmp goldCmp = fromUnit.GetComponent<HeroWeaponCmp>().GetComponent<GoldCmp>();
         Chapter curChapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-        int needGold = ConfigManager.Instance.ItemPrices.GetNeedMoney(curChapter, ItemQuality.white, 2);
+        int needGold = ConfigManager.Instance.ItemPrices.GetPriceByQuality(curChapter, ItemQuality.white, 2);
         if (goldCmp.CurrentGold() < needGold)
         {
             string log = LocalizationManager.Translate("change_gun_money_tip");

@@ -257,7 +257,7 @@ namespace Rebellion
                 return;
             isConnecting = true;
             HttpClient.PostJson("testEnd", data)
-                .Subscribe(result =>
+                .Then(result =>
                 {
                     isConnecting = false;
                     // A nonzero error is only logged. The buttons stay usable so the player can

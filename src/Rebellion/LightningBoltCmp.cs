@@ -106,7 +106,7 @@ namespace Rebellion
                 {
                     var nextObject = _colliders[i];
                     var nextUnit = nextObject.GetComponentInParent<UnitController>();
-                    if (nextUnit != null && nextUnit.Data.ownerType == UnitKind.Creep)
+                    if (nextUnit != null && nextUnit.Data.Team == UnitKind.Creep)
                     {
                         enableHitEnemies = true;
                         break;
@@ -132,7 +132,7 @@ namespace Rebellion
                         for (int j = 0; j < i; j++)
                         {
                             var unitController2 = _colliders[j].GetComponentInParent<UnitController>();
-                            if (unitController.Data.faction == UnitKind2.Creep && unitController2.Data.faction != UnitKind2.Creep)
+                            if (unitController.Data.Kind == UnitKind2.Creep && unitController2.Data.Kind != UnitKind2.Creep)
                             {
                                 var temp = _colliders[j];
                                 _colliders[j] = _colliders[i];
@@ -276,7 +276,7 @@ namespace Rebellion
                             _bulletExplosionCmp.HitObject(toPos);
                         }
                         var damageType = GetDamageType(nextSelector);
-                        nextHurt.TakeDamage(controller.Owner, new DamageInfo(DamageStat.Total, addDamage, false, damageType, true));
+                        nextHurt.TakeDamage(controller.Owner, new DamageInfo(DamageStat.Value, addDamage, false, damageType, true));
                         fromPos = toPos;
                         BulletUnitCollisionCmp.HandleHitDebuff(nextSelector.Data, controller.Data);
                     }

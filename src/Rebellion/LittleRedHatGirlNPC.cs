@@ -60,7 +60,7 @@ namespace Rebellion
                 return;
             }
             var health = unit.GetComponent<HealthCmp>();
-            var hp = health.UnitData.Value;
+            var hp = health.UnitData.Current;
             // An option is disabled when health is at or below its cost, so paying always leaves
             // at least 1. For example, hp 3 with cost 3 disables it; hp 4 pays and leaves 1.
             var hp_h1 = hp <= _health1;
@@ -79,7 +79,7 @@ namespace Rebellion
                 Callback = n =>
                 {
                     CheckNo = 0;
-                    health.UnitData.Value -= _health1;
+                    health.UnitData.Current -= _health1;
                     // Integer range gives offsets from -3 to 2.
                     var point = new Vector3(Random.Range(-3, 3), Random.Range(-3, 3), -10);
                     mapsys.DropItemManager.DropWeapon(dropItemId, 1, 3, transform.position, point);
@@ -96,7 +96,7 @@ namespace Rebellion
                 Enabled = !hp_h2,
                 Callback = n =>
                 {
-                    health.UnitData.Value -= _health2;
+                    health.UnitData.Current -= _health2;
                     unit.GetComponent<GoldCmp>().GetGold(_coin);
                     Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide("感谢感谢，我已经复活了，前路有点危险，你小心。", transform.position + Vector3.up, 0.85f);
                     skeletonAnimation.state.SetAnimation(0, "idle2", false);

@@ -141,6 +141,15 @@ namespace Rebellion
             return rows.Count > 0 ? rows[0].IntValue : defaultValue;
         }
 
+        /// <summary>
+        /// Whether an int or float value was ever stored for key.
+        /// </summary>
+        public bool HasSetting(string key)
+        {
+            return connection.ExecuteScalar<int>("SELECT COUNT(*) FROM KeyIntRecord WHERE Key = ?", key) > 0
+                || connection.ExecuteScalar<int>("SELECT COUNT(*) FROM KeyFloatRecord WHERE Key = ?", key) > 0;
+        }
+
         public void SetFloatSetting(string key, float value, bool notify = true)
         {
             connection.Insert(new KeyFloatRecord() { Key = key, FloatValue = value });

@@ -63,7 +63,7 @@ namespace Rebellion
             SpineModel.PlayAnimation("idle", true, true);
 
             DamageSource = new DamageInfo(4f, 0f, false, DamageKind.Normal, true);
-            HurtCmp.TargetHealth = magicianController.Health;
+            HurtCmp.HealthComponent = magicianController.Health;
             var p = new Damage2(4.0f);
             UnitCmp.Controller.Data.AddComponent(p);
             UnitCmp.Controller.Data.AddComponent(new SecondaryStats(0));
@@ -696,7 +696,7 @@ namespace Rebellion
         /// </summary>
         public override void OnTakeDamage(Unit2 source, DamageInfo damage)
         {
-            var status = magicianController.Health.Value;
+            var status = magicianController.Health.UnitData;
             if (status.Current <= 0)
             {
                 magicianController.GetComponent<DeathComponent>().Die(null, null, true);

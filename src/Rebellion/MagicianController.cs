@@ -124,7 +124,7 @@ namespace Rebellion
             // Picks a new ability only when the body is not active, no phase switch is running and
             // the last ability has finished. The queue is refilled from the current phase's set
             // once it runs empty.
-            if (!OrganList[0].Unit.Controller.State.IsActive && !isSwitchingPhase && currentAbility == null)
+            if (!OrganList[0].Unit.Controller.Data.IsActive && !isSwitchingPhase && currentAbility == null)
             {
                 if (abilities.Count == 0)
                 {

@@ -88,7 +88,7 @@ namespace Rebellion
             base.Start();
             m_Rigidbody2D = GetComponent<Rigidbody2D>();
             this.SpineModel.PlayAnimation("idle", true, true);
-            HurtCmp.BossHealth = Health;
+            HurtCmp.HealthComponent = Health;
             // The organ starts hidden and must be activated from outside.
             gameObject.SetActive(false);
         }

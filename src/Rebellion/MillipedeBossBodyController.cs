@@ -90,7 +90,7 @@ namespace Rebellion
 			DamageSource = new DamageInfo(3f, 0f, false, DamageKind.Normal, true);
 			
 			var bossController = Boss as MillipedeBossController;
-			HurtCmp.OldHealth = bossController.Health;
+			HurtCmp.HealthComponent = bossController.Health;
 			// The clip plane is placed at the body's ground line; parts of the model beyond it are
 			// clipped while burrowing.
 			_gameObject.GetComponent<ClippableSpine>().plane1Position.y = transform.position.y;
@@ -908,7 +908,7 @@ namespace Rebellion
 				_bossController.TurnAbilities(_bossController.Phase, true);
 			}
 
-			var hurt = _bossController.Health.Value;
+			var hurt = _bossController.Health.UnitData;
 			// Reaching zero health here kills the whole boss through its controller.
 			if (hurt.Current <= 0)
 			{

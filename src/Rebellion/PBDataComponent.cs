@@ -860,4 +860,12 @@ namespace Rebellion
             this.Mode = ActionMode.Normal;
         }
     }
+
+    /// <summary>
+    /// A unit component that UnitController initializes with its unit.
+    /// </summary>
+    public interface IInitializable
+    {
+        void Init(Unit2 unit);
+    }
 }

@@ -195,7 +195,7 @@ namespace Rebellion
 			
 			SetRotation (_dirct);
 			
-			_bulletCmp.AdjustShadowPosition (_bulletCmp.Body);
+			_bulletCmp.AdjustShadowPosition (_bulletCmp.ShadowHeight);
 		}
 		
 		/// <summary>
@@ -252,7 +252,7 @@ namespace Rebellion
 				// the reflected direction.
 				_pathArr = null;
 				MoveByPath (velocity.normalized, velocity.magnitude);
-				_bulletCmp.AdjustShadowPosition (_bulletCmp.Body);
+				_bulletCmp.AdjustShadowPosition (_bulletCmp.ShadowHeight);
 				
 				return true;
 			} else {

@@ -83,7 +83,7 @@ namespace Rebellion
 			this.goLight = bgGO;
 
 			var mapSys = MapSystem.Instance2;
-			var maps = mapSys.Maps.Rooms;
+			var maps = mapSys.Maps.RoomConfigs;
 			Vector2 gridSize = mapSys.Layout.CellSize;
 			float borderDelta = 0.1f;
 			foreach(var m in maps)

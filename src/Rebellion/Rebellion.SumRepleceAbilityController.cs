@@ -153,7 +153,7 @@ namespace Rebellion
             HeroWeaponCmp weapon = _trigger.GetComponent<HeroWeaponCmp>();
 
             Chapter chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-            ConfigManager.Instance.ItemPrices.AddWeaponSetInChapter(chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
+            ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
 
             // From here on, OnPickUp only shows the "already combined" tip and returns.
             _playerHaveAAndB = true;

@@ -355,7 +355,7 @@ namespace Rebellion
             GoldCmp goldCmp = weaponCmp.GetComponent<GoldCmp>();
             // The gold is only compared against the hero's balance here. Spending it is done
             // separately by PayGold.
-            _needGold = ConfigManager.Instance.ItemPrices.GetSumAbilityGold(1);
+            _needGold = ConfigManager.Instance.ItemPrices.GetFlatPrice(1);
 
             bool con2 = goldCmp.CurrentGold() >= _needGold;
             if (!con2)

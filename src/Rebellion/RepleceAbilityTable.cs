@@ -80,7 +80,7 @@ public class RepleceAbilityTable : MonoBehaviour
 		}
 		var chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
 		// The price always uses white quality for the current chapter, whatever the weapon.
-		var gold = ConfigManager.Instance.ItemPrices.GetGoldByReishu (chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
+		var gold = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
 		var goldCmp = controller.GetComponent<GoldCmp>();
 		goldCmp.ConsumeGold(gold);
 	}

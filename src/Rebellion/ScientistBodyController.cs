@@ -77,7 +77,7 @@ namespace Rebellion
             DamageSource = new DamageInfo(4f, 0f, false, DamageKind.Normal, true);
 
             // The body shares the boss's health, so damage here lowers the boss pool.
-            HurtCmp.Health = bossController.Health;
+            HurtCmp.HealthComponent = bossController.Health;
 
             var wuDiStatus = new Damage2(4f);
             UnitCmp.Controller.Data.AddComponent(wuDiStatus);
@@ -85,12 +85,12 @@ namespace Rebellion
 
             var weapon = GetComponentInChildren<WeaponController>();
             var data = ConfigManager.Instance.GetCreepWeaponData(15080);
-            var weaponData = weaponCmp.CreateWeapon(data, 1, ItemQuality.white);
+            var weaponData = weaponCmp.CreateWeapon(data, 1, ItemQuality.white, 0);
 
             weapon.Init(weaponData, UnitCmp.Controller.Data);
             weapon.GetComponent<FireCmp>().GunpointHeight = 1.71f;
 
-            weaponCmp.EquipWeapon(weaponData);
+            weaponCmp.EquipWeapon(weaponData, 0);
 
             danmakuCmp = GetComponent<DanmakuCmp>();
 
@@ -964,7 +964,7 @@ namespace Rebellion
 
         public override void OnTakeDamage(Unit2 source, DamageInfo info)
         {
-            var hpUnit = bossController.Health.Unit;
+            var hpUnit = bossController.Health.UnitData;
             if (hpUnit.Current <= 0)
             {
                 bossController.GetComponent<DeathComponent>().Die(null, null, true);

@@ -88,7 +88,7 @@ namespace Rebellion
 
             // A new ability starts only when the body is not invincible, no phase change is
             // running and the previous ability has finished.
-            if (!OrganList[0].Unit.Controller.Invincibility.IsActive && !isChangingPhase && currentAbility == null)
+            if (!OrganList[0].Unit.Controller.Data.IsActive && !isChangingPhase && currentAbility == null)
             {
                 // An empty queue is refilled with the current phase's list in shuffled order.
                 if (abilityQueue.Count == 0) RefillQueue(abilityQueue);

@@ -61,7 +61,7 @@ namespace Rebellion
             SpineModel.PlayAnimation("idle", true, true);
             DamageSource = new DamageInfo(4f, 0f, false, DamageKind.Normal, true);
             // The body uses the boss's health, so damage here lowers the boss's own pool.
-            HurtCmp.Health = BossController.Health;
+            HurtCmp.HealthComponent = BossController.Health;
             var damage = new Damage2(4f);
             UnitCmp.Controller.Data.AddComponent(damage);
             UnitCmp.Controller.Data.AddComponent(new SecondaryStats(0));
@@ -792,7 +792,7 @@ namespace Rebellion
 
         public override void OnTakeDamage(Unit2 attacker, DamageInfo damage)
         {
-            Health2 health = BossController.Health.Value;
+            Health2 health = BossController.Health.UnitData;
             // Death is requested before the phase checks, and the switch still runs afterwards in
             // the same call.
             if (health.Current <= 0)

@@ -20,9 +20,9 @@ namespace Rebellion
 				base.Target = value;
 				
 				if (TargetEntity != null) {
-					body.velocity = requestedSpeed * body.velocity.normalized;
+					Body.velocity = requestedSpeed * Body.velocity.normalized;
 				} else {
-					body.velocity = requestedSpeed * NoTargetSpeedScale * body.velocity.normalized;
+					Body.velocity = requestedSpeed * NoTargetSpeedScale * Body.velocity.normalized;
 				}
 			}
 		}

@@ -73,7 +73,7 @@ namespace Rebellion
             abilities = GetComponent<AbilityCmp>();
             input = GetComponent<InputCmp>();
             shadow = transform.Find("Shadow").gameObject;
-            clippableSpine = SpineModel.ODOOABGMLDN.GetComponent<ClippableSpine>();
+            clippableSpine = SpineModel.ModelRoot.GetComponent<ClippableSpine>();
             // A plane at -10000 sits far below any play area, which leaves the model unclipped.
             clippableSpine.plane1Position.y = -10000f;
         }
@@ -99,7 +99,7 @@ namespace Rebellion
         {
             base.Start();
             DamageSource = new DamageInfo(3f, 0f, false, DamageKind.Normal, true);
-            HurtCmp.NBPMBAHPMIL = boss.Health;
+            HurtCmp.HealthComponent = boss.Health;
             silkEmitters = GetComponentsInChildren<SilkEmitter>();
             var cdhPond = silkEmitters;
             foreach (var graphEmitter in cdhPond)
@@ -257,7 +257,7 @@ namespace Rebellion
                                 var normalPond = GeometryUtils.RadianToVector2(Random.Range(0f, 2 * Mathf.PI));
                                 // The first spider (i = 0) spawns exactly on the model's point.
                                 // The second spawns one unit away in a random direction.
-                                var what = (Vector2) SpineModel.JCMENIICKDM + normalPond * i;
+                                var what = (Vector2) SpineModel.WorldPosition + normalPond * i;
                                 var unitByNamePond =
                                     UnitSpawnMgr.Instance.SpawnCreep(10016, what, MapSystem.Instance2.Maps.IBMGAKFHDEA, UnitKind.Creep, false);
                                 unitByNamePond.Data.AddComponent(new AmmoStat(1));
@@ -730,7 +730,7 @@ namespace Rebellion
                 boss.TurnAbilities(boss.Phase, true);
             }
 
-            var what = boss.Health.IIIKHMFEKOB;
+            var what = boss.Health.UnitData;
             // Zero or negative health kills the boss, and the boss UI is then updated with the
             // same health value.
             if (what.Current <= 0)

@@ -82,7 +82,7 @@ namespace Rebellion {
 
             // The hurt component uses the boss's health, so damage to this organ comes off the
             // boss pool.
-            HurtCmp.Health = _spiderQueenController.Health;
+            HurtCmp.HealthComponent = _spiderQueenController.Health;
 
             Damage2 damage = new Damage2(4f);
             
@@ -1024,7 +1024,7 @@ namespace Rebellion {
         /// <param name="attacker"></param>
         /// <param name="source"></param>
         public override void OnTakeDamage(Unit2 attacker, DamageInfo source) {
-            Health2 healthCmp = _spiderQueenController.Health.Stats;
+            Health2 healthCmp = _spiderQueenController.Health.UnitData;
             // This check runs before the phase clamp below, and the clamp can still raise Current
             // afterwards.
             if (healthCmp.Current <= 0) {

@@ -207,7 +207,7 @@ namespace Rebellion
             var omc = this.Organs[0] as SpiderQueenBodyController;
             var model = omc.GetComponent<ModelCmp>();
             Vector2 dir = new Vector2();
-            this.ExecuteAbilityLoop(0, AbilityCooldown, WakeupDelay, () => { return false; },
+            this.ExecuteAbilityLoop(0, AbilityCooldown, WakeupDelay,
                 () =>
                 {
                     // About half the time the boss heads toward the player if one exists;

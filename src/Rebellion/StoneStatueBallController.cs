@@ -90,11 +90,11 @@ namespace Rebellion
            {
                Boss.Organ(0);
                transform.position = initialPosition;
-               danmaku.Stop();
+               danmaku.StopAll();
                ActiveSelf(false);
                promise.Resolve();
            };
-            danmaku.Play();
+            danmaku.PlayAll();
             return promise;
         }
 

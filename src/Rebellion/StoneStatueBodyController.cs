@@ -86,7 +86,7 @@ namespace Rebellion
             this.NormalCollider.SetActive(true);
             this.BrokenCollider.SetActive(false);
             DamageSource = new DamageInfo(3f, 0f, false, DamageKind.Normal, true);
-            this.HurtCmp.Health = this.GetComponent<HealthCmp>();
+            this.HurtCmp.HealthComponent = this.GetComponent<HealthCmp>();
             this.mDanmaku = this.GetComponent<DanmakuCmp>();
         }
 
@@ -1319,7 +1319,7 @@ namespace Rebellion
 
             // Two separate checks. The organ's own HealthCmp kills only this body, and the shared
             // boss health kills the whole boss controller.
-            if (this.HurtCmp.Health.UnitData.Current <= 0)
+            if (this.HurtCmp.HealthComponent.UnitData.Current <= 0)
             {
                 GetComponent<DeathComponent>().Die(null, null, true);
             }

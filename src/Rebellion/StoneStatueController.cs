@@ -112,7 +112,7 @@ namespace Rebellion{
             }
 			// The body takes no new ability while a phase change is running or its last ability is
 			// still pending.
-			if (!(OrganList[0].Unit.Controller.StateMachineBlackBoard.IsActive)&&!m_ChangePhaseFlag&&m_bodyHandle==null) {
+			if (!(OrganList[0].Unit.Controller.Data.IsActive)&&!m_ChangePhaseFlag&&m_bodyHandle==null) {
 				if (phase1_ActionIndex1.Count==0){
 					phase1_ActionQueue(phase1_ActionIndex1);
 				}
@@ -124,7 +124,7 @@ namespace Rebellion{
                     m_bodyHandle = null;
                 });
 			}
-			if (!(OrganList[1].Unit.Controller.StateMachineBlackBoard.IsActive)&&m_rightHandle==null) {
+			if (!(OrganList[1].Unit.Controller.Data.IsActive)&&m_rightHandle==null) {
 				if (phase0_ActionIndex.Count==0){
 					phase0_ActionQueue(phase0_ActionIndex);
 				}
@@ -134,7 +134,7 @@ namespace Rebellion{
                     m_rightHandle = null;
                 });
 			}
-			if (!(OrganList[2].Unit.Controller.StateMachineBlackBoard.IsActive)&&m_leftHandle==null) {
+			if (!(OrganList[2].Unit.Controller.Data.IsActive)&&m_leftHandle==null) {
 				if (phase1_ActionIndex.Count==0){
 					phase0_ActionQueue(phase1_ActionIndex);
 				}

@@ -112,7 +112,7 @@ namespace Rebellion
 			m_DanmakuCmp = GetComponent<DanmakuCmp>();
 
 			// The hand's own HealthCmp, which OnTakeDamage checks to kill just this hand.
-			HurtCmp.Health = GetComponent<HealthCmp>();
+			HurtCmp.HealthComponent = GetComponent<HealthCmp>();
 
 			smokeFx = transform.Find("smoke").gameObject;
 			smokeFx.SetActive(false);
@@ -997,7 +997,7 @@ namespace Rebellion
 
 			// This hand dies when its own HealthCmp reaches zero. The whole statue dies when the
 			// shared pool does, and both can happen on the same hit.
-			if (HurtCmp.Health.UnitData.Current <= 0)
+			if (HurtCmp.HealthComponent.UnitData.Current <= 0)
 			{
 				GetComponent<DeathComponent>().Die(null, null, true);
 			}

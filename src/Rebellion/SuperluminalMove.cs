@@ -71,7 +71,7 @@ namespace Rebellion
 			for (int i = 0; i < num4; i++)
 			{
 				// Stops handling further hits once this turns active.
-				if (Bullet.Controller.CBIDGEEMKLO.IsActive)
+				if (Bullet.Controller.Data.IsActive)
 				{
 					break;
 				}

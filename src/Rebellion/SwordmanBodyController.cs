@@ -245,7 +245,7 @@ namespace Rebellion
         {
             var promise = new Promise();
 
-            SpineModel.PlayAnimation("attack2", warpMode: true).Then(isDone =>
+            SpineModel.PlayAnimation("attack2", forceStop: true).Then(isDone =>
             {
                 // If attack2 is interrupted, the blink never happens and the promise stays
                 // pending. The same holds for attack10 below.
@@ -254,7 +254,7 @@ namespace Rebellion
                 StartCoroutine(CoroutineExtensions.YieldDelay(this, .2f, delegate
                 {
                     transform.position = pos;
-                    SpineModel.PlayAnimation("attack10", warpMode: true).Then(ok =>
+                    SpineModel.PlayAnimation("attack10", forceStop: true).Then(ok =>
                     {
                         if (!ok) return;
                         Idle();
@@ -270,7 +270,7 @@ namespace Rebellion
         {
 
             var promise = new Promise();
-            SpineModel.PlayAnimation("attack2", warpMode: true).Then(isDone =>
+            SpineModel.PlayAnimation("attack2", forceStop: true).Then(isDone =>
             {
                 if (!isDone) return;
                 // On firing an appearance
@@ -336,7 +336,7 @@ namespace Rebellion
                         transform.localPosition = _swordmanCtrl.position5;
                     }
 
-                    SpineModel.PlayAnimation("attack10", warpMode: true).Then(ok =>
+                    SpineModel.PlayAnimation("attack10", forceStop: true).Then(ok =>
                     {
                         if (!ok) return;
                         Idle();
@@ -352,7 +352,7 @@ namespace Rebellion
         private IPromise2 ReturnToStart()
         {
             var promise = new Promise();
-            SpineModel.PlayAnimation("attack2", warpMode: true).Then(isDone =>
+            SpineModel.PlayAnimation("attack2", forceStop: true).Then(isDone =>
             {
                 if (!isDone) return;
                 // On firing an appearance
@@ -361,7 +361,7 @@ namespace Rebellion
                     transform.localPosition = _swordmanCtrl.position1;//忘局部坐标设置的值 移动到左边
 
 
-                    SpineModel.PlayAnimation("attack10", warpMode: true).Then(ok =>
+                    SpineModel.PlayAnimation("attack10", forceStop: true).Then(ok =>
                     {
                         // Resolves even when attack10 is interrupted, so the caller's Then still
                         // runs.
@@ -375,7 +375,7 @@ namespace Rebellion
         private IPromise2 ReturnToSpawn()
         {
             var promise = new Promise();
-            SpineModel.PlayAnimation("attack2", warpMode: true).Then(isDone =>
+            SpineModel.PlayAnimation("attack2", forceStop: true).Then(isDone =>
             {
                 if (!isDone) return;
                 // On firing an appearance
@@ -383,7 +383,7 @@ namespace Rebellion
                 {
                     transform.position = _startPosition;//回到出生点准备技能
 
-                    SpineModel.PlayAnimation("attack10", warpMode: true).Then(ok =>
+                    SpineModel.PlayAnimation("attack10", forceStop: true).Then(ok =>
                     {
                         Idle();
                         promise.Resolve();
@@ -895,7 +895,7 @@ namespace Rebellion
 
                     var dispImpl = abl.CreateModifier(Unit.Controller.Data, thinker, "modifier_attention");
 
-                    UnitSpawnMgr.Instance.InitThinker(thinker, dispImpl, .3f);
+                    UnitSpawnMgr.Instance.InitThinker(thinker, dispImpl, .3f, null);
 
                 }
                 else
@@ -1056,7 +1056,7 @@ namespace Rebellion
             DamageSource = new DamageInfo(4, 0, false, DamageKind.Normal, true);
 
             // initial guy's blood
-            HurtCmp.Health = _swordmanCtrl.Health;
+            HurtCmp.HealthComponent = _swordmanCtrl.Health;
 
             Damage2 hardness = new Damage2(4);
 
@@ -1171,7 +1171,7 @@ namespace Rebellion
 
         public override void OnTakeDamage(Unit2 context, DamageInfo args)
         {
-            var health = _swordmanCtrl.Health.Value;
+            var health = _swordmanCtrl.Health.UnitData;
 
             // when phase three, blood summed by the second blood and the third blood
 

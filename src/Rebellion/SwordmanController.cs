@@ -159,7 +159,7 @@ namespace Rebellion
             {
                 return;
             }
-            if (!OrganList[0].Unit.Controller.DeathState.IsActive)
+            if (!OrganList[0].Unit.Controller.Data.IsActive)
             {
                 bool flag = true;
                 if (phase == 1 && startInterval > 0)
@@ -187,7 +187,7 @@ namespace Rebellion
                     }
                 }
             }
-            if (!OrganList[1].Unit.Controller.DeathState.IsActive && guardPromise1 == null)
+            if (!OrganList[1].Unit.Controller.Data.IsActive && guardPromise1 == null)
             {
                 if (guardQueue.Count == 0)
                 {
@@ -213,7 +213,7 @@ namespace Rebellion
                     guardPromise1.Then(() => { guardPromise1 = null; });
                 }
             }
-            if (!OrganList[2].Unit.Controller.DeathState.IsActive && guardPromise2 == null)
+            if (!OrganList[2].Unit.Controller.Data.IsActive && guardPromise2 == null)
             {
                 if (guardQueue1.Count == 0)
                 {
@@ -333,9 +333,9 @@ namespace Rebellion
                         // The body waits 1.5 s before its first move in phase 1, and this wait
                         // counts down even during the invincible pause.
                         startInterval = 1.5f;
-                        if (!OrganList[1].Unit.Controller.DeathState.IsActive)
+                        if (!OrganList[1].Unit.Controller.Data.IsActive)
                             leftGuard.SetCanBeAttack(false);
-                        if (!OrganList[2].Unit.Controller.DeathState.IsActive)
+                        if (!OrganList[2].Unit.Controller.Data.IsActive)
                             rightGuard.SetCanBeAttack(false);
                         // From phase 1 the guards cannot be hit, and the body's collider is turned
                         // on.
@@ -347,9 +347,9 @@ namespace Rebellion
                     }
                     else if (ph == 3)
                     {
-                        if (!OrganList[1].Unit.Controller.DeathState.IsActive)
+                        if (!OrganList[1].Unit.Controller.Data.IsActive)
                             guardQueue.Clear();
-                        if (!OrganList[2].Unit.Controller.DeathState.IsActive)
+                        if (!OrganList[2].Unit.Controller.Data.IsActive)
                             guardQueue1.Clear();
                     }
                     // isWudi blocks body moves until this animation calls back. The body's
@@ -383,7 +383,7 @@ namespace Rebellion
             // alive, each guard loses 3 and the body loses 4; with one guard dead, the body loses
             // 7. Any fraction of dec is dropped.
             int delta = Mathf.FloorToInt(dec / 3);
-            if (!OrganList[1].Unit.Controller.DeathState.IsActive)
+            if (!OrganList[1].Unit.Controller.Data.IsActive)
             {
                 var g1 = Organs[1] as SwordmanGuardController;
                 g1.Stats.Current -= delta;
@@ -411,7 +411,7 @@ namespace Rebellion
                 }
                 dieThisFrame = true;
             }
-            if (!OrganList[2].Unit.Controller.DeathState.IsActive)
+            if (!OrganList[2].Unit.Controller.Data.IsActive)
             {
                 var g2 = Organs[2] as SwordmanGuardController;
                 g2.Stats.Current -= delta;
@@ -440,7 +440,7 @@ namespace Rebellion
                 dieThisFrame = true;
             }
             var bodyIdam = Health.UnitData;
-            if (!OrganList[0].Unit.Controller.DeathState.IsActive)
+            if (!OrganList[0].Unit.Controller.Data.IsActive)
             {
                 bodyIdam.Current -= i_dec;
             }

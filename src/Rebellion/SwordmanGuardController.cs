@@ -79,7 +79,7 @@ public class SwordmanGuardController : BossOrganController
 		// bullets.
 		DamageSource = new DamageInfo(4f, 0f, false, DamageKind.Normal, true);
 		healthCmp = GetComponent<HealthCmp>();
-		HurtCmp.Health = healthCmp;
+		HurtCmp.HealthComponent = healthCmp;
 		Damage2 damage = new Damage2(4f);
 		UnitCmp.Controller.Data.AddComponent(damage);
 		// Home is wherever the guard stands at Start. Ability4 returns here.
@@ -563,7 +563,7 @@ public class SwordmanGuardController : BossOrganController
 			if (BossMessageUI.Instance)
 			{
 				// isLeft selects health-bar slot 1; otherwise slot 2 is used.
-				BossMessageUI.Instance.SetBossMessage(this.HurtCmp.Health.UnitData, false, (!this.isLeft) ? 2 : 1);
+				BossMessageUI.Instance.SetBossMessage(this.HurtCmp.HealthComponent.UnitData, false, (!this.isLeft) ? 2 : 1);
 			}
 			promise.Resolve();
 		});
@@ -608,14 +608,14 @@ public class SwordmanGuardController : BossOrganController
 	{
 		if (BossMessageUI.Instance)
 		{
-			BossMessageUI.Instance.SetBossMessage(HurtCmp.Health.UnitData, false, (!isLeft) ? 2 : 1);
+			BossMessageUI.Instance.SetBossMessage(HurtCmp.HealthComponent.UnitData, false, (!isLeft) ? 2 : 1);
 		}
 		// CheckPhase below runs on every hit, whatever the phase.
 		if (master.phase == 3)
 		{
 			// In phase 3 the guard's own health is topped back up by the damage it just took, and
 			// the same amount is taken from the master instead.
-			HurtCmp.Health.UnitData.Current += (int)damage.Total;
+			HurtCmp.HealthComponent.UnitData.Current += (int)damage.Total;
 			master.DecreaseThreeBlood(damage.Total);
 		}
 		master.CheckPhase();

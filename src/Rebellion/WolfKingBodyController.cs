@@ -52,15 +52,15 @@ namespace Rebellion
 
             // Damage to the body goes into the boss's shared health, which OnTakeDamage reads
             // back.
-            HurtCmp.Health = thiz.Health;
+            HurtCmp.HealthComponent = thiz.Health;
 
             var invincible = new Damage2(4);
-            UnitCmp.Controller.SortedStatusCmp.AddComponent(invincible);
+            UnitCmp.Controller.Data.AddComponent(invincible);
 
             var meleeManager = GetComponentInChildren<Rebellion.Item.WeaponController>();
             var d = ConfigManager.Instance.GetCreepWeaponData(25014);
             var data = equipCmp.CreateWeapon(d, 1, ItemQuality.white, 0);
-            meleeManager.Init(data, UnitCmp.Controller.SortedStatusCmp);
+            meleeManager.Init(data, UnitCmp.Controller.Data);
             equipCmp.EquipWeapon(data, 0);
         }
 
@@ -528,7 +528,7 @@ namespace Rebellion
                 thiz.TurnAbilities(thiz.Phase, true);
             }
 
-            var info = thiz.Health.BossHealthInfo;
+            var info = thiz.Health.UnitData;
             if (info.Current <= 0)
             {
                 thiz.GetComponent<DeathComponent>().Die(null, null, true);

@@ -77,10 +77,6 @@ namespace Utils
     }
 }
 
-namespace Rebellion.Util
-{
-}
-
 namespace Rebellion.MessageCenter
 {
 }

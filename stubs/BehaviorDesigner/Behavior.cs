@@ -43,11 +43,6 @@ namespace BehaviorDesigner.Runtime
                 End(root);
             }
 
-            public void Pause(bool paused)
-            {
-                Visit(root, t => t.OnPause(paused));
-            }
-
             private TaskStatus Run(Task task)
             {
                 task.lastTick = tick;
@@ -168,7 +163,6 @@ namespace BehaviorDesigner.Runtime
             if (paused && runner != null)
             {
                 paused = false;
-                runner.Pause(false);
                 return;
             }
             if (runner != null || RootTask == null)
@@ -189,11 +183,7 @@ namespace BehaviorDesigner.Runtime
                 return;
             if (pause)
             {
-                if (!paused)
-                {
-                    paused = true;
-                    runner.Pause(true);
-                }
+                paused = true;
                 return;
             }
             runner.Stop();

@@ -51,10 +51,6 @@ namespace BehaviorDesigner.Runtime.Tasks
         {
         }
 
-        public virtual void OnPause(bool paused)
-        {
-        }
-
         public virtual void OnReset()
         {
         }

@@ -27,11 +27,8 @@ namespace DG.Tweening
         public object target;
         public float timeScale = 1f;
         public TweenCallback onStart;
-        public TweenCallback onPlay;
         public TweenCallback onUpdate;
-        public TweenCallback onStepComplete;
         public TweenCallback onComplete;
-        public TweenCallback onKill;
         public TweenCallback<int> onWaypointChange;
 
         internal float delay;
@@ -44,7 +41,6 @@ namespace DG.Tweening
         internal bool isIndependentUpdate;
         internal bool autoKill = true;
         internal bool active = true;
-        internal bool playing = true;
         internal bool started;
         internal bool complete;
         internal Sequence parent;
@@ -71,7 +67,7 @@ namespace DG.Tweening
         /// <summary>Advances by one frame's time; used for tweens that are not inside a sequence.</summary>
         internal void Advance(float deltaTime)
         {
-            if (!active || !playing || complete)
+            if (!active || complete)
                 return;
             deltaTime *= timeScale;
             if (elapsedDelay < delay)
@@ -107,7 +103,6 @@ namespace DG.Tweening
                 started = true;
                 Startup();
                 if (onStart != null) onStart();
-                if (onPlay != null) onPlay();
             }
             if (newPosition < 0f)
                 newPosition = 0f;
@@ -131,16 +126,11 @@ namespace DG.Tweening
             // Each loop passed on the way is first shown at its end, so what sits at the end of a
             // loop (a sequence's last callback) is not skipped.
             for (int passed = previousLoop; passed < loop && active; passed++)
-            {
                 Render(duration, passed);
-                if (onStepComplete != null) onStepComplete();
-            }
             if (!active)
                 return;
             Render(inLoop, loop);
             if (onUpdate != null) onUpdate();
-            if (reachesEnd && active && onStepComplete != null)
-                onStepComplete();
             if (!reachesEnd)
             {
                 complete = false;
@@ -180,18 +170,10 @@ namespace DG.Tweening
                 return;
             active = false;
             KillChildren();
-            if (onKill != null) onKill();
         }
 
         internal virtual void KillChildren()
         {
-        }
-
-        internal void ResetPlayback()
-        {
-            position = 0f;
-            elapsedDelay = 0f;
-            complete = false;
         }
     }
 
@@ -267,7 +249,6 @@ namespace DG.Tweening
             if (tween.parent == null)
                 DOTween.Unregister(tween);
             tween.parent = this;
-            tween.playing = true;
             items.Add(new Item { at = at, tween = tween });
             float end = at + tween.delay + tween.PlayDuration;
             if (end > duration)
@@ -376,8 +357,25 @@ namespace DG.Tweening
             for (int i = 0; i < current.Length; i++)
             {
                 Tween tween = current[i];
-                if (tween.active && tween.parent == null)
+                if (!tween.active || tween.parent != null)
+                    continue;
+                // As DOTween's safe mode does, a tween whose target was destroyed, or whose update
+                // throws, is killed instead of stopping the other tweens.
+                var targetObject = tween.target as UnityEngine.Object;
+                if (tween.target is UnityEngine.Object && targetObject == null)
+                {
+                    tween.DoKill();
+                    continue;
+                }
+                try
+                {
                     tween.Advance(tween.isIndependentUpdate ? unscaledDeltaTime : deltaTime);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogWarning("DOTween: a tween was killed after an error in its update: " + e.Message);
+                    tween.DoKill();
+                }
             }
             tweens.RemoveAll(t => !t.active);
         }

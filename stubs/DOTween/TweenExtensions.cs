@@ -9,13 +9,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
-        {
-            t.ease = ease;
-            t.overshoot = overshoot;
-            return t;
-        }
-
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             t.delay = delay;
@@ -41,28 +34,10 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            t.target = target;
-            return t;
-        }
-
         /// <summary>The end value is taken as an offset from the start value.</summary>
         public static T SetRelative<T>(this T t) where T : Tween
         {
             t.isRelative = true;
-            return t;
-        }
-
-        public static T SetRelative<T>(this T t, bool isRelative) where T : Tween
-        {
-            t.isRelative = isRelative;
-            return t;
-        }
-
-        public static T SetAutoKill<T>(this T t, bool autoKill) where T : Tween
-        {
-            t.autoKill = autoKill;
             return t;
         }
 
@@ -91,21 +66,9 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onStepComplete = action;
-            return t;
-        }
-
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             t.onComplete = action;
-            return t;
-        }
-
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onKill = action;
             return t;
         }
 
@@ -144,12 +107,6 @@ namespace DG.Tweening
             s.AddCallback(s.duration, callback);
             return s;
         }
-
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback)
-        {
-            s.AddCallback(atPosition, callback);
-            return s;
-        }
     }
 
     public static class TweenExtensions
@@ -171,7 +128,7 @@ namespace DG.Tweening
         }
 
         /// <summary>Jumps to the end, firing OnComplete (and killing the tween if it auto-kills).</summary>
-        public static void Complete(this Tween t)
+        internal static void Complete(this Tween t)
         {
             if (t == null || !t.active || t.Infinite)
                 return;
@@ -179,41 +136,10 @@ namespace DG.Tweening
             t.Goto(t.PlayDuration);
         }
 
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            t.playing = false;
-            return t;
-        }
-
+        /// <summary>Tweens play from the frame they are made and nothing pauses them, so this only hands the tween back.</summary>
         public static T Play<T>(this T t) where T : Tween
         {
-            t.playing = true;
             return t;
-        }
-
-        public static void Restart(this Tween t)
-        {
-            if (!t.active)
-                return;
-            if (t.started)
-                t.Goto(0f);
-            t.ResetPlayback();
-            t.playing = true;
-        }
-
-        public static bool IsActive(this Tween t)
-        {
-            return t != null && t.active;
-        }
-
-        public static bool IsPlaying(this Tween t)
-        {
-            return t.active && t.playing && !t.complete;
-        }
-
-        public static bool IsComplete(this Tween t)
-        {
-            return t.complete;
         }
 
         /// <summary>Length without the delay; with includeLoops all loops (-1 for infinite ones).</summary>
@@ -222,11 +148,6 @@ namespace DG.Tweening
             if (!includeLoops)
                 return t.duration;
             return t.Infinite ? -1f : t.PlayDuration;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            return includeLoops ? t.position : t.position - (int)(t.duration > 0f ? t.position / t.duration : 0) * t.duration;
         }
     }
 }

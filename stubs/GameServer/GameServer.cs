@@ -1,4 +1,4 @@
-// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in memory and answers the title flow (config, time, login, beta check), the account (user/info), the run archive and the shop.
+// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in memory and answers the title flow (config, time, login, beta check), the account, achievements, the daily reward, upgrades, the daily challenge, the run archive and the shop.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,6 +30,14 @@ namespace GameServerStandIn
             /// <summary>Achievement progress by id, and the ids whose reward was received.</summary>
             public readonly Dictionary<int, int> Achievements = new Dictionary<int, int>();
             public readonly HashSet<int> AchievementsReceived = new HashSet<int>();
+            /// <summary>Owned heroes and pets by id with their level, the pet in use, and the forge's unlocked ids.</summary>
+            public readonly Dictionary<int, int> Heroes = new Dictionary<int, int>();
+            public readonly Dictionary<int, int> Pets = new Dictionary<int, int>();
+            public int SelectedPet;
+            public readonly List<int> SmithyWeapons = new List<int>(), SmithyComponents = new List<int>(), SmithyOrnaments = new List<int>();
+            /// <summary>The daily challenge run in progress (its ticket) and the best score.</summary>
+            public string ChallengeTicket = "";
+            public int ChallengeBest;
             /// <summary>Server day (UTC date) of the last daily reward.</summary>
             public DateTime DailyAwardDay = DateTime.MinValue;
         }
@@ -79,6 +87,13 @@ namespace GameServerStandIn
         /// <summary>Whether the beta test has ended ("testEnd").</summary>
         public bool TestEnded { get; set; }
 
+        /// <summary>Gold an upgrade costs per level the hero or pet already has.</summary>
+        public int UpgradeGoldPerLevel { get; set; } = 100;
+
+        /// <summary>Ids of today's daily challenge elements, and the diamonds a run costs without a ticket.</summary>
+        public int[] ChallengeFactors { get; set; } = new int[0];
+        public int ChallengeCost { get; set; } = 10;
+
         /// <summary>Souls (diamonds) of the daily reward.</summary>
         public int DailyAwardSoul { get; set; } = 10;
 
@@ -109,6 +124,15 @@ namespace GameServerStandIn
                 { "achievement/set", f => WithAccount(f, a => SetAchievements(a, f)) },
                 { "achievement/receive", f => WithAccount(f, a => ReceiveAchievement(a, f)) },
                 { "mission/dailyAward", f => WithAccount(f, DailyAward) },
+                { "hero/list", f => WithAccount(f, a => OkArray(Entries(a.Heroes, "hero_id", id => ""))) },
+                { "pet/list", f => WithAccount(f, a => OkArray(Entries(a.Pets, "pet_id", id => ",\"used\":" + (id == a.SelectedPet ? "true" : "false")))) },
+                { "smithy/list", f => WithAccount(f, a => Ok("\"weapon\":[" + string.Join(",", a.SmithyWeapons) + "],\"component\":[" + string.Join(",", a.SmithyComponents) + "],\"decorations\":[" + string.Join(",", a.SmithyOrnaments) + "]")) },
+                { "hero/upgrade", f => WithAccount(f, a => Upgrade(a, a.Heroes, f, "hero_id")) },
+                { "pet/upgrade", f => WithAccount(f, a => Upgrade(a, a.Pets, f, "pet_id")) },
+                { "pet/select", f => WithAccount(f, a => SelectPet(a, f)) },
+                { "challenge/seed", f => Ok("\"seed\":" + (int)(DateTime.UtcNow.Date - new DateTime(1970, 1, 1)).TotalDays + ",\"factor\":[" + string.Join(",", ChallengeFactors) + "]") },
+                { "challenge/start", f => WithAccount(f, StartChallenge) },
+                { "challenge/end", f => WithAccount(f, a => EndChallenge(a, f)) },
                 { "archive/get", f => WithAccount(f, a => Ok("\"aid\":" + a.ArchiveId + ",\"data\":" + Quote(a.Archive))) },
                 { "archive/set", f => WithAccount(f, a => SetArchive(a, f)) },
                 { "archive/use", f => WithAccount(f, a => Ok("")) },
@@ -230,6 +254,87 @@ namespace GameServerStandIn
             return _achievements;
         }
 
+        private static List<string> Entries(Dictionary<int, int> levels, string idName, Func<int, string> extra)
+        {
+            var entries = new List<string>();
+            foreach (var pair in levels)
+                entries.Add("{\"" + idName + "\":" + pair.Key + ",\"level\":" + pair.Value + extra(pair.Key) + "}");
+            return entries;
+        }
+
+        /// <summary>
+        /// Raises an owned hero or pet one level for UpgradeGoldPerLevel gold per level it has.
+        /// </summary>
+        private string Upgrade(Account account, Dictionary<int, int> levels, IDictionary<string, string> fields, string idName)
+        {
+            string idText;
+            int id, level;
+            if (!fields.TryGetValue(idName, out idText) || !int.TryParse(idText, out id) || !levels.TryGetValue(id, out level))
+                return Error(BadRequest);
+            int cost = UpgradeGoldPerLevel * level;
+            if (account.Gold < cost)
+                return Error(NotEnough);
+            account.Gold -= cost;
+            levels[id] = level + 1;
+            return Ok("\"" + idName + "\":" + id + ",\"level\":" + (level + 1) + ",\"gold\":" + cost);
+        }
+
+        private string SelectPet(Account account, IDictionary<string, string> fields)
+        {
+            string idText;
+            int id;
+            if (!fields.TryGetValue("pet_id", out idText) || !int.TryParse(idText, out id) || !account.Pets.ContainsKey(id))
+                return Error(BadRequest);
+            account.SelectedPet = id;
+            return Ok("");
+        }
+
+        /// <summary>
+        /// A daily challenge run takes a ticket, or ChallengeCost diamonds without one.
+        /// </summary>
+        private string StartChallenge(Account account)
+        {
+            string paid;
+            if (account.Ticket > 0)
+            {
+                account.Ticket--;
+                paid = "\"sub_ticket\":1";
+            }
+            else if (account.Diamond >= ChallengeCost)
+            {
+                account.Diamond -= ChallengeCost;
+                paid = "\"soul\":" + ChallengeCost;
+            }
+            else
+            {
+                return Error(NotEnough);
+            }
+            account.ChallengeTicket = Guid.NewGuid().ToString("N");
+            return Ok("\"ticket\":\"" + account.ChallengeTicket + "\"," + paid);
+        }
+
+        /// <summary>
+        /// Ends the run of the given ticket: the score is the number of rooms cleared (the "times"
+        /// list).
+        /// </summary>
+        private string EndChallenge(Account account, IDictionary<string, string> fields)
+        {
+            string ticket, times, useTime;
+            if (!fields.TryGetValue("ticket", out ticket) || ticket != account.ChallengeTicket || string.IsNullOrEmpty(ticket))
+                return Error(BadRequest);
+            fields.TryGetValue("times", out times);
+            fields.TryGetValue("use_time", out useTime);
+            int score = string.IsNullOrEmpty(times) ? 0 : System.Text.Json.JsonSerializer.Deserialize<List<System.Text.Json.JsonElement>>(times).Count;
+            double time;
+            if (!double.TryParse(useTime, NumberStyles.Float, CultureInfo.InvariantCulture, out time))
+                time = 0;
+            bool record = score > account.ChallengeBest;
+            if (record)
+                account.ChallengeBest = score;
+            account.ChallengeTicket = "";
+            return Ok("\"score\":" + score + ",\"use_time\":" + time.ToString("0.0##", CultureInfo.InvariantCulture) + ",\"new_record\":" + (record ? "true" : "false"));
+        }
+
         /// <summary>The daily reward, once a server day.</summary>
         private string DailyAward(Account account)
         {
@@ -343,6 +448,11 @@ namespace GameServerStandIn
         private static string Ok(string dataFields)
         {
             return "{\"error\":0,\"data\":{" + dataFields + "}}";
+        }
+
+        private static string OkArray(List<string> entries)
+        {
+            return "{\"error\":0,\"data\":[" + string.Join(",", entries) + "]}";
         }
 
         private static string Error(int code)

@@ -1,6 +1,5 @@
 // Stand-in for the Spine runtime (Spine): animation tracks whose entries play for their animation's duration as time passes.
 using System;
-using System.Collections.Generic;
 
 namespace Spine
 {
@@ -17,37 +16,13 @@ namespace Spine
         public int TrackIndex { get; internal set; }
         public bool Loop { get; set; }
         public float TimeScale { get; set; }
-        public float Delay { get; set; }
         public float TrackTime { get; set; }
-        public float TrackEnd { get; set; }
-        public float MixDuration { get; set; }
         public float MixTime { get; set; }
-        public float AnimationStart { get; set; }
-        public float AnimationEnd { get; set; }
-        public float Alpha { get; set; }
 
-        public TrackEntry Next
-        {
-            get { return next; }
-        }
-
-        /// <summary>True once the animation has played to its end at least once.</summary>
-        public bool IsComplete
-        {
-            get { return TrackTime >= AnimationEnd - AnimationStart; }
-        }
-
-        /// <summary>Time within the animation, wrapped for looping entries.</summary>
-        public float AnimationTime
-        {
-            get
-            {
-                float length = AnimationEnd - AnimationStart;
-                if (Loop && length > 0f)
-                    return AnimationStart + TrackTime % length;
-                return Math.Min(AnimationStart + TrackTime, AnimationEnd);
-            }
-        }
+        /// <summary>Track time at which a queued entry replaces the one before it.</summary>
+        internal float Delay;
+        internal float MixDuration;
+        internal float AnimationEnd;
 
         public event AnimationState.TrackEntryHandler Start;
         public event AnimationState.TrackEntryHandler Interrupt;
@@ -189,7 +164,7 @@ namespace Spine
             last.next = entry;
             if (delay <= 0f)
             {
-                float duration = last.AnimationEnd - last.AnimationStart;
+                float duration = last.AnimationEnd;
                 delay = (duration > 0f ? duration : 0f) + delay;
                 if (delay < 0f) delay = 0f;
             }
@@ -217,13 +192,6 @@ namespace Spine
             entry.isEmpty = true;
             entry.MixDuration = mixDuration;
             return entry;
-        }
-
-        public void SetEmptyAnimations(float mixDuration)
-        {
-            for (int i = 0; i < tracks.Count; i++)
-                if (tracks.Items[i] != null)
-                    SetEmptyAnimation(i, mixDuration);
         }
 
         public void ClearTrack(int trackIndex)
@@ -273,22 +241,14 @@ namespace Spine
                 }
                 if (current.isEmpty && current.next == null && current.TrackTime >= current.MixDuration)
                     ClearTrack(i);
-                else if (current.TrackEnd < float.MaxValue && current.TrackTime >= current.TrackEnd && current.next == null)
-                    ClearTrack(i);
             }
-        }
-
-        /// <summary>Poses the skeleton; the stand-in has no bones to move.</summary>
-        public bool Apply(Skeleton skeleton)
-        {
-            return tracks.Count > 0;
         }
 
         /// <summary>Fires the animation's events whose time was passed between before and the entry's TrackTime.</summary>
         private static void FireEvents(TrackEntry entry, float before)
         {
             AnimationEntry animation = entry.Animation;
-            float length = entry.AnimationEnd - entry.AnimationStart;
+            float length = entry.AnimationEnd;
             if (animation == null || length <= 0f)
                 return;
             for (int t = 0; t < animation.Timelines.Count; t++)
@@ -315,7 +275,7 @@ namespace Spine
 
         private void FireCompletes(TrackEntry entry, float before)
         {
-            float length = entry.AnimationEnd - entry.AnimationStart;
+            float length = entry.AnimationEnd;
             if (entry.isEmpty)
                 return;
             if (length <= 0f)
@@ -351,11 +311,8 @@ namespace Spine
                 TrackIndex = trackIndex,
                 Loop = loop,
                 TimeScale = 1f,
-                TrackEnd = float.MaxValue,
-                AnimationStart = 0f,
                 AnimationEnd = animation.Duration,
-                MixDuration = Data != null ? Data.DefaultMix : 0f,
-                Alpha = 1f
+                MixDuration = Data != null ? Data.DefaultMix : 0f
             };
         }
 
@@ -417,30 +374,15 @@ namespace Spine
         }
     }
 
-    /// <summary>Mix times between animations of one skeleton.</summary>
+    /// <summary>The skeleton data of an AnimationState, and the mix time between animations.</summary>
     public class AnimationStateData
     {
-        private readonly Dictionary<KeyValuePair<string, string>, float> mixes = new Dictionary<KeyValuePair<string, string>, float>();
-
         public SkeletonData SkeletonData { get; private set; }
         public float DefaultMix { get; set; }
 
         public AnimationStateData(SkeletonData skeletonData)
         {
             SkeletonData = skeletonData;
-        }
-
-        public void SetMix(string fromName, string toName, float duration)
-        {
-            mixes[new KeyValuePair<string, string>(fromName, toName)] = duration;
-        }
-
-        public float GetMix(AnimationEntry from, AnimationEntry to)
-        {
-            float duration;
-            if (from != null && to != null && mixes.TryGetValue(new KeyValuePair<string, string>(from.Name, to.Name), out duration))
-                return duration;
-            return DefaultMix;
         }
     }
 }

@@ -135,9 +135,6 @@ namespace Spine
     public class EventData
     {
         public string Name { get; private set; }
-        public int Int { get; set; }
-        public float Float { get; set; }
-        public string String { get; set; }
 
         /// <summary>Name under the name some callers use.</summary>
         public string PHFOMGNNJBK
@@ -156,9 +153,6 @@ namespace Spine
     {
         public EventData Data { get; private set; }
         public float Time { get; private set; }
-        public int Int { get; set; }
-        public float Float { get; set; }
-        public string String { get; set; }
 
         /// <summary>Data under the name some callers use.</summary>
         public EventData AOLHMAMEMHA
@@ -170,9 +164,6 @@ namespace Spine
         {
             Time = time;
             Data = data;
-            Int = data.Int;
-            Float = data.Float;
-            String = data.String;
         }
     }
 
@@ -241,7 +232,6 @@ namespace Spine
         public SlotData Data { get; private set; }
         public Skeleton Skeleton { get; private set; }
         public Attachment Attachment { get; set; }
-        public float R = 1f, G = 1f, B = 1f, A = 1f;
 
         public Slot(SlotData data, Skeleton skeleton)
         {
@@ -251,7 +241,6 @@ namespace Spine
 
         public void SetToSetupPose()
         {
-            R = G = B = A = 1f;
             Attachment = Data.AttachmentName == null ? null : Skeleton.GetAttachment(Data.Index, Data.AttachmentName);
         }
     }

@@ -7,8 +7,6 @@ namespace Spine.Unity
     /// <summary>A skeleton asset. The project ships no Spine files, so a new asset holds blank skeleton data.</summary>
     public class SkeletonDataAsset : ScriptableObject
     {
-        public float defaultMix;
-
         private SkeletonData skeletonData;
         private AnimationStateData stateData;
         private Skeleton skeleton;
@@ -34,21 +32,15 @@ namespace Spine.Unity
         public AnimationStateData GetAnimationStateData()
         {
             if (stateData == null)
-                stateData = new AnimationStateData(Data) { DefaultMix = defaultMix };
+                stateData = new AnimationStateData(Data);
             return stateData;
         }
-    }
-
-    public interface IAnimationStateComponent
-    {
-        AnimationState AnimationState { get; }
     }
 
     /// <summary>Holds a skeleton made from skeletonDataAsset; a missing asset gives a blank one.</summary>
     public class SkeletonRenderer : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string initialSkinName;
         public bool valid;
         public Skeleton skeleton;
 
@@ -88,7 +80,7 @@ namespace Spine.Unity
     }
 
     /// <summary>A skeleton whose AnimationState advances every frame by the frame's time times timeScale.</summary>
-    public class SkeletonAnimation : SkeletonRenderer, IAnimationStateComponent
+    public class SkeletonAnimation : SkeletonRenderer
     {
         public AnimationState state;
         public bool loop;
@@ -154,20 +146,15 @@ namespace Spine.Unity
             if (!valid)
                 return;
             state.Update(deltaTime * timeScale);
-            state.Apply(skeleton);
         }
     }
 
     /// <summary>A skeleton shown in the UI; plays like SkeletonAnimation.</summary>
-    public class SkeletonGraphic : MaskableGraphic, IAnimationStateComponent
+    public class SkeletonGraphic : MaskableGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string initialSkinName;
-        public string startingAnimation;
-        public bool startingLoop;
         public float timeScale = 1f;
         public bool freeze;
-        public bool unscaledTime;
 
         private Skeleton skeleton;
         private AnimationState state;
@@ -177,7 +164,7 @@ namespace Spine.Unity
             get { return skeletonDataAsset; }
         }
 
-        public bool IsValid
+        private bool IsValid
         {
             get { return skeleton != null; }
         }
@@ -220,13 +207,11 @@ namespace Spine.Unity
             AnimationStateData data = skeletonDataAsset.GetAnimationStateData();
             skeleton = new Skeleton(data.SkeletonData);
             state = new AnimationState(data);
-            if (!string.IsNullOrEmpty(startingAnimation))
-                state.SetAnimation(0, startingAnimation, startingLoop);
         }
 
         public void Update()
         {
-            Update(unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+            Update(Time.deltaTime);
         }
 
         public void Update(float deltaTime)
@@ -234,7 +219,6 @@ namespace Spine.Unity
             if (!IsValid || freeze)
                 return;
             state.Update(deltaTime * timeScale);
-            state.Apply(skeleton);
         }
     }
 

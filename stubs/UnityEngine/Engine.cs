@@ -133,7 +133,7 @@ namespace UnityEngine
         /// <summary>Makes an asset (a prefab from CreatePrefab, a TextAsset ...) loadable by Resources.Load under path.</summary>
         public static void RegisterAsset(string path, Object asset) => Resources.Register(path, asset);
 
-        /// <summary>Clears all engine state: objects (without calls), scenes, coroutines, invokes, time, random seed, PlayerPrefs cache.</summary>
+        /// <summary>Clears all engine state: objects (without calls), scenes, coroutines, invokes, time, random seed, log switch, PlayerPrefs cache.</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
@@ -166,6 +166,7 @@ namespace UnityEngine
             s_Scenes[DontDestroyHandle] = new LoadedScene { Name = "DontDestroyOnLoad", BuildIndex = -1, Loaded = true };
             QuitRequested = false;
             FrameTime = 1f / 60f;
+            Debug.unityLogger.logEnabled = true;
             Time.ResetAll();
             Random.InitState(0x5EED);
             LayerMask.ResetNames();

@@ -359,7 +359,14 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
-        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+        private static readonly Color s_DefaultAmbient = new Color(0.2f, 0.2f, 0.2f, 1f);
+
+        static RenderSettings()
+        {
+            Engine.OnReset += () => ambientLight = s_DefaultAmbient;
+        }
+
+        public static Color ambientLight { get; set; } = s_DefaultAmbient;
     }
 
     public enum LightShadows

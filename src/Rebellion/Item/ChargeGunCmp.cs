@@ -20,7 +20,7 @@ namespace Rebellion.Item
 			// Reads the charge before resetting it. Resetting first would make every shot use
 			// BasePercent.
 			_weaponDamage.DamageScale = _charge.ChargePercent;
-			fireCmp.BulletDamageRatio = _charge.ChargePercent;
+			fireCmp.FireScale = _charge.ChargePercent;
 			_charge.ResetPercent();
 			base.OnAttack();
 		}

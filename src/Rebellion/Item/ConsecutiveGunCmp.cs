@@ -46,8 +46,8 @@ namespace Rebellion.Item
                     // Stops the previous shake first, so each shot starts a fresh shake instead of
                     // stacking.
                     modelSpine.StopShakeGun();
-                    modelSpine.ShakeGun(GunProfile.AddUp.ShakeAngle * critScale, GunProfile.ConsumedBullet / attackSpeed.Value*0.7f);
-                    modelSpine.RecoilGun(GunProfile.AddUp.RecoilGun * critScale, GunProfile.ConsumedBullet / attackSpeed.Value * 0.7f);
+                    modelSpine.ShakeGun(GunProfile.GunData.ShakeAngle * critScale, GunProfile.AttackInterval / attackSpeed.Value*0.7f);
+                    modelSpine.RecoilGun(GunProfile.GunData.RecoilGun * critScale, GunProfile.AttackInterval / attackSpeed.Value * 0.7f);
                 }
             }
         }

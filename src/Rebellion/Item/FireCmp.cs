@@ -191,8 +191,8 @@ namespace Rebellion.Item
         public virtual void Fire()
         {
             // Recoil applies only to primary guns held by a hero. It pushes opposite the
-            // firepoint's right axis, scaled by RecoilIntensity.
-            if (_hasMovementCmp && _itemData.Type == ItemType.Item_Gun_Primary && weaponController.Owner.Kind == UnitKind2.Hero)
+            // firepoint's right axis, scaled by Recoil.
+            if (_hasMovementCmp && _itemData.WeaponKind == WeaponKind.Gun && weaponController.Owner.Kind == UnitKind2.Hero)
             {
                 _movementCmp.ForceKnockback(-_firepoint.right * (_itemData as GunItem).Recoil);
             }
@@ -232,9 +232,9 @@ namespace Rebellion.Item
 
         public Vector2 CalcShootDirection()
         {
-            // Spread is in degrees. Accuracy 5 plus a ScaleStats Scale of 3 rotates the aim by a
+            // Spread is in degrees. DriftAngle 5 plus a ScaleStats Scale of 3 rotates the aim by a
             // random angle in [-8, 8]. A total of zero or less gives no spread.
-            float intensityMax = _itemData.Accuracy;
+            float intensityMax = _itemData.DriftAngle;
 
             var bulletMod = weaponController.Owner.FindComponent<ScaleStats>();
             if(bulletMod != null)

@@ -55,7 +55,7 @@ namespace Rebellion.Item
 			var ammoMeter = GetComponent<ContinuousAmmoMeterCmp>();
 			if (ammoMeter)
 			{
-				ammoMeter.ConsumeInterval = _gun.GunAsset.ConsumeAmmoInterval;
+				ammoMeter.ConsumeInterval = _gun.GunData.ConsumeAmmoInterval;
 			}
 		}
 

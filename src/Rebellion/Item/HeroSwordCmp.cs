@@ -41,7 +41,7 @@ namespace Rebellion.Item
 		public override void Init(WeaponItem weaponData, Unit2 entity)
 		{
 			base.Init(weaponData, entity);
-			_attacher.AttachWeapon(weaponData.AssetName);
+			_attacher.AttachWeapon(weaponData.WeaponData);
 		}
 
 		/// <summary>

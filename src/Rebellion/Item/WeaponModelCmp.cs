@@ -33,7 +33,7 @@ namespace Rebellion.Item
 			model.name = "Model";
 			_attacher = model.GetComponent<WeaponAttacher>();
 			_skeletonAnimation = model.GetComponent<SkeletonAnimation>();
-			_attacher.AttachWeapon(weaponData.AssetName);
+			_attacher.AttachWeapon(weaponData.WeaponData);
 
 			// 銃口があるなら...
 			var fireCmp = GetComponent<FireCmp>();

@@ -31,7 +31,7 @@ namespace Rebellion.Reward
         public static IPromise2 HealPlayer(RewardUI rui, RewardEntry info)
         {
             Promise p = new Promise();
-            GameController.Instance.HeroEntity.FindComponent<HealthCmp>().Heal(2, true);
+            GameController.Instance.HeroEntity.GetSceneComponent<HealthCmp>().Heal(2, true);
             p.Resolve();
             return p;
         }
@@ -39,7 +39,7 @@ namespace Rebellion.Reward
         public static IPromise2 RefillAmmo(RewardUI rui, RewardEntry info)
         {
             Promise p = new Promise();
-            HeroCmp hero = GameController.Instance.HeroEntity.FindComponent<HeroCmp>();
+            HeroCmp hero = GameController.Instance.HeroEntity.GetSceneComponent<HeroCmp>();
             hero.GetAmmo(0.5f);
             hero.BackWeaponGetAmmo(5);
             p.Resolve();
@@ -65,7 +65,7 @@ namespace Rebellion.Reward
         public static IPromise2 AddGold(RewardUI rui, RewardEntry info)
         {
             Promise p = new Promise();
-            GoldCmp goldCmp = GameController.Instance.HeroEntity.FindComponent<GoldCmp>();
+            GoldCmp goldCmp = GameController.Instance.HeroEntity.GetSceneComponent<GoldCmp>();
             goldCmp.GetGold(100);
             GameStatistics gameStatistics = ModuleLocator.Get<GameStatistics>();
             // TotalGold rises by 1 per reward, not by the 100 gold granted. MaximumGold is
@@ -80,11 +80,11 @@ namespace Rebellion.Reward
         {
             Promise p = new Promise();
 
-            HundredBaseStat soulStat = GameController.Instance.HeroEntity.GetStat<HundredBaseStat>();
+            HundredBaseStat soulStat = GameController.Instance.HeroEntity.FindComponent<HundredBaseStat>();
             // A one-time currency grant, saved at once. Example: soul rate 200 with stat 150 gives
             // baseValue 300 and +15 currency. Each cast truncates, so rate 30 with stat 110 gives
             // 33, then 1.
-            int baseValue = (int)(ConfigManager.Instance.Souls.GetSoulRate(MapSystem.Instance2.ChapterIndex) * (soulStat.Value / 100f));
+            int baseValue = (int)(ConfigManager.Instance.Souls.RollSoul(MapSystem.Instance2.ChapterIndex) * (soulStat.Value / 100f));
             PlayerProfile.Instance.Currency += (int)(baseValue * 0.05f);
             PlayerProfile.Instance.Save();
 

@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError { get; private set; }
         public bool isDone { get; private set; }
         public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
@@ -63,18 +62,12 @@ namespace UnityEngine.Networking
             }
             else if (uri.IsLoopback && GameServerStandIn.GameServer.Current != null)
             {
+                // A protocol that the server stand-in does not answer fails as when offline.
                 string body = GameServerStandIn.GameServer.Current.Handle(uri.AbsolutePath, _fields);
                 if (body == null)
-                {
-                    responseCode = 404;
-                    isHttpError = true;
-                    error = "HTTP/1.1 404 Not Found";
-                    downloadHandler.data = new byte[0];
-                }
+                    Fail("Cannot connect to destination host");
                 else
-                {
                     Succeed(Encoding.UTF8.GetBytes(body));
-                }
             }
             else
             {

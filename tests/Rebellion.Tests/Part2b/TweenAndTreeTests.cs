@@ -1,6 +1,8 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime.Tasks.Basic.SharedVariables;
+using Spine;
+using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -8,7 +10,7 @@ using Xunit;
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// Jobs of first-commit callers that run on the DOTween and Behavior Designer stand-ins.
+    /// Jobs of first-commit callers that run on the DOTween, Behavior Designer and Spine stand-ins.
     /// </summary>
     [Collection("Engine")]
     public class TweenAndTreeTests
@@ -90,6 +92,36 @@ namespace Rebellion.Tests
             Assert.Equal(TaskStatus.Failure, failed.status);
             Assert.Equal(5, set.Value);
             Assert.Equal(0, after.Value);
+        }
+
+        [Fact]
+        public void OreBoxOpensOnTheCastEventThenLoopsTheOpeningAnimation()
+        {
+            Engine.Reset();
+            var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            var cast = new SpineEventArgs(0.3f, new EventData("cast"));
+            var timelines = new ItemList<Timeline>();
+            timelines.Add(new EventTimeline(cast));
+            asset.GetSkeletonData().Data.Animations.Add(new AnimationEntry("open", timelines, 0.5f));
+            var go = new GameObject("OreBox");
+            var skeleton = go.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = asset;
+            skeleton.Initialize(true);
+            var box = go.AddComponent<OreChooseBoxCtrl>();
+            box.skeletonAnimation = skeleton;
+            box.openAnimationName = "open";
+            box.openingAnimationName = "opening";
+            int opened = 0;
+            box.Opened += () => opened++;
+            Engine.RunFrames(1);
+
+            box.PlayOpen();
+            Engine.RunFrames(15);
+            Assert.Equal(0, opened);
+            Assert.Equal("open", skeleton.AnimationState.GetCurrent(0).Animation.Name);
+            Engine.RunFrames(15);
+            Assert.Equal(1, opened);
+            Assert.Equal("opening", skeleton.AnimationState.GetCurrent(0).Animation.Name);
         }
     }
 }

@@ -48,6 +48,16 @@ namespace Rebellion.Tests
             var table = AssetBundleManager.LoadAsset<TextAsset>("languages/chs");
             Assert.Contains("button_ok", table.text);
             Assert.Null(AssetBundleManager.LoadAsset<TextAsset>("not_loaded/chs"));
+
+            // A prefab of a loaded bundle is spawned through its recycle bin.
+            Engine.RegisterAsset("p3fx/spark", Engine.CreatePrefab("spark"));
+            ready = false;
+            AssetBundleManager.LoadBundleWithDependencies("p3fx").Done(_ => ready = true);
+            Assert.True(Engine.RunUntil(() => ready, 60));
+            var spark = AssetBundleManager.GetRecycledGameObject("p3fx/spark");
+            Assert.True(spark.activeSelf);
+            TrashMan.despawn(spark);
+            Assert.Same(spark, AssetBundleManager.GetRecycledGameObject("p3fx/spark"));
         }
 
         [Fact]

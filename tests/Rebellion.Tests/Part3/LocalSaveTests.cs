@@ -15,7 +15,9 @@ namespace Rebellion.Tests
                 int changes = 0;
                 db.DataChanged += () => changes++;
                 Assert.Equal(-1, db.GetIntSetting("sync", -1));
+                Assert.False(db.HasSetting("sync"));
                 db.SetIntSetting("sync", 1);
+                Assert.True(db.HasSetting("sync"));
                 db.SetIntSetting("sync", 2, false);
                 Assert.Equal(2, db.GetIntSetting("sync", -1));
                 Assert.Equal(1, changes);

@@ -19,6 +19,26 @@ namespace Rebellion.Tests
             return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "..", "src", "Resources"));
         }
 
+        [Fact]
+        public void QuestClearRollsTheChestOfItsMapAndShowsWhatItGives()
+        {
+            Engine.Reset();
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataFolder());
+            var text = new GameObject("Text");
+            text.AddComponent<UnityEngine.UI.Text>();
+            var quest = new GameObject("QuestClear").AddComponent<QuestClear>();
+            quest.ChestData = Resources.Load<TextAsset>("chest");
+            quest.Text = text;
+            Engine.Step();
+
+            quest.OpenChest();
+
+            // Map 3 draws silver, golden or devil; the reward quality comes from that chest's row
+            // (a golden reward of the devil chest adds no line).
+            string message = text.GetComponent<UnityEngine.UI.Text>().text;
+            Assert.Matches("^从：1级(银箱|金箱|恶魔宝箱)中\n(获得：1级(绿|蓝|紫)色物品\n)?$", message);
+        }
+
         [Theory]
         [InlineData("chest")]
         [InlineData("betterchest")]

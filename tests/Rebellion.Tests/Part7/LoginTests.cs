@@ -22,7 +22,8 @@ namespace Rebellion.Tests
             LoginManager login = StartLogin(true);
             bool? result = null;
             int successEvents = 0;
-            EventBus.AddListener("LOGIN_SUCCESS", () => successEvents++);
+            LoadCallback onSuccess = () => successEvents++;
+            EventBus.AddListener("LOGIN_SUCCESS", onSuccess);
 
             login.LoginAsGuest(ok => result = ok);
             Engine.RunUntil(() => result.HasValue, 10);
@@ -34,6 +35,7 @@ namespace Rebellion.Tests
             Assert.Equal(LoginManager.Session, LoginManager.GuestSession);
             Assert.Equal("Guest" + login.Uid, login.Nickname);
             Assert.Equal(1, successEvents);
+            EventBus.RemoveListener("LOGIN_SUCCESS", onSuccess);
 
             // The next start logs in again with the stored session.
             var again = new LoginManager();
