@@ -602,7 +602,7 @@ namespace Rebellion
                 var circleDirect = GeometryUtils.RadianToVector2(Random.Range(0f, Mathf.PI * 2));
 
                 Vector2 randomPosition = (Vector2)SpineModel.Center + (circleDirect * 3);
-                var unit = UnitSpawnMgr.Instance.SpawnCreep(10001, randomPosition, MapSystem.Instance2.Maps.CurrentMap, UnitKind.Creep, false);
+                var unit = UnitSpawnMgr.Instance.SpawnCreep(10001, randomPosition, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
                 unit.Data.AddComponent(new AmmoStat(1));
                 // A bee's death lowers the count, which lengthens the spawn wait again.
                 unit.GetComponent<DeathComponent>().Died += OnBeeDied;

@@ -294,12 +294,12 @@ namespace Rebellion
 
         protected override bool TryHandleDrop(Vector2 _currentPosition, Vector3 _disVector)
         {
-            var foundEquip = global::Singleton<global::ItemData2>.Instance.GetIdsByConditions(new int[] { 10089 });
+            var foundEquip = Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10089 });
             // Drops the item only when the item data returns a match. Returning false leaves the
             // drop unhandled.
             if (foundEquip.Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.DropItem(10089, 1, 3, _currentPosition, _disVector);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10089, 1, 3, _currentPosition, _disVector);
                 return true;
             }
             return false;

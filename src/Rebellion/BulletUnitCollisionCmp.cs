@@ -68,7 +68,7 @@ namespace Rebellion {
                     // Heavy-hit data is keyed by the item value divided by the owner's attack
                     // speed, so a value of 2 at attack speed 4 looks up 0.5. When no data exists,
                     // the stack is left unchanged.
-                    var data = ConfigManager.Instance.GetHeavyHitData(item.EABEMBDCMHM / walker.Value);
+                    var data = ConfigManager.Instance.GetHeavyHitData(item.AttackInterval / walker.Value);
                     if(data != null) {
                         // The limits are overwritten on every hit, so the latest bullet's item
                         // sets the interval and the maximum.

@@ -201,8 +201,8 @@ namespace Rebellion
             laserShow.transform.position = AimTransform.position;
             // Atan2 in degrees turns the direction into a z rotation, so (0, 1) gives 90°.
             laserShow.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg);
-            laserShow.SetWidth(weapon.Config.ShowWidth, weapon.Config.ShowWidth);
-            laserShow.Show(weapon.Config.ShowLen);
+            laserShow.SetWidth(weapon.WeaponData.ShowWidth, weapon.WeaponData.ShowWidth);
+            laserShow.Show(weapon.WeaponData.ShowLen);
         }
 
         private void attackStop()

@@ -324,10 +324,10 @@ namespace Rebellion
         /// </summary>
         protected override bool TryHandleDrop(Vector2 position, Vector3 rotation)
         {
-            var posList = Singleton<NpcChoicePool>.Instance.FindByIds(new int[] { 10104 });
+            var posList = Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10104 });
             if (posList.Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.DropItem(10104, 1, 3, position, rotation);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10104, 1, 3, position, rotation);
                 return true;
             }
             return false;

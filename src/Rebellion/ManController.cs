@@ -227,7 +227,7 @@ namespace Rebellion
             }
             SpineModel.PlayAnimationWithEvent("attack4", () =>
             {
-                var map = MapSystem.Instance2.Maps.MapIndex;
+                var map = MapSystem.Instance2.Maps.CurrentRoomIndex;
                 var dieCmp = UnitSpawnMgr.Instance.SpawnCreep(10101, this.Bullet3.position, map, UnitKind.Creep, false).GetComponent<DeathComponent>();
                 m_LuNu++;
                 dieCmp.Died += (r) =>
@@ -414,7 +414,7 @@ namespace Rebellion
                 new Vector2(Random.Range(r.center.x + offset, r.xMax - offset), Random.Range(r.center.y + offset, r.yMax - offset)),
                 new Vector2(Random.Range(r.xMin + offset, r.center.x - offset), Random.Range(r.center.y + offset, r.yMax - offset)),
                 };
-                var map = MapSystem.Instance2.Maps.MapIndex;
+                var map = MapSystem.Instance2.Maps.CurrentRoomIndex;
                 var ldcAry = new List<LightningBoltScript>();
                 var eList = new List<UnitController>();
                     Vector3 offsets = new Vector3(SpineModel.GetFlip() ? -1.5f : 1.5f,0,-8.5f);

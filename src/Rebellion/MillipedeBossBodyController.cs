@@ -679,7 +679,7 @@ namespace Rebellion
 			var layout = MapSystem.Instance2.Layout;
 			
 			float interval = 0.0f;
-			var phase = MapSystem.Instance2.Maps.Phase;
+			var phase = MapSystem.Instance2.Maps.CurrentRoomIndex;
 			
 			for (int id = 0; id < createCount; ++id)
 			{
@@ -839,7 +839,7 @@ namespace Rebellion
 			var layout = MapSystem.Instance2.Layout;
 
 			float interval = 0.0f;
-			var phase = MapSystem.Instance2.Maps.Phase;
+			var phase = MapSystem.Instance2.Maps.CurrentRoomIndex;
 
 			for (int id = 0; id < 1; ++id)
 			{

@@ -233,9 +233,9 @@ namespace Rebellion
         protected override bool TryHandleDrop(Vector2 position, Vector3 bias)
         {
             // Returning true tells the caller the drop was handled.
-            if (Singleton<NpcChoicePool>.Instance2.FListEqip(new int[] { 10136 }).Length > 0)
+            if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10136 }).Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.RandomlyDropItem(10136, 1, 3, position, bias);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10136, 1, 3, position, bias);
                 return true;
             }
             return false;

@@ -138,7 +138,7 @@ namespace Rebellion
 
         public sealed override void SwitchWeapon(WeaponItem baseWeapon)
         {
-            AnimationDriver.ChangeAttachedHand((HandSide)baseWeapon.WeaponBaseData.AttachedHand);
+            AnimationDriver.ChangeAttachedHand((HandSide)baseWeapon.WeaponData.AttachedHand);
         }
 
         public override IPromise<bool> PlaySpawnAnimation()

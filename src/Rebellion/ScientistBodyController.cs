@@ -493,7 +493,7 @@ namespace Rebellion
             TrashMan.despawn(theLastOne);
 
             int creepId = 19903;
-            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.MapLocalInfo, UnitKind.Creep, false);
+            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
             // The brain stays off for 0.5 s so the creep does not act as soon as it appears.
             fog.GetComponent<AiBrain>().enabled = false;
             StartCoroutine(CoroutineExtensions.YieldDelay(this, 0.5f, () =>
@@ -545,7 +545,7 @@ namespace Rebellion
             TrashMan.despawn(theLastOne);
 
             int creepId = 19905;
-            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.MapLocalInfo, UnitKind.Creep, false);
+            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
             // The brain is not turned back on here, so this creep only follows the tween.
             fog.GetComponent<AiBrain>().enabled = false;
             fog.transform.DOMove(targetPos, 1f).SetDelay(0.5f);
@@ -560,7 +560,7 @@ namespace Rebellion
             TrashMan.despawn(theLastOne);
 
             int creepId = 19906;
-            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.MapLocalInfo, UnitKind.Creep, false);
+            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
 
             // Four directions 90° apart from a random start, so the cross of bullets doesn't
             // always line up the same way.
@@ -838,7 +838,7 @@ namespace Rebellion
             TrashMan.despawn(theLastOne);
 
             int creepId = 19904;
-            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.MapLocalInfo, UnitKind.Creep, false);
+            var fog = UnitSpawnMgr.Instance.SpawnCreep(creepId, fog1.position, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
 
             AddFogListener(fog.gameObject);
         }

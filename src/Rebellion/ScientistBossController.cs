@@ -194,11 +194,11 @@ namespace Rebellion
 
         protected override bool TryHandleDrop(Vector2 pos, Vector3 dir)
         {
-            int[] a = global::Singleton<ItemData2>.Instance.GetIDForDrop(new int[] { 10096 });
+            int[] a = Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10096 });
             // An empty result means nothing is dropped and false is returned.
             if (a.Length != 0)
             {
-                MapSystem.Instance2.DropItemManager.DropItem(10096, 1, 3, pos, dir);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10096, 1, 3, pos, dir);
                 return true;
             }
             return false;

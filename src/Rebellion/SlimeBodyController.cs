@@ -438,7 +438,7 @@ namespace Rebellion
             foreach (var item in PeasVec)
             {
                 var tem = item;
-                var pos1 = MapSystem.Instance2.FindPointEmpty(tem, MapSystem.Instance2.Maps.Current);
+                var pos1 = MapSystem.Instance2.FindPointEmpty(tem, MapSystem.Instance2.Maps.CurrentRoomIndex);
                 if (pos1.HasValue)
                 {
                     SendMonster(Unit.Controller.Data, pos1.Value, (Vector2)transform.parent.position + BossController.position1);
@@ -456,7 +456,7 @@ namespace Rebellion
             }
             // Every minion spawns at the point given in Offset and jumps to pos from there. Its AI
             // stays off until the jump lands.
-            currentMonster = UnitSpawnMgr.Instance.SpawnCreep(MonsterID, pos_, MapSystem.Instance2.Maps.Current, UnitKind.Creep, false);
+            currentMonster = UnitSpawnMgr.Instance.SpawnCreep(MonsterID, pos_, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
             var die = currentMonster.GetComponent<DeathComponent>();
             currentMonster.GetComponent<AiBrain>().enabled = false;
             // A minion is tracked, given its jump and linked to the boss only while the boss is

@@ -270,9 +270,9 @@ namespace Rebellion
         {
             // Drops item 10104 only when the pool still lists it; returning false reports that no
             // drop was handled.
-            if (Singleton<NpcChoicePool>.Instance2.GetItemTableIDsByGetType(new int[] { 10104 }).Length > 0)
+            if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10104 }).Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.AddDropItem(10104, 1, 3, _position, _dirVec);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10104, 1, 3, _position, _dirVec);
                 return true;
             }
             return false;

@@ -262,9 +262,9 @@ public class SpiderManBoss : BossController
 
     protected override bool TryHandleDrop(Vector2 position, Vector3 offset)
     {
-        if (Singleton<ItemData2>.Instance.GetAvailable(new int[] {10108}).Length != 0)
+        if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] {10108}).Length != 0)
         {
-            MapSystem.Instance2.DropItemManager.DropItem(10108, 1, 3, position, offset);
+            MapSystem.Instance2.DropItemManager.DropWeapon(10108, 1, 3, position, offset);
             return true;
         }
 

@@ -259,7 +259,7 @@ namespace Rebellion
                                 // The second spawns one unit away in a random direction.
                                 var what = (Vector2) SpineModel.WorldPosition + normalPond * i;
                                 var unitByNamePond =
-                                    UnitSpawnMgr.Instance.SpawnCreep(10016, what, MapSystem.Instance2.Maps.IBMGAKFHDEA, UnitKind.Creep, false);
+                                    UnitSpawnMgr.Instance.SpawnCreep(10016, what, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
                                 unitByNamePond.Data.AddComponent(new AmmoStat(1));
                                 unitByNamePond.GetComponent<DeathComponent>().Died += OnSpiderDied;
                             }

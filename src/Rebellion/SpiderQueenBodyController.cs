@@ -475,7 +475,7 @@ namespace Rebellion {
             foreach (Vector2 item in list)
             {
                 // Points with no empty map cell are dropped, so a cast can spawn nothing.
-                Vector2? emptyPoint = MapSystem.Instance2.FindPointEmpty(item, MapSystem.Instance2.Maps.Current);
+                Vector2? emptyPoint = MapSystem.Instance2.FindPointEmpty(item, MapSystem.Instance2.Maps.CurrentRoomIndex);
                 if(emptyPoint.HasValue){
                     // position1 is in the parent's local space (FastMove compares it with
                     // localPosition), so the parent position is added to get a world launch point.
@@ -501,7 +501,7 @@ namespace Rebellion {
                     UnitController giantSpider = UnitSpawnMgr.Instance.SpawnCreep(
                         num,
                         point + new Vector2(0f, -0.3f),
-                        MapSystem.Instance2.Maps.Current,
+                        MapSystem.Instance2.Maps.CurrentRoomIndex,
                         UnitKind.Creep,
                         false
                     );
@@ -526,7 +526,7 @@ namespace Rebellion {
                            UnitController MonsterSpider = UnitSpawnMgr.Instance.SpawnCreep(
                                 MonsterNum,
                                 giantSpider.transform.position,
-                                MapSystem.Instance2.Maps.Current,
+                                MapSystem.Instance2.Maps.CurrentRoomIndex,
                                 UnitKind.Creep,
                                 false
                             );

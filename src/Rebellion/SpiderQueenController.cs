@@ -385,9 +385,9 @@ namespace Rebellion
         {
             // True means the drop was made here; item 10137 drops only while it is still
             // available.
-            if (global::Singleton<ItemData2>.Instance.GetAvailableItems(new int[] { 10137 }).Length > 0)
+            if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10137 }).Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.DropItems(10137, 1, 3, position, direction);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10137, 1, 3, position, direction);
                 return true;
             }
 

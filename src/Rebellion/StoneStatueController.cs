@@ -241,8 +241,8 @@ namespace Rebellion{
         protected override bool TryHandleDrop(Vector2 pos, Vector3 offset)
         {
 			// Item 10111 is dropped only when the item data knows it, otherwise false is returned.
-			if (Singleton<ItemData2>.Instance.FindKey(new int[]{10111}).Length!=0) {
-				MapSystem.Instance2.DropItemManager.Drop(10111,1,3,pos,offset);
+			if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[]{10111}).Length!=0) {
+				MapSystem.Instance2.DropItemManager.DropWeapon(10111,1,3,pos,offset);
 				return true;
 			}
 			return false;

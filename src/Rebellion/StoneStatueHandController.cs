@@ -584,7 +584,7 @@ namespace Rebellion
 
             MapSystem mapSystem = MapSystem.Instance2;
             CellGrid layout = mapSystem.Layout;
-            Vector3 targetPos = mapSystem.Maps.CurrentMap.bounds.center;
+            Vector3 targetPos = mapSystem.Maps.CurrentRoom.WorldBounds.center;
             // Without a player, the stones scatter around the center of the map bounds.
             float range = 5;
 
@@ -603,7 +603,7 @@ namespace Rebellion
                 stone.transform.position = targetMapPos;
             }
 
-            layout.ToCellRegion(mapSystem.Maps.CurrentMap.bounds);
+            layout.ToCellRegion(mapSystem.Maps.CurrentRoom.WorldBounds);
 			for (int i = 0; i < 10; i++)
 			{
 				// Ten more stones follow, at 0.5 s, 1.0 s and so on up to 5.0 s. Each lands within
@@ -616,14 +616,14 @@ namespace Rebellion
                 pos.x += x;
 				pos.y += y;
 
-                if (pos.x < mapSystem.Maps.CurrentMap.bounds.min.x)
-                    pos.x = mapSystem.Maps.CurrentMap.bounds.min.x;
-                if (pos.x > mapSystem.Maps.CurrentMap.bounds.max.x)
-                    pos.x = mapSystem.Maps.CurrentMap.bounds.max.x;
-                if (pos.y < mapSystem.Maps.CurrentMap.bounds.min.y)
-                    pos.y = mapSystem.Maps.CurrentMap.bounds.min.y;
-                if (pos.y > mapSystem.Maps.CurrentMap.bounds.max.y)
-                    pos.y = mapSystem.Maps.CurrentMap.bounds.max.y;
+                if (pos.x < mapSystem.Maps.CurrentRoom.WorldBounds.min.x)
+                    pos.x = mapSystem.Maps.CurrentRoom.WorldBounds.min.x;
+                if (pos.x > mapSystem.Maps.CurrentRoom.WorldBounds.max.x)
+                    pos.x = mapSystem.Maps.CurrentRoom.WorldBounds.max.x;
+                if (pos.y < mapSystem.Maps.CurrentRoom.WorldBounds.min.y)
+                    pos.y = mapSystem.Maps.CurrentRoom.WorldBounds.min.y;
+                if (pos.y > mapSystem.Maps.CurrentRoom.WorldBounds.max.y)
+                    pos.y = mapSystem.Maps.CurrentRoom.WorldBounds.max.y;
 
                 StartCoroutine(CoroutineExtensions.YieldDelay(this, delayT, () => 
                 {

@@ -413,7 +413,7 @@ namespace Rebellion
 
         private void SpawnRain()
         {
-            Rect area = MapSystem.Instance2.Maps.CurrentMap.Bounds;
+            Rect area = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds;
             Vector2 center = area.center;
             int count = 5;
             float halfWidth = _swordmanCtrl.MoveSpace.width / 2f;
@@ -545,7 +545,7 @@ namespace Rebellion
 
         public IPromise2 Ability4()
         {
-            Vector2 pos = MapSystem.Instance2.Maps.CurrentMap.Bounds.center;
+            Vector2 pos = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
             pos.y += 12f;
 
             UnitController target = Boss.PlayerUnit;

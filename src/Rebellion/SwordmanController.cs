@@ -494,9 +494,9 @@ namespace Rebellion
         protected override bool TryHandleDrop(Vector2 position, Vector3 direction)
         {
             // Item 20000 drops only while the pool still lists it as available.
-            if (Singleton<NpcChoicePool>.Instance.GetAvailable(new int[] { 20000 }).Length > 0)
+            if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 20000 }).Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.DropItem(20000, 1, 3, position, direction);
+                MapSystem.Instance2.DropItemManager.DropWeapon(20000, 1, 3, position, direction);
                 return true;
             }
             return false;

@@ -338,7 +338,7 @@ public class SwordmanGuardController : BossOrganController
 
 	public IPromise2 Ability4_()
 	{
-		Vector2 vector = MapSystem.Instance2.Maps.CurrentRoom.Area.center;
+		Vector2 vector = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
 		vector.y += 12f;
 		UnitController target = Boss.PlayerUnit;
 		if (target)

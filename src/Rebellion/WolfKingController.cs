@@ -246,9 +246,9 @@ namespace Rebellion
         }
         protected override bool TryHandleDrop(Vector2 dropPosition, Vector3 sourcePosition)
         {
-            if (Singleton<NpcChoicePool>.Instance.FilterAvailable(new[] { 20002 }).Length > 0)
+            if (Singleton<NpcChoicePool>.Instance.FilterUnlocked(new[] { 20002 }).Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.DropItems(20002, 1, 3, dropPosition, sourcePosition);
+                MapSystem.Instance2.DropItemManager.DropWeapon(20002, 1, 3, dropPosition, sourcePosition);
                 return true;
             }
             return false;

@@ -74,16 +74,23 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void GameCenterSignInReportsAnErrorAndNoPayload()
+        public void GameCenterSignInOnTheTitleScreenLogsNobodyIn()
         {
             Part7Setup.Fresh();
-            LoginPayload payload = null;
+            GameServer.Current = new GameServer();
+            HttpClient.Instance.SetUrl("http://localhost/api");
+
+            new GameObject("Authentication").AddComponent<AuthenticationController>();
+            Engine.RunFrames(3);
+
+            // The sign-in began and ended without a payload, so no game server login happened.
+            Assert.NotNull(GameCenterAuth.Instance.OnError);
+            Assert.Equal(LoginState.NotLogin, GameCenterLogin.Instance.State);
+            Assert.Null(GameCenterLogin.Instance.SessionId);
             string error = null;
-
-            GameCenterAuth.Instance.BeginAuthenticate(p => payload = p, e => error = e);
-
-            Assert.Null(payload);
+            GameCenterAuth.Instance.BeginAuthenticate(p => error = "payload", e => error = e);
             Assert.False(string.IsNullOrEmpty(error));
+            Assert.NotEqual("payload", error);
         }
     }
 }
