@@ -91,7 +91,7 @@ namespace Rebellion
                     {
                         { "user_id", PlayerProfile.Instance.DeviceId },
                         {"hero_id", controller.Unit.Rank },
-                        { "boss_id", Localization.Translate(chapter.Boss.Name) },
+                        { "boss_id", LocalizationManager.Translate(chapter.Boss.Name) },
                     };
                     Umeng.AnalyticsTracker.TrackEvent(eventId, dic);
                 }

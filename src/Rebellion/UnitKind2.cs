@@ -17,7 +17,6 @@ namespace Rebellion
         Trap = 1 << 7,
         Oil = 1 << 8,
         Summon = 1 << 9,
-        Unit = 1 << 10,
-        All = Hero | Creep | Pet | Boss | BossOrgan | Bullet | Destructible | Trap | Oil | Summon | Unit,
+        All = Hero | Creep | Pet | Boss | BossOrgan | Bullet | Destructible | Trap | Oil | Summon,
     }
 }

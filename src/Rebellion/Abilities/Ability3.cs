@@ -712,7 +712,7 @@ namespace Rebellion.Abilities {
                     var hasDealSet = false;
                     // A weapon used as the source item supplies the damage. Otherwise the caster's
                     // weapon in slot 0 does.
-                    if (itemSource != null && itemSource.ItemType == ItemType.Weapon) 
+                    if (itemSource != null && itemSource.ItemType == ItemKind.Weapon) 
                     {
                         WeaponItem wp = (WeaponItem)itemSource;
                         if (wp != null)

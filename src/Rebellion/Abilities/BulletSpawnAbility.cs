@@ -28,7 +28,7 @@ namespace Rebellion.Abilities
 			Unit2 caster = context.GetCasterUnit ();
 			for (int i = 0; i < ability.Count; i++) 
 			{
-				if (ability [i].Kind == CacheType.Unit) 
+				if (ability [i].Kind == AbilityTarget.TargetKind.Unit) 
 				{
 					Unit2 GamwObject = ability [i].TargetUnit;
 					if (GamwObject != null && GamwObject.Kind == UnitKind2.Bullet) 

@@ -46,7 +46,7 @@ namespace Rebellion.Abilities
             foreach (var op in operatorHashSet)
             {
                 // Targets of any other kind are skipped.
-                if (op.TargetUnit.Kind == UnitKind2.Creep)
+                if (op.Kind == AbilityTarget.TargetKind.Unit)
                 {
                     var goldCmp = op.TargetUnit.GetSceneComponent<GoldCmp>();
                     if (goldCmp)

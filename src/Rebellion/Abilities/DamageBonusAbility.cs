@@ -70,8 +70,8 @@ namespace Rebellion.Abilities
         
             foreach (var op in operatorHashSet)
             {
-                // Only targets whose unit Kind is UnitKind2.Creep are examined.
-                if (op.TargetUnit.Kind == UnitKind2.Creep)
+                // Only unit targets are examined.
+                if (op.Kind == AbilityTarget.TargetKind.Unit)
                 {
                     var unit = op.TargetUnit;
                     if (unit.Kind == UnitKind2.Creep)

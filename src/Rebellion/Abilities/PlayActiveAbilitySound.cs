@@ -21,8 +21,8 @@ namespace Rebellion.Abilities
             TargetResolver.ResolveTargets(targets, targetData, owner, context, insCmp);
             foreach (var target in targets)
             {
-                // Only hero targets play the sound; other kinds are skipped.
-                if (target.Kind == EUnitCategory.Hero)
+                // Only unit targets play the sound; point targets are skipped.
+                if (target.Kind == AbilityTarget.TargetKind.Unit)
                 {
                     Unit2 unitInstanceCmp = target.TargetUnit;
                     Singleton<SoundManager>.Instance.PlayAbility(unitInstanceCmp.Rank, unitInstanceCmp.GetController().transform.position, this.part);

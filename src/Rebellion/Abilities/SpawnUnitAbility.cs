@@ -130,10 +130,10 @@ namespace Rebellion.Abilities
                     List<Vector2> spawnRandomPoss = null;
                     if (mSpawnRadius > 0)
                     {
-                        // Faces right by default, or along the caster's facing for a Self target.
+                        // Faces right by default, or along the target unit's facing for a unit target.
                         // IsRandomDir overrides both.
                         var dir = Vector2.right;
-                        if (spawnInfo.Kind == EKeyword.Self)
+                        if (spawnInfo.Kind == AbilityTarget.TargetKind.Unit)
                         {
                             dir = spawnInfo.TargetUnit.GetController().transform.right;
                         }
@@ -437,7 +437,7 @@ namespace Rebellion.Abilities
 
             var dieCmp = unit.GetComponent<DeathComponent>();
             // Keys run unit0, unit1 and so on. A later cast writes over the same keys.
-            context.Modifiers.SetValue($"unit{curSpawnIdx++}", unit);
+            context.Modifiers.Set($"unit{curSpawnIdx++}", unit);
 
             if (mDieOnModifierDestroy)
             {

@@ -570,7 +570,7 @@ namespace Rebellion.Abilities
             {
                 // Only unit targets whose unit is a bullet get a sound. The sound is chosen by the
                 // bullet's Rank and played at the bullet's current position.
-                if (target.Kind == UnitKind2.Unit)
+                if (target.Kind == AbilityTarget.TargetKind.Unit)
                 {
                     var targetUnit = target.TargetUnit;
                     if (targetUnit.Kind == UnitKind2.Bullet)
