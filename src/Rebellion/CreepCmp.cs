@@ -115,7 +115,7 @@ namespace Rebellion
                 w.displayData.AttackAnimation = AttackAnimation;
                 weaponCtrls[i].Init(w, unit);
                 pWeaponCmp.EquipWeapon(w, i);
-                if (w.weaponType == WeaponType.Range)
+                if (w.WeaponKind == WeaponKind.Gun)
                 {
                     // Assumes every Range weapon is a GunItem; any other type makes rw null.
                     var rw = w as GunItem;

@@ -93,7 +93,7 @@ namespace Rebellion
                 skinOutline.enabled = false;    //初始关闭遮罩描边
                 #region 物品价格
                 var level = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-                var basePrice = ConfigManager.Instance.ItemPrices.GetGambleTablePrice(level);
+                var basePrice = ConfigManager.Instance.ItemPrices.GetBasePrice(level);
                 var propInfo = GameController.Instance.HeroEntity.FindComponent<IntPairStat>();
                 // 100 keeps the base price unchanged when the hero has no IntPairStat.
                 var lv = 100;

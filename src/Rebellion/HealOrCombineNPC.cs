@@ -112,7 +112,7 @@ namespace Rebellion
 
         public void PlayerChoose()
         {
-            Popup popup = Popup.Create("", null, Popup.PopupType.Medium);
+            Popup popup = Popup.Create("", null, Popup.PopupType.Bomb);
             popup.AddAction(LocalizationManager.Translate("button_heal"), OnHealChosen);
             popup.AddAction(LocalizationManager.Translate("button_combine"), Combine);
         }

@@ -38,17 +38,17 @@ namespace Rebellion
                 switch (idx_)
                 {
                     case 0:
-                        amount_ = ConfigManager.Instance.ItemPrices.GetHealCost(chapter, 0);
+                        amount_ = ConfigManager.Instance.ItemPrices.GetIndexedPrice(chapter, 0);
                         heal_ = 2;
                         break;
                     // Tier 1 reads cost index 2 and every other tier reads index 1, so cost
                     // indices do not follow tier order. Heals are 2, 3 and 4.
                     case 1:
-                        amount_ = ConfigManager.Instance.ItemPrices.GetHealCost(chapter, 2);
+                        amount_ = ConfigManager.Instance.ItemPrices.GetIndexedPrice(chapter, 2);
                         heal_ = 3;
                         break;
                     default:
-                        amount_ = ConfigManager.Instance.ItemPrices.GetHealCost(chapter, 1);
+                        amount_ = ConfigManager.Instance.ItemPrices.GetIndexedPrice(chapter, 1);
                         heal_ = 4;
                         break;
                 }

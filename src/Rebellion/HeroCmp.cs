@@ -876,7 +876,7 @@ namespace Rebellion
 					return;
 			}
 
-			if (weapon.FirearmsType == FirearmsType.Gun)
+			if (weapon.WeaponKind == WeaponKind.Gun)
 			{
 				GunItem gunData = weapon as GunItem;
 				if (!gunData.IsInfiniteAmmo())
@@ -923,7 +923,7 @@ namespace Rebellion
 			float result = 1.0f;
 
 			// 在武器没有被更换的情况下
-			if (weapon.Id != mDefaultWeapon.Id && weapon.FirearmsType == FirearmsType.Gun)
+			if (weapon.Id != mDefaultWeapon.Id && weapon.WeaponKind == WeaponKind.Gun)
 			{
 				GunItem gunData = weapon as GunItem;
 				if (!gunData.IsInfiniteAmmo())
@@ -945,7 +945,7 @@ namespace Rebellion
 			int usedAmmo = 0;
 
 			// 在武器没有被更换的情况下
-			if (weapon.Id != mDefaultWeapon.Id && weapon.FirearmsType == FirearmsType.Gun)
+			if (weapon.Id != mDefaultWeapon.Id && weapon.WeaponKind == WeaponKind.Gun)
 			{
 				GunItem gunData = weapon as GunItem;
 				if (!gunData.IsInfiniteAmmo())
@@ -966,7 +966,7 @@ namespace Rebellion
 			// Only the first backpack slot is refilled. Other backpack weapons, non-guns and
 			// infinite-ammo guns get nothing.
 			WeaponItem backWeapon = mHeroWeapon.GetBackpackWeapon( 0 );
-            if (backWeapon != null && backWeapon.FirearmsType == FirearmsType.Gun)
+            if (backWeapon != null && backWeapon.WeaponKind == WeaponKind.Gun)
             {
 				GunItem gunData = backWeapon as GunItem;
                 if (!gunData.IsInfiniteAmmo())

@@ -88,16 +88,16 @@ namespace Rebellion
                 }
             }
 
-            // A stowed weapon's BBKIEEIHDHH counts down each frame and is clamped so it never goes
+            // A stowed weapon's CD counts down each frame and is clamped so it never goes
             // below zero.
             foreach (WeaponItem backpackWeapon in backpackWeapons)
             {
-                if (backpackWeapon.BBKIEEIHDHH > 0)
+                if (backpackWeapon.CD > 0)
                 {
-                    backpackWeapon.BBKIEEIHDHH -= Time.deltaTime;
-                    if (backpackWeapon.BBKIEEIHDHH <= 0)
+                    backpackWeapon.CD -= Time.deltaTime;
+                    if (backpackWeapon.CD <= 0)
                     {
-                        backpackWeapon.BBKIEEIHDHH = 0;
+                        backpackWeapon.CD = 0;
                     }
                 }
             }
@@ -204,16 +204,16 @@ namespace Rebellion
 
             if (Slots[slot] == null)
             {
-                promise.JJLDKNGKMGL(new ApplicationException("No weapon!"));
+                promise.Reject(new ApplicationException("No weapon!"));
                 return promise;
             }
 
-            if (Slots[slot].BFCNEPFADNC == WeaponKind.Gun)
+            if (Slots[slot].WeaponKind == WeaponKind.Gun)
             {
                 GunItem gun = Slots[slot] as GunItem;
                 // Empty only counts when the owner lacks NoCostAmmo; with it, a gun at zero still
                 // fires.
-                if (gun.LFBKKOGHJLP == 0 && !gun.Owner.HasStatus(UnitState2.NoCostAmmo) )
+                if (gun.Ammo == 0 && !gun.Owner.HasStatus(UnitState2.NoCostAmmo) )
                 {
 
                     Singleton<SoundManager>.Instance.PlaySound(9004, false);
@@ -223,8 +223,8 @@ namespace Rebellion
                     {
                         // && binds tighter than ||, so a candidate qualifies if it is a gun with
                         // ammo left, or if it is any sword.
-                        if (candidate.BFCNEPFADNC == WeaponKind.Gun && (candidate as GunItem).LFBKKOGHJLP > 0
-                            || candidate.BFCNEPFADNC == WeaponKind.Sword)
+                        if (candidate.WeaponKind == WeaponKind.Gun && (candidate as GunItem).Ammo > 0
+                            || candidate.WeaponKind == WeaponKind.Sword)
                         {
                             SwitchWeapon();
                             found = true;
@@ -238,7 +238,7 @@ namespace Rebellion
                     {
                         Debug.Log("没有可用武器");
                         SetTemporaryWeapon(defaultGun);
-                        promise.JJLDKNGKMGL(new ApplicationException("Out Of Ammo!"));
+                        promise.Reject(new ApplicationException("Out Of Ammo!"));
                         return promise;
                     }
                 }
@@ -339,13 +339,13 @@ namespace Rebellion
                     // Weapons that do not follow aim reset the spine to their fixed angle.
                     // InitRotation is in degrees and becomes a unit vector, for example 90 gives
                     // (0, 1).
-                    if (!Slots[0].EGKIIBGOBJD.FollowRotation)
+                    if (!Slots[0].WeaponData.FollowRotation)
                     {
-                        float angle = Slots[0].EGKIIBGOBJD.InitRotation;
+                        float angle = Slots[0].WeaponData.InitRotation;
                         angle *= Mathf.Deg2Rad;
                         Vector2 direction = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
                         Spine.Rotate(direction);
-                        Spine.ToggleRotation(Slots[0].EGKIIBGOBJD.Name, true);
+                        Spine.ToggleRotation(Slots[0].WeaponData.Name, true);
                     }
                     UnEquipWeapon(0);
                 }
@@ -378,13 +378,13 @@ namespace Rebellion
             if (Slots[0] != null)
             {
                 ReleaseWeaponAbility(Slots[0]);
-                if (!Slots[0].EGKIIBGOBJD.FollowRotation)
+                if (!Slots[0].WeaponData.FollowRotation)
                 {
-                    float angle = Slots[0].EGKIIBGOBJD.InitRotation;
+                    float angle = Slots[0].WeaponData.InitRotation;
                     angle *= Mathf.Deg2Rad;
                     Vector2 direction = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
                     Spine.Rotate(direction);
-                    Spine.ToggleRotation(Slots[0].EGKIIBGOBJD.Name, true);
+                    Spine.ToggleRotation(Slots[0].WeaponData.Name, true);
                 }
                 UnEquipWeapon(0);
             }

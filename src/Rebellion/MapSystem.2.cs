@@ -18,28 +18,12 @@ namespace Rebellion
             // The returned promise resolves only after the old maps are cleared and the new
             // basement is initialised, so callers never see the new basement mixed with rooms
             // still being despawned.
-            Promise completion = new Promise();
-            ClearMapsRoutine().Then(delegate
-            {
-                EdgeAnchor.CurrentBasement = basementTilemap.GetComponent<BasementTileSet>();
-                string basementPath = this.GetNormalRegion(this.chapterIndex).BasementPath;
-                if (EdgeAnchor.CurrentBasement.Theme == "underworld" ||
-                    EdgeAnchor.CurrentBasement.Theme == "prison" ||
-                    EdgeAnchor.CurrentBasement.Theme == "forest")
-                {
-                    // For these themes, the basement path is filled in with the number of lower
-                    // chapters in the current chapter. A chapterIndex of -1 uses 0. For example, a
-                    // path "basement_x" with 5 configs becomes "basement_5".
-                    int chapterCount = 0;
-                    if (this.chapterIndex != -1)
-                        chapterCount = this.chapterConfigs[this.chapterIndex].Count;
-                    // String.Replace swaps every "x" in the path, not only one placeholder.
-                    basementPath = basementPath.Replace("x", chapterCount.ToString());
-                }
-                EdgeAnchor.CurrentBasement.Init(basementPath, true);
-                completion.Resolve();
-            });
-            return completion;
+            var state = new BasementLoadContext();
+            state.owner = this;
+            state.basementTilemap = basementTilemap;
+            state.completion = new Promise();
+            ClearMapsRoutine().Then(state.LoadBasement2);
+            return state.completion;
         }
 
         public IPromise<bool> LoadChapter(int chapter, int nodeIndex,
@@ -556,7 +540,7 @@ namespace Rebellion
                         MapSize.Large),
                 };
                 if (GameController.Instance.GameMode == GameMode.Daily &&
-                    GameController.Instance.DailyChallenge.LargeMapsOnly)
+                    GameController.Instance.DailyChallenge.BigMap)
                 {
                     // This leaves only large maps selectable when the daily challenge asks for
                     // them.

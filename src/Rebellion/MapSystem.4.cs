@@ -880,7 +880,7 @@ namespace Rebellion
                             // and the door bounds are marked as wall. Pass rooms get none of this.
                             thisDir.SourceTilemap.gameObject.SetActive(false);
                             UpdateMapGridInfo(thisDir.WorldRect, null);
-                            UpdateMapGridInfo(thisDir.Door.Bounds, CellGrid.CellState.墙壁);
+                            UpdateMapGridInfo(thisDir.Door.Bounds, CellGrid.CellState.Fill);
 
 
 
@@ -915,7 +915,7 @@ namespace Rebellion
                             }
                             thatDisDir.SourceTilemap.gameObject.SetActive(false);
                             UpdateMapGridInfo(thatDisDir.WorldRect, null);
-                            UpdateMapGridInfo(thatDisDir.Door.Bounds, CellGrid.CellState.墙壁);
+                            UpdateMapGridInfo(thatDisDir.Door.Bounds, CellGrid.CellState.Fill);
 
 
 

@@ -86,7 +86,7 @@ namespace Rebellion
 					.MultiplyPoint3x4(markers[i].Point.center);
 				var tarotController = tarotObj.GetComponent<TarotController>();
 				// In heart-beat daily challenges, the cards are placed face down.
-				if (GameController.Instance.DailyChallenge.IsHeartBeat)
+				if (GameController.Instance.DailyChallenge.DarkTarot)
 				{
 					tarotController.back = true;
 				}

@@ -14,8 +14,8 @@ namespace Rebellion {
             // such as those of neighbouring cells, are not counted. Hits beyond the length of
             // OverlapBuffer are not reported.
             int count = Physics2D.OverlapBox(p, Maps.Grid.CellSize * 0.9f, 0.0f, ObstacleFilter, OverlapBuffer);
-            // Any collider decides the cell. It is Block if one collider is on the object or
-            // bullet-object layer, and Building otherwise. Room and room-object bounds are only
+            // Any collider decides the cell. It is Occupy if one collider is on the object or
+            // bullet-object layer, and Fill otherwise. Room and room-object bounds are only
             // checked for cells with no collider.
             if (count > 0) {
                 bool IsBlockCell = false;
@@ -26,16 +26,16 @@ namespace Rebellion {
                         break;
                     }
                 }
-                Maps.Grid.Cells[X,Y] = (byte)(IsBlockCell ? CellGrid.CellState.Block : CellGrid.CellState.Building);
+                Maps.Grid.Cells[X,Y] = (byte)(IsBlockCell ? CellGrid.CellState.Occupy : CellGrid.CellState.Fill);
                 return;
             }
 
             // Rooms are checked before room objects, and the first containing one wins; both give
-            // Bound.
+            // Space.
             for (int k = 0; k < Maps.RoomCount; ++k) {
                 Room rf = Maps.GetRoom(k);
                 if (rf.WorldBounds.Contains(p)) {
-                    Maps.Grid.Cells[X,Y] = (byte)CellGrid.CellState.Bound;
+                    Maps.Grid.Cells[X,Y] = (byte)CellGrid.CellState.Space;
                     return;
                 }
             }
@@ -43,7 +43,7 @@ namespace Rebellion {
             for (int k = 0; k < Maps.RoomObjectCount; ++k) {
                 var rf = Maps.GetRoomObject(k);
                 if (rf.AreaRect.Contains(p)) {
-                    Maps.Grid.Cells[X,Y] = (byte)CellGrid.CellState.Bound;
+                    Maps.Grid.Cells[X,Y] = (byte)CellGrid.CellState.Space;
                     return;
                 }
             }

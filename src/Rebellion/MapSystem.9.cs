@@ -182,7 +182,7 @@ public partial class MapSystem : MonoBehaviour {
                 // Sides with no valid source room are left unchanged in the grid.
                 if (owner.Maps.IsValidRoomIndex(mapLinker.SourceMapId)) {
                     if (mapLinker.Door) {
-                        owner.UpdateMapGridInfo(mapLinker.Door.Bounds, CellGrid.CellState.Open);
+                        owner.UpdateMapGridInfo(mapLinker.Door.Bounds, CellGrid.CellState.Space);
                     }
 
                     Room mapSrc = owner.Maps.GetRoom(mapLinker.SourceMapId);
@@ -193,7 +193,7 @@ public partial class MapSystem : MonoBehaviour {
                         // door on our Left pairs with that room's Right.
                         DoorController oppositeDoor = mapSrc.GetDoor(ExitPoint.Opposite(i)).Door;
                         if (oppositeDoor) {
-                            owner.UpdateMapGridInfo(oppositeDoor.Bounds, CellGrid.CellState.Open);
+                            owner.UpdateMapGridInfo(oppositeDoor.Bounds, CellGrid.CellState.Space);
                         }
                     }
                 }

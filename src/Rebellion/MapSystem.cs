@@ -322,7 +322,7 @@ public partial class MapSystem : MonoBehaviour {
     // have been started, without waiting for them to finish.
     foreach (var rect in rects)
     {
-      UpdateMapGridInfo(rect, CellGrid.CellState.None);
+      UpdateMapGridInfo(rect, CellGrid.CellState.Fill);
     }
 
     return Promise.All(promises);

@@ -788,7 +788,7 @@ namespace Rebellion
 							break;
 						}
 						case 6:
-							Singleton<NpcChoicePool>.Instance.MNNGJJFCJBE();
+							Singleton<NpcChoicePool>.Instance.Refresh();
 							Singleton<RandomItemAbilityPool>.Instance.RefreshAbilities();
 							Singleton<OrnamentCollection>.Instance.RefreshLists();
 							break;
@@ -1233,7 +1233,7 @@ namespace Rebellion
 								int item = (int)list[i];
 								OwnedWeaponIds.Add(item);
 							}
-							Singleton<NpcChoicePool>.Instance.MNNGJJFCJBE();
+							Singleton<NpcChoicePool>.Instance.Refresh();
 						}
 						if (data.TryGetValue("component", out list))
 						{
@@ -2088,7 +2088,7 @@ namespace Rebellion
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				dictionary.Add("session", LoginManager.Session);
 				string text = "";
-				if (GameController.Instance.HeroEntity != null && !GameController.Instance.HeroEntity.OEFHKGJGIBM)
+				if (GameController.Instance.HeroEntity != null && !GameController.Instance.HeroEntity.IsActive)
 				{
 					text = JsonMapper.ToJson(HeroLoadout.FromHeroData(GameController.Instance.HeroEntity));
 				}

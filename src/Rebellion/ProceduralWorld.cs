@@ -145,7 +145,7 @@ namespace Rebellion
 				this.waves.Add(go);
 			}
 			
-			var lakeMaps = mapSys.Maps.LakeMaps;
+			var lakeMaps = mapSys.Maps.Rooms;
 			if(lakeMaps != null)
 			{
 				foreach(var lakeMap in lakeMaps)
@@ -159,9 +159,9 @@ namespace Rebellion
 					shadow.transform.parent = lakeMap.TargetGroup.transform;
 					shadow.transform.localScale = new Vector3(shadowSize.x / shadowSpriteSize.x, shadowSize.y / shadowSpriteSize.y, 1.0f);
 					shadow.transform.position = new Vector2(newRect.center.x, newRect.y - gridSize.y * 0.75f);
-					// Only Big lakes get the padding and row trim; other lakes use AreaRect
+					// Only horizontal lakes get the padding and row trim; other lakes use AreaRect
 					// unchanged.
-					if(lakeMap.Orientation == Lake.Big)
+					if(lakeMap.Orientation == Orientation.horizontal)
 					{
 						newRect.Set(newRect.x - borderDelta, newRect.y - borderDelta, newRect.width + borderDelta*2, newRect.height - gridSize.y + borderDelta*2);
 					}
@@ -244,7 +244,7 @@ namespace Rebellion
 
 					// When no matching water block is found, this island is skipped, so a map can
 					// end up with fewer than treeCount islands.
-					GridRect? findRt = curRoom.SearchNearestBlock(x, y, 7, 7, CellGrid.CellState.Water, 8, 0);
+					GridRect? findRt = curRoom.SearchNearestBlock(x, y, 7, 7, CellGrid.CellState.Space, 8, 0);
 					if(findRt.HasValue)
 					{
 						//生成树
@@ -272,7 +272,7 @@ namespace Rebellion
 						// the map grid, marked as None.
 						if(global::Utils.GeometryUtils.IntersectRect(curRoomRect, collisionRect, out refreshRect))
 						{
-							mapSys.UpdateMapGridInfo(refreshRect, CellGrid.CellState.None);
+							mapSys.UpdateMapGridInfo(refreshRect, CellGrid.CellState.Fill);
 						}
 
 						// Unlike map areas, island ripples keep the full height and only gain

@@ -89,9 +89,9 @@ namespace Rebellion
             {
                 if (GameController.Instance.DailyChallenge.MoreMonsters)
                     monsterNumRate *= 1.5f;
-                if (GameController.Instance.DailyChallenge.WolfChallenge)
+                if (GameController.Instance.DailyChallenge.WolfMode)
                     dailyChallengeType = MonsterType.DailyChallengeWolf;
-                else if (GameController.Instance.DailyChallenge.BadassChallenge)
+                else if (GameController.Instance.DailyChallenge.EliteMode)
                     dailyChallengeType = MonsterType.DailyChallengeBadass;
                 else
                     dailyChallengeType = m_MapSystem.CurrentUnit.Boss;
@@ -670,7 +670,7 @@ namespace Rebellion
                     {
                         GameController.Instance.OnFinishDailyChallenge(true);
 
-                        GameController.Instance.DailyChallenge.Finish();
+                        GameController.Instance.DailyChallenge.DeactivateChallenges();
                         DailyChallengeEndUI ui = Singleton<WindowManager>.Instance.OpenWindow(WindowId.DailyChallengeEnd,
                             GameUI.Instance.transform.parent, 0.8f).GetComponent<DailyChallengeEndUI>();
                         var heroData = DailyChallengeEndUI.GetHeroData(GameController.Instance.HeroEntity, true);

@@ -137,7 +137,7 @@ namespace Rebellion
                 cbox.CloseCheckBox();
             }};
 
-            var unitPrice = ConfigManager.Instance.ItemPrices.GetBulletPrice(new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex), 2);
+            var unitPrice = ConfigManager.Instance.ItemPrices.GetBasicPrice(new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex), 2);
             // Enabled is computed once, when the box is built. Later gold changes do not update
             // it.
             var checkData2 = new CheckBox.CheckBoxEntry { Text = "我要买弹药。", Enabled = goldCmp.CurrentGold() >= unitPrice, Callback = delegate(CheckBoxItem item) {

@@ -72,6 +72,7 @@ namespace GameServerStandIn
             public int MoneyCents;
             public int Stock = -1;
             public int GrantGold;
+            public int GrantTicket;
             public bool IsBox;
         }
 
@@ -107,7 +108,7 @@ namespace GameServerStandIn
             new Offer { Id = 21, Group = "box.normal", Diamond = 50, IsBox = true, GrantGold = 200 },
             new Offer { Id = 31, Group = "gold", Fields = "\"cnt\":1000", Diamond = 10, GrantGold = 1000 },
             new Offer { Id = 41, Group = "diamond", Fields = "\"cnt\":60", MoneyCents = 600 },
-            new Offer { Id = 51, Group = "ticket", Fields = "\"cnt\":1", Diamond = 20 },
+            new Offer { Id = 51, Group = "ticket", Fields = "\"cnt\":1", Diamond = 20, GrantTicket = 1 },
         };
 
         public GameServer()
@@ -417,6 +418,7 @@ namespace GameServerStandIn
             if (stock > 0)
                 account.Stock[offer.Id] = stock - 1;
             account.Gold += offer.GrantGold;
+            account.Ticket += offer.GrantTicket;
             if (offer.IsBox)
                 return Ok("\"base\":{\"gold\":" + offer.GrantGold + "}");
             return Ok(offer.GrantGold > 0 ? "\"gold\":" + offer.GrantGold : "");

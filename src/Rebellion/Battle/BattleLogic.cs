@@ -186,7 +186,7 @@ namespace Rebellion.Battle
         {
             for (int i = 0; i < 5; i++)
             {
-                Tower2 tower = GameState.Effects.CreateTower();
+                Tower2 tower = GameState.Effects.Build();
                 // X = -10 + 2.5 * i, giving -10, -7.5, -5, -2.5 and 0, all at Y = 1.5.
                 tower.DefaultPose = new Vector32(Fixed.Add(Fixed.Create(-10), Fixed.Multiply(Fixed.Create(2.5f), i)), Fixed.Create(1.5f), Fixed.Zero);
                 tower.Render(0f);
@@ -196,7 +196,7 @@ namespace Rebellion.Battle
         public void CreateSoldiers()
         {
             soldiersCreated = true;
-            Soldier2 soldier = GameState.Spawner.CreateSoldier();
+            Soldier2 soldier = GameState.Spawner.Spawn();
             soldier.DefaultPose = new Vector32(Fixed.Create(-12), Fixed.Create(-2), Fixed.Create(0));
             soldier.Render(0f);
             // Speed is 3 plus the random value, so the draw order must match in a replay.

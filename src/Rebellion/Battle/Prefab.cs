@@ -15,7 +15,7 @@ namespace Rebellion.Battle
 			UnityEngine.Object resource = Resources.Load(path);
 			if (resource == null)
 			{
-				Logger.NEKJINLGGIE("no exist res path:" + path);
+				Logger.LogError("no exist res path:" + path);
 				return null;
 			}
 

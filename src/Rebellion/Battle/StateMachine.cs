@@ -77,7 +77,7 @@ namespace Rebellion.Battle
 			else
 			{
 				// An unknown id leaves the current handler active.
-				Logger.NEKJINLGGIE("no such StateEnum regist:" + state);
+				Logger.LogError("no such StateEnum regist:" + state);
 			}
 		}
 	}

@@ -132,5 +132,18 @@ namespace Rebellion.Tests
             Engine.RunFrames(2);
             Assert.Equal(TaskStatus.Failure, starter.ExecutionStatus);
         }
+    
+
+        [Fact]
+        public void TaskWithoutATargetObjectActsOnTheTreesOwnObject()
+        {
+            Engine.Reset();
+            BehaviorTree tree = NewTree("Tree", new SetGameObjectActive
+            {
+                TargetObject = SharedGameObject.FromGameObject(null), IsActive = SharedBool.FromBool(false)
+            });
+            Engine.RunFrames(2);
+            Assert.False(tree.gameObject.activeSelf);
+        }
     }
 }

@@ -57,5 +57,40 @@ namespace Rebellion.Tests
             Engine.RunFrames(35);
             Assert.True(smoke == null);
         }
+    
+
+        [Fact]
+        public void GhostKnifeRingSpreadsItsKnivesSpinsThemAndRescalesTheRing()
+        {
+            Engine.Reset();
+            Engine.FrameTime = 0.0625f;
+            var ring = new GameObject("Knives").AddComponent<GhostKnife>();
+            ring.childRandomPos = false;
+            ring.RotationSpeed = 90f;
+            var knives = new System.Collections.Generic.List<GameObject>();
+            for (int i = 0; i < 4; i++)
+            {
+                knives.Add(new GameObject("Knife" + i));
+            }
+
+            ring.SetRadius(2f, knives);
+            // From +x: 0, +90, -90 and 180 degrees.
+            Assert.Equal(new Vector3(2f, 0f, 0f), knives[0].transform.position);
+            Assert.True(Vector3.Distance(new Vector3(0f, 2f, 0f), knives[1].transform.position) < 1e-4f);
+            Assert.All(knives, k => Assert.Same(ring.transform, k.transform.parent));
+
+            // The same radius again changes nothing.
+            knives[0].transform.localPosition = new Vector3(5f, 0f, 0f);
+            ring.SetRadius(2f, knives);
+            Assert.Equal(5f, knives[0].transform.localPosition.x);
+            knives[0].transform.localPosition = new Vector3(2f, 0f, 0f);
+
+            // A quarter turn in one second carries the first knife from +x to +y.
+            Engine.RunFrames(16);
+            Assert.True(Vector3.Distance(new Vector3(0f, 2f, 0f), knives[0].transform.position) < 1e-3f);
+
+            ring.SetRadius(3f);
+            Assert.True(Vector3.Distance(new Vector3(0f, 3f, 0f), knives[0].transform.position) < 1e-3f);
+        }
     }
 }
