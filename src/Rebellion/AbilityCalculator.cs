@@ -269,7 +269,7 @@ namespace Rebellion
 
               if (entryData.TryGetValue("AbilityName", out var abilityNameData))
               {
-                entry.AbilityName = (string)abilityNameData;
+                entry.Ability = (string)abilityNameData;
               }
 
               route.EnemySpawns[j] = entry;

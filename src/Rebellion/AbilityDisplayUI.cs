@@ -344,7 +344,7 @@ namespace Rebellion
 			int randomItemAbilityId = ConfigManager.Instance.GetRandomItemAbilityId(abilityName);
 			// Random.Range on ints excludes the maximum, so each offset is in -3..2.
 			Vector3 positionOffset = new Vector3(UnityEngine.Random.Range(-3, 3), UnityEngine.Random.Range(-3, 3), -10f);
-			MapSystem.Instance2.DropItemManager.DropItem(position, randomItemAbilityId, positionOffset, false);
+			MapSystem.Instance2.DropItemManager.DropAbility(position, randomItemAbilityId, positionOffset, false);
 		}
 
 		private void UnlockSwitchWeapon()

@@ -19,7 +19,7 @@ namespace Rebellion
                 UnitController unitCmp = target.GetComponentInParent<UnitController>();
                 // With no living unit behind the collider, the arrow is removed and leaves no
                 // effect.
-                if (unitCmp == null || unitCmp.Data.IsDead)
+                if (unitCmp == null || unitCmp.Data.IsActive)
                 {
                     if (this.HasDie)
                     {

@@ -138,7 +138,7 @@ namespace Rebellion
                 System.Action callback = () =>
                 {
                     temp.gameObject.SetActive(false);
-                    var mapId = MapSystem.Instance2.Maps.CurrentMapLevel;
+                    var mapId = MapSystem.Instance2.Maps.CurrentRoomIndex;
                     int[] bossIds = {10083,10084};
                     // With equal weights, each of the two bosses is picked half of the time.
                     int bossindex = RandomHelper.WeightedIndex(new float[] { 0.5f, 0.5f });

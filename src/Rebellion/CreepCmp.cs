@@ -112,14 +112,14 @@ namespace Rebellion
                 var w = pWeaponCmp.CreateWeapon(weaponData, 1, ItemQuality.white, 0);
                 if (w == null)
                     continue;
-                w.displayData.AttackAnimation = AttackAnimation;
+                w.WeaponData.AttackAnimation = AttackAnimation;
                 weaponCtrls[i].Init(w, unit);
                 pWeaponCmp.EquipWeapon(w, i);
                 if (w.WeaponKind == WeaponKind.Gun)
                 {
                     // Assumes every Range weapon is a GunItem; any other type makes rw null.
                     var rw = w as GunItem;
-                    rw.numberBullet = -1;
+                    rw.Ammo = -1;
                     var firemComp = weaponCtrls[i].GetComponent<FireCmp>();
                     if (firemComp)
                     {
@@ -196,18 +196,18 @@ namespace Rebellion
 
             if (dropMoney != null && dropMoney.Value > 0)
             {
-                MapSystem.Instance2.DropItemManager.DropMoney(transform.position, dropMoney.Value, inflicter, null, 3f);
+                MapSystem.Instance2.DropItemManager.SpawnCoins(transform.position, dropMoney.Value, inflicter, null, 3f);
             }
 
             if (dropGem != null && dropGem.Value > 0)
             {
                 var pos = transform.position;
                 pos.z = -1;
-                // One DropGem call for each point of the value, all at the same position with z =
+                // One DropAmmo call for each point of the value, all at the same position with z =
                 // -1.
                 for (var i = 0; i < dropGem.Value; ++i)
                 {
-                    MapSystem.Instance2.DropItemManager.DropGem(pos, 0);
+                    MapSystem.Instance2.DropItemManager.DropAmmo(pos, 0);
                 }
             }
 
@@ -227,7 +227,7 @@ namespace Rebellion
             {
                 var pos = transform.position;
                 pos.z = -1;
-                MapSystem.Instance2.DropItemManager.DropAttachment(pos, dropAttachmentId.IntValue);
+                MapSystem.Instance2.DropItemManager.DropOrnament(pos, dropAttachmentId.IntValue, Vector3.zero);
             }
         }
 

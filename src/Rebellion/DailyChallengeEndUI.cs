@@ -254,14 +254,14 @@ namespace Rebellion
 
             if (weapon != null)
             {
-                data.ItemTextures.Add(weapon.ItemData.Texture);
+                data.ItemTextures.Add(weapon.WeaponData.Texture);
             }
 
             if (heroWeaponCmp.BackpackWeapons.Count > 0)
             {
                 backpackWeapon = heroWeaponCmp.GetBackpackWeapon(0);
                 data.BackpackWeapon = backpackWeapon;
-                data.ItemTextures.Add(backpackWeapon.ItemData.Texture);
+                data.ItemTextures.Add(backpackWeapon.WeaponData.Texture);
             }
 
             var ornaments = heroWeaponCmp.GetOrnaments();
@@ -274,7 +274,7 @@ namespace Rebellion
                 var ornament = ornaments[i];
                 if (ornament != null && ornament.Items.Count > 0)
                 {
-                    data.OrnamentTextures.Add(ornament.Items[0].ItemData.Texture);
+                    data.OrnamentTextures.Add(ornament.Items[0].ItemDataBase.Texture);
                     data.Ornaments[i] = ornament.Clone();
                 }
             }

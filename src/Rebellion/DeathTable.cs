@@ -48,7 +48,7 @@ namespace Rebellion
 
             var pos = transform.position + new Vector3(0, 1.36f, 0);
             var npc = UnitSpawnMgr.Instance.SpawnUnit(10082, UnitKind.Creep, "creep/死神", pos,
-                MapSystem.Instance2.Maps.FindGrid(pos), true);
+                MapSystem.Instance2.Maps.FindRoomAt(pos), true);
             m_grimReaper = npc.GetComponent<GrimReaperCmp>();
             m_grimReaper.transform.parent = UnitSpawnMgr.Instance.CreepHolder;
             m_grimReaper.transform.position = pos;

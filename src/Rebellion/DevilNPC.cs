@@ -46,8 +46,8 @@ namespace Rebellion
         {
             ArmorCmp armorCmp = uc.GetComponent<ArmorCmp>();
             UnitModifierCmp modifierCmp = uc.GetComponent<UnitModifierCmp>();
-            int maxArmor = armorCmp.Armor.GAOABFAOJFH;
-            // Refuses when the trade is already done or Armor.GAOABFAOJFH is below the price. With
+            int maxArmor = armorCmp.Armor.MaxArmor;
+            // Refuses when the trade is already done or Armor.MaxArmor is below the price. With
             // the default price 2 and a value of 1, no check box is offered.
             if (_killed || maxArmor < _price)
             {

@@ -357,7 +357,7 @@ namespace Rebellion
 				Accuracy = "?";
 				WeaponName = "??";
 			} else {
-				WeaponAttack = ((int)Item.WeaponItem.CalculationWeaponLv(data.Damage, 0, 1f)).ToString ();
+				WeaponAttack = ((int)Item.WeaponItem.GetLevelValue(data.Damage, 0, 1f)).ToString ();
 				// Shown as attacks per second: an interval of 0.5 shows "2".
 				AttackSpeed = (1 / data.AttackInterval).ToString ();
 				if ((Item.WeaponKind)data.WeaponType == Item.WeaponKind.Gun) {

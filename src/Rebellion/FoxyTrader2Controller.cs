@@ -125,7 +125,7 @@ namespace Rebellion
 		private void CalculateValueToSampleRandomEquip ()
 		{
 			Chapter chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-			this._costToSampleRandomItem = ConfigManager.Instance.ItemPrices.AHBMCLKOOKH(chapter);
+			this._costToSampleRandomItem = ConfigManager.Instance.ItemPrices.GetBasePrice(chapter);
 		}
 
 		public void OnPickUp(UnitController role)

@@ -177,7 +177,7 @@ namespace Rebellion
 		private void CalculateValueToSampleRandomEquip ()
 		{
 			Chapter chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-			this._costToSampleRandomItem = ConfigManager.Instance.ItemPrices.CMLBILLAKLO(chapter);
+			this._costToSampleRandomItem = ConfigManager.Instance.ItemPrices.GetBuyPrice(chapter);
 		}
 
 		public void OnPickUp(UnitController role)

@@ -366,7 +366,7 @@ namespace Rebellion
             GC.Collect();
 
             // The hero must already be spawned here, since OnHeroSpawned is what sets HeroEntity.
-            HeroEntity.GetSceneComponent<AbilityCmp>().PrimaryAbility.Refresh();
+            HeroEntity.GetSceneComponent<AbilityCmp>().PrimaryAbility.ResetCooldown();
         }
 
         private void PlaceHeroInCurrentRoom(Unit2 hero)
@@ -389,14 +389,14 @@ namespace Rebellion
                 {
                     if (nextMapData.GetDoor(direction).SourceMapId != -1)
                     {
-                        heroCmp.transform.position = MapSys.Maps.GetRoomObject(nextMapData.GetDoorTarget(direction)).Area.center;
+                        heroCmp.transform.position = MapSys.Maps.GetRoomObject(nextMapData.GetDoorTarget(direction)).AreaRect.center;
                         break;
                     }
                 }
             }
             else
             {
-                heroCmp.transform.position = MapSys.Maps.Grid.FindNearestWalkable(
+                heroCmp.transform.position = MapSys.Maps.Grid.FindNearestSpaceFromWorld(
                     nextMapData.WorldBounds.center, null, 0).Value;
             }
 
@@ -460,7 +460,7 @@ namespace Rebellion
 
                                chestCtrl.transform.parent = MapSys.MapParent.transform;
                                chestCtrl.transform.position = MapSys.Maps.GetRoom(0).WorldBounds.center;
-                               MapSys.DropItemManager.RefreshDropItems();
+                               MapSys.DropItemManager.ResetSlots();
                            }
                            GameUI.Instance.ChangeShowGoldAndSoul(true);
 
@@ -540,7 +540,7 @@ namespace Rebellion
 
                                 chestCtrl.transform.parent = MapSys.MapParent.transform;
                                 chestCtrl.transform.position = MapSys.Maps.GetRoom(0).WorldBounds.center;
-                                MapSys.DropItemManager.RefreshDropItems();
+                                MapSys.DropItemManager.ResetSlots();
                             }
                             loadingUI.Hide();
                             this.OnChapterReady(chapterUpper, chapterLower);
@@ -729,7 +729,7 @@ namespace Rebellion
             // The reward is scaled by the hero's HundredBaseStat as a percentage and truncated. A
             // reward of 50 at Value 120 gives 60, at Value 100 gives 50, and a reward of 3 at
             // Value 99 gives 2.97, stored as 2.
-            int add = (int)(ConfigManager.Instance.Souls.GetReward(MapSys.ChapterIndex)
+            int add = (int)(ConfigManager.Instance.Souls.RollSoul(MapSys.ChapterIndex)
                 * (player.Value / 100.0f));
             PlayerProfile.Instance.Currency += add;
             PlayerProfile.Instance.Save();
@@ -1296,8 +1296,8 @@ namespace Rebellion
                         dictionary[keyValue.Key] = true;
                 }
             }
-            int weaponId1 = weapon1.WeaponId;
-            int weaponId2 = backpackWeapon != null ? backpackWeapon.WeaponId : -1;
+            int weaponId1 = weapon1.Id;
+            int weaponId2 = backpackWeapon != null ? backpackWeapon.Id : -1;
             // The second slot holds -1 when there is no backpack weapon.
             int[] excludeWeaponIds = new int[2] { weaponId1, weaponId2 };
             int pickedCount = 0;

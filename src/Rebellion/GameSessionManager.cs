@@ -499,6 +499,8 @@ namespace Rebellion
 
         private string ability;
 
+        private string abilityFile;
+
         public int Id
         {
             get
@@ -520,6 +522,21 @@ namespace Rebellion
             set
             {
                 ability = value;
+            }
+        }
+
+        /// <summary>
+        /// The ability file (KeyValues table) that Ability is looked up in, for a route's enemy abilities.
+        /// </summary>
+        public string AbilityFile
+        {
+            get
+            {
+                return abilityFile;
+            }
+            set
+            {
+                abilityFile = value;
             }
         }
     }

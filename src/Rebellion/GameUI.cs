@@ -715,7 +715,7 @@ namespace Rebellion
             {
                 // A charge weapon gets its controller's ChargeCmp from the registry; other weapons
                 // clear it. With no weapon, Charge is left as is.
-                if (tempWeapon.AttackDefinition.TriggerType == ChargeTriggerType)
+                if (tempWeapon.WeaponData.TriggerType == ChargeTriggerType)
                 {
                     ChargeCmp chargeCmp =
                         Singleton<InstanceIdRegistry>.Instance.GetItem<WeaponController>(tempWeapon.InstanceId).GetComponent<ChargeCmp>();
@@ -732,11 +732,11 @@ namespace Rebellion
             // argument.
             weaponCmp.OnWeaponRemoved += OnWeaponChanged;
             _triggerType =
-                (AttackTriggerType) _weaponCmp.GetWeapon(0).AttackDefinition.TriggerType;
+                (AttackTriggerType) _weaponCmp.GetWeapon(0).WeaponData.TriggerType;
             
             if (tempWeapon != null)
             {
-                WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(tempWeapon.AttackDefinition.Texture);
+                WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(tempWeapon.WeaponData.Texture);
             }
             else
             {
@@ -764,7 +764,7 @@ namespace Rebellion
             WeaponItem mainWeapon = _weaponCmp.GetWeapon(0);
             if (mainWeapon != null)
             {
-                if (mainWeapon.AttackDefinition.TriggerType == ChargeTriggerType)
+                if (mainWeapon.WeaponData.TriggerType == ChargeTriggerType)
                 {
                     ChargeCmp chargeCmp =
                         Singleton<InstanceIdRegistry>.Instance.GetItem<WeaponController>(mainWeapon.InstanceId).GetComponent<ChargeCmp>();
@@ -775,8 +775,8 @@ namespace Rebellion
                     _chargeUI.Charge = null;
                 }
                 // With no main weapon, _triggerType keeps its previous value.
-                _triggerType = (AttackTriggerType) mainWeapon.AttackDefinition.TriggerType;
-                WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(mainWeapon.AttackDefinition.Texture);
+                _triggerType = (AttackTriggerType) mainWeapon.WeaponData.TriggerType;
+                WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(mainWeapon.WeaponData.Texture);
             }
             else
             {

@@ -44,7 +44,7 @@ namespace Rebellion
             // shown then always matches the weapon dropped.
             if (!hasTaken && comItem == null)
             {
-                comItem = GetComboWeapon(GameController.Instance.HeroEntity.GetLivingUnit());
+                comItem = GetComboWeapon(GameController.Instance.HeroEntity.GetController());
             }
             StartCoroutine(global::Utils.CoroutineHelper.WaitSecondsThen(0.0f, InitSkin));
         }
@@ -206,7 +206,7 @@ namespace Rebellion
 
             unit.GetComponent<HeroWeaponCmp>();
             Chapter curChapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-            needGold = ConfigManager.Instance.ItemPrices.GetSlotMoneyNeed(curChapter);
+            needGold = ConfigManager.Instance.ItemPrices.GetBasePrice(curChapter);
             return true;
         }
 

@@ -349,7 +349,7 @@ namespace Rebellion
                 WeaponItem hand = heroWeapon.GetWeapon( 0 );
                 if (hand != null)
                 {
-                    archive.mWeapons.Add( hand.GetSave() );
+                    archive.mWeapons.Add( hand.ToRecord() );
                 }
 			}
 
@@ -358,7 +358,7 @@ namespace Rebellion
                 WeaponItem backWeapon = heroWeapon.GetBackpackWeapon( i );
                 if ( backWeapon != null )
 				{
-                    archive.mWeapons.Add( backWeapon.GetSave() );
+                    archive.mWeapons.Add( backWeapon.ToRecord() );
 				}
 			}
 
@@ -416,7 +416,7 @@ namespace Rebellion
 				WeaponItem hand = heroWeapon.GetWeapon(0);
 				if (hand != null)
 				{
-					archive.Weapons.Add(hand.GetArchive());
+					archive.Weapons.Add(hand.ToProto());
 				}
 			}
 
@@ -425,7 +425,7 @@ namespace Rebellion
 				WeaponItem backWeapon = heroWeapon.GetBackpackWeapon(i);
 				if (backWeapon != null)
 				{
-					archive.Weapons.Add(backWeapon.GetArchive());
+					archive.Weapons.Add(backWeapon.ToProto());
 				}
 			}
 
@@ -679,7 +679,7 @@ namespace Rebellion
 					break;
 				case ItemKind.Blueprint:
 					Singleton<SoundManager>.Instance.PlaySound(9019, false);
-					BlueprintData weaponFormData = ConfigManager.Instance.GetBlueprintData( reward.Id );
+					ItemDataBase weaponFormData = ConfigManager.Instance.GetBlueprintData( reward.Id );
 					break;
 				case ItemKind.Ornament:
                     OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(reward.Id);
@@ -688,7 +688,7 @@ namespace Rebellion
                     int index = mHeroWeapon.OrnamentEquipSlot(ornamentData.Id);
                     if(index == -1)
                     {
-                        index = GameUI.Instance.Ornaments.mOnShowIndex;
+                        index = GameUI.Instance.Ornaments.SelectedIndex;
                     }
                     mHeroWeapon.PickUpOrnament(ornamentData, reward.Count, reward.Quality, index);
 
@@ -792,7 +792,7 @@ namespace Rebellion
 					int index = mHeroWeapon.OrnamentEquipSlot(ornament.Id);
                     if(index == -1)
                     {
-                        index = GameUI.Instance.Ornaments.mOnShowIndex;
+                        index = GameUI.Instance.Ornaments.SelectedIndex;
                     }
                     mHeroWeapon.PickUpOrnament(ornament.ItemDataBase as OrnamentData, ornament.Level, ornament.Quality, index);
 
@@ -881,11 +881,11 @@ namespace Rebellion
 				GunItem gunData = weapon as GunItem;
 				if (!gunData.IsInfiniteAmmo())
 				{
-					int maxAmmo = gunData.MaximumAmmo;
+					int maxAmmo = gunData.MaxAmmo;
 					// ammo is a fraction of the magazine, rounded up. For example, a config value
 					// of 25 becomes 0.25, which gives 30 rounds on a 120-round gun and
 					// CeilToInt(12.5) = 13 on a 50-round gun.
-					gunData.IncreaseAmmo( UnityEngine.Mathf.CeilToInt( maxAmmo * ammo ) );
+					gunData.AddAmmo( UnityEngine.Mathf.CeilToInt( maxAmmo * ammo ) );
 				}
 				else
 				{
@@ -928,8 +928,8 @@ namespace Rebellion
 				GunItem gunData = weapon as GunItem;
 				if (!gunData.IsInfiniteAmmo())
 				{
-					int maxAmmo = gunData.MaximumAmmo;
-					result = (float)gunData.RemainingAmmo / (float)maxAmmo;
+					int maxAmmo = gunData.MaxAmmo;
+					result = (float)gunData.Ammo / (float)maxAmmo;
 				}
 			}
 
@@ -950,9 +950,9 @@ namespace Rebellion
 				GunItem gunData = weapon as GunItem;
 				if (!gunData.IsInfiniteAmmo())
 				{
-					int maxAmmo = gunData.MaximumAmmo;
-					int remainAmmo = gunData.RemainingAmmo;
-					// For example, MaximumAmmo 120 and RemainingAmmo 90 give 30 used. Cases
+					int maxAmmo = gunData.MaxAmmo;
+					int remainAmmo = gunData.Ammo;
+					// For example, MaxAmmo 120 and Ammo 90 give 30 used. Cases
 					// without a finite magazine report 0.
 					usedAmmo = maxAmmo - remainAmmo;
 				}
@@ -971,8 +971,8 @@ namespace Rebellion
 				GunItem gunData = backWeapon as GunItem;
                 if (!gunData.IsInfiniteAmmo())
                 {
-                    int maxAmmo = gunData.MaximumAmmo;
-                    gunData.IncreaseAmmo( UnityEngine.Mathf.CeilToInt( maxAmmo * ammo ) );
+                    int maxAmmo = gunData.MaxAmmo;
+                    gunData.AddAmmo( UnityEngine.Mathf.CeilToInt( maxAmmo * ammo ) );
                 }
             }
 

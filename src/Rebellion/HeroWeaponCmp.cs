@@ -598,7 +598,7 @@ namespace Rebellion
                     // The int overload of Random.Range excludes its maximum, so x and y get whole
                     // values from -5 to 4. z is -10.
                     Vector3 force = new Vector3(UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5), -10);
-                    MapSystem.Instance2.DropItemManager.HPOHEEHHILM(position, itemId, force);
+                    MapSystem.Instance2.DropItemManager.DropAbility(position, itemId, force);
 
                     // The entry is removed at its own index, so later indices of abilityDatas are
                     // not shifted during the loop.
@@ -613,10 +613,10 @@ namespace Rebellion
             // moves to the nearest space cell, or stays put when none is found.
             Vector2 position = (Vector2)transform.position + new Vector2(0, Random.Range(-0.6f, -0.1f));
 
-            if (MapSystem.Instance2.Maps.Layout.GetState(position) != CellGrid.CellState.Space)
+            if (MapSystem.Instance2.Maps.Grid.GetState(position) != CellGrid.CellState.Space)
             {
-                Vector2? nearest = MapSystem.Instance2.Maps.Layout.FindNearestSpaceFromWorld(
-                    position, MapSystem.Instance2.Maps.HHPDIMFEFFM.EBELLFFHCHH);
+                Vector2? nearest = MapSystem.Instance2.Maps.Grid.FindNearestSpaceFromWorld(
+                    position, MapSystem.Instance2.Maps.CurrentRoom.WorldBounds);
 
                 if (nearest != null)
                 {
@@ -625,7 +625,7 @@ namespace Rebellion
             }
 
             Vector3 force = new Vector3(UnityEngine.Random.Range(-5, 5), UnityEngine.Random.Range(-5, 5), -10);
-            MapSystem.Instance2.DropItemManager.LLAALKNFOHA(position, force, weapon);
+            MapSystem.Instance2.DropItemManager.DropManualItem(position, force, weapon);
         }
 
         private void RemoveOrnamentAbility(Rebellion.Item.Item item)
@@ -759,8 +759,8 @@ namespace Rebellion
 
             EquipOrnament(item, slot);
 
-            OrnamentData data = item.ItemData as OrnamentData;
-            MapSystem.Instance2.DropItemManager.GLDCAKCLLIJ(data.OrnamentType, data.Id);
+            OrnamentData data = item.ItemDataBase as OrnamentData;
+            MapSystem.Instance2.DropItemManager.TryFillSlot(data.OrnamentType, data.Id);
         }
 
         private void EquipOrnament(Rebellion.Item.Item item, int slot = 0)
@@ -806,17 +806,17 @@ namespace Rebellion
         {
             Vector2 position = (Vector2)transform.position + new Vector2(0, Random.Range(-0.6f, -0.1f));
 
-            if (MapSystem.Instance2.Maps.Layout.GetState(position) != CellGrid.CellState.Space)
+            if (MapSystem.Instance2.Maps.Grid.GetState(position) != CellGrid.CellState.Space)
             {
-                Vector2? nearest = MapSystem.Instance2.Maps.Layout.FindNearestSpaceFromWorld(
-                    position, MapSystem.Instance2.Maps.HHPDIMFEFFM.EBELLFFHCHH);
+                Vector2? nearest = MapSystem.Instance2.Maps.Grid.FindNearestSpaceFromWorld(
+                    position, MapSystem.Instance2.Maps.CurrentRoom.WorldBounds);
 
                 if (nearest != null)
                 {
                     position = nearest.Value;
                 }
             }
-            MapSystem.Instance2.DropItemManager.NEPBACKBLNO(position, item);
+            MapSystem.Instance2.DropItemManager.DropOrnament(position, item);
         }
 
         public void AddOrnamentAbility(Rebellion.Item.Item item)

@@ -150,7 +150,7 @@ namespace Rebellion
 			ShowItemMessage(item);
 			base.transform.localScale = new Vector3(1.25f, 1.25f, 1f);
 			weaponIconBg.SetActive(value: true);
-			string texture = item.ItemData.Texture;
+			string texture = item.ItemDataBase.Texture;
 			weaponIcon.sprite = AssetBundles.AssetBundleManager.LoadAsset<Sprite>(texture);
 			weaponIcon.SetNativeSize();
 			GeometryUtils.AlignByPivot(weaponIcon);
@@ -214,7 +214,7 @@ namespace Rebellion
 			Item.WeaponItem weaponItem = item as Item.WeaponItem;
 			if (weaponItem != null)
 			{
-				attackText.text = weaponItem.Attack.ToString();
+				attackText.text = weaponItem.Damage.ToString();
 				if (!(weaponItem.WeaponData is GunData gunData))
 				{
 					if (weaponItem.WeaponData is SwordData swordData)
@@ -302,7 +302,7 @@ namespace Rebellion
 			{
 				// reward.Count stands in for the level here, both in the damage and in the ammo
 				// index.
-				attackText.text = Item.WeaponItem.CalculateDamage(weaponData.Damage, reward.Count, 1f).ToString();
+				attackText.text = Item.WeaponItem.GetLevelValue(weaponData.Damage, reward.Count, 1f).ToString();
 			}
 			else
 			{
@@ -310,7 +310,7 @@ namespace Rebellion
 			}
 			if (weaponData != null)
 			{
-				attackText.text = Item.WeaponItem.CalculateDamage(weaponData.Damage, reward.Count, 1f).ToString();
+				attackText.text = Item.WeaponItem.GetLevelValue(weaponData.Damage, reward.Count, 1f).ToString();
 				if (!(weaponData is GunData gunData))
 				{
 					if (weaponData is SwordData swordData)

@@ -128,7 +128,7 @@ namespace Rebellion
             ShowItemMessage(item);
             transform.localScale = new Vector3(1.25f, 1.25f, 1f);
             weaponIconBg.SetActive(true);
-            var iconName = item.ItemData.Texture;
+            var iconName = item.ItemDataBase.Texture;
             weaponIcon.sprite = AssetBundleManager.LoadAsset<Sprite>(iconName);
             weaponIcon.SetNativeSize();
             EnabledRepleceAbilityButton();
@@ -187,13 +187,13 @@ namespace Rebellion
             transform.localScale = Vector3.one;
             gameObject.SetActive(true);
             weaponIconBg.SetActive(false);
-            var itemData = item.ItemData;
+            var itemData = item.ItemDataBase;
 
             ChangeBg(item.Quality);
 
             if (item is WeaponItem weaponItem)
             {
-                attackText.text = weaponItem.Attack.ToString();
+                attackText.text = weaponItem.Damage.ToString();
 
                 if (weaponItem.WeaponData is GunData gunData)
                 {

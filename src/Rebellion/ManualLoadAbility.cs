@@ -141,7 +141,7 @@ namespace Rebellion
 
                         foreach (var a in removeAbilities)
                         {
-                            weapon.RemoveWeaponAbility(a.Key);
+                            weapon.RemoveWeaponAbility(a.Key, 0);
                         }
                     }
                     
@@ -162,7 +162,7 @@ namespace Rebellion
             if (od != null)
             {
                 // The ornament is always given with count 1 and white quality.
-                weapon.PickUpOrnament(od, 1, ItemQuality.white, GameUI.Instance.Ornaments.FPIBFDPOIFI);
+                weapon.PickUpOrnament(od, 1, ItemQuality.white, GameUI.Instance.Ornaments.SelectedIndex);
             }
             
             CloseWindow();

@@ -84,7 +84,7 @@ namespace Rebellion
             UnitModifierCmp cmp = hero.GetSceneComponent<UnitModifierCmp>();
             // One "speedup" modifier is reused. It is created on the first change and updated in
             // place afterwards.
-            Ability2 modifiers = cmp.GetModifierByNameAndCasterAndAbility("speedup", hero);
+            Ability2 modifiers = cmp.GetModifierByNameAndCaster("speedup", hero);
             if (modifiers == null)
             {
                 //自动新建

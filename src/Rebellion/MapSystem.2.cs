@@ -42,9 +42,11 @@ namespace Rebellion
                 // The route is selected before the old maps are cleared. The clear itself
                 // completes later, after a short delay.
                 GotoRouteByChapter(chapter, nodeIndex, routeIndex);
+                var state = new ChapterLoadContext { Owner = this, ChapterIndex = chapter, NodeIndex = nodeIndex,
+                    ExcludedDirection = entryDirection, LastTime = startTime, Completion = completion };
                 ClearMapsRoutine().Then(delegate
                     {
-                        ConfigProxy.Instance.RoleData.Rid = GameController.Instance.MVP_PlayerCharacter.rid;
+                        state.LoadMaps();
                         EventAggregator.Instance.GetEvent<PlayerEnterNewChapterEvent>().Publish(new PlayerEnterNewChapterArgs());
                         Util.Log.OutputProfiler("loadtime{0}", Time.realtimeSinceStartup - startTime);
                         completion.Resolve(true);
@@ -260,7 +262,8 @@ namespace Rebellion
                 ClearMapsRoutine().
                     Done(() =>
                     {
-                        ConfigProxy.Instance.RoleData.Rid = GameController.Instance.MVP_PlayerCharacter.rid;
+                        new ChapterLoadContext { Owner = this, ChapterIndex = chapter, NodeIndex = nodeIndex,
+                            ExcludedDirection = Direction2.Bottom, Completion = completion }.LoadMaps();
                         EventAggregator.Instance.GetEvent<PlayerEnterNewChapterEvent>().Publish(new PlayerEnterNewChapterArgs());
                         completion.Resolve(true);
                     });
@@ -289,7 +292,8 @@ namespace Rebellion
                 ClearMapsRoutine().
                     Done(() =>
                     {
-                        ConfigProxy.Instance.RoleData.Rid = GameController.Instance.MVP_PlayerCharacter.rid;
+                        new ChapterLoadContext { Owner = this, ChapterIndex = chapter, NodeIndex = nodeIndex,
+                            ExcludedDirection = Direction2.Bottom, Completion = completion }.LoadMaps();
                         EventAggregator.Instance.GetEvent<PlayerEnterNewChapterEvent>().Publish(new PlayerEnterNewChapterArgs());
                         completion.Resolve(true);
                     });

@@ -78,7 +78,7 @@ namespace Rebellion
 
                 System.Text.StringBuilder builder = new System.Text.StringBuilder(100);
                 builder.Append("[");
-                foreach(int d in weaponData.Config.Damage)
+                foreach(int d in weaponData.WeaponData.Damage)
                 {
                     builder.Append(d).Append(",");
                 }
@@ -101,7 +101,7 @@ namespace Rebellion
 
                 System.Text.StringBuilder builder = new System.Text.StringBuilder(100);
                 builder.Append("[");
-                foreach (int d in weaponData.Config.Damage)
+                foreach (int d in weaponData.WeaponData.Damage)
                 {
                     builder.Append(d).Append(",");
                 }

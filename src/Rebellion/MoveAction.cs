@@ -20,7 +20,7 @@ namespace Rebellion {
 			if (movement.CanMove()) {
 				// With a single "range" value min equals max, so every leg has the same length.
 				var range = Random.Range(m_moveRange[0], m_moveRange[1]);
-				var dir = Utils.CircleSpawner.RadianToVector2(Random.Range(0.0f, Mathf.PI * 2));
+				var dir = Utils.GeometryUtils.RadianToVector2(Random.Range(0.0f, Mathf.PI * 2));
 				var pos = (Vector2)context.Target.GetController().transform.position;
 				var targetPos = pos + dir * range;
 
@@ -28,13 +28,13 @@ namespace Rebellion {
 				// 是否超出边界处理
 				var projector = MapSystem.Instance2.Layout;
 				// A part of -1 means the unit is in no room, so the step fails instead of moving.
-				var part = MapSystem.Instance2.Maps.GetPart(pos);
+				var part = MapSystem.Instance2.Maps.FindRoomAt(pos);
 				if (part == -1) {
 					context.Memory.OnDoFailed(context);
 					return;
 				}
 
-				var area = MapSystem.Instance2.Maps.GetArea(part);
+				var area = MapSystem.Instance2.Maps.GetRoom(part);
 				var hit = projector.FindNearestSpaceFromWorld(targetPos, area.WorldBounds, null, 0);
 				if (!hit.HasValue) {
 					context.Memory.OnDoFailed(context);

@@ -46,7 +46,7 @@ namespace Rebellion
         private void Start()
         {
             // Plays "1" once, then loops "2"; the loop starts whether or not "1" reports finished.
-            modelSpine.PlayAnimation("1", loop: false, blend: true).Then((bool finished) => modelSpine.PlayAnimation("2", loop: true, blend: true));
+            modelSpine.PlayAnimation("1", false, true).Then((bool finished) => modelSpine.PlayAnimation("2", true, true));
         }
 
         public void SetFire()

@@ -18,7 +18,7 @@ namespace Rebellion {
         HurtBaseCmp hurter;
         Health2 health;
         ModelSpineCmp modelSpcmp;
-        RSG.IPromise<bool> animeCmd;
+        Promises.IPromise<bool> animeCmd;
         public int Level
         {
             get { return _level; }

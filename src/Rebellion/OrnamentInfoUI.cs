@@ -54,7 +54,7 @@ namespace Rebellion
                 _ornament = value;
                 if (_ornament != null)
                 {
-                    Icon = AssetBundleManager.LoadAsset<Sprite>(_ornament.ItemData.Texture);
+                    Icon = AssetBundleManager.LoadAsset<Sprite>(_ornament.ItemDataBase.Texture);
                     // Stays hidden if the sprite fails to load, so no empty image is shown.
                     EnableIcon = Icon != null;
                 }
@@ -99,7 +99,7 @@ namespace Rebellion
                 return;
            // Only the first ability is shown, so the ornament needs at least one. The message is
            // "name:description" and stays for 3 s.
-           var ability = _ornament.ItemData.Abilities[0];
+           var ability = ((ItemData)_ornament.ItemDataBase).Abilities[0];
             Singleton<DialogManager>.Instance.Find<GameMessageUI>(null).Show(LocalizationManager.Translate(ability) + ":" + LocalizationManager.Translate(ability + GameConfig.DescriptionSuffix), 3f);
         }
         public void SetSelected()

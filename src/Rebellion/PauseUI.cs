@@ -141,7 +141,7 @@ namespace Rebellion
             {
                 Weapon1Sprite =
                     Rebellion.AssetBundles.AssetBundleManager.LoadAsset<Sprite>(
-                        weapon.Config.Texture);
+                        weapon.WeaponData.Texture);
             }
             Item.WeaponItem bpweapon = cmp.GetBackpackWeapon(0);
             // Backpack slot 0 decides whether the second slot is shown. When it is empty, its
@@ -152,7 +152,7 @@ namespace Rebellion
                 NoWeapon2Obj.SetActive(false);
                 Weapon2Sprite =
                     Rebellion.AssetBundles.AssetBundleManager.LoadAsset<Sprite>(
-                        bpweapon.Config.Texture);
+                        bpweapon.WeaponData.Texture);
                 Weapon2Obj.GetComponentInParent<Button>().interactable = true;
             }
             else

@@ -220,8 +220,8 @@ namespace Rebellion
             // they showed before.
             if (weapon != null)
             {
-                Weapon1Sprite = AssetBundleManager.LoadAsset<Sprite>(weapon.WeaponConfig.Texture);
-                Weapon1Name = weapon.WeaponConfig.Name;
+                Weapon1Sprite = AssetBundleManager.LoadAsset<Sprite>(weapon.WeaponData.Texture);
+                Weapon1Name = weapon.WeaponData.Name;
                 Weapon1ColorSprite = GetColorSprite(weapon.Quality);
                 KVLib.KeyValue[] randomAbilityDatas = weapon.RandomAbilityDatas;
                 if (randomAbilityDatas != null)
@@ -257,8 +257,8 @@ namespace Rebellion
             {
                 _hasWeapon2Obj.SetActive(true);
                 _noWeapon2Obj.SetActive(false);
-                Weapon2Sprite = AssetBundleManager.LoadAsset<Sprite>(backpackWeapon.WeaponConfig.Texture);
-                Weapon2Name = backpackWeapon.WeaponConfig.Name;
+                Weapon2Sprite = AssetBundleManager.LoadAsset<Sprite>(backpackWeapon.WeaponData.Texture);
+                Weapon2Name = backpackWeapon.WeaponData.Name;
                 Weapon2ColorSprite = GetColorSprite(backpackWeapon.Quality);
                 KVLib.KeyValue[] randomAbilityDatas2 = backpackWeapon.RandomAbilityDatas;
                 if (randomAbilityDatas2 != null)

@@ -106,13 +106,13 @@ namespace Rebellion {
 
                     var wpn = _wpnCmp.CreateWeapon(data2, 1, ItemQuality.white, 0);
                     if (wpn != null) {
-                        wpn.EGKIIBGOBJD.AttackAnimation = AttackAnimation;
+                        wpn.WeaponData.AttackAnimation = AttackAnimation;
 
                         weapons[i].Init(wpn, data);
                         _wpnCmp.EquipWeapon(wpn, i);
                         wpn.OKPMFIBNJIM = 1;
 
-                        if (wpn.BFCNEPFADNC == 0) {
+                        if (wpn.WeaponKind == WeaponKind.Gun) {
                             (wpn as GunItem).LFBKKOGHJLP = -1;
                             var fireCmp = weapons[i].GetComponent<FireCmp>();
                             if (fireCmp) {

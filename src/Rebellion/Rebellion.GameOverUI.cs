@@ -576,8 +576,8 @@ namespace Rebellion
             _weapon1d = heroData.Weapon;
             if (_weapon1d != null)
             {
-                Weapon1Sprite = AssetBundleManager.LoadAsset<Sprite>(_weapon1d.weaponBaseInfo.Texture);
-                Weapon1Name = _weapon1d.weaponBaseInfo.Name;
+                Weapon1Sprite = AssetBundleManager.LoadAsset<Sprite>(_weapon1d.WeaponData.Texture);
+                Weapon1Name = _weapon1d.WeaponData.Name;
                 Weapon1ColorSprite = GetSpriteByColor(_weapon1d.Quality);
                 var abilitySource = _weapon1d.RandomAbilityDatas;
                 if (abilitySource != null)
@@ -615,8 +615,8 @@ namespace Rebellion
             {
                 _hasWeapon2Obj.SetActive(true);
                 _noWeapon2Obj.SetActive(false);
-                Weapon2Sprite = AssetBundleManager.LoadAsset<Sprite>(_weapon2d.weaponBaseInfo.Texture);
-                Weapon2Name = _weapon2d.weaponBaseInfo.Name;
+                Weapon2Sprite = AssetBundleManager.LoadAsset<Sprite>(_weapon2d.WeaponData.Texture);
+                Weapon2Name = _weapon2d.WeaponData.Name;
                 Weapon2ColorSprite = GetSpriteByColor(_weapon2d.Quality);
                 var abilitySource = _weapon2d.RandomAbilityDatas;
                 if (abilitySource != null)

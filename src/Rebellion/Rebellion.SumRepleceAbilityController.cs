@@ -293,7 +293,7 @@ namespace Rebellion
             }
 
             Chapter chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-            _needGold = ConfigManager.Instance.ItemPrices.GetCostByChapter(chapter);
+            _needGold = ConfigManager.Instance.ItemPrices.GetBasePrice(chapter);
 
             return true;
         }

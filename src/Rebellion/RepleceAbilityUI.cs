@@ -143,7 +143,7 @@ namespace Rebellion {
 			if (dropOldAbility) {
 				// 返回属性对应的物品id
 				var id = ConfigManager.Instance.GetRandomItemAbilityId(abilityToRemove);
-				MapSystem.Instance2.DropItemManager.NewDropItem((Vector2) heroWeaponCmp.transform.position, id);
+				MapSystem.Instance2.DropItemManager.DropAbility((Vector2) heroWeaponCmp.transform.position, id);
 			}
 			AbilityReplaced?.Invoke(heroWeaponCmp.Controller);
 		}
@@ -176,7 +176,7 @@ namespace Rebellion {
 			var chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
 			// The price is recomputed as the white-quality price for the current chapter. It does
 			// not use the value passed to UpdatePrice.
-			int replaceGoldAmount = ConfigManager.Instance.ItemPrices.GetGoldPrice(chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
+			int replaceGoldAmount = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
 			if (goldCmp.CurrentGold() < replaceGoldAmount) {
 				abilityTipsText.gameObject.SetActive(true);
 				return;
@@ -191,7 +191,7 @@ namespace Rebellion {
 				var exclude = abilityKV["ExcludeWeapons"].Value.Split(' ');
 				foreach (var config_Cat in exclude) {
 					if (int.TryParse(config_Cat, NumberStyles.Number, null, out var outCategory)) {
-						if (outCategory == currentWeaponData.itemInfo.Category) {
+						if (outCategory == currentWeaponData.WeaponData.Category) {
 							weaponConfig = false;
 							break;
 						}

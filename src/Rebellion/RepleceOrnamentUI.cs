@@ -87,7 +87,7 @@ namespace Rebellion
             _pickedItem = item;
             _replacing = false;
 
-            _ornament.sprite = AssetBundleManager.LoadAsset<Sprite>(item.ItemData.Texture);
+            _ornament.sprite = AssetBundleManager.LoadAsset<Sprite>(item.ItemDataBase.Texture);
 
             var hero = GameController.Instance.HeroEntity;
             

@@ -153,12 +153,12 @@ namespace Rebellion
                 if (!has.ContainsKey(abilityName))
                 {
                     string abilityName_temp = abilityName;
-                    List<KeyValue> abilityKeyValues = Singleton<RandomItemAbilityPool>.Instance.DrawAbilities(1, m_oldWeapon.Config.Category);
+                    List<KeyValue> abilityKeyValues = Singleton<RandomItemAbilityPool>.Instance.DrawAbilities(1, m_oldWeapon.WeaponData.Category);
                     if (abilityKeyValues.Count > 0)
                     {
                         var configPair = abilityKeyValues[0];
 
-                        if (IsInExcludeWeapons(configPair, m_oldWeapon.Config.Category))
+                        if (IsInExcludeWeapons(configPair, m_oldWeapon.WeaponData.Category))
                         {
                             has[abilityName] = true;
                             m_newRandomAbilities.Add(abilityName_temp);
@@ -402,7 +402,7 @@ namespace Rebellion
                 {
                     if (Int32.TryParse(wp, NumberStyles.Number, null, out var weaponType))
                     {
-                        if (weaponType == _tempWeapon.Config.Category) isInEx = false;
+                        if (weaponType == _tempWeapon.WeaponData.Category) isInEx = false;
                     }
                 }
             }

@@ -310,12 +310,12 @@ namespace Rebellion
             m_CurrentItem = item;
 
             Level = item.Level;
-            WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(item.ItemData.Texture);
+            WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(item.WeaponData.Texture);
 
-            Damage = item.EGKIIBGOBJD.Damage[item.Level - 1];
+            Damage = item.WeaponData.Damage[item.Level - 1];
             if (!m_HideUpgradeInfo && item.Level < GameConfig.ConfigInt07)
             {
-                var damageUp = item.EGKIIBGOBJD.Damage[item.Level] - Damage;
+                var damageUp = item.WeaponData.Damage[item.Level] - Damage;
                 if (damageUp > 0)
                 {
                     DamageUp = "+" + damageUp;
@@ -331,7 +331,7 @@ namespace Rebellion
                 ActiveDamageUp = false;
             }
 
-            var gunData = item.EGKIIBGOBJD as GunData;
+            var gunData = item.WeaponData as GunData;
             if (gunData != null)
             {
                 Ammo = gunData.Ammo[item.Level - 1];
@@ -363,7 +363,7 @@ namespace Rebellion
             {
                 // Any item data that is not GunData is taken to be SwordData and must be one,
                 // because swordData is dereferenced without a check.
-                var swordData = item.EGKIIBGOBJD as SwordData;
+                var swordData = item.WeaponData as SwordData;
                 ActiveAmmo = false;
                 ActiveAmmoUp = false;
 
@@ -384,7 +384,7 @@ namespace Rebellion
 
             
 			// Same arguments as in Upgrade, so the price in the tip matches the gold charged.
-			var price = ConfigManager.Instance.ItemPrices.FNOFPMIEELK(chapterInfo, ItemQuality.white, 2);
+			var price = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapterInfo, ItemQuality.white, 2);
 
             
 			var tip = LocalizationManager.Translate("change_gun_tip1"); 
@@ -403,7 +403,7 @@ namespace Rebellion
             var lastItem = lastWeaponCmp.GetWeapon(0);
             var heroGolds = lastWeaponCmp.GetComponent<GoldCmp>();
             var chapterInfo = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-            var needGolds = ConfigManager.Instance.ItemPrices.FNOFPMIEELK(chapterInfo, ItemQuality.white, 2); ;
+            var needGolds = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapterInfo, ItemQuality.white, 2); ;
             if (heroGolds.CurrentGold() < needGolds)
             {
                 m_TipText.text = LocalizationManager.Translate("gold_not_enough") + "<color='#ff0000'>" + needGolds + "</color>";
@@ -494,7 +494,7 @@ namespace Rebellion
 				var weaponData = Singleton<ItemData2>.Instance.FBOGFPKKDDI();
                 if (weaponData.Id != m_CurrentItem.Id && CanUseWeapon(weaponData))
                 {
-                    if (weaponData.Category == m_CurrentItem.EGKIIBGOBJD.Category)
+                    if (weaponData.Category == m_CurrentItem.WeaponData.Category)
                     {
                         int level = m_CurrentItem.Level;
                         ItemQuality quality = m_CurrentItem.Quality;
@@ -532,7 +532,7 @@ namespace Rebellion
                         {
                             if (int.TryParse(weaponStr, NumberStyles.Number, null, out int weaponValue))
                             {
-                                if (weaponValue == m_CurrentItem.EGKIIBGOBJD.Category)
+                                if (weaponValue == m_CurrentItem.WeaponData.Category)
                                 {
                                     return false;
                                 }

@@ -112,7 +112,7 @@ namespace Rebellion
             var chestConfig = ConfigManager.Instance.GetChest(mapDef);
             var chestData = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, chestConfig);
 
-			var itemId = Singleton<ItemData2>.Instance.EMOHEMCBIGP((int)chestConfig.ChestType, chestData.Quality);
+			var itemId = Singleton<NpcChoicePool>.Instance.GetRandomWeaponId((int)chestConfig.ChestType, chestData.Quality);
 
             // The integer Random.Range gives whole offsets from -3 to 2 on x and y.
             var pos = new Vector3(UnityEngine.Random.Range(-3, 3), UnityEngine.Random.Range(-3, 3), -30);

@@ -193,9 +193,9 @@ namespace Rebellion
 
                 // Undead is held through phases 0–2 and cleared only in phase 3.
                 if (phaseIndex != 3)
-                    ship.Unit.HGELMPLICJP.SetState(UnitState2.Undead);
+                    ship.Unit.Controller.SetState(UnitState2.Undead);
                 else
-                    ship.Unit.HGELMPLICJP.ResetState(UnitState2.Undead);
+                    ship.Unit.Controller.ResetState(UnitState2.Undead);
 
                 // A phaseIndex outside 0–3 leaves AbilityGroups unchanged. Ship groups use indices
                 // 0–8 and man groups use 9–17.
@@ -244,9 +244,9 @@ namespace Rebellion
                     promise.GNIMFPLPLFN();
                 });
                 if (phaseIndex != 3)
-                    man.Unit.HGELMPLICJP.SetState(UnitState2.Undead);
+                    man.Unit.Controller.SetState(UnitState2.Undead);
                 else
-                    man.Unit.HGELMPLICJP.ResetState(UnitState2.Undead);
+                    man.Unit.Controller.ResetState(UnitState2.Undead);
 
                 switch (phaseIndex)
                 {

@@ -58,7 +58,7 @@ namespace Rebellion
 				bulletPoints[i] = model.Find($"bullet{i + 1}");
 			}
 			ship.SetCurrentOrgan(0);
-			HurtCmp.NBPMBAHPMIL = Health;
+			HurtCmp.HealthComponent = Health;
 			Idle(true);
 		}
 
@@ -441,7 +441,7 @@ namespace Rebellion
 						{
 							Elapsed = 0;
 							PulseInterval = UnityEngine.Random.Range(0.1f, 0.15f);
-							abilities.GetAbilityByName("drop_rocket").BHNOFGAJFPO(transform.position);
+							abilities.GetAbilityByName("drop_rocket").CastAtPoint(transform.position);
 						}
 						Elapsed += Time.deltaTime;
 						return false;

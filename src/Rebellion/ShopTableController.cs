@@ -105,7 +105,7 @@ namespace Rebellion
                     case Item.ItemKind.Weapon:
                         skinSprite = AssetBundleManager.LoadAsset<Sprite>(ConfigManager.Instance.GetWeaponData(item.Id).Texture);
                         skin_.GetComponent<SpriteRenderer>().sprite = skinSprite;
-                        priceValue = ConfigManager.Instance.ItemPrices.GetWeaponPrice(chapter, CurrentItem.Quality, CurrentItem.Count);
+                        priceValue = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, CurrentItem.Quality, CurrentItem.Count);
                         break;
                     case Item.ItemKind.Ammo:
                         skinSprite = AssetBundleManager.LoadAsset<Sprite>(ConfigManager.Instance.GetAmmoData(item.Id).Texture);
@@ -122,7 +122,7 @@ namespace Rebellion
                         skin_.GetComponent<SpriteRenderer>().sprite = skinSprite;
                         // Ability prices always use white quality, whatever the item's own quality
                         // is.
-                        priceValue = ConfigManager.Instance.ItemPrices.GetAbilityPrice(chapter, ItemQuality.white);
+                        priceValue = ConfigManager.Instance.ItemPrices.GetRandomQualityPrice(chapter, ItemQuality.white);
                         break;
                     case Item.ItemKind.Ornament:
                         skinSprite = AssetBundleManager.LoadAsset<Sprite>(ConfigManager.Instance.GetOrnamentData(item.Id).Texture);

@@ -452,11 +452,11 @@ namespace Rebellion
         {
             // Any looping switch sounds are stopped before the pickup sound plays.
             StopAllLooping();
-            // When (int)weaponItem.BFCNEPFADNC is 0, the pickup sound depends on the category: 10
+            // When (int)weaponItem.WeaponKind is 0, the pickup sound depends on the category: 10
             // gives 11002, 2 gives 11004, and anything else gives 11001.
-            if ((int)weaponItem.BFCNEPFADNC == 0)
+            if ((int)weaponItem.WeaponKind == 0)
             {
-                int category = weaponItem.EGKIIBGOBJD.Category;
+                int category = weaponItem.WeaponData.Category;
                 if (category == 10)
                 {
                     PlayThrottled(11002, position);

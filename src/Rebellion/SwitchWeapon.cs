@@ -41,7 +41,7 @@ namespace Rebellion
             GameObject weaponObject;
             // AttachedHand 1 means the left hand; any other value means the right. Only the
             // right-hand path calls WeaponAttacher.
-            if (weaponItem.Config.AttachedHand == 1)
+            if (weaponItem.WeaponData.AttachedHand == 1)
             {
                 foreach (Transform trans in leftHand)
                 {
@@ -62,7 +62,7 @@ namespace Rebellion
                     Destroy(trans.gameObject);
                 }
 
-                weaponAttacher.AttachWeapon(weaponItem.Config);
+                weaponAttacher.AttachWeapon(weaponItem.WeaponData);
 
                 rightHand.gameObject.SetActive(true);
                 leftHand.gameObject.SetActive(false);

@@ -20,7 +20,7 @@ namespace Rebellion
         {
             // The turret activates only when the current map index equals its controller's born
             // map. Otherwise the AI stays disabled.
-            if (MapSystem.Instance2.Maps.IBMGAKFHDEA == controller.Data.GetController().BornMapIndex)
+            if (MapSystem.Instance2.Maps.CurrentRoomIndex == controller.Data.GetController().BornMapIndex)
             {
                 GetComponent<ModelSpineCmp>().PlayAnimation("born", false, true).IBJOBKOHHOD(RejectBool);
             }

@@ -275,9 +275,51 @@ namespace Rebellion
 			return t;
 		}
 
+		/// <summary>
+		/// GetSceneComponent under the names that the UI code calls.
+		/// </summary>
+		public T GetComponent<T>() where T : MonoBehaviour
+		{
+			return GetSceneComponent<T>();
+		}
+
+		public T GetCmp<T>() where T : MonoBehaviour
+		{
+			return GetSceneComponent<T>();
+		}
+
+		/// <summary>
+		/// Kind under the names that the guide and basement code read.
+		/// </summary>
+		public UnitKind2 TargetType
+		{
+			get { return this.Kind; }
+		}
+
+		public UnitKind2 HGPKLFOCMJD
+		{
+			get { return this.Kind; }
+		}
+
+		/// <summary>
+		/// The scene object of this unit, which runs its coroutines; null when the registry has none.
+		/// </summary>
+		public MonoBehaviour GetMonoBehaviour()
+		{
+			return Singleton<InstanceIdRegistry>.Instance.GetItem(this.Id);
+		}
+
 		public UnitController GetController()
 		{
 			return Singleton<InstanceIdRegistry>.Instance.GetItem<UnitController>(this.Id);
+		}
+
+		/// <summary>
+		/// The controller, which updates the unit's stats, under the name the upgrade table calls.
+		/// </summary>
+		public UnitController GetPropertyHandler()
+		{
+			return GetController();
 		}
 
 		private int id;

@@ -140,7 +140,7 @@ namespace Rebellion
 								// The weapon in slot 0 overwrites Base before modifiers run, so a
 								// recalculation picks up a weapon swap. Without a weapon, the
 								// previous Base is kept.
-								pro.Base = weaponActivePPM.BaseDamage;
+								pro.Base = weaponActivePPM.Damage;
 							}
 						}
 						float modifier;
@@ -158,7 +158,7 @@ namespace Rebellion
 							var weaponActivePPM = weaponCmp.GetWeapon(0);
 							if(weaponActivePPM != null )
 							{
-								critChance = weaponActivePPM.Config.CritChance;
+								critChance = weaponActivePPM.WeaponData.CritChance;
 							}
 						}
 						var pro = _entity.FindComponent<CritStats>();
@@ -625,7 +625,7 @@ namespace Rebellion
 						{
 							// BaseValue is refreshed from weapon slot 0 first. Without a
 							// WeaponCmp, the previous BaseValue is reused after the log.
-							pro.BaseValue = weaponActivePPM.BoostValue;
+							pro.BaseValue = weaponActivePPM.ExtraValue;
 						}
 					}
 					else

@@ -798,11 +798,11 @@ namespace Rebellion
                 AbilityCmp ac = unitCtrl.GetComponent<AbilityCmp>();
                 foreach (AbilityEntry onAbility in m_MapSystem.CurrentUnit.EnemySpawns)
                 {
-                    KeyValue monsterAbility = ConfigManager.Instance.GetAbility(onAbility.Category,
-                        onAbility.AbilityId);
+                    KeyValue monsterAbility = ConfigManager.Instance.GetAbility(onAbility.AbilityFile,
+                        onAbility.Ability);
                     if (monsterAbility != null)
                     {
-                        var ability = new Ability3(onAbility.AbilityId, monsterAbility,
+                        var ability = new Ability3(onAbility.Ability, monsterAbility,
                             unitCtrl.Data, -1);
                         ac.AddAbility(ability);
                     }
@@ -1212,7 +1212,7 @@ namespace Rebellion
                 // Only units whose IsActive is false are collected.
                 if (unitCtrl &&
                     !unitCtrl.Data.IsActive &&
-                    filter.Matches(team, unitCtrl.Data))
+                    filter.IsTargetType(team, unitCtrl.Data))
                 {
                     results.Add(unitCtrl.Data);
                 }
@@ -1231,7 +1231,7 @@ namespace Rebellion
                 foreach (UnitController unit in MapSystem.Instance2.Maps.CurrentRoom.Units)
                 {
                     if (!unit.Data.IsActive &&
-                        filter.Matches(team, unit.Data))
+                        filter.IsTargetType(team, unit.Data))
                     {
                         results.Add(unit.Data);
                     }
@@ -1240,7 +1240,7 @@ namespace Rebellion
             else if (filter.MatchesGroup(UnitKind2.Hero))
             {
                 if (!hero.IsActive &&
-                    filter.Matches(team, hero))
+                    filter.IsTargetType(team, hero))
                 {
                     results.Add(hero);
                 }

@@ -76,7 +76,7 @@ namespace Rebellion
             var chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
             // The price depends on the current chapter and region. DropItem recomputes it the same
             // way, so the charge matches the shown price while the map stays the same.
-            price = ConfigManager.Instance.ItemPrices.CalcPrice(chapter, ItemQuality.white, 2);
+            price = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, 2);
             if (goldCmp.CurrentGold() < price) {
                 string str = string.Format(LocalizationManager.Translate("change_gun_open_slot_tip3"), price);
                 PopDialog(str, transform.position + Vector3.up*2);
@@ -107,7 +107,7 @@ namespace Rebellion
             _wp.Owner.GetPropertyHandler().UpdateProperty(StatType.Damage);
             var goldCmp = _curUnitController.GetComponent<HeroWeaponCmp>().GetComponent<GoldCmp>();
             var chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-            price = ConfigManager.Instance.ItemPrices.CalcPrice(chapter, ItemQuality.white, 2);
+            price = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, 2);
             goldCmp.ConsumeGold(price);
             heroWeapon.RaiseOnChangeWeaponEvent(_wp);
             _active_use = true;

@@ -251,7 +251,7 @@ namespace Rebellion
             // and the sword branch throws.
             this._weapon = weapon;
             this.Level = weapon.Quality;
-            this.WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(weapon.ItemData.Texture);
+            this.WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(weapon.WeaponData.Texture);
 
             // Stat arrays are indexed by Level - 1, so Level is 1-based. At level 2 this reads
             // Damage[1], and the preview below reads Damage[2].
@@ -347,7 +347,7 @@ namespace Rebellion
             var buff_id = 3;
 
             // The price is always looked up at white quality, whatever the weapon's own quality.
-            var gold = ConfigManager.Instance.ItemPrices.GetUpgradeGold(chapter, ItemQuality.white, buff_id);
+            var gold = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, buff_id);
             if (m.CurrentGold() < gold)
             {
                 // The shortfall message shows the required price in red, and the method returns

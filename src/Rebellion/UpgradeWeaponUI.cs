@@ -225,7 +225,7 @@ namespace Rebellion
             // Level here is the weapon's numeric level, unlike the quality window, which shows
             // ItemQuality.
             this.Level = weapon.Level;
-            this.WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(weapon.ItemData.Texture);
+            this.WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(weapon.WeaponData.Texture);
 
             // Stat arrays are 1-based by level: level 3 reads Damage[2], and the preview reads
             // Damage[3].

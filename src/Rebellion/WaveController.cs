@@ -20,7 +20,7 @@ namespace Rebellion
             {
                 var target = collider2D.GetComponentInParent<UnitController>();
                 // The filter is checked against _unit, so SetData must run before contact.
-                if (target && _targetFilter.CheckTargetCorrect(_unit, target.Data))
+                if (target && _targetFilter.IsTargetType(_unit, target.Data))
                 {
                     var component = target.GetComponent<MovementCmp>();
                     // Push direction runs from the wave centre to the target.

@@ -163,16 +163,16 @@ namespace Rebellion
             // Melee follows the most recently equipped weapon.
             controller.Owner.IsMelee = weapon.WeaponKind == WeaponKind.Sword;
             //旋转跟随武器
-            if (!weapon.Data.FollowRotation)
+            if (!weapon.WeaponData.FollowRotation)
             {
                 // InitRotation is in degrees and is turned into a unit direction; 90 gives (0, 1).
                 // Weapons that do not follow rotation are set to this direction, with rotation off
                 // on equip and back on at unequip.
-                var rot = weapon.Data.InitRotation;
+                var rot = weapon.WeaponData.InitRotation;
                 rot *= Mathf.Deg2Rad;
                 var dir = new Vector2(Mathf.Cos(rot), Mathf.Sin(rot));
                 Spine.Rotate(dir);
-                Spine.ToggleRotation(weapon.Data.Name, false);
+                Spine.ToggleRotation(weapon.WeaponData.Name, false);
             }
 
             Slots[slotIndex] = weapon;
@@ -184,7 +184,7 @@ namespace Rebellion
             Spine.RotateRequested += weaponController.Aim;
             //事件
             weapon.DamageChanged += ForceChangeDamge;
-            weapon.AttackRangeChange += ForceChangeSearchRange;
+            weapon.SearchRadiusChanged += ForceChangeSearchRange;
 
             // Only stats whose stat component the owner has are refreshed. Unequipping refreshes
             // only Damage and AttackSpeed.
@@ -255,13 +255,13 @@ namespace Rebellion
             if (weapon == null)
                 return;
             //旋转跟随武器
-            if (!weapon.Data.FollowRotation)
+            if (!weapon.WeaponData.FollowRotation)
             {
-                var rot = weapon.Data.InitRotation;
+                var rot = weapon.WeaponData.InitRotation;
                 rot *= Mathf.Deg2Rad;
                 var dir = new Vector2(Mathf.Cos(rot), Mathf.Sin(rot));
                 Spine.Rotate(dir);
-                Spine.ToggleRotation(weapon.Data.Name, true);
+                Spine.ToggleRotation(weapon.WeaponData.Name, true);
             }
             // If an attack is still running, this restores the bone toggles it switched off and
             // clears the flag, so CanAttack is not left returning false after the weapon is gone.
@@ -282,7 +282,7 @@ namespace Rebellion
 
             //事件
             weapon.DamageChanged -= ForceChangeDamge;
-            weapon.AttackRangeChange -= ForceChangeSearchRange;
+            weapon.SearchRadiusChanged -= ForceChangeSearchRange;
 
             //刷新属性
             controller.UpdateProperty(StatType.Damage);
@@ -366,7 +366,7 @@ namespace Rebellion
             IPromise<bool> promise;
             if (hasSpine)
             {
-                var animName = weapon.Data.AttackAnimation;
+                var animName = weapon.WeaponData.AttackAnimation;
                 // When isPlay is false or the weapon has no attack animation, the attack starts at
                 // once with no body animation.
                 if (isPlay && !string.IsNullOrEmpty(animName))
@@ -379,10 +379,10 @@ namespace Rebellion
                         {
                             // Only heroes scale the attack animation to the attack interval; other
                             // units play it at speed 1. The animation is fitted into 70% of the
-                            // interval after attack speed. For example, AtkInterval 1.0 and attack
+                            // interval after attack speed. For example, AttackInterval 1.0 and attack
                             // speed 2 give an interval of 0.35, so a 0.7 s clip plays at speed 2.
-                            var interval = weapon.AtkInterval / attackSpeedStat.Value * 0.7f;
-                            speed = Spine.GetAnimationInfo(animName).Duration / interval;
+                            var interval = weapon.AttackInterval / attackSpeedStat.Value * 0.7f;
+                            speed = Spine.GetAnimationInfo(animName).duration / interval;
                         }
                         // When the weapon has its own animation, the body animation and the weapon
                         // attack run at the same time. The combined result is false if either of
@@ -410,8 +410,8 @@ namespace Rebellion
                         var speed = 1f;
                         if (controller.Owner.Kind == UnitKind2.Hero)
                         {
-                            var interval = weapon.AtkInterval / attackSpeedStat.Value * 0.7f;
-                            speed = Spine.GetAnimationInfo(animName).Duration / interval;
+                            var interval = weapon.AttackInterval / attackSpeedStat.Value * 0.7f;
+                            speed = Spine.GetAnimationInfo(animName).duration / interval;
                         }
                         // Without a weapon animation, the shot starts from the body animation's
                         // event callback rather than at once.
@@ -488,9 +488,9 @@ namespace Rebellion
                 //激活枪射击
                 if (weapon.WeaponKind == WeaponKind.Gun)
                 {
-                    var gunData = weapon.Data as GunData;
-                    this.Spine.ShakeGun(gunData.ShakeAngle * scale, weapon.AtkInterval / this.attackSpeedStat.Value * 0.7f);
-                    this.Spine.RecoilGun(gunData.RecoilGun * scale, weapon.AtkInterval / this.attackSpeedStat.Value * 0.7f);
+                    var gunData = weapon.WeaponData as GunData;
+                    this.Spine.ShakeGun(gunData.ShakeAngle * scale, weapon.AttackInterval / this.attackSpeedStat.Value * 0.7f);
+                    this.Spine.RecoilGun(gunData.RecoilGun * scale, weapon.AttackInterval / this.attackSpeedStat.Value * 0.7f);
                 }
             });
             BeforeDefend();

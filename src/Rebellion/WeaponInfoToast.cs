@@ -152,15 +152,15 @@ namespace Rebellion
 
         public void SetWeaponInfo(WeaponItem magicWeapon)
         {
-            WeaponData ekaogDataRT = magicWeapon.WeaponConfig;
+            WeaponData ekaogDataRT = magicWeapon.WeaponData;
             WeaponName = ekaogDataRT.Name;
             Level = string.Format("等级.{0}", magicWeapon.Level);
-            Attack = $"攻击力: {magicWeapon.Attack}";
+            Attack = $"攻击力: {magicWeapon.Damage}";
             Color color = QualityColors.ToColor(magicWeapon.Quality);
             // The quality colour is drawn at 30% opacity.
             color.a = 0.3f;
             WeaponColor = color;
-            WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(magicWeapon.WeaponConfig.Texture);
+            WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(magicWeapon.WeaponData.Texture);
             GetComponentInChildren<WeaponImageResize>().Resize();
             float num = 130f;
             float num2 = 0f;

@@ -97,7 +97,7 @@ namespace Rebellion
             Description = LocalizationManager.Translate(string.Format("weapon_{0}{1}", weaponData.Id, GameConfig.DescriptionSuffix));
             // Attack comes from base damage with the fixed extra arguments 0 and 1f, not from any
             // owned instance.
-            Attack = (int)WeaponItem.ComputeAttackValue(weaponData.Damage, 0, 1f);
+            Attack = (int)WeaponItem.GetLevelValue(weaponData.Damage, 0, 1f);
             //计算获得武器数量
             PickedWeapons = (int)ModuleLocator.Get<GameStatistics>().GetWeaponStat(weaponData.Id);
 

@@ -197,7 +197,7 @@ namespace Rebellion
                     var heroWeapon = GameController.Instance.HeroEntity.GetComponent<HeroWeaponCmp>();
                     IsEquip = true;
                     this.GetComponent<CanvasGroup>().alpha = 1;
-                    WeaponIcon = AssetBundles.AssetBundleManager.LoadAsset<Sprite>(_data.Config.Texture);
+                    WeaponIcon = AssetBundles.AssetBundleManager.LoadAsset<Sprite>(_data.WeaponData.Texture);
 
                     GetComponentInChildren<WeaponImageResize>().Resize();
 

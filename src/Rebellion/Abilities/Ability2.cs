@@ -20,7 +20,7 @@ namespace Rebellion.Abilities
 		protected global::Rebellion.Unit2 CasterUnit;
 		protected global::Rebellion.Unit2 AffectedUnit;
 		protected global::Rebellion.Abilities.Ability3 ModifierSource;
-		protected global::AbilityTarget Target;
+		protected global::Rebellion.Abilities.ModifierTarget Target;
 		protected global::System.Collections.Generic.Dictionary<global::Rebellion.StatType, global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType>> Properties;
 		protected global::System.Collections.Generic.Dictionary<global::Rebellion.UnitState2, global::Rebellion.Abilities.ImmunityEntry> States;
 		protected string Key;
@@ -323,7 +323,7 @@ namespace Rebellion.Abilities
 			remove => Events.RemoveListener(global::Rebellion.Abilities.ModifierTokens.MarkerZulu, value);
 		}
 		public global::Rebellion.Unit2 Caster => CasterUnit;
-		public global::AbilityTarget TargetType => Target;
+		public global::Rebellion.Abilities.ModifierTarget TargetType => Target;
 		public string AbilityKey => Key;
 		public float DurationSeconds
 		{

@@ -717,14 +717,14 @@ namespace Rebellion.Abilities {
                         WeaponItem wp = (WeaponItem)itemSource;
                         if (wp != null)
                         {
-                            members.MemberMap["$WEAPON_DAMAGE"].value = wp.DealDamage;
+                            members.MemberMap["$WEAPON_DAMAGE"].value = wp.Damage;
                             hasDealSet = true;
                         }
                     }
 
                     if (!hasDealSet)
                     {
-                        members.MemberMap["$WEAPON_DAMAGE"].value = weapon.DealDamage;
+                        members.MemberMap["$WEAPON_DAMAGE"].value = weapon.Damage;
                     }
                    
                 }

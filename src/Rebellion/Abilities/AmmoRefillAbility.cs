@@ -40,14 +40,14 @@ namespace Rebellion.Abilities
                         // negative.
                         if (ammo >= 0)
                         {
-                            RunIntComparison(gun.CurrentAmmo, ammo, targetUnit);
+                            RunIntComparison(gun.Ammo, ammo, targetUnit);
                         }
 
                         if (percent >= 0f)
                         {
                             // This is a ratio of MaxAmmo, not the 0-100 scale used by the armor
                             // and health checks.
-                            float num = gun.CurrentAmmo / gun.MaxAmmo;
+                            float num = gun.Ammo / gun.MaxAmmo;
                             RunFloatComparison(num, percent, targetUnit);
                         }
                     }

@@ -139,7 +139,7 @@ namespace Rebellion.Abilities
             }
 
             // The copy gets a new weapon with the same values instead of sharing the hero's item.
-            WeaponItem newWeapon = hero.GetSceneComponent<HeroWeaponCmp>().CreateWeapon(weapon.EGKIIBGOBJD, weapon.Level, weapon.Quality, weapon.SlotCount);
+            WeaponItem newWeapon = hero.GetSceneComponent<HeroWeaponCmp>().CreateWeapon(weapon.WeaponData, weapon.Level, weapon.Quality, weapon.SlotCount);
             copy.GetComponent<HeroWeaponCmp>().ExchangeCurrentWeapon(newWeapon);
         }
 

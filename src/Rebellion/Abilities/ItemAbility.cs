@@ -129,7 +129,7 @@ namespace Rebellion.Abilities
         {
             // The coroutine runs on the owner's MonoBehaviour, so the item and its Owner must be
             // set here. StopTimer must reach the same owner to stop it.
-            Character owner = item.Owner;
+            Unit2 owner = item.Owner;
 
             // Start continue action
             timerRoutine = owner.GetMonoBehaviour().StartCoroutine(RunTimer());
@@ -140,7 +140,7 @@ namespace Rebellion.Abilities
             if (timerRoutine != null)
             {
                 // Stop continue action
-                Character owner = item.Owner;
+                Unit2 owner = item.Owner;
                 owner.GetMonoBehaviour().StopCoroutine(timerRoutine);
                 timerRoutine = null;
             }

@@ -2451,7 +2451,7 @@ namespace Rebellion.Abilities
             foreach (var vtargetData in list)
             {
                 UnitController unitController = vtargetData.TargetUnit.GetController();
-                MapSystem.Instance2.DropItemManager.DropCoins(unitController.transform.position, amount, null,
+                MapSystem.Instance2.DropItemManager.SpawnCoins(unitController.transform.position, amount, null,
                     new Vector3(0, 1, 0), 1f); 
             }
             
@@ -2965,7 +2965,7 @@ namespace Rebellion.Abilities
                         {
                             //消耗全部弹药
                             var temp = weapon as GunItem;
-                            if (temp.TotalAmmoCount > 0)
+                            if (temp.Ammo > 0)
                             {
                                 UnitController bulletController = vtargetData.TargetUnit.GetController();
                                 if (bulletController.GetComponent<BulletCmp>() != null)
@@ -2977,9 +2977,9 @@ namespace Rebellion.Abilities
                                             bulletController.Data, "modifier_super_damage");
                                     // The bonus grows by 10 percentage points per round beyond the
                                     // first: 12 rounds give +110%, and a single round gives 0. It
-                                    // reads TotalAmmoCount, so it has to run before ConsumeAmmo
+                                    // reads Ammo, so it has to run before ConsumeAmmo
                                     // below empties the gun.
-                                    int percentage = (int) ((temp.TotalAmmoCount - 1) * 10f);
+                                    int percentage = (int) ((temp.Ammo - 1) * 10f);
                                     modifier.SetProperty(StatType.Damage,
                                         AbilityOperation.BonusPercent,
                                         percentage.ToString());
@@ -2988,7 +2988,7 @@ namespace Rebellion.Abilities
 
                                 // The ammo is spent whether or not the target carries a BulletCmp.
                                 // The muzzle flash, recoil and camera shake follow either way.
-                                temp.ConsumeAmmo(temp.TotalAmmoCount);
+                                temp.ConsumeAmmo(temp.Ammo);
                                 //消耗弹药爆炸效果
                                 FireCmp fireCmp =
                                     ((Component)Singleton<InstanceIdRegistry>.Instance.GetItem(temp.InstanceId)).GetComponent<FireCmp>();
@@ -3029,7 +3029,7 @@ namespace Rebellion.Abilities
                 var result = RandomHelper.WeightedIndex(new float[] {10, 90});
                 if (result == 0)
                 {
-                    MapSystem.Instance2.DropItemManager.DropBlood(
+                    MapSystem.Instance2.DropItemManager.DropLifeFlask(
                         vtargetData.TargetUnit.GetController().transform.position,
                         new Vector3(0, 1, 0),
                         0
@@ -3109,7 +3109,7 @@ namespace Rebellion.Abilities
                     // spawned on the hero team at the dead creep's position.
                     if (creepCmp != null && !creepCmp.isGhost)
                     {
-                        int currentMapId = MapSystem.Instance2.Maps.CurrentMapId;
+                        int currentMapId = MapSystem.Instance2.Maps.CurrentRoomIndex;
 
                         Vector3 pos = unit.transform.position;
                         var creepInstance = UnitSpawnMgr.Instance.SpawnCreep(originalCreepId, pos,
@@ -3196,7 +3196,7 @@ namespace Rebellion.Abilities
                             if (weapon2 is GunItem)
                             {
                                 var gun2 = weapon2 as GunItem;
-                                if (!gun2.isFullAmmo())
+                                if (!gun2.IsAmmoFull())
                                 {
                                     gun2.AddAmmo(ammo);
                                 }
@@ -3237,8 +3237,8 @@ namespace Rebellion.Abilities
                             if (weapon is GunItem)
                             {
                                 var gun = weapon as GunItem;
-                                // Adds the full MaxAmmoCount whatever the gun currently holds.
-                                gun.AddAmmo(gun.MaxAmmoCount);
+                                // Adds the full MaxAmmo whatever the gun currently holds.
+                                gun.AddAmmo(gun.MaxAmmo);
                             }
                         }
 
@@ -3248,7 +3248,7 @@ namespace Rebellion.Abilities
                             if (weapon2 is GunItem)
                             {
                                 var gun2 = weapon2 as GunItem;
-                                gun2.AddAmmo(gun2.MaxAmmoCount);
+                                gun2.AddAmmo(gun2.MaxAmmo);
                             }
                         }
                     }

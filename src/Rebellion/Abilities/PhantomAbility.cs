@@ -24,9 +24,9 @@ namespace Rebellion.Abilities
             // When a map position is found inside the bounds, the caster moves there,
             // MarkerFoxtrot fires and the method returns, so the collider fallback below never
             // runs.
-            if (mapSystem.Maps.CurrentMap.Bounds.Contains(targetPos))
+            if (mapSystem.Maps.CurrentRoom.WorldBounds.Contains(targetPos))
             {
-                var pos0 = mapSystem.Maps.Layout.GetPositionInMap(targetPos, mapSystem.Maps.CurrentMap.Bounds, 2, 0);
+                var pos0 = mapSystem.Maps.Grid.FindNearestSpaceFromWorld(targetPos, mapSystem.Maps.CurrentRoom.WorldBounds, 2, 0);
                 // A null result means no usable position, and the method falls through to the
                 // collider cast.
                 if (pos0 != null)

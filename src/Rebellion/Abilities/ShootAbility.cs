@@ -63,13 +63,13 @@ namespace Rebellion.Abilities
 
             // The magazine, bullet space and attack speed are saved here and overridden for the
             // burst, then written back once the routine reaches its end.
-            int magazine = weapon.Magazine;
-            float bulletSpace = weapon.BulletSpace;
-            float attackSpeedPct = weapon.AttackSpeedPct;
+            int magazine = weapon.ContinuousFireCount;
+            float bulletSpace = weapon.ContinuousFireInterval;
+            float attackSpeedPct = weapon.ContinuousFireChance;
 
-            weapon.Magazine = shotCount;
-            weapon.BulletSpace = shootInterval;
-            weapon.AttackSpeedPct = 100f;
+            weapon.ContinuousFireCount = shotCount;
+            weapon.ContinuousFireInterval = shootInterval;
+            weapon.ContinuousFireChance = 100f;
 
             // With ShootInterval 0 or less nothing waits here, so the settings are restored right
             // after the attack starts, or after PrepareTime.
@@ -110,9 +110,9 @@ namespace Rebellion.Abilities
             }
 
             //復原武器狀態
-            weapon.Magazine = magazine;
-            weapon.BulletSpace = bulletSpace;
-            weapon.AttackSpeedPct = attackSpeedPct;
+            weapon.ContinuousFireCount = magazine;
+            weapon.ContinuousFireInterval = bulletSpace;
+            weapon.ContinuousFireChance = attackSpeedPct;
 
             if (caster != null && !caster.IsActive)
             {

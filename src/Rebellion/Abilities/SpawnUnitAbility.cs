@@ -154,7 +154,7 @@ namespace Rebellion.Abilities
                                 // Each point snaps to the nearest empty ground cell, falling back
                                 // to the target position. The target position is also the jump
                                 // start for PhyDrop.
-                                var mapPos = MapSystem.Instance2.FindPointEmpty(spawnRandomPos, MapSystem.Instance2.Maps.Ground);
+                                var mapPos = MapSystem.Instance2.FindPointEmpty(spawnRandomPos, MapSystem.Instance2.Maps.CurrentRoomIndex);
                                 if (mapPos != null)
                                 {
                                     SpawnUnit(spawnIdx++, createIdx, mapPos.Value, spawnInfo.GetPosition());
@@ -193,7 +193,7 @@ namespace Rebellion.Abilities
                                 }
 
                                 var effect = AssetBundleManager.GetRecycledGameObject(mSpawnAnimation, true);
-                                var mapPos = MapSystem.Instance2.FindPointEmpty(spawnRandomPos, MapSystem.Instance2.Maps.Ground);
+                                var mapPos = MapSystem.Instance2.FindPointEmpty(spawnRandomPos, MapSystem.Instance2.Maps.CurrentRoomIndex);
                                 if (mapPos != null)
                                 {
                                     effect.transform.position = mapPos.Value;
@@ -553,7 +553,7 @@ namespace Rebellion.Abilities
             if (mapSystem.Maps.Grid == null)
                 return curPos;
 
-            var mapId = mapSystem.Maps.GetMapId(curPos);
+            var mapId = mapSystem.Maps.FindRoomAt(curPos);
             if (mapId != -1)
             {
                 var newPos = mapSystem.FindPointEmpty(curPos, mapId);

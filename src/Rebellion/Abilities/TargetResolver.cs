@@ -109,13 +109,13 @@ namespace Rebellion.Abilities
         /// <summary>
         /// Mapping modifier target type to enum.
         /// </summary>
-        private static Dictionary<string, global::AbilityTarget> _modifierTargetMapping = new Dictionary<string, global::AbilityTarget>()
+        private static Dictionary<string, global::Rebellion.Abilities.ModifierTarget> _modifierTargetMapping = new Dictionary<string, global::Rebellion.Abilities.ModifierTarget>()
         {
-            { "MODIFIER_TARGET_UNIT", global::AbilityTarget.Unit },
+            { "MODIFIER_TARGET_UNIT", global::Rebellion.Abilities.ModifierTarget.Unit },
 
-            { "MODIFIER_TARGET_BULLET", global::AbilityTarget.Bullet },
+            { "MODIFIER_TARGET_BULLET", global::Rebellion.Abilities.ModifierTarget.Bullet },
 
-            { "MODIFIER_TARGET_ITEM", global::AbilityTarget.Item },
+            { "MODIFIER_TARGET_ITEM", global::Rebellion.Abilities.ModifierTarget.Item },
         };
 
         /// <summary>
@@ -543,9 +543,9 @@ namespace Rebellion.Abilities
             return atrribute;
         }
 
-        public static global::AbilityTarget ParseModifierTarget(string target)
+        public static global::Rebellion.Abilities.ModifierTarget ParseModifierTarget(string target)
         {
-            var modifierTarget = global::AbilityTarget.Unit;
+            var modifierTarget = global::Rebellion.Abilities.ModifierTarget.Unit;
             _modifierTargetMapping.TryGetValue(target, out modifierTarget);
             return modifierTarget;
         }

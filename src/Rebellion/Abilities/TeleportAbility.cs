@@ -90,7 +90,7 @@ namespace Rebellion.Abilities
             float R = src.FindComponent<FloatStat2>().Value;
             MapSystem mapSystem = MapSystem.Instance2;
             CellGrid mapRuler = mapSystem.Layout;
-            var mapIndex = mapSystem.Maps.DABLPABFNDP(src.GetController().BornMapIndex);
+            var mapIndex = mapSystem.Maps.GetRoom(src.GetController().BornMapIndex);
             //room
             Rect roomRect = mapIndex.WorldBounds;
             var targetModelCmp22 = target.GetSceneComponent<ModelCmp>();
@@ -129,10 +129,10 @@ namespace Rebellion.Abilities
             }
             // This only logs, and the teleport proceeds anyway. code and the flags are there for
             // the log message.
-            if (!MapSystem.Instance2.Maps.HHPDIMFEFFM.WorldBounds.Contains(targetLocation))
+            if (!MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.Contains(targetLocation))
             {
                 Debug.LogError("不在当前房间！");
-                Debug.LogErrorFormat("不在当前房间！{0},{1},{2},{3},{4},{5},{6}", code, f, insideF, b, insideB, mapIndex.Label, MapSystem.Instance2.Maps.HHPDIMFEFFM.Label);
+                Debug.LogErrorFormat("不在当前房间！{0},{1},{2},{3},{4},{5},{6}", code, f, insideF, b, insideB, mapIndex.Label, MapSystem.Instance2.Maps.CurrentRoom.Label);
             }
             if (EffectPrefab)
             {

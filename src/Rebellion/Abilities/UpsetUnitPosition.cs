@@ -13,7 +13,7 @@ namespace Rebellion.Abilities
         public static void UpsetUnit(KeyValue data, AbilityBase e, Unit2 target)
         {
             var mapSys = MapSystem.Instance2;
-            var area = mapSys.Maps.CurrentMap.SpaceArea;
+            var area = mapSys.Maps.CurrentRoom.WorldBounds;
             var collisionSys = mapSys.Layout;
             Vector2 randomPos = new Vector2(Random.Range(area.xMin, area.xMax), 
                                            Random.Range(area.yMin, area.yMax));

@@ -21,7 +21,7 @@ namespace Rebellion.Battle
 
     /// <summary>
     /// A unit of the fixed-step battle: its kind, position, health and its own timeline of
-    /// scheduled actions, which GameState.Scheduler steps once the unit is registered.
+    /// scheduled actions, which GameState.Scheduler steps from its creation until it dies.
     /// </summary>
     public class Unit2 : Entity
     {
@@ -38,11 +38,20 @@ namespace Rebellion.Battle
         protected ActionTimeline timeline = new ActionTimeline();
 
         /// <summary>
-        /// Puts the unit's timeline into the battle's scheduler.
+        /// The unit's timeline runs in the battle's scheduler from its creation until it dies.
+        /// </summary>
+        public Unit2()
+        {
+            GameState.Scheduler.AddEvent(timeline);
+        }
+
+        /// <summary>
+        /// Starts a moving unit's interpolation from where it stands.
         /// </summary>
         public void HGPCJLOAEPA()
         {
-            GameState.Scheduler.AddEvent(timeline);
+            StorePreviousState();
+            RenderPose = DefaultPose;
         }
 
         public void Notify(string prefabPath, Unit2 unit)
@@ -178,9 +187,16 @@ namespace Rebellion.Battle
             health = value;
         }
 
+        /// <summary>
+        /// A unit whose health runs out is marked dead; DieIfDead then removes it.
+        /// </summary>
         public void TakeDamage(Fixed damage, bool critical)
         {
             health = Fixed.Subtract(health, damage);
+            if (Fixed.LOJDOAIHJCM(health, Fixed.Zero))
+            {
+                IsDead = true;
+            }
         }
 
         public void AddFrozenUnit(Unit2 unit)
@@ -200,7 +216,7 @@ namespace Rebellion.Battle
 
         public void DieIfDead()
         {
-            if (!IsDead && Fixed.LOJDOAIHJCM(health, Fixed.Zero))
+            if (IsDead)
             {
                 Die();
             }

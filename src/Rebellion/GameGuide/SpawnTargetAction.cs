@@ -135,10 +135,10 @@ namespace Rebellion.GameGuide
                         Type = 11,
                         Texture = "item/血量上限"
                     };
-                    item1 = MapSystem.Instance2.DropItemManager.CreateItem(mesh1, new Rebellion.Item.ItemBase(ItemData, 1, ItemQuality.white), true);
+                    item1 = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(mesh1, new Rebellion.Item.ItemBase(ItemData, 1, ItemQuality.white), true);
                     item1.Show(9053);
                     var itemOrnament = ConfigManager.Instance.GetOrnamentData(47);
-                    item2 = MapSystem.Instance2.DropItemManager.CreateItem(mesh2, new Rebellion.Item.ItemBase(itemOrnament, 1, (ItemQuality)itemOrnament.Quality), true);
+                    item2 = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(mesh2, new Rebellion.Item.ItemBase(itemOrnament, 1, (ItemQuality)itemOrnament.Quality), true);
                     // The second item stays hidden and appears half a second later. The check
                     // skips it if it was destroyed in the meantime.
                     item2.gameObject.SetActive(false);

@@ -176,6 +176,14 @@ namespace Rebellion.Item
         }
 
         /// <summary>
+        /// A gun whose data has no Ammo table keeps -1 as its max and never runs dry.
+        /// </summary>
+        public bool IsInfiniteAmmo()
+        {
+            return _maxAmmo == -1;
+        }
+
+        /// <summary>
         /// 获取武弹夹容量
         /// </summary>
         public int GetMagazineCapacity(int level)

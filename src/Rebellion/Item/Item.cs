@@ -21,6 +21,11 @@ namespace Rebellion.Item
 
         public int InstanceId { get; set; }
 
+        /// <summary>
+        /// True until an ability of the item marks its first pick-up as spent.
+        /// </summary>
+        public bool IsFirstPickup { get; set; } = true;
+
         public int SlotCount
         {
             get => _slotCount;
@@ -79,6 +84,15 @@ namespace Rebellion.Item
         {
             EnsureSlots();
             _randomAbilityDatas[slot] = ability;
+        }
+
+        /// <summary>
+        /// One more random-ability slot, left empty (an upgrade table's reward).
+        /// </summary>
+        public void AddRandomSlot()
+        {
+            _slotCount++;
+            EnsureSlots();
         }
 
         public void RemoveRandomAbilityAt(int slot)

@@ -47,7 +47,7 @@ namespace Rebellion.Item
 
 		public bool Filter(Unit2 entity)
 		{
-			return _enemyKind.IsValid(weaponController.Owner, entity);
+			return _enemyKind.IsTargetType(weaponController.Owner, entity);
 		}
 
 		void OnTriggerDetectorEnter(TriggerEventDetector detector, Collider2D other)
