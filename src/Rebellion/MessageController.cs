@@ -91,9 +91,9 @@ namespace Rebellion
             }
             else if (mapSystem.Maps.currentLevel >= 1)
             {
-                Room cfgRoom = mapSystem.Maps.ConfigMap; 
+                Room cfgRoom = mapSystem.Maps.CurrentRoom; 
                 str += "当前关卡:" + mapSystem.ChapterIndex + "-" + mapSystem.RegionIndex + "\n";
-                str += "当前房间:" + mapSystem.Maps.RoomID + ", 房间名：" + cfgRoom.Description + ", 房间类型:"+ cfgRoom.Kind + "\n";
+                str += "当前房间:" + mapSystem.Maps.CurrentRoomIndex + ", 房间名：" + cfgRoom.Description + ", 房间类型:"+ cfgRoom.Kind + "\n";
 
                 str += "英雄信息: Id:" + hero.Rank + ",";
                 WeaponItem weaponData = hero.GetSceneComponent<WeaponCmp>().GetWeapon(0);
@@ -175,9 +175,9 @@ namespace Rebellion
             {
                 str += "00";
             }
-            else if(mapSystem.Maps.currentLevel > 1 && mapSystem.Maps.RoomID != -1)
+            else if(mapSystem.Maps.currentLevel > 1 && mapSystem.Maps.CurrentRoomIndex != -1)
             {
-                Room configData = mapSystem.Maps.ConfigMap;
+                Room configData = mapSystem.Maps.CurrentRoom;
                 string type = configData.Description;
                 string regionTypeCode = mapSystem.GetChapter_Region(mapSystem.ChapterIndex, GameController.Instance.GameMode).RegionType;
                 // Description must begin with the region type code. A shorter Description makes

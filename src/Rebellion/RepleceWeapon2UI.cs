@@ -425,7 +425,7 @@ namespace Rebellion
                 
 				if (null != abilities)
                 {
-                    var dropPos = MapSystem.Instance2.Maps.HHPDIMFEFFM.EBELLFFHCHH.center;
+                    var dropPos = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
                     // One offset per ability slot, chosen by slot index, so empty slots leave
                     // gaps. A weapon with more than three slots would index past this array.
                     Vector3[] dropPositions = new[]

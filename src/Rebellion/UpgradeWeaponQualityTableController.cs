@@ -98,10 +98,10 @@ namespace Rebellion
                 return;
             var heroWeapon = _curUnitController.GetComponent<HeroWeaponCmp>();
             // A gun is refilled to full magazine as part of the upgrade.
-            if(_wp is GunItem gunWeapon&& gunWeapon.CurrentMag < gunWeapon.MagCapcity)
+            if(_wp is GunItem gunWeapon&& gunWeapon.Ammo < gunWeapon.MaxAmmo)
             {
-                var currentMag = gunWeapon.MagCapcity;
-                gunWeapon.Reload(currentMag);
+                var currentMag = gunWeapon.MaxAmmo;
+                gunWeapon.AddAmmo(currentMag);
             }
             _wp.AddRandomSlot();
             _wp.Owner.GetPropertyHandler().UpdateProperty(StatType.Damage);

@@ -173,10 +173,10 @@ namespace Rebellion
                 if (_data != null && _data.WeaponKind == Item.WeaponKind.Gun)
                 {
                     var weaponData = _data as Item.GunItem;
-                    weaponData.CutBulletEvent -= Onhpaction;
-                    weaponData.BettlerAddEvent -= OnBulletAdd;
-                    weaponData.ReloadCompleteEvent -= Onhpaction;
-                    weaponData.DataChangeEvent -= Onhpaction;
+                    weaponData.AmmoConsumed -= Onhpaction;
+                    weaponData.AmmoRefilled -= OnBulletAdd;
+                    weaponData.AmmoChanged -= Onhpaction;
+                    weaponData.MaxAmmoChanged -= Onhpaction;
                 }
 				
                 // Removed before being re-added below, so assigning a weapon repeatedly never
@@ -208,10 +208,10 @@ namespace Rebellion
                     {
                         var weaponData = _data as Item.GunItem;
 						
-                        weaponData.CutBulletEvent += Onhpaction;
-                        weaponData.BettlerAddEvent += OnBulletAdd;
-                        weaponData.ReloadCompleteEvent += Onhpaction;
-                        weaponData.DataChangeEvent += Onhpaction;
+                        weaponData.AmmoConsumed += Onhpaction;
+                        weaponData.AmmoRefilled += OnBulletAdd;
+                        weaponData.AmmoChanged += Onhpaction;
+                        weaponData.MaxAmmoChanged += Onhpaction;
 						
                     }
 					
@@ -270,7 +270,7 @@ namespace Rebellion
             if (_data.WeaponKind == Item.WeaponKind.Gun)
             {
                 var weaponData = _data as Item.GunItem;
-                var cartBulletCount = weaponData.MaxBulletCount;
+                var cartBulletCount = weaponData.MaxAmmo;
                 // A MaxBulletCount of -1 means no magazine limit. The text shows "-/-", the bar is
                 // full, and MaxAmmoCount also becomes -1.
                 if (cartBulletCount == -1)
@@ -280,8 +280,8 @@ namespace Rebellion
                 }
                 else
                 {
-                    Bullet_Ammo = weaponData.BulletCount + "/" + cartBulletCount;
-                    BulletPercent = (weaponData.CartridgeBullet / cartBulletCount);
+                    Bullet_Ammo = weaponData.Ammo + "/" + cartBulletCount;
+                    BulletPercent = (weaponData.AmmoValue / cartBulletCount);
                 }
 				
                 MaxAmmoCount = cartBulletCount;

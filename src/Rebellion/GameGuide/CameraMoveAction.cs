@@ -23,7 +23,7 @@ namespace Rebellion.GameGuide
 
         public override void Execute()
         {
-            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetMap(mMapIndex).Tilemap.transform.position + mPosition;
+            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetRoom(mMapIndex).Tilemap.transform.position + mPosition;
             CameraController cameraController = CameraController.Instance;
             // The follow target is cleared first so following does not pull the camera off the
             // fixed point.

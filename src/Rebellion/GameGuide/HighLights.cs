@@ -59,7 +59,7 @@ namespace Rebellion.GameGuide
         {
             // The offset is added to the map's world position. With the map at (10,0) and Position
             // "1.5,-2", the focus is (11.5,-2). MapIndex defaults to 0.
-            var position = (Vector2) MapSystem.Instance2.Maps.Get(_mapIndex).transform.position + _focusLocalPosition;
+            var position = (Vector2) MapSystem.Instance2.Maps.GetRoom(_mapIndex).Tilemap.transform.position + _focusLocalPosition;
             var hl = GameGuide.Instance.HighlightMask;
             hl.FocusPosition(position, _diameter, HighLightFocusTarget.Direction2.up);
             // The mask is shared, so Complete must unsubscribe. Otherwise a later touch would

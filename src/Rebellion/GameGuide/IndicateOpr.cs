@@ -67,7 +67,7 @@ namespace Rebellion.GameGuide
             // false keeps the prefab's local values when reparenting. The world position is set
             // right after.
             arrow.transform.SetParent(MapSystem.Instance2.MapParent.transform, false);
-            var position = (Vector2) MapSystem.Instance2.Maps.Get(_mapIndex).transform.position + _focusLocalPosition;
+            var position = (Vector2) MapSystem.Instance2.Maps.GetRoom(_mapIndex).Tilemap.transform.position + _focusLocalPosition;
             arrow.transform.position = position;
             // Diameter is the full width of the trigger, so 3 gives a radius of 1.5. Without a
             // Diameter the radius is 0.
@@ -259,7 +259,7 @@ namespace Rebellion.GameGuide
             // The arrow is a UI element under the guide object, so it is placed in canvas space,
             // not world space.
             newArrow.transform.SetParent(GameGuide.Instance.transform,false);
-            var position = (Vector2) MapSystem.Instance2.Maps.Get(_mapIndex).transform.position + _focusLocalPosition;
+            var position = (Vector2) MapSystem.Instance2.Maps.GetRoom(_mapIndex).Tilemap.transform.position + _focusLocalPosition;
 
             // Converts the map point to the mask canvas's local position. The arrow is then raised
             // by half the diameter, so a diameter of 100 puts it 50 units above.

@@ -28,7 +28,7 @@ namespace Rebellion.GameGuide
 
         public override void Execute()
         {
-            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetMap(mMapIndex).Tilemap.transform.position + mPosition;
+            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetRoom(mMapIndex).Tilemap.transform.position + mPosition;
             GameGuide.Instance.GetTarget(mTargetName).transform.position = position;
             Complete();
         }

@@ -93,7 +93,7 @@ namespace Rebellion.GameGuide
             {
                 // The portal registered as the target is the one in the last room of the loaded
                 // map.
-                Room lastRoom = mapSystem.Maps.RoomList[mapSystem.Maps.RoomCount - 1];
+                Room lastRoom = mapSystem.Maps.RoomConfigs[mapSystem.Maps.RoomCount - 1];
                 Protal protal = lastRoom.Tilemap.GetComponentInChildren<Protal>();
                 GameGuide.Instance.AddTarget(mName, GuideTargetType.Protal, protal.gameObject);
 
@@ -115,7 +115,7 @@ namespace Rebellion.GameGuide
             // Runs every time creeps are cleared. The flag makes the reward be laid only once.
             if (MapSystem.Instance2.hasLayAwardChest == false)
             {
-                var map = MapSystem.Instance2.Maps.awardMap;
+                var map = MapSystem.Instance2.Maps.CurrentRoom;
                 MapSystem.Instance2.hasLayAwardChest = true;
                 
                 Debug.Log("awardchest! real");
@@ -171,7 +171,7 @@ namespace Rebellion.GameGuide
         void GenerateHero()
         {
             MapSystem mapSystem = MapSystem.Instance2;
-            Vector2 position = (Vector2)mapSystem.Maps.GetMap(mMapIndex).Tilemap.transform.position + mPosition;
+            Vector2 position = (Vector2)mapSystem.Maps.GetRoom(mMapIndex).Tilemap.transform.position + mPosition;
             var hero = UnitSpawnMgr.Instance.SpawnHero(10000, position, true);
             // The hero is spawned in the Undead state.
             hero.SetState(UnitState2.Undead);
@@ -183,7 +183,7 @@ namespace Rebellion.GameGuide
 
         void GenerateCreap()
         {
-            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetMap(mMapIndex).Tilemap.transform.position + mPosition;
+            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetRoom(mMapIndex).Tilemap.transform.position + mPosition;
             var creep = UnitSpawnMgr.Instance.SpawnCreep(mTargetId, position, mMapIndex, UnitKind.Creep, true);
             Debug.Log(creep);
             // Damage immunity is removed so the tutorial creep can be hurt. Its AI is enabled when
@@ -200,7 +200,7 @@ namespace Rebellion.GameGuide
 
         void GenerateChest()
         {
-            var curMap = MapSystem.Instance2.Maps.GetMap(mMapIndex);
+            var curMap = MapSystem.Instance2.Maps.GetRoom(mMapIndex);
             Vector2 position = (Vector2)curMap.Tilemap.transform.position + mPosition;
             var chestController = ConfigManager.Instance.GetChestObject(new ChestResult(ChestType.guide, 1, new ChestItemRequest[] { new ChestItemRequest { ItemKind = Rebellion.Item.ItemKind.Weapon, Amount = 1f } }));
             // Parented to the map's tilemap so the chest moves with that map.
@@ -219,7 +219,7 @@ namespace Rebellion.GameGuide
                 TrashMan.manageRecycleBin(new TrashManRecycleBin(AssetBundleManager.LoadAsset<GameObject>(mFileName), mFileName));
             }
             GameObject go = TrashMan.spawn(mFileName);
-            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetMap(mMapIndex).Tilemap.transform.position + mPosition;
+            Vector2 position = (Vector2)MapSystem.Instance2.Maps.GetRoom(mMapIndex).Tilemap.transform.position + mPosition;
             go.transform.parent = MapSystem.Instance2.MapParent.transform;
             go.transform.position = position;
             GameGuide.Instance.AddTarget(mName, GuideTargetType.Prefab, go);

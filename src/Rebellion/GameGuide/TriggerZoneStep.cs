@@ -32,7 +32,7 @@ namespace Rebellion.GameGuide
 		{
 			// The offset is taken from the map's position. The z value is dropped when the sum is
 			// stored as a Vector2.
-			Vector2 vector = MapSystem.Instance2.Maps.DABLPABFNDP(mapIndex).DABLPABFNDP.transform.position + (Vector3)offset;
+			Vector2 vector = MapSystem.Instance2.Maps.GetRoom(mapIndex).Tilemap.transform.position + (Vector3)offset;
 			TrashManRecycleBin trashManRecycleBin = TrashMan.recycleBinForGameObjectName(TriggerPrefabPath);
 			// The pool is created and registered on first use, so later trigger steps reuse it.
 			if (trashManRecycleBin == null)

@@ -2,6 +2,7 @@ using Xunit;
 
 namespace Rebellion.Tests
 {
+    [Collection("Engine")]
     public class StatStoreTests
     {
         [Fact]
