@@ -1130,7 +1130,7 @@ namespace Rebellion
                 int count = 3;
 
 
-                MapSystem.Instance2.DropItemManager.SpawnDropCoin(id, 1, count, bornPos, randomForceDir);
+                MapSystem.Instance2.DropItemManager.DropWeapon(id, 1, count, bornPos, randomForceDir);
                 
             }
         }
@@ -1149,7 +1149,7 @@ namespace Rebellion
                 float randomForce = Random.Range(2f, 5f);
                 Vector3 randomForceDir = new Vector3(Mathf.Cos(randomAngle) * randomForce, Mathf.Sin(randomAngle) * randomForce, -10f);
 
-                MapSystem.Instance2.DropItemManager.SpawnDropCollectionItem(bornPos, id, randomForceDir, false);
+                MapSystem.Instance2.DropItemManager.DropAbility(bornPos, id, randomForceDir, false);
             }
         }
 
@@ -1167,7 +1167,7 @@ namespace Rebellion
                 float randomForce = Random.Range(2f, 5f);
                 Vector3 randomForceDir = new Vector3(Mathf.Cos(randomAngle) * randomForce, Mathf.Sin(randomAngle) * randomForce, -10f);
 
-                MapSystem.Instance2.DropItemManager.SpawnForgeDroptMaterial(bornPos, id, randomForceDir);
+                MapSystem.Instance2.DropItemManager.DropOrnament(bornPos, id, randomForceDir);
             }
         }
 

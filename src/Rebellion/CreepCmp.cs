@@ -218,7 +218,7 @@ namespace Rebellion
                 pos.z = -1;
                 for (var i = 0; i < dropWpItemId.Value; ++i)
                 {
-                    MapSystem.Instance2.DropItemManager.DropWeaponItem(pos);
+                    MapSystem.Instance2.DropItemManager.DropSoulPiece(pos);
                 }
             }
 
@@ -227,7 +227,7 @@ namespace Rebellion
             {
                 var pos = transform.position;
                 pos.z = -1;
-                MapSystem.Instance2.DropItemManager.DropOrnament(pos, dropAttachmentId.IntValue, Vector3.zero);
+                MapSystem.Instance2.DropItemManager.DropLifeFlask(pos, dropAttachmentId.IntValue);
             }
         }
 

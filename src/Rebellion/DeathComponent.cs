@@ -245,23 +245,3 @@ namespace Rebellion
         }
     }
 }
-
-namespace Rebellion
-{
-    /// <summary>
-    /// A unit component told of its unit's death (DeathComponent.NotifyDead), before the Died event.
-    /// </summary>
-    public interface IBulletEvents
-    {
-        void OnDead(Unit2 unit, Unit2 killer);
-    }
-
-    /// <summary>
-    /// A unit component told that its unit is being removed (DeathComponent.DestroySelf); the flag
-    /// says whether the unit goes back to its pool.
-    /// </summary>
-    public interface IDestroyListener
-    {
-        void OnDestroyed(Unit2 unit, bool recycled);
-    }
-}

@@ -431,10 +431,10 @@ namespace Rebellion
             set
             {
                 if (m_pDoor != null)
-                    m_pDoor.Door.HideEvent -= LeaveMap;
+                    m_pDoor.Door.StateChanged -= LeaveMap;
 
                 if (value != null)
-                    value.Door.HideEvent += LeaveMap;
+                    value.Door.StateChanged += LeaveMap;
 
                 m_pDoor = value;
             }

@@ -206,16 +206,4 @@ namespace Rebellion
 			return Moves [_index].Move.GetSpeed ();
 		}
 	}
-
-	/// <summary>
-	/// One stage of a SequenceMove: the move that drives the bullet and how long it runs, in seconds.
-	/// (Stands here until BaseMove, in the core, comes into the build.)
-	/// </summary>
-	[System.Serializable]
-	public class Move_Duration
-	{
-		public BaseMove Move;
-
-		public float Duration;
-	}
 }

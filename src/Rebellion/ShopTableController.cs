@@ -214,7 +214,7 @@ namespace Rebellion
                 healthCmp = heroCmp.GetComponent<HealthCmp>();
                 // The purchase needs strictly more health than the price, so paying can never
                 // bring health down to zero.
-                if (healthCmp.UnitData.Value <= Price)
+                if (healthCmp.UnitData.Current <= Price)
                 {
                     Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).PopDialogAutoHide("血量不够！无法购买", this.transform.position + new Vector3(0, 1.36f), 0.5f);
                     return;

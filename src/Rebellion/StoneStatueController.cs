@@ -187,7 +187,7 @@ namespace Rebellion{
 			Debug.LogError("石头人死亡!");
 		}
 		public override void InitSettings() {
-			Map.MapLoadConfig.IsMapLoadActiveRoom = false;
+			Map.IsMapVisible = false;
 		}
 		public Rect GetMoveSpaceInWorld(HandSide type)
 		{

@@ -614,7 +614,7 @@ namespace Rebellion
 					pro.Value = modifier;
 					break;
 				}
-				case StatType.WeaponBoost:
+				case StatType.SearchRange:
 				{
 					var pro = _entity.FindComponent<NotifyingBoostStat>();
 					WeaponCmp weaponCmp = this.GetComponent<WeaponCmp>();
@@ -625,7 +625,7 @@ namespace Rebellion
 						{
 							// BaseValue is refreshed from weapon slot 0 first. Without a
 							// WeaponCmp, the previous BaseValue is reused after the log.
-							pro.BaseValue = weaponActivePPM.ExtraValue;
+							pro.BaseValue = weaponActivePPM.SearchRadius;
 						}
 					}
 					else

@@ -863,14 +863,3 @@ namespace Rebellion
 
 
 }
-
-namespace Rebellion
-{
-    /// <summary>
-    /// A component of a bullet told when the bullet ends (BulletDieCmp.Die).
-    /// </summary>
-    public interface IModifierEventSource
-    {
-        void OnBulletFinish(Unit2 unit);
-    }
-}

@@ -146,7 +146,7 @@ namespace Rebellion
             }
 
             // The owner is set before intrinsic abilities load.
-            weapon.Owner = controller.Owner;
+            weapon.Owner = controller.Data;
             weapon.LoadIntrinsicAbilities();
 
             return weapon;
@@ -161,7 +161,7 @@ namespace Rebellion
         public void EquipWeapon(WeaponItem weapon, int slotIndex)
         {
             // Melee follows the most recently equipped weapon.
-            controller.Owner.IsMelee = weapon.WeaponKind == WeaponKind.Sword;
+            controller.Data.IsMelee = weapon.WeaponKind == WeaponKind.Sword;
             //旋转跟随武器
             if (!weapon.WeaponData.FollowRotation)
             {
@@ -180,7 +180,7 @@ namespace Rebellion
             weaponController.FlipToggled += SetFlip;
             weaponController.RotationToggled += SetRotation;
             //IItem 装备
-            weaponController.Equip(controller.Owner);
+            weaponController.Equip(controller.Data);
             Spine.RotateRequested += weaponController.Aim;
             //事件
             weapon.DamageChanged += ForceChangeDamge;
@@ -191,21 +191,21 @@ namespace Rebellion
             controller.UpdateProperty(StatType.Damage);
             controller.UpdateProperty(StatType.SearchRange);
             controller.UpdateProperty(StatType.AttackSpeed);
-            if (controller.Owner.FindComponent<CritStats>() != null)
+            if (controller.Data.FindComponent<CritStats>() != null)
             {
                 controller.UpdateProperty(StatType.CritChance);
                 controller.UpdateProperty(StatType.CritMultiplier);
             }
-            if (controller.Owner.FindComponent<PrimaryStats>() != null)
+            if (controller.Data.FindComponent<PrimaryStats>() != null)
             {
                 controller.UpdateProperty(StatType.FireChance);
             }
-            if (controller.Owner.FindComponent<SecondaryStats>() != null)
+            if (controller.Data.FindComponent<SecondaryStats>() != null)
             {
                 controller.UpdateProperty(StatType.PoisonChance);
                 controller.UpdateProperty(StatType.PoisonMultiplier);
             }
-            if (controller.Owner.FindComponent<ExtendedStats>() != null)
+            if (controller.Data.FindComponent<ExtendedStats>() != null)
             {
                 controller.UpdateProperty(StatType.IceChance);
                 controller.UpdateProperty(StatType.IceMultiplier);
@@ -215,13 +215,13 @@ namespace Rebellion
                 controller.UpdateProperty(StatType.IceBombMultiplier);
                 controller.UpdateProperty(StatType.IceBreakFreeze);
             }
-            if (controller.Owner.FindComponent<ReserveStats>() != null)
+            if (controller.Data.FindComponent<ReserveStats>() != null)
             {
                 controller.UpdateProperty(StatType.SlowChance);
                 controller.UpdateProperty(StatType.SlowMultiplier);
                 controller.UpdateProperty(StatType.SlowDuration);
             }
-            if (controller.Owner.FindComponent<StunStats>() != null)
+            if (controller.Data.FindComponent<StunStats>() != null)
             {
                 controller.UpdateProperty(StatType.StunChance);
                 controller.UpdateProperty(StatType.StunDuration);
@@ -273,7 +273,7 @@ namespace Rebellion
             }
             var weaponController = Singleton<InstanceIdRegistry>.Instance.GetItem<WeaponController>(weapon.InstanceId);
             //移除Weapon表现层
-            weaponController.Unequip(controller.Owner);
+            weaponController.Unequip(controller.Data);
             weaponController.FlipToggled -= SetFlip;
             weaponController.RotationToggled -= SetRotation;
 
@@ -375,7 +375,7 @@ namespace Rebellion
                     {
                         var allPromise = new Promise2<bool>();
                         var speed = 1f;
-                        if (controller.Owner.Kind == UnitKind2.Hero)
+                        if (controller.Data.Kind == UnitKind2.Hero)
                         {
                             // Only heroes scale the attack animation to the attack interval; other
                             // units play it at speed 1. The animation is fitted into 70% of the
@@ -408,7 +408,7 @@ namespace Rebellion
                     else
                     {
                         var speed = 1f;
-                        if (controller.Owner.Kind == UnitKind2.Hero)
+                        if (controller.Data.Kind == UnitKind2.Hero)
                         {
                             var interval = weapon.AttackInterval / attackSpeedStat.Value * 0.7f;
                             speed = Spine.GetAnimationInfo(animName).duration / interval;
@@ -540,7 +540,7 @@ namespace Rebellion
         {
             // The args come from a pool and are returned once every handler has run. Handlers must
             // not keep a reference to them after RaiseEvent returns.
-            var args = ObjectPool<UnitEventArgs>.Get().Initialize(controller.Owner);
+            var args = ObjectPool<UnitEventArgs>.Get().Initialize(controller.Data);
             //多词条
             Abilities.ForEach(abi => { abi.RaiseEvent(Abilities2.Ability06, args); });
             //单词条
@@ -550,7 +550,7 @@ namespace Rebellion
 
         private void BeforeDefend()
         {
-            var args = ObjectPool<UnitEventArgs>.Get().Initialize(controller.Owner);
+            var args = ObjectPool<UnitEventArgs>.Get().Initialize(controller.Data);
             //多词条
             Abilities.ForEach(abi => { abi.RaiseEvent(Abilities2.Ability07, args); });
             //单词条

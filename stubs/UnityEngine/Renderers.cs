@@ -173,6 +173,7 @@ namespace UnityEngine
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public void SetColor(string name, Color value) => properties[name] = value;
+        public void SetColor(int nameID, Color value) => properties["#" + nameID] = value;
         public void SetFloat(string name, float value) => properties[name] = value;
         public void SetFloat(int nameID, float value) => properties["#" + nameID] = value;
     }

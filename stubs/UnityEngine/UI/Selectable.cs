@@ -131,6 +131,15 @@ namespace UnityEngine.UI
         {
         }
 
+        /// <summary>The list is made from a template set in the editor; there is none, so nothing is shown.</summary>
+        public void Show()
+        {
+        }
+
+        public void Hide()
+        {
+        }
+
         /// <summary>The shown list: a copy of the template on a canvas of its own.</summary>
         protected virtual GameObject CreateDropdownList(GameObject template)
         {

@@ -1,0 +1,4 @@
+namespace Geometry
+{
+    public delegate void SearchContextCallback(AiAgent agent);
+}
