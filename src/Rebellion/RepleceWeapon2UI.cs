@@ -491,7 +491,7 @@ namespace Rebellion
             for (int i = 0; i < 100; i++)
             {
                 
-				var weaponData = Singleton<ItemData2>.Instance.FBOGFPKKDDI();
+				var weaponData = ConfigManager.Instance.GetWeaponData(Singleton<NpcChoicePool>.Instance.GetRandomWeaponId());
                 if (weaponData.Id != m_CurrentItem.Id && CanUseWeapon(weaponData))
                 {
                     if (weaponData.Category == m_CurrentItem.WeaponData.Category)

@@ -17,7 +17,7 @@ namespace SQLite4Unity3d
 
         public new CreateTableResult CreateTable<T>(CreateFlags createFlags = CreateFlags.None)
         {
-            ReadKeyAttributes(typeof(T));
+            ReadKeyAttributes(typeof(T), createFlags);
             return base.CreateTable<T>(createFlags);
         }
 
@@ -65,9 +65,9 @@ namespace SQLite4Unity3d
         /// columns that carry this namespace's ones on the connection's cached mapping of the type,
         /// before sqlite-net uses it, the way sqlite-net marks its own.
         /// </summary>
-        private void ReadKeyAttributes(Type type)
+        private void ReadKeyAttributes(Type type, CreateFlags createFlags = CreateFlags.None)
         {
-            TableMapping map = GetMapping(type);
+            TableMapping map = GetMapping(type, createFlags);
             lock (mappingsRead)
             {
                 if (!mappingsRead.Add(map))
