@@ -113,7 +113,7 @@ namespace Rebellion {
                         wpn.OKPMFIBNJIM = 1;
 
                         if (wpn.WeaponKind == WeaponKind.Gun) {
-                            (wpn as GunItem).LFBKKOGHJLP = -1;
+                            (wpn as GunItem).Ammo = -1;
                             var fireCmp = weapons[i].GetComponent<FireCmp>();
                             if (fireCmp) {
                                 _mdlCmp.AimTransform = fireCmp.Firepoint;
