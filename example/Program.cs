@@ -1,1 +1,210 @@
-System.Console.WriteLine("start");
+// The start: a console host that does the engine's part for the first scene (builds it, loads it, runs frames, taps as a player would) and prints the stages the program reaches.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using GameServerStandIn;
+using Rebellion;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    const string FirstScene = "StartScene";
+
+    class Stage
+    {
+        public string Label;
+        public Func<bool> Reached;
+        public Action Then;   // the host's tap once the stage is reached
+    }
+
+    static readonly List<Stage> s_Stages = new List<Stage>();
+    static readonly HashSet<string> s_Raised = new HashSet<string>();
+    static int s_LastStageFrame;
+
+    public static int Main(string[] args)
+    {
+        int maxFrames = args.Length > 0 && int.TryParse(args[0], out int n) ? n : 600;
+        string dbFile = Application.persistentDataPath + "/data";
+        Console.WriteLine("data folder: " + Application.dataPath);
+        Console.WriteLine("save folder: " + Application.persistentDataPath);
+        Console.WriteLine(File.Exists(dbFile) ? "saved database found from an earlier run: " + dbFile : "no saved database yet: " + dbFile);
+
+        // The game's server is a setting pointing at this machine, where the in-process server stand-in answers.
+        GameServer.Current = new GameServer();
+        HttpClient.Instance.SetUrl(Environment.GetEnvironmentVariable("REBELLION_SERVER_URL") ?? "http://localhost/api");
+
+        RegisterPrefabs();
+        Engine.RegisterScene(FirstScene, BuildFirstScene);
+        // The Game scene's contents are not written: the start ends where Launcher loads it.
+        Engine.RegisterScene("Game", () => { });
+        foreach (string e in new[] { "UPDATE_FINISH", "LOAD_CONFIG_FINISH", "GAME_INIT_FINISH", "LOGIN_SUCCESS" })
+        {
+            string name = e;
+            EventBus.AddListener(name, () => s_Raised.Add(name));
+        }
+        DefineStages();
+
+        SceneManager.LoadScene(FirstScene);
+        int next = 0;
+        for (int frame = 1; frame <= maxFrames && next < s_Stages.Count && !Engine.QuitRequested; frame++)
+        {
+            Engine.Step();
+            while (next < s_Stages.Count && s_Stages[next].Reached())
+            {
+                Stage stage = s_Stages[next++];
+                Console.WriteLine($"[frame {Time.frameCount,3}] {stage.Label}");
+                s_LastStageFrame = Time.frameCount;
+                stage.Then?.Invoke();
+            }
+        }
+        for (int i = next; i < s_Stages.Count; i++) Console.WriteLine("not reached: " + s_Stages[i].Label);
+        Application.Quit();
+        Console.WriteLine("quit; saved database: " + (File.Exists(dbFile) ? dbFile : "none"));
+        return next == s_Stages.Count ? 0 : 1;
+    }
+
+    static void DefineStages()
+    {
+        Add("GameManager.Instance created, Awake ran (kept across scene loads)",
+            () => UnityEngine.Object.FindObjectOfType<GameManager>() is GameManager gm && gm.Timer != null && gm.gameObject.scene.name == "DontDestroyOnLoad");
+        Add("DelayInit: LocalDatabase \"data\" opened with the PlayerProfile and GameSave tables",
+            () => ModuleLocator.Get<LocalDatabase>() is LocalDatabase db
+                  && Print("  PlayerProfile rows: " + db.GetTable<PlayerProfile>().Count() + ", GameSave rows: " + db.GetTable<GameSave>().Count()));
+        Add("GameSettings, ResourceManager and AnalyticsInitializer registered",
+            () => ModuleLocator.Get<GameSettings>() != null && ModuleLocator.Get<ResourceManager>() != null && ModuleLocator.Get<AnalyticsInitializer>() != null);
+        Add("ResourceManager called ResUpdateFinish: UPDATE_FINISH raised", () => s_Raised.Contains("UPDATE_FINISH"));
+        Add("BeginInit registered LoginManager, ChallengeClient, GameSessionManager, PlayerData and ShopManager2",
+            () => ModuleLocator.Get<LoginManager>() != null && ModuleLocator.Get<ChallengeClient>() != null && ModuleLocator.Get<GameSessionManager>() != null
+                  && ModuleLocator.Get<PlayerData>() != null && ModuleLocator.Get<ShopManager2>() != null);
+        Add("ConfigManager loaded its tables from the data folder: LOAD_CONFIG_FINISH raised",
+            () => s_Raised.Contains("LOAD_CONFIG_FINISH") && ConfigManager._instance != null && ConfigManager._instance.IsLoaded);
+        Add("GameStatistics, CollectionManager and ProgressStore registered: GAME_INIT_FINISH raised",
+            () => s_Raised.Contains("GAME_INIT_FINISH") && ModuleLocator.Get<GameStatistics>() != null && ModuleLocator.Get<CollectionManager>() != null
+                  && ModuleLocator.Get<ProgressStore>() != null && GameManager.Instance.IsInitFinished);
+        Add("Launcher: version gate passed (the server's minimum version is met, the title panel shows)",
+            () => Find("Launcher/Panel/HonrizontalLayout") is GameObject panel && panel.activeSelf && UnityEngine.Object.FindObjectOfType<Popup>() == null);
+        Add("Launcher: sign-in: nobody is signed in",
+            () => LoginWindowOpen() || (LoginManager.Session != "" && !ModuleLocator.Get<LoginManager>().IsLoggedIn && Time.frameCount - s_LastStageFrame >= 30),
+            () =>
+            {
+                if (LoginWindowOpen()) return;
+                // A later run sends the session saved by the earlier one; the server stand-in keeps accounts in memory only,
+                // so it does not know it. The player taps the account button.
+                Console.WriteLine("  the session saved by an earlier run is unknown to the server stand-in: the player taps the account button");
+                UnityEngine.Object.FindObjectOfType<Launcher>().ClickChangeAccount();
+            });
+        Add("the login window is open", LoginWindowOpen, () => UnityEngine.Object.FindObjectOfType<LoginUI>().ClickGuest());
+        Add("login window: the guest sign-in asks to confirm",
+            () => UnityEngine.Object.FindObjectOfType<Popup>() != null,
+            () => Tap(UnityEngine.Object.FindObjectOfType<Popup>().transform, "Panel/Buttons/Button1"));
+        Add("signed in as a guest at the server stand-in: LOGIN_SUCCESS raised, the login window closed",
+            () => s_Raised.Contains("LOGIN_SUCCESS") && ModuleLocator.Get<LoginManager>().IsLoggedIn && Singleton<WindowManager>.Instance.CurrentWindow == null
+                  && Print("  uid " + ModuleLocator.Get<LoginManager>().Uid + ", nickname " + ModuleLocator.Get<LoginManager>().Nickname));
+        Add("Launcher: archive checked, the Start button shows",
+            () => Find("Launcher/Panel/HonrizontalLayout/StartButton") is GameObject start && start.activeSelf
+                  && Print("  saved run on the server: " + (ModuleLocator.Get<GameSessionManager>().HasArchiveData ? "yes (Continue shows)" : "none")),
+            () => UnityEngine.Object.FindObjectOfType<Launcher>().OnStartClicked());
+        Add("Start pressed: the beta check passed; once PlayerData has loaded the account, Launcher loads the Game scene",
+            () => SceneManager.GetActiveScene().name == "Game");
+    }
+
+    static bool LoginWindowOpen() => Singleton<WindowManager>.Instance.CurrentWindow is WindowBase w && w && w.WindowType == WindowId.Login;
+
+    static void Add(string label, Func<bool> reached, Action then = null) => s_Stages.Add(new Stage { Label = label, Reached = reached, Then = then });
+
+    static bool Print(string line)
+    {
+        Console.WriteLine(line);
+        return true;
+    }
+
+    static void Tap(Transform root, string path) => root.Find(path).GetComponent<Button>().onClick.Invoke();
+
+    static GameObject Find(string path)
+    {
+        int slash = path.IndexOf('/');
+        GameObject root = GameObject.Find(path.Substring(0, slash));
+        Transform t = root != null ? root.transform.Find(path.Substring(slash + 1)) : null;
+        return t != null ? t.gameObject : null;
+    }
+
+    /// <summary>Creates the named path of children under parent (scene objects, or prefab parts when asset is true).</summary>
+    static GameObject Node(Transform parent, string path, bool asset = false, params Type[] components)
+    {
+        Transform current = parent;
+        foreach (string part in path.Split('/'))
+        {
+            Transform next = current.Find(part);
+            if (next == null)
+            {
+                GameObject go = asset ? Engine.CreatePrefab(part) : new GameObject(part);
+                go.transform.SetParent(current, false);
+                next = go.transform;
+            }
+            current = next;
+        }
+        foreach (Type t in components) current.gameObject.AddComponent(t);
+        return current.gameObject;
+    }
+
+    /// <summary>The first scene: Loader, the ConfigManager and Audio objects, and the Launcher with the children that its Start finds. No art: blank placeholders.</summary>
+    static void BuildFirstScene()
+    {
+        new GameObject("Loader").AddComponent<Loader>();
+        // ConfigManager is a scene object (its Awake keeps the first one): it waits for UPDATE_FINISH, then loads the tables.
+        new GameObject("ConfigManager").AddComponent<ConfigManager>();
+        // Audio registers itself in Awake and finds its Music and Effect sources.
+        var audio = new GameObject("Audio");
+        Node(audio.transform, "Music", false, typeof(AudioSource));
+        Node(audio.transform, "Effect", false, typeof(AudioSource));
+        audio.AddComponent<Audio>();
+
+        var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)) { tag = "UICanvas" };
+        var launcherGo = new GameObject("Launcher", typeof(RectTransform));
+        launcherGo.transform.SetParent(canvas.transform, false);
+        var launcher = launcherGo.AddComponent<Launcher>();
+        launcher.heads = new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
+        Transform t = launcherGo.transform;
+        Node(t, "Panel/HonrizontalLayout/ContinueButton", false, typeof(Button));
+        Node(t, "Panel/HonrizontalLayout/StartButton", false, typeof(Button));
+        Node(t, "Panel/HonrizontalLayout/TestButton", false, typeof(Button));
+        Node(t, "Panel/HonrizontalLayout").SetActive(false);   // shown by Launcher once the version gate passes
+        Node(t, "Panel/RightTop", false, typeof(HorizontalLayoutGroup));
+        Node(t, "Panel/RightTop/RawImage", false, typeof(RawImage));
+        Node(t, "Panel/RightTop/Text", false, typeof(Text), typeof(ContentSizeFitter));
+        Node(t, "Panel/InputCodePanel/InputField", false, typeof(InputField)).transform.parent.gameObject.SetActive(false);
+    }
+
+    /// <summary>The prefabs the start loads through Resources: blank placeholders holding the components their scripts find.</summary>
+    static void RegisterPrefabs()
+    {
+        GameObject mask = Engine.CreatePrefab("Mask");
+        mask.AddComponent<Image>();
+        mask.AddComponent<MaskUI>();
+        Engine.RegisterAsset("Prefab/Mask", mask);
+
+        GameObject login = Engine.CreatePrefab("Login");
+        login.AddComponent<LoginUI>();
+        for (int i = 0; i < 3; i++) Node(login.transform, "Buttons/Button" + i, true, typeof(Button));
+        Engine.RegisterAsset("Prefab/Window/Login", login);
+
+        foreach (string name in new[] { "Popup", "Popup2choose", "PopupPanel" })
+        {
+            GameObject popup = Engine.CreatePrefab(name);
+            Node(popup.transform, "Panel/Message", true, typeof(Text));
+            Node(popup.transform, "Panel/Buttons/Button1", true, typeof(Button));
+            Node(popup.transform, "Panel/Buttons/Button1/Text", true, typeof(Text));
+            Node(popup.transform, "Panel/Buttons/Button2", true, typeof(Button));
+            Node(popup.transform, "Panel/Buttons/Button2/Text", true, typeof(Text));
+            popup.AddComponent<Popup>();
+            Engine.RegisterAsset("Prefab/" + name, popup);
+        }
+
+        GameObject toast = Engine.CreatePrefab("Toast");
+        Node(toast.transform, "Message", true, typeof(Text));
+        toast.AddComponent<Toast>();
+        Engine.RegisterAsset("Prefab/Toast", toast);
+    }
+}

@@ -194,7 +194,7 @@ namespace Rebellion {
 
 			// The "0" is always prefixed. For example, RegionIndex 3 gives "03 Name", and
 			// RegionIndex 12 gives "012 Name".
-			var chapterString = "0" + mapSystem.RegionIndex + " " + mapSystem.CurrentHolder.ChapterType.Name;
+			var chapterString = "0" + mapSystem.RegionIndex + " " + mapSystem.CurrentHolder.Value.Title;
 
 			// Title and art flags are cleared so the bound view shows nothing until the first
 			// animation event sets them.

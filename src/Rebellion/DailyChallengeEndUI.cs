@@ -335,7 +335,7 @@ namespace Rebellion
         {
             // Respawns the stored hero at the first map's exit line and puts back its saved
             // HeroUnit. The run then restarts with 2 lives and 0 deaths.
-            var r = UnitSpawnMgr.Instance.SpawnHero(Result.HeroId, MapSystem.Instance2.Maps.First.ExitLine.center, true);
+            var r = UnitSpawnMgr.Instance.SpawnHero(Result.HeroId, MapSystem.Instance2.Maps.GetRoom(0).WorldBounds.center, true);
             var heroCmp = r.GetComponent<HeroCmp>();
             heroCmp.HeroUnit = Result.HeroData;
             GameController.Instance.GameMode = GameMode.Daily;

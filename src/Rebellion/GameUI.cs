@@ -1361,7 +1361,7 @@ namespace Rebellion
         [ContextMenu("Test")]
         void TestDaily()
         {
-            Singleton<NpcChoicePool>.Instance.SpawnChoices(4, ItemQuality.golden);
+            Singleton<NpcChoicePool>.Instance.GetModeDataByTypeWeapon(1, ItemQuality.golden, 4);
         }
 
         #region Button callback

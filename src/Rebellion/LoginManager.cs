@@ -209,6 +209,9 @@ namespace Rebellion
                 if (user.TryGetValue("avatar", out value))
                     Avatar = (string)value;
                 IsLoggedIn = true;
+                // The account (gold, heroes, pets, forge, achievements, shop) loads after each
+                // login; Launcher waits for it before the game scene.
+                ModuleLocator.Get<PlayerData>()?.RequestUserInfo();
                 EventBus.Raise("LOGIN_NAME_CHANGE");
                 EventBus.Raise("LOGIN_HEAD_CHANGE");
                 EventBus.Raise("LOGIN_SUCCESS");

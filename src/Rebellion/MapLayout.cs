@@ -26,6 +26,12 @@ namespace Rebellion
         /// </summary>
         public Room CurrentRoom => RoomConfigs[CurrentRoomIndex];
 
+        /// <summary>
+        /// The level as MessageController's debug info counts it: 1 is the base (chapter 0), and
+        /// chapter n is level n + 1.
+        /// </summary>
+        public int currentLevel => MapSystem.Instance2.ChapterIndex + 1;
+
         public int CurrentRoomIndex = -1;
         public const int NoIndex = -1;
         

@@ -110,7 +110,7 @@ namespace Rebellion {
 
                         weapons[i].Init(wpn, data);
                         _wpnCmp.EquipWeapon(wpn, i);
-                        wpn.OKPMFIBNJIM = 1;
+                        wpn.ContinuousFireCount = 1;
 
                         if (wpn.WeaponKind == WeaponKind.Gun) {
                             (wpn as GunItem).Ammo = -1;

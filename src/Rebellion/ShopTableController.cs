@@ -110,12 +110,12 @@ namespace Rebellion
                     case Item.ItemKind.Ammo:
                         skinSprite = AssetBundleManager.LoadAsset<Sprite>(ConfigManager.Instance.GetAmmoData(item.Id).Texture);
                         skin_.GetComponent<SpriteRenderer>().sprite = skinSprite;
-                        priceValue = ConfigManager.Instance.ItemPrices.GetAmmoPrice(chapter, item.Id);
+                        priceValue = ConfigManager.Instance.ItemPrices.GetBasicPrice(chapter, item.Id);
                         break;
                     case Item.ItemKind.LifeFlask:
                         skinSprite = AssetBundleManager.LoadAsset<Sprite>(ConfigManager.Instance.GetLifeFlask(item.Id).Texture);
                         skin_.GetComponent<SpriteRenderer>().sprite = skinSprite;
-                        priceValue = ConfigManager.Instance.ItemPrices.GetLifeFlaskPrice(chapter, item.Id);
+                        priceValue = ConfigManager.Instance.ItemPrices.GetIndexedPrice(chapter, item.Id);
                         break;
                     case Item.ItemKind.Ability:
                         skinSprite = AssetBundleManager.LoadAsset<Sprite>(ConfigManager.Instance.GetRandomItemAbilityData(item.Id).Texture);
@@ -127,7 +127,7 @@ namespace Rebellion
                     case Item.ItemKind.Ornament:
                         skinSprite = AssetBundleManager.LoadAsset<Sprite>(ConfigManager.Instance.GetOrnamentData(item.Id).Texture);
                         skin_.GetComponent<SpriteRenderer>().sprite = skinSprite;
-                        priceValue = ConfigManager.Instance.ItemPrices.GetOrnamentPrice(chapter);
+                        priceValue = ConfigManager.Instance.ItemPrices.GetBuyPrice(chapter);
                         break;
                     default:
                         priceValue = 0;

@@ -322,6 +322,12 @@ namespace Rebellion
 			return GetController();
 		}
 
+		/// <summary>
+		/// Read by the game-over window: a hero carrying an old badge keeps the daily result it is
+		/// given instead of its own data.
+		/// </summary>
+		public bool isOldBadge;
+
 		private int id;
 
 		private int rank;

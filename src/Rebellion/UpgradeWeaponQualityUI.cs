@@ -359,7 +359,7 @@ namespace Rebellion
             // rolled.
             if (_weapon is GunItem changeWeapon2)
             {
-                if (changeWeapon2.WeaponQuality < changeWeapon2.JunkQuality)
+                if (changeWeapon2.Quality < changeWeapon2.JunkQuality)
                 {
                     var qual = changeWeapon2.JunkQuality;
                     changeWeapon2.FlushWeapon((int)qual);

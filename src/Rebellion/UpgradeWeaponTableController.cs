@@ -54,7 +54,7 @@ namespace Rebellion
             }
 
             var chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-            var gold = ConfigManager.Instance.ItemPrices.GetUpgradeGold(chapter);
+            var gold = ConfigManager.Instance.ItemPrices.GetBasePrice(chapter);
             // The window opens only when the hero has at least the chapter's upgrade price in
             // gold.
             var hasEnoughGold = player.GetComponent<GoldCmp>().HasEnoughGold(gold);

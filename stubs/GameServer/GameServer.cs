@@ -95,6 +95,24 @@ namespace GameServerStandIn
         public int[] ChallengeFactors { get; set; } = new int[0];
         public int ChallengeCost { get; set; } = 10;
 
+        /// <summary>Diamonds a forge unlock costs, and gold a forge build costs.</summary>
+        public int SmithyUnlockDiamond { get; set; } = 10;
+        public int SmithyBuildGold { get; set; } = 100;
+
+        /// <summary>
+        /// Gold a lucky draw costs, and its prizes: a reward name of the reply ("gold", "diamond",
+        /// "ticket"; "empty" wins nothing) with its amount, each as likely; Random draws one.
+        /// </summary>
+        public int GambleCost { get; set; } = 100;
+        public List<KeyValuePair<string, int>> GamblePrizes { get; set; } = new List<KeyValuePair<string, int>>
+        {
+            new KeyValuePair<string, int>("empty", 0),
+            new KeyValuePair<string, int>("gold", 200),
+            new KeyValuePair<string, int>("diamond", 5),
+            new KeyValuePair<string, int>("ticket", 1),
+        };
+        public Random Random { get; set; } = new Random();
+
         /// <summary>Souls (diamonds) of the daily reward.</summary>
         public int DailyAwardSoul { get; set; } = 10;
 
@@ -126,8 +144,11 @@ namespace GameServerStandIn
                 { "achievement/receive", f => WithAccount(f, a => ReceiveAchievement(a, f)) },
                 { "mission/dailyAward", f => WithAccount(f, DailyAward) },
                 { "hero/list", f => WithAccount(f, a => OkArray(Entries(a.Heroes, "hero_id", id => ""))) },
-                { "pet/list", f => WithAccount(f, a => OkArray(Entries(a.Pets, "pet_id", id => ",\"used\":" + (id == a.SelectedPet ? "true" : "false")))) },
+                { "pet/list", f => WithAccount(f, a => OkArray(PetEntries(a))) },
                 { "smithy/list", f => WithAccount(f, a => Ok("\"weapon\":[" + string.Join(",", a.SmithyWeapons) + "],\"component\":[" + string.Join(",", a.SmithyComponents) + "],\"decorations\":[" + string.Join(",", a.SmithyOrnaments) + "]")) },
+                { "smithy/unlock", f => WithAccount(f, a => Smithy(a, f, SmithyUnlockDiamond, 0)) },
+                { "smithy/build", f => WithAccount(f, a => Smithy(a, f, 0, SmithyBuildGold)) },
+                { "gamble", f => WithAccount(f, Gamble) },
                 { "hero/upgrade", f => WithAccount(f, a => Upgrade(a, a.Heroes, f, "hero_id")) },
                 { "pet/upgrade", f => WithAccount(f, a => Upgrade(a, a.Pets, f, "pet_id")) },
                 { "pet/select", f => WithAccount(f, a => SelectPet(a, f)) },
@@ -261,6 +282,66 @@ namespace GameServerStandIn
             foreach (var pair in levels)
                 entries.Add("{\"" + idName + "\":" + pair.Key + ",\"level\":" + pair.Value + extra(pair.Key) + "}");
             return entries;
+        }
+
+        /// <summary>
+        /// Owned pets as PlayerData.RequestPetList reads them: the first five fields are the gold
+        /// each level's upgrade costs (read by position), then the id, level and whether it is in use.
+        /// </summary>
+        private List<string> PetEntries(Account account)
+        {
+            var entries = new List<string>();
+            foreach (var pair in account.Pets)
+            {
+                var entry = new StringBuilder("{");
+                for (int level = 0; level < 5; level++)
+                    entry.Append("\"" + (level + 1) + "\":{\"gold\":" + UpgradeGoldPerLevel * level + "},");
+                entry.Append("\"pet_id\":" + pair.Key + ",\"level\":" + pair.Value + ",\"used\":" + (pair.Key == account.SelectedPet ? "true" : "false") + "}");
+                entries.Add(entry.ToString());
+            }
+            return entries;
+        }
+
+        /// <summary>
+        /// Unlocks or builds a forge item (type weapon, component or decorations) for the given
+        /// diamonds or gold; an unlocked id joins the smithy list.
+        /// </summary>
+        private string Smithy(Account account, IDictionary<string, string> fields, int diamond, int gold)
+        {
+            string type, idText;
+            int id;
+            if (!fields.TryGetValue("type", out type) || !fields.TryGetValue("id", out idText) || !int.TryParse(idText, out id))
+                return Error(BadRequest);
+            List<int> owned = type == "weapon" ? account.SmithyWeapons : type == "component" ? account.SmithyComponents : type == "decorations" ? account.SmithyOrnaments : null;
+            if (owned == null)
+                return Error(BadRequest);
+            if (account.Diamond < diamond || account.Gold < gold)
+                return Error(NotEnough);
+            account.Diamond -= diamond;
+            account.Gold -= gold;
+            if (diamond > 0 && !owned.Contains(id))
+                owned.Add(id);
+            return Ok("\"gold\":" + gold + ",\"diamond\":" + diamond);
+        }
+
+        /// <summary>
+        /// A lucky draw: GambleCost gold for a prize drawn from GamblePrizes.
+        /// </summary>
+        private string Gamble(Account account)
+        {
+            if (account.Gold < GambleCost)
+                return Error(NotEnough);
+            account.Gold -= GambleCost;
+            int roll = Random.Next(GamblePrizes.Count);
+            KeyValuePair<string, int> prize = GamblePrizes[roll];
+            switch (prize.Key)
+            {
+                case "gold": account.Gold += prize.Value; break;
+                case "diamond": account.Diamond += prize.Value; break;
+                case "ticket": account.Ticket += prize.Value; break;
+                default: return Ok("\"cost\":" + GambleCost + ",\"empty\":true");
+            }
+            return Ok("\"cost\":" + GambleCost + ",\"" + prize.Key + "\":" + prize.Value);
         }
 
         /// <summary>

@@ -184,6 +184,20 @@ namespace Rebellion.Item
         }
 
         /// <summary>
+        /// The lowest quality a gun keeps through a quality upgrade: UpgradeWeaponQualityUI raises a
+        /// gun below it to it with FlushWeapon. Nothing sets it, so it stays white.
+        /// </summary>
+        public ItemQuality JunkQuality;
+
+        /// <summary>
+        /// Sets the gun's quality (an ItemQuality value).
+        /// </summary>
+        public void FlushWeapon(int quality)
+        {
+            Quality = (ItemQuality)quality;
+        }
+
+        /// <summary>
         /// 获取武弹夹容量
         /// </summary>
         public int GetMagazineCapacity(int level)

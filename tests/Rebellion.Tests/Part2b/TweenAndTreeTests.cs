@@ -99,7 +99,7 @@ namespace Rebellion.Tests
         {
             Engine.Reset();
             var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
-            var cast = new SpineEventArgs(0.3f, new EventData("cast"));
+            var cast = new SpineEventArgs(0.3f, new Spine.EventData("cast"));
             var timelines = new ItemList<Timeline>();
             timelines.Add(new EventTimeline(cast));
             asset.GetSkeletonData().Data.Animations.Add(new AnimationEntry("open", timelines, 0.5f));

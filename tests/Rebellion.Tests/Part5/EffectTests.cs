@@ -92,5 +92,25 @@ namespace Rebellion.Tests
             ring.SetRadius(3f);
             Assert.True(Vector3.Distance(new Vector3(0f, 3f, 0f), knives[0].transform.position) < 1e-3f);
         }
+
+        [Fact]
+        public void UnpooledSkeletonEffectPlaysForItsDurationThenIsDestroyed()
+        {
+            Engine.Reset();
+            var go = new GameObject("Smoke");
+            var skeleton = go.AddComponent<SkeletonAnimation>();
+            var effect = go.AddComponent<SkeletonEffect>();
+            effect.EffectName = "puff";
+            effect.Recycled = false;
+            Engine.RunFrames(1);
+
+            effect.Play(false, 0.5f);
+
+            Assert.Equal("puff", skeleton.state.GetCurrent(0).Animation.Name);
+            Engine.RunFrames(27);
+            Assert.False(go == null);
+            Engine.RunFrames(6);
+            Assert.True(go == null);
+        }
     }
 }

@@ -1,0 +1,62 @@
+using Rebellion.Abilities;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// Creep 1002 gets "warcry" and "strike" of Abilities/creep_abilities.txt: a no-target ability
+    /// with a one-second cooldown and a passive speed modifier, and a single-use enemy-target one
+    /// with a cast range of 2.
+    /// </summary>
+    [Collection("Engine")]
+    public class AbilityTests
+    {
+        [Fact]
+        public void ACreepAbilityIsAddedCastCooledDownAndReleased()
+        {
+            P4Scene.Fresh();
+            var creep = P4Scene.SpawnCreep(Vector3.zero, UnitKind.Creep, 1002);
+            var abilities = creep.GetComponent<AbilityCmp>();
+            var warcry = abilities.GetAbilityByName("warcry");
+            Assert.NotNull(warcry);
+            // Its passive modifier is on from the start: 1.5 + 1.
+            Assert.Equal(2.5f, creep.Data.FindComponent<Speed2>().Value);
+
+            Assert.True(warcry.CanDoAbility());
+            warcry.CastNoTarget();
+            Assert.True(warcry.IsCoolingDown());
+            Assert.False(warcry.CanDoAbility());
+            Engine.RunFrames(70);
+            Assert.False(warcry.IsCoolingDown());
+            Assert.True(warcry.CanDoAbility());
+
+            abilities.RemoveAbility(warcry);
+            Assert.Null(abilities.GetAbilityByName("warcry"));
+            Assert.Equal(1.5f, creep.Data.FindComponent<Speed2>().Value);
+        }
+
+        [Fact]
+        public void ATargetAbilityChecksTeamRangeAndItsCastLimit()
+        {
+            P4Scene.Fresh();
+            var creep = P4Scene.SpawnCreep(Vector3.zero, UnitKind.Creep, 1002);
+            var friend = P4Scene.SpawnCreep(new Vector3(1, 0, 0));
+            var near = P4Scene.SpawnCreep(new Vector3(1.5f, 0, 0), UnitKind.Hero);
+            var far = P4Scene.SpawnCreep(new Vector3(6, 0, 0), UnitKind.Hero);
+            var strike = creep.GetComponent<AbilityCmp>().GetAbilityByName("strike");
+            Assert.Same(strike, creep.GetComponent<AbilityCmp>().PrimaryAbility);
+
+            Assert.False(strike.CanDoAbility());
+            Assert.False(strike.CanDoAbility(friend.Data));
+            Assert.False(strike.CanDoAbility(far.Data));
+            Assert.True(strike.CanDoAbility(far.Data, false));
+            Assert.True(strike.CanDoAbility(near.Data));
+
+            strike.CastOnUnit(near.Data);
+            Engine.RunFrames(3);
+            Assert.False(strike.IsCoolingDown());
+            Assert.False(strike.CanDoAbility(near.Data));
+        }
+    }
+}

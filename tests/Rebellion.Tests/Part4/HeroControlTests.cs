@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityStandardAssets.CrossPlatformInput;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// Hero 1 of heroes.json (pistol 11000) driven through its HeroInputCmp, as the battle UI's
+    /// stick and buttons drive it.
+    /// </summary>
+    [Collection("Engine")]
+    public class HeroControlTests
+    {
+        [Fact]
+        public void InputMovesAimsAttacksSwitchesWeaponsAndPicksUp()
+        {
+            P4Scene.Fresh();
+            var hero = P4Scene.SpawnHero(Vector3.zero);
+            var input = hero.GetComponent<HeroInputCmp>();
+            var body = hero.GetComponent<Rigidbody2D>();
+
+            // The stick moves the hero at its speed (5) and turns it; releasing it stands.
+            CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+            Engine.RunFrames(5);
+            Assert.Equal(new Vector2(5f, 0f), body.velocity);
+            Assert.Equal(Vector2.right, hero.GetComponent<MovementCmp>().FacingDirection);
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            Engine.RunFrames(5);
+            Assert.Equal(Vector2.zero, body.velocity);
+
+            // An enemy in the weapon's search radius becomes the aim target.
+            var creep = P4Scene.SpawnCreep(new Vector3(3, 0, 0));
+            Engine.RunFrames(20);
+            Assert.Same(creep.Data, hero.GetComponent<AimTargetCmp>().CurrentTarget);
+
+            // The attack button starts an attack; a second press during it is refused.
+            Assert.True(input.Attack(0));
+            Assert.True(hero.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Attack));
+            Assert.False(input.Attack(0));
+
+            // A picked-up sword goes to the hand and the pistol to the backpack; the switch
+            // button swaps them back.
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            weapons.PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+            Assert.Equal(12000, weapons.GetWeapon(0).Id);
+            input.SwitchWeapon();
+            Assert.Equal(11000, weapons.GetWeapon(0).Id);
+            Assert.Equal(12000, weapons.NextWeapon().Id);
+
+            // Something in reach (its trigger entered) is picked up with the pick-up button.
+            var pickup = new GameObject("pickup");
+            pickup.AddComponent<BoxCollider2D>();
+            var pickable = pickup.AddComponent<Pickable>();
+            var pickers = new List<UnitController>();
+            pickable.PickedUpEvent += pickers.Add;
+            input.Pickup();
+            Assert.Empty(pickers);
+            pickup.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            input.Pickup();
+            Assert.Equal(new[] { hero }, pickers);
+        }
+
+        [Fact]
+        public void AnEmptyGunIsStashedAndTheDefaultGunTakesTheHand()
+        {
+            P4Scene.Fresh();
+            var hero = P4Scene.SpawnHero(Vector3.zero);
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            weapons.PickupWeapon(11001, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+            var rifle = (Item.GunItem)weapons.GetWeapon(0);
+            var pistol = weapons.NextWeapon();
+            Assert.Equal(11001, rifle.Id);
+            Assert.Equal(1, rifle.Ammo);
+
+            // The backpack pistol has unlimited ammo (-1), which the search for a loaded gun passes
+            // over, so the shared default gun is lent and the rifle stashed.
+            rifle.Ammo = 0;
+            Assert.True(hero.GetComponent<HeroInputCmp>().Attack(0));
+            Engine.RunFrames(2);
+            var inHand = (Item.GunItem)weapons.GetWeapon(0);
+            Assert.NotSame(rifle, inHand);
+            Assert.NotSame(pistol, inHand);
+            Assert.Equal(11000, inHand.Id);
+            Assert.True(inHand.IsInfiniteAmmo());
+            Assert.Same(rifle, weapons.NextWeapon());
+        }
+    }
+}

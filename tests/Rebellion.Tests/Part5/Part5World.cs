@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rebellion.Tests
+{
+    /// <summary>Engine state, config and bullet prefabs that the part-5 tests share.</summary>
+    internal static class Part5World
+    {
+        public static void Reset()
+        {
+            P3Setup.Fresh();
+            ConfigManager.Instance.Load();
+            if (ModuleLocator.Get<Audio>() == null)
+            {
+                // The scene's audio object: the sound manager plays through it.
+                var audio = new GameObject("Audio");
+                new GameObject("Music").AddComponent<AudioSource>().transform.SetParent(audio.transform, false);
+                new GameObject("Effect").AddComponent<AudioSource>().transform.SetParent(audio.transform, false);
+                audio.AddComponent<Audio>();
+            }
+            Root = new GameObject("Units").transform;
+            Singleton<UnitSpawnRoot>.Instance.SetRoot(Root);
+            foreach (int id in new[] { 16136, 16101, 16150 })
+            {
+                Engine.RegisterAsset("bullet/Bullet" + id, BulletPrefab("Bullet" + id));
+            }
+            // Bullet 16150 explodes: it shows the hit effect where it lands.
+            Resources.Load<GameObject>("bullet/Bullet16150").AddComponent<BulletExplosionCmp>();
+            GameObject hitEffect = Engine.CreatePrefab("BulletHitCreepEffect");
+            ParticleSystem particles = hitEffect.AddComponent<ParticleSystem>();
+            ParticleSystem.MainModule main = particles.main;
+            main.duration = 0.5f;
+            hitEffect.AddComponent<ParticleEffect>();
+            Engine.RegisterAsset("weapon/BulletHitCreepEffect", hitEffect);
+            Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
+            Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("weapon");
+            Engine.RunFrames(2);
+        }
+
+        public static GameObject BulletPrefab(string name) => BulletPrefab<LinearMove>(name);
+
+        public static GameObject BulletPrefab<TMove>(string name) where TMove : BaseMove
+        {
+            GameObject prefab = Engine.CreatePrefab(name);
+            prefab.AddComponent<Rigidbody2D>();
+            prefab.AddComponent<CircleCollider2D>();
+            prefab.AddComponent<UnitModifierCmp>();
+            prefab.AddComponent<UnitController>();
+            prefab.AddComponent<LifeTimeCmp>();
+            prefab.AddComponent<BulletDieCmp>();
+            prefab.AddComponent<TMove>();
+            prefab.AddComponent<BulletCmp>();
+            prefab.AddComponent<BulletCollisionCmp>();
+            prefab.AddComponent<BulletUnitCollisionCmp>();
+            prefab.AddComponent<BulletObjectCollisionCmp>();
+            return prefab;
+        }
+
+        public static Transform Root;
+
+        public static List<BulletCmp> LiveBullets()
+        {
+            var list = new List<BulletCmp>();
+            foreach (Transform child in Root)
+            {
+                if (child.gameObject.activeSelf && child.GetComponent<BulletCmp>())
+                {
+                    list.Add(child.GetComponent<BulletCmp>());
+                }
+            }
+            return list;
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameServerStandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// One test a meta job: the account's modules as GameManager registers them, signed in on the
+    /// game server stand-in, driven by the calls that the windows make.
+    /// </summary>
+    [Collection("Engine")]
+    public class MetaJobTests
+    {
+        [Fact]
+        public void ALoginLoadsTheAccountThatTheTitleScreenWaitsFor()
+        {
+            PlayerData player = Part7Account.SignIn();
+
+            Assert.True(player.IsAllDataLoaded());
+            Assert.Equal(1000, player.Gold);
+            Assert.Equal(100, player.Diamond);
+        }
+
+        [Fact]
+        public void AWindowOpensOverAMaskAndClosesWithIt()
+        {
+            Part7Account.StartServer();
+            GameObject mask = Engine.CreatePrefab("Mask");
+            mask.AddComponent<UnityEngine.UI.Image>();
+            mask.AddComponent<MaskUI>();
+            Engine.RegisterAsset("Prefab/Mask", mask);
+            GameObject window = Engine.CreatePrefab("Setting");
+            window.AddComponent<WindowBase>();
+            Engine.RegisterAsset("Prefab/Window/Setting", window);
+            var canvas = new GameObject("Canvas");
+            WindowId? closed = null;
+            Singleton<WindowManager>.Instance.CloseCallback = id => closed = id;
+
+            GameObject opened = Singleton<WindowManager>.Instance.OpenWindow(WindowId.Setting, canvas.transform, 0.5f);
+            Assert.Same(opened.GetComponent<WindowBase>(), Singleton<WindowManager>.Instance.CurrentWindow);
+            Assert.Equal(2, canvas.transform.childCount);
+            Singleton<WindowManager>.Instance.CloseCurrentWindow();
+            Engine.Step();
+            Singleton<WindowManager>.Instance.CloseCallback = null;
+
+            Assert.Equal(WindowId.Setting, closed);
+            Assert.Null(Singleton<WindowManager>.Instance.CurrentWindow);
+            Assert.Equal(0, canvas.transform.childCount);
+        }
+
+        [Fact]
+        public void TheShopSellsForGameCurrencyAndAPaidOfferStaysUnpaid()
+        {
+            PlayerData player = Part7Account.SignIn();
+            var shop = ModuleLocator.Get<ShopManager2>();
+            List<ShopOffer> offers = null;
+            shop.RequestList(list => offers = list);
+            Engine.RunUntil(() => offers != null, 10);
+            Assert.Contains(offers, o => o.Id == 31 && o.Diamonds == 10 && o.Item.Level == 1000);
+            Assert.Contains(offers, o => o.Id == 41 && o.Price == 6.0);
+
+            shop.BuyItem(31, rewards => { });
+            Engine.RunFrames(5);
+            Assert.Equal(2000, player.Gold);
+            Assert.Equal(90, player.Diamond);
+
+            bool answered = false;
+            shop.BuyItem(41, rewards => answered = true);
+            Engine.RunFrames(5);
+            Assert.False(answered);
+            Assert.Equal(90, player.Diamond);
+            Assert.Equal(90, Part7Account.Account.Diamond);
+        }
+
+        [Fact]
+        public void ALuckyDrawCostsGoldAndAWinShowsThreeEqualSymbols()
+        {
+            PlayerData player = Part7Account.SignIn();
+            Part7Account.Server.GamblePrizes = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("diamond", 5) };
+            HeroRecord reward = null;
+
+            player.Gamble(r => reward = r);
+            Engine.RunUntil(() => reward != null, 10);
+
+            Assert.Equal(900, player.Gold);
+            Assert.Equal(105, player.Diamond);
+            Assert.Equal(RewardType.diamond, reward.Hero);
+            var draw = new GameObject("LuckyDraw").AddComponent<LuckyDrawUI>();
+            Assert.Equal(new[] { 1, 1, 1 }, draw.CalLuckyDrawArray(reward));
+        }
+
+        [Fact]
+        public void AchievementProgressIsSavedAndItsRewardClaimedOnce()
+        {
+            PlayerData player = Part7Account.SignIn();
+            var collections = new CollectionManager();
+
+            collections.TrackAction19();
+            collections.TrackAction19();
+            collections.SyncAchievements();
+            Engine.RunFrames(5);
+            Assert.Equal(AchievementState.HasReceive, AchievementManager.Instance.GetStatus(19));
+            Assert.True(AchievementManager.Instance.HasRewardToClaim());
+
+            int gold = -1;
+            player.ReceiveAchievement(19, (g, d) => gold = g);
+            Engine.RunFrames(5);
+
+            Assert.Equal(30, gold);
+            Assert.Equal(1030, player.Gold);
+            Assert.Equal(AchievementState.Complete, AchievementManager.Instance.GetStatus(19));
+            Assert.False(AchievementManager.Instance.Subscribe(19, null));
+        }
+
+        [Fact]
+        public void CollectedWeaponsAndAbilitiesStayCollectedOnTheNextStart()
+        {
+            Part7Account.SignIn();
+            ModuleLocator.Unregister<GameSessionManager>(); ModuleLocator.Register(new GameSessionManager());
+            var collections = new CollectionManager();
+
+            collections.AddWeapon(11000);
+            collections.AddAbility("ability_fire");
+            var nextStart = new CollectionManager();
+
+            Assert.True(nextStart.HasWeapon(11000));
+            Assert.True(nextStart.HasAbility("ability_fire"));
+            Assert.False(nextStart.HasWeapon(11001));
+            Assert.True(ModuleLocator.Get<GameSessionManager>().Archive.useWeaponAbility);
+        }
+
+        [Fact]
+        public void TheForgeUnlocksForDiamondsAndBuildsForGold()
+        {
+            PlayerData player = Part7Account.SignIn();
+            bool unlocked = false, built = false;
+
+            player.UnlockSmithyItem(0, 11001, () => unlocked = true);
+            Engine.RunUntil(() => unlocked, 10);
+            player.IsSmithyBuildPending = true;
+            player.BuildSmithyItem(0, 11001, () => built = true);
+            Engine.RunUntil(() => built, 10);
+
+            Assert.Contains(11001, player.OwnedWeaponIds);
+            Assert.Equal(90, player.Diamond);
+            Assert.Equal(900, player.Gold);
+            Assert.False(player.IsSmithyBuildPending);
+            Assert.Contains(11001, Part7Account.Account.SmithyWeapons);
+        }
+
+        [Fact]
+        public void HeroAndPetUpgradesSpendGoldAndRaiseTheLevel()
+        {
+            PlayerData player = Part7Account.SignIn(server =>
+            {
+                Part7Account.Account.Heroes[1] = 1;
+                Part7Account.Account.Pets[3001] = 1;
+            });
+            Assert.Equal(100, player.FindPetById(3001).SkillIds[1]);
+            int done = 0;
+
+            var err = new System.IO.StringWriter(); var old = System.Console.Error; System.Console.SetError(err);
+            player.UpgradeHero(1, () => done++);
+            bool r1 = Engine.RunUntil(() => done == 1, 120);
+            string trace = r1 + ":" + done + ":" + player.Gold;
+            try { PlayerProfile.Instance.Load(); } catch (System.Exception e) { trace += e.ToString().Substring(0, 600); }
+            player.UpgradePet(3001, () => done++);
+            Engine.RunUntil(() => done == 2, 10);
+
+            System.Console.SetError(old); Assert.Equal("", trace + "|" + done + ":" + player.Gold + err.ToString());
+            Assert.Equal(2, player.FindHeroById(1).Level);
+            Assert.Equal(2, player.FindPetById(3001).Level);
+            Assert.Equal(800, player.Gold);
+            Assert.Equal(800, Part7Account.Account.Gold);
+        }
+
+        [Fact]
+        public void SelectingAPetMakesItTheOneInUse()
+        {
+            PlayerData player = Part7Account.SignIn(server =>
+            {
+                Part7Account.Account.Pets[3001] = 1;
+                Part7Account.Account.Pets[3002] = 1;
+                Part7Account.Account.SelectedPet = 3001;
+            });
+            Assert.Equal(3001, player.FindSelectedPet().HeroId);
+            bool selected = false;
+
+            player.SelectPet(3002, () => selected = true);
+            Engine.RunUntil(() => selected, 10);
+
+            Assert.Equal(3002, player.FindSelectedPet().HeroId);
+            Assert.False(player.FindPetById(3001).IsUnlocked);
+            Assert.Equal(3002, Part7Account.Account.SelectedPet);
+        }
+
+        [Fact]
+        public void TheDailyRewardIsPaidOnceADay()
+        {
+            PlayerData player = Part7Account.SignIn();
+            Assert.True(player.DailyAwardClaimed);
+            var paid = new List<int>();
+
+            player.ClaimDailyAward(paid.Add);
+            Engine.RunFrames(5);
+            player.ClaimDailyAward(paid.Add);
+            Engine.RunFrames(5);
+
+            Assert.Equal(new[] { 10 }, paid);
+            Assert.Equal(110, player.Diamond);
+        }
+
+        [Fact]
+        public void ADailyChallengeTakesItsEntryAndScoresTheRoomsCleared()
+        {
+            PlayerData player = Part7Account.SignIn();
+            Part7Account.Server.ChallengeFactors = new[] { 3, 7 };
+            var challenge = ModuleLocator.Get<ChallengeClient>();
+            int[] factors = null;
+            bool started = false;
+            int score = -1;
+            bool record = false;
+
+            challenge.LoadSeed((seed, f) => factors = f);
+            Engine.RunUntil(() => factors != null, 10);
+            challenge.StartGame(() => started = true);
+            Engine.RunUntil(() => started, 10);
+            Assert.Equal(90, player.Diamond);
+            challenge.EndChallenge("[12,15,20]", "[3,2,1]", 47f, "", (normal, gold, s, time, isRecord) => { score = s; record = isRecord; });
+            Engine.RunUntil(() => score >= 0, 10);
+
+            Assert.Equal(new[] { 3, 7 }, factors);
+            Assert.Equal(3, score);
+            Assert.True(record);
+        }
+
+        [Fact]
+        public void TheGuideShowsItsDialogAndStepsToTheEnd()
+        {
+            PlayerData player = Part7Account.SignIn();
+            new GameObject("GameMessageCanvas").AddComponent<Canvas>();
+            new GameObject("GameCanvas").AddComponent<Canvas>();
+            var guideObject = new GameObject("Guide");
+            guideObject.SetActive(false);
+            var maskObject = new GameObject("Mask");
+            maskObject.transform.SetParent(guideObject.transform, false);
+            maskObject.AddComponent<Rebellion.GameGuide.HighLightFocusTarget>();
+            var dialogObject = new GameObject("Dialog");
+            dialogObject.transform.SetParent(guideObject.transform, false);
+            var text = dialogObject.AddComponent<UnityEngine.UI.Text>();
+            dialogObject.AddComponent<Rebellion.GameGuide.GuideUIDialog>();
+            var guide = guideObject.AddComponent<Rebellion.GameGuide.GameGuide>();
+            guideObject.SetActive(true);
+
+            guide.StartGuide();
+            Engine.RunFrames(2);
+            Assert.Equal("guide_move", text.text);
+            Assert.Equal(Rebellion.GameGuide.GameGuide.GuideState.Running, guide.State);
+
+            Engine.RunFrames(90);
+            Assert.Null(text.text);
+            Assert.Equal(Rebellion.GameGuide.GameGuide.GuideState.End, guide.State);
+            Assert.Equal(new[] { "PopDialog", "WaitForTime", "HideDialog" },
+                guide.GetDequeueOperators<Rebellion.GameGuide.GuideOperator>().Select(op => op.GetKey()));
+            // The finished guide records task 1.
+            Assert.Equal(1, player.GetAchievementValues()[1]);
+        }
+    }
+}
