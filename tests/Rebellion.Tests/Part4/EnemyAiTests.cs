@@ -71,5 +71,27 @@ namespace Rebellion.Tests
             Assert.Same(brain.States[0], plain.next);
             Assert.Same(brain.States[0], brain.Context.CurrentState);
         }
+
+        [Fact]
+        public void AChangeSpeedActionKeepsOneSpeedModifierOnWhileItsStateRuns()
+        {
+            P4Scene.Fresh();
+            var creep = P4Scene.SpawnCreep(Vector3.zero);
+            var brain = creep.GetComponent<AiBrain>();
+            brain.Text = new TextAsset(@"{ ""states"": [ { ""name"": ""Rage"",
+                ""actions"": [ { ""name"": ""ChangeSpeed"", ""speed_bonus"": 2, ""duration"": 1 } ],
+                ""transitinos"": [] } ] }");
+            brain.ClearAI();
+            brain.Init(creep.Data);
+
+            Engine.RunFrames(30);
+            // Each tick adds the modifier again; the same one from the same caster replaces the last.
+            Assert.Single(creep.GetComponent<UnitModifierCmp>().GetModifiers());
+            Assert.Equal(3.5f, creep.Data.FindComponent<Speed2>().Value);
+            brain.StopAi();
+            Engine.RunFrames(90);
+            Assert.Empty(creep.GetComponent<UnitModifierCmp>().GetModifiers());
+            Assert.Equal(1.5f, creep.Data.FindComponent<Speed2>().Value);
+        }
     }
 }

@@ -40,8 +40,21 @@ namespace Rebellion.Tests
                 audio.AddComponent<Audio>();
                 audio.SetActive(true);
             }
-            // The start: GameManager opens the database and registers the game modules; the
-            // battle scene's GameController comes after it.
+            // The start: GameManager opens the database and registers the game modules (those of
+            // an earlier start go first); the battle scene's GameController comes after it.
+            ModuleLocator.Get<LocalDatabase>()?.Dispose();
+            ModuleLocator.Unregister<LocalDatabase>();
+            ModuleLocator.Unregister<GameSettings>();
+            ModuleLocator.Unregister<ResourceManager>();
+            ModuleLocator.Unregister<AnalyticsInitializer>();
+            ModuleLocator.Unregister<LoginManager>();
+            ModuleLocator.Unregister<ChallengeClient>();
+            ModuleLocator.Unregister<GameSessionManager>();
+            ModuleLocator.Unregister<PlayerData>();
+            ModuleLocator.Unregister<ShopManager2>();
+            ModuleLocator.Unregister<GameStatistics>();
+            ModuleLocator.Unregister<CollectionManager>();
+            ModuleLocator.Unregister<ProgressStore>();
             var manager = GameManager.Instance;
             Engine.RunUntil(() => manager.IsInitFinished, 60);
             new GameObject("GameController").AddComponent<GameController>();

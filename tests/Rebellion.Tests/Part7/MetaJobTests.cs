@@ -161,15 +161,11 @@ namespace Rebellion.Tests
             Assert.Equal(100, player.FindPetById(3001).SkillIds[1]);
             int done = 0;
 
-            var err = new System.IO.StringWriter(); var old = System.Console.Error; System.Console.SetError(err);
             player.UpgradeHero(1, () => done++);
-            bool r1 = Engine.RunUntil(() => done == 1, 120);
-            string trace = r1 + ":" + done + ":" + player.Gold;
-            try { PlayerProfile.Instance.Load(); } catch (System.Exception e) { trace += e.ToString().Substring(0, 600); }
+            Engine.RunUntil(() => done == 1, 10);
             player.UpgradePet(3001, () => done++);
             Engine.RunUntil(() => done == 2, 10);
 
-            System.Console.SetError(old); Assert.Equal("", trace + "|" + done + ":" + player.Gold + err.ToString());
             Assert.Equal(2, player.FindHeroById(1).Level);
             Assert.Equal(2, player.FindPetById(3001).Level);
             Assert.Equal(800, player.Gold);

@@ -57,7 +57,10 @@ namespace Rebellion.Tests
             // GameManager's database, which the player profile and the collections keep.
             ModuleLocator.Get<LocalDatabase>()?.Dispose();
             ModuleLocator.Unregister<LocalDatabase>();
-            ModuleLocator.Register(new LocalDatabase("data"));
+            var db = new LocalDatabase("data");
+            db.CreateTable<PlayerProfile>();
+            ModuleLocator.Register(db);
+            typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             GameServer.Current = new GameServer();
             HttpClient.Instance.SetUrl("http://localhost/api");
         }

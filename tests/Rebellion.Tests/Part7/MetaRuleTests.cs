@@ -1,0 +1,154 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// The rules and error paths that the meta jobs rest on: what the server refuses costs
+    /// nothing, a request that fails can be sent again, and each guard drops what it should.
+    /// </summary>
+    [Collection("Engine")]
+    public class MetaRuleTests
+    {
+        [Fact]
+        public void AShopListThatFailsOfflineCanBeFetchedOnceTheServerAnswers()
+        {
+            Part7Account.SignIn();
+            GameObject prefab = Engine.CreatePrefab("Toast");
+            prefab.AddComponent<Toast>();
+            new GameObject("Message").AddComponent<Text>().transform.SetParent(prefab.transform, false);
+            Engine.RegisterAsset("Prefab/Toast", prefab);
+            var canvas = new GameObject("UICanvas");
+            canvas.tag = "UICanvas";
+            HttpClient.Instance.SetUrl("https://api.example/api");
+            var shop = new ShopManager2();
+            List<ShopOffer> offers = null;
+
+            shop.RequestList(list => offers = list);
+            Engine.RunFrames(5);
+            Assert.Null(offers);
+            Assert.Equal(1, canvas.transform.childCount);
+
+            HttpClient.Instance.SetUrl("http://localhost/api");
+            shop.RequestList(list => offers = list);
+            Engine.RunUntil(() => offers != null, 10);
+            Assert.True(shop.HasListLoaded);
+        }
+
+        [Fact]
+        public void ASoldOutOfferIsRefusedAndChargesNothing()
+        {
+            PlayerData player = Part7Account.SignIn();
+            var shop = ModuleLocator.Get<ShopManager2>();
+            List<ShopOffer> offers = null;
+            shop.RequestList(list => offers = list);
+            Engine.RunUntil(() => offers != null, 10);
+            int bought = 0;
+
+            // Hero offer 11: 5 parts of hero 1001 for 300 gold, one in stock.
+            shop.BuyItem(11, rewards => bought++);
+            shop.BuyItem(11, rewards => bought++);   // dropped: the first buy is still in flight
+            Engine.RunFrames(5);
+            shop.BuyItem(11, rewards => bought++);   // sold out
+            Engine.RunFrames(5);
+
+            Assert.Equal(1, bought);
+            Assert.Equal(700, player.Gold);
+            Assert.Equal(5, player.HeroPartsCounts[1001]);
+            Assert.Equal(0, offers.Find(o => o.Id == 11).RemainingClaims);
+        }
+
+        [Fact]
+        public void AnAchievementBelowItsCountCannotBeClaimed()
+        {
+            PlayerData player = Part7Account.SignIn();
+            bool saved = false;
+            player.SetAchievements(new Dictionary<int, int> { { 19, 1 } }, () => saved = true);
+            Engine.RunUntil(() => saved, 10);
+            Assert.Equal(AchievementState.NoReceive, AchievementManager.Instance.GetStatus(19));
+            bool claimed = false;
+
+            player.ReceiveAchievement(19, (gold, diamond) => claimed = true);
+            Engine.RunFrames(5);
+
+            Assert.False(claimed);
+            Assert.Equal(1000, player.Gold);
+            Assert.Equal(AchievementState.NoReceive, AchievementManager.Instance.GetStatus(19));
+        }
+
+        [Fact]
+        public void ADailyChallengeTakesATicketFirstAndNeedsATicketOrDiamonds()
+        {
+            PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Ticket = 1);
+            Assert.Equal(1, player.Ticket);
+            var challenge = ModuleLocator.Get<ChallengeClient>();
+            int starts = 0;
+
+            challenge.StartGame(() => starts++);
+            Engine.RunFrames(5);
+            Assert.Equal(1, starts);
+            Assert.Equal(0, player.Ticket);
+            Assert.Equal(100, player.Diamond);
+
+            Part7Account.Account.Diamond = 5;
+            challenge.StartGame(() => starts++);
+            Engine.RunFrames(5);
+            Assert.Equal(1, starts);
+            Assert.Equal(100, player.Diamond);
+        }
+
+        [Fact]
+        public void AnUpgradeWithoutEnoughGoldLeavesTheLevel()
+        {
+            PlayerData player = Part7Account.SignIn(server =>
+            {
+                Part7Account.Account.Pets[3001] = 1;
+                Part7Account.Account.Gold = 50;
+            });
+            bool upgraded = false;
+
+            player.UpgradePet(3001, () => upgraded = true);
+            Engine.RunFrames(5);
+
+            Assert.False(upgraded);
+            Assert.Equal(1, player.FindPetById(3001).Level);
+            Assert.Equal(50, player.Gold);
+        }
+
+        [Fact]
+        public void TheForgeBuildsOnlyWhileABuildIsPending()
+        {
+            PlayerData player = Part7Account.SignIn();
+            bool built = false;
+
+            player.BuildSmithyItem(0, 11001, () => built = true);
+            Engine.RunFrames(5);
+
+            Assert.False(built);
+            Assert.Equal(1000, Part7Account.Account.Gold);
+        }
+
+        [Fact]
+        public void AnEmptyDrawStillCostsGoldAndNeverShowsThreeEqualSymbols()
+        {
+            PlayerData player = Part7Account.SignIn();
+            Part7Account.Server.GamblePrizes = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("empty", 0) };
+            bool answered = false;
+            HeroRecord reward = new HeroRecord();
+
+            player.Gamble(r => { answered = true; reward = r; });
+            Engine.RunUntil(() => answered, 10);
+
+            Assert.Null(reward);
+            Assert.Equal(900, player.Gold);
+            var draw = new GameObject("LuckyDraw").AddComponent<LuckyDrawUI>();
+            for (int i = 0; i < 20; i++)
+            {
+                int[] symbols = draw.CalLuckyDrawArray(null);
+                Assert.False(symbols[0] == symbols[1] && symbols[1] == symbols[2]);
+            }
+        }
+    }
+}
