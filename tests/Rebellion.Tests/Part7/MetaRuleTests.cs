@@ -38,6 +38,23 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void TheShopListIsFetchedOnceADay()
+        {
+            Part7Account.SignIn();
+            var shop = ModuleLocator.Get<ShopManager2>();
+            List<ShopOffer> first = null, second = null;
+            shop.RequestList(list => first = list);
+            Engine.RunUntil(() => first != null, 10);
+
+            Part7Account.Server.Offers.Clear();
+            shop.RequestList(list => second = list);
+
+            Assert.False(shop.NeedsRefresh());
+            Assert.Same(first, second);
+            Assert.Contains(second, o => o.Id == 31);
+        }
+
+        [Fact]
         public void ASoldOutOfferIsRefusedAndChargesNothing()
         {
             PlayerData player = Part7Account.SignIn();
