@@ -38,6 +38,9 @@ namespace GameServerStandIn
             /// <summary>The daily challenge run in progress (its ticket) and the best score.</summary>
             public string ChallengeTicket = "";
             public int ChallengeBest;
+            /// <summary>The creep collection: kills and deaths by creep id, and the ids whose reward was taken.</summary>
+            public readonly Dictionary<int, int[]> Monsters = new Dictionary<int, int[]>();
+            public readonly HashSet<int> MonstersAwarded = new HashSet<int>();
             /// <summary>Server day (UTC date) of the last daily reward.</summary>
             public DateTime DailyAwardDay = DateTime.MinValue;
         }
@@ -104,6 +107,9 @@ namespace GameServerStandIn
         /// "ticket"; "empty" wins nothing) with its amount, each as likely; Random draws one.
         /// </summary>
         public int GambleCost { get; set; } = 100;
+
+        /// <summary>Gold of a creep's collection reward, once a creep.</summary>
+        public int MonsterAwardGold { get; set; } = 20;
         public List<KeyValuePair<string, int>> GamblePrizes { get; set; } = new List<KeyValuePair<string, int>>
         {
             new KeyValuePair<string, int>("empty", 0),
@@ -149,6 +155,9 @@ namespace GameServerStandIn
                 { "smithy/unlock", f => WithAccount(f, a => Smithy(a, f, SmithyUnlockDiamond, 0)) },
                 { "smithy/build", f => WithAccount(f, a => Smithy(a, f, 0, SmithyBuildGold)) },
                 { "gamble", f => WithAccount(f, Gamble) },
+                { "monster/list", f => WithAccount(f, MonsterList) },
+                { "monster/update", f => WithAccount(f, a => UpdateMonsters(a, f)) },
+                { "monster/award", f => WithAccount(f, a => AwardMonster(a, f)) },
                 { "hero/upgrade", f => WithAccount(f, a => Upgrade(a, a.Heroes, f, "hero_id")) },
                 { "pet/upgrade", f => WithAccount(f, a => Upgrade(a, a.Pets, f, "pet_id")) },
                 { "pet/select", f => WithAccount(f, a => SelectPet(a, f)) },
@@ -322,6 +331,45 @@ namespace GameServerStandIn
             if (diamond > 0 && !owned.Contains(id))
                 owned.Add(id);
             return Ok("\"gold\":" + gold + ",\"diamond\":" + diamond);
+        }
+
+        private string MonsterList(Account account)
+        {
+            var entries = new List<string>();
+            foreach (var pair in account.Monsters)
+                entries.Add("{\"id\":" + pair.Key + ",\"award\":" + (account.MonstersAwarded.Contains(pair.Key) ? "true" : "false") + ",\"kill\":" + pair.Value[0] + ",\"die\":" + pair.Value[1] + "}");
+            return OkArray(entries);
+        }
+
+        /// <summary>
+        /// Keeps each sent creep's totals: First is the id, Second the kills, Third the deaths.
+        /// </summary>
+        private string UpdateMonsters(Account account, IDictionary<string, string> fields)
+        {
+            string json;
+            if (!fields.TryGetValue("data", out json))
+                return Error(BadRequest);
+            foreach (var entry in System.Text.Json.JsonSerializer.Deserialize<List<Dictionary<string, int>>>(json))
+            {
+                int id, kills, deaths;
+                entry.TryGetValue("First", out id);
+                entry.TryGetValue("Second", out kills);
+                entry.TryGetValue("Third", out deaths);
+                account.Monsters[id] = new[] { kills, deaths };
+            }
+            return Ok("");
+        }
+
+        /// <summary>A collected creep's reward, once.</summary>
+        private string AwardMonster(Account account, IDictionary<string, string> fields)
+        {
+            string idText;
+            int id;
+            if (!fields.TryGetValue("id", out idText) || !int.TryParse(idText, out id) || !account.Monsters.ContainsKey(id) || account.MonstersAwarded.Contains(id))
+                return Error(NotEnough);
+            account.MonstersAwarded.Add(id);
+            account.Gold += MonsterAwardGold;
+            return Ok("\"gold\":" + MonsterAwardGold);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Rebellion.Tests
     public class ForgeTableTests
     {
         [Fact]
-        public void TheWeaponSlotTableSpendsRunGoldForOneMoreSlot()
+        public void TheWeaponSlotTableSellsOneMoreSlotForItsPrice()
         {
             P4Scene.Fresh();
             // The loading scene's achievement table, which run gold counts towards.

@@ -132,6 +132,34 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void KilledCreepsJoinTheCollectionAndPayTheirRewardOnce()
+        {
+            PlayerData player = Part7Account.SignIn();
+            var collections = new CollectionManager();
+            ModuleLocator.Unregister<CollectionManager>(); ModuleLocator.Register(collections);
+
+            collections.IncrementCreep(1001);
+            collections.IncrementCreep(1001);
+            collections.SubmitPendingCreeps();
+            Engine.RunFrames(5);
+            player.RequestMonsterList();
+            Engine.RunFrames(5);
+            Assert.True(collections.IsCreepOwned(1001));
+            Assert.Equal(2, collections.GetCreepState(1001).PlayerKills);
+            var rewards = new List<int>();
+
+            var entry = new CollectionItem<int>(1001, true, false, null, "", "");
+            player.AwardMonster(entry, (gold, diamond) => rewards.Add(gold));
+            Engine.RunFrames(5);
+            player.AwardMonster(entry, (gold, diamond) => rewards.Add(gold));
+            Engine.RunFrames(5);
+
+            Assert.Equal(new[] { 20 }, rewards);
+            Assert.Equal(1020, player.Gold);
+            Assert.True(collections.GetCreepState(1001).IsDiscovered);
+        }
+
+        [Fact]
         public void TheForgeUnlocksForDiamondsAndBuildsForGold()
         {
             PlayerData player = Part7Account.SignIn();
@@ -196,16 +224,24 @@ namespace Rebellion.Tests
         public void TheDailyRewardIsPaidOnceADay()
         {
             PlayerData player = Part7Account.SignIn();
-            Assert.True(player.DailyAwardClaimed);
+            // The basement's reward prop, as the basement claims through it.
+            var prop = new GameObject("DailyReward");
+            prop.AddComponent<Spine.Unity.SkeletonAnimation>();
+            prop.AddComponent<AnimationController>();
+            var reward = prop.AddComponent<DailyRewardProp>();
+            Engine.RunFrames(2);
+            Assert.True(reward.IsRewardReady);
             var paid = new List<int>();
 
-            player.ClaimDailyAward(paid.Add);
+            player.ClaimDailyAward(soul => { paid.Add(soul); reward.ClaimReward(); });
             Engine.RunFrames(5);
             player.ClaimDailyAward(paid.Add);
             Engine.RunFrames(5);
 
             Assert.Equal(new[] { 10 }, paid);
             Assert.Equal(110, player.Diamond);
+            Assert.False(reward.IsRewardReady);
+            Assert.True(ModuleLocator.Get<LocalDatabase>().HasSetting(GameConfig.EncodedValue2));
         }
 
         [Fact]
