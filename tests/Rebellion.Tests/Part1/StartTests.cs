@@ -21,18 +21,7 @@ namespace Rebellion.Tests
             Engine.Reset();
             // A clean start: no profile loaded from an earlier test's database.
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            ModuleLocator.Unregister<LocalDatabase>();
-            ModuleLocator.Unregister<GameSettings>();
-            ModuleLocator.Unregister<ResourceManager>();
-            ModuleLocator.Unregister<AnalyticsInitializer>();
-            ModuleLocator.Unregister<LoginManager>();
-            ModuleLocator.Unregister<ChallengeClient>();
-            ModuleLocator.Unregister<GameSessionManager>();
-            ModuleLocator.Unregister<PlayerData>();
-            ModuleLocator.Unregister<ShopManager2>();
-            ModuleLocator.Unregister<GameStatistics>();
-            ModuleLocator.Unregister<CollectionManager>();
-            ModuleLocator.Unregister<ProgressStore>();
+            P3Setup.UnregisterGameModules();
             bool finished = false;
             LoadCallback onFinish = () => finished = true;
             EventBus.AddListener("GAME_INIT_FINISH", onFinish);

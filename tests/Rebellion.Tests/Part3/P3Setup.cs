@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Rebellion;
 using UnityEngine;
 
 namespace Rebellion.Tests
@@ -20,6 +21,23 @@ namespace Rebellion.Tests
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
             Engine.Reset();
             return persistent;
+        }
+
+        /// <summary>The modules GameManager registers, so that a new start registers them again.</summary>
+        public static void UnregisterGameModules()
+        {
+            ModuleLocator.Unregister<LocalDatabase>();
+            ModuleLocator.Unregister<GameSettings>();
+            ModuleLocator.Unregister<ResourceManager>();
+            ModuleLocator.Unregister<AnalyticsInitializer>();
+            ModuleLocator.Unregister<LoginManager>();
+            ModuleLocator.Unregister<ChallengeClient>();
+            ModuleLocator.Unregister<GameSessionManager>();
+            ModuleLocator.Unregister<PlayerData>();
+            ModuleLocator.Unregister<ShopManager2>();
+            ModuleLocator.Unregister<GameStatistics>();
+            ModuleLocator.Unregister<CollectionManager>();
+            ModuleLocator.Unregister<ProgressStore>();
         }
     }
 }

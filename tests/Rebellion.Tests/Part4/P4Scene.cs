@@ -17,12 +17,7 @@ namespace Rebellion.Tests
     {
         public static void Fresh([CallerFilePath] string callerPath = "")
         {
-            string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "..", "src", "Resources"));
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", resources);
-            string persistent = Path.Combine(Path.GetTempPath(), "RebellionPart4Tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(persistent);
-            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
-            Engine.Reset();
+            P3Setup.Fresh(callerPath);
             // Instance ids start again after a reset: drop the units of earlier tests.
             var registry = Singleton<InstanceIdRegistry>.Instance;
             foreach (var entry in System.Linq.Enumerable.ToList(registry))
@@ -43,18 +38,7 @@ namespace Rebellion.Tests
             // The start: GameManager opens the database and registers the game modules (those of
             // an earlier start go first); the battle scene's GameController comes after it.
             ModuleLocator.Get<LocalDatabase>()?.Dispose();
-            ModuleLocator.Unregister<LocalDatabase>();
-            ModuleLocator.Unregister<GameSettings>();
-            ModuleLocator.Unregister<ResourceManager>();
-            ModuleLocator.Unregister<AnalyticsInitializer>();
-            ModuleLocator.Unregister<LoginManager>();
-            ModuleLocator.Unregister<ChallengeClient>();
-            ModuleLocator.Unregister<GameSessionManager>();
-            ModuleLocator.Unregister<PlayerData>();
-            ModuleLocator.Unregister<ShopManager2>();
-            ModuleLocator.Unregister<GameStatistics>();
-            ModuleLocator.Unregister<CollectionManager>();
-            ModuleLocator.Unregister<ProgressStore>();
+            P3Setup.UnregisterGameModules();
             var manager = GameManager.Instance;
             Engine.RunUntil(() => manager.IsInitFinished, 60);
             new GameObject("GameController").AddComponent<GameController>();
