@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 public static class Program
 {
-    const string FirstScene = "StartScene";
+    const string FirstScene = "Loading";
 
     class Stage
     {
@@ -37,8 +37,8 @@ public static class Program
 
         RegisterPrefabs();
         Engine.RegisterScene(FirstScene, BuildFirstScene);
-        // The Game scene's contents are not written: the start ends where Launcher loads it.
-        Engine.RegisterScene("Game", () => { });
+        Engine.RegisterScene("StartScene", BuildStartScene);
+        Engine.RegisterScene("Game", GameScene.Build);
         foreach (string e in new[] { "UPDATE_FINISH", "LOAD_CONFIG_FINISH", "GAME_INIT_FINISH", "LOGIN_SUCCESS" })
         {
             string name = e;
@@ -83,6 +83,8 @@ public static class Program
         Add("GameStatistics, CollectionManager and ProgressStore registered: GAME_INIT_FINISH raised",
             () => s_Raised.Contains("GAME_INIT_FINISH") && ModuleLocator.Get<GameStatistics>() != null && ModuleLocator.Get<CollectionManager>() != null
                   && ModuleLocator.Get<ProgressStore>() != null && GameManager.Instance.IsInitFinished);
+        Add("Loading scene: LoadingScene loaded the content bundles; once the tables are loaded it opens StartScene",
+            () => SceneManager.GetActiveScene().name == "StartScene");
         Add("Launcher: version gate passed (the server's minimum version is met, the title panel shows)",
             () => Find("Launcher/Panel/HonrizontalLayout") is GameObject panel && panel.activeSelf && UnityEngine.Object.FindObjectOfType<Popup>() == null);
         Add("Launcher: sign-in: nobody is signed in",
@@ -108,7 +110,40 @@ public static class Program
             () => UnityEngine.Object.FindObjectOfType<Launcher>().OnStartClicked());
         Add("Start pressed: the beta check passed; once PlayerData has loaded the account, Launcher loads the Game scene",
             () => SceneManager.GetActiveScene().name == "Game");
+        Add("Game scene: GameController started: PlayerHeroEntity is /GameUnit's unit, MapSystem loaded the \"chaptertest\" chapter config, UnitSpawnRoot holds /Bullets",
+            () => GameController.Instance != null && GameController.Instance.PlayerHeroEntity != null && GameObject.Find("/Bullets") is GameObject bullets
+                  && Singleton<UnitSpawnRoot>.Instance.GetRoot() == bullets.transform);
+        Add("GameController: no first achievement progress (a first run): the guide path: the guide canvas opens and the guide starts",
+            () => Rebellion.GameGuide.GameGuide.Instance != null && Rebellion.GameGuide.GameGuide.Instance.GetDequeueOperators<Rebellion.GameGuide.GuideOperator>().Count > 0);
+        Add("the guide stepped through its steps to the end: task 1 recorded (the first achievement progress)",
+            () => ModuleLocator.Get<PlayerData>().HasFirstAchievementProgress()
+                  && Print("  guide steps: " + string.Join(", ", Rebellion.GameGuide.GameGuide.Instance.GetDequeueOperators<Rebellion.GameGuide.GuideOperator>().ConvertAll(op => op.GetKey()))),
+            () =>
+            {
+                // The way a player reaches a new run from here: a run with hero 1 (SpawnHero leaves its id in ExtraCounter)
+                // ends, GameUI opens the game-over window, and the player taps Again.
+                Console.WriteLine("  the player plays a run with hero 1; it ends: GameUI opens the game-over window and the player taps Again");
+                ModuleLocator.Get<PlayerData>().ExtraCounter = 1;
+                s_FirstGameController = GameController.Instance;
+                Singleton<WindowManager>.Instance.OpenWindow(WindowId.GameOver, GameUI.Instance.transform.parent, 0.8f).GetComponent<GameOverUI>().OnAgainClick();
+            });
+        Add("Again: GameSessionManager.StartNewGame at the server stand-in, the session marked busy, the Game scene loaded again",
+            () => GameController.Instance != null && GameController.Instance != s_FirstGameController);
+        Add("GameController: first achievement progress, no archive in use, the session busy: StartNewGame spawned the hero: GameController.HeroEntity set through UnitSpawnMgr.HeroSpawned",
+            () => GameController.Instance != null && GameController.Instance.HeroEntity != null && !ModuleLocator.Get<GameSessionManager>().IsSessionBusy
+                  && Print("  hero " + GameController.Instance.HeroEntity.Rank + " (" + GameController.Instance.HeroEntity.GetController().name + "), ExtraCounter " + ModuleLocator.Get<PlayerData>().ExtraCounter));
+        Add("GameController.LoadChapter(1, 0) -> MapSystem.LoadChapter: chapter 1-0 built",
+            () => MapSystem.Instance2 != null && MapSystem.Instance2.ChapterIndex == 1 && MapSystem.Instance2.Maps.RoomCount > 0
+                  && Print("  chapter " + MapSystem.Instance2.ChapterIndex + "-" + MapSystem.Instance2.RegionIndex + ": " + MapSystem.Instance2.Maps.RoomCount + " rooms: "
+                           + string.Join(", ", System.Linq.Enumerable.Select(MapSystem.Instance2.Maps.RoomConfigs, r => r.Kind + (r.UnitCount > 0 ? " (" + r.UnitCount + " creeps spawned)" : "")))));
+        Add("the chapter is ready (OnChapterReady): the hero placed in the current room and the run saved to the archive (SaveGame)",
+            () => ModuleLocator.Get<GameSessionManager>() is GameSessionManager session && session.Archive.ChapterUpper == 1 && session.Archive.HeroArchive != null
+                  && session.ArchiveId != 0
+                  && Print("  room " + MapSystem.Instance2.Maps.CurrentRoomIndex + " (" + MapSystem.Instance2.Maps.CurrentRoom.Kind + "), hero at " + GameController.Instance.HeroEntity.GetController().transform.position
+                           + "; archive " + session.ArchiveId + " at the server (chapter " + session.Archive.ChapterUpper + "-" + session.Archive.ChapterLower + ")"));
     }
+
+    static GameController s_FirstGameController;
 
     static bool LoginWindowOpen() => Singleton<WindowManager>.Instance.CurrentWindow is WindowBase w && w && w.WindowType == WindowId.Login;
 
@@ -131,7 +166,7 @@ public static class Program
     }
 
     /// <summary>Creates the named path of children under parent (scene objects, or prefab parts when asset is true).</summary>
-    static GameObject Node(Transform parent, string path, bool asset = false, params Type[] components)
+    internal static GameObject Node(Transform parent, string path, bool asset = false, params Type[] components)
     {
         Transform current = parent;
         foreach (string part in path.Split('/'))
@@ -149,8 +184,8 @@ public static class Program
         return current.gameObject;
     }
 
-    /// <summary>The first scene: Loader, the ConfigManager and Audio objects, and the Launcher with the children that its Start finds. No art: blank placeholders.</summary>
-    static void BuildFirstScene()
+    /// <summary>The first scene: Loader, the ConfigManager and Audio objects, and LoadingScene, which loads the content bundles and then opens StartScene.</summary>
+    public static void BuildFirstScene()
     {
         new GameObject("Loader").AddComponent<Loader>();
         // ConfigManager is a scene object (its Awake keeps the first one): it waits for UPDATE_FINISH, then loads the tables.
@@ -161,6 +196,15 @@ public static class Program
         Node(audio.transform, "Effect", false, typeof(AudioSource));
         audio.AddComponent<Audio>();
 
+        var loading = new GameObject("LoadingScene", typeof(RectTransform));
+        Node(loading.transform, "ProgressText", false, typeof(TMPro.TextMeshProUGUI));
+        Node(loading.transform, "Slider", false, typeof(Slider));
+        loading.AddComponent<LoadingScene>();
+    }
+
+    /// <summary>The start scene: the Launcher with the children that its Start finds. No art: blank placeholders.</summary>
+    static void BuildStartScene()
+    {
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)) { tag = "UICanvas" };
         var launcherGo = new GameObject("Launcher", typeof(RectTransform));
         launcherGo.transform.SetParent(canvas.transform, false);
@@ -206,5 +250,7 @@ public static class Program
         Node(toast.transform, "Message", true, typeof(Text));
         toast.AddComponent<Toast>();
         Engine.RegisterAsset("Prefab/Toast", toast);
+
+        GameScene.RegisterPrefabs();
     }
 }

@@ -67,15 +67,12 @@ namespace Promises
         /// <summary>Raised for a rejection that reaches Done with no handler.</summary>
         public static event EventHandler<Exception> UnhandledException;
 
-        private Exception rejectionException;
-        private List<Action> resolveHandlers;
-        private List<Action<Exception>> rejectHandlers;
+        private readonly Settlement<object> settlement = new Settlement<object>();
 
-        public PromiseState CurState { get; private set; }
+        public PromiseState CurState => settlement.State;
 
         public Promise()
         {
-            CurState = PromiseState.Pending;
         }
 
         public Promise(Action<Action, Action<Exception>> resolver) : this()
@@ -92,20 +89,7 @@ namespace Promises
 
         public void Resolve()
         {
-            if (CurState != PromiseState.Pending)
-            {
-                throw new InvalidOperationException("Attempt to resolve a promise that is already in state: " + CurState);
-            }
-            CurState = PromiseState.Resolved;
-            var handlers = resolveHandlers;
-            ClearHandlers();
-            if (handlers != null)
-            {
-                foreach (var handler in handlers)
-                {
-                    handler();
-                }
-            }
+            settlement.Resolve(null);
         }
 
         public void GNIMFPLPLFN()
@@ -125,45 +109,13 @@ namespace Promises
 
         public void Reject(Exception ex)
         {
-            if (CurState != PromiseState.Pending)
-            {
-                throw new InvalidOperationException("Attempt to reject a promise that is already in state: " + CurState);
-            }
-            rejectionException = ex;
-            CurState = PromiseState.Rejected;
-            var handlers = rejectHandlers;
-            ClearHandlers();
-            if (handlers != null)
-            {
-                foreach (var handler in handlers)
-                {
-                    handler(ex);
-                }
-            }
-        }
-
-        private void ClearHandlers()
-        {
-            resolveHandlers = null;
-            rejectHandlers = null;
+            settlement.Reject(ex);
         }
 
         /// <summary>Runs onResolved or onRejected once this promise settles.</summary>
-        internal void AddHandlers(Action onResolved, Action<Exception> onRejected)
+        private void AddHandlers(Action onResolved, Action<Exception> onRejected)
         {
-            if (CurState == PromiseState.Resolved)
-            {
-                onResolved();
-            }
-            else if (CurState == PromiseState.Rejected)
-            {
-                onRejected(rejectionException);
-            }
-            else
-            {
-                (resolveHandlers = resolveHandlers ?? new List<Action>()).Add(onResolved);
-                (rejectHandlers = rejectHandlers ?? new List<Action<Exception>>()).Add(onRejected);
-            }
+            settlement.Add(_ => onResolved(), onRejected);
         }
 
         internal static void PropagateUnhandled(Exception ex)
@@ -179,35 +131,14 @@ namespace Promises
         public IPromise2 Then(Action onResolved, Action<Exception> onRejected)
         {
             var result = new Promise();
-            AddHandlers(() =>
-            {
-                try
-                {
-                    onResolved?.Invoke();
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                result.Resolve();
-            }, ex =>
+            AddHandlers(() => Settlement.Run(() => onResolved?.Invoke(), result.Resolve, result.Reject), ex =>
             {
                 if (onRejected == null)
                 {
                     result.Reject(ex);
                     return;
                 }
-                try
-                {
-                    onRejected(ex);
-                }
-                catch (Exception inner)
-                {
-                    result.Reject(inner);
-                    return;
-                }
-                result.Resolve();
+                Settlement.Run(() => onRejected(ex), result.Resolve, result.Reject);
             });
             return result;
         }
@@ -215,40 +146,14 @@ namespace Promises
         public IPromise2 Then(Func<IPromise2> onResolved)
         {
             var result = new Promise();
-            AddHandlers(() =>
-            {
-                IPromise2 next;
-                try
-                {
-                    next = onResolved();
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                next.Then(result.Resolve, result.Reject);
-            }, result.Reject);
+            AddHandlers(() => Settlement.Follow(onResolved, next => next.Then(result.Resolve, result.Reject), result.Reject), result.Reject);
             return result;
         }
 
         public IPromise<T> Then<T>(Func<IPromise<T>> onResolved)
         {
             var result = new Promise2<T>();
-            AddHandlers(() =>
-            {
-                IPromise<T> next;
-                try
-                {
-                    next = onResolved();
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                next.Then(result.Resolve, result.Reject);
-            }, result.Reject);
+            AddHandlers(() => Settlement.Follow(onResolved, next => next.Then(result.Resolve, result.Reject), result.Reject), result.Reject);
             return result;
         }
 
@@ -300,20 +205,7 @@ namespace Promises
         public IPromise2 ContinueWith(Func<IPromise2> onComplete)
         {
             var result = new Promise();
-            Action next = () =>
-            {
-                IPromise2 promise;
-                try
-                {
-                    promise = onComplete();
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                promise.Then(result.Resolve, result.Reject);
-            };
+            Action next = () => Settlement.Follow(onComplete, promise => promise.Then(result.Resolve, result.Reject), result.Reject);
             AddHandlers(next, _ => next());
             return result;
         }
@@ -430,6 +322,100 @@ namespace Promises
         public static IPromise2 CKIAKCPNJEE(IEnumerable<Func<IPromise2>> steps)
         {
             return Sequence(steps);
+        }
+    }
+
+    /// <summary>
+    /// The state, the settled value or exception and the waiting handlers of a promise, shared by
+    /// Promise and Promise2: it settles once, and handlers run in the order they were added.
+    /// </summary>
+    internal sealed class Settlement<T>
+    {
+        private T value;
+        private Exception exception;
+        private List<Action<T>> resolveHandlers;
+        private List<Action<Exception>> rejectHandlers;
+
+        public PromiseState State { get; private set; } = PromiseState.Pending;
+
+        public void Resolve(T result)
+        {
+            var handlers = resolveHandlers;
+            Settle(PromiseState.Resolved, "resolve");
+            value = result;
+            handlers?.ForEach(handler => handler(result));
+        }
+
+        public void Reject(Exception ex)
+        {
+            var handlers = rejectHandlers;
+            Settle(PromiseState.Rejected, "reject");
+            exception = ex;
+            handlers?.ForEach(handler => handler(ex));
+        }
+
+        private void Settle(PromiseState state, string verb)
+        {
+            if (State != PromiseState.Pending)
+            {
+                throw new InvalidOperationException("Attempt to " + verb + " a promise that is already in state: " + State);
+            }
+            State = state;
+            resolveHandlers = null;
+            rejectHandlers = null;
+        }
+
+        /// <summary>Runs onResolved or onRejected once this settles, at once if it has.</summary>
+        public void Add(Action<T> onResolved, Action<Exception> onRejected)
+        {
+            if (State == PromiseState.Resolved)
+            {
+                onResolved(value);
+            }
+            else if (State == PromiseState.Rejected)
+            {
+                onRejected(exception);
+            }
+            else
+            {
+                (resolveHandlers = resolveHandlers ?? new List<Action<T>>()).Add(onResolved);
+                (rejectHandlers = rejectHandlers ?? new List<Action<Exception>>()).Add(onRejected);
+            }
+        }
+    }
+
+    /// <summary>The steps of a chained handler that Promise and Promise2 share.</summary>
+    internal static class Settlement
+    {
+        /// <summary>Runs action, then onDone; a throw from action goes to onError instead.</summary>
+        public static void Run(Action action, Action onDone, Action<Exception> onError)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                onError(ex);
+                return;
+            }
+            onDone();
+        }
+
+        /// <summary>Makes the next promise and hands it to follow; a throw from make goes to onError instead.</summary>
+        public static void Follow<TPromise>(Func<TPromise> make, Action<TPromise> follow, Action<Exception> onError)
+        {
+            TPromise next;
+            try
+            {
+                next = make();
+            }
+            catch (Exception ex)
+            {
+                onError(ex);
+                return;
+            }
+            follow(next);
         }
     }
 }

@@ -45,16 +45,12 @@ namespace Promises
     /// </summary>
     public class Promise2<T> : IPromise<T>
     {
-        private T resolveValue;
-        private Exception rejectionException;
-        private List<Action<T>> resolveHandlers;
-        private List<Action<Exception>> rejectHandlers;
+        private readonly Settlement<T> settlement = new Settlement<T>();
 
-        public PromiseState CurState { get; private set; }
+        public PromiseState CurState => settlement.State;
 
         public Promise2()
         {
-            CurState = PromiseState.Pending;
         }
 
         public Promise2(Action<Action<T>, Action<Exception>> resolver) : this()
@@ -71,59 +67,17 @@ namespace Promises
 
         public void Resolve(T value)
         {
-            if (CurState != PromiseState.Pending)
-            {
-                throw new InvalidOperationException("Attempt to resolve a promise that is already in state: " + CurState);
-            }
-            resolveValue = value;
-            CurState = PromiseState.Resolved;
-            var handlers = resolveHandlers;
-            resolveHandlers = null;
-            rejectHandlers = null;
-            if (handlers != null)
-            {
-                foreach (var handler in handlers)
-                {
-                    handler(value);
-                }
-            }
+            settlement.Resolve(value);
         }
 
         public void Reject(Exception ex)
         {
-            if (CurState != PromiseState.Pending)
-            {
-                throw new InvalidOperationException("Attempt to reject a promise that is already in state: " + CurState);
-            }
-            rejectionException = ex;
-            CurState = PromiseState.Rejected;
-            var handlers = rejectHandlers;
-            resolveHandlers = null;
-            rejectHandlers = null;
-            if (handlers != null)
-            {
-                foreach (var handler in handlers)
-                {
-                    handler(ex);
-                }
-            }
+            settlement.Reject(ex);
         }
 
         private void AddHandlers(Action<T> onResolved, Action<Exception> onRejected)
         {
-            if (CurState == PromiseState.Resolved)
-            {
-                onResolved(resolveValue);
-            }
-            else if (CurState == PromiseState.Rejected)
-            {
-                onRejected(rejectionException);
-            }
-            else
-            {
-                (resolveHandlers = resolveHandlers ?? new List<Action<T>>()).Add(onResolved);
-                (rejectHandlers = rejectHandlers ?? new List<Action<Exception>>()).Add(onRejected);
-            }
+            settlement.Add(onResolved, onRejected);
         }
 
         public IPromise<T> Then(Action<T> onResolved)
@@ -138,35 +92,14 @@ namespace Promises
         public IPromise<T> Then(Action<T> onResolved, Action<Exception> onRejected)
         {
             var result = new Promise2<T>();
-            AddHandlers(value =>
-            {
-                try
-                {
-                    onResolved?.Invoke(value);
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                result.Resolve(value);
-            }, ex =>
+            AddHandlers(value => Settlement.Run(() => onResolved?.Invoke(value), () => result.Resolve(value), result.Reject), ex =>
             {
                 if (onRejected == null)
                 {
                     result.Reject(ex);
                     return;
                 }
-                try
-                {
-                    onRejected(ex);
-                }
-                catch (Exception inner)
-                {
-                    result.Reject(inner);
-                    return;
-                }
-                result.Resolve(default(T));
+                Settlement.Run(() => onRejected(ex), () => result.Resolve(default(T)), result.Reject);
             });
             return result;
         }
@@ -174,40 +107,14 @@ namespace Promises
         public IPromise2 Then(Func<T, IPromise2> onResolved)
         {
             var result = new Promise();
-            AddHandlers(value =>
-            {
-                IPromise2 next;
-                try
-                {
-                    next = onResolved(value);
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                next.Then(result.Resolve, result.Reject);
-            }, result.Reject);
+            AddHandlers(value => Settlement.Follow(() => onResolved(value), next => next.Then(result.Resolve, result.Reject), result.Reject), result.Reject);
             return result;
         }
 
         public IPromise<TNext> Then<TNext>(Func<T, IPromise<TNext>> onResolved)
         {
             var result = new Promise2<TNext>();
-            AddHandlers(value =>
-            {
-                IPromise<TNext> next;
-                try
-                {
-                    next = onResolved(value);
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                next.Then(result.Resolve, result.Reject);
-            }, result.Reject);
+            AddHandlers(value => Settlement.Follow(() => onResolved(value), next => next.Then(result.Resolve, result.Reject), result.Reject), result.Reject);
             return result;
         }
 
@@ -270,19 +177,7 @@ namespace Promises
         public IPromise2 ContinueWith(Action<T> onComplete)
         {
             var result = new Promise();
-            Action<T> next = value =>
-            {
-                try
-                {
-                    onComplete(value);
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                result.Resolve();
-            };
+            Action<T> next = value => Settlement.Run(() => onComplete(value), result.Resolve, result.Reject);
             AddHandlers(next, _ => next(default(T)));
             return result;
         }

@@ -244,6 +244,10 @@ namespace Rebellion {
         }
 
         public virtual void Pierce(Unit2 unit, Vector2 hitPoint) {
+            if (!DamagedUnits) {
+                DamagedUnits = GetComponent<DamagedUnitsCmp>();
+            }
+            DamagedUnits.AddUnit(unit);
             if (Explosion) {
                 Explosion.PierceUnit(hitPoint, false);
             }

@@ -7,8 +7,9 @@ public partial class MapSystem : MonoBehaviour {
         /// <summary>
         /// Builds the rooms of a normal chapter once the old maps are cleared, in the steps the daily
         /// loader (DailyMapLoadState.LoadRandomMap) takes: a room chain of the current route node's
-        /// scene, entered from any side but ExcludedDirection and Bottom, then links, doors, prefabs,
-        /// cells and items. Room enemy counts stay as the chain's configs give them.
+        /// scene, entered from any side but ExcludedDirection and Bottom, then links, routes (ends
+        /// become Destination, exits toward the node's children), doors, prefabs, cells and items.
+        /// Room enemy counts stay as ToRoom draws them (the daily loader sets 2).
         /// </summary>
         internal void LoadMaps() {
             Owner.isClearing = false;
@@ -38,6 +39,10 @@ public partial class MapSystem : MonoBehaviour {
             if (ChapterIndex != 1) {
                 Owner.CreateExitNode(0, ExcludedDirection, false);
             }
+
+            Owner.BuildRoutes();
+            Owner.MarkBossNodes();
+            Owner.AssignRouteDoors();
 
             Owner.AssignNodeKinds();
             var mapbundlepath = $"{MAPBUNDLEFILENAME}{ChapterIndex}";

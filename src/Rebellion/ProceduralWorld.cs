@@ -244,7 +244,7 @@ namespace Rebellion
 
 					// When no matching water block is found, this island is skipped, so a map can
 					// end up with fewer than treeCount islands.
-					GridRect? findRt = curRoom.SearchNearestBlock(x, y, 7, 7, CellGrid.CellState.Space, 8, 0);
+					GridRect? findRt = curRoom.SearchNearestBlock(x, y, 7, 7, CellGrid.CellState.Outside, 8, 0);
 					if(findRt.HasValue)
 					{
 						//生成树

@@ -1,4 +1,4 @@
-// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in memory and answers the title flow (config, time, login, beta check), the account, achievements, the daily reward, upgrades, the daily challenge, the run archive and the shop.
+// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in memory and answers the title flow (config, login, beta check), the account, achievements, the daily reward, upgrades, the daily challenge, the run archive and the shop.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -61,6 +61,13 @@ namespace GameServerStandIn
 
         private List<AchievementDef> _achievements;
 
+        /// <summary>A hero of the game's table (data folder heroes.json).</summary>
+        private class HeroDef
+        {
+            public int Id { get; set; }
+            public int UnlockType { get; set; }
+        }
+
         /// <summary>
         /// One shop offer: its list group, price in gold or diamonds (or in money, which the store
         /// stand-in never receives), stock, and what the reply grants.
@@ -75,7 +82,6 @@ namespace GameServerStandIn
             public int MoneyCents;
             public int Stock = -1;
             public int GrantGold;
-            public int GrantTicket;
             public bool IsBox;
         }
 
@@ -128,11 +134,8 @@ namespace GameServerStandIn
             new Offer { Id = 1, Group = "free.gold", Fields = "\"cnt\":100", Stock = 1, GrantGold = 100 },
             new Offer { Id = 2, Group = "free.normal_box", Stock = 1, IsBox = true, GrantGold = 50 },
             new Offer { Id = 11, Group = "daily.hero", Fields = "\"cnt\":5,\"hero_id\":1001", Gold = 300, Stock = 1 },
-            new Offer { Id = 12, Group = "daily.parts", Fields = "\"cnt\":3,\"type\":\"weapon\"", Gold = 200, Stock = 2 },
-            new Offer { Id = 21, Group = "box.normal", Diamond = 50, IsBox = true, GrantGold = 200 },
             new Offer { Id = 31, Group = "gold", Fields = "\"cnt\":1000", Diamond = 10, GrantGold = 1000 },
             new Offer { Id = 41, Group = "diamond", Fields = "\"cnt\":60", MoneyCents = 600 },
-            new Offer { Id = 51, Group = "ticket", Fields = "\"cnt\":1", Diamond = 20, GrantTicket = 1 },
         };
 
         public GameServer()
@@ -140,16 +143,14 @@ namespace GameServerStandIn
             _routes = new Dictionary<string, Func<IDictionary<string, string>, string>>
             {
                 { "config", f => Ok("\"min_version\":" + MinVersion.ToString(CultureInfo.InvariantCulture) + ",\"time\":" + Now()) },
-                { "time", f => Ok("\"time\":" + Now()) },
                 { "login/guest", LoginGuest },
                 { "login/session", f => WithAccount(f, UserReply) },
-                { "login/merge", f => WithAccount(f, a => Ok("")) },
                 { "testEnd", f => Ok("\"end\":" + (TestEnded ? "true" : "false")) },
                 { "user/info", f => WithAccount(f, UserInfo) },
                 { "achievement/set", f => WithAccount(f, a => SetAchievements(a, f)) },
                 { "achievement/receive", f => WithAccount(f, a => ReceiveAchievement(a, f)) },
                 { "mission/dailyAward", f => WithAccount(f, DailyAward) },
-                { "hero/list", f => WithAccount(f, a => OkArray(Entries(a.Heroes, "hero_id", id => ""))) },
+                { "hero/list", f => WithAccount(f, a => OkArray(HeroEntries(a))) },
                 { "pet/list", f => WithAccount(f, a => OkArray(PetEntries(a))) },
                 { "smithy/list", f => WithAccount(f, a => Ok("\"weapon\":[" + string.Join(",", a.SmithyWeapons) + "],\"component\":[" + string.Join(",", a.SmithyComponents) + "],\"decorations\":[" + string.Join(",", a.SmithyOrnaments) + "]")) },
                 { "smithy/unlock", f => WithAccount(f, a => Smithy(a, f, SmithyUnlockDiamond, 0)) },
@@ -164,9 +165,9 @@ namespace GameServerStandIn
                 { "challenge/seed", f => Ok("\"seed\":" + (int)(DateTime.UtcNow.Date - new DateTime(1970, 1, 1)).TotalDays + ",\"factor\":[" + string.Join(",", ChallengeFactors) + "]") },
                 { "challenge/start", f => WithAccount(f, StartChallenge) },
                 { "challenge/end", f => WithAccount(f, a => EndChallenge(a, f)) },
+                { "game/start", f => WithAccount(f, a => Ok("\"ticket\":\"" + Guid.NewGuid().ToString("N") + "\"")) },
                 { "archive/get", f => WithAccount(f, a => Ok("\"aid\":" + a.ArchiveId + ",\"data\":" + Quote(a.Archive))) },
                 { "archive/set", f => WithAccount(f, a => SetArchive(a, f)) },
-                { "archive/use", f => WithAccount(f, a => Ok("")) },
                 { "store/list", f => WithAccount(f, ShopList) },
                 { "store/buy", f => WithAccount(f, a => Buy(a, f)) },
             };
@@ -208,6 +209,12 @@ namespace GameServerStandIn
             {
                 account = new Account { Uid = _nextUid++, Session = Guid.NewGuid().ToString("N") };
                 account.Nickname = "Guest" + account.Uid;
+                // A new account owns the heroes that need no unlock (UnlockType 0), at level 1.
+                string heroes = System.IO.Path.Combine(UnityEngine.Application.dataPath, "heroes.json");
+                if (System.IO.File.Exists(heroes))
+                    foreach (HeroDef hero in System.Text.Json.JsonSerializer.Deserialize<List<HeroDef>>(System.IO.File.ReadAllText(heroes)))
+                        if (hero.UnlockType == 0)
+                            account.Heroes[hero.Id] = 1;
                 _byGuest.Add(guest, account);
                 _bySession.Add(account.Session, account);
             }
@@ -285,11 +292,11 @@ namespace GameServerStandIn
             return _achievements;
         }
 
-        private static List<string> Entries(Dictionary<int, int> levels, string idName, Func<int, string> extra)
+        private static List<string> HeroEntries(Account account)
         {
             var entries = new List<string>();
-            foreach (var pair in levels)
-                entries.Add("{\"" + idName + "\":" + pair.Key + ",\"level\":" + pair.Value + extra(pair.Key) + "}");
+            foreach (var pair in account.Heroes)
+                entries.Add("{\"hero_id\":" + pair.Key + ",\"level\":" + pair.Value + "}");
             return entries;
         }
 
@@ -502,8 +509,8 @@ namespace GameServerStandIn
                 if (!groups.ContainsKey(offer.Group)) groups.Add(offer.Group, new List<string>());
                 groups[offer.Group].Add(entry.ToString());
             }
-            // "free" and "box" hold one object per name; "daily" holds arrays per name; the other
-            // groups are arrays.
+            // "free" holds one object per name; "daily" holds arrays per name; the other groups are
+            // arrays.
             var nested = new Dictionary<string, List<string>>();
             var data = new List<string>();
             foreach (var pair in groups)
@@ -547,7 +554,6 @@ namespace GameServerStandIn
             if (stock > 0)
                 account.Stock[offer.Id] = stock - 1;
             account.Gold += offer.GrantGold;
-            account.Ticket += offer.GrantTicket;
             if (offer.IsBox)
                 return Ok("\"base\":{\"gold\":" + offer.GrantGold + "}");
             return Ok(offer.GrantGold > 0 ? "\"gold\":" + offer.GrantGold : "");

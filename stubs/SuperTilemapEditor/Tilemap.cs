@@ -39,8 +39,19 @@ namespace CreativeSpore.SuperTilemapEditor
     /// A grid of tile data. A cell's data is a uint: the low 16 bits are the tile id in the tileset,
     /// the top three bits flip flags; uint.MaxValue is an empty cell.
     /// </summary>
-    public class Tilemap : MonoBehaviour
+    public class Tilemap : MonoBehaviour, ISerializationCallbackReceiver
     {
+        /// <summary>A block of cells that a prefab file fills with one tile data value.</summary>
+        [System.Serializable]
+        public struct TileBlock
+        {
+            public int MinX, MinY, MaxX, MaxY;
+            public uint Data;
+        }
+
+        /// <summary>The tiles as a prefab file holds them; set into the grid once the file is loaded.</summary>
+        [SerializeField] private TileBlock[] m_tileBlocks;
+
         public Tileset Tileset;
         public Vector2 CellSize = Vector2.one;
         public TilemapDimension ColliderType = TilemapDimension.None;
@@ -131,6 +142,19 @@ namespace CreativeSpore.SuperTilemapEditor
             if (data == uint.MaxValue || Tileset == null)
                 return null;
             return Tileset.GetTileById(Tileset.GetTileIndex(data));
+        }
+
+        public void OnBeforeSerialize()
+        {
+        }
+
+        public void OnAfterDeserialize()
+        {
+            if (m_tileBlocks == null) return;
+            foreach (TileBlock block in m_tileBlocks)
+                for (int x = block.MinX; x <= block.MaxX; x++)
+                    for (int y = block.MinY; y <= block.MaxY; y++)
+                        SetTileData(x, y, block.Data);
         }
 
         /// <summary>Rebuilds the mesh and colliders; the stand-in draws nothing, so there is nothing to rebuild.</summary>

@@ -73,7 +73,75 @@ namespace UnityEngine
             if (File.Exists(full)) yield return full;
         }
 
-        /// <summary>Text files become TextAssets, .prefab files blank prefab GameObjects; other asset types
+        /// <summary>A .prefab file is a blank prefab, or, when its text is JSON, the objects it names: each key a component
+        /// type (its value the serialized fields, as JsonUtility reads them; a string for an object field names a child path
+        /// of the prefab or else an asset path), and "children" the child objects by name, in the same form.</summary>
+        static GameObject PrefabFromFile(string name, string text)
+        {
+            var root = new GameObject(name, true);
+            text = text.Trim();
+            if (!text.StartsWith("{")) return root;
+            var fills = new List<KeyValuePair<Component, System.Text.Json.JsonElement>>();
+            using (var doc = System.Text.Json.JsonDocument.Parse(text))
+            {
+                Build(root, doc.RootElement, fills);
+                foreach (var fill in fills)
+                {
+                    JsonUtility.FromJsonOverwrite(fill.Value.GetRawText(), fill.Key);
+                    foreach (var f in JsonUtility.SerializedFields(fill.Key.GetType()))
+                        if (typeof(Object).IsAssignableFrom(f.FieldType) && fill.Value.TryGetProperty(f.Name, out var v) && v.ValueKind == System.Text.Json.JsonValueKind.String)
+                            f.SetValue(fill.Key, Reference(root, v.GetString(), f.FieldType));
+                    (fill.Key as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+                }
+            }
+            return root;
+        }
+
+        static void Build(GameObject go, System.Text.Json.JsonElement element, List<KeyValuePair<Component, System.Text.Json.JsonElement>> fills)
+        {
+            foreach (var property in element.EnumerateObject())
+            {
+                if (property.Name == "children")
+                {
+                    foreach (var child in property.Value.EnumerateObject())
+                    {
+                        var childObject = new GameObject(child.Name, true);
+                        childObject.transform.SetParent(go.transform, false);
+                        Build(childObject, child.Value, fills);
+                    }
+                    continue;
+                }
+                Type type = ComponentType(property.Name) ?? throw new UnityException("prefab " + go.name + ": no component type " + property.Name);
+                Component component = go.AddComponent(type);
+                fills.Add(new KeyValuePair<Component, System.Text.Json.JsonElement>(component, property.Value.Clone()));
+            }
+        }
+
+        static Object Reference(GameObject root, string path, Type type)
+        {
+            Transform child = root.transform.Find(path);
+            if (child != null)
+                return type == typeof(GameObject) ? child.gameObject : (Object)child.GetComponent(type);
+            Object asset = Load(path, type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? typeof(GameObject) : type);
+            return asset is GameObject prefab && type != typeof(GameObject) ? prefab.GetComponent(type) : asset;
+        }
+
+        static readonly Dictionary<string, Type> s_ComponentTypes = new Dictionary<string, Type>();
+        static Type ComponentType(string name)
+        {
+            if (s_ComponentTypes.TryGetValue(name, out Type found)) return found;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+                foreach (Type t in types)
+                    if (t != null && (t.Name == name || t.FullName == name) && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
+                        found = found ?? t;
+            }
+            return s_ComponentTypes[name] = found;
+        }
+
+        /// <summary>Text files become TextAssets, .prefab files prefab GameObjects (see PrefabFromFile); other asset types
         /// (Sprite, AudioClip ...) are plain instances named after the file (art is not loaded).</summary>
         static Object FromFile(string assetPath, string file, Type type)
         {
@@ -85,7 +153,7 @@ namespace UnityEngine
             bool isPrefab = ext.Equals(".prefab", StringComparison.OrdinalIgnoreCase);
             if (isPrefab)
             {
-                if (type.IsAssignableFrom(typeof(GameObject))) asset = new GameObject(name, true);
+                if (type.IsAssignableFrom(typeof(GameObject))) asset = PrefabFromFile(name, File.ReadAllText(file));
                 else if (typeof(Component).IsAssignableFrom(type)) return null;
             }
             else if (type == typeof(TextAsset) || (type == typeof(Object) && (s_TextExtensions.Contains(ext) || ext.Length == 0)))

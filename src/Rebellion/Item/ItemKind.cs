@@ -13,12 +13,12 @@ namespace Rebellion.Item
         Ornament,
         Ability,
         Blueprint,
-        CoinBag,
-        MaxLife,
-        MaxArmor,
-        TempArmor,
-        Potion,
         SoulPiece,
+        CoinBag,
+        TempArmor,
+        MaxArmor,
+        MaxLife,
+        Potion,
         Gun = Weapon
     }
 }

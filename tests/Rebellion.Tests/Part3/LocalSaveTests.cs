@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Rebellion.Tests
@@ -61,6 +63,49 @@ namespace Rebellion.Tests
             {
                 ModuleLocator.Unregister<LocalDatabase>();
                 db.Dispose();
+            }
+        }
+
+        [Fact]
+        public void GameSaveIsReadBackByTheNextStartFromTheSameDatabaseFile()
+        {
+            P3Setup.Fresh();
+            P3Setup.UnregisterGameModules();
+            try
+            {
+                // ReloadGame opens the "data" database as the start's InitData does.
+                GameManager.Instance.ReloadGame();
+                GameSave save = GameManager.Instance.GetGameSave();
+                Assert.False(save.IsLoaded);
+                save.Chapter = 2;
+                save.Stage = 4;
+                save.Score = 310;
+                save.Player = new DataBundle { mHeroId = 3, mGold = 120, mHealth = 5 };
+                save.Player.mWeapons = new List<TagRecord> { new TagRecord { Id = 1001, Level = 2, Abilities = new[] { "fire" } } };
+                save.Player.mTarots = new NameListRecord { Names = new[] { "tarot_sun" } };
+                save.Session = new StatsRecord { SetID = 7, Phase = 2 };
+                save.SetSlots(new[] { new IntListRecord { Index = 1, Ids = new[] { 3, 7, 12 } } });
+                save.Save();
+                ModuleLocator.Get<LocalDatabase>().Dispose();
+
+                // The next start: a new GameManager reopens the same file.
+                Engine.Reset();
+                GameManager.Instance.ReloadGame();
+                GameSave loaded = GameManager.Instance.GetGameSave();
+                Assert.NotSame(save, loaded);
+                Assert.True(loaded.IsLoaded);
+                Assert.Equal((2, 4, 310), (loaded.Chapter, loaded.Stage, loaded.Score));
+                Assert.Equal((3, 120, 5), (loaded.Player.mHeroId, loaded.Player.mGold, loaded.Player.mHealth));
+                Assert.Equal(1001, loaded.Player.mWeapons.Single().Id);
+                Assert.Equal(new[] { "tarot_sun" }, loaded.Player.mTarots.Names);
+                Assert.Equal((7, 2), (loaded.Session.SetID, loaded.Session.Phase));
+                Assert.Equal(new[] { 3, 7, 12 }, loaded.Slots.Single().Ids);
+            }
+            finally
+            {
+                ModuleLocator.Get<LocalDatabase>()?.Dispose();
+                P3Setup.UnregisterGameModules();
+                Engine.Reset();
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void PiercingBulletHurtsEveryUnitItTouchesAndFliesOn()
+        public void PiercingBulletHurtsEveryUnitItTouchesOnceAndFliesOn()
         {
             Part5World.Reset();
             var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
@@ -77,6 +77,8 @@ namespace Rebellion.Tests
 
             Assert.Equal(HitResult.Pierce, collision.Collision(first.GetComponent<Collider2D>()));
             Assert.Equal(HitResult.Pierce, collision.Collision(second.GetComponent<Collider2D>()));
+            // A unit it already pierced is not hit again on a later contact.
+            Assert.Equal(HitResult.NotHit, collision.Collision(first.GetComponent<Collider2D>()));
             Engine.RunFrames(1);
 
             Assert.Equal(20, first.GetComponent<HealthCmp>().UnitData.Current);

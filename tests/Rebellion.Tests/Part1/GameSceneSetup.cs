@@ -1,0 +1,61 @@
+using System.Reflection;
+using GameServerStandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// The start's scenes with the example's Game scene: a fresh engine, the server stand-in on this
+    /// machine, the Loading scene (GameManager, tables, bundles) and a signed-in guest.
+    /// </summary>
+    internal static class GameSceneSetup
+    {
+        /// <summary>Runs the start to a signed-in guest whose account is loaded; the Game scene is registered, not loaded.</summary>
+        public static PlayerData SignedIn()
+        {
+            P3Setup.Fresh();
+            typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            P3Setup.UnregisterGameModules();
+            GameServer.Current = new GameServer();
+            HttpClient.Instance.SetUrl("http://localhost/api");
+            Engine.RegisterScene("Loading", Program.BuildFirstScene);
+            Engine.RegisterScene("StartScene", () => { });
+            Engine.RegisterScene("Game", GameScene.Build);
+            GameScene.RegisterPrefabs();
+            SceneManager.LoadScene("Loading");
+            Engine.RunUntil(() => SceneManager.GetActiveScene().name == "StartScene", 120);
+            bool? signedIn = null;
+            ModuleLocator.Get<LoginManager>().LoginAsGuest(ok => signedIn = ok);
+            PlayerData player = ModuleLocator.Get<PlayerData>();
+            Engine.RunUntil(() => signedIn == true && player.IsAllDataLoaded(), 60);
+            return player;
+        }
+
+        /// <summary>
+        /// A new run as a player reaches it (the guide done, hero 1 played, Again tapped): loads Game and returns
+        /// once GameController.HeroEntity is set and MapSystem has built chapter 1-0.
+        /// </summary>
+        public static void NewRun()
+        {
+            PlayerData player = SignedIn();
+            player.UpdateTaskProgress(1, 1);
+            Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
+            player.ExtraCounter = 1;
+            ModuleLocator.Get<GameSessionManager>().IsSessionBusy = true;
+            SceneManager.LoadScene("Game");
+            Engine.RunUntil(() => GameController.Instance != null && GameController.Instance.HeroEntity != null
+                                  && MapSystem.Instance2.ChapterIndex == 1 && MapSystem.Instance2.Maps.RoomCount > 0, 180);
+        }
+
+        /// <summary>
+        /// Lets go of the start's database and clears the engine. The database is not disposed: the run's background
+        /// saves (GameStatistics.SaveAsync, ProgressStore.StartBackgroundSave: threads nobody joins) may still write to it.
+        /// </summary>
+        public static void End()
+        {
+            ModuleLocator.Unregister<LocalDatabase>();
+            Engine.Reset();
+        }
+    }
+}

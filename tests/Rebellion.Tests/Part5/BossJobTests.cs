@@ -1,0 +1,51 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>The boss job: a boss met in its room runs its abilities in its order against the hero.</summary>
+    [Collection("Engine")]
+    public class BossJobTests
+    {
+        [Fact]
+        public void TheBeeBossWakesAndRunsItsAbilitiesAtTheHero()
+        {
+            Room room = BossScene.NewRun();
+            Unit2 hero = GameController.Instance.HeroEntity;
+            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center + new Vector2(8f, 0f));
+
+            // Asleep in its room the boss cannot be hurt; met, it wakes, shows its health bar and can.
+            var body = boss.Organ(0);
+            Assert.True(body.Unit.Controller.Data.HasStatus(UnitState2.DamageImmue));
+            BossScene.Meet(boss);
+            Assert.Equal("600/600", BossMessageUI.Instance.HealthTexts[0].text);
+            Assert.False(body.Unit.Controller.Data.HasStatus(UnitState2.DamageImmue));
+
+            // Phase 0 runs the roll ("attack6", a ring of bullets) and the volley (side bullets, then
+            // hops that each fire a fan at the hero), one group after the other.
+            var animation = body.GetComponentInChildren<AnimationController>();
+            bool rolled = false, volleyed = false;
+            Engine.RunUntil(() =>
+            {
+                rolled |= animation.GetCurrentTrack(0).Animation.Name == "attack6";
+                volleyed |= body.GetComponentsInChildren<BulletCmp>().Any(b => b.Controller.Data.Rank == 16075);
+                return rolled && volleyed;
+            }, 900);
+            Assert.True(rolled && volleyed);
+
+            // The fan's bullets fly at the hero.
+            Vector2 heroCenter = hero.GetSceneComponent<ModelCmp>().Center;
+            Assert.True(Engine.RunUntil(() => Aimed().Any(), 600));
+            foreach (BulletCmp bullet in Aimed())
+            {
+                Vector2 toHero = heroCenter - (Vector2)bullet.transform.position;
+                Assert.InRange(Vector2.Angle(bullet.MoveBehaviour.GetVelocity(), toHero), 0f, 20f);
+            }
+        }
+
+        private static BulletCmp[] Aimed() =>
+            Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>()
+                .Where(b => b.gameObject.activeSelf && b.Controller.Data.Rank == 16067).ToArray();
+    }
+}

@@ -1,0 +1,285 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// In-run trades: the hero walks into an NPC's pick-up trigger and presses the pick-up button;
+    /// the NPC takes its price in gold and gives what it offers.
+    /// </summary>
+    [Collection("Engine")]
+    public class NpcTradeTests : System.IDisposable
+    {
+        public void Dispose() => GameSceneSetup.End();
+
+        /// <summary>
+        /// A new run (chapter 1-0) with the HUD's speech bubble and the choice box, and the hero
+        /// holding the given gold.
+        /// </summary>
+        private static UnitController Scene(int gold)
+        {
+            GameSceneSetup.NewRun();
+            var box = new GameObject("DialogBox", typeof(RectTransform));
+            box.AddComponent<CanvasGroup>();
+            new GameObject("Arrow", typeof(RectTransform)).transform.SetParent(box.transform, false);
+            var panel = new GameObject("Panel", typeof(RectTransform));
+            panel.transform.SetParent(box.transform, false);
+            var text = new GameObject("Text", typeof(RectTransform));
+            text.transform.SetParent(panel.transform, false);
+            text.AddComponent<UnityEngine.UI.Text>();
+            box.AddComponent<GameDialogBoxUI>();
+
+            // The choice box: rows cloned from an item prototype into its content.
+            var row = Engine.CreatePrefab("CheckBoxItem");
+            row.AddComponent<RectTransform>();
+            row.AddComponent<CheckBoxItem>();
+            var checkBox = Engine.CreatePrefab("CheckBox");
+            var content = Engine.CreatePrefab("Content");
+            content.transform.SetParent(checkBox.transform, false);
+            content.AddComponent<RectTransform>();
+            content.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            var frame = Engine.CreatePrefab("Frame");
+            frame.transform.SetParent(checkBox.transform, false);
+            frame.AddComponent<RectTransform>();
+            var boxScript = checkBox.AddComponent<CheckBox>();
+            foreach (var (field, value) in new[] { ("_proto", row), ("_content", content), ("_frame", frame) })
+                typeof(CheckBox).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boxScript, value);
+            Engine.RegisterAsset("Prefab/CheckBox", checkBox);
+            // The popup: a message and two buttons.
+            var popup = Engine.CreatePrefab("Popup");
+            popup.AddComponent<Popup>();
+            foreach (string path in new[] { "Panel/Message", "Panel/Buttons/Button1/Text", "Panel/Buttons/Button2/Text" })
+            {
+                Transform node = popup.transform;
+                foreach (string part in path.Split('/'))
+                {
+                    Transform next = node.Find(part);
+                    if (next == null)
+                    {
+                        next = Engine.CreatePrefab(part).transform;
+                        next.SetParent(node, false);
+                    }
+                    node = next;
+                }
+                node.gameObject.AddComponent<UnityEngine.UI.Text>();
+            }
+            foreach (string button in new[] { "Panel/Buttons/Button1", "Panel/Buttons/Button2" })
+                popup.transform.Find(button).gameObject.AddComponent<UnityEngine.UI.Button>();
+            Engine.RegisterAsset("Prefab/Popup", popup);
+
+            var hero = GameController.Instance.HeroEntity.GetController();
+            hero.GetProperty<GoldStat>().Value = gold;
+            return hero;
+        }
+
+        /// <summary>An NPC prefab: its pick-up trigger, its Spine model and its script.</summary>
+        private static GameObject Npc<T>() where T : MonoBehaviour
+        {
+            var npc = new GameObject(typeof(T).Name);
+            npc.SetActive(false);
+            npc.AddComponent<BoxCollider2D>();
+            npc.AddComponent<Pickable>();
+            new GameObject("Master").AddComponent<Spine.Unity.SkeletonAnimation>().transform.SetParent(npc.transform, false);
+            npc.AddComponent<T>();
+            npc.SetActive(true);
+            return npc;
+        }
+
+        /// <summary>The rows of the choice box now open, or none.</summary>
+        private static CheckBoxItem[] Rows()
+        {
+            var box = Object.FindObjectOfType<CheckBox>();
+            return box == null ? new CheckBoxItem[0] : box.GetComponentsInChildren<CheckBoxItem>();
+        }
+
+        /// <summary>The hero walks into the NPC's trigger and presses the pick-up button.</summary>
+        private static void Talk(UnitController hero, GameObject npc)
+        {
+            npc.GetComponentInChildren<Pickable>().SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            hero.GetComponent<HeroInputCmp>().Pickup();
+        }
+
+        [Fact]
+        public void AHealerTakesItsPriceAndHealsOnce()
+        {
+            var hero = Scene(100);
+            var health = hero.Data.FindComponent<Health2>();
+            health.Current = 1;
+            var healer = Npc<HealthNPC>();
+            healer.GetComponent<HealthNPC>().Tier = 0;
+
+            Talk(hero, healer);
+
+            // Chapter 1's first heal: 30 gold for 2 health, sold once.
+            Assert.Equal(70, hero.GetComponent<GoldCmp>().CurrentGold());
+            Assert.Equal(3, health.Current);
+            Assert.True(healer.GetComponent<HealthNPC>().IsPurchased);
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Equal(70, hero.GetComponent<GoldCmp>().CurrentGold());
+            Assert.Equal(3, health.Current);
+        }
+
+        [Fact]
+        public void WithoutEnoughGoldNothingIsSoldAndTheOfferStays()
+        {
+            var hero = Scene(20);
+            var gold = hero.GetComponent<GoldCmp>();
+            var health = hero.Data.FindComponent<Health2>();
+            health.Current = 1;
+
+            // The healer refuses 20 gold for its 30-gold heal, and sells once the hero has 30.
+            var healer = Npc<HealthNPC>();
+            healer.GetComponent<HealthNPC>().Tier = 0;
+            Talk(hero, healer);
+            Assert.Equal(20, gold.CurrentGold());
+            Assert.Equal(1, health.Current);
+            Assert.False(healer.GetComponent<HealthNPC>().IsPurchased);
+            hero.GetProperty<GoldStat>().Value = 30;
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Equal(0, gold.CurrentGold());
+            Assert.Equal(3, health.Current);
+
+            // The gambler offers no bet to a hero holding no more than its 30-gold stakes.
+            hero.GetProperty<GoldStat>().Value = 30;
+            Talk(hero, Npc<GambleManNPC>());
+            Assert.Empty(Rows());
+
+            // The fox asks 2 x the chapter's base price (40) and refuses 39 without a popup.
+            hero.GetProperty<GoldStat>().Value = 39;
+            Talk(hero, Npc<FoxyTraderController>());
+            Assert.Null(Object.FindObjectOfType<Popup>());
+            Assert.Equal(39, gold.CurrentGold());
+
+            // The bandit's ammo row (60 gold) cannot be chosen with 59; fighting can.
+            hero.GetProperty<GoldStat>().Value = 59;
+            Talk(hero, Npc<WantedManNPC>());
+            Assert.Equal(new[] { true, false }, Rows().Select(r => r.EnableButton));
+        }
+
+        [Fact]
+        public void OnceOnlyTradersRefuseASecondTime()
+        {
+            var hero = Scene(200);
+            var gold = hero.GetComponent<GoldCmp>();
+
+            // A healer room's three healers share one sale (MapSystem wires them so).
+            var group = new LinkedHealthGroup { First = Npc<HealthNPC>(), Second = Npc<HealthNPC>(), Third = Npc<HealthNPC>() };
+            int tier = 0;
+            foreach (var healer in new[] { group.First, group.Second, group.Third })
+            {
+                healer.GetComponent<HealthNPC>().Tier = tier++;
+                healer.GetComponentInChildren<Pickable>().PickedUpEvent += group.ShareInvulnerability;
+            }
+            Talk(hero, group.Third);
+            Assert.Equal(140, gold.CurrentGold());
+            Talk(hero, group.First);
+            Assert.Equal(140, gold.CurrentGold());
+            Assert.True(group.First.GetComponent<HealthNPC>().IsPurchased);
+
+            // The fox takes its price once; later talks only get a line.
+            var fox = Npc<FoxyTraderController>();
+            Talk(hero, fox);
+            var popup = Object.FindObjectOfType<Popup>();
+            Assert.Equal(0f, Time.timeScale);
+            popup.transform.Find("Panel/Buttons/Button1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(100, gold.CurrentGold());
+            Engine.Step();
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Null(Object.FindObjectOfType<Popup>());
+            Assert.Equal(100, gold.CurrentGold());
+
+            // The bandit sells ammo once, and then only taunts.
+            var bandit = Npc<WantedManNPC>();
+            Talk(hero, bandit);
+            Rows()[1].OnClicked();
+            Engine.Step();
+            Assert.Equal(40, gold.CurrentGold());
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Empty(Rows());
+            Assert.Equal(40, gold.CurrentGold());
+        }
+
+        [Fact]
+        public void TheBanditSellsAmmoAndTheGamblerBetsThreeRounds()
+        {
+            var hero = Scene(200);
+            var gold = hero.GetComponent<GoldCmp>();
+
+            // 60 gold refill the gun in hand (the rifle's magazine holds 1).
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            weapons.PickupWeapon(11001, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+            var rifle = (Item.GunItem)weapons.GetWeapon(0);
+            rifle.Ammo = 0;
+            Talk(hero, Npc<WantedManNPC>());
+            Rows()[1].OnClicked();
+            Engine.Step();
+            Assert.Equal(140, gold.CurrentGold());
+            Assert.Equal(1, rifle.Ammo);
+
+            // Each bet of 30 wins 60 back or loses the stake; a fourth round is not offered.
+            var gambler = Npc<GambleManNPC>();
+            for (int round = 0; round < 3; round++)
+            {
+                int before = gold.CurrentGold();
+                Talk(hero, gambler);
+                Rows()[0].OnClicked();
+                Assert.Equal(30, System.Math.Abs(gold.CurrentGold() - before));
+                Object.FindObjectOfType<CheckBox>().CloseCheckBox();
+                Engine.Step();
+            }
+            Talk(hero, gambler);
+            Assert.Empty(Rows());
+        }
+
+        [Fact]
+        public void TheVendingMachineTakesItsPriceOnceAndOpens()
+        {
+            var hero = Scene(15);
+            hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+            var machine = new GameObject("VendingMachine");
+            machine.SetActive(false);
+            machine.AddComponent<BoxCollider2D>();
+            machine.AddComponent<Pickable>();
+            var spine = new GameObject("Spine").AddComponent<Spine.Unity.SkeletonAnimation>();
+            spine.transform.SetParent(machine.transform, false);
+            var vending = machine.AddComponent<VendingMachineCtrl>();
+            vending.skeletonAnimation = spine;
+            vending.openAnimationName = "idle";
+            vending.openingAnimationName = "open";
+            vending.closeAnimationName = "close";
+            machine.AddComponent<GunChangeNPCController>();
+            machine.SetActive(true);
+            Engine.Step();
+
+            // 10 gold for a new ability on a weapon with free slots: the machine opens.
+            Talk(hero, machine);
+            Object.FindObjectOfType<Popup>().transform.Find("Panel/Buttons/Button1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(5, hero.GetComponent<GoldCmp>().CurrentGold());
+            Assert.Equal("open", spine.AnimationState.GetCurrent(0).Animation.Name);
+            Engine.Step();
+
+            // Sold once: a second talk only gets a line.
+            hero.GetProperty<GoldStat>().Value = 15;
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Null(Object.FindObjectOfType<Popup>());
+            Assert.Equal(15, hero.GetComponent<GoldCmp>().CurrentGold());
+        }
+
+        [Fact]
+        public void TheRecyclerWantsAWeaponOrAnOrnamentToTrade()
+        {
+            var hero = Scene(0);
+            var recycler = Npc<RecycleManNPC>();
+
+            // Nothing in the backpack and no ornament: only a farewell line, and the offer stays.
+            Talk(hero, recycler);
+            Assert.Empty(Rows());
+            hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Equal(new[] { true, false }, Rows().Select(r => r.EnableButton));
+        }
+    }
+}
