@@ -45,7 +45,6 @@ namespace Rebellion.Tests
             finally
             {
                 EventBus.RemoveListener("GAME_INIT_FINISH", onFinish);
-                ModuleLocator.Get<LocalDatabase>()?.Dispose();
                 ModuleLocator.Unregister<LocalDatabase>();
                 Engine.Reset();
             }

@@ -36,8 +36,8 @@ namespace Rebellion.Tests
                 audio.SetActive(true);
             }
             // The start: GameManager opens the database and registers the game modules (those of
-            // an earlier start go first); the battle scene's GameController comes after it.
-            ModuleLocator.Get<LocalDatabase>()?.Dispose();
+            // an earlier start go first; its database is left open for background saves that may
+            // still run); the battle scene's GameController comes after it.
             P3Setup.UnregisterGameModules();
             var manager = GameManager.Instance;
             Engine.RunUntil(() => manager.IsInitFinished, 60);

@@ -55,7 +55,6 @@ namespace Rebellion.Tests
                 audio.AddComponent<Audio>();
             }
             // GameManager's database, which the player profile and the collections keep.
-            ModuleLocator.Get<LocalDatabase>()?.Dispose();
             ModuleLocator.Unregister<LocalDatabase>();
             var db = new LocalDatabase("data");
             db.CreateTable<PlayerProfile>();
