@@ -203,7 +203,7 @@ public static class Program
     }
 
     /// <summary>The start scene: the Launcher with the children that its Start finds. No art: blank placeholders.</summary>
-    static void BuildStartScene()
+    public static void BuildStartScene()
     {
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)) { tag = "UICanvas" };
         var launcherGo = new GameObject("Launcher", typeof(RectTransform));

@@ -168,6 +168,7 @@ namespace GameServerStandIn
                 { "game/start", f => WithAccount(f, a => Ok("\"ticket\":\"" + Guid.NewGuid().ToString("N") + "\"")) },
                 { "archive/get", f => WithAccount(f, a => Ok("\"aid\":" + a.ArchiveId + ",\"data\":" + Quote(a.Archive))) },
                 { "archive/set", f => WithAccount(f, a => SetArchive(a, f)) },
+                { "archive/use", f => WithAccount(f, a => Ok("")) },
                 { "store/list", f => WithAccount(f, ShopList) },
                 { "store/buy", f => WithAccount(f, a => Buy(a, f)) },
             };

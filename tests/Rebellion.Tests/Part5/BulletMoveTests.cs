@@ -135,6 +135,53 @@ namespace Rebellion.Tests
         }
     
         [Fact]
+        public void ParabolaAndSpiralStepTheirBodyEachFixedStepAlongTheirPath()
+        {
+            Part5World.Reset();
+            Engine.RegisterAsset("bullet/Lob", Part5World.BulletPrefab<ParabolaMove>("Lob"));
+            Engine.RegisterAsset("bullet/Coil", Part5World.BulletPrefab<SpiralMove>("Coil"));
+            int steps = 0;
+            System.Action count = () => steps++;
+            Engine.OnFixedUpdate += count;
+            try
+            {
+                // Thrown as the boss abilities throw it: 6 along in 1 second, height on -z.
+                BulletCmp lob = Spawn("bullet/Lob", 16136, Vector3.zero);
+                int landed = 0;
+                lob.GetComponent<ParabolaMove>().Move(Vector2.right, 6f, 1f, _ => landed++);
+                steps = 0;
+                // Each step adds the velocity, then gravity 19.6 to a start z speed of -9.8.
+                const float dt = 0.02f;
+                System.Func<int, float> z = n => dt * (-9.8f * n + 19.6f * dt * n * (n - 1) / 2f);
+                Engine.RunUntil(() => steps == 10, 60);
+                Assert.InRange(Vector3.Distance(new Vector3(6f * dt * 10, 0f, z(10)), lob.transform.position), 0f, 1e-4f);
+                Engine.RunUntil(() => steps == 25, 60);
+                Assert.Equal(z(25), lob.transform.position.z, 3);
+                Assert.True(z(25) < z(10));
+                Engine.RunUntil(() => steps == 40, 60);
+                Assert.True(lob.transform.position.z > z(25));
+                Assert.Equal(0, landed);
+                Assert.True(Engine.RunUntil(() => landed == 1, 60));
+                Assert.Equal(new Vector3(6f, 0f, 0f), lob.transform.position);
+
+                // The spiral flies at its config speed 8 with a force of 150 along its local up each step.
+                BulletCmp coil = Spawn("bullet/Coil", 16136, Vector3.zero);
+                coil.StartMoveBullet(Vector2.right);
+                steps = 0;
+                var body = coil.GetComponent<Rigidbody2D>();
+                Assert.Equal(1000f * dt, body.angularVelocity, 3);
+                Engine.RunUntil(() => steps == 10, 60);
+                Assert.InRange(Vector2.Distance(new Vector2(8f, 150f * dt * 10), body.velocity), 0f, 1e-3f);
+                coil.GetComponent<SpiralMove>().OnExit();
+                Assert.Equal(0f, body.angularVelocity);
+            }
+            finally
+            {
+                Engine.OnFixedUpdate -= count;
+            }
+        }
+
+        [Fact]
         public void TracingBulletTurnsTowardItsTargetAtItsTurnRate()
         {
             Part5World.Reset();

@@ -1,0 +1,174 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Rebellion.Danmaku;
+using Spine;
+using Spine.Unity;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>The boss job for the spider-man boss: met in its room, it comes up and runs phase 0's groups at the hero.</summary>
+    [Collection("Engine")]
+    public class SpiderManBossTests
+    {
+        [Fact]
+        public void TheSpiderManBossEmergesAndRunsItsAbilitiesAtTheHero()
+        {
+            var played = new List<string>();
+            System.Action record = null;
+            try
+            {
+                Room room = BossScene.NewRun();
+                Unit2 hero = GameController.Instance.HeroEntity;
+                var boss = Object.Instantiate(SpiderManPrefab()).GetComponent<SpiderManBoss>();
+                boss.transform.parent = MapSystem.Instance2.MapParent.transform;
+                boss.transform.position = room.WorldBounds.center + new Vector2(6f, 0f);
+                room.Boss = boss;
+                boss.Map = room;
+                boss.InitSettings();
+                var animation = boss.Organ(0).GetComponentInChildren<AnimationController>();
+                record = () =>
+                {
+                    string name = animation.GetCurrentTrack(0)?.Animation.Name;
+                    if (name != null && (played.Count == 0 || played[played.Count - 1] != name))
+                        played.Add(name);
+                };
+                Engine.OnUpdate += record;
+                Engine.RunFrames(10);
+                BossScene.Meet(boss);
+
+                // It waits underground (the burrow at Start) and comes up when met.
+                Assert.Equal(new[] { "attack71", "attack72" }, played.Take(2));
+                Assert.True(boss.IsAwake);
+
+                // Phase 0 shuffles its groups {0} (shots at the hero, "attack1"), {4} (silk walls, "attack5")
+                // and {2} (shots into each third of the circle, "attack3"); each runs once, and it moves after each.
+                Vector2 heroCenter = hero.GetSceneComponent<ModelCmp>().Center;
+                var aimed = new List<BulletCmp>();
+                var sector = new List<BulletCmp>();
+                Assert.True(Engine.RunUntil(() =>
+                {
+                    aimed.AddRange(Live(16123).Except(aimed));
+                    sector.AddRange(Live(16136).Except(sector));
+                    return new[] { "attack1", "attack3", "attack5" }.All(played.Contains) && played.Last() == "move";
+                }, 1800));
+                string[] run = played.Skip(2).ToArray();
+                Assert.Equal(new[] { "move", "move", "move" }, new[] { run[1], run[3], run[5] });
+                Assert.Equal(new[] { "attack1", "attack3", "attack5" }, new[] { run[0], run[2], run[4] }.OrderBy(n => n));
+                Assert.Equal(6, run.Length);
+
+                // Pattern 0 is turned at the hero before it fires.
+                Assert.NotEmpty(aimed);
+                Assert.Contains(aimed, b => Vector2.Angle(b.MoveBehaviour.GetVelocity(), heroCenter - (Vector2)b.transform.position) < 5f);
+                // Patterns 1, 2 and 3 fire into the sectors 0-120, 120-240 and 240-360 degrees in turn.
+                Assert.Equal(3, sector.Count);
+                for (int i = 0; i < 3; i++)
+                {
+                    Vector2 v = sector[i].MoveBehaviour.GetVelocity();
+                    float angle = (Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg + 360f) % 360f;
+                    Assert.InRange(angle, 120f * i - 0.5f, 120f * (i + 1) + 0.5f);
+                }
+                // Each event of "attack5" raises three silk walls: two anchors that a silk joins, bullets hooked along it.
+                Assert.Equal(2 * 3 * 2, Spawned(16121));
+                Assert.True(Spawned(16124) > 0);
+            }
+            finally
+            {
+                Engine.OnUpdate -= record;
+                GameSceneSetup.End();
+            }
+        }
+
+        private static IEnumerable<BulletCmp> Live(int id) =>
+            Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>()
+                .Where(b => b.gameObject.activeSelf && b.Controller.Data.Rank == id);
+
+        private static int Spawned(int id) =>
+            Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>(true).Count(b => b.Controller.Data.Rank == id);
+
+        /// <summary>
+        /// The spider-man boss: its physics world, one body organ that starts burrowed (Shadow,
+        /// clippable model) with four danmaku emitters and one silk emitter, and what its phase-0
+        /// abilities spawn.
+        /// </summary>
+        private static GameObject SpiderManPrefab()
+        {
+            foreach (int id in new[] { 16121, 16123, 16124 })
+                Engine.RegisterAsset("bullet/Bullet" + id, Part5World.BulletPrefab("Bullet" + id));
+            GameObject silk = Engine.CreatePrefab("Silk");
+            silk.AddComponent<PositionBasedDynamics.Bodies.RopeBody>();
+            silk.AddComponent<SilkCmp>();
+            Engine.RegisterAsset("boss/Silk", silk);
+            AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
+            AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
+
+            GameObject prefab = Engine.CreatePrefab("SpiderManBoss");
+            prefab.AddComponent<UnitController>();
+            var unit = prefab.AddComponent<BossUnitCmp>();
+            unit.Type = UnitKind2.Boss;
+            unit.Team = UnitKind.Creep;
+            unit.Health = 600;
+            prefab.AddComponent<HealthCmp>();
+            prefab.AddComponent<PositionBasedDynamics.Solver3dWorld>();
+            var boss = prefab.AddComponent<SpiderManBoss>();
+            boss.Id = 50002;
+            boss.Name = "boss_spiderman";
+            boss.MoveSpace = new Rect(-8f, -5f, 16f, 10f);
+
+            GameObject body = Engine.CreatePrefab("Body");
+            body.transform.SetParent(prefab.transform, false);
+            var organ = body.AddComponent<BossOrganUnitCmp>();
+            organ.Type = UnitKind2.BossOrgan;
+            organ.Team = UnitKind.Creep;
+            var model = Child(body, "Model");
+            var bodyCollider = Child(model, "Body");
+            bodyCollider.layer = GameLayers.BodyLayer;
+            bodyCollider.AddComponent<BoxCollider2D>();
+            model.AddComponent<MeshRenderer>();
+            model.AddComponent<ClippableSpine>();
+            // Each attack has a wind-up event and a fire event ("attack5" also serves the spiders of
+            // Ability3, which act on its second event).
+            var skeleton = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            foreach (string name in new[] { "attack1", "attack3", "attack5" })
+            {
+                var events = new ItemList<Timeline>();
+                events.Add(new EventTimeline(new SpineEventArgs(0.2f, new Spine.EventData("start")), new SpineEventArgs(0.5f, new Spine.EventData("fire"))));
+                skeleton.GetSkeletonData().Data.Animations.Add(new AnimationEntry(name, events, 1f));
+            }
+            model.AddComponent<SkeletonAnimation>().skeletonDataAsset = skeleton;
+            var animation = model.AddComponent<AnimationController>();
+            var defs = new[] { "idle", "move", "wudi", "attack1", "attack3", "attack5", "attack71", "attack72" }
+                .Select(n => new AnimationController.AnimationDef { name = n }).ToList();
+            typeof(AnimationController).GetField("AnimationDefList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animation, defs);
+            var spine = body.AddComponent<ModelSpineCmp>();
+            spine.SpawnAnimationName = "";
+            spine.DeathAnimationName = "";
+            Child(body, "Shadow");
+            body.AddComponent<Rigidbody2D>();
+            var shield = Child(body, "Shield");
+            shield.AddComponent<SpriteRenderer>();
+            shield.AddComponent<CircleCollider2D>();
+            shield.AddComponent<Shield>();
+            body.AddComponent<ShieldCmp>();
+            var danmaku = body.AddComponent<DanmakuCmp>();
+            danmaku.Team = UnitKind.Creep;
+            danmaku.Danmakus = Enumerable.Range(0, 4).Select(i => new DanmakuConfig
+            {
+                DanmakuName = i == 0 ? "spiderman_aimed" : "spiderman_sector",
+                Center = Child(body, "Danmaku" + i).transform
+            }).ToList();
+            Child(body, "SilkEmitter").AddComponent<SilkEmitter>();
+            body.AddComponent<SpiderManBossBody>().Id = 50002;
+            return prefab;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            GameObject child = Engine.CreatePrefab(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}
