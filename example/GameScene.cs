@@ -128,6 +128,21 @@ public static class GameScene
         Program.Node(gameOver.transform, "PanelInfo", true);
         gameOver.AddComponent<GameOverUI>().videoBn = Program.Node(gameOver.transform, "Panel/VideoButton", true, typeof(Image), typeof(Button));
         Engine.RegisterAsset("Prefab/Window/GameOver", gameOver);
+
+        // The recycler's windows (RecycleManNPC): a slot prototype with its icon and OrnamentInfoUI, the selection
+        // frame, and the pick-up effect that a removal plays.
+        Register("common/MapSelectItemPickupEffect", Engine.CreatePrefab("MapSelectItemPickupEffect"));
+        foreach (WindowId id in new[] { WindowId.RemoveWeaponUI, WindowId.RemoveOrnamentUI })
+        {
+            GameObject window = Engine.CreatePrefab(id.ToString());
+            GameObject slot = Program.Node(window.transform, "Slots/Slot", true, typeof(RectTransform), typeof(Image), typeof(OrnamentInfoUI));
+            slot.SetActive(false);
+            WindowBase ui = id == WindowId.RemoveWeaponUI ? window.AddComponent<RemoveWeaponUI>() : window.AddComponent<RemoveOrnamentUI>();
+            SetSerialized(ui, "_proto", slot);
+            SetSerialized(ui, "_selectBg", Program.Node(window.transform, "SelectBg", true));
+            SetSerialized(ui, "MapSelectItemPickupEffect", "common/MapSelectItemPickupEffect");
+            Engine.RegisterAsset("Prefab/Window/" + id, window);
+        }
     }
 
     /// <summary>Registers a prefab under its path; a pool of that path kept from an earlier start (pools outlive Engine.Reset) takes the new prefab.</summary>

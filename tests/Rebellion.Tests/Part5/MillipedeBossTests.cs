@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Rebellion.Danmaku;
 using UnityEngine;
 using Xunit;
 
@@ -16,16 +15,11 @@ namespace Rebellion.Tests
         {
             try
             {
-                Room room = BossScene.NewRun();
+                BossScene.NewRun();
                 Transform hero = GameController.Instance.HeroEntity.GetController().transform;
                 Vector2 heroAt = hero.position;
                 // Placed as MapSystem.SpawnBoss places it, JumpDistance (7) from the hero.
-                var boss = Object.Instantiate(MillipedePrefab()).GetComponent<MillipedeBossController>();
-                boss.transform.parent = MapSystem.Instance2.MapParent.transform;
-                boss.transform.position = heroAt + new Vector2(7f, 0f);
-                room.Boss = boss;
-                boss.Map = room;
-                boss.InitSettings();
+                var boss = BossScene.Spawn<MillipedeBossController>(MillipedePrefab(), heroAt + new Vector2(7f, 0f));
                 Engine.RunFrames(10);
                 BossScene.Meet(boss);
                 Assert.True(boss.IsAwake);
@@ -77,83 +71,35 @@ namespace Rebellion.Tests
         /// </summary>
         private static GameObject MillipedePrefab()
         {
-            GameObject barrage = Part5World.BulletPrefab<ParabolaMove>("Bullet16136");
-            Engine.CreatePrefab("Skeleton").AddComponent<Spine.Unity.SkeletonAnimation>().transform.SetParent(barrage.transform, false);
-            Danmakus(barrage, 9, "millipede_ring");
-            Engine.RegisterAsset("bullet/Bullet16136", barrage);
-            Engine.RegisterAsset("bullet/Bullet16067", Part5World.BulletPrefab("Bullet16067"));
-            Engine.RegisterAsset("bullet/Bullet16075", Part5World.BulletPrefab("Bullet16075"));
+            GameObject barrage = BossScene.RegisterBullet(Part5World.BulletPrefab<ParabolaMove>("Bullet16136"));
+            BossScene.Child(barrage, "Skeleton").AddComponent<Spine.Unity.SkeletonAnimation>();
+            BossScene.Danmakus(barrage, 9, "millipede_ring");
+            BossScene.RegisterBullets(16067, 16075);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
 
-            GameObject prefab = Engine.CreatePrefab("MillipedeBoss");
-            prefab.AddComponent<UnitController>();
-            var unit = prefab.AddComponent<BossUnitCmp>();
-            unit.Type = UnitKind2.Boss;
-            unit.Team = UnitKind.Creep;
-            unit.Health = 600;
-            var boss = prefab.AddComponent<MillipedeBossController>();
-            boss.Id = 50002;
-            boss.Name = "boss_millipede";
-            boss.MoveSpace = new Rect(-12f, -6f, 24f, 12f);
-
-            GameObject head = Organ(prefab, "Head", "idle", "wudi", "attack10", "attack100", "attack1000", "attack", "attack2");
+            GameObject prefab = BossScene.BossPrefab("MillipedeBoss");
+            BossScene.Controller<MillipedeBossController>(prefab, 50002, "boss_millipede").MoveSpace = new Rect(-12f, -6f, 24f, 12f);
+            GameObject head = BossScene.Organ(prefab, "Head", "idle", "wudi", "attack10", "attack100", "attack1000", "attack", "attack2");
             head.transform.Find("Model").gameObject.AddComponent<ClippableSpine>();
             head.AddComponent<BossHurtCmp>();
             head.AddComponent<BoxCollider2D>();
-            var shield = Engine.CreatePrefab("Shield");
-            shield.transform.SetParent(head.transform, false);
-            shield.AddComponent<SpriteRenderer>();
-            shield.AddComponent<CircleCollider2D>();
-            shield.AddComponent<Shield>();
-            head.AddComponent<ShieldCmp>();
-            Danmakus(head, 3, "millipede_aimed");
+            BossScene.Shield(head);
+            BossScene.Danmakus(head, 3, "millipede_aimed");
             head.AddComponent<MillipedeBossBodyController>().Id = 50002;
 
-            GameObject chain = Organ(prefab, "Body2");
-            var follow = Engine.CreatePrefab("Chain");
-            follow.transform.SetParent(chain.transform, false);
+            GameObject chain = BossScene.Organ(prefab, "Body2");
+            GameObject follow = BossScene.Child(chain, "Chain");
             follow.AddComponent<SpriteRenderer>();
             var links = new Transform[2];
             for (int i = 0; i < links.Length; i++)
             {
-                links[i] = Engine.CreatePrefab("Link" + i).transform;
-                links[i].SetParent(follow.transform, false);
+                links[i] = BossScene.Child(follow, "Link" + i).transform;
                 links[i].gameObject.AddComponent<SpriteRenderer>();
             }
             follow.AddComponent<ChainFollow>().Chain = links;
             chain.AddComponent<MillipedeBossBody2Controller>().Id = 50002;
             return prefab;
-        }
-
-        private static GameObject Organ(GameObject boss, string name, params string[] animations)
-        {
-            var organ = Engine.CreatePrefab(name);
-            organ.transform.SetParent(boss.transform, false);
-            var unit = organ.AddComponent<BossOrganUnitCmp>();
-            unit.Type = UnitKind2.BossOrgan;
-            unit.Team = UnitKind.Creep;
-            var model = Engine.CreatePrefab("Model");
-            model.transform.SetParent(organ.transform, false);
-            var body = Engine.CreatePrefab("Body");
-            body.layer = GameLayers.BodyLayer;
-            body.transform.SetParent(model.transform, false);
-            body.AddComponent<BoxCollider2D>();
-            model.AddComponent<MeshRenderer>();
-            model.AddComponent<Spine.Unity.SkeletonAnimation>();
-            typeof(AnimationController).GetField("AnimationDefList", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(model.AddComponent<AnimationController>(), animations.Select(n => new AnimationController.AnimationDef { name = n }).ToList());
-            var spine = organ.AddComponent<ModelSpineCmp>();
-            spine.SpawnAnimationName = "";
-            spine.DeathAnimationName = "";
-            return organ;
-        }
-
-        private static void Danmakus(GameObject owner, int count, string name)
-        {
-            var danmaku = owner.AddComponent<DanmakuCmp>();
-            danmaku.Team = UnitKind.Creep;
-            danmaku.Danmakus = Enumerable.Range(0, count).Select(_ => new DanmakuConfig { DanmakuName = name, Center = owner.transform }).ToList();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Rebellion.Danmaku;
 using Rebellion.Item;
 using UnityEngine;
@@ -23,12 +22,7 @@ namespace Rebellion.Tests
             {
                 Room room = BossScene.NewRun();
                 // Placed as MapSystem.SpawnBoss places a chapter's boss.
-                var boss = Object.Instantiate(ScientistPrefab()).GetComponent<ScientistBossController>();
-                boss.transform.parent = MapSystem.Instance2.MapParent.transform;
-                boss.transform.position = room.WorldBounds.center;
-                room.Boss = boss;
-                boss.Map = room;
-                boss.InitSettings();
+                var boss = BossScene.Spawn<ScientistBossController>(ScientistPrefab(), room.WorldBounds.center);
                 Engine.RunFrames(10);
                 var body = boss.Organ(0);
                 walker = body.GetComponent<Rigidbody2D>();
@@ -94,78 +88,33 @@ namespace Rebellion.Tests
         /// </summary>
         private static GameObject ScientistPrefab()
         {
-            foreach (int id in new[] { 16119, 16112, 16113 })
-                Engine.RegisterAsset("bullet/Bullet" + id, Part5World.BulletPrefab("Bullet" + id));
+            BossScene.RegisterBullets(16119, 16112, 16113);
             // The tracking knife circles the boss and fires at the hero; the triangle's bullets circle their creep.
-            GameObject track = Part5World.BulletPrefab("Bullet16109");
+            GameObject track = BossScene.RegisterBullet(Part5World.BulletPrefab("Bullet16109"));
             track.AddComponent<CircularMove>();
-            var knifeDanmaku = track.AddComponent<DanmakuCmp>();
-            knifeDanmaku.Team = UnitKind.Creep;
-            knifeDanmaku.Danmakus = new List<DanmakuConfig>
-            {
-                new DanmakuConfig { DanmakuName = "scientist_knife", Center = track.transform },
-                new DanmakuConfig { DanmakuName = "scientist_knife", Center = track.transform },
-            };
-            Engine.RegisterAsset("bullet/Bullet16109", track);
-            GameObject triangle = Part5World.BulletPrefab("Bullet16111");
-            triangle.AddComponent<CircularMove>();
-            Engine.RegisterAsset("bullet/Bullet16111", triangle);
+            BossScene.Danmakus(track, 2, "scientist_knife");
+            BossScene.RegisterBullet(Part5World.BulletPrefab("Bullet16111")).AddComponent<CircularMove>();
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             Engine.RegisterAsset("creep/SpawnBoxMonsterEffect", Engine.CreatePrefab("SpawnBoxMonsterEffect"));
             AssetBundles.AssetBundleManager.LoadBundleAndCache("creep");
 
-            GameObject prefab = Engine.CreatePrefab("ScientistBoss");
-            prefab.AddComponent<UnitController>();
-            var unit = prefab.AddComponent<BossUnitCmp>();
-            unit.Type = UnitKind2.Boss;
-            unit.Team = UnitKind.Creep;
-            unit.Health = 600;
-            var boss = prefab.AddComponent<ScientistBossController>();
-            boss.Id = 50006;
-            boss.Name = "boss_scientist";
-            boss.MoveSpace = new Rect(-8f, -5f, 16f, 10f);
-
-            GameObject body = Engine.CreatePrefab("Body");
-            body.transform.SetParent(prefab.transform, false);
-            var organ = body.AddComponent<BossOrganUnitCmp>();
-            organ.Type = UnitKind2.BossOrgan;
-            organ.Team = UnitKind.Creep;
-            GameObject model = Child(body, "Model");
-            Child(model, "Body").AddComponent<BoxCollider2D>().gameObject.layer = GameLayers.BodyLayer;
-            Child(model, "Bullet");
-            Child(model, "GunRotateCenter");
-            GameObject gun = Child(model, "weapon");
+            GameObject prefab = BossScene.BossPrefab("ScientistBoss");
+            BossScene.Controller<ScientistBossController>(prefab, 50006, "boss_scientist").MoveSpace = new Rect(-8f, -5f, 16f, 10f);
+            GameObject body = BossScene.Organ(prefab, "Body", "idle", "move", "wudi");
+            GameObject model = body.transform.Find("Model").gameObject;
+            BossScene.Child(model, "Bullet");
+            BossScene.Child(model, "GunRotateCenter");
+            GameObject gun = BossScene.Child(model, "weapon");
             gun.AddComponent<WeaponController>();
             gun.AddComponent<WeaponDamageCmp>();
             gun.AddComponent<FireBulletCmp>();
             gun.AddComponent<GunCmp>();
-            Child(gun, "Firepoint");
-            model.AddComponent<MeshRenderer>();
-            model.AddComponent<Spine.Unity.SkeletonAnimation>();
-            var animation = model.AddComponent<AnimationController>();
-            typeof(AnimationController).GetField("AnimationDefList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animation,
-                new[] { "idle", "move", "wudi" }.Select(n => new AnimationController.AnimationDef { name = n }).ToList());
-            var spine = body.AddComponent<ModelSpineCmp>();
-            spine.SpawnAnimationName = "";
-            spine.DeathAnimationName = "";
+            BossScene.Child(gun, "Firepoint");
             body.AddComponent<Rigidbody2D>();
-            GameObject shield = Child(body, "Shield");
-            shield.AddComponent<SpriteRenderer>();
-            shield.AddComponent<CircleCollider2D>();
-            shield.AddComponent<Shield>();
-            body.AddComponent<ShieldCmp>();
-            var danmaku = body.AddComponent<DanmakuCmp>();
-            danmaku.Team = UnitKind.Creep;
-            danmaku.Danmakus = new List<DanmakuConfig>();
+            BossScene.Shield(body);
+            BossScene.Danmakus(body, Enumerable.Empty<DanmakuConfig>());
             body.AddComponent<ScientistBodyController>().Id = 50006;
             return prefab;
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            GameObject child = Engine.CreatePrefab(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
         }
     }
 }

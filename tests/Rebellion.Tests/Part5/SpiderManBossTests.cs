@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Rebellion.Danmaku;
 using Spine;
 using Spine.Unity;
@@ -22,12 +21,7 @@ namespace Rebellion.Tests
             {
                 Room room = BossScene.NewRun();
                 Unit2 hero = GameController.Instance.HeroEntity;
-                var boss = Object.Instantiate(SpiderManPrefab()).GetComponent<SpiderManBoss>();
-                boss.transform.parent = MapSystem.Instance2.MapParent.transform;
-                boss.transform.position = room.WorldBounds.center + new Vector2(6f, 0f);
-                room.Boss = boss;
-                boss.Map = room;
-                boss.InitSettings();
+                var boss = BossScene.Spawn<SpiderManBoss>(SpiderManPrefab(), room.WorldBounds.center + new Vector2(6f, 0f));
                 var animation = boss.Organ(0).GetComponentInChildren<AnimationController>();
                 record = () =>
                 {
@@ -95,8 +89,7 @@ namespace Rebellion.Tests
         /// </summary>
         private static GameObject SpiderManPrefab()
         {
-            foreach (int id in new[] { 16121, 16123, 16124 })
-                Engine.RegisterAsset("bullet/Bullet" + id, Part5World.BulletPrefab("Bullet" + id));
+            BossScene.RegisterBullets(16121, 16123, 16124);
             GameObject silk = Engine.CreatePrefab("Silk");
             silk.AddComponent<PositionBasedDynamics.Bodies.RopeBody>();
             silk.AddComponent<SilkCmp>();
@@ -104,29 +97,12 @@ namespace Rebellion.Tests
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
 
-            GameObject prefab = Engine.CreatePrefab("SpiderManBoss");
-            prefab.AddComponent<UnitController>();
-            var unit = prefab.AddComponent<BossUnitCmp>();
-            unit.Type = UnitKind2.Boss;
-            unit.Team = UnitKind.Creep;
-            unit.Health = 600;
+            GameObject prefab = BossScene.BossPrefab("SpiderManBoss");
             prefab.AddComponent<HealthCmp>();
             prefab.AddComponent<PositionBasedDynamics.Solver3dWorld>();
-            var boss = prefab.AddComponent<SpiderManBoss>();
-            boss.Id = 50002;
-            boss.Name = "boss_spiderman";
-            boss.MoveSpace = new Rect(-8f, -5f, 16f, 10f);
-
-            GameObject body = Engine.CreatePrefab("Body");
-            body.transform.SetParent(prefab.transform, false);
-            var organ = body.AddComponent<BossOrganUnitCmp>();
-            organ.Type = UnitKind2.BossOrgan;
-            organ.Team = UnitKind.Creep;
-            var model = Child(body, "Model");
-            var bodyCollider = Child(model, "Body");
-            bodyCollider.layer = GameLayers.BodyLayer;
-            bodyCollider.AddComponent<BoxCollider2D>();
-            model.AddComponent<MeshRenderer>();
+            BossScene.Controller<SpiderManBoss>(prefab, 50002, "boss_spiderman").MoveSpace = new Rect(-8f, -5f, 16f, 10f);
+            GameObject body = BossScene.Organ(prefab, "Body", "idle", "move", "wudi", "attack1", "attack3", "attack5", "attack71", "attack72");
+            GameObject model = body.transform.Find("Model").gameObject;
             model.AddComponent<ClippableSpine>();
             // Each attack has a wind-up event and a fire event ("attack5" also serves the spiders of
             // Ability3, which act on its second event).
@@ -137,38 +113,18 @@ namespace Rebellion.Tests
                 events.Add(new EventTimeline(new SpineEventArgs(0.2f, new Spine.EventData("start")), new SpineEventArgs(0.5f, new Spine.EventData("fire"))));
                 skeleton.GetSkeletonData().Data.Animations.Add(new AnimationEntry(name, events, 1f));
             }
-            model.AddComponent<SkeletonAnimation>().skeletonDataAsset = skeleton;
-            var animation = model.AddComponent<AnimationController>();
-            var defs = new[] { "idle", "move", "wudi", "attack1", "attack3", "attack5", "attack71", "attack72" }
-                .Select(n => new AnimationController.AnimationDef { name = n }).ToList();
-            typeof(AnimationController).GetField("AnimationDefList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animation, defs);
-            var spine = body.AddComponent<ModelSpineCmp>();
-            spine.SpawnAnimationName = "";
-            spine.DeathAnimationName = "";
-            Child(body, "Shadow");
+            model.GetComponent<SkeletonAnimation>().skeletonDataAsset = skeleton;
+            BossScene.Child(body, "Shadow");
             body.AddComponent<Rigidbody2D>();
-            var shield = Child(body, "Shield");
-            shield.AddComponent<SpriteRenderer>();
-            shield.AddComponent<CircleCollider2D>();
-            shield.AddComponent<Shield>();
-            body.AddComponent<ShieldCmp>();
-            var danmaku = body.AddComponent<DanmakuCmp>();
-            danmaku.Team = UnitKind.Creep;
-            danmaku.Danmakus = Enumerable.Range(0, 4).Select(i => new DanmakuConfig
+            BossScene.Shield(body);
+            BossScene.Danmakus(body, Enumerable.Range(0, 4).Select(i => new DanmakuConfig
             {
                 DanmakuName = i == 0 ? "spiderman_aimed" : "spiderman_sector",
-                Center = Child(body, "Danmaku" + i).transform
-            }).ToList();
-            Child(body, "SilkEmitter").AddComponent<SilkEmitter>();
+                Center = BossScene.Child(body, "Danmaku" + i).transform
+            }));
+            BossScene.Child(body, "SilkEmitter").AddComponent<SilkEmitter>();
             body.AddComponent<SpiderManBossBody>().Id = 50002;
             return prefab;
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            GameObject child = Engine.CreatePrefab(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
         }
     }
 }

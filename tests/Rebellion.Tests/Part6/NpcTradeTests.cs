@@ -68,6 +68,11 @@ namespace Rebellion.Tests
             foreach (string button in new[] { "Panel/Buttons/Button1", "Panel/Buttons/Button2" })
                 popup.transform.Find(button).gameObject.AddComponent<UnityEngine.UI.Button>();
             Engine.RegisterAsset("Prefab/Popup", popup);
+            // The mask that windows open over (the start registers it).
+            var mask = Engine.CreatePrefab("Mask");
+            mask.AddComponent<UnityEngine.UI.Image>();
+            mask.AddComponent<MaskUI>();
+            Engine.RegisterAsset("Prefab/Mask", mask);
 
             var hero = GameController.Instance.HeroEntity.GetController();
             hero.GetProperty<GoldStat>().Value = gold;
@@ -219,6 +224,20 @@ namespace Rebellion.Tests
             Assert.Equal(140, gold.CurrentGold());
             Assert.Equal(1, rifle.Ammo);
 
+            // A gamble table shows the gun it holds, priced at the chapter's base price (20), and sells it.
+            var table = new GameObject("GambleTable");
+            var skin = new GameObject("Skin");
+            skin.transform.SetParent(table.transform, false);
+            skin.AddComponent<SpriteRenderer>();
+            skin.AddComponent<cakeslice.Outline>();
+            var gambleTable = table.AddComponent<GambleTableController>();
+            gambleTable.PlaceItem(new ChestReward(Item.ItemKind.Gun, 12000, 1, ItemQuality.white, new KVLib.KeyValue[3]));
+            Assert.NotNull(skin.GetComponent<SpriteRenderer>().sprite);
+            Assert.Equal(20, gambleTable.Price);
+            gambleTable.OnPickUp(hero);
+            Assert.Equal(120, gold.CurrentGold());
+            Assert.True(weapons.GetWeapon(0).Id == 12000 || weapons.GetBackpackWeapon(0)?.Id == 12000);
+
             // Each bet of 30 wins 60 back or loses the stake; a fourth round is not offered.
             var gambler = Npc<GambleManNPC>();
             for (int round = 0; round < 3; round++)
@@ -243,8 +262,15 @@ namespace Rebellion.Tests
             machine.SetActive(false);
             machine.AddComponent<BoxCollider2D>();
             machine.AddComponent<Pickable>();
-            var spine = new GameObject("Spine").AddComponent<Spine.Unity.SkeletonAnimation>();
-            spine.transform.SetParent(machine.transform, false);
+            // The machine's opening animation raises "cast" halfway through.
+            var skeleton = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+            var events = new Spine.ItemList<Spine.Timeline>();
+            events.Add(new Spine.EventTimeline(new Spine.SpineEventArgs(0.5f, new Spine.EventData("cast"))));
+            skeleton.GetSkeletonData().Data.Animations.Add(new Spine.AnimationEntry("open", events, 1f));
+            var spineObject = new GameObject("Spine");
+            spineObject.transform.SetParent(machine.transform, false);
+            var spine = spineObject.AddComponent<Spine.Unity.SkeletonAnimation>();
+            spine.skeletonDataAsset = skeleton;
             var vending = machine.AddComponent<VendingMachineCtrl>();
             vending.skeletonAnimation = spine;
             vending.openAnimationName = "idle";
@@ -259,7 +285,13 @@ namespace Rebellion.Tests
             Object.FindObjectOfType<Popup>().transform.Find("Panel/Buttons/Button1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.Equal(5, hero.GetComponent<GoldCmp>().CurrentGold());
             Assert.Equal("open", spine.AnimationState.GetCurrent(0).Animation.Name);
-            Engine.Step();
+
+            // On "cast" it drops one of its abilities at the middle of the hero's room.
+            var drops = MapSystem.Instance2.DropItemManager.DropRoot;
+            Assert.True(Engine.RunUntil(() => drops.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>().Any(d => d.Item.ItemType == Item.ItemKind.Ability), 90));
+            var drop = drops.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>().Single(d => d.Item.ItemType == Item.ItemKind.Ability);
+            Assert.Equal((Vector2)MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center, (Vector2)drop.transform.position);
+            Assert.Contains(drop.Item.ItemDataBase.Name, new[] { "damage_increase", "damage_increase_2", "damage_increase_3", "bonus_damage_enter_chapter", "increase_ammo", "extra_shot", "extra_liudan" });
 
             // Sold once: a second talk only gets a line.
             hero.GetProperty<GoldStat>().Value = 15;
@@ -277,9 +309,37 @@ namespace Rebellion.Tests
             // Nothing in the backpack and no ornament: only a farewell line, and the offer stays.
             Talk(hero, recycler);
             Assert.Empty(Rows());
-            hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            weapons.PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
             hero.GetComponent<HeroInputCmp>().Pickup();
             Assert.Equal(new[] { true, false }, Rows().Select(r => r.EnableButton));
+
+            // The weapon row opens the remove window; the backpack's slot removed, the hero's max health rises by 1.
+            var health = hero.Data.FindComponent<Health2>();
+            int maxHealth = health.Armor;
+            Rows()[0].OnClicked();
+            var removeWeapon = Object.FindObjectOfType<RemoveWeaponUI>();
+            Engine.RunFrames(10);
+            removeWeapon.SetSelected(1);
+            removeWeapon.OnRemove();
+            Assert.Empty(weapons.BackpackWeapons);
+            Assert.Equal(maxHealth + 1, health.Armor);
+            // It trades once: with a weapon again, only a line.
+            Object.FindObjectOfType<CheckBox>().CloseCheckBox();
+            Engine.Step();
+            weapons.PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Empty(Rows());
+
+            // Another recycler takes an equipped ornament for the same reward.
+            weapons.PickUpOrnament(ConfigManager.Instance.GetOrnamentData(5), 1, ItemQuality.white);
+            Talk(hero, Npc<RecycleManNPC>());
+            Rows()[1].OnClicked();
+            var removeOrnament = Object.FindObjectOfType<RemoveOrnamentUI>();
+            Engine.RunFrames(10);
+            removeOrnament.OnRemove();
+            Assert.False(weapons.HasEquipOrnament());
+            Assert.Equal(maxHealth + 2, health.Armor);
         }
     }
 }

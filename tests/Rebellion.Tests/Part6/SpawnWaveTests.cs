@@ -17,13 +17,8 @@ namespace Rebellion.Tests
         {
             try
             {
-                // A new run: the chapter is ready, waves are planned and the hero stands in the
-                // start room, next to the normal room.
-                GameSceneSetup.NewRun();
-                var maps = MapSystem.Instance2.Maps;
+                Room room = NewRunNormalRoom(out int roomIndex);
                 var hero = GameController.Instance.HeroEntity.GetController();
-                int roomIndex = Enumerable.Range(0, maps.RoomCount).First(i => maps.GetRoom(i).Kind == MapCellType.Normal);
-                Room room = maps.GetRoom(roomIndex);
                 int cleared = 0;
                 UnitSpawnMgr.Instance.CreepsCleared += () => cleared++;
 
@@ -44,7 +39,7 @@ namespace Rebellion.Tests
                 // The hero walks in once the start room's doors are open: the wave wakes.
                 Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
                 hero.transform.position = room.WorldBounds.center;
-                Assert.True(Engine.RunUntil(() => maps.CurrentRoomIndex == roomIndex, 60));
+                Assert.True(Engine.RunUntil(() => MapSystem.Instance2.Maps.CurrentRoomIndex == roomIndex, 60));
                 Assert.All(room.Units, creep => Assert.True(creep.GetComponent<AiBrain>().enabled));
 
                 // Each wave killed brings the next (after its spawn effect); the last one clears
@@ -84,15 +79,12 @@ namespace Rebellion.Tests
         {
             try
             {
-                GameSceneSetup.NewRun();
-                var maps = MapSystem.Instance2.Maps;
+                Room room = NewRunNormalRoom(out int roomIndex);
                 var hero = GameController.Instance.HeroEntity.GetController();
-                int roomIndex = Enumerable.Range(0, maps.RoomCount).First(i => maps.GetRoom(i).Kind == MapCellType.Normal);
-                Room room = maps.GetRoom(roomIndex);
                 room.Timer = new SpacingRule(mode, amount);
                 Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
                 hero.transform.position = room.WorldBounds.center;
-                Assert.True(Engine.RunUntil(() => maps.CurrentRoomIndex == roomIndex, 60));
+                Assert.True(Engine.RunUntil(() => MapSystem.Instance2.Maps.CurrentRoomIndex == roomIndex, 60));
                 var first = room.Units.ToList();
 
                 if (mode == MapSpawnMode.Overlap)
@@ -121,6 +113,15 @@ namespace Rebellion.Tests
             {
                 GameSceneSetup.End();
             }
+        }
+
+        /// <summary>A new run (the chapter ready, waves planned, the hero in the start room next to the normal room): that room and its index.</summary>
+        private static Room NewRunNormalRoom(out int roomIndex)
+        {
+            GameSceneSetup.NewRun();
+            var maps = MapSystem.Instance2.Maps;
+            roomIndex = Enumerable.Range(0, maps.RoomCount).First(i => maps.GetRoom(i).Kind == MapCellType.Normal);
+            return maps.GetRoom(roomIndex);
         }
     }
 }
