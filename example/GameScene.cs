@@ -153,15 +153,15 @@ public static class GameScene
         if (bin != null) bin.prefab = prefab;
     }
 
-    /// <summary>A hero (heroes.json "Prefab"): the body with HeroCmp and what it requires, a Spine model with its body
-    /// collider, leg and hand, and one weapon holder.</summary>
+    /// <summary>A hero (heroes.json "Prefab"): the body with HeroCmp and what it requires, a Spine model (with the outline
+    /// that HeroCmp turns on near a pick-up) with its body collider, leg and hand, and one weapon holder.</summary>
     static GameObject HeroPrefab(string name)
     {
         GameObject hero = Engine.CreatePrefab(name);
         hero.AddComponent<BoxCollider2D>();
         hero.AddComponent<Rigidbody2D>();
         Program.Node(hero.transform, "GunFireLight", true);
-        GameObject model = Program.Node(hero.transform, "Model", true, typeof(UnityEngine.Rendering.SortingGroup));
+        GameObject model = Program.Node(hero.transform, "Model", true, typeof(UnityEngine.Rendering.SortingGroup), typeof(cakeslice.Outline));
         GameObject body = Program.Node(model.transform, "Body", true, typeof(BoxCollider2D));
         body.layer = GameLayers.BodyLayer;
         AddSkeleton(model);
