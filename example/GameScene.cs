@@ -62,6 +62,13 @@ public static class GameScene
         var damage = Program.Node(messageCanvas.transform, "DamageDisplayManager").AddComponent<DamageDisplayManager>();
         damage.DamageRoot = damage.transform;
 
+        // The speech box over units (DialogManager.Find<GameDialogBoxUI>: the basement's hero greets the player).
+        var dialogBox = Program.Node(messageCanvas.transform, "GameDialogBox", false, typeof(RectTransform), typeof(CanvasGroup));
+        Program.Node(dialogBox.transform, "Arrow", false, typeof(RectTransform));
+        Program.Node(dialogBox.transform, "Panel/Text", false, typeof(RectTransform), typeof(Text));
+        dialogBox.transform.Find("Panel").gameObject.AddComponent<RectTransform>();
+        dialogBox.AddComponent<GameDialogBoxUI>();
+
         var controller = new GameObject("GameController").AddComponent<GameController>();
         controller.CreepHolder = spawnMgr.CreepHolder;
         controller.ActiveObjs = new[] { gameCanvas };
@@ -118,6 +125,10 @@ public static class GameScene
         Program.Node(display.transform, "Icon", true, typeof(Image));
         display.AddComponent<DamageDisplay>();
         Register("ui/DamageDisplay", display);
+        // The mark over the hero while a pick-up is in reach (ExpressionCmp.ShowAttentionEffect), pooled.
+        GameObject attention = Engine.CreatePrefab("Attention");
+        attention.AddComponent<SkeletonAnimation>();
+        Register("common/Attention", attention);
         GameObject lockTarget = Engine.CreatePrefab("LockTarget");
         lockTarget.AddComponent<FollowTarget>();
         Register("common/LockTarget", lockTarget);
@@ -143,6 +154,74 @@ public static class GameScene
             SetSerialized(ui, "MapSelectItemPickupEffect", "common/MapSelectItemPickupEffect");
             Engine.RegisterAsset("Prefab/Window/" + id, window);
         }
+        RegisterBasement();
+    }
+
+    /// <summary>
+    /// GameController.LoadBasement's "Prefab/Basement": BasementController with the children its Awake, Start and
+    /// InitDataFromProfile find: a SelectHero per hero, the portal, the chest, the props, the environment, the reward
+    /// chests, LastHeroPos and the basement's tilemap; and the hero selection window that a tapped hero opens.
+    /// </summary>
+    static void RegisterBasement()
+    {
+        GameObject basement = Engine.CreatePrefab("Basement");
+        Transform t = basement.transform;
+        GameObject selectHero = Program.Node(t, "Hero/Hero1", true, typeof(BoxCollider2D), typeof(TouchColliderDetector), typeof(Pickable), typeof(SkeletonAnimation));
+        selectHero.AddComponent<SelectHero>().HeroId = 1;
+        selectHero.transform.localPosition = new Vector3(3f, 2f, 0f);
+        Program.Node(t, "protal", true, typeof(Protal)).transform.localPosition = new Vector3(8f, 6f, 0f);
+        GameObject chest = Program.Node(t, "Chest", true, typeof(SkeletonAnimation));
+        Program.Node(chest.transform, "ItemRoot", true);
+        chest.AddComponent<ChestController>();
+        GameObject dailyReward = Program.Node(t, "Interactable/DailyReward", true, typeof(SkeletonAnimation));
+        // The prop's two loops: "1" idle, "2" a reward ready.
+        SetSerialized(dailyReward.AddComponent<AnimationController>(), "AnimationDefList", new List<AnimationController.AnimationDef>
+            { new AnimationController.AnimationDef { name = "1" }, new AnimationController.AnimationDef { name = "2" } });
+        dailyReward.AddComponent<DailyRewardProp>().Prop = PropType.DailyReward;
+        Program.Node(t, "Interactable/GameEntry/Canvas/Image/Text", true, typeof(TMPro.TextMeshProUGUI));
+        Program.Node(t, "Environment/Window", true);
+        Program.Node(t, "Environment/Shadow", true);
+        t.Find("Environment").gameObject.AddComponent<BasementEnvController>();
+        foreach (string name in new[] { "RChest1", "RChest2" })
+        {
+            GameObject rChest = Program.Node(t, name, true);
+            Program.Node(rChest.transform, "skin", true, typeof(SkeletonAnimation));
+            Program.Node(rChest.transform, "ItemRoot/Canvas/Image/bar", true, typeof(Image));
+            Program.Node(rChest.transform, "ItemRoot/Canvas/Image/Text", true, typeof(TMPro.TextMeshProUGUI));
+            rChest.AddComponent<RChestController>();
+        }
+        Program.Node(t, "LastHeroPos", true).transform.localPosition = new Vector3(5f, 3f, 0f);
+        // The basement's one room: a ground tilemap of 16 x 10 cells (blank tiles).
+        GameObject tilemaps = Program.Node(t, "Tilemap", true, typeof(CreativeSpore.SuperTilemapEditor.TilemapGroup));
+        var ground = Program.Node(tilemaps.transform, MapSystem.GROUND, true).AddComponent<CreativeSpore.SuperTilemapEditor.Tilemap>();
+        for (int x = 0; x < 16; x++)
+            for (int y = 0; y < 10; y++) ground.SetTileData(x, y, 0u);
+        var controller = basement.AddComponent<BasementController>();
+        controller.WindowContainer = Program.Node(t, "Canvas/WindowContainer", true, typeof(RectTransform)).transform;
+        SetSerialized(controller, "_selectUI", Program.Node(t, "Canvas/SelectUI", true));
+        Engine.RegisterAsset("Prefab/Basement", basement);
+
+        RegisterSelectHeroWindow();
+    }
+
+    /// <summary>The hero selection window the basement opens: the buttons, bars, stat texts and ability list that its Awake finds.</summary>
+    public static void RegisterSelectHeroWindow()
+    {
+        GameObject window = Engine.CreatePrefab("SelectHero");
+        Transform w = window.transform;
+        foreach (string button in new[] { "RightPanel/SelectButton", "LeftPanel/UnlockButton", "LeftPanel/UpgradeButton", "RightPanel/lvbar/Image" })
+            Program.Node(w, "Panel/" + button, true);
+        Program.Node(w, "Panel/LeftPanel/SpecialUnlockButton/Text", true, typeof(Text));
+        Program.Node(w, "Panel/RightPanel/lvbar/bar", true, typeof(Image));
+        Program.Node(w, "Panel/LeftPanel/lvprogress/bar", true, typeof(Image));
+        Program.Node(w, "Panel/LeftPanel/lvprogress/Text", true, typeof(Text));
+        Program.Node(w, "Panel/RightPanel/TryButton/condition", true, typeof(TMPro.TextMeshProUGUI));
+        foreach (string stat in new[] { "Health", "MovementSpeed", "Armor", "CriticalChance" })
+            Program.Node(w, "Panel/RightPanel/PropertyPanel/" + stat + "/Text", true, typeof(Text));
+        Program.Node(w, "Panel/RightPanel/PropertyPanel/Ability/Image/spine", true, typeof(SkeletonGraphic));
+        Program.Node(w, "Panel/RightPanel/AbilityPanel/Scroll View/Viewport/Content", true);
+        window.AddComponent<SelectHeroWindow>();
+        Engine.RegisterAsset("Prefab/Window/SelectHero", window);
     }
 
     /// <summary>Registers a prefab under its path; a pool of that path kept from an earlier start (pools outlive Engine.Reset) takes the new prefab.</summary>
@@ -174,6 +253,8 @@ public static class GameScene
         hero.AddComponent<HeroCmp>();
         hero.AddComponent<CritCmp>();
         hero.AddComponent<BuffEffectCmp>();
+        // The "!" over the hero while a pick-up is in reach (HeroCmp.RegisterPickUpEvent).
+        hero.AddComponent<ExpressionCmp>();
         hero.GetComponent<SwitchWeapon>().Intrinsic = true;
         hero.GetComponent<ModelSpineCmp>().SpawnAnimationName = "";
         hero.GetComponent<ModelSpineCmp>().DeathAnimationName = "";
@@ -184,6 +265,7 @@ public static class GameScene
     static void AddSkeleton(GameObject model)
     {
         model.AddComponent<SkeletonAnimation>();
+        model.AddComponent<MeshRenderer>();
         var animation = model.AddComponent<AnimationController>();
         var defs = new List<AnimationController.AnimationDef>();
         foreach (string clip in new[] { "idle", "run", "move", "attack", "hurt" })

@@ -185,28 +185,11 @@ namespace Rebellion.Tests
             Child(window.transform, "HeroInfo", typeof(GameOverHeroInfoUI));
         }
 
-        /// <summary>
-        /// The hero selection window's prefab: the buttons, bars, stat texts and ability list that
-        /// its Awake finds.
-        /// </summary>
+        /// <summary>The hero selection window's prefab, as the Game scene registers it, over the mask.</summary>
         private static void SelectHeroWindowPrefab()
         {
-            GameObject prefab = Engine.CreatePrefab("SelectHero");
-            foreach (string button in new[] { "RightPanel/SelectButton", "LeftPanel/UnlockButton", "LeftPanel/SpecialUnlockButton/Text", "LeftPanel/UpgradeButton" })
-                Path(prefab.transform, "Panel/" + button);
-            Path(prefab.transform, "Panel/LeftPanel/SpecialUnlockButton/Text").gameObject.AddComponent<Text>();
-            Path(prefab.transform, "Panel/RightPanel/lvbar/bar").gameObject.AddComponent<Image>();
-            Path(prefab.transform, "Panel/RightPanel/lvbar/Image");
-            Path(prefab.transform, "Panel/LeftPanel/lvprogress/bar").gameObject.AddComponent<Image>();
-            Path(prefab.transform, "Panel/LeftPanel/lvprogress/Text").gameObject.AddComponent<Text>();
-            Path(prefab.transform, "Panel/RightPanel/TryButton/condition").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
-            foreach (string stat in new[] { "Health", "MovementSpeed", "Armor", "CriticalChance" })
-                Path(prefab.transform, "Panel/RightPanel/PropertyPanel/" + stat + "/Text").gameObject.AddComponent<Text>();
-            Path(prefab.transform, "Panel/RightPanel/PropertyPanel/Ability/Image/spine").gameObject.AddComponent<Spine.Unity.SkeletonGraphic>();
-            Path(prefab.transform, "Panel/RightPanel/AbilityPanel/Scroll View/Viewport/Content");
-            prefab.AddComponent<SelectHeroWindow>();
+            GameScene.RegisterSelectHeroWindow();
             RegisterMask();
-            Engine.RegisterAsset("Prefab/Window/SelectHero", prefab);
         }
 
         private static Transform Path(Transform root, string path)
