@@ -35,7 +35,8 @@ public static class Program
         GameServer.Current = new GameServer();
         HttpClient.Instance.SetUrl(Environment.GetEnvironmentVariable("REBELLION_SERVER_URL") ?? "http://localhost/api");
 
-        RegisterPrefabs();
+        RegisterWindowPrefabs();
+        GameScene.RegisterPrefabs();
         Engine.RegisterScene(FirstScene, BuildFirstScene);
         Engine.RegisterScene("StartScene", BuildStartScene);
         Engine.RegisterScene("Game", GameScene.Build);
@@ -221,8 +222,9 @@ public static class Program
         Node(t, "Panel/InputCodePanel/InputField", false, typeof(InputField)).transform.parent.gameObject.SetActive(false);
     }
 
-    /// <summary>The prefabs the start loads through Resources: blank placeholders holding the components their scripts find.</summary>
-    static void RegisterPrefabs()
+    /// <summary>The window prefabs the start loads through Resources (mask, login, popups, toast): blank placeholders
+    /// holding the components their scripts find.</summary>
+    public static void RegisterWindowPrefabs()
     {
         GameObject mask = Engine.CreatePrefab("Mask");
         mask.AddComponent<Image>();
@@ -250,7 +252,5 @@ public static class Program
         Node(toast.transform, "Message", true, typeof(Text));
         toast.AddComponent<Toast>();
         Engine.RegisterAsset("Prefab/Toast", toast);
-
-        GameScene.RegisterPrefabs();
     }
 }

@@ -47,32 +47,8 @@ namespace Rebellion.Tests
             foreach (var (field, value) in new[] { ("_proto", row), ("_content", content), ("_frame", frame) })
                 typeof(CheckBox).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boxScript, value);
             Engine.RegisterAsset("Prefab/CheckBox", checkBox);
-            // The popup: a message and two buttons.
-            var popup = Engine.CreatePrefab("Popup");
-            popup.AddComponent<Popup>();
-            foreach (string path in new[] { "Panel/Message", "Panel/Buttons/Button1/Text", "Panel/Buttons/Button2/Text" })
-            {
-                Transform node = popup.transform;
-                foreach (string part in path.Split('/'))
-                {
-                    Transform next = node.Find(part);
-                    if (next == null)
-                    {
-                        next = Engine.CreatePrefab(part).transform;
-                        next.SetParent(node, false);
-                    }
-                    node = next;
-                }
-                node.gameObject.AddComponent<UnityEngine.UI.Text>();
-            }
-            foreach (string button in new[] { "Panel/Buttons/Button1", "Panel/Buttons/Button2" })
-                popup.transform.Find(button).gameObject.AddComponent<UnityEngine.UI.Button>();
-            Engine.RegisterAsset("Prefab/Popup", popup);
-            // The mask that windows open over (the start registers it).
-            var mask = Engine.CreatePrefab("Mask");
-            mask.AddComponent<UnityEngine.UI.Image>();
-            mask.AddComponent<MaskUI>();
-            Engine.RegisterAsset("Prefab/Mask", mask);
+            // The popup and the mask that windows open over, as the start registers them.
+            Program.RegisterWindowPrefabs();
 
             var hero = GameController.Instance.HeroEntity.GetController();
             hero.GetProperty<GoldStat>().Value = gold;

@@ -17,11 +17,7 @@ namespace Rebellion.Tests
             try
             {
                 PlayerData player = GameSceneSetup.SignedIn();
-                // The windows' mask, which the start registers (Program.RegisterPrefabs).
-                GameObject mask = Engine.CreatePrefab("Mask");
-                mask.AddComponent<Image>();
-                mask.AddComponent<MaskUI>();
-                Engine.RegisterAsset("Prefab/Mask", mask);
+                Program.RegisterWindowPrefabs();
                 player.UpdateTaskProgress(1, 1);
                 Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
                 SceneManager.LoadScene("Game");

@@ -24,7 +24,7 @@ namespace Rebellion.Tests
             mapParent.AddComponent<BoxCollider>();
             mapHost.AddComponent<MapSystem>().MapParent = mapParent;
             mapHost.SetActive(true);
-            RegisterPopup();
+            Program.RegisterWindowPrefabs();
             // The coin effect that spending shows (a blank placeholder behind its pool name).
             var costEffect = Engine.CreatePrefab("CostCoinEffect");
             var bin = TrashMan.recycleBinForGameObjectName("item/CostCoinEffect");
@@ -52,30 +52,6 @@ namespace Rebellion.Tests
             int price = ConfigManager.Instance.ItemPrices.GetPriceByQuality(new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex), ItemQuality.white, 2);
             Assert.Equal(500 - price, gold.CurrentGold());
             Assert.Equal(1f, Time.timeScale);
-        }
-
-        private static void RegisterPopup()
-        {
-            GameObject prefab = Engine.CreatePrefab("Popup");
-            prefab.AddComponent<Popup>();
-            var panel = new GameObject("Panel");
-            panel.transform.SetParent(prefab.transform, false);
-            var message = new GameObject("Message");
-            message.AddComponent<Text>();
-            message.transform.SetParent(panel.transform, false);
-            var buttons = new GameObject("Buttons");
-            buttons.transform.SetParent(panel.transform, false);
-            foreach (string name in new[] { "Button1", "Button2" })
-            {
-                var button = new GameObject(name);
-                button.AddComponent<Button>();
-                button.transform.SetParent(buttons.transform, false);
-                var text = new GameObject("Text");
-                text.AddComponent<Text>();
-                text.transform.SetParent(button.transform, false);
-            }
-            Engine.RegisterAsset("Prefab/Popup", prefab);
-            Engine.RegisterAsset("Prefab/Popup2choose", prefab);
         }
     }
 }

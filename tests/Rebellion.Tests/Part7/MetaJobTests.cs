@@ -27,10 +27,7 @@ namespace Rebellion.Tests
         public void AWindowOpensOverAMaskAndClosesWithIt()
         {
             Part7Account.StartServer();
-            GameObject mask = Engine.CreatePrefab("Mask");
-            mask.AddComponent<UnityEngine.UI.Image>();
-            mask.AddComponent<MaskUI>();
-            Engine.RegisterAsset("Prefab/Mask", mask);
+            Program.RegisterWindowPrefabs();
             GameObject window = Engine.CreatePrefab("Setting");
             window.AddComponent<WindowBase>();
             Engine.RegisterAsset("Prefab/Window/Setting", window);

@@ -16,10 +16,7 @@ namespace Rebellion.Tests
         public void AShopListThatFailsOfflineCanBeFetchedOnceTheServerAnswers()
         {
             Part7Account.SignIn();
-            GameObject prefab = Engine.CreatePrefab("Toast");
-            prefab.AddComponent<Toast>();
-            new GameObject("Message").AddComponent<Text>().transform.SetParent(prefab.transform, false);
-            Engine.RegisterAsset("Prefab/Toast", prefab);
+            Program.RegisterWindowPrefabs();
             var canvas = new GameObject("UICanvas");
             canvas.tag = "UICanvas";
             HttpClient.Instance.SetUrl("https://api.example/api");

@@ -7,37 +7,11 @@ namespace Rebellion.Tests
     [Collection("Engine")]
     public class PopupTests
     {
-        /// <summary>
-        /// The popup prefab as the code finds it: Panel/Message and two buttons with a Text each.
-        /// </summary>
-        private static void RegisterPopupPrefab(string path)
-        {
-            GameObject prefab = Engine.CreatePrefab("Popup");
-            prefab.AddComponent<Popup>();
-            var panel = new GameObject("Panel");
-            panel.transform.SetParent(prefab.transform, false);
-            var message = new GameObject("Message");
-            message.AddComponent<Text>();
-            message.transform.SetParent(panel.transform, false);
-            var buttons = new GameObject("Buttons");
-            buttons.transform.SetParent(panel.transform, false);
-            foreach (string name in new[] { "Button1", "Button2" })
-            {
-                var button = new GameObject(name);
-                button.AddComponent<Button>();
-                button.transform.SetParent(buttons.transform, false);
-                var text = new GameObject("Text");
-                text.AddComponent<Text>();
-                text.transform.SetParent(button.transform, false);
-            }
-            Engine.RegisterAsset(path, prefab);
-        }
-
         [Fact]
         public void APopupShowsItsMessageAndClosesWithTheChosenAction()
         {
             Part7Setup.Fresh();
-            RegisterPopupPrefab("Prefab/Popup2choose");
+            Program.RegisterWindowPrefabs();
             string chosen = null;
 
             Popup popup = Popup.Create("Buy?", null, Popup.PopupType.Bomb);
@@ -60,7 +34,7 @@ namespace Rebellion.Tests
         public void ASinglePopupOffersOnlyItsFirstButton()
         {
             Part7Setup.Fresh();
-            RegisterPopupPrefab("Prefab/Popup");
+            Program.RegisterWindowPrefabs();
 
             Popup popup = Popup.Create("Done", null, Popup.Type.Simple);
             popup.AddAction("OK");

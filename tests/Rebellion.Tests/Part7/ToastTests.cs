@@ -11,12 +11,7 @@ namespace Rebellion.Tests
         public void AToastShowsOnTheCanvasAndHidesItselfAfterItsDuration()
         {
             Part7Setup.Fresh();
-            GameObject prefab = Engine.CreatePrefab("Toast");
-            prefab.AddComponent<Toast>();
-            var message = new GameObject("Message");
-            message.AddComponent<Text>();
-            message.transform.SetParent(prefab.transform, false);
-            Engine.RegisterAsset("Prefab/Toast", prefab);
+            Program.RegisterWindowPrefabs();
             var canvas = new GameObject("UICanvas");
             canvas.tag = "UICanvas";
 

@@ -189,7 +189,7 @@ namespace Rebellion.Tests
         private static void SelectHeroWindowPrefab()
         {
             GameScene.RegisterSelectHeroWindow();
-            RegisterMask();
+            Program.RegisterWindowPrefabs();
         }
 
         private static Transform Path(Transform root, string path)
@@ -199,21 +199,13 @@ namespace Rebellion.Tests
             return root;
         }
 
-        private static void RegisterMask()
-        {
-            GameObject mask = Engine.CreatePrefab("Mask");
-            mask.AddComponent<Image>();
-            mask.AddComponent<MaskUI>();
-            Engine.RegisterAsset("Prefab/Mask", mask);
-        }
-
         /// <summary>
         /// A window prefab of type T with the hero panel that the pause and game over windows
         /// fill: two weapon frames with three ability icons each, a tarot slot and an ornament slot.
         /// </summary>
         private static GameObject HeroPanelWindow<T>(string name) where T : WindowBase
         {
-            RegisterMask();
+            Program.RegisterWindowPrefabs();
             GameObject prefab = Engine.CreatePrefab(name);
             T window = prefab.AddComponent<T>();
             foreach (string field in new[] { "weapon1IconTrans", "weapon2IconTrans" })
