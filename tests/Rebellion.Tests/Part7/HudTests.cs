@@ -22,7 +22,7 @@ namespace Rebellion.Tests
         [Fact]
         public void TheHealthBarShowsHealthAndSplitsTheArmorBarByTemporaryArmor()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             var root = new GameObject("Health");
             Image blood = Bar(root.transform, "Blood").GetComponent<Image>();
             Image armor = Bar(root.transform, "Armor").GetComponent<Image>();

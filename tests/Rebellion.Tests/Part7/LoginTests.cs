@@ -10,7 +10,7 @@ namespace Rebellion.Tests
     {
         private static LoginManager StartLogin(bool serverOnThisMachine)
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             GameServer.Current = serverOnThisMachine ? new GameServer() : null;
             HttpClient.Instance.SetUrl(serverOnThisMachine ? "http://localhost/api" : "https://api.example/api");
             return new LoginManager();
@@ -65,7 +65,7 @@ namespace Rebellion.Tests
         [Fact]
         public void TheServerClockOffsetMovesServerTime()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             DateTime ahead = DateTime.UtcNow.AddHours(1);
             ServerSettings.SyncServerTime((int)new DateTimeOffset(ahead).ToUnixTimeSeconds());
 
@@ -76,7 +76,7 @@ namespace Rebellion.Tests
         [Fact]
         public void GameCenterSignInOnTheTitleScreenLogsNobodyIn()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             GameServer.Current = new GameServer();
             HttpClient.Instance.SetUrl("http://localhost/api");
 

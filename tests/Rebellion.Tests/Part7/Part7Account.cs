@@ -43,7 +43,7 @@ namespace Rebellion.Tests
 
         public static void StartServer()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             ConfigManager.Instance.Load();
             // The loading scene's bundles that the account's tables come from.
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("achievement");

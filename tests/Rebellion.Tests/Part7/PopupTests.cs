@@ -10,7 +10,7 @@ namespace Rebellion.Tests
         [Fact]
         public void APopupShowsItsMessageAndClosesWithTheChosenAction()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             Program.RegisterWindowPrefabs();
             string chosen = null;
 
@@ -33,7 +33,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ASinglePopupOffersOnlyItsFirstButton()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             Program.RegisterWindowPrefabs();
 
             Popup popup = Popup.Create("Done", null, Popup.Type.Simple);

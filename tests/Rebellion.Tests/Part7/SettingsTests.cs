@@ -11,7 +11,7 @@ namespace Rebellion.Tests
         [Fact]
         public void SettingsAreKeptAndAnnouncedUnderThePropertyNamesTheirListenersRead()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             var settings = new GameSettings();
             var changed = new List<string>();
             settings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);

@@ -10,7 +10,7 @@ namespace Rebellion.Tests
         [Fact]
         public void WarningScreenOpensTheLoadingSceneAfterSixSeconds()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             Engine.RegisterScene("Warning", () => new GameObject("Warning").AddComponent<WarningScene>());
             Engine.RegisterScene("Loading", () => new GameObject("LoadingRoot"));
             SceneManager.LoadScene("Warning");
@@ -25,7 +25,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ChoosingAHeroLoadsTheGameScene()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             Engine.RegisterScene("Select", () => new GameObject("Selection").AddComponent<HeroSelection>());
             Engine.RegisterScene("Game", () => new GameObject("GameRoot"));
             SceneManager.LoadScene("Select");

@@ -10,7 +10,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AToastShowsOnTheCanvasAndHidesItselfAfterItsDuration()
         {
-            Part7Setup.Fresh();
+            P3Setup.Fresh();
             Program.RegisterWindowPrefabs();
             var canvas = new GameObject("UICanvas");
             canvas.tag = "UICanvas";
