@@ -75,7 +75,8 @@ namespace UnityEngine
 
         /// <summary>A .prefab file is a blank prefab, or, when its text is JSON, the objects it names: each key a component
         /// type (its value the serialized fields, as JsonUtility reads them; a string for an object field names a child path
-        /// of the prefab or else an asset path), and "children" the child objects by name, in the same form.</summary>
+        /// of the prefab or else an asset path), "children" the child objects by name, in the same form, and the object's own
+        /// "tag", "layer", "active" (false for an object saved inactive) and "position" (local, [x, y] or [x, y, z]).</summary>
         static GameObject PrefabFromFile(string name, string text)
         {
             var root = new GameObject(name, true);
@@ -110,6 +111,18 @@ namespace UnityEngine
                         Build(childObject, child.Value, fills);
                     }
                     continue;
+                }
+                switch (property.Name)
+                {
+                    case "tag": go.tag = property.Value.GetString(); continue;
+                    case "layer": go.layer = property.Value.GetInt32(); continue;
+                    case "active": go.SetActive(property.Value.GetBoolean()); continue;
+                    case "position":
+                        var p = new float[3];
+                        int i = 0;
+                        foreach (var c in property.Value.EnumerateArray()) p[i++] = c.GetSingle();
+                        go.transform.localPosition = new Vector3(p[0], p[1], p[2]);
+                        continue;
                 }
                 Type type = ComponentType(property.Name) ?? throw new UnityException("prefab " + go.name + ": no component type " + property.Name);
                 Component component = go.AddComponent(type);
