@@ -35,7 +35,6 @@ public static class Program
         GameServer.Current = new GameServer();
         HttpClient.Instance.SetUrl(Environment.GetEnvironmentVariable("REBELLION_SERVER_URL") ?? "http://localhost/api");
 
-        RegisterWindowPrefabs();
         GameScene.RegisterPrefabs();
         Engine.RegisterScene(FirstScene, BuildFirstScene);
         Engine.RegisterScene("StartScene", BuildStartScene);
@@ -96,9 +95,9 @@ public static class Program
                 // A later run sends the session saved by the earlier one; the server stand-in keeps accounts in memory only,
                 // so it does not know it. The player taps the account button.
                 Console.WriteLine("  the session saved by an earlier run is unknown to the server stand-in: the player taps the account button");
-                UnityEngine.Object.FindObjectOfType<Launcher>().ClickChangeAccount();
+                Tap(UnityEngine.Object.FindObjectOfType<Launcher>().transform, "Panel/RightTop/AccountButton");
             });
-        Add("the login window is open", LoginWindowOpen, () => UnityEngine.Object.FindObjectOfType<LoginUI>().ClickGuest());
+        Add("the login window is open", LoginWindowOpen, () => Tap(UnityEngine.Object.FindObjectOfType<LoginUI>().transform, "Buttons/Button0"));
         Add("login window: the guest sign-in asks to confirm",
             () => UnityEngine.Object.FindObjectOfType<Popup>() != null,
             () => Tap(UnityEngine.Object.FindObjectOfType<Popup>().transform, "Panel/Buttons/Button1"));
@@ -108,7 +107,7 @@ public static class Program
         Add("Launcher: archive checked, the Start button shows",
             () => Find("Launcher/Panel/HonrizontalLayout/StartButton") is GameObject start && start.activeSelf
                   && Print("  saved run on the server: " + (ModuleLocator.Get<GameSessionManager>().HasArchiveData ? "yes (Continue shows)" : "none")),
-            () => UnityEngine.Object.FindObjectOfType<Launcher>().OnStartClicked());
+            () => Tap(UnityEngine.Object.FindObjectOfType<Launcher>().transform, "Panel/HonrizontalLayout/StartButton"));
         Add("Start pressed: the beta check passed; once PlayerData has loaded the account, Launcher loads the Game scene",
             () => SceneManager.GetActiveScene().name == "Game");
         Add("Game scene: GameController started: PlayerHeroEntity is /GameUnit's unit, MapSystem loaded the \"chaptertest\" chapter config, UnitSpawnRoot holds /Bullets",
@@ -212,45 +211,20 @@ public static class Program
         var launcher = launcherGo.AddComponent<Launcher>();
         launcher.heads = new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
         Transform t = launcherGo.transform;
-        Node(t, "Panel/HonrizontalLayout/ContinueButton", false, typeof(Button));
-        Node(t, "Panel/HonrizontalLayout/StartButton", false, typeof(Button));
-        Node(t, "Panel/HonrizontalLayout/TestButton", false, typeof(Button));
+        // The buttons are joined to Launcher's handlers, as the scene's buttons hold them.
+        Join(t, "Panel/HonrizontalLayout/ContinueButton", launcher.OnLastGameClicked);
+        Join(t, "Panel/HonrizontalLayout/StartButton", launcher.OnStartClicked);
+        Join(t, "Panel/HonrizontalLayout/TestButton", launcher.Test);
         Node(t, "Panel/HonrizontalLayout").SetActive(false);   // shown by Launcher once the version gate passes
         Node(t, "Panel/RightTop", false, typeof(HorizontalLayoutGroup));
         Node(t, "Panel/RightTop/RawImage", false, typeof(RawImage));
         Node(t, "Panel/RightTop/Text", false, typeof(Text), typeof(ContentSizeFitter));
-        Node(t, "Panel/InputCodePanel/InputField", false, typeof(InputField)).transform.parent.gameObject.SetActive(false);
+        Join(t, "Panel/RightTop/AccountButton", launcher.ClickChangeAccount);
+        Node(t, "Panel/InputCodePanel/InputField", false, typeof(InputField));
+        Join(t, "Panel/InputCodePanel/ConfirmButton", launcher.TestCodeClickConfirm);
+        Node(t, "Panel/InputCodePanel").SetActive(false);   // shown when the server asks for a test code
     }
 
-    /// <summary>The window prefabs the start loads through Resources (mask, login, popups, toast): blank placeholders
-    /// holding the components their scripts find.</summary>
-    public static void RegisterWindowPrefabs()
-    {
-        GameObject mask = Engine.CreatePrefab("Mask");
-        mask.AddComponent<Image>();
-        mask.AddComponent<MaskUI>();
-        Engine.RegisterAsset("Prefab/Mask", mask);
-
-        GameObject login = Engine.CreatePrefab("Login");
-        login.AddComponent<LoginUI>();
-        for (int i = 0; i < 3; i++) Node(login.transform, "Buttons/Button" + i, true, typeof(Button));
-        Engine.RegisterAsset("Prefab/Window/Login", login);
-
-        foreach (string name in new[] { "Popup", "Popup2choose", "PopupPanel" })
-        {
-            GameObject popup = Engine.CreatePrefab(name);
-            Node(popup.transform, "Panel/Message", true, typeof(Text));
-            Node(popup.transform, "Panel/Buttons/Button1", true, typeof(Button));
-            Node(popup.transform, "Panel/Buttons/Button1/Text", true, typeof(Text));
-            Node(popup.transform, "Panel/Buttons/Button2", true, typeof(Button));
-            Node(popup.transform, "Panel/Buttons/Button2/Text", true, typeof(Text));
-            popup.AddComponent<Popup>();
-            Engine.RegisterAsset("Prefab/" + name, popup);
-        }
-
-        GameObject toast = Engine.CreatePrefab("Toast");
-        Node(toast.transform, "Message", true, typeof(Text));
-        toast.AddComponent<Toast>();
-        Engine.RegisterAsset("Prefab/Toast", toast);
-    }
+    static void Join(Transform parent, string path, UnityEngine.Events.UnityAction handler) =>
+        Node(parent, path, false, typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(handler);
 }

@@ -23,7 +23,8 @@ namespace UnityEngine
             }
         }
 
-        public bool isTrigger { get; set; }
+        [SerializeField] private bool m_IsTrigger;
+        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Vector2 offset { get; set; }
         public PhysicsMaterial2D sharedMaterial { get; set; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
@@ -95,7 +96,8 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size { get; set; } = Vector2.one;
+        [SerializeField] private Vector2 m_Size = Vector2.one;
+        public Vector2 size { get => m_Size; set => m_Size = value; }
         protected override Vector2 Extents => size * 0.5f;
     }
 

@@ -13,7 +13,8 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
 
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -25,7 +26,8 @@ namespace UnityEngine.UI
     {
         private bool isOn_;
 
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
+        public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public bool isOn
         {

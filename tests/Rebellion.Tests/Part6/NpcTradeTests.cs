@@ -48,7 +48,6 @@ namespace Rebellion.Tests
                 typeof(CheckBox).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boxScript, value);
             Engine.RegisterAsset("Prefab/CheckBox", checkBox);
             // The popup and the mask that windows open over, as the start registers them.
-            Program.RegisterWindowPrefabs();
 
             var hero = GameController.Instance.HeroEntity.GetController();
             hero.GetProperty<GoldStat>().Value = gold;

@@ -17,7 +17,6 @@ namespace Rebellion.Tests
             try
             {
                 PlayerData player = GameSceneSetup.SignedIn();
-                Program.RegisterWindowPrefabs();
                 player.UpdateTaskProgress(1, 1);
                 Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
                 SceneManager.LoadScene("Game");

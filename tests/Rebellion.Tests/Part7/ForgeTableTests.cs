@@ -24,7 +24,6 @@ namespace Rebellion.Tests
             mapParent.AddComponent<BoxCollider>();
             mapHost.AddComponent<MapSystem>().MapParent = mapParent;
             mapHost.SetActive(true);
-            Program.RegisterWindowPrefabs();
             // The coin effect that spending shows (a blank placeholder behind its pool name).
             var costEffect = Engine.CreatePrefab("CostCoinEffect");
             var bin = TrashMan.recycleBinForGameObjectName("item/CostCoinEffect");

@@ -27,7 +27,6 @@ namespace Rebellion.Tests
         public void AWindowOpensOverAMaskAndClosesWithIt()
         {
             Part7Account.StartServer();
-            Program.RegisterWindowPrefabs();
             GameObject window = Engine.CreatePrefab("Setting");
             window.AddComponent<WindowBase>();
             Engine.RegisterAsset("Prefab/Window/Setting", window);

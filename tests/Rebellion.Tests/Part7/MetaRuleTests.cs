@@ -16,7 +16,6 @@ namespace Rebellion.Tests
         public void AShopListThatFailsOfflineCanBeFetchedOnceTheServerAnswers()
         {
             Part7Account.SignIn();
-            Program.RegisterWindowPrefabs();
             var canvas = new GameObject("UICanvas");
             canvas.tag = "UICanvas";
             HttpClient.Instance.SetUrl("https://api.example/api");

@@ -11,7 +11,6 @@ namespace Rebellion.Tests
         public void APopupShowsItsMessageAndClosesWithTheChosenAction()
         {
             P3Setup.Fresh();
-            Program.RegisterWindowPrefabs();
             string chosen = null;
 
             Popup popup = Popup.Create("Buy?", null, Popup.PopupType.Bomb);
@@ -34,7 +33,6 @@ namespace Rebellion.Tests
         public void ASinglePopupOffersOnlyItsFirstButton()
         {
             P3Setup.Fresh();
-            Program.RegisterWindowPrefabs();
 
             Popup popup = Popup.Create("Done", null, Popup.Type.Simple);
             popup.AddAction("OK");

@@ -11,7 +11,6 @@ namespace Rebellion.Tests
         public void AToastShowsOnTheCanvasAndHidesItselfAfterItsDuration()
         {
             P3Setup.Fresh();
-            Program.RegisterWindowPrefabs();
             var canvas = new GameObject("UICanvas");
             canvas.tag = "UICanvas";
 

@@ -64,7 +64,6 @@ namespace Rebellion.Tests
         public void TheHeroSelectionWindowShowsAnOwnedHeroAtItsLevel()
         {
             PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Heroes[1] = 2);
-            SelectHeroWindowPrefab();
 
             // BasementController.OnHeroTapped
             var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.SelectHero, new GameObject("Windows").transform, 0.8f)
@@ -90,7 +89,6 @@ namespace Rebellion.Tests
         public void AHeroThatTheProfileDoesNotHoldCannotBePicked()
         {
             PlayerData player = Part7Account.SignIn();
-            SelectHeroWindowPrefab();
 
             var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.SelectHero, new GameObject("Windows").transform, 0.8f)
                 .GetComponent<SelectHeroWindow>();
@@ -185,13 +183,6 @@ namespace Rebellion.Tests
             Child(window.transform, "HeroInfo", typeof(GameOverHeroInfoUI));
         }
 
-        /// <summary>The hero selection window's prefab, as the Game scene registers it, over the mask.</summary>
-        private static void SelectHeroWindowPrefab()
-        {
-            GameScene.RegisterSelectHeroWindow();
-            Program.RegisterWindowPrefabs();
-        }
-
         private static Transform Path(Transform root, string path)
         {
             foreach (string name in path.Split('/'))
@@ -205,7 +196,6 @@ namespace Rebellion.Tests
         /// </summary>
         private static GameObject HeroPanelWindow<T>(string name) where T : WindowBase
         {
-            Program.RegisterWindowPrefabs();
             GameObject prefab = Engine.CreatePrefab(name);
             T window = prefab.AddComponent<T>();
             foreach (string field in new[] { "weapon1IconTrans", "weapon2IconTrans" })
