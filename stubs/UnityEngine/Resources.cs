@@ -163,7 +163,7 @@ namespace UnityEngine
         {
             Transform child = root.transform.Find(path);
             if (child != null)
-                return type == typeof(GameObject) ? child.gameObject : (Object)child.GetComponent(type);
+                return type.IsAssignableFrom(typeof(GameObject)) ? child.gameObject : (Object)child.GetComponent(type);
             Object asset = Load(path, type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? typeof(GameObject) : type);
             return asset is GameObject prefab && type != typeof(GameObject) ? prefab.GetComponent(type) : asset;
         }

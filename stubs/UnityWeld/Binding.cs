@@ -1,6 +1,8 @@
-// Stand-in for UnityWeld.Binding (data binding of view models to Unity UI): the binding marks and the bound list; no UI is drawn, so nothing is bound.
+// Stand-in for UnityWeld.Binding (data binding of view models to Unity UI): the binding marks, the bound list, and the plain binders that prefabs hold (a view per item of a list, a view model value copied onto a view); nothing is drawn.
 using System;
+using System.Collections;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using UnityEngine;
 
 namespace UnityWeld.Binding
@@ -25,11 +27,64 @@ namespace UnityWeld.Binding
         public void InitChildBindings(object viewModel)
         {
             this.viewModel = viewModel;
+            foreach (OneWayPropertyBinding binding in GetComponentsInChildren<OneWayPropertyBinding>(true))
+                binding.Apply(viewModel);
         }
 
         public object GetViewModel()
         {
             return viewModel;
+        }
+    }
+
+    /// <summary>Makes a view from the template under templatesRoot for each item of the list that viewModelPropertyName
+    /// ("Type.Property") names on a view model above it, under its own object, and one more for each item added later.</summary>
+    public class CollectionBinding : MonoBehaviour
+    {
+        public string viewModelPropertyName;
+        public GameObject templatesRoot;
+
+        private void Start()
+        {
+            string[] parts = viewModelPropertyName.Split('.');
+            foreach (Component owner in gameObject.GetComponentsInParent<Component>(true))
+            {
+                if (owner.GetType().Name != parts[0]) continue;
+                var list = (IList)owner.GetType().GetProperty(parts[1]).GetValue(owner);
+                foreach (object item in list) Add(item);
+                ((INotifyCollectionChanged)list).CollectionChanged += (sender, e) =>
+                {
+                    if (e.NewItems != null)
+                        foreach (object item in e.NewItems) Add(item);
+                };
+                return;
+            }
+        }
+
+        private void Add(object item)
+        {
+            Template template = templatesRoot.GetComponentInChildren<Template>(true);
+            GameObject view = Instantiate(template.gameObject, transform);
+            view.SetActive(true);
+            view.GetComponent<Template>().InitChildBindings(item);
+        }
+    }
+
+    /// <summary>Copies a view model's property ("Type.Property", the type's name only) onto a property of a component of
+    /// its object ("Component.Property") when its template is bound.</summary>
+    public class OneWayPropertyBinding : MonoBehaviour
+    {
+        public string viewModelPropertyName;
+        public string uiPropertyName;
+
+        internal void Apply(object viewModel)
+        {
+            string[] from = viewModelPropertyName.Split('.'), to = uiPropertyName.Split('.');
+            if (viewModel == null || viewModel.GetType().Name != from[0]) return;
+            object value = viewModel.GetType().GetProperty(from[1]).GetValue(viewModel);
+            foreach (Component view in GetComponents<Component>())
+                if (view.GetType().Name == to[0])
+                    view.GetType().GetProperty(to[1]).SetValue(view, value);
         }
     }
 }

@@ -13,10 +13,13 @@ namespace UnityEngine.Events
     {
         public GameObject target;
         public string methodName;
+        /// <summary>The fixed object argument of a call whose method takes one (Unity's object mode); none: the event's own argument.</summary>
+        public Object argument;
 
         internal void Invoke(object[] args)
         {
             if (target == null) return;
+            if (argument != null) args = new object[] { argument };
             foreach (Component c in target.GetComponents<Component>())
             {
                 foreach (var method in c.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
