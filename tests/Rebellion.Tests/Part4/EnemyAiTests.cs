@@ -4,8 +4,8 @@ using Xunit;
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// A melee creep runs the state machine of AI/creep_melee.json: "Search" (Idle, SearchTarget)
-    /// until the Attack decision passes, then "Attack" (the Attack action).
+    /// A melee creep runs the state machine of ai/creep_melee.json: "Search" (Idle, SearchTarget, TraceTarget)
+    /// until the Attack decision passes, then "Attack" (the Attack action), back to Search once out of reach.
     /// </summary>
     [Collection("Engine")]
     public class EnemyAiTests
@@ -32,19 +32,30 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void AnEnemyOutOfAttackRangeIsTargetedButNotAttacked()
+        public void TheCreepWalksToAnEnemyOutOfReachAttacksItAndFollowsWhenItLeaves()
         {
             P4Scene.Fresh();
             var creep = P4Scene.SpawnCreep(new Vector3(0, 0, 0));
             var enemy = P4Scene.SpawnCreep(new Vector3(4, 0, 0), UnitKind.Hero);
+            enemy.GetComponent<AiBrain>().StopAi();
             // A creep of its own team is never a target.
-            P4Scene.SpawnCreep(new Vector3(0.5f, 0, 0));
+            P4Scene.SpawnCreep(new Vector3(0, 3, 0)).GetComponent<AiBrain>().StopAi();
+            var brain = creep.GetComponent<AiBrain>();
+            var body = creep.GetComponent<Rigidbody2D>();
 
-            // The search runs once a second (SearchTarget's default interval).
+            // The search runs once a second (SearchTarget's default interval); Search's TraceTarget walks to it.
             Engine.RunFrames(90);
             Assert.Same(enemy.Data, creep.GetComponent<AimTargetCmp>().CurrentTarget);
-            Assert.Equal("Search", creep.GetComponent<AiBrain>().Context.CurrentState.Name);
-            Assert.False(creep.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Attack));
+            Assert.Equal("Search", brain.Context.CurrentState.Name);
+            Assert.True(creep.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Walk));
+            Assert.True(body.velocity.x > 0 && body.velocity.y == 0);
+
+            enemy.transform.position = creep.transform.position + new Vector3(1, 0, 0);
+            Assert.True(Engine.RunUntil(() => brain.Context.CurrentState.Name == "Attack" && creep.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Attack), 60));
+
+            // Out of the attack range (1.5), still in the search radius: Attack goes back to Search, which follows it.
+            enemy.transform.position = creep.transform.position + new Vector3(-4, 0, 0);
+            Assert.True(Engine.RunUntil(() => brain.Context.CurrentState.Name == "Search" && body.velocity.x < 0, 180));
         }
 
         [Fact]

@@ -87,7 +87,7 @@ namespace Rebellion.Tests
             // This creep has no spawn or death effect prefab.
             go.GetComponent<ModelSpineCmp>().SpawnAnimationName = "";
             go.GetComponent<ModelSpineCmp>().DeathAnimationName = "";
-            go.AddComponent<AiBrain>().Text = Resources.Load<TextAsset>("AI/creep_melee");
+            go.AddComponent<AiBrain>().Text = Resources.Load<TextAsset>("ai/creep_melee");
             go.transform.position = position;
             go.SetActive(true);
             go.GetComponent<CreepCmp>().SetUnit(id, team);
