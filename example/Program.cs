@@ -45,6 +45,8 @@ public static class Program
             string name = e;
             EventBus.AddListener(name, () => s_Raised.Add(name));
         }
+        // A session saved by an earlier run on this save folder: the title signs in with it and offers Continue.
+        s_SavedSession = LoginManager.Session != "";
         DefineStages();
 
         SceneManager.LoadScene(FirstScene);
@@ -88,29 +90,67 @@ public static class Program
             () => SceneManager.GetActiveScene().name == "StartScene");
         Add("Launcher: version gate passed (the server's minimum version is met, the title panel shows)",
             () => Find("Launcher/Panel/HonrizontalLayout") is GameObject panel && panel.activeSelf && UnityEngine.Object.FindObjectOfType<Popup>() == null);
-        Add("Launcher: sign-in: nobody is signed in",
-            () => LoginWindowOpen() || (LoginManager.Session != "" && !ModuleLocator.Get<LoginManager>().IsLoggedIn && Time.frameCount - s_LastStageFrame >= 30),
+        if (s_SavedSession)
+        {
+            // A later run: the session that the first run saved in PlayerPrefs is known to the server stand-in, which keeps
+            // its accounts in the save folder.
+            Add("Launcher: the saved session signs in again at the server stand-in (its accounts kept in the save folder): LOGIN_SUCCESS raised",
+                () => s_Raised.Contains("LOGIN_SUCCESS") && ModuleLocator.Get<LoginManager>().IsLoggedIn
+                      && Print("  uid " + ModuleLocator.Get<LoginManager>().Uid + ", nickname " + ModuleLocator.Get<LoginManager>().Nickname));
+        }
+        else
+        {
+            Add("Launcher: sign-in: nobody is signed in", LoginWindowOpen);
+            Add("the login window is open", LoginWindowOpen, () => UnityEngine.Object.FindObjectOfType<LoginUI>().ClickGuest());
+            Add("login window: the guest sign-in asks to confirm",
+                () => UnityEngine.Object.FindObjectOfType<Popup>() != null,
+                () => Tap(UnityEngine.Object.FindObjectOfType<Popup>().transform, "Panel/Buttons/Button1"));
+            Add("signed in as a guest at the server stand-in: LOGIN_SUCCESS raised, the login window closed",
+                () => s_Raised.Contains("LOGIN_SUCCESS") && ModuleLocator.Get<LoginManager>().IsLoggedIn && Singleton<WindowManager>.Instance.CurrentWindow == null
+                      && Print("  uid " + ModuleLocator.Get<LoginManager>().Uid + ", nickname " + ModuleLocator.Get<LoginManager>().Nickname));
+        }
+        Add("Launcher: archive checked, the Start button shows" + (s_SavedSession ? " and Continue (the first run's saved run)" : ""),
+            () => Find("Launcher/Panel/HonrizontalLayout/StartButton") is GameObject start && start.activeSelf
+                  && Find("Launcher/Panel/HonrizontalLayout/ContinueButton").activeSelf == s_SavedSession
+                  && Print("  saved run on the server: " + (ModuleLocator.Get<GameSessionManager>().HasArchiveData
+                      ? "archive " + ModuleLocator.Get<GameSessionManager>().ArchiveId + ", chapter " + ModuleLocator.Get<GameSessionManager>().Archive.ChapterUpper + "-" + ModuleLocator.Get<GameSessionManager>().Archive.ChapterLower
+                      : "none")
+                  + "; hero upgrade to level 2 (the server's settings): " + ServerSettings.LevelRewards.GetValueOrDefault(2) + " gold, " + ServerSettings.ScoreThresholds.GetValueOrDefault(2) + " parts"),
             () =>
             {
-                if (LoginWindowOpen()) return;
-                // A later run sends the session saved by the earlier one; the server stand-in keeps accounts in memory only,
-                // so it does not know it. The player taps the account button.
-                Console.WriteLine("  the session saved by an earlier run is unknown to the server stand-in: the player taps the account button");
-                UnityEngine.Object.FindObjectOfType<Launcher>().ClickChangeAccount();
+                Launcher launcher = UnityEngine.Object.FindObjectOfType<Launcher>();
+                if (s_SavedSession) launcher.OnLastGameClicked(); else launcher.OnStartClicked();
             });
-        Add("the login window is open", LoginWindowOpen, () => UnityEngine.Object.FindObjectOfType<LoginUI>().ClickGuest());
-        Add("login window: the guest sign-in asks to confirm",
-            () => UnityEngine.Object.FindObjectOfType<Popup>() != null,
-            () => Tap(UnityEngine.Object.FindObjectOfType<Popup>().transform, "Panel/Buttons/Button1"));
-        Add("signed in as a guest at the server stand-in: LOGIN_SUCCESS raised, the login window closed",
-            () => s_Raised.Contains("LOGIN_SUCCESS") && ModuleLocator.Get<LoginManager>().IsLoggedIn && Singleton<WindowManager>.Instance.CurrentWindow == null
-                  && Print("  uid " + ModuleLocator.Get<LoginManager>().Uid + ", nickname " + ModuleLocator.Get<LoginManager>().Nickname));
-        Add("Launcher: archive checked, the Start button shows",
-            () => Find("Launcher/Panel/HonrizontalLayout/StartButton") is GameObject start && start.activeSelf
-                  && Print("  saved run on the server: " + (ModuleLocator.Get<GameSessionManager>().HasArchiveData ? "yes (Continue shows)" : "none")),
-            () => UnityEngine.Object.FindObjectOfType<Launcher>().OnStartClicked());
-        Add("Start pressed: the beta check passed; once PlayerData has loaded the account, Launcher loads the Game scene",
-            () => SceneManager.GetActiveScene().name == "Game");
+        Add((s_SavedSession ? "Continue" : "Start") + " pressed: the test check (testEnd) refuses: the test has ended, the code panel opens",
+            () => Find("Launcher/Panel/InputCodePanel").activeSelf,
+            () =>
+            {
+                Console.WriteLine("  the player types the code \"RB-2026\" and confirms");
+                Find("Launcher/Panel/InputCodePanel/InputField").GetComponent<InputField>().text = "RB-2026";
+                UnityEngine.Object.FindObjectOfType<Launcher>().TestCodeClickConfirm();
+            });
+        Add("the typed code is refused too: the test has ended, the code panel opens again",
+            () => Find("Launcher/Panel/InputCodePanel").activeSelf && SceneManager.GetActiveScene().name == "StartScene",
+            () =>
+            {
+                // The check stays in force; the example goes on as Launcher.OnStart does once the check passes.
+                GameSessionManager session = ModuleLocator.Get<GameSessionManager>();
+                if (s_SavedSession) session.UseArchive(() => s_GoOn = true); else s_GoOn = true;
+            });
+        Add("past the check the example goes on as Launcher does once it passes: " + (s_SavedSession ? "GameSessionManager.UseArchive (Continue), then " : "")
+            + "once PlayerData has loaded the account, the Game scene",
+            () => s_GoOn && ModuleLocator.Get<PlayerData>().IsAllDataLoaded(),
+            () => SceneManager.LoadScene("Game"));
+        if (s_SavedSession)
+        {
+            Add("GameController: first achievement progress, the archive in use: the first run's saved run continues",
+                () => GameController.Instance != null && GameController.Instance.HeroEntity != null && ModuleLocator.Get<GameSessionManager>().IsArchiveUsed
+                      && MapSystem.Instance2 != null && MapSystem.Instance2.Maps.RoomConfigs?.Count > 0
+                      && Print("  hero " + GameController.Instance.HeroEntity.Rank + ", chapter " + MapSystem.Instance2.ChapterIndex + "-" + MapSystem.Instance2.RegionIndex
+                               + " built (" + MapSystem.Instance2.Maps.RoomCount + " rooms), the saved chapter " + ModuleLocator.Get<GameSessionManager>().Archive.ChapterUpper
+                               + "-" + ModuleLocator.Get<GameSessionManager>().Archive.ChapterLower));
+            return;
+        }
         Add("Game scene: GameController started: PlayerHeroEntity is /GameUnit's unit, MapSystem loaded the \"chaptertest\" chapter config, UnitSpawnRoot holds /Bullets",
             () => GameController.Instance != null && GameController.Instance.PlayerHeroEntity != null && GameObject.Find("/Bullets") is GameObject bullets
                   && Singleton<UnitSpawnRoot>.Instance.GetRoot() == bullets.transform);
@@ -145,6 +185,7 @@ public static class Program
     }
 
     static GameController s_FirstGameController;
+    static bool s_SavedSession, s_GoOn;
 
     static bool LoginWindowOpen() => Singleton<WindowManager>.Instance.CurrentWindow is WindowBase w && w && w.WindowType == WindowId.Login;
 

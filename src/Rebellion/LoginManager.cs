@@ -87,6 +87,11 @@ namespace Rebellion
                     {
                         ServerSettings.SyncServerTime((int)value);
                     }
+                    // The gold and the hero's parts that a hero upgrade to each level costs.
+                    foreach (var setting in new[] { ("upgrade_gold", ServerSettings.LevelRewards), ("upgrade_parts", ServerSettings.ScoreThresholds) })
+                        if (data.TryGetValue(setting.Item1, out value))
+                            foreach (string level in value.Keys)
+                                setting.Item2[int.Parse(level)] = (int)value[level];
                 }
                 callback?.Invoke();
             }, error => callback?.Invoke());

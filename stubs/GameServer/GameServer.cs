@@ -1,8 +1,12 @@
-// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in memory and answers the title flow (config, login, beta check), the account, achievements, the daily reward, upgrades, the daily challenge, the run archive and the shop.
+// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in a file of the save folder and answers the title flow (config, login, the ended test), the account, honors, achievements, the daily reward, upgrades and the forge priced from the data, runs, the daily challenge, the run archive and the shop.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace GameServerStandIn
 {
@@ -18,6 +22,8 @@ namespace GameServerStandIn
 
         public class Account
         {
+            /// <summary>The device id of a guest account.</summary>
+            public string Guest;
             public int Uid;
             public string Session;
             public string Nickname;
@@ -26,21 +32,33 @@ namespace GameServerStandIn
             public int Ticket;
             public int ArchiveId;
             public string Archive = "";
-            public readonly Dictionary<int, int> Stock = new Dictionary<int, int>();
+            public Dictionary<int, int> Stock = new Dictionary<int, int>();
             /// <summary>Achievement progress by id, and the ids whose reward was received.</summary>
-            public readonly Dictionary<int, int> Achievements = new Dictionary<int, int>();
-            public readonly HashSet<int> AchievementsReceived = new HashSet<int>();
+            public Dictionary<int, int> Achievements = new Dictionary<int, int>();
+            public HashSet<int> AchievementsReceived = new HashSet<int>();
+            /// <summary>Medals won in runs, and the honors claimed with them.</summary>
+            public int Medal;
+            public List<int> Honors = new List<int>();
+            /// <summary>The run in progress (game/start's ticket), the runs ended, and box coins won.</summary>
+            public string GameTicket = "";
+            public int Games;
+            public int NormalBoxCoin, DoubleNormalBoxCoin;
             /// <summary>Owned heroes and pets by id with their level, the pet in use, and the forge's unlocked ids.</summary>
-            public readonly Dictionary<int, int> Heroes = new Dictionary<int, int>();
-            public readonly Dictionary<int, int> Pets = new Dictionary<int, int>();
+            public Dictionary<int, int> Heroes = new Dictionary<int, int>();
+            /// <summary>The furthest chapter reached with each hero: upper, lower, game mode.</summary>
+            public Dictionary<int, int[]> HeroChapters = new Dictionary<int, int[]>();
+            public Dictionary<int, int> HeroParts = new Dictionary<int, int>();
+            public Dictionary<int, int> Pets = new Dictionary<int, int>();
             public int SelectedPet;
-            public readonly List<int> SmithyWeapons = new List<int>(), SmithyComponents = new List<int>(), SmithyOrnaments = new List<int>();
+            public List<int> SmithyWeapons = new List<int>(), SmithyComponents = new List<int>(), SmithyOrnaments = new List<int>();
+            /// <summary>Forge parts by type (weapon, component, decorations).</summary>
+            public Dictionary<string, int> Parts = new Dictionary<string, int>();
             /// <summary>The daily challenge run in progress (its ticket) and the best score.</summary>
             public string ChallengeTicket = "";
             public int ChallengeBest;
             /// <summary>The creep collection: kills and deaths by creep id, and the ids whose reward was taken.</summary>
-            public readonly Dictionary<int, int[]> Monsters = new Dictionary<int, int[]>();
-            public readonly HashSet<int> MonstersAwarded = new HashSet<int>();
+            public Dictionary<int, int[]> Monsters = new Dictionary<int, int[]>();
+            public HashSet<int> MonstersAwarded = new HashSet<int>();
             /// <summary>Server day (UTC date) of the last daily reward.</summary>
             public DateTime DailyAwardDay = DateTime.MinValue;
         }
@@ -60,13 +78,6 @@ namespace GameServerStandIn
         }
 
         private List<AchievementDef> _achievements;
-
-        /// <summary>A hero of the game's table (data folder heroes.json).</summary>
-        private class HeroDef
-        {
-            public int Id { get; set; }
-            public int UnlockType { get; set; }
-        }
 
         /// <summary>
         /// One shop offer: its list group, price in gold or diamonds (or in money, which the store
@@ -94,19 +105,23 @@ namespace GameServerStandIn
         /// <summary>Lowest client version the server accepts.</summary>
         public double MinVersion { get; set; }
 
-        /// <summary>Whether the beta test has ended ("testEnd").</summary>
-        public bool TestEnded { get; set; }
-
-        /// <summary>Gold an upgrade costs per level the hero or pet already has.</summary>
+        /// <summary>Gold a pet upgrade costs per level the pet already has.</summary>
         public int UpgradeGoldPerLevel { get; set; } = 100;
+
+        /// <summary>
+        /// The server's settings that the config reply carries (ServerSettings.LevelRewards and
+        /// ScoreThresholds): the gold and the hero's parts that a hero upgrade to each level costs.
+        /// </summary>
+        public Dictionary<int, int> HeroUpgradeGold { get; set; } = Enumerable.Range(2, 9).ToDictionary(level => level, level => 100 * (level - 1));
+        public Dictionary<int, int> HeroUpgradeParts { get; set; } = Enumerable.Range(2, 9).ToDictionary(level => level, level => 5 * (level - 1));
+
+        /// <summary>Medals and normal box coins a run wins for each stage it reached.</summary>
+        public int MedalsPerStage { get; set; } = 1;
+        public int BoxCoinsPerStage { get; set; } = 10;
 
         /// <summary>Ids of today's daily challenge elements, and the diamonds a run costs without a ticket.</summary>
         public int[] ChallengeFactors { get; set; } = new int[0];
         public int ChallengeCost { get; set; } = 10;
-
-        /// <summary>Diamonds a forge unlock costs, and gold a forge build costs.</summary>
-        public int SmithyUnlockDiamond { get; set; } = 10;
-        public int SmithyBuildGold { get; set; } = 100;
 
         /// <summary>
         /// Gold a lucky draw costs, and its prizes: a reward name of the reply ("gold", "diamond",
@@ -142,10 +157,12 @@ namespace GameServerStandIn
         {
             _routes = new Dictionary<string, Func<IDictionary<string, string>, string>>
             {
-                { "config", f => Ok("\"min_version\":" + MinVersion.ToString(CultureInfo.InvariantCulture) + ",\"time\":" + Now()) },
+                { "config", f => Ok("\"min_version\":" + MinVersion.ToString(CultureInfo.InvariantCulture) + ",\"time\":" + Now()
+                    + ",\"upgrade_gold\":" + JsonSerializer.Serialize(HeroUpgradeGold) + ",\"upgrade_parts\":" + JsonSerializer.Serialize(HeroUpgradeParts)) },
                 { "login/guest", LoginGuest },
                 { "login/session", f => WithAccount(f, UserReply) },
-                { "testEnd", f => Ok("\"end\":" + (TestEnded ? "true" : "false")) },
+                // The test has ended: the check refuses every start, whatever code is sent.
+                { "testEnd", f => Ok("\"end\":true") },
                 { "user/info", f => WithAccount(f, UserInfo) },
                 { "achievement/set", f => WithAccount(f, a => SetAchievements(a, f)) },
                 { "achievement/receive", f => WithAccount(f, a => ReceiveAchievement(a, f)) },
@@ -153,25 +170,76 @@ namespace GameServerStandIn
                 { "hero/list", f => WithAccount(f, a => OkArray(HeroEntries(a))) },
                 { "pet/list", f => WithAccount(f, a => OkArray(PetEntries(a))) },
                 { "smithy/list", f => WithAccount(f, a => Ok("\"weapon\":[" + string.Join(",", a.SmithyWeapons) + "],\"component\":[" + string.Join(",", a.SmithyComponents) + "],\"decorations\":[" + string.Join(",", a.SmithyOrnaments) + "]")) },
-                { "smithy/unlock", f => WithAccount(f, a => Smithy(a, f, SmithyUnlockDiamond, 0)) },
-                { "smithy/build", f => WithAccount(f, a => Smithy(a, f, 0, SmithyBuildGold)) },
+                { "smithy/unlock", f => WithAccount(f, a => Smithy(a, f, true)) },
+                { "smithy/build", f => WithAccount(f, a => Smithy(a, f, false)) },
+                { "honor/receive", f => WithAccount(f, a => ReceiveHonor(a, f)) },
                 { "gamble", f => WithAccount(f, Gamble) },
                 { "monster/list", f => WithAccount(f, MonsterList) },
                 { "monster/update", f => WithAccount(f, a => UpdateMonsters(a, f)) },
                 { "monster/award", f => WithAccount(f, a => AwardMonster(a, f)) },
-                { "hero/upgrade", f => WithAccount(f, a => Upgrade(a, a.Heroes, f, "hero_id")) },
+                { "hero/upgrade", f => WithAccount(f, a => UpgradeHero(a, f)) },
                 { "pet/upgrade", f => WithAccount(f, a => Upgrade(a, a.Pets, f, "pet_id")) },
                 { "pet/select", f => WithAccount(f, a => SelectPet(a, f)) },
                 { "challenge/seed", f => Ok("\"seed\":" + (int)(DateTime.UtcNow.Date - new DateTime(1970, 1, 1)).TotalDays + ",\"factor\":[" + string.Join(",", ChallengeFactors) + "]") },
                 { "challenge/start", f => WithAccount(f, StartChallenge) },
                 { "challenge/end", f => WithAccount(f, a => EndChallenge(a, f)) },
-                { "game/start", f => WithAccount(f, a => Ok("\"ticket\":\"" + Guid.NewGuid().ToString("N") + "\"")) },
+                { "game/start", f => WithAccount(f, a => Ok("\"ticket\":\"" + (a.GameTicket = Guid.NewGuid().ToString("N")) + "\"")) },
+                { "game/end", f => WithAccount(f, a => EndGame(a, f)) },
                 { "archive/get", f => WithAccount(f, a => Ok("\"aid\":" + a.ArchiveId + ",\"data\":" + Quote(a.Archive))) },
                 { "archive/set", f => WithAccount(f, a => SetArchive(a, f)) },
                 { "archive/use", f => WithAccount(f, a => Ok("")) },
                 { "store/list", f => WithAccount(f, ShopList) },
                 { "store/buy", f => WithAccount(f, a => Buy(a, f)) },
             };
+            if (File.Exists(StorePath))
+            {
+                var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(StorePath), StoreOptions);
+                _nextUid = store.NextUid;
+                _nextArchiveId = store.NextArchiveId;
+                foreach (Account account in store.Accounts)
+                    Add(account);
+            }
+        }
+
+        /// <summary>What the server keeps in the save folder: the accounts and the next ids.</summary>
+        private class Store
+        {
+            public int NextUid;
+            public int NextArchiveId;
+            public List<Account> Accounts = new List<Account>();
+        }
+
+        private static readonly JsonSerializerOptions StoreOptions = new JsonSerializerOptions { IncludeFields = true };
+
+        private static string StorePath => Path.Combine(UnityEngine.Application.persistentDataPath, "server.json");
+
+        private void Save()
+        {
+            var store = new Store { NextUid = _nextUid, NextArchiveId = _nextArchiveId, Accounts = _bySession.Values.ToList() };
+            File.WriteAllText(StorePath, JsonSerializer.Serialize(store, StoreOptions));
+        }
+
+        private void Add(Account account)
+        {
+            _byGuest[account.Guest] = account;
+            _bySession[account.Session] = account;
+        }
+
+        /// <summary>A table of the data folder (such as "heroes" or "upgrade"), read as ConfigManager reads it; null when missing.</summary>
+        private static JsonNode Data(string name)
+        {
+            string path = Path.Combine(UnityEngine.Application.dataPath, name + ".json");
+            return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) : null;
+        }
+
+        private static IEnumerable<JsonNode> Rows(string name)
+        {
+            return (Data(name) as JsonArray ?? new JsonArray()).Where(row => row != null);
+        }
+
+        private static JsonNode Row(string name, int id)
+        {
+            return Rows(name).FirstOrDefault(row => (int)row["Id"] == id);
         }
 
         /// <summary>
@@ -185,7 +253,11 @@ namespace GameServerStandIn
             {
                 Func<IDictionary<string, string>, string> route;
                 if (_routes.TryGetValue(trimmed, out route))
-                    return route(fields);
+                {
+                    string reply = route(fields);
+                    Save();
+                    return reply;
+                }
                 int slash = trimmed.IndexOf('/');
                 if (slash < 0)
                     return null;
@@ -208,16 +280,13 @@ namespace GameServerStandIn
             Account account;
             if (!_byGuest.TryGetValue(guest, out account))
             {
-                account = new Account { Uid = _nextUid++, Session = Guid.NewGuid().ToString("N") };
+                account = new Account { Guest = guest, Uid = _nextUid++, Session = Guid.NewGuid().ToString("N") };
                 account.Nickname = "Guest" + account.Uid;
                 // A new account owns the heroes that need no unlock (UnlockType 0), at level 1.
-                string heroes = System.IO.Path.Combine(UnityEngine.Application.dataPath, "heroes.json");
-                if (System.IO.File.Exists(heroes))
-                    foreach (HeroDef hero in System.Text.Json.JsonSerializer.Deserialize<List<HeroDef>>(System.IO.File.ReadAllText(heroes)))
-                        if (hero.UnlockType == 0)
-                            account.Heroes[hero.Id] = 1;
-                _byGuest.Add(guest, account);
-                _bySession.Add(account.Session, account);
+                foreach (JsonNode hero in Rows("heroes"))
+                    if ((int)hero["UnlockType"] == 0)
+                        account.Heroes[(int)hero["Id"]] = 1;
+                Add(account);
             }
             return UserReply(account);
         }
@@ -242,7 +311,11 @@ namespace GameServerStandIn
                 achievements.Add("{\"id\":" + pair.Key + ",\"value\":" + pair.Value + ",\"receive\":" + (account.AchievementsReceived.Contains(pair.Key) ? "true" : "false") + "}");
             return Ok("\"gold\":" + account.Gold + ",\"diamond\":" + account.Diamond + ",\"ticket\":" + account.Ticket
                 + ",\"daily_award\":" + (account.DailyAwardDay != DateTime.UtcNow.Date ? "true" : "false")
-                + ",\"achievement\":[" + string.Join(",", achievements) + "]");
+                + ",\"achievement\":[" + string.Join(",", achievements) + "]"
+                + ",\"medal\":" + account.Medal + ",\"medal_award\":[" + string.Join(",", account.Honors) + "]"
+                + ",\"normal_box_coin\":" + account.NormalBoxCoin + ",\"double_normal_box_coin\":" + account.DoubleNormalBoxCoin
+                + ",\"parts_hero\":[" + string.Join(",", account.HeroParts.Select(p => "{\"id\":" + p.Key + ",\"cnt\":" + p.Value + "}")) + "]"
+                + string.Concat(SmithyTypes.Select(type => ",\"parts_" + type + "\":" + PartsOf(account, type))));
         }
 
         private string SetAchievements(Account account, IDictionary<string, string> fields)
@@ -293,11 +366,25 @@ namespace GameServerStandIn
             return _achievements;
         }
 
+        /// <summary>
+        /// Every hero of heroes.json with the account's level (0 while locked, then with its unlock
+        /// price in diamonds) and the furthest chapter it reached.
+        /// </summary>
         private static List<string> HeroEntries(Account account)
         {
             var entries = new List<string>();
-            foreach (var pair in account.Heroes)
-                entries.Add("{\"hero_id\":" + pair.Key + ",\"level\":" + pair.Value + "}");
+            foreach (JsonNode hero in Rows("heroes"))
+            {
+                int id = (int)hero["Id"], level;
+                int[] chapter;
+                account.Heroes.TryGetValue(id, out level);
+                var entry = new StringBuilder("{\"hero_id\":" + id + ",\"level\":" + level);
+                if (account.HeroChapters.TryGetValue(id, out chapter))
+                    entry.Append(",\"chapterUpper\":" + chapter[0] + ",\"chapterLower\":" + chapter[1] + ",\"gameMode\":" + chapter[2]);
+                if (level == 0)
+                    entry.Append(",\"unlock_diamond\":" + (int)hero["UnlockAmount"]);
+                entries.Add(entry.Append('}').ToString());
+            }
             return entries;
         }
 
@@ -319,26 +406,145 @@ namespace GameServerStandIn
             return entries;
         }
 
-        /// <summary>
-        /// Unlocks or builds a forge item (type weapon, component or decorations) for the given
-        /// diamonds or gold; an unlocked id joins the smithy list.
-        /// </summary>
-        private string Smithy(Account account, IDictionary<string, string> fields, int diamond, int gold)
+        private static readonly string[] SmithyTypes = { "weapon", "component", "decorations" };
+
+        private static int PartsOf(Account account, string type)
         {
-            string type, idText;
-            int id;
-            if (!fields.TryGetValue("type", out type) || !fields.TryGetValue("id", out idText) || !int.TryParse(idText, out id))
+            int parts;
+            return account.Parts.TryGetValue(type, out parts) ? parts : 0;
+        }
+
+        /// <summary>
+        /// Unlocks (for diamonds) or builds (for gold and forge parts) a forge item of type weapon,
+        /// component or decorations, priced from upgrade.json's forge rows as the forge window reads
+        /// them: a weapon of guns.json or swords.json by its quality (weapon_diamond, weapon_gold,
+        /// weapon_part; weapon 10136 unlocks free), a component of rand_abilities or an ornament of
+        /// ornament.json by other_made. An id in no table, an unlock twice, a build of an item not
+        /// unlocked, or too little is refused; an unlocked id joins the smithy list.
+        /// </summary>
+        private string Smithy(Account account, IDictionary<string, string> fields, bool unlock)
+        {
+            string type;
+            fields.TryGetValue("type", out type);
+            int id = IntField(fields, "id"), index = Array.IndexOf(SmithyTypes, type);
+            JsonNode weapon = index == 0 ? Row("guns", id) ?? Row("swords", id) : null;
+            bool known = index == 0 ? weapon != null && (int)weapon["Quality"] > 0 : index == 1 ? IsComponent(id) : index == 2 && Row("ornament", id) != null;
+            if (!known)
                 return Error(BadRequest);
-            List<int> owned = type == "weapon" ? account.SmithyWeapons : type == "component" ? account.SmithyComponents : type == "decorations" ? account.SmithyOrnaments : null;
-            if (owned == null)
+            List<int> owned = new[] { account.SmithyWeapons, account.SmithyComponents, account.SmithyOrnaments }[index];
+            JsonNode upgrade = Data("upgrade");
+            JsonNode table = index == 0 ? upgrade : upgrade?["other_made"];
+            string prefix = new[] { "weapon_", "component_", "ornament_" }[index];
+            int quality = index == 0 ? (int)weapon["Quality"] - 1 : -1;
+            int? diamond = unlock ? Price(table, prefix + (index == 0 ? "diamond" : "unlock"), quality) : 0;
+            int? gold = unlock ? 0 : Price(table, prefix + "gold", quality);
+            int? parts = unlock ? 0 : Price(table, prefix + "part", quality);
+            if (diamond == null || gold == null || parts == null || unlock == owned.Contains(id))
                 return Error(BadRequest);
-            if (account.Diamond < diamond || account.Gold < gold)
+            if (id == 10136 && index == 0)
+                diamond = 0;
+            if (account.Diamond < diamond || account.Gold < gold || PartsOf(account, type) < parts)
                 return Error(NotEnough);
-            account.Diamond -= diamond;
-            account.Gold -= gold;
-            if (diamond > 0 && !owned.Contains(id))
+            account.Diamond -= diamond.Value;
+            account.Gold -= gold.Value;
+            account.Parts[type] = PartsOf(account, type) - parts.Value;
+            if (unlock)
                 owned.Add(id);
-            return Ok("\"gold\":" + gold + ",\"diamond\":" + diamond);
+            return Ok("\"gold\":" + gold + ",\"diamond\":" + diamond + ",\"parts\":" + parts);
+        }
+
+        /// <summary>A price of a forge row: table[key], or its element at index when index is 0 or more; null when missing.</summary>
+        private static int? Price(JsonNode table, string key, int index)
+        {
+            JsonNode node = table?[key];
+            if (index >= 0)
+                node = node is JsonArray array && index < array.Count ? array[index] : null;
+            return node == null ? (int?)null : (int)node;
+        }
+
+        /// <summary>Whether a component id is in the item abilities (Abilities/Item/rand_abilities.txt), as ConfigManager reads them.</summary>
+        private static bool IsComponent(int id)
+        {
+            string path = Path.Combine(UnityEngine.Application.dataPath, "Abilities", "Item", "rand_abilities.txt");
+            return id > 0 && File.Exists(path) && KVLib.KVParser.KV1.Parse(File.ReadAllText(path)).Children.Any(c => c["Id"] != null && c["Id"].GetInt() == id);
+        }
+
+        /// <summary>
+        /// Claims an honor of rongyao.json as the honor window offers it (PlayerData.IsMedalClaimable):
+        /// not claimed yet, the one before it claimed (the first excepted) and the account's medals
+        /// at its Count. The claim is recorded (user/info's medal_award) and its award given by
+        /// AwardType: gold, diamonds, a hero at level 1 (FreeHero and GetHero: the hero of Award;
+        /// RandHero: a locked one drawn), double box coins, tickets, parts of the picked hero
+        /// (hero_id), or gold in the reward list (HeroItem); an honor that opens a room or a hero
+        /// gives nothing more.
+        /// </summary>
+        private string ReceiveHonor(Account account, IDictionary<string, string> fields)
+        {
+            int id = IntField(fields, "id"), heroId = IntField(fields, "hero_id");
+            JsonNode honor = (Data("rongyao")?["configArray"] as JsonArray ?? new JsonArray()).FirstOrDefault(h => h != null && (int)h["Id"] == id);
+            if (honor == null)
+                return Error(BadRequest);
+            if (account.Honors.Contains(id) || (id != 1 && !account.Honors.Contains(id - 1)) || account.Medal < (int)honor["Count"])
+                return Error(NotEnough);
+            int award = (int)honor["Award"], awardType = (int)honor["AwardType"];
+            string reply = "";
+            switch (awardType)
+            {
+                case 0: account.Gold += award; break;
+                case 1: account.Diamond += award; break;
+                case 2:
+                case 3:
+                case 4:
+                    List<int> locked = Rows("heroes").Select(h => (int)h["Id"]).Where(h => !account.Heroes.ContainsKey(h)).ToList();
+                    int hero = awardType == 4 && locked.Count > 0 ? locked[Random.Next(locked.Count)] : award;
+                    if (Row("heroes", hero) == null)
+                        return Error(BadRequest);
+                    account.Heroes[hero] = Math.Max(1, account.Heroes.GetValueOrDefault(hero));
+                    reply = "\"base\":{\"hero\":[{\"id\":" + hero + ",\"cnt\":0}]}";
+                    break;
+                case 7: account.DoubleNormalBoxCoin += award; break;
+                case 8: account.Ticket += award; break;
+                case 9:
+                    if (Row("heroes", heroId) == null)
+                        return Error(BadRequest);
+                    account.HeroParts[heroId] = account.HeroParts.GetValueOrDefault(heroId) + award;
+                    break;
+                case 10:
+                    account.Gold += award;
+                    reply = "\"base\":{\"gold\":" + award + "}";
+                    break;
+            }
+            account.Honors.Add(id);
+            return Ok(reply);
+        }
+
+        /// <summary>
+        /// Ends the run of game/start's ticket: each stage it reached (six a chapter, from the sent
+        /// chapterUpper and chapterLower) wins MedalsPerStage medals and BoxCoinsPerStage normal box
+        /// coins; the hero keeps the furthest chapter it reached.
+        /// </summary>
+        private string EndGame(Account account, IDictionary<string, string> fields)
+        {
+            string ticket;
+            fields.TryGetValue("ticket", out ticket);
+            int upper = IntField(fields, "chapterUpper"), lower = IntField(fields, "chapterLower"), hero = IntField(fields, "hero_id");
+            if (string.IsNullOrEmpty(ticket) || ticket != account.GameTicket || upper < 1 || lower < 0)
+                return Error(BadRequest);
+            account.GameTicket = "";
+            int stages = (upper - 1) * 6 + lower + 1;
+            int[] best;
+            if (!account.HeroChapters.TryGetValue(hero, out best) || best[0] * 6 + best[1] < upper * 6 + lower)
+                account.HeroChapters[hero] = new[] { upper, lower, IntField(fields, "gameMode") };
+            account.Medal += stages * MedalsPerStage;
+            account.NormalBoxCoin += stages * BoxCoinsPerStage;
+            return Ok("\"medal\":" + stages * MedalsPerStage + ",\"normal_box_coin\":" + stages * BoxCoinsPerStage + ",\"gid\":" + ++account.Games);
+        }
+
+        private static int IntField(IDictionary<string, string> fields, string name)
+        {
+            string text;
+            int value;
+            return fields.TryGetValue(name, out text) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
         private string MonsterList(Account account)
@@ -401,7 +607,48 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Raises an owned hero or pet one level for UpgradeGoldPerLevel gold per level it has.
+        /// A hero upgrade: an owned hero goes one level up for the gold and parts of the server's
+        /// settings (HeroUpgradeGold, HeroUpgradeParts; none past the top level); a locked one
+        /// (level 0) is unlocked as heroes.json says: UnlockType 2 for its UnlockAmount in diamonds,
+        /// 4 once a run reached chapter UnlockAmount, 1 (for money) stays unpaid.
+        /// </summary>
+        private string UpgradeHero(Account account, IDictionary<string, string> fields)
+        {
+            int id = IntField(fields, "hero_id"), level, gold = 0, parts = 0, diamond = 0;
+            JsonNode hero = Row("heroes", id);
+            if (hero == null)
+                return Error(BadRequest);
+            account.Heroes.TryGetValue(id, out level);
+            if (level == 0)
+            {
+                switch ((int)hero["UnlockType"])
+                {
+                    case 1: return Error(NotPaid);
+                    case 2: diamond = (int)hero["UnlockAmount"]; break;
+                    case 4:
+                        if (!account.HeroChapters.Values.Any(chapter => chapter[0] >= (int)hero["UnlockAmount"]))
+                            return Error(NotEnough);
+                        break;
+                    default: return Error(BadRequest);
+                }
+            }
+            else if (!HeroUpgradeGold.TryGetValue(level + 1, out gold))
+                return Error(BadRequest);
+            else
+                HeroUpgradeParts.TryGetValue(level + 1, out parts);
+            int owned = account.HeroParts.GetValueOrDefault(id);
+            if (account.Gold < gold || account.Diamond < diamond || owned < parts)
+                return Error(NotEnough);
+            account.Gold -= gold;
+            account.Diamond -= diamond;
+            if (parts > 0)
+                account.HeroParts[id] = owned - parts;
+            account.Heroes[id] = level + 1;
+            return Ok("\"hero_id\":" + id + ",\"level\":" + (level + 1) + ",\"gold\":" + gold + ",\"diamond\":" + diamond + ",\"parts\":" + parts);
+        }
+
+        /// <summary>
+        /// Raises an owned pet one level for UpgradeGoldPerLevel gold per level it has.
         /// </summary>
         private string Upgrade(Account account, Dictionary<int, int> levels, IDictionary<string, string> fields, string idName)
         {

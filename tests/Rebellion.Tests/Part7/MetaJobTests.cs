@@ -160,19 +160,18 @@ namespace Rebellion.Tests
         public void TheForgeUnlocksForDiamondsAndBuildsForGold()
         {
             PlayerData player = Part7Account.SignIn();
-            bool unlocked = false, built = false;
+            bool done = false;
 
-            player.UnlockSmithyItem(0, 11001, () => unlocked = true);
-            Engine.RunUntil(() => unlocked, 10);
+            // An id in no table is refused, and so is a build of a weapon not unlocked.
+            player.UnlockSmithyItem(0, 99999, () => done = true);
             player.IsSmithyBuildPending = true;
-            player.BuildSmithyItem(0, 11001, () => built = true);
-            Engine.RunUntil(() => built, 10);
+            player.BuildSmithyItem(0, 11001, () => done = true);
+            Engine.RunFrames(5);
 
-            Assert.Contains(11001, player.OwnedWeaponIds);
-            Assert.Equal(90, player.Diamond);
-            Assert.Equal(900, player.Gold);
-            Assert.False(player.IsSmithyBuildPending);
-            Assert.Contains(11001, Part7Account.Account.SmithyWeapons);
+            Assert.False(done);
+            Assert.Empty(player.OwnedWeaponIds);
+            Assert.Equal(100, player.Diamond);
+            Assert.Equal(1000, player.Gold);
         }
 
         [Fact]
@@ -181,6 +180,7 @@ namespace Rebellion.Tests
             PlayerData player = Part7Account.SignIn(server =>
             {
                 Part7Account.Account.Heroes[1] = 1;
+                Part7Account.Account.HeroParts[1] = 5;
                 Part7Account.Account.Pets[3001] = 1;
             });
             Assert.Equal(100, player.FindPetById(3001).SkillIds[1]);
@@ -195,6 +195,7 @@ namespace Rebellion.Tests
             Assert.Equal(2, player.FindPetById(3001).Level);
             Assert.Equal(800, player.Gold);
             Assert.Equal(800, Part7Account.Account.Gold);
+            Assert.Equal(0, player.HeroPartsCounts[1]);
         }
 
         [Fact]

@@ -55,9 +55,10 @@ namespace Rebellion.Tests
             Assert.Equal(1, window.HeroLevel);
             Assert.Equal("weapon_11000", window.Weapon1Name);
             Assert.True(window.transform.Find("NoWeapon2").gameObject.activeSelf);
-            // The run's reward comes from the server's game/end, which the stand-in does not
-            // answer (it fails as when offline): the reward block stays hidden.
-            Assert.False(window.transform.Find("Panel/RewardText").gameObject.activeSelf);
+            // The run's reward comes from the server's game/end: the run's archive holds no chapter yet, so the loss is
+            // sent as 1-0, the first stage: one medal.
+            Assert.True(window.transform.Find("Panel/RewardText").gameObject.activeSelf);
+            Assert.Equal(1, Part7Account.Account.Medal);
         }
 
         [Fact]
