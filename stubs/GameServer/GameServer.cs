@@ -474,9 +474,9 @@ namespace GameServerStandIn
         /// not claimed yet, the one before it claimed (the first excepted) and the account's medals
         /// at its Count. The claim is recorded (user/info's medal_award) and its award given by
         /// AwardType: gold, diamonds, a hero at level 1 (FreeHero and GetHero: the hero of Award;
-        /// RandHero: a locked one drawn), double box coins, tickets, parts of the picked hero
-        /// (hero_id), or gold in the reward list (HeroItem); an honor that opens a room or a hero
-        /// gives nothing more.
+        /// RandHero: a locked one drawn; OpenHero: the hero of Award, as hero 3's row says), double
+        /// box coins, tickets, parts of the picked hero (hero_id), or gold in the reward list
+        /// (HeroItem); an honor that opens a room gives nothing more.
         /// </summary>
         private string ReceiveHonor(Account account, IDictionary<string, string> fields)
         {
@@ -492,6 +492,11 @@ namespace GameServerStandIn
             {
                 case 0: account.Gold += award; break;
                 case 1: account.Diamond += award; break;
+                case 6:
+                    if (Row("heroes", award) == null)
+                        return Error(BadRequest);
+                    account.Heroes[award] = Math.Max(1, account.Heroes.GetValueOrDefault(award));
+                    break;
                 case 2:
                 case 3:
                 case 4:
@@ -610,7 +615,8 @@ namespace GameServerStandIn
         /// A hero upgrade: an owned hero goes one level up for the gold and parts of the server's
         /// settings (HeroUpgradeGold, HeroUpgradeParts; none past the top level); a locked one
         /// (level 0) is unlocked as heroes.json says: UnlockType 2 for its UnlockAmount in diamonds,
-        /// 4 once a run reached chapter UnlockAmount, 1 (for money) stays unpaid.
+        /// 3 once honor UnlockAmount is claimed, 4 once a run reached chapter UnlockAmount, 1 (for
+        /// money) stays unpaid.
         /// </summary>
         private string UpgradeHero(Account account, IDictionary<string, string> fields)
         {
@@ -625,6 +631,10 @@ namespace GameServerStandIn
                 {
                     case 1: return Error(NotPaid);
                     case 2: diamond = (int)hero["UnlockAmount"]; break;
+                    case 3:
+                        if (!account.Honors.Contains((int)hero["UnlockAmount"]))
+                            return Error(NotEnough);
+                        break;
                     case 4:
                         if (!account.HeroChapters.Values.Any(chapter => chapter[0] >= (int)hero["UnlockAmount"]))
                             return Error(NotEnough);
