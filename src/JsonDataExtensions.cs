@@ -19,4 +19,13 @@ public static class JsonDataExtensions
         value = null;
         return false;
     }
+
+    /// <summary>
+    /// Reads a JSON number, whole or fractional, as a float. LitJson's own cast to float goes
+    /// through long and throws on a fractional number.
+    /// </summary>
+    public static float ToFloat(this JsonData data)
+    {
+        return data.IsDouble ? (float)(double)data : (long)data;
+    }
 }

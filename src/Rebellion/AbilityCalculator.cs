@@ -174,7 +174,7 @@ namespace Rebellion
                 }
                 else if (chanceData.IsDouble)
                 {
-                  entry.Chance = (float)chanceData;
+                  entry.Chance = chanceData.ToFloat();
                 }
               }
               else
@@ -282,7 +282,7 @@ namespace Rebellion
           {
             if (monsterCountRateData.IsDouble)
             {
-              route.MinDifficulty = (float)monsterCountRateData;
+              route.MinDifficulty = monsterCountRateData.ToFloat();
             }
             else if (monsterCountRateData.IsInt)
             {
@@ -294,7 +294,7 @@ namespace Rebellion
           {
             if (coinCountRateData.IsDouble)
             {
-              route.MaxDifficulty = (float)coinCountRateData;
+              route.MaxDifficulty = coinCountRateData.ToFloat();
             }
             else if (coinCountRateData.IsInt)
             {
@@ -321,7 +321,7 @@ namespace Rebellion
 
               if (entryData.TryGetValue("DropChance", out var dropChanceData))
               {
-                entry.DropChance = (float)dropChanceData;
+                entry.DropChance = dropChanceData.ToFloat();
               }
 
               if (entryData.TryGetValue("Quality", out var qualityData))
@@ -491,7 +491,7 @@ namespace Rebellion
               {
                 if (chanceData.IsDouble)
                 {
-                  entry.Chance = (float)chanceData;
+                  entry.Chance = chanceData.ToFloat();
                 }
                 else if (chanceData.IsInt)
                 {
@@ -527,7 +527,7 @@ namespace Rebellion
 
           if (routeData.TryGetValue("SoulPieceRate", out var soulPieceRateData))
           {
-            route.Weight = (float)soulPieceRateData;
+            route.Weight = soulPieceRateData.ToFloat();
           }
 
           if (routeData.TryGetValue("Luckly", out var lucklyData))
@@ -555,7 +555,7 @@ namespace Rebellion
                 }
                 else if (chanceData.IsDouble)
                 {
-                  entry.Chance = (float)chanceData;
+                  entry.Chance = chanceData.ToFloat();
                 }
               }
 
@@ -567,7 +567,7 @@ namespace Rebellion
           // applies.
           if (routeData.TryGetValue("InsertExtraMapChance", out var insertExtraMapChanceData))
           {
-            route.Rarity = (float)insertExtraMapChanceData;
+            route.Rarity = insertExtraMapChanceData.ToFloat();
           }
           else
           {
@@ -599,7 +599,7 @@ namespace Rebellion
                 }
                 else if (chanceData.IsDouble)
                 {
-                  entry.Chance = (float)chanceData;
+                  entry.Chance = chanceData.ToFloat();
                 }
               }
               else

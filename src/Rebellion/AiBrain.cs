@@ -235,7 +235,7 @@ namespace Rebellion
                 stateData.TryGetValue("runtime", out data);
                 if (data != null)
                 {
-                    plan.Duration = (float)data;
+                    plan.Duration = data.ToFloat();
                 }
                 stateData.TryGetValue("actions", out data);
                 plan.Behaviours = new Geometry.AiAction[data.Count];
@@ -287,7 +287,7 @@ namespace Rebellion
                                     if (States[k].Name == key)
                                     {
                                         probabilityTransition.states[count] = States[k];
-                                        probabilityTransition.prabilities[count++] = (float)weightData;
+                                        probabilityTransition.prabilities[count++] = weightData.ToFloat();
                                         break;
                                     }
                                 }
@@ -348,7 +348,7 @@ namespace Rebellion
             jdBtActionData.TryGetValue("interval", out extra);
             if (extra != null)
             {
-                interval = (float)extra;
+                interval = extra.ToFloat();
             }
         }
 

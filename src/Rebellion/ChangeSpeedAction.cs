@@ -58,10 +58,10 @@ namespace Rebellion
                 return;
             }
 
-            this.speed = (float)data;
+            this.speed = data.ToFloat();
             if (jnode.TryGetValue("duration", out data))
             {
-                this.duration = (float)data;
+                this.duration = data.ToFloat();
             }
         }
     }

@@ -204,7 +204,7 @@ namespace Rebellion
 
             LitJson.JsonData data;
             if (json.TryGetValue("off", out data))
-                distance = (float)(float)data;
+                distance = data.ToFloat();
 
             if (json.TryGetValue("style", out data))
                 style = (int)data;

@@ -40,7 +40,7 @@ namespace Rebellion
 
             LitJson.JsonData obj;
             json.TryGetValue("healthpercent", out obj);
-            healthPercent = (float)(float)obj;
+            healthPercent = obj.ToFloat();
         }
     }
 }

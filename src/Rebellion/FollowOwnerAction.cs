@@ -119,7 +119,7 @@ namespace Rebellion
             base.LoadParameters(data);
             JsonData jsonData;
             data.TryGetValue("range", out jsonData);
-            range = (float)jsonData;
+            range = jsonData.ToFloat();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Rebellion
             base.LoadFromJson(data);
             JsonData jsonData;
             data.TryGetValue("range", out jsonData);
-            range = (float)jsonData;
+            range = jsonData.ToFloat();
         }
     }
 }

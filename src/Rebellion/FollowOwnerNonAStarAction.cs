@@ -71,10 +71,10 @@ namespace Rebellion
             base.LoadParameters(data);
             JsonData jsonData;
             data.TryGetValue("range", out jsonData);
-            range = (float)jsonData;
+            range = jsonData.ToFloat();
             // The key is "maxrange", all lowercase.
             data.TryGetValue("maxrange", out jsonData);
-            maxRange = (float)jsonData;
+            maxRange = jsonData.ToFloat();
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Rebellion
                 ProgressText = $"{speedLv}/{GameConfig.ConfigInt06}";
                 Progress = (float)speedLv / (float)GameConfig.ConfigInt06;
                 Description = string.Format(LocalizationManager.Translate("basement_hero_speed_upgrade_description"),
-                    (float)config[speedLv]["speed"]);
+                    config[speedLv]["speed"].ToFloat());
             }
         }
 

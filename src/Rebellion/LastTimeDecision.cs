@@ -49,12 +49,12 @@ namespace Rebellion
             {
                 if (jsonData.IsArray)
                 {
-                    lastTimes = new float[] { (float)jsonData[0], (float)jsonData[1] };
+                    lastTimes = new float[] { jsonData[0].ToFloat(), jsonData[1].ToFloat() };
                     currTime = Random.Range(lastTimes[0], lastTimes[1]);
                 }
                 else
                 {
-                    lastTimes = new float[] { (float)jsonData };
+                    lastTimes = new float[] { jsonData.ToFloat() };
                     currTime = lastTimes[0];
                 }
             }

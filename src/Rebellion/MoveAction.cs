@@ -96,17 +96,17 @@ namespace Rebellion {
 			JsonData childData;
 			if (jsonData.TryGetValue("range", out childData)) {
 				if (childData.IsArray) {
-					m_moveRange[0] = (float)childData[0];
-					m_moveRange[1] = (float)childData[1];
+					m_moveRange[0] = childData[0].ToFloat();
+					m_moveRange[1] = childData[1].ToFloat();
 				} else {
-					m_moveRange[0] = m_moveRange[1] = (float)childData;
+					m_moveRange[0] = m_moveRange[1] = childData.ToFloat();
 				}
 			} else {
 				if (jsonData.TryGetValue("minrange", out childData)) {
-					m_moveRange[0] = (float)childData;
+					m_moveRange[0] = childData.ToFloat();
 				}
 				if (jsonData.TryGetValue("maxrange", out childData)) {
-					m_moveRange[1] = (float)childData;
+					m_moveRange[1] = childData.ToFloat();
 				}
 			}
 

@@ -64,7 +64,7 @@ namespace Rebellion {
 
 			jsonData.TryGetValue("interval", out child);
 			if (child != null) {
-				m_interval = (float)child;
+				m_interval = child.ToFloat();
 			}
 		}
 	}

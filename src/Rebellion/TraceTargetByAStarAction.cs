@@ -96,7 +96,7 @@ namespace Rebellion {
 			base.LoadParameters(jsonData);
 			JsonData child;
 			jsonData.TryGetValue("interval", out child);
-			m_interval = (float)child;
+			m_interval = child.ToFloat();
 		}
 	}
 }
