@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 namespace Promises
 {
@@ -64,7 +65,7 @@ namespace Promises
     /// </summary>
     public class Promise : IPromise2
     {
-        /// <summary>Raised for a rejection that reaches Done with no handler.</summary>
+        /// <summary>Raised for a rejection that reaches Done; with no subscriber it is logged.</summary>
         public static event EventHandler<Exception> UnhandledException;
 
         private readonly Settlement<object> settlement = new Settlement<object>();
@@ -120,7 +121,14 @@ namespace Promises
 
         internal static void PropagateUnhandled(Exception ex)
         {
-            UnhandledException?.Invoke(null, ex);
+            if (UnhandledException != null)
+            {
+                UnhandledException(null, ex);
+            }
+            else
+            {
+                Debug.LogException(ex);
+            }
         }
 
         public IPromise2 Then(Action onResolved)
@@ -351,6 +359,12 @@ namespace Promises
             var handlers = rejectHandlers;
             Settle(PromiseState.Rejected, "reject");
             exception = ex;
+            // A throw from a handler that reaches a promise with no handler waiting is logged, as
+            // the engine logs a throw from a callback.
+            if (handlers == null && ex.Data.Contains(Settlement.ThrownKey))
+            {
+                Debug.LogException(ex);
+            }
             handlers?.ForEach(handler => handler(ex));
         }
 
@@ -387,6 +401,9 @@ namespace Promises
     /// <summary>The steps of a chained handler that Promise and Promise2 share.</summary>
     internal static class Settlement
     {
+        /// <summary>Marks, in Exception.Data, an exception that a handler threw.</summary>
+        public const string ThrownKey = "Promises.ThrownByHandler";
+
         /// <summary>Runs action, then onDone; a throw from action goes to onError instead.</summary>
         public static void Run(Action action, Action onDone, Action<Exception> onError)
         {
@@ -396,6 +413,7 @@ namespace Promises
             }
             catch (Exception ex)
             {
+                ex.Data[ThrownKey] = true;
                 onError(ex);
                 return;
             }
@@ -412,6 +430,7 @@ namespace Promises
             }
             catch (Exception ex)
             {
+                ex.Data[ThrownKey] = true;
                 onError(ex);
                 return;
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Newtonsoft.Json;
@@ -34,8 +35,8 @@ namespace Rebellion
 		private object syncRoot = new object();
 
 		/// <summary>
-		/// Creates the tables, then loads the rows. When several rows share a key, only the first
-		/// one read is kept, and the rest are neither shown nor saved again.
+		/// Creates the tables, then loads the rows. SaveWorker adds a row on each save, so the rows
+		/// are read newest first and the first one read per key is kept.
 		/// </summary>
 		public GameStatistics()
 		{
@@ -43,7 +44,7 @@ namespace Rebellion
 			localDatabase.CreateTable<PlayerStats>();
 			localDatabase.CreateTable<CreepKillRecord2>();
 			localDatabase.CreateTable<CreepKillRecord>();
-			foreach (PlayerStats item in localDatabase.GetTable<PlayerStats>())
+			foreach (PlayerStats item in localDatabase.GetTable<PlayerStats>().Reverse())
 			{
 				// A PlayerStats row stores the stat type in Value and the count in Timestamp.
 				StatType2 key = (StatType2)item.Value;
@@ -53,7 +54,7 @@ namespace Rebellion
 					statsList.Add(item);
 				}
 			}
-			foreach (CreepKillRecord2 item2 in localDatabase.GetTable<CreepKillRecord2>())
+			foreach (CreepKillRecord2 item2 in localDatabase.GetTable<CreepKillRecord2>().Reverse())
 			{
 				if (!keyedStats.ContainsKey(item2.KillCount))
 				{
@@ -61,7 +62,7 @@ namespace Rebellion
 					keyedStatsList.Add(item2);
 				}
 			}
-			foreach (CreepKillRecord item3 in localDatabase.GetTable<CreepKillRecord>())
+			foreach (CreepKillRecord item3 in localDatabase.GetTable<CreepKillRecord>().Reverse())
 			{
 				if (!creepKills.ContainsKey(item3.CreepIndex))
 				{

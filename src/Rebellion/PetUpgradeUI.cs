@@ -46,7 +46,7 @@ namespace Rebellion
 
         public override void OnUpgradeClicked()
         {
-            if (PlayerProfile.Instance.Currency < upgradePriceValue)
+            if (ModuleLocator.Get<PlayerData>().Gold < upgradePriceValue)
             {
                 Singleton<SoundManager>.Instance.PlaySound(9008, false);
 
@@ -54,7 +54,7 @@ namespace Rebellion
                 return;
             }
 
-            // UpgradePet runs only when currency covers the displayed price.
+            // UpgradePet runs only when the account's gold covers the displayed price.
             ModuleLocator.Get<PlayerData>().UpgradePet(_petId, OnPetUpgradeSuccess);
         }
 

@@ -280,7 +280,7 @@ namespace Rebellion
 
         {
 
-            ModuleLocator.Get<LocalDatabase>().Insert(this, true);
+            ModuleLocator.Get<LocalDatabase>().Update(this, true);
 
         }
 
