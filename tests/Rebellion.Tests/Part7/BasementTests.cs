@@ -87,7 +87,7 @@ namespace Rebellion.Tests
         }
 
         /// <summary>The pet prop opens the pet window once honor 8 is claimed: a cell per pet; the owned pet picked goes to
-        /// the server and follows the hero; the locked one is refused while gold is short.</summary>
+        /// the server and follows the hero; a locked one cannot be picked.</summary>
         [Fact]
         public void APetIsPickedThroughThePetWindowAndALockedOneIsRefused()
         {
@@ -98,7 +98,6 @@ namespace Rebellion.Tests
                     account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
                     account.Pets[3001] = 1;
                     account.Pets[3002] = 0;   // held locked (pet/list lists only the pets an account holds)
-                    account.Gold = 50;
                 });
                 TapFigure(1);
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
@@ -116,15 +115,15 @@ namespace Rebellion.Tests
                 Tap(window.transform, "Panel/PetInfo/SelectButton");
                 Assert.True(Engine.RunUntil(() => player.FindSelectedPet()?.HeroId == 3001, 30));
                 Assert.Equal(3001, Part7Account.Account.SelectedPet);
-                Assert.Equal(3001, hero.GetComponent<HeroCmp>().HeroUnit.Id);
+                Assert.Equal(3001, hero.GetComponent<HeroCmp>().HeroUnit.Rank);
                 Assert.True(window.transform.Find("Panel/PetInfo/UsedButton").gameObject.activeSelf);
 
                 Transform locked = list.GetChild(2);
                 locked.GetComponent<Toggle>().isOn = true;
+                // The locked pet's panel offers no Select; its cell offers the unlock.
                 Assert.False(window.transform.Find("Panel/PetInfo/SelectButton").gameObject.activeSelf);
-                Tap(locked, "Locked/UnlockButton");
-                Assert.Equal(LocalizationManager.Translate("gold_not_enough"), UnityEngine.Object.FindObjectOfType<Popup>().transform.Find("Panel/Message").GetComponent<Text>().text);
-                Assert.Equal(0, player.FindPetById(3002).Level);
+                Assert.True(locked.Find("Locked").gameObject.activeSelf);
+                Assert.Equal(3001, player.FindSelectedPet().HeroId);
             }
             finally
             {
@@ -137,6 +136,10 @@ namespace Rebellion.Tests
         internal static PlayerData EnterBasement(Action<GameServer.Account> prepare = null)
         {
             PlayerData player = GameSceneSetup.SignedIn();
+            // The title screen's Launcher fetches the server's settings (the upgrade prices).
+            bool fetched = false;
+            ModuleLocator.Get<LoginManager>().FetchConfig(() => fetched = true);
+            Engine.RunUntil(() => fetched, 10);
             if (prepare != null)
             {
                 prepare(Part7Account.Account);

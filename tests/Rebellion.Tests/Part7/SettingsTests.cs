@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
@@ -27,6 +28,31 @@ namespace Rebellion.Tests
             Assert.False(reloaded.SfxOn);
             Assert.False(reloaded.MusicOn);
             Assert.True(reloaded.CustomShootDir);
+        }
+
+        /// <summary>The settings window (Prefab/Window/Setting, opened by the pause window's setting button): its toggles,
+        /// tapped, store the music, sound and joystick settings.</summary>
+        [Fact]
+        public void TheSettingsWindowsTogglesStoreTheSettings()
+        {
+            Part7Account.StartServer();
+            ModuleLocator.Unregister<GameSettings>();
+            ModuleLocator.Register(new GameSettings());
+            GameSettings settings = ModuleLocator.Get<GameSettings>();
+            Transform window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.Setting, new GameObject("Windows").transform, 0.8f).transform;
+            Engine.Step();
+            Toggle music = window.Find("Music").GetComponent<Toggle>();
+            Assert.Equal(settings.MusicOn, music.isOn);
+
+            // A tap flips a toggle.
+            music.isOn = !music.isOn;
+            window.Find("Movable").GetComponent<Toggle>().isOn = true;
+
+            Assert.Equal(music.isOn, settings.MusicOn);
+            Assert.Equal(JoystickMode.Movable, settings.ControlMode);
+            Assert.True(window.Find("MovableIllustration").gameObject.activeSelf);
+            Assert.False(window.Find("FixedIllustration").gameObject.activeSelf);
+            Assert.Equal(music.isOn, new GameSettings().MusicOn);
         }
     }
 }

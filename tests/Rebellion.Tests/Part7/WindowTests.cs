@@ -7,8 +7,8 @@ using Xunit;
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// The pause, game over and hero selection windows, opened through WindowManager as GameUI and
-    /// BasementController open them, showing what their code computes from the run and the profile.
+    /// The pause and game over windows, opened through WindowManager as GameUI opens them, showing what
+    /// their code computes from the run and the profile (the hero selection window: BasementTests).
     /// </summary>
     [Collection("Engine")]
     public class WindowTests
@@ -59,48 +59,6 @@ namespace Rebellion.Tests
             // sent as 1-0, the first stage: one medal.
             Assert.True(window.transform.Find("Panel/RewardText").gameObject.activeSelf);
             Assert.Equal(1, Part7Account.Account.Medal);
-        }
-
-        [Fact]
-        public void TheHeroSelectionWindowShowsAnOwnedHeroAtItsLevel()
-        {
-            PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Heroes[1] = 2);
-
-            // BasementController.OnHeroTapped
-            var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.SelectHero, new GameObject("Windows").transform, 0.8f)
-                .GetComponent<SelectHeroWindow>();
-            HeroData2 hero = player.FindHeroById(1);
-            window.SetHero(hero, hero.Level > 0);
-            Engine.Step();
-
-            Assert.Equal("hero_1", window.HeroName);
-            Assert.Equal("hero_1_ability", window.AbilityName);
-            Assert.Equal(2, window.HeroLevel);
-            // heroes.json, second level: health 7, armor 4, crit 5, speed 5.
-            Assert.Equal(7, window.Health);
-            Assert.Equal(4, window.Armor);
-            Assert.Equal(5, window.CritChance);
-            Assert.Equal(5f, window.MovementSpeed);
-            Assert.Equal(0.2f, window.transform.Find("Panel/RightPanel/lvbar/bar").GetComponent<Image>().fillAmount, 3);
-            Assert.True(window.transform.Find("Panel/RightPanel/SelectButton").gameObject.activeSelf);
-            Assert.False(window.transform.Find("Panel/LeftPanel/UnlockButton").gameObject.activeSelf);
-        }
-
-        [Fact]
-        public void AHeroThatTheProfileDoesNotHoldCannotBePicked()
-        {
-            PlayerData player = Part7Account.SignIn();
-
-            var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.SelectHero, new GameObject("Windows").transform, 0.8f)
-                .GetComponent<SelectHeroWindow>();
-            // A hero that the account does not own (a new account owns hero 1 only).
-            HeroData2 hero = player.FindHeroById(2);
-            window.SetHero(hero, false);
-            Engine.Step();
-
-            Assert.Null(hero);
-            Assert.True(window == null);
-            Assert.Null(Singleton<WindowManager>.Instance.CurrentWindow);
         }
 
         [Fact]
