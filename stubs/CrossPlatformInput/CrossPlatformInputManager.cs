@@ -1,4 +1,4 @@
-// Stand-in for UnityStandardAssets.CrossPlatformInput (virtual joystick and buttons): an input device is not rebuilt; buttons and axes hold what the host sets.
+// Stand-in for UnityStandardAssets.CrossPlatformInput (virtual joystick and buttons): an input device is not rebuilt; buttons and axes hold what the host sets, seen from the next frame.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,13 +10,26 @@ namespace UnityStandardAssets.CrossPlatformInput
         Movable
     }
 
-    /// <summary>Virtual buttons and axes. A press or release counts as "Down"/"Up" during the frame it happens.</summary>
+    /// <summary>Virtual buttons and axes. A press or release made during frame N (or between frames N and N+1) counts as
+    /// "Down"/"Up" during frame N+1 only; a button is held from its press to its release; an axis holds its value.</summary>
     public static class CrossPlatformInputManager
     {
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         private static readonly HashSet<string> held = new HashSet<string>();
         private static readonly Dictionary<string, int> pressedFrame = new Dictionary<string, int>();
         private static readonly Dictionary<string, int> releasedFrame = new Dictionary<string, int>();
+
+        static CrossPlatformInputManager()
+        {
+            // A new engine (Engine.Reset) starts with no button held and every axis at rest.
+            Engine.OnReset += () =>
+            {
+                axes.Clear();
+                held.Clear();
+                pressedFrame.Clear();
+                releasedFrame.Clear();
+            };
+        }
 
         public static float GetAxis(string name)
         {
@@ -37,13 +50,13 @@ namespace UnityStandardAssets.CrossPlatformInput
         public static bool GetButtonDown(string name)
         {
             int frame;
-            return pressedFrame.TryGetValue(name, out frame) && frame == Time.frameCount;
+            return pressedFrame.TryGetValue(name, out frame) && frame == Time.frameCount - 1;
         }
 
         public static bool GetButtonUp(string name)
         {
             int frame;
-            return releasedFrame.TryGetValue(name, out frame) && frame == Time.frameCount;
+            return releasedFrame.TryGetValue(name, out frame) && frame == Time.frameCount - 1;
         }
 
         public static void SetButtonDown(string name)

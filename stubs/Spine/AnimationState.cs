@@ -11,6 +11,7 @@ namespace Spine
         internal bool completedOnce;
         internal bool started;
         internal bool isEmpty;
+        internal bool eventsApplied;
 
         public AnimationEntry Animation { get; internal set; }
         public int TrackIndex { get; internal set; }
@@ -244,32 +245,32 @@ namespace Spine
             }
         }
 
-        /// <summary>Fires the animation's events whose time was passed between before and the entry's TrackTime.</summary>
+        /// <summary>
+        /// Fires the animation's events whose time was passed between before and the entry's TrackTime (on the entry's
+        /// first update also those at time 0, as Spine's last applied time starts below 0); a clip that does not loop,
+        /// or lasts 0, passes its events once.
+        /// </summary>
         private static void FireEvents(TrackEntry entry, float before)
         {
-            AnimationEntry animation = entry.Animation;
-            float length = entry.AnimationEnd;
-            if (animation == null || length <= 0f)
+            var timeline = entry.Animation == null ? null : entry.Animation.Timelines.Find(t => t is EventTimeline) as EventTimeline;
+            if (timeline == null || timeline.Events == null)
                 return;
-            for (int t = 0; t < animation.Timelines.Count; t++)
+            float from = entry.eventsApplied ? before : -1f;
+            entry.eventsApplied = true;
+            float length = entry.AnimationEnd, to = entry.TrackTime;
+            bool once = !entry.Loop || length <= 0f;
+            if (once)
+                to = Math.Min(to, Math.Max(length, 0f));
+            for (float loopStart = once ? 0f : Math.Max(0f, (float)Math.Floor(from / length) * length); loopStart <= to; loopStart += length)
             {
-                var timeline = animation.Timelines.Items[t] as EventTimeline;
-                if (timeline == null || timeline.Events == null)
-                    continue;
-                float from = before, to = entry.TrackTime;
-                if (!entry.Loop)
-                    to = Math.Min(to, length);
-                for (float loopStart = (float)Math.Floor(from / length) * length; loopStart < to; loopStart += length)
+                foreach (SpineEventArgs e in timeline.Events)
                 {
-                    foreach (SpineEventArgs e in timeline.Events)
-                    {
-                        float at = loopStart + e.Time;
-                        if (at > from && at <= to || (from == 0f && at == 0f && loopStart == 0f))
-                            entry.FireEvent(e);
-                    }
-                    if (!entry.Loop)
-                        break;
+                    float at = loopStart + e.Time;
+                    if (at > from && at <= to)
+                        entry.FireEvent(e);
                 }
+                if (once)
+                    break;
             }
         }
 

@@ -4,9 +4,31 @@ using UnityEngine.UI;
 
 namespace Spine.Unity
 {
-    /// <summary>A skeleton asset. The project ships no Spine files, so a new asset holds blank skeleton data.</summary>
+    /// <summary>
+    /// A skeleton asset, read from a JSON file of the data folder (Resources): its animations with their duration and
+    /// the events keyed in them, { "animations": [ { "name": "attack", "duration": 0.4, "events": [ { "name": "fire",
+    /// "time": 0.1 } ] } ] }. No Spine art ships: a new asset, or one whose file lists nothing, holds blank data.
+    /// </summary>
     public class SkeletonDataAsset : ScriptableObject
     {
+        [System.Serializable]
+        public class Clip
+        {
+            public string name;
+            public float duration;
+            public System.Collections.Generic.List<EventKey> events;
+        }
+
+        [System.Serializable]
+        public class EventKey
+        {
+            public string name;
+            public float time;
+        }
+
+        /// <summary>The animations of the asset's file.</summary>
+        public System.Collections.Generic.List<Clip> animations;
+
         private SkeletonData skeletonData;
         private AnimationStateData stateData;
         private Skeleton skeleton;
@@ -16,7 +38,19 @@ namespace Spine.Unity
             get
             {
                 if (skeletonData == null)
+                {
                     skeletonData = new SkeletonData { Name = name };
+                    foreach (Clip clip in animations ?? new System.Collections.Generic.List<Clip>())
+                    {
+                        var keys = new System.Collections.Generic.List<SpineEventArgs>();
+                        foreach (EventKey key in clip.events ?? new System.Collections.Generic.List<EventKey>())
+                            keys.Add(new SpineEventArgs(key.time, new EventData(key.name)));
+                        keys.Sort((x, y) => x.Time.CompareTo(y.Time));
+                        var timelines = new ItemList<Timeline>();
+                        timelines.Add(new EventTimeline(keys.ToArray()));
+                        skeletonData.Animations.Add(new AnimationEntry(clip.name, timelines, clip.duration));
+                    }
+                }
                 return skeletonData;
             }
         }

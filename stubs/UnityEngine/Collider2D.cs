@@ -1,4 +1,4 @@
-// Stands in for Unity's 2D colliders and Rigidbody2D: shapes and body values that are held, not simulated; a collider's bounds follow its transform.
+// Stands in for Unity's 2D colliders and Rigidbody2D: shapes and body values; bodies move by their velocity at each fixed step (Physics2D.Simulate), no solver; a collider's bounds follow its transform.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -147,11 +147,44 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>Holds its body values; forces change the velocity, and nothing moves by itself.</summary>
+    /// <summary>Holds its body values; forces change the velocity. At each fixed step a simulated Dynamic or Kinematic
+    /// body moves its transform by its velocity, or to the position given to MovePosition (Physics2D.Simulate).</summary>
     public class Rigidbody2D : Component
     {
+        private static readonly List<Rigidbody2D> s_All = new List<Rigidbody2D>();
         private bool sleeping;
+        private Vector2? moveTo;
 
+        public Rigidbody2D()
+        {
+            lock (s_All)
+                s_All.Add(this);
+        }
+
+        /// <summary>The bodies not yet destroyed.</summary>
+        internal static Rigidbody2D[] All()
+        {
+            lock (s_All)
+            {
+                s_All.RemoveAll(b => b == null);
+                return s_All.ToArray();
+            }
+        }
+
+        /// <summary>One fixed step: a pending MovePosition, else the velocity times the step.</summary>
+        internal void Step(float dt)
+        {
+            Vector2? target = moveTo;
+            moveTo = null;
+            if (!simulated || bodyType == RigidbodyType2D.Static || !gameObject.IsLive)
+                return;
+            if (target.HasValue)
+                position = target.Value;
+            else if (velocity != Vector2.zero)
+                position += velocity * dt;
+        }
+
+        public RigidbodyType2D bodyType { get; set; }
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
@@ -173,7 +206,8 @@ namespace UnityEngine
             set => transform.rotation = Quaternion.Euler(0f, 0f, value);
         }
 
-        public void MovePosition(Vector2 position) => this.position = position;
+        /// <summary>Moves the body to position at the next fixed step.</summary>
+        public void MovePosition(Vector2 position) => moveTo = position;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
@@ -191,5 +225,12 @@ namespace UnityEngine
 
         public bool IsSleeping() => sleeping;
         public void WakeUp() => sleeping = false;
+    }
+
+    public enum RigidbodyType2D
+    {
+        Dynamic,
+        Kinematic,
+        Static,
     }
 }

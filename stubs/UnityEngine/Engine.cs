@@ -9,7 +9,7 @@ namespace UnityEngine
     /// <summary>
     /// The frame loop. A host registers scenes (RegisterScene), loads one (SceneManager.LoadScene),
     /// then calls Step / RunFrames. Each frame: pending scene loads, Time advance, Start of new scripts,
-    /// FixedUpdate steps (+ WaitForFixedUpdate coroutines, OnFixedUpdate hook), Update (+ OnUpdate hook),
+    /// FixedUpdate steps (+ 2D physics, OnFixedUpdate hook, WaitForFixedUpdate coroutines), Update (+ OnUpdate hook),
     /// Invoke calls and coroutines, LateUpdate (+ OnLateUpdate hook), WaitForEndOfFrame coroutines,
     /// and last the objects given to Destroy. Reset clears everything (for tests).
     /// </summary>
@@ -92,6 +92,7 @@ namespace UnityEngine
                     try
                     {
                         CallOnBehaviours("FixedUpdate");
+                        Physics2D.Simulate(fixedStep);
                         Raise(OnFixedUpdate);
                         ResumeCoroutines(WaitKind.FixedUpdate);
                     }
@@ -172,6 +173,7 @@ namespace UnityEngine
             LayerMask.ResetNames();
             PlayerPrefs.Forget();
             Resources.ResetAll();
+            Physics2D.ResetAll();
         }
 
         static void Raise(Action hook)
@@ -330,9 +332,14 @@ namespace UnityEngine
                         if (c is MonoBehaviour mb) StopCoroutines(mb, co => true);
                 }
             }
+            Physics2D.DropDisabled();
         }
 
-        internal static void BehaviourEnabledChanged(Behaviour b) => Refresh(b);
+        internal static void BehaviourEnabledChanged(Behaviour b)
+        {
+            Refresh(b);
+            if (b is Collider2D) Physics2D.DropDisabled();
+        }
 
         static void BeginDefer() { s_DeferDepth++; }
         static void EndDefer()
@@ -619,6 +626,7 @@ namespace UnityEngine
                     obj.m_Destroyed = true;
                     break;
             }
+            Physics2D.DropDisabled();
         }
 
         static void DestroyGameObject(GameObject root)

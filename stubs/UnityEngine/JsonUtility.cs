@@ -72,7 +72,7 @@ namespace UnityEngine
             }
         }
 
-        static object Read(JsonElement value, Type type, object current)
+        internal static object Read(JsonElement value, Type type, object current)
         {
             if (type == typeof(string)) return value.ValueKind == JsonValueKind.String ? value.GetString() : value.ValueKind == JsonValueKind.Null ? null : value.GetRawText();
             if (type == typeof(bool)) return value.ValueKind == JsonValueKind.True || (value.ValueKind == JsonValueKind.Number && value.GetDouble() != 0);

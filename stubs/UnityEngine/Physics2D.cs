@@ -1,4 +1,4 @@
-// Stands in for Unity's 2D physics queries and contact values: queries answer from the enabled colliders' bounds (box casts ignore the angle); nothing is simulated.
+// Stands in for Unity's 2D physics: queries answer from the enabled colliders' bounds (box casts ignore the angle); each fixed step moves bodies by their velocity and sends trigger and collision messages for overlapping bounds (no solver).
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +9,131 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
 
         public static bool queriesStartInColliders { get; set; } = true;
+
+        /// <summary>A pair of colliders in contact since an earlier step; A has the lower instance id.</summary>
+        private sealed class Contact
+        {
+            public Collider2D A, B;
+            public Rigidbody2D BodyA, BodyB;
+            public bool Trigger;
+        }
+
+        private static readonly Dictionary<(int, int), Contact> s_Contacts = new Dictionary<(int, int), Contact>();
+        private static readonly int[] s_IgnoredLayers = new int[32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                s_IgnoredLayers[layer1] |= 1 << layer2;
+                s_IgnoredLayers[layer2] |= 1 << layer1;
+            }
+            else
+            {
+                s_IgnoredLayers[layer1] &= ~(1 << layer2);
+                s_IgnoredLayers[layer2] &= ~(1 << layer1);
+            }
+        }
+
+        /// <summary>Forgets contacts and ignored layer pairs (Engine.Reset).</summary>
+        internal static void ResetAll()
+        {
+            s_Contacts.Clear();
+            Array.Clear(s_IgnoredLayers, 0, s_IgnoredLayers.Length);
+        }
+
+        /// <summary>
+        /// One fixed step: every body moves (Rigidbody2D.Step), then each pair of enabled colliders on active objects whose
+        /// bounds overlap, of which one has a simulated, non-static body and whose layers are not ignored, is in contact:
+        /// a new pair gets Enter, a kept pair Stay, a pair no longer in contact Exit; Trigger messages when either
+        /// collider is a trigger, else Collision messages.
+        /// </summary>
+        internal static void Simulate(float dt)
+        {
+            foreach (Rigidbody2D body in Rigidbody2D.All())
+                body.Step(dt);
+            var live = new List<(Collider2D collider, Bounds bounds, Rigidbody2D body)>();
+            foreach (Collider2D collider in Collider2D.All())
+                if (collider.isActiveAndEnabled)
+                    live.Add((collider, collider.bounds, collider.attachedRigidbody));
+            live.Sort((x, y) => x.collider.GetInstanceID().CompareTo(y.collider.GetInstanceID()));
+            var now = new Dictionary<(int, int), Contact>();
+            for (int i = 0; i < live.Count; i++)
+            {
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    var (a, boundsA, bodyA) = live[i];
+                    var (b, boundsB, bodyB) = live[j];
+                    if (!Moves(bodyA) && !Moves(bodyB) || bodyA != null && bodyA == bodyB)
+                        continue;
+                    if ((s_IgnoredLayers[a.gameObject.layer] & (1 << b.gameObject.layer)) != 0)
+                        continue;
+                    if (boundsA.min.x < boundsB.max.x && boundsB.min.x < boundsA.max.x && boundsA.min.y < boundsB.max.y && boundsB.min.y < boundsA.max.y)
+                        now[(a.GetInstanceID(), b.GetInstanceID())] = new Contact { A = a, B = b, BodyA = bodyA, BodyB = bodyB, Trigger = a.isTrigger || b.isTrigger };
+                }
+            }
+            foreach (var pair in new List<KeyValuePair<(int, int), Contact>>(s_Contacts))
+            {
+                if (!now.TryGetValue(pair.Key, out Contact kept) || kept.Trigger != pair.Value.Trigger)
+                    End(pair.Key);
+            }
+            foreach (var pair in now)
+            {
+                Contact contact = pair.Value;
+                if (!contact.A.isActiveAndEnabled || !contact.B.isActiveAndEnabled)
+                    continue;
+                bool entered = !s_Contacts.ContainsKey(pair.Key);
+                if (entered)
+                    s_Contacts[pair.Key] = contact;
+                Send(s_Contacts[pair.Key], entered ? "Enter" : "Stay");
+            }
+        }
+
+        /// <summary>Sends Exit for the contacts of colliders that were disabled, deactivated or destroyed.</summary>
+        internal static void DropDisabled()
+        {
+            foreach (var pair in new List<KeyValuePair<(int, int), Contact>>(s_Contacts))
+            {
+                if (!pair.Value.A.isActiveAndEnabled || !pair.Value.B.isActiveAndEnabled)
+                    End(pair.Key);
+            }
+        }
+
+        private static bool Moves(Rigidbody2D body) => body != null && body.simulated && body.bodyType != RigidbodyType2D.Static;
+
+        private static void End((int, int) key)
+        {
+            if (s_Contacts.Remove(key, out Contact contact))
+                Send(contact, "Exit");
+        }
+
+        private static void Send(Contact contact, string phase)
+        {
+            string message = (contact.Trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
+            Deliver(contact.A, contact.BodyA, contact.B, contact.BodyB, message, contact.Trigger);
+            Deliver(contact.B, contact.BodyB, contact.A, contact.BodyA, message, contact.Trigger);
+        }
+
+        /// <summary>The message goes to the scripts of the collider's object and of its body's object, while they are active.</summary>
+        private static void Deliver(Collider2D self, Rigidbody2D body, Collider2D other, Rigidbody2D otherBody, string message, bool trigger)
+        {
+            object argument = other;
+            if (!trigger)
+            {
+                ColliderDistance2D distance = self.Distance(other);
+                argument = new Collision2D
+                {
+                    collider = other,
+                    contacts = new[] { new ContactPoint2D { point = (distance.pointA + distance.pointB) * 0.5f, normal = -distance.normal } },
+                    relativeVelocity = (otherBody != null ? otherBody.velocity : Vector2.zero) - (body != null ? body.velocity : Vector2.zero),
+                };
+            }
+            GameObject own = self.gameObject;
+            if (own.IsLive)
+                Engine.SendMessageTo(own, message, argument);
+            if (body != null && body.gameObject != own && body.gameObject.IsLive)
+                Engine.SendMessageTo(body.gameObject, message, argument);
+        }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -208,7 +333,7 @@ namespace UnityEngine
         public bool isValid { get; set; }
     }
 
-    /// <summary>Handed to OnCollisionEnter2D and the like by the host.</summary>
+    /// <summary>Handed to OnCollisionEnter2D and the like: the other collider, one contact point between the bounds.</summary>
     public class Collision2D
     {
         public Collider2D collider { get; set; }

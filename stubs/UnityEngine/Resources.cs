@@ -75,7 +75,8 @@ namespace UnityEngine
 
         /// <summary>A .prefab file is a blank prefab, or, when its text is JSON, the objects it names: each key a component
         /// type (its value the serialized fields, as JsonUtility reads them; a string for an object field names a child path
-        /// of the prefab or else an asset path), "children" the child objects by name, in the same form, and the object's own
+        /// of the prefab or else an asset path; for the engine's own components, such as colliders, their properties:
+        /// "isTrigger", "size", "radius", "offset" ...), "children" the child objects by name, in the same form, and the object's own
         /// "tag", "layer", "active" (false for an object saved inactive) and "position" (local, [x, y] or [x, y, z]).</summary>
         static GameObject PrefabFromFile(string name, string text)
         {
@@ -89,6 +90,14 @@ namespace UnityEngine
                 foreach (var fill in fills)
                 {
                     JsonUtility.FromJsonOverwrite(fill.Value.GetRawText(), fill.Key);
+                    // The engine's own components keep their serialized values in properties (isTrigger, size, radius ...).
+                    if (fill.Key.GetType().Assembly == typeof(Object).Assembly)
+                        foreach (var p in fill.Value.EnumerateObject())
+                        {
+                            var property = fill.Key.GetType().GetProperty(p.Name);
+                            if (property != null && property.CanWrite && !typeof(Object).IsAssignableFrom(property.PropertyType))
+                                property.SetValue(fill.Key, JsonUtility.Read(p.Value, property.PropertyType, property.GetValue(fill.Key)));
+                        }
                     foreach (var f in JsonUtility.SerializedFields(fill.Key.GetType()))
                         if (typeof(Object).IsAssignableFrom(f.FieldType) && fill.Value.TryGetProperty(f.Name, out var v) && v.ValueKind == System.Text.Json.JsonValueKind.String)
                             f.SetValue(fill.Key, Reference(root, v.GetString(), f.FieldType));

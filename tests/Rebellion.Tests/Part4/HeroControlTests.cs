@@ -56,7 +56,7 @@ namespace Rebellion.Tests
             pickable.PickedUpEvent += pickers.Add;
             input.Pickup();
             Assert.Empty(pickers);
-            pickup.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            Engine.RunFrames(3);
             input.Pickup();
             Assert.Equal(new[] { hero }, pickers);
         }

@@ -25,23 +25,29 @@ namespace Rebellion.Tests
             // Phase 0 runs the roll ("attack6", a ring of bullets) and the volley (side bullets, then
             // hops that each fire a fan at the hero), one group after the other.
             var animation = body.GetComponentInChildren<AnimationController>();
+            // The first fan flies at the hero: the headings of its bullets, taken in the frame they appear (bullets move
+            // at each fixed step), spread round the hero's direction.
+            Vector2 heroCenter = hero.GetSceneComponent<ModelCmp>().Center;
+            var headings = new System.Collections.Generic.Dictionary<BulletCmp, float>();
+            System.Action watch = () =>
+            {
+                if (headings.Count == 0)
+                    foreach (BulletCmp bullet in Aimed())
+                        headings[bullet] = Vector2.Angle(bullet.MoveBehaviour.GetVelocity(), heroCenter - (Vector2)bullet.transform.position);
+            };
             bool rolled = false, volleyed = false;
             Engine.RunUntil(() =>
             {
+                watch();
                 rolled |= animation.GetCurrentTrack(0).Animation.Name == "attack6";
                 volleyed |= body.GetComponentsInChildren<BulletCmp>().Any(b => b.Controller.Data.Rank == 16075);
                 return rolled && volleyed;
             }, 900);
             Assert.True(rolled && volleyed);
 
-            // The fan's bullets fly at the hero.
-            Vector2 heroCenter = hero.GetSceneComponent<ModelCmp>().Center;
-            Assert.True(Engine.RunUntil(() => Aimed().Any(), 600));
-            foreach (BulletCmp bullet in Aimed())
-            {
-                Vector2 toHero = heroCenter - (Vector2)bullet.transform.position;
-                Assert.InRange(Vector2.Angle(bullet.MoveBehaviour.GetVelocity(), toHero), 0f, 20f);
-            }
+            Assert.True(Engine.RunUntil(() => { watch(); return headings.Count > 0; }, 600));
+            Assert.Contains(headings.Values, angle => angle < 5f);
+            Assert.All(headings.Values, angle => Assert.InRange(angle, 0f, 25f));
         }
 
         private static BulletCmp[] Aimed() =>

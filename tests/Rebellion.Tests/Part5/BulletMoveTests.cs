@@ -204,7 +204,7 @@ namespace Rebellion.Tests
             float early = Vector2.Angle(Vector2.up, body.velocity);
             Assert.InRange(early, 1f, 89f);
             Engine.RunFrames(60);
-            Assert.InRange(Vector2.Angle(Vector2.up, body.velocity), 0f, 12f);
+            Assert.InRange(Vector2.Angle(target.transform.position - bullet.transform.position, body.velocity), 0f, 12f);
             Assert.Equal(8f, body.velocity.magnitude, 2);
         }
     }

@@ -14,10 +14,6 @@ namespace Rebellion.Tests
         [Fact]
         public void TheScientistWakesWithMirrorsThenThrowsThemAndSummonsMoreInTurn()
         {
-            // The host's physics for the walking body: it moves by its velocity (the Rigidbody2D stand-in holds it only).
-            Rigidbody2D walker = null;
-            System.Action physics = () => { if (walker) walker.transform.position += (Vector3)(walker.velocity * Time.deltaTime); };
-            Engine.OnFixedUpdate += physics;
             try
             {
                 Room room = BossScene.NewRun();
@@ -25,7 +21,6 @@ namespace Rebellion.Tests
                 var boss = BossScene.Spawn<ScientistBossController>(ScientistPrefab(), room.WorldBounds.center);
                 Engine.RunFrames(10);
                 var body = boss.Organ(0);
-                walker = body.GetComponent<Rigidbody2D>();
                 Assert.True(body.Unit.Controller.Data.HasStatus(UnitState2.DamageImmue));
 
                 // Met, it wakes with three mirrors circling its body, 2 units out; it cannot die before phase 2.
@@ -58,7 +53,6 @@ namespace Rebellion.Tests
             }
             finally
             {
-                Engine.OnFixedUpdate -= physics;
                 GameSceneSetup.End();
             }
         }

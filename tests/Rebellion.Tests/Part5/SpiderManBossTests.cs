@@ -41,10 +41,15 @@ namespace Rebellion.Tests
                 // and {2} (shots into each third of the circle, "attack3"); each runs once, and it moves after each.
                 Vector2 heroCenter = hero.GetSceneComponent<ModelCmp>().Center;
                 var aimed = new List<BulletCmp>();
+                var headings = new List<float>();  // each aimed bullet's heading to the hero when first seen (bullets move)
                 var sector = new List<BulletCmp>();
                 Assert.True(Engine.RunUntil(() =>
                 {
-                    aimed.AddRange(Live(16123).Except(aimed));
+                    foreach (BulletCmp b in Live(16123).Except(aimed).ToList())
+                    {
+                        aimed.Add(b);
+                        headings.Add(Vector2.Angle(b.MoveBehaviour.GetVelocity(), heroCenter - (Vector2)b.transform.position));
+                    }
                     sector.AddRange(Live(16136).Except(sector));
                     return new[] { "attack1", "attack3", "attack5" }.All(played.Contains) && played.Last() == "move";
                 }, 1800));
@@ -55,7 +60,7 @@ namespace Rebellion.Tests
 
                 // Pattern 0 is turned at the hero before it fires.
                 Assert.NotEmpty(aimed);
-                Assert.Contains(aimed, b => Vector2.Angle(b.MoveBehaviour.GetVelocity(), heroCenter - (Vector2)b.transform.position) < 5f);
+                Assert.Contains(headings, angle => angle < 5f);
                 // Patterns 1, 2 and 3 fire into the sectors 0-120, 120-240 and 240-360 degrees in turn.
                 Assert.Equal(3, sector.Count);
                 for (int i = 0; i < 3; i++)

@@ -70,7 +70,10 @@ namespace Rebellion.Tests
                 // Landed, each flies to the hero who walks over it.
                 Engine.RunFrames(120);
                 foreach (var drop in dropped)
-                    drop.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+                {
+                    hero.GetComponent<Rigidbody2D>().position = drop.transform.position;
+                    Engine.RunFrames(3);
+                }
                 Assert.True(Engine.RunUntil(() => souls.Value == soulsBefore + 1 && rifle.Ammo == 1 && health.Current == 5, 120));
             }
             finally

@@ -75,10 +75,14 @@ namespace Rebellion.Tests
             return box == null ? new CheckBoxItem[0] : box.GetComponentsInChildren<CheckBoxItem>();
         }
 
-        /// <summary>The hero walks into the NPC's trigger and presses the pick-up button.</summary>
+        /// <summary>The hero walks away, then into the NPC's trigger, and presses the pick-up button.</summary>
         private static void Talk(UnitController hero, GameObject npc)
         {
-            npc.GetComponentInChildren<Pickable>().SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            var body = hero.GetComponent<Rigidbody2D>();
+            body.position = (Vector2)npc.transform.position + new Vector2(0f, 10f);
+            Engine.RunFrames(3);
+            body.position = npc.transform.position;
+            Engine.RunFrames(3);
             hero.GetComponent<HeroInputCmp>().Pickup();
         }
 
