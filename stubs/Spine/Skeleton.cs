@@ -246,14 +246,16 @@ namespace Spine
     }
 
     /// <summary>
-    /// What a skeleton asset holds. The project ships no Spine art, so its lists start empty; an
-    /// animation that the game plays by name is added as a blank placeholder of PlaceholderDuration.
+    /// What a skeleton asset holds: the animations of its data file. An animation that the game plays by
+    /// name and the data does not list is added as a blank placeholder of PlaceholderDuration; a skeleton
+    /// with no data (Blank) finds every name so, by lookup as by play.
     /// </summary>
     public class SkeletonData
     {
         public const float PlaceholderDuration = 1f;
 
         public string Name { get; set; }
+        internal bool Blank { get; set; }
         public ItemList<AnimationEntry> Animations { get; private set; }
         public ItemList<SlotData> Slots { get; private set; }
         public Skin DefaultSkin { get; set; }
@@ -266,14 +268,14 @@ namespace Spine
 
         public AnimationEntry FindAnimation(string animationName)
         {
-            return Animations.Find(a => a.Name == animationName);
+            return Blank ? FindOrAddPlaceholder(animationName) : Animations.Find(a => a.Name == animationName);
         }
 
         internal AnimationEntry FindOrAddPlaceholder(string animationName)
         {
             if (animationName == null)
                 throw new ArgumentNullException("animationName");
-            AnimationEntry animation = FindAnimation(animationName);
+            AnimationEntry animation = Animations.Find(a => a.Name == animationName);
             if (animation == null)
             {
                 animation = new AnimationEntry(animationName, new ItemList<Timeline>(), PlaceholderDuration);

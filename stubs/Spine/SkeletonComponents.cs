@@ -39,7 +39,7 @@ namespace Spine.Unity
             {
                 if (skeletonData == null)
                 {
-                    skeletonData = new SkeletonData { Name = name };
+                    skeletonData = new SkeletonData { Name = name, Blank = animations == null || animations.Count == 0 };
                     foreach (Clip clip in animations ?? new System.Collections.Generic.List<Clip>())
                     {
                         var keys = new System.Collections.Generic.List<SpineEventArgs>();

@@ -1,12 +1,26 @@
 using System.Collections.Generic;
+using Rebellion;
 using Rebellion.AssetBundles;
+using Spine.Unity;
 using UnityEngine;
+using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
 namespace Rebellion.Tests
 {
     public class P3Host : MonoBehaviour, ScriptHost
     {
+    }
+
+    /// <summary>Records the physics messages that its object receives.</summary>
+    public class P3Contacts : MonoBehaviour
+    {
+        public readonly List<string> Log = new List<string>();
+        void OnTriggerEnter2D(Collider2D other) => Log.Add("trigger enter " + other.name);
+        void OnTriggerStay2D(Collider2D other) => Log.Add("trigger stay " + other.name);
+        void OnTriggerExit2D(Collider2D other) => Log.Add("trigger exit " + other.name);
+        void OnCollisionEnter2D(Collision2D collision) => Log.Add("collision enter " + collision.collider.name);
+        void OnCollisionExit2D(Collision2D collision) => Log.Add("collision exit " + collision.collider.name);
     }
 
     [Collection("Engine")]
@@ -75,6 +89,149 @@ namespace Rebellion.Tests
             open = true;
             Engine.RunFrames(30);
             Assert.Equal(new[] { "timeout", "until", "delay" }, log);
+        }
+        [Fact]
+        public void BodiesMoveByTheirVelocityAtEachFixedStepAndToMovePositionAtTheNext()
+        {
+            P3Setup.Fresh();
+            var body = new GameObject("Body").AddComponent<Rigidbody2D>();
+            body.velocity = new Vector2(-5f, 1f);
+            Engine.RunFrames(30);
+            // 30 frames of 1/60 s hold 25 fixed steps of 0.02 s.
+            Assert.InRange(Vector2.Distance(body.position, new Vector2(-2.5f, 0.5f)), 0f, 1e-4f);
+            body.MovePosition(new Vector2(4f, 4f));
+            Assert.InRange(Vector2.Distance(body.position, new Vector2(-2.5f, 0.5f)), 0f, 1e-4f);
+            Engine.RunFrames(2);
+            // The next fixed step (one in these two frames) goes to the given position instead of moving by the velocity.
+            Assert.Equal(new Vector2(4f, 4f), body.position);
+            body.bodyType = RigidbodyType2D.Static;
+            Vector3 still = body.transform.position;
+            Engine.RunFrames(10);
+            Assert.Equal(still, body.transform.position);
+        }
+
+        [Fact]
+        public void OverlappingCollidersMeetWhenOneHasABodyUnlessTheirLayersAreIgnored()
+        {
+            P3Setup.Fresh();
+            GameObject Box(string name, Vector3 at, bool trigger)
+            {
+                var go = new GameObject(name);
+                go.transform.position = at;
+                go.AddComponent<BoxCollider2D>().isTrigger = trigger;
+                go.AddComponent<P3Contacts>();
+                return go;
+            }
+            var walker = Box("Walker", new Vector3(-3f, 0f, 0f), false);
+            var body = walker.AddComponent<Rigidbody2D>();
+            var zone = Box("Zone", Vector3.zero, true);
+            var wall = Box("Wall", new Vector3(0f, 5f, 0f), false);
+            var post = Box("Post", new Vector3(0f, 5f, 0f), false);
+            List<string> walkerLog = walker.GetComponent<P3Contacts>().Log, zoneLog = zone.GetComponent<P3Contacts>().Log;
+
+            // Into a trigger: Enter once, Stay while inside, Exit on leaving; both sides hear it.
+            body.velocity = new Vector2(10f, 0f);
+            Assert.True(Engine.RunUntil(() => zoneLog.Count > 0, 30));
+            Assert.Equal(new[] { "trigger enter Walker" }, zoneLog);
+            Assert.Equal(new[] { "trigger enter Zone" }, walkerLog);
+            Engine.RunFrames(3);
+            Assert.Contains("trigger stay Walker", zoneLog);
+            Assert.True(Engine.RunUntil(() => zoneLog.Contains("trigger exit Walker"), 60));
+            Assert.Equal(1, zoneLog.FindAll(e => e.StartsWith("trigger enter")).Count);
+
+            // Two solid colliders meet as a collision; a disabled one sends Exit at once.
+            body.velocity = Vector2.zero;
+            body.position = new Vector2(0f, 5f);
+            Engine.RunFrames(3);
+            Assert.Contains("collision enter Wall", walkerLog);
+            wall.GetComponent<BoxCollider2D>().enabled = false;
+            Assert.Contains("collision exit Wall", walkerLog);
+
+            // Wall and Post overlap, but neither has a body; a layer pair set to ignore never meets.
+            Assert.DoesNotContain(post.GetComponent<P3Contacts>().Log, e => e.Contains("Wall"));
+            Physics2D.IgnoreLayerCollision(0, 8);
+            zone.layer = 8;
+            body.position = Vector2.zero;
+            zoneLog.Clear();
+            Engine.RunFrames(5);
+            Assert.Empty(zoneLog);
+        }
+
+        [Fact]
+        public void AButtonSetBetweenFramesIsDownInTheNextFrameOnly()
+        {
+            P3Setup.Fresh();
+            Engine.Step();
+            CrossPlatformInputManager.SetButtonDown("Action");
+            CrossPlatformInputManager.SetAxis("Horizontal", -1f);
+            Assert.False(CrossPlatformInputManager.GetButtonDown("Action"));
+            Engine.Step();
+            Assert.True(CrossPlatformInputManager.GetButtonDown("Action"));
+            Engine.Step();
+            Assert.False(CrossPlatformInputManager.GetButtonDown("Action"));
+            Assert.True(CrossPlatformInputManager.GetButton("Action"));
+            Assert.Equal(-1f, CrossPlatformInputManager.GetAxis("Horizontal"));
+            CrossPlatformInputManager.SetButtonUp("Action");
+            Assert.False(CrossPlatformInputManager.GetButtonUp("Action"));
+            Engine.Step();
+            Assert.True(CrossPlatformInputManager.GetButtonUp("Action"));
+            Assert.False(CrossPlatformInputManager.GetButton("Action"));
+        }
+
+        [Fact]
+        public void AClipOfTheSkeletonDataRaisesItsEventsAndEndsAfterItsDuration()
+        {
+            P3Setup.Fresh();
+            var go = new GameObject("Model");
+            var skeleton = go.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = Resources.Load<SkeletonDataAsset>("hero/hero_1_SkeletonData");
+            skeleton.Initialize(true);
+            var log = new List<string>();
+            Spine.TrackEntry entry = skeleton.AnimationState.SetAnimation(0, "attack", false);
+            entry.Event += (e, args) => log.Add(args.Data.Name + " " + Time.time.ToString("0.00"));
+            entry.Complete += e => log.Add("complete " + Time.time.ToString("0.00"));
+            entry.TimeScale = 2f;
+            Engine.RunFrames(30);
+            // The hero's "attack" lasts 0.3 s with its event at 0.1 s; at twice the speed both come in half the time.
+            Assert.Equal(new[] { "attack 0.05", "complete 0.15" }, log);
+            // A clip that the data does not list is not found; a skeleton with no data finds every clip as a 1 s blank
+            // placeholder, by lookup as by play (so WeaponCmp's attack speed, duration / interval, is never 0).
+            Assert.Null(skeleton.Skeleton.Data.FindAnimation("wave"));
+            var blank = new GameObject("Blank").AddComponent<SkeletonAnimation>();
+            Assert.Equal(1f, blank.Skeleton.Data.FindAnimation("attack").Duration);
+        }
+
+        [Fact]
+        public void TheHeroOfANewRunWalksByTheStickAndLeavesAttackOnceActionIsReleased()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                var hero = GameController.Instance.HeroEntity.GetController();
+                Vector3 start = hero.transform.position;
+
+                // The stick held left for 30 frames (0.5 s): the hero walks from the next frame's Update, then moves
+                // at each fixed step after it (24 steps of 0.02 s).
+                CrossPlatformInputManager.SetAxis("Horizontal", -1f);
+                Engine.RunFrames(30);
+                float speed = hero.GetComponent<MovementCmp>().CurrentSpeed;
+                Assert.True(speed > 0f);
+                CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+                Assert.Equal(-speed * 24 * 0.02f, hero.transform.position.x - start.x, 3);
+                Assert.Equal(start.y, hero.transform.position.y, 3);
+
+                // Action held attacks; released, the attack's clip ends and the hero leaves Attack.
+                var states = hero.GetComponent<StateMachineCmp>();
+                CrossPlatformInputManager.SetButtonDown("Action");
+                Engine.RunFrames(2);
+                Assert.True(states.IsFSMState(UnitState.Attack));
+                CrossPlatformInputManager.SetButtonUp("Action");
+                Assert.True(Engine.RunUntil(() => !states.IsFSMState(UnitState.Attack), 60));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
         }
     }
 }
