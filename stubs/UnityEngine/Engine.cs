@@ -134,7 +134,8 @@ namespace UnityEngine
         /// <summary>Makes an asset (a prefab from CreatePrefab, a TextAsset ...) loadable by Resources.Load under path.</summary>
         public static void RegisterAsset(string path, Object asset) => Resources.Register(path, asset);
 
-        /// <summary>Clears all engine state: objects (without calls), scenes, coroutines, invokes, time, random seed, log switch, PlayerPrefs cache.</summary>
+        /// <summary>Clears all engine state: objects (without calls), scenes, coroutines, invokes, time, random seed, log switch, PlayerPrefs cache,
+        /// contacts. The layer names stay, as the project's layer table does (GameLayers reads them once).</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
@@ -170,7 +171,6 @@ namespace UnityEngine
             Debug.unityLogger.logEnabled = true;
             Time.ResetAll();
             Random.InitState(0x5EED);
-            LayerMask.ResetNames();
             PlayerPrefs.Forget();
             Resources.ResetAll();
             Physics2D.ResetAll();

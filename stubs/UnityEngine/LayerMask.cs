@@ -18,7 +18,6 @@ namespace UnityEngine
             Array.Copy(s_Builtin, names, s_Builtin.Length);
             return names;
         }
-        internal static void ResetNames() { s_Names = NewTable(); }
 
         public int value { get => m_Mask; set => m_Mask = value; }
 
