@@ -131,6 +131,39 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The mode prop switches between the two modes; with honor 50 claimed the portal asks for the mode, and
+        /// the run starts in the one chosen.</summary>
+        [Fact]
+        public void TheModePropSwitchesTheModeAndThePortalAsksForIt()
+        {
+            try
+            {
+                EnterBasement(account => account.Honors.AddRange(System.Linq.Enumerable.Range(1, 50)));
+                TapFigure(1);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+                BasementProp modeProp = BasementController.Instance.transform.Find("Interactable/SwitchGameMode").GetComponent<BasementProp>();
+
+                modeProp.OnPickUp(hero);
+                Assert.Equal(GameMode.Hard, GameController.Instance.GameMode);
+                modeProp.OnPickUp(hero);
+                Assert.Equal(GameMode.Normal, GameController.Instance.GameMode);
+
+                BasementController.Instance.transform.Find("protal").GetComponent<Protal>().OnPickUp(hero);
+                Transform window = Assert.IsType<ChooseGameModeUI>(Singleton<WindowManager>.Instance.CurrentWindow).transform;
+                Engine.Step();
+                Assert.True(window.Find("Buttons/HardButton").GetComponent<Button>().interactable);
+                Tap(window, "Buttons/HardButton");
+                Assert.True(Engine.RunUntil(() => MapSystem.Instance2.ChapterIndex == 1 && MapSystem.Instance2.Maps.RoomCount > 1, 600));
+                Assert.Equal(GameMode.Hard, GameController.Instance.GameMode);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         /// <summary>Runs the start to a signed-in guest (the account prepared at the server), records task 1 and loads the
         /// Game scene: a returning player with no run in progress enters the basement.</summary>
         internal static PlayerData EnterBasement(Action<GameServer.Account> prepare = null)
