@@ -92,6 +92,14 @@ namespace UnityEngine
                     foreach (var f in JsonUtility.SerializedFields(fill.Key.GetType()))
                         if (typeof(Object).IsAssignableFrom(f.FieldType) && fill.Value.TryGetProperty(f.Name, out var v) && v.ValueKind == System.Text.Json.JsonValueKind.String)
                             f.SetValue(fill.Key, Reference(root, v.GetString(), f.FieldType));
+                        else if (f.FieldType.IsArray && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) && fill.Value.TryGetProperty(f.Name, out var a))
+                        {
+                            // an array of references: each string names a child path or an asset path
+                            var refs = (Array)f.GetValue(fill.Key);
+                            int i = 0;
+                            foreach (var e in a.EnumerateArray())
+                                refs.SetValue(e.ValueKind == System.Text.Json.JsonValueKind.String ? Reference(root, e.GetString(), refs.GetType().GetElementType()) : null, i++);
+                        }
                     (fill.Key as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 }
             }
