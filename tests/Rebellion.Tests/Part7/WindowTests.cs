@@ -65,7 +65,6 @@ namespace Rebellion.Tests
         public void TheHeroSelectionWindowShowsAnOwnedHeroAtItsLevel()
         {
             PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Heroes[1] = 2);
-            SelectHeroWindowPrefab();
 
             // BasementController.OnHeroTapped
             var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.SelectHero, new GameObject("Windows").transform, 0.8f)
@@ -91,12 +90,11 @@ namespace Rebellion.Tests
         public void AHeroThatTheProfileDoesNotHoldCannotBePicked()
         {
             PlayerData player = Part7Account.SignIn();
-            SelectHeroWindowPrefab();
 
             var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.SelectHero, new GameObject("Windows").transform, 0.8f)
                 .GetComponent<SelectHeroWindow>();
-            // A hero that the account does not own (a new account owns hero 1 only).
-            HeroData2 hero = player.FindHeroById(2);
+            // A hero that the account's hero list does not hold (it holds the heroes of heroes.json).
+            HeroData2 hero = player.FindHeroById(9);
             window.SetHero(hero, false);
             Engine.Step();
 
@@ -186,13 +184,6 @@ namespace Rebellion.Tests
             Child(window.transform, "HeroInfo", typeof(GameOverHeroInfoUI));
         }
 
-        /// <summary>The hero selection window's prefab, as the Game scene registers it, over the mask.</summary>
-        private static void SelectHeroWindowPrefab()
-        {
-            GameScene.RegisterSelectHeroWindow();
-            Program.RegisterWindowPrefabs();
-        }
-
         private static Transform Path(Transform root, string path)
         {
             foreach (string name in path.Split('/'))
@@ -206,7 +197,6 @@ namespace Rebellion.Tests
         /// </summary>
         private static GameObject HeroPanelWindow<T>(string name) where T : WindowBase
         {
-            Program.RegisterWindowPrefabs();
             GameObject prefab = Engine.CreatePrefab(name);
             T window = prefab.AddComponent<T>();
             foreach (string field in new[] { "weapon1IconTrans", "weapon2IconTrans" })
