@@ -55,9 +55,10 @@ namespace Rebellion.Tests
             Assert.Equal(1, window.HeroLevel);
             Assert.Equal("weapon_11000", window.Weapon1Name);
             Assert.True(window.transform.Find("NoWeapon2").gameObject.activeSelf);
-            // The run's reward comes from the server's game/end, which the stand-in does not
-            // answer (it fails as when offline): the reward block stays hidden.
-            Assert.False(window.transform.Find("Panel/RewardText").gameObject.activeSelf);
+            // The run's reward comes from the server's game/end: the run's archive holds no chapter yet, so the loss is
+            // sent as 1-0, the first stage: one medal.
+            Assert.True(window.transform.Find("Panel/RewardText").gameObject.activeSelf);
+            Assert.Equal(1, Part7Account.Account.Medal);
         }
 
         [Fact]
@@ -92,8 +93,8 @@ namespace Rebellion.Tests
 
             var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.SelectHero, new GameObject("Windows").transform, 0.8f)
                 .GetComponent<SelectHeroWindow>();
-            // A hero that the account does not own (a new account owns hero 1 only).
-            HeroData2 hero = player.FindHeroById(2);
+            // A hero that the account's hero list does not hold (it holds the heroes of heroes.json).
+            HeroData2 hero = player.FindHeroById(9);
             window.SetHero(hero, false);
             Engine.Step();
 
