@@ -47,70 +47,6 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void TheShopSellsForGameCurrencyAndAPaidOfferStaysUnpaid()
-        {
-            PlayerData player = Part7Account.SignIn();
-            var shop = ModuleLocator.Get<ShopManager2>();
-            List<ShopOffer> offers = null;
-            shop.RequestList(list => offers = list);
-            Engine.RunUntil(() => offers != null, 10);
-            Assert.Contains(offers, o => o.Id == 31 && o.Diamonds == 10 && o.Item.Level == 1000);
-            Assert.Contains(offers, o => o.Id == 41 && o.Price == 6.0);
-
-            shop.BuyItem(31, rewards => { });
-            Engine.RunFrames(5);
-            Assert.Equal(2000, player.Gold);
-            Assert.Equal(90, player.Diamond);
-
-            bool answered = false;
-            shop.BuyItem(41, rewards => answered = true);
-            Engine.RunFrames(5);
-            Assert.False(answered);
-            Assert.Equal(90, player.Diamond);
-            Assert.Equal(90, Part7Account.Account.Diamond);
-        }
-
-        [Fact]
-        public void ALuckyDrawCostsGoldAndAWinShowsThreeEqualSymbols()
-        {
-            PlayerData player = Part7Account.SignIn();
-            Part7Account.Server.GamblePrizes = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("diamond", 5) };
-            HeroRecord reward = null;
-
-            player.Gamble(r => reward = r);
-            Engine.RunUntil(() => reward != null, 10);
-
-            Assert.Equal(900, player.Gold);
-            Assert.Equal(105, player.Diamond);
-            Assert.Equal(RewardType.diamond, reward.Hero);
-            var draw = new GameObject("LuckyDraw").AddComponent<LuckyDrawUI>();
-            Assert.Equal(new[] { 1, 1, 1 }, draw.CalLuckyDrawArray(reward));
-        }
-
-        [Fact]
-        public void AchievementProgressIsSavedAndItsRewardClaimedOnce()
-        {
-            PlayerData player = Part7Account.SignIn();
-            var collections = new CollectionManager();
-
-            collections.TrackAction19();
-            collections.TrackAction19();
-            collections.SyncAchievements();
-            Engine.RunFrames(5);
-            Assert.Equal(AchievementState.HasReceive, AchievementManager.Instance.GetStatus(19));
-            Assert.True(AchievementManager.Instance.HasRewardToClaim());
-
-            int gold = -1;
-            player.ReceiveAchievement(19, (g, d) => gold = g);
-            Engine.RunFrames(5);
-
-            Assert.Equal(30, gold);
-            Assert.Equal(1030, player.Gold);
-            Assert.Equal(AchievementState.Complete, AchievementManager.Instance.GetStatus(19));
-            Assert.False(AchievementManager.Instance.Subscribe(19, null));
-        }
-
-        [Fact]
         public void CollectedWeaponsAndAbilitiesStayCollectedOnTheNextStart()
         {
             Part7Account.SignIn();
@@ -215,30 +151,6 @@ namespace Rebellion.Tests
             Assert.Equal(3002, player.FindSelectedPet().HeroId);
             Assert.False(player.FindPetById(3001).IsUnlocked);
             Assert.Equal(3002, Part7Account.Account.SelectedPet);
-        }
-
-        [Fact]
-        public void TheDailyRewardIsPaidOnceADay()
-        {
-            PlayerData player = Part7Account.SignIn();
-            // The basement's reward prop, as the basement claims through it.
-            var prop = new GameObject("DailyReward");
-            prop.AddComponent<Spine.Unity.SkeletonAnimation>();
-            prop.AddComponent<AnimationController>();
-            var reward = prop.AddComponent<DailyRewardProp>();
-            Engine.RunFrames(2);
-            Assert.True(reward.IsRewardReady);
-            var paid = new List<int>();
-
-            player.ClaimDailyAward(soul => { paid.Add(soul); reward.ClaimReward(); });
-            Engine.RunFrames(5);
-            player.ClaimDailyAward(paid.Add);
-            Engine.RunFrames(5);
-
-            Assert.Equal(new[] { 10 }, paid);
-            Assert.Equal(110, player.Diamond);
-            Assert.False(reward.IsRewardReady);
-            Assert.True(ModuleLocator.Get<LocalDatabase>().HasSetting(GameConfig.EncodedValue2));
         }
 
         [Fact]

@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameServerStandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// The meta windows as a player reaches them: the start's scenes to the basement, hero 1 picked
+    /// there, and the hero picking up a prop, which opens the window of src/Resources; then its
+    /// buttons tapped through their onClick.
+    /// </summary>
+    [Collection("Engine")]
+    public class MetaWindowTests
+    {
+        [Fact]
+        public void TheShopSellsForGoldAndDiamondsAndLeavesAMoneyOfferUnpaid()
+        {
+            try
+            {
+                PlayerData player = Basement();
+                var shop = Prop("Shop").GetComponent<ShopUI>();
+                Engine.RunFrames(3);
+                Assert.Equal(new[] { "", "", "300", "10", "6元" }, shop.items.Select(Price));
+
+                // The diamonds for money: the app store answers unpaid, nothing changes.
+                Buy(shop, "DiamondOffer");
+                Assert.Equal(1000, player.Gold);
+                Assert.Equal(100, player.Diamond);
+
+                // 1000 gold for 10 diamonds, then the day's hero offer for 300 gold, which sells out.
+                Buy(shop, "GoldOffer");
+                Assert.Equal(2000, shop.Gold);
+                Assert.Equal(90, shop.Diamond);
+                Assert.Equal(WindowId.OpenBox, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "CloseButton");
+                Engine.Step();
+                Buy(shop, "DailyHero");
+                Assert.Equal(1700, player.Gold);
+                Assert.True(shop.transform.Find("Panel/Items/DailyHero/hasbuy").gameObject.activeSelf);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void ALuckyDrawIsPaidWithGoldAndAWinShowsItsPrize()
+        {
+            try
+            {
+                PlayerData player = Basement(account => Honors(account, 31));
+                GameServer.Current.GamblePrizes = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("diamond", 5) };
+                GameObject draw = Prop("LuckyDraw");
+
+                Tap(draw.transform, "Button");
+                Engine.RunFrames(300);
+
+                Assert.Equal(900, player.Gold);
+                Assert.Equal(105, player.Diamond);
+                Assert.True(draw.transform.Find("Scroll/RewardText").gameObject.activeSelf);
+                Assert.Equal(new[] { 0f, 0f, 0f }, new[] { 1, 2, 3 }.Select(i => draw.transform.Find("Slots/Item" + i).localPosition.y));
+                Assert.Equal(WindowId.OpenBox, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void AnAchievementRewardIsClaimedOnceFromItsCell()
+        {
+            try
+            {
+                PlayerData player = Basement(account => Honors(account, 4));
+                var collections = ModuleLocator.Get<CollectionManager>();
+                collections.TrackAction19();
+                collections.TrackAction19();
+                collections.SyncAchievements();
+                Engine.RunFrames(3);
+                GameObject window = Prop("Achievement");
+                Transform cell = window.transform.Find("Panel/View/Left").Cast<Transform>().First(c => c.name == "achievement_flask_1" && c.gameObject.activeSelf);
+                Assert.Equal("2/2", cell.Find("Progress/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+                Tap(cell, "Button");
+                Engine.RunFrames(90);
+                Tap(cell, "Button");
+                Engine.RunFrames(5);
+
+                Assert.Equal(1030, player.Gold);
+                Assert.Equal("1030", window.transform.Find("Panel/Gold/Text").GetComponent<Text>().text);
+                Assert.True(cell.Find("ImageCompleted").gameObject.activeSelf);
+                Assert.False(cell.Find("Button").gameObject.activeSelf);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void TheCollectionsWindowShowsTheWeaponsCollected()
+        {
+            try
+            {
+                Basement(account => Honors(account, 15));
+                ModuleLocator.Get<CollectionManager>().AddWeapon(11001);
+                GameObject window = Prop("Collections");
+
+                Tap(window.transform, "Tabs/WeaponToggle");
+                var info = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
+                Transform cells = window.transform.Find("Panel/Weapon/List/Content");
+                var shown = new List<string>();
+                foreach (Transform cell in cells)
+                {
+                    Tap(cell, "");
+                    shown.Add(info.Name + (info.UnknownGO.activeSelf ? " unknown" : ""));
+                }
+
+                Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, shown);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void TheForgeMakesAWeaponForGoldAndParts()
+        {
+            try
+            {
+                PlayerData player = Basement(account =>
+                {
+                    Honors(account, 2);
+                    account.Parts["weapon"] = 8;
+                    account.SmithyWeapons.Add(11001);
+                });
+                GameObject forge = Prop("Forge");
+                Assert.Equal("8/5", forge.transform.Find("RightPanel/WeaponPanel/part/Count").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+                Tap(forge.transform, "RightPanel/WeaponPanel/ForeButton");
+                Engine.RunFrames(120);
+
+                Assert.Equal(900, player.Gold);
+                Assert.Equal(3, player.WeaponParts);
+                Assert.False(player.IsSmithyBuildPending);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void TheDailyRewardIsPaidOnceADayFromItsProp()
+        {
+            try
+            {
+                PlayerData player = Basement();
+                var prop = BasementController.Instance.transform.Find("Interactable/DailyReward").GetComponent<DailyRewardProp>();
+                Assert.True(prop.IsRewardReady);
+
+                GameObject window = Prop("DailyReward");
+                Assert.Equal("10", window.transform.Find("Soul/Amount").GetComponent<Text>().text);
+                Assert.Equal(110, player.Diamond);
+                Assert.False(prop.IsRewardReady);
+                UnityEngine.Object.Destroy(window);
+                Engine.RunFrames(30);
+                Assert.Null(Prop("DailyReward"));
+                Assert.Equal(110, player.Diamond);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void ADailyChallengeIsEnteredWithATicketFromItsWindow()
+        {
+            try
+            {
+                PlayerData player = Basement(account =>
+                {
+                    Honors(account, 10);
+                    account.Ticket = 1;
+                });
+                GameObject window = Prop("DailyChallenge");
+                Assert.Equal(ChallengeClient.FormatDate(ServerSettings.ServerTime), window.transform.Find("HeroListPanel/LookTime").GetComponent<Text>().text);
+
+                Tap(window.transform, "RightPanel/StartButton");
+                Engine.RunFrames(60);
+
+                Assert.Equal(0, player.Ticket);
+                Assert.Equal(GameMode.Daily, GameController.Instance.GameMode);
+                Assert.True(BasementController.Instance == null);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void HonorsAreClaimedInTheirOrderInTheHonorWindow()
+        {
+            try
+            {
+                PlayerData player = Basement(account => account.Medal = 12);
+                GameUI.Instance.OnClickRongYao();
+                Engine.Step();
+                Transform list = Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("Scroll View/Viewport/Content/Right/list");
+
+                // Honor 3 before 2 is refused; 1 (100 gold), 2 (the forge) and 3 (100 gold) in order are claimed, once.
+                foreach (int id in new[] { 3, 1, 1, 2, 3 })
+                {
+                    Tap(list.GetChild(id - 1), "bn");
+                    Engine.RunFrames(3);
+                }
+
+                Assert.Equal(1200, player.Gold);
+                Assert.True(player.IsMedalTwoAwarded());
+                Assert.Equal(new[] { true, true, true, false }, Enumerable.Range(0, 4).Select(i => list.GetChild(i).Find("bn/hasget").gameObject.activeSelf));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>
+        /// The start's scenes to the basement with hero 1 picked; prepare fills the account at the server (what earlier
+        /// runs left on it) before the sign-in that loads it.
+        /// </summary>
+        private static PlayerData Basement(Action<GameServer.Account> prepare = null)
+        {
+            PlayerData player = GameSceneSetup.SignedIn();
+            // The achievement table binds the PlayerData of its first use.
+            typeof(AchievementManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            if (prepare != null)
+            {
+                prepare(GameServer.Current.FindAccount(LoginManager.Session));
+                bool? signedIn = null;
+                ModuleLocator.Get<LoginManager>().LoginAsGuest(ok => signedIn = ok);
+                Assert.True(Engine.RunUntil(() => signedIn == true && player.IsAllDataLoaded(), 60));
+            }
+            player.UpdateTaskProgress(1, 1);
+            Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
+            SceneManager.LoadScene("Game");
+            Assert.True(Engine.RunUntil(() => BasementController.Instance != null && MapSystem.Instance2.Maps.RoomConfigs?.Count == 1, 60));
+            Engine.RunFrames(5);
+            BasementController.Instance.transform.Find("Hero/Hero1").GetComponent<SelectHero>().TapHero();
+            Engine.Step();
+            Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+            Engine.RunFrames(5);
+            return player;
+        }
+
+        /// <summary>Honors 1 to last claimed with the medals they need (the rooms they open).</summary>
+        private static void Honors(GameServer.Account account, int last)
+        {
+            account.Medal = ConfigManager.Instance.GetRongYaoConfig(last).Count;
+            account.Honors.AddRange(Enumerable.Range(1, last));
+        }
+
+        /// <summary>The hero at a prop presses pick-up; the window it opens, or null.</summary>
+        private static GameObject Prop(string name)
+        {
+            BasementController.Instance.transform.Find("Interactable/" + name).GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
+            Engine.RunFrames(3);
+            WindowBase window = Singleton<WindowManager>.Instance.CurrentWindow;
+            return window ? window.gameObject : null;
+        }
+
+        private static string Price(ShopItem item) => item.transform.Find("bar/price").GetComponent<TMPro.TextMeshProUGUI>().text;
+
+        /// <summary>An offer tapped and its popup's buy button tapped.</summary>
+        private static void Buy(ShopUI shop, string slot)
+        {
+            Tap(shop.transform, "Panel/Items/" + slot);
+            Tap(UnityEngine.Object.FindObjectOfType<ShopPopup>().transform, "Panel/Button1");
+            Engine.RunFrames(5);
+        }
+
+        private static void Tap(Transform root, string path)
+        {
+            Transform target = root.Find(path);
+            if (target.GetComponent<Toggle>() is Toggle toggle)
+                toggle.isOn = true;
+            else
+                target.GetComponent<Button>().onClick.Invoke();
+            Engine.Step();
+        }
+    }
+}
