@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using GameServerStandIn;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -49,7 +50,7 @@ namespace Rebellion.Tests
                 Engine.Step();
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Scroll View/Viewport/Content/Right/list/Item2/bn");
                 Assert.True(Engine.RunUntil(() => player.HasMedal(2), 10));
-                Assert.Equal(new[] { 1, 2 }, GameServer.Current.FindAccount(LoginManager.Session).Honors);
+                Assert.Equal(new[] { 1, 2 }, Part7Account.Account.Honors);
 
                 // The next start: the server reads its accounts back, the title signs in with the saved session, and
                 // the hero picked in the basement walks onto the forge, which opens.
@@ -58,9 +59,7 @@ namespace Rebellion.Tests
                 Assert.Equal(5, player.Medal);
                 Assert.Equal(1100, player.Gold);
                 Basement(player);
-                BasementController.Instance.transform.Find("Hero/Hero1").GetComponent<SelectHero>().TapHero();
-                Engine.Step();
-                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Tap(TapHero(1).transform, "Panel/RightPanel/SelectButton");
                 Engine.RunFrames(5);
                 BasementController.Instance.transform.Find("Interactable/Forge").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
                 Engine.Step();
@@ -70,6 +69,119 @@ namespace Rebellion.Tests
             {
                 GameSceneSetup.End();
             }
+        }
+
+        [Fact]
+        public void TheHeroWindowPricesTheUpgradeFromTheServersSettingsAndRefusesItWithTooLittleGold()
+        {
+            try
+            {
+                // An account with 60 gold and the 5 parts of hero 1 that level 2 needs.
+                PlayerData player = GameSceneSetup.SignedIn();
+                GameServer.Account account = Part7Account.Account;
+                account.Gold = 60;
+                account.HeroParts[1] = 5;
+                player.RequestUserInfo();
+                Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
+                Basement(player);
+
+                // Hero 1's window: the price of level 2 comes from the config reply (ServerSettings.LevelRewards).
+                SelectHeroWindow window = TapHero(1);
+                Assert.Equal(100, window.UpgradePrice);
+                Tap(window.transform, "Panel/LeftPanel/UpgradeButton");
+                Engine.RunFrames(3);
+                Assert.NotNull(Object.FindObjectOfType<Popup>());
+                Assert.Equal(1, account.Heroes[1]);
+
+                // Honor 1 brings 100 gold: the upgrade is taken at the same price, with the parts.
+                player.ReceiveHonorReward(ConfigManager.Instance.GetRongYaoConfig(1), items => { });
+                Assert.True(Engine.RunUntil(() => player.Gold == 160, 10));
+                Tap(window.transform, "Panel/LeftPanel/UpgradeButton");
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(1).Level == 2, 10));
+                Assert.Equal(2, account.Heroes[1]);
+                Assert.Equal(60, account.Gold);
+                Assert.Equal(60, player.Gold);
+                Assert.Equal(0, account.HeroParts[1]);
+                // Level 3 costs 200 gold and 10 parts, as the window now shows.
+                Assert.Equal(200, window.UpgradePrice);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void AHeroUnlockTakesItsPriceFromTheHeroTable()
+        {
+            try
+            {
+                PlayerData player = GameSceneSetup.SignedIn();
+                GameServer.Account account = Part7Account.Account;
+
+                // Hero 2 is locked (level 0) and unlocks for 60 diamonds (heroes.json); the account has 100. The unlock
+                // goes through the call that the hero window's Unlock makes (SelectHeroWindow.OnUnlockClicked).
+                HeroData2 hero = player.FindHeroById(2);
+                Assert.Equal(0, hero.Level);
+                Assert.Equal(60, hero.Experience);
+                player.UpgradeHero(2, null);
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(2).Level == 1, 10));
+                Assert.Equal(40, player.Diamond);
+                Assert.Equal(40, account.Diamond);
+                Assert.Equal(1, account.Heroes[2]);
+
+                // Hero 3 unlocks with honor 12, which the account has not claimed: refused.
+                bool unlocked = false;
+                player.UpgradeHero(3, () => unlocked = true);
+                Engine.RunFrames(3);
+                Assert.False(unlocked);
+                Assert.False(account.Heroes.ContainsKey(3));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void TheTestCheckRefusesTheStartAndAnyTypedCode()
+        {
+            try
+            {
+                GameSceneSetup.SignedIn();
+                Engine.RegisterScene("StartScene", Program.BuildStartScene);
+                SceneManager.LoadScene("StartScene");
+                Launcher launcher = null;
+                Assert.True(Engine.RunUntil(() => (launcher = Object.FindObjectOfType<Launcher>()) != null
+                                                  && launcher.transform.Find("Panel/HonrizontalLayout/StartButton").gameObject.activeSelf, 60));
+                GameObject panel = launcher.transform.Find("Panel/InputCodePanel").gameObject;
+
+                // Start: the test has ended, the code panel asks for a code; each typed code is refused the same way.
+                Tap(launcher.transform, "Panel/HonrizontalLayout/StartButton");
+                Assert.True(Engine.RunUntil(() => panel.activeSelf, 10));
+                foreach (string code in new[] { "A1B2C3", "" })
+                {
+                    launcher.transform.Find("Panel/InputCodePanel/InputField").GetComponent<InputField>().text = code;
+                    Tap(launcher.transform, "Panel/InputCodePanel/ConfirmButton");
+                    Assert.False(panel.activeSelf);
+                    Assert.True(Engine.RunUntil(() => panel.activeSelf, 10));
+                }
+                Engine.RunFrames(30);
+                Assert.Equal("StartScene", SceneManager.GetActiveScene().name);
+                Assert.Equal("", PlayerPrefs.GetString("TestCode", ""));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The player taps a hero's figure in the basement: its selection window.</summary>
+        private static SelectHeroWindow TapHero(int id)
+        {
+            BasementController.Instance.transform.Find("Hero/Hero" + id).GetComponent<SelectHero>().TapHero();
+            Engine.Step();
+            return (SelectHeroWindow)Singleton<WindowManager>.Instance.CurrentWindow;
         }
 
         /// <summary>Back in the Game scene with no run in progress: the basement.</summary>
