@@ -32,7 +32,9 @@ namespace GameServerStandIn
             public int Ticket;
             public int ArchiveId;
             public string Archive = "";
+            /// <summary>Offers' stock left by id, for the server day StockDay (the daily offers come back each day).</summary>
             public Dictionary<int, int> Stock = new Dictionary<int, int>();
+            public DateTime StockDay;
             /// <summary>Achievement progress by id, and the ids whose reward was received.</summary>
             public Dictionary<int, int> Achievements = new Dictionary<int, int>();
             public HashSet<int> AchievementsReceived = new HashSet<int>();
@@ -561,7 +563,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Keeps each sent creep's totals: First is the id, Second the kills, Third the deaths.
+        /// Keeps each sent creep's totals: First is the id, Second the kills, Third the deaths. A
+        /// total never goes down: a creep that the run had not listed is sent with a count that
+        /// starts again after each send.
         /// </summary>
         private string UpdateMonsters(Account account, IDictionary<string, string> fields)
         {
@@ -574,7 +578,8 @@ namespace GameServerStandIn
                 entry.TryGetValue("First", out id);
                 entry.TryGetValue("Second", out kills);
                 entry.TryGetValue("Third", out deaths);
-                account.Monsters[id] = new[] { kills, deaths };
+                int[] old;
+                account.Monsters[id] = account.Monsters.TryGetValue(id, out old) ? new[] { Math.Max(old[0], kills), Math.Max(old[1], deaths) } : new[] { kills, deaths };
             }
             return Ok("");
         }
@@ -819,6 +824,11 @@ namespace GameServerStandIn
 
         private static int StockOf(Account account, Offer offer)
         {
+            if (account.StockDay != DateTime.UtcNow.Date)
+            {
+                account.Stock.Clear();
+                account.StockDay = DateTime.UtcNow.Date;
+            }
             int stock;
             return account.Stock.TryGetValue(offer.Id, out stock) ? stock : offer.Stock;
         }

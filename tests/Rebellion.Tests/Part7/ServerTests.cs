@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using GameServerStandIn;
 using UnityEngine;
@@ -169,6 +171,41 @@ namespace Rebellion.Tests
                 Engine.RunFrames(30);
                 Assert.Equal("StartScene", SceneManager.GetActiveScene().name);
                 Assert.Equal("", PlayerPrefs.GetString("TestCode", ""));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void CreepsKilledInARunReachTheCollectionOnceTheHeroTakesThePortal()
+        {
+            try
+            {
+                // A new run: the hero walks into the Normal room, where the waiting wave wakes, and kills each wave.
+                GameSceneSetup.NewRun();
+                MapLayout maps = MapSystem.Instance2.Maps;
+                int roomIndex = Enumerable.Range(0, maps.RoomCount).First(i => maps.GetRoom(i).Kind == MapCellType.Normal);
+                Room room = maps.GetRoom(roomIndex);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+                hero.transform.position = room.WorldBounds.center;
+                Assert.True(Engine.RunUntil(() => maps.CurrentRoomIndex == roomIndex, 60));
+                for (int wave = 1; wave <= room.EnemyCount; wave++)
+                {
+                    Assert.True(Engine.RunUntil(() => room.Units.All(u => u.gameObject.activeSelf), 600));
+                    foreach (UnitController creep in room.Units.ToList())
+                        creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                }
+                int killed = (int)ModuleLocator.Get<GameStatistics>().GetStat(StatType2.CreepKilledThisJourney);
+
+                // The portal to the next chapter sends the run's kills: the account's creep records hold them.
+                GameController.Instance.GotoNextChapter(Direction2.Bottom, -1);
+                Engine.RunFrames(5);
+                Assert.True(killed > 0);
+                Assert.Equal(killed, Part7Account.Account.Monsters.Values.Sum(record => record[0]));
+                Assert.All(Part7Account.Account.Monsters.Keys, id => Assert.Contains(id, new[] { 1001, 1002 }));
             }
             finally
             {
