@@ -1,0 +1,29 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// The data folder's tables, read by the game's own code on the jobs that rest on them.
+    /// </summary>
+    [Collection("Engine")]
+    public class DataTests : System.IDisposable
+    {
+        public void Dispose() => GameSceneSetup.End();
+
+        [Fact]
+        public void Chapter2LoadsOnItsTables()
+        {
+            GameSceneSetup.NewRun();
+            // The portal where chapter 1-0's boss falls (Protal3) takes the hero on, entering from the bottom.
+            GameController.Instance.GotoNextChapter(Direction2.Bottom, MapSystem.Instance2.Maps.CurrentRoomIndex);
+            Assert.True(Engine.RunUntil(() => MapSystem.Instance2.ChapterIndex == 2 && MapSystem.Instance2.Maps.RoomCount > 0, 300));
+            // OnChapterReady: DecideAllCreeps plans the Normal room's waves and drops on chapter 2-0's rows (the life
+            // flask table's among them), then the hero enters the pass room it came in by.
+            Assert.True(Engine.RunUntil(() => MapSystem.Instance2.Maps.CurrentRoomIndex != -1, 120));
+            Room fight = MapSystem.Instance2.Maps.RoomConfigs.Find(r => r.Kind == MapCellType.Normal);
+            Assert.All(fight.Names, n => Assert.False(string.IsNullOrEmpty(n)));
+        }
+    }
+}
