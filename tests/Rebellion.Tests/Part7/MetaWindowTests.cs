@@ -143,6 +143,8 @@ namespace Rebellion.Tests
                     account.Parts["weapon"] = 8;
                     account.SmithyWeapons.Add(11001);
                 });
+                // A forge window of an earlier test went with the engine's reset, without its OnDestroy that frees the tab.
+                ForgeWindow._selectPanel = -1;
                 GameObject forge = Prop("Forge");
                 Assert.Equal("8/5", forge.transform.Find("RightPanel/WeaponPanel/part/Count").GetComponent<TMPro.TextMeshProUGUI>().text);
 
