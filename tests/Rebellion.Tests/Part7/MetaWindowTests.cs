@@ -162,6 +162,35 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void TheForgeRefusesToMakeAWeaponWithTooLittleGold()
+        {
+            try
+            {
+                PlayerData player = Basement(account =>
+                {
+                    Honors(account, 2);
+                    account.Gold = 50;
+                    account.Parts["weapon"] = 8;
+                    account.SmithyWeapons.Add(11001);
+                });
+                ForgeWindow._selectPanel = -1;
+                GameObject forge = Prop("Forge");
+
+                Tap(forge.transform, "RightPanel/WeaponPanel/ForeButton");
+                Engine.RunFrames(5);
+
+                Assert.Equal(LocalizationManager.Translate("tips_insufficient_gold"), UnityEngine.Object.FindObjectOfType<Toast>().transform.Find("Message").GetComponent<Text>().text);
+                Assert.Equal(50, player.Gold);
+                Assert.Equal(8, player.WeaponParts);
+                Assert.True(player.IsSmithyBuildPending);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
         public void TheDailyRewardIsPaidOnceADayFromItsProp()
         {
             try
