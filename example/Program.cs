@@ -127,8 +127,8 @@ public static class Program
                 Find("Launcher/Panel/InputCodePanel/InputField").GetComponent<InputField>().text = "RB-2026";
                 Tap(UnityEngine.Object.FindObjectOfType<Launcher>().transform, "Panel/InputCodePanel/ConfirmButton");
             });
-        Add("the typed code is refused too: the test has ended, the code panel opens again",
-            () => Find("Launcher/Panel/InputCodePanel").activeSelf && SceneManager.GetActiveScene().name == "StartScene",
+        Add("the typed code is refused too: the test has ended, the code panel opens again (no code kept in PlayerPrefs)",
+            () => Find("Launcher/Panel/InputCodePanel").activeSelf && SceneManager.GetActiveScene().name == "StartScene" && PlayerPrefs.GetString("TestCode", "") == "",
             () =>
             {
                 // The check stays in force; the example goes on as Launcher.OnStart does once the check passes.
