@@ -25,5 +25,34 @@ namespace Rebellion.Tests
             // route.json's chapter 2 row: its middle room becomes a gamble room or a vault.
             Assert.Contains(MapSystem.Instance2.Maps.GetRoom(1).Kind, new[] { MapCellType.Gamble, MapCellType.Vault });
         }
+
+        [Fact]
+        public void TheHerosAbilityButtonSpeedsHimUpForItsDuration()
+        {
+            GameSceneSetup.NewRun();
+            Unit2 hero = GameController.Instance.HeroEntity;
+            float speed = hero.FindComponent<Speed2>().Value;
+
+            // The HUD's ability button: hero_1_ability's modifier adds 2 to the speed for 3 s.
+            GameUI.Instance.OnAbilityClicked();
+            Assert.True(Engine.RunUntil(() => hero.FindComponent<Speed2>().Value == speed + 2, 60));
+            Assert.True(Engine.RunUntil(() => hero.FindComponent<Speed2>().Value == speed, 240));
+        }
+
+        [Fact]
+        public void AnOrnamentAppliesItsAbilityWhileItIsWorn()
+        {
+            GameSceneSetup.NewRun();
+            UnitController hero = GameController.Instance.HeroEntity.GetController();
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            var health = hero.Data.FindComponent<Health2>();
+            int max = health.Max;
+
+            // Ring 5's ornament_ring_ability adds 2 to the max health while the ring is worn.
+            weapons.PickUpOrnament(ConfigManager.Instance.GetOrnamentData(5), 1, ItemQuality.white);
+            Assert.Equal(max + 2, health.Max);
+            weapons.DestoryOrnament(0);
+            Assert.Equal(max, health.Max);
+        }
     }
 }

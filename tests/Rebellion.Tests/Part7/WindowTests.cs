@@ -74,7 +74,7 @@ namespace Rebellion.Tests
             Engine.Step();
 
             Assert.Equal("hero_1", window.HeroName);
-            Assert.Equal("hero_1_ability", window.AbilityName);
+            Assert.Equal("疾跑", window.AbilityName);
             Assert.Equal(2, window.HeroLevel);
             // heroes.json, second level: health 7, armor 4, crit 5, speed 5.
             Assert.Equal(7, window.Health);
