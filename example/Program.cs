@@ -25,6 +25,8 @@ public static class Program
 
     public static int Main(string[] args)
     {
+        if (args.Length > 0 && args[0] == "tree") return TreeExample.Run();
+        if (args.Length > 0 && args[0] == "battle") return BattleExample.Run();
         int maxFrames = args.Length > 0 && int.TryParse(args[0], out int n) ? n : 600;
         string dbFile = Application.persistentDataPath + "/data";
         Console.WriteLine("data folder: " + Application.dataPath);

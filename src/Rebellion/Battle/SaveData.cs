@@ -6,11 +6,12 @@ namespace Rebellion.Battle
 	{
 		public static string GetString(string key)
 		{
-			return "";
+			return PlayerPrefs.GetString(key, "");
 		}
 
 		public static void SetString(string key, string value)
 		{
+			PlayerPrefs.SetString(key, value);
 		}
 
 		public static void SetFloat(float value)
