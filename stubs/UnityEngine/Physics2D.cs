@@ -20,6 +20,8 @@ namespace UnityEngine
 
         private static readonly Dictionary<(int, int), Contact> s_Contacts = new Dictionary<(int, int), Contact>();
         private static readonly int[] s_IgnoredLayers = new int[32];
+        private static readonly List<Contact> s_PendingExits = new List<Contact>();
+        private static int s_Sending;
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
@@ -39,6 +41,8 @@ namespace UnityEngine
         internal static void ResetAll()
         {
             s_Contacts.Clear();
+            s_PendingExits.Clear();
+            s_Sending = 0;
             Array.Clear(s_IgnoredLayers, 0, s_IgnoredLayers.Length);
         }
 
@@ -101,17 +105,37 @@ namespace UnityEngine
 
         private static bool Moves(Rigidbody2D body) => body != null && body.simulated && body.bodyType != RigidbodyType2D.Static;
 
+        /// <summary>Ends a contact with Exit; one ended by a script while a message is out (a bullet that hides itself on its
+        /// Enter) gets its Exit once both sides have that message.</summary>
         private static void End((int, int) key)
         {
-            if (s_Contacts.Remove(key, out Contact contact))
+            if (!s_Contacts.Remove(key, out Contact contact))
+                return;
+            if (s_Sending > 0)
+                s_PendingExits.Add(contact);
+            else
                 Send(contact, "Exit");
         }
 
         private static void Send(Contact contact, string phase)
         {
             string message = (contact.Trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
-            Deliver(contact.A, contact.BodyA, contact.B, contact.BodyB, message, contact.Trigger);
-            Deliver(contact.B, contact.BodyB, contact.A, contact.BodyA, message, contact.Trigger);
+            s_Sending++;
+            try
+            {
+                Deliver(contact.A, contact.BodyA, contact.B, contact.BodyB, message, contact.Trigger);
+                Deliver(contact.B, contact.BodyB, contact.A, contact.BodyA, message, contact.Trigger);
+            }
+            finally
+            {
+                s_Sending--;
+            }
+            while (s_Sending == 0 && s_PendingExits.Count > 0)
+            {
+                Contact ended = s_PendingExits[0];
+                s_PendingExits.RemoveAt(0);
+                Send(ended, "Exit");
+            }
         }
 
         /// <summary>The message goes to the scripts of the collider's object and of its body's object, while they are active.</summary>
