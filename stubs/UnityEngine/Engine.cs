@@ -9,7 +9,7 @@ namespace UnityEngine
     /// <summary>
     /// The frame loop. A host registers scenes (RegisterScene), loads one (SceneManager.LoadScene),
     /// then calls Step / RunFrames. Each frame: pending scene loads, Time advance, Start of new scripts,
-    /// FixedUpdate steps (+ WaitForFixedUpdate coroutines, OnFixedUpdate hook), Update (+ OnUpdate hook),
+    /// FixedUpdate steps (+ 2D physics, OnFixedUpdate hook, WaitForFixedUpdate coroutines), Update (+ OnUpdate hook),
     /// Invoke calls and coroutines, LateUpdate (+ OnLateUpdate hook), WaitForEndOfFrame coroutines,
     /// and last the objects given to Destroy. Reset clears everything (for tests).
     /// </summary>
@@ -92,6 +92,7 @@ namespace UnityEngine
                     try
                     {
                         CallOnBehaviours("FixedUpdate");
+                        Physics2D.Simulate(fixedStep);
                         Raise(OnFixedUpdate);
                         ResumeCoroutines(WaitKind.FixedUpdate);
                     }
@@ -133,7 +134,8 @@ namespace UnityEngine
         /// <summary>Makes an asset (a prefab from CreatePrefab, a TextAsset ...) loadable by Resources.Load under path.</summary>
         public static void RegisterAsset(string path, Object asset) => Resources.Register(path, asset);
 
-        /// <summary>Clears all engine state: objects (without calls), scenes, coroutines, invokes, time, random seed, log switch, PlayerPrefs cache.</summary>
+        /// <summary>Clears all engine state: objects (without calls), scenes, coroutines, invokes, time, random seed, log switch, PlayerPrefs cache,
+        /// contacts. The layer names stay, as the project's layer table does (GameLayers reads them once).</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
@@ -169,9 +171,9 @@ namespace UnityEngine
             Debug.unityLogger.logEnabled = true;
             Time.ResetAll();
             Random.InitState(0x5EED);
-            LayerMask.ResetNames();
             PlayerPrefs.Forget();
             Resources.ResetAll();
+            Physics2D.ResetAll();
         }
 
         static void Raise(Action hook)
@@ -330,9 +332,14 @@ namespace UnityEngine
                         if (c is MonoBehaviour mb) StopCoroutines(mb, co => true);
                 }
             }
+            Physics2D.DropDisabled();
         }
 
-        internal static void BehaviourEnabledChanged(Behaviour b) => Refresh(b);
+        internal static void BehaviourEnabledChanged(Behaviour b)
+        {
+            Refresh(b);
+            if (b is Collider2D) Physics2D.DropDisabled();
+        }
 
         static void BeginDefer() { s_DeferDepth++; }
         static void EndDefer()
@@ -619,6 +626,7 @@ namespace UnityEngine
                     obj.m_Destroyed = true;
                     break;
             }
+            Physics2D.DropDisabled();
         }
 
         static void DestroyGameObject(GameObject root)
