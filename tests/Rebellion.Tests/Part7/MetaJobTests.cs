@@ -158,19 +158,34 @@ namespace Rebellion.Tests
         [Fact]
         public void TheForgeUnlocksForDiamondsAndBuildsForGold()
         {
-            PlayerData player = Part7Account.SignIn();
-            bool done = false;
+            // Weapon 11001 (quality 1) is priced by upgrade.json's first forge column: 10 diamonds to unlock, 100 gold
+            // and 5 weapon parts to build.
+            PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Parts["weapon"] = 5);
+            bool unlocked = false, built = false;
 
-            // An id in no table is refused, and so is a build of a weapon not unlocked.
-            player.UnlockSmithyItem(0, 99999, () => done = true);
+            player.UnlockSmithyItem(0, 99999, () => unlocked = true);
+            Engine.RunFrames(3);
+            Assert.False(unlocked);
+            player.UnlockSmithyItem(0, 11001, () => unlocked = true);
+            Engine.RunUntil(() => unlocked, 10);
             player.IsSmithyBuildPending = true;
-            player.BuildSmithyItem(0, 11001, () => done = true);
-            Engine.RunFrames(5);
+            player.BuildSmithyItem(0, 11001, () => built = true);
+            Engine.RunUntil(() => built, 10);
 
-            Assert.False(done);
-            Assert.Empty(player.OwnedWeaponIds);
-            Assert.Equal(100, player.Diamond);
-            Assert.Equal(1000, player.Gold);
+            Assert.Contains(11001, player.OwnedWeaponIds);
+            Assert.Equal(90, player.Diamond);
+            Assert.Equal(900, player.Gold);
+            Assert.Equal(0, player.WeaponParts);
+            Assert.False(player.IsSmithyBuildPending);
+            Assert.Contains(11001, Part7Account.Account.SmithyWeapons);
+
+            // No parts are left: the next build is refused.
+            built = false;
+            player.IsSmithyBuildPending = true;
+            player.BuildSmithyItem(0, 11001, () => built = true);
+            Engine.RunFrames(3);
+            Assert.False(built);
+            Assert.Equal(900, Part7Account.Account.Gold);
         }
 
         [Fact]
