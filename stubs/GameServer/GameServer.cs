@@ -53,8 +53,9 @@ namespace GameServerStandIn
             public Dictionary<int, int> Pets = new Dictionary<int, int>();
             public int SelectedPet;
             public List<int> SmithyWeapons = new List<int>(), SmithyComponents = new List<int>(), SmithyOrnaments = new List<int>();
-            /// <summary>Forge parts by type (weapon, component, decorations).</summary>
+            /// <summary>Forge parts, and the cards (scrolls) that a forge unlock needs, by type (weapon, component, decorations).</summary>
             public Dictionary<string, int> Parts = new Dictionary<string, int>();
+            public Dictionary<string, List<int>> Cards = new Dictionary<string, List<int>>();
             /// <summary>The daily challenge run in progress (its ticket) and the best score.</summary>
             public string ChallengeTicket = "";
             public int ChallengeBest;
@@ -96,6 +97,9 @@ namespace GameServerStandIn
             public int Stock = -1;
             public int GrantGold;
             public bool IsBox;
+            /// <summary>The forge card a "daily.cards" offer grants: its type and id.</summary>
+            public string CardType;
+            public int CardId;
         }
 
         private readonly Dictionary<string, Func<IDictionary<string, string>, string>> _routes;
@@ -151,6 +155,7 @@ namespace GameServerStandIn
             new Offer { Id = 1, Group = "free.gold", Fields = "\"cnt\":100", Stock = 1, GrantGold = 100 },
             new Offer { Id = 2, Group = "free.normal_box", Stock = 1, IsBox = true, GrantGold = 50 },
             new Offer { Id = 11, Group = "daily.hero", Fields = "\"cnt\":5,\"hero_id\":1001", Gold = 300, Stock = 1 },
+            new Offer { Id = 21, Group = "daily.cards", Fields = "\"card_id\":11001,\"quality\":1,\"type\":\"weapon\"", Diamond = 5, Stock = 1, CardType = "weapon", CardId = 11001 },
             new Offer { Id = 31, Group = "gold", Fields = "\"cnt\":1000", Diamond = 10, GrantGold = 1000 },
             new Offer { Id = 41, Group = "diamond", Fields = "\"cnt\":60", MoneyCents = 600 },
         };
@@ -317,7 +322,7 @@ namespace GameServerStandIn
                 + ",\"medal\":" + account.Medal + ",\"medal_award\":[" + string.Join(",", account.Honors) + "]"
                 + ",\"normal_box_coin\":" + account.NormalBoxCoin + ",\"double_normal_box_coin\":" + account.DoubleNormalBoxCoin
                 + ",\"parts_hero\":[" + string.Join(",", account.HeroParts.Select(p => "{\"id\":" + p.Key + ",\"cnt\":" + p.Value + "}")) + "]"
-                + string.Concat(SmithyTypes.Select(type => ",\"parts_" + type + "\":" + PartsOf(account, type))));
+                + string.Concat(SmithyTypes.Select(type => ",\"parts_" + type + "\":" + PartsOf(account, type) + ",\"card_" + type + "\":[" + string.Join(",", CardsOf(account, type)) + "]")));
         }
 
         private string SetAchievements(Account account, IDictionary<string, string> fields)
@@ -410,6 +415,13 @@ namespace GameServerStandIn
 
         private static readonly string[] SmithyTypes = { "weapon", "component", "decorations" };
 
+        private static List<int> CardsOf(Account account, string type)
+        {
+            if (!account.Cards.ContainsKey(type))
+                account.Cards[type] = new List<int>();
+            return account.Cards[type];
+        }
+
         private static int PartsOf(Account account, string type)
         {
             int parts;
@@ -421,7 +433,8 @@ namespace GameServerStandIn
         /// component or decorations, priced from upgrade.json's forge rows as the forge window reads
         /// them: a weapon of guns.json or swords.json by its quality (weapon_diamond, weapon_gold,
         /// weapon_part; weapon 10136 unlocks free), a component of rand_abilities or an ornament of
-        /// ornament.json by other_made. An id in no table, an unlock twice, a build of an item not
+        /// ornament.json by other_made. An id in no table, an unlock of an item unlocked already
+        /// (one of UnlockType 0 from the start) or without its card, a build of an item not
         /// unlocked, or too little is refused; an unlocked id joins the smithy list.
         /// </summary>
         private string Smithy(Account account, IDictionary<string, string> fields, bool unlock)
@@ -429,9 +442,10 @@ namespace GameServerStandIn
             string type;
             fields.TryGetValue("type", out type);
             int id = IntField(fields, "id"), index = Array.IndexOf(SmithyTypes, type);
-            JsonNode weapon = index == 0 ? Row("guns", id) ?? Row("swords", id) : null;
-            bool known = index == 0 ? weapon != null && (int)weapon["Quality"] > 0 : index == 1 ? IsComponent(id) : index == 2 && Row("ornament", id) != null;
-            if (!known)
+            JsonNode weapon = index == 0 ? Row("guns", id) ?? Row("swords", id) : null, row = index == 2 ? Row("ornament", id) : weapon;
+            // UnlockType 0 is unlocked from the start, as the forge's lists read it.
+            int? unlockType = index == 1 ? ComponentUnlockType(id) : row == null ? null : (int?)row["UnlockType"] ?? 0;
+            if (unlockType == null || (weapon != null && (int)weapon["Quality"] < 1))
                 return Error(BadRequest);
             List<int> owned = new[] { account.SmithyWeapons, account.SmithyComponents, account.SmithyOrnaments }[index];
             JsonNode upgrade = Data("upgrade");
@@ -441,7 +455,7 @@ namespace GameServerStandIn
             int? diamond = unlock ? Price(table, prefix + (index == 0 ? "diamond" : "unlock"), quality) : 0;
             int? gold = unlock ? 0 : Price(table, prefix + "gold", quality);
             int? parts = unlock ? 0 : Price(table, prefix + "part", quality);
-            if (diamond == null || gold == null || parts == null || unlock == owned.Contains(id))
+            if (diamond == null || gold == null || parts == null || unlock == (unlockType == 0 || owned.Contains(id)) || (unlock && !CardsOf(account, type).Contains(id)))
                 return Error(BadRequest);
             if (id == 10136 && index == 0)
                 diamond = 0;
@@ -464,11 +478,13 @@ namespace GameServerStandIn
             return node == null ? (int?)null : (int)node;
         }
 
-        /// <summary>Whether a component id is in the item abilities (Abilities/Item/rand_abilities.txt), as ConfigManager reads them.</summary>
-        private static bool IsComponent(int id)
+        /// <summary>The UnlockType of a component of the item abilities (Abilities/Item/rand_abilities.txt, as ConfigManager reads them); null for an id in none.</summary>
+        private static int? ComponentUnlockType(int id)
         {
             string path = Path.Combine(UnityEngine.Application.dataPath, "Abilities", "Item", "rand_abilities.txt");
-            return id > 0 && File.Exists(path) && KVLib.KVParser.KV1.Parse(File.ReadAllText(path)).Children.Any(c => c["Id"] != null && c["Id"].GetInt() == id);
+            KVLib.KeyValue component = id > 0 && File.Exists(path)
+                ? KVLib.KVParser.KV1.Parse(File.ReadAllText(path)).Children.FirstOrDefault(c => c["Id"] != null && c["Id"].GetInt() == id) : null;
+            return component == null ? null : component["UnlockType"]?.GetInt() ?? 0;
         }
 
         /// <summary>
@@ -817,6 +833,8 @@ namespace GameServerStandIn
             if (stock > 0)
                 account.Stock[offer.Id] = stock - 1;
             account.Gold += offer.GrantGold;
+            if (offer.CardType != null && !CardsOf(account, offer.CardType).Contains(offer.CardId))
+                CardsOf(account, offer.CardType).Add(offer.CardId);
             if (offer.IsBox)
                 return Ok("\"base\":{\"gold\":" + offer.GrantGold + "}");
             return Ok(offer.GrantGold > 0 ? "\"gold\":" + offer.GrantGold : "");

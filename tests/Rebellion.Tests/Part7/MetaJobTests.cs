@@ -156,28 +156,26 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void TheForgeUnlocksForDiamondsAndBuildsForGold()
+        public void TheForgeBuildsForGoldAndPartsAtTheItemsQualityPrice()
         {
-            // Weapon 11001 (quality 1) is priced by upgrade.json's first forge column: 10 diamonds to unlock, 100 gold
-            // and 5 weapon parts to build.
+            // Weapon 11001 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first
+            // forge column: 100 gold and 5 weapon parts.
             PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Parts["weapon"] = 5);
             bool unlocked = false, built = false;
 
+            // An id in no table, and an unlock of an item unlocked already, are refused.
             player.UnlockSmithyItem(0, 99999, () => unlocked = true);
+            player.UnlockSmithyItem(0, 11001, () => unlocked = true);
             Engine.RunFrames(3);
             Assert.False(unlocked);
-            player.UnlockSmithyItem(0, 11001, () => unlocked = true);
-            Engine.RunUntil(() => unlocked, 10);
             player.IsSmithyBuildPending = true;
             player.BuildSmithyItem(0, 11001, () => built = true);
             Engine.RunUntil(() => built, 10);
 
-            Assert.Contains(11001, player.OwnedWeaponIds);
-            Assert.Equal(90, player.Diamond);
             Assert.Equal(900, player.Gold);
             Assert.Equal(0, player.WeaponParts);
+            Assert.Equal(100, player.Diamond);
             Assert.False(player.IsSmithyBuildPending);
-            Assert.Contains(11001, Part7Account.Account.SmithyWeapons);
 
             // No parts are left: the next build is refused.
             built = false;
