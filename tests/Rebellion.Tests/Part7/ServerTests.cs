@@ -20,7 +20,7 @@ namespace Rebellion.Tests
     public class ServerTests
     {
         [Fact]
-        public void AnHonorEarnedInARunAndClaimedInTheHonorWindowOpensTheForgeOnTheNextStart()
+        public void AnHonorEarnedInARunAndClaimedInTheHonorWindowOpensTheForgeOnTheNextStartWhichBuildsAtItsPrice()
         {
             try
             {
@@ -66,6 +66,16 @@ namespace Rebellion.Tests
                 BasementController.Instance.transform.Find("Interactable/Forge").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
                 Engine.Step();
                 Assert.Equal(WindowId.Forge, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
+
+                // The forge selects its first weapon, 11001 (quality 1): Make (what its ForeButton holds) builds it for
+                // upgrade.json's price, 100 gold and 5 weapon parts (which the account is given here).
+                Part7Account.Account.Parts["weapon"] = 5;
+                player.RequestUserInfo();
+                Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
+                Singleton<WindowManager>.Instance.CurrentWindow.GetComponent<ForgeWindow>().MakeCurrentSelectedWeapon();
+                Assert.True(Engine.RunUntil(() => player.Gold == 1000, 10));
+                Assert.Equal(0, player.WeaponParts);
+                Assert.Equal(0, Part7Account.Account.Parts["weapon"]);
             }
             finally
             {
