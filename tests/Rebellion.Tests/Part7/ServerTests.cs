@@ -96,6 +96,8 @@ namespace Rebellion.Tests
                 player.RequestUserInfo();
                 Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
                 Basement(player);
+                // The shop's list holds the day's free offers, which the basement's shop prop reads.
+                Assert.True(ModuleLocator.Get<ShopManager2>().HasFreeItems());
 
                 // Hero 1's window: the price of level 2 comes from the config reply (ServerSettings.LevelRewards).
                 SelectHeroWindow window = TapHero(1);
