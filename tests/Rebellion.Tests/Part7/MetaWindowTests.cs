@@ -25,7 +25,7 @@ namespace Rebellion.Tests
                 PlayerData player = Basement();
                 var shop = Prop("Shop").GetComponent<ShopUI>();
                 Engine.RunFrames(3);
-                Assert.Equal(new[] { "", "", "300", "10", "6元" }, shop.items.Select(Price));
+                Assert.Equal(new[] { "", "", "5", "300", "10", "6元" }, shop.items.Select(Price));
 
                 // The diamonds for money: the app store answers unpaid, nothing changes.
                 Buy(shop, "DiamondOffer");
