@@ -39,18 +39,19 @@ namespace Rebellion.Tests
                 Assert.Equal(5, won);
                 Assert.Equal(5, player.Medal);
 
-                // Honor 1 (no medals needed: 100 gold) is claimed; honor 3 needs ten medals and is refused at the server.
-                player.ReceiveHonorReward(ConfigManager.Instance.GetRongYaoConfig(1), null);
-                Assert.True(Engine.RunUntil(() => player.HasMedal(1), 10));
+                // Honor 3 needs ten medals: the server refuses it (the window's own check passed over).
                 player.ReceiveHonorReward(ConfigManager.Instance.GetRongYaoConfig(3), null);
                 Engine.RunFrames(3);
                 Assert.False(player.HasMedal(3));
 
-                // The basement's honor window: the player taps honor 2 (the forge).
+                // The basement's honor window: the player taps honor 1 (no medals needed: 100 gold), then honor 2 (the forge).
                 Basement(player);
                 GameUI.Instance.OnClickRongYao();
                 Engine.Step();
-                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Scroll View/Viewport/Content/Right/list/Item2/bn");
+                Transform list = Object.FindObjectOfType<RongYaoUI>().transform.Find("Scroll View/Viewport/Content/Right/list");
+                Tap(list, "Item1/bn");
+                Assert.True(Engine.RunUntil(() => player.HasMedal(1) && player.Gold == 1100, 10));
+                Tap(list, "Item2/bn");
                 Assert.True(Engine.RunUntil(() => player.HasMedal(2), 10));
                 Assert.Equal(new[] { 1, 2 }, Part7Account.Account.Honors);
 
@@ -67,12 +68,12 @@ namespace Rebellion.Tests
                 Engine.Step();
                 Assert.Equal(WindowId.Forge, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
 
-                // The forge selects its first weapon, 11001 (quality 1): Make (what its ForeButton holds) builds it for
+                // The forge selects its first weapon, 11001 (quality 1): its Make button builds it for
                 // upgrade.json's price, 100 gold and 5 weapon parts (which the account is given here).
                 Part7Account.Account.Parts["weapon"] = 5;
                 player.RequestUserInfo();
                 Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
-                Singleton<WindowManager>.Instance.CurrentWindow.GetComponent<ForgeWindow>().MakeCurrentSelectedWeapon();
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "RightPanel/WeaponPanel/ForeButton");
                 Assert.True(Engine.RunUntil(() => player.Gold == 1000, 10));
                 Assert.Equal(0, player.WeaponParts);
                 Assert.Equal(0, Part7Account.Account.Parts["weapon"]);
