@@ -1,15 +1,19 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using Rebellion.Danmaku;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// The boss prefabs as a boss room holds them: the boss object (its controller, unit, shared
-    /// health and death) with its organ children (organ unit, hurt and death components, Spine
-    /// model, shield, danmaku emitters), and the bullet prefabs their abilities fire.
+    /// A boss room of a new run: the boss prefabs of src/Resources/boss placed as MapSystem.SpawnBoss
+    /// places them, and the bullet prefabs their abilities fire.
     /// </summary>
     internal static class BossScene
     {
@@ -67,34 +71,76 @@ namespace Rebellion.Tests
             return count;
         }
 
-        /// <summary>The bee boss: one body organ with 13 abilities and eight danmaku emitters.</summary>
+        /// <summary>The bee boss (boss/BeeQueenBoss): one body organ with 13 abilities and eight danmaku emitters.</summary>
         public static GameObject BeeBossPrefab(int health = 600)
         {
             // The volley's bullets orbit the body that they are parented to as they fly.
             RegisterBullet(Part5World.BulletPrefab("Bullet16075")).AddComponent<CircularMove>();
             RegisterBullets(16067);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            // The effect shown where the boss dies.
-            GameObject deathEffect = Engine.CreatePrefab("BossDeathEffect");
-            deathEffect.AddComponent<ParticleSystem>();
-            deathEffect.AddComponent<ParticleEffect>();
-            Engine.RegisterAsset("boss/BossDeathEffect", deathEffect);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-
-            GameObject prefab = BossPrefab("BeeBoss", health);
-            Controller<BeeBossController>(prefab, 50001, "boss_bee").MoveSpace = new Rect(-8f, -5f, 16f, 10f);
-            GameObject body = Organ(prefab, "Body", "idle", "move", "wudi", "attack1", "attack2", "attack3", "attack4", "attack6");
-            body.AddComponent<Rigidbody2D>();
-            Shield(body);
-            Danmakus(body, Enumerable.Range(0, 8).Select(i => new DanmakuConfig
-            {
-                // Emitters 2, 3, 5 and 7 aim at the hero; the others fire rings.
-                DanmakuName = i == 2 || i == 3 || i == 5 || i == 7 ? "bee_aimed" : "bee_ring",
-                Center = Child(body, "Danmaku" + i).transform
-            }));
-            body.AddComponent<BeeBossBodyController>().Id = 50001;
+            GameObject prefab = Load("boss/BeeQueenBoss");
+            prefab.GetComponent<BossUnitCmp>().Health = health;
             return prefab;
         }
+
+        /// <summary>
+        /// A prefab of src/Resources. The Resources stand-in fills a string given for an object field only at a
+        /// component's top level; until it also fills those inside serialized classes and lists (DanmakuConfig.Center,
+        /// ChainFollow.Chain, ChapterBossConfig.BossPrefab) and reads Rect fields, this fills them on the loaded prefab
+        /// from its file, by the same rule.
+        /// </summary>
+        internal static GameObject Load(string path)
+        {
+            GameObject prefab = Resources.Load<GameObject>(path);
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.dataPath, path + ".prefab"))))
+                FillObject(prefab, prefab.transform, doc.RootElement);
+            return prefab;
+        }
+
+        private static void FillObject(GameObject root, Transform at, JsonElement element)
+        {
+            foreach (JsonProperty property in element.EnumerateObject())
+            {
+                if (property.Name == "children")
+                    foreach (JsonProperty child in property.Value.EnumerateObject())
+                        FillObject(root, at.Find(child.Name), child.Value);
+                else if (property.Value.ValueKind == JsonValueKind.Object)
+                    foreach (Component component in at.GetComponents<Component>().Where(c => c.GetType().Name == property.Name).Take(1))
+                        Fill(root, component, property.Value, false);
+            }
+        }
+
+        private static void Fill(GameObject root, object target, JsonElement element, bool nested)
+        {
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!element.TryGetProperty(field.Name, out JsonElement value)) continue;
+                Type type = field.FieldType;
+                Type item = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+                if (type == typeof(Rect))
+                    field.SetValue(target, new Rect(value.GetProperty("x").GetSingle(), value.GetProperty("y").GetSingle(), value.GetProperty("width").GetSingle(), value.GetProperty("height").GetSingle()));
+                else if (nested && typeof(Object).IsAssignableFrom(type) && value.ValueKind == JsonValueKind.String)
+                    field.SetValue(target, Reference(root, value.GetString(), type));
+                else if (item != null && typeof(Object).IsAssignableFrom(item) && type.IsArray)
+                {
+                    Array refs = Array.CreateInstance(item, value.GetArrayLength());
+                    int i = 0;
+                    foreach (JsonElement name in value.EnumerateArray()) refs.SetValue(Reference(root, name.GetString(), item), i++);
+                    field.SetValue(target, refs);
+                }
+                else if (item != null && !item.IsPrimitive && item != typeof(string) && field.GetValue(target) is IList list)
+                {
+                    int i = 0;
+                    foreach (JsonElement entry in value.EnumerateArray()) Fill(root, list[i++], entry, true);
+                }
+                else if (type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && value.ValueKind == JsonValueKind.Object && field.GetValue(target) != null)
+                    Fill(root, field.GetValue(target), value, true);
+            }
+        }
+
+        private static Object Reference(GameObject root, string path, Type type) =>
+            (Object)typeof(Resources).GetMethod("Reference", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { root, path, type });
 
         /// <summary>Registers a bullet prefab under its name in the bullet bundle; returns it.</summary>
         internal static GameObject RegisterBullet(GameObject prefab)
@@ -108,37 +154,6 @@ namespace Rebellion.Tests
         {
             foreach (int id in ids)
                 RegisterBullet(Part5World.BulletPrefab("Bullet" + id));
-        }
-
-        /// <summary>A boss prefab with its unit: a boss of the creep team with the given health.</summary>
-        internal static GameObject BossPrefab(string name, int health = 600)
-        {
-            GameObject prefab = Engine.CreatePrefab(name);
-            prefab.AddComponent<UnitController>();
-            var unit = prefab.AddComponent<BossUnitCmp>();
-            unit.Type = UnitKind2.Boss;
-            unit.Team = UnitKind.Creep;
-            unit.Health = health;
-            return prefab;
-        }
-
-        /// <summary>The boss's controller on its prefab, with its id and name.</summary>
-        internal static T Controller<T>(GameObject prefab, int id, string name) where T : BossController
-        {
-            var boss = prefab.AddComponent<T>();
-            boss.Id = id;
-            boss.Name = name;
-            return boss;
-        }
-
-        /// <summary>The organ's shield child (sprite, collider) and its shield component.</summary>
-        internal static void Shield(GameObject organ)
-        {
-            GameObject shield = Child(organ, "Shield");
-            shield.AddComponent<SpriteRenderer>();
-            shield.AddComponent<CircleCollider2D>();
-            shield.AddComponent<Shield>();
-            organ.AddComponent<ShieldCmp>();
         }
 
         /// <summary>A creep-team danmaku component on the owner with the given emitters.</summary>
@@ -159,31 +174,6 @@ namespace Rebellion.Tests
             GameObject child = Engine.CreatePrefab(name);
             child.transform.SetParent(parent.transform, false);
             return child;
-        }
-
-        /// <summary>
-        /// An organ child: its unit (creep team), the body collider under "Model/Body" and a Spine
-        /// model that knows the named animations.
-        /// </summary>
-        internal static GameObject Organ(GameObject boss, string name, params string[] animations)
-        {
-            GameObject organ = Child(boss, name);
-            var unit = organ.AddComponent<BossOrganUnitCmp>();
-            unit.Type = UnitKind2.BossOrgan;
-            unit.Team = UnitKind.Creep;
-            GameObject model = Child(organ, "Model");
-            GameObject bodyCollider = Child(model, "Body");
-            bodyCollider.layer = GameLayers.BodyLayer;
-            bodyCollider.AddComponent<BoxCollider2D>();
-            model.AddComponent<MeshRenderer>();
-            model.AddComponent<Spine.Unity.SkeletonAnimation>();
-            typeof(AnimationController).GetField("AnimationDefList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(
-                model.AddComponent<AnimationController>(), animations.Select(n => new AnimationController.AnimationDef { name = n }).ToList());
-            var spine = organ.AddComponent<ModelSpineCmp>();
-            // The organ has no spawn or death effect prefab.
-            spine.SpawnAnimationName = "";
-            spine.DeathAnimationName = "";
-            return organ;
         }
     }
 }

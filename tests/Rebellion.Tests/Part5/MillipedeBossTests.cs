@@ -64,10 +64,8 @@ namespace Rebellion.Tests
         }
 
         /// <summary>
-        /// The millipede as its boss room holds it: the boss (unit, controller and its move space)
-        /// with the head (organ unit, hurt, Spine model that clips while burrowing, shield, three
-        /// aimed emitters) and the body chain that shows while it burrows; the barrage's bullet is a
-        /// parabola that bursts into a ring where it lands.
+        /// The millipede (boss/MillipedeBoss) with the bullets it fires: the barrage's bullet is a parabola that bursts
+        /// into a ring where it lands.
         /// </summary>
         private static GameObject MillipedePrefab()
         {
@@ -77,29 +75,7 @@ namespace Rebellion.Tests
             BossScene.RegisterBullets(16067, 16075);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-
-            GameObject prefab = BossScene.BossPrefab("MillipedeBoss");
-            BossScene.Controller<MillipedeBossController>(prefab, 50002, "boss_millipede").MoveSpace = new Rect(-12f, -6f, 24f, 12f);
-            GameObject head = BossScene.Organ(prefab, "Head", "idle", "wudi", "attack10", "attack100", "attack1000", "attack", "attack2");
-            head.transform.Find("Model").gameObject.AddComponent<ClippableSpine>();
-            head.AddComponent<BossHurtCmp>();
-            head.AddComponent<BoxCollider2D>();
-            BossScene.Shield(head);
-            BossScene.Danmakus(head, 3, "millipede_aimed");
-            head.AddComponent<MillipedeBossBodyController>().Id = 50002;
-
-            GameObject chain = BossScene.Organ(prefab, "Body2");
-            GameObject follow = BossScene.Child(chain, "Chain");
-            follow.AddComponent<SpriteRenderer>();
-            var links = new Transform[2];
-            for (int i = 0; i < links.Length; i++)
-            {
-                links[i] = BossScene.Child(follow, "Link" + i).transform;
-                links[i].gameObject.AddComponent<SpriteRenderer>();
-            }
-            follow.AddComponent<ChainFollow>().Chain = links;
-            chain.AddComponent<MillipedeBossBody2Controller>().Id = 50002;
-            return prefab;
+            return BossScene.Load("boss/MillipedeBoss");
         }
     }
 }

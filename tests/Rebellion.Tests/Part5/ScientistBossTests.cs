@@ -81,11 +81,7 @@ namespace Rebellion.Tests
             return knives;
         }
 
-        /// <summary>
-        /// The scientist boss as its room holds it: the boss object (controller, unit, shared health) and its body organ
-        /// (Spine model with the mirrors' orbit centre, a creep gun, shield, danmaku), with the bullets and effect its
-        /// mirrors and knives use.
-        /// </summary>
+        /// <summary>The scientist (boss/ScientistBoss), with the bullets and effect its mirrors and knives use.</summary>
         private static GameObject ScientistPrefab()
         {
             BossScene.RegisterBullets(16119, 16112, 16113);
@@ -97,24 +93,8 @@ namespace Rebellion.Tests
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             Engine.RegisterAsset("creep/SpawnBoxMonsterEffect", Engine.CreatePrefab("SpawnBoxMonsterEffect"));
             AssetBundles.AssetBundleManager.LoadBundleAndCache("creep");
-
-            GameObject prefab = BossScene.BossPrefab("ScientistBoss");
-            BossScene.Controller<ScientistBossController>(prefab, 50006, "boss_scientist").MoveSpace = new Rect(-8f, -5f, 16f, 10f);
-            GameObject body = BossScene.Organ(prefab, "Body", "idle", "move", "wudi");
-            GameObject model = body.transform.Find("Model").gameObject;
-            BossScene.Child(model, "Bullet");
-            BossScene.Child(model, "GunRotateCenter");
-            GameObject gun = BossScene.Child(model, "weapon");
-            gun.AddComponent<WeaponController>();
-            gun.AddComponent<WeaponDamageCmp>();
-            gun.AddComponent<FireBulletCmp>();
-            gun.AddComponent<GunCmp>();
-            BossScene.Child(gun, "Firepoint");
-            body.AddComponent<Rigidbody2D>();
-            BossScene.Shield(body);
-            BossScene.Danmakus(body, Enumerable.Empty<DanmakuConfig>());
-            body.AddComponent<ScientistBodyController>().Id = 50006;
-            return prefab;
+            AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
+            return BossScene.Load("boss/ScientistBoss");
         }
     }
 }

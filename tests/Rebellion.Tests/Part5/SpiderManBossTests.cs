@@ -83,47 +83,24 @@ namespace Rebellion.Tests
             Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>(true).Count(b => b.Controller.Data.Rank == id);
 
         /// <summary>
-        /// The spider-man boss: its physics world, one body organ that starts burrowed (Shadow,
-        /// clippable model) with four danmaku emitters and one silk emitter, and what its phase-0
-        /// abilities spawn.
+        /// The spider-man boss (boss/SpiderManBoss: one body organ that starts burrowed, four danmaku emitters and a
+        /// silk emitter) and the bullets its phase-0 abilities fire.
         /// </summary>
         private static GameObject SpiderManPrefab()
         {
             BossScene.RegisterBullets(16121, 16123, 16124);
-            GameObject silk = Engine.CreatePrefab("Silk");
-            silk.AddComponent<PositionBasedDynamics.Bodies.RopeBody>();
-            silk.AddComponent<SilkCmp>();
-            Engine.RegisterAsset("boss/Silk", silk);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-
-            GameObject prefab = BossScene.BossPrefab("SpiderManBoss");
-            prefab.AddComponent<HealthCmp>();
-            prefab.AddComponent<PositionBasedDynamics.Solver3dWorld>();
-            BossScene.Controller<SpiderManBoss>(prefab, 50002, "boss_spiderman").MoveSpace = new Rect(-8f, -5f, 16f, 10f);
-            GameObject body = BossScene.Organ(prefab, "Body", "idle", "move", "wudi", "attack1", "attack3", "attack5", "attack71", "attack72");
-            GameObject model = body.transform.Find("Model").gameObject;
-            model.AddComponent<ClippableSpine>();
-            // Each attack has a wind-up event and a fire event ("attack5" also serves the spiders of
-            // Ability3, which act on its second event).
-            var skeleton = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            GameObject prefab = BossScene.Load("boss/SpiderManBoss");
+            // Until the Spine stand-in reads spine/spiderman_boss (each attack's wind-up event "start" and fire
+            // event "fire"), the same clips are put in its skeleton here.
+            var skeleton = prefab.GetComponentInChildren<SkeletonAnimation>(true).skeletonDataAsset;
             foreach (string name in new[] { "attack1", "attack3", "attack5" })
             {
                 var events = new ItemList<Timeline>();
                 events.Add(new EventTimeline(new SpineEventArgs(0.2f, new Spine.EventData("start")), new SpineEventArgs(0.5f, new Spine.EventData("fire"))));
                 skeleton.GetSkeletonData().Data.Animations.Add(new AnimationEntry(name, events, 1f));
             }
-            model.GetComponent<SkeletonAnimation>().skeletonDataAsset = skeleton;
-            BossScene.Child(body, "Shadow");
-            body.AddComponent<Rigidbody2D>();
-            BossScene.Shield(body);
-            BossScene.Danmakus(body, Enumerable.Range(0, 4).Select(i => new DanmakuConfig
-            {
-                DanmakuName = i == 0 ? "spiderman_aimed" : "spiderman_sector",
-                Center = BossScene.Child(body, "Danmaku" + i).transform
-            }));
-            BossScene.Child(body, "SilkEmitter").AddComponent<SilkEmitter>();
-            body.AddComponent<SpiderManBossBody>().Id = 50002;
             return prefab;
         }
     }
