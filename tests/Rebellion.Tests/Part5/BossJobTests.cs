@@ -4,21 +4,26 @@ using Xunit;
 
 namespace Rebellion.Tests
 {
-    /// <summary>The boss job: a boss met in its room runs its abilities in its order against the hero.</summary>
+    /// <summary>The boss job: the boss of a chapter's boss room, met there, runs its abilities in its order against the hero.</summary>
     [Collection("Engine")]
     public class BossJobTests
     {
         [Fact]
         public void TheBeeBossWakesAndRunsItsAbilitiesAtTheHero()
         {
-            Room room = BossScene.NewRun();
+            Room room = BossScene.BossRoom();
             Unit2 hero = GameController.Instance.HeroEntity;
-            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center + new Vector2(8f, 0f));
+            var boss = Assert.IsType<BeeBossController>(room.Boss);
+            Engine.RunFrames(10);
 
             // Asleep in its room the boss cannot be hurt; met, it wakes, shows its health bar and can.
             var body = boss.Organ(0);
             Assert.True(body.Unit.Controller.Data.HasStatus(UnitState2.DamageImmue));
-            BossScene.Meet(boss);
+            // The hero walks in through the door (placed inside the room, as its walk leaves it).
+            hero.GetController().transform.position = room.WorldBounds.center + new Vector2(-5.5f, 0f);
+            Assert.True(Engine.RunUntil(() => boss.IsAwake, 400));
+            Engine.RunFrames(1);
+            Assert.Equal(room, MapSystem.Instance2.Maps.CurrentRoom);
             Assert.Equal("600/600", BossMessageUI.Instance.HealthTexts[0].text);
             Assert.False(body.Unit.Controller.Data.HasStatus(UnitState2.DamageImmue));
 

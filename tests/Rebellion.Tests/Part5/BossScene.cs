@@ -29,6 +29,22 @@ namespace Rebellion.Tests
             return MapSystem.Instance2.Maps.CurrentRoom;
         }
 
+        /// <summary>
+        /// A new run taken through chapter 1-0's portal into chapter 1-1, a boss chapter of chapterconfig/chaptertest:
+        /// returns its boss room, where MapSystem spawned the chapter's first boss (the bee queen) from its prefab.
+        /// </summary>
+        public static Room BossRoom()
+        {
+            NewRun();
+            Load("chapterconfig/chaptertest");
+            BeeBossPrefab();
+            MapSystem maps = MapSystem.Instance2;
+            // What the Destination's portal does once the hero steps in (Protal.OnTeleport).
+            GameController.Instance.GotoNextChapter(Direction2.Left, maps.Maps.CurrentRoomIndex);
+            Engine.RunUntil(() => maps.RegionIndex == 1 && maps.Maps.CurrentRoomIndex >= 0 && GameController.Instance.MiniMapShown, 600);
+            return maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Boss);
+        }
+
         /// <summary>The bee boss placed in the room as MapSystem.SpawnBoss places a chapter's boss.</summary>
         public static BeeBossController SpawnBee(Vector3 position, int health = 600)
         {
