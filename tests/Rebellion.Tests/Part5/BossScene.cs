@@ -155,6 +155,25 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>
+        /// Until the Spine stand-in reads skeleton data files (issue 13), puts the animations that the skeleton's file in
+        /// src/Resources lists (durations and events) into its data, once.
+        /// </summary>
+        internal static void ReadSkeleton(Spine.Unity.SkeletonDataAsset asset, string path)
+        {
+            var data = asset.GetSkeletonData().Data;
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.dataPath, path + ".asset"))))
+                foreach (JsonElement clip in doc.RootElement.GetProperty("animations").EnumerateArray())
+                {
+                    string name = clip.GetProperty("name").GetString();
+                    if (data.FindAnimation(name) != null || !clip.TryGetProperty("events", out JsonElement events)) continue;
+                    var timeline = new Spine.ItemList<Spine.Timeline>();
+                    timeline.Add(new Spine.EventTimeline(events.EnumerateArray().Select(e =>
+                        new Spine.SpineEventArgs(e.GetProperty("time").GetSingle(), new Spine.EventData(e.GetProperty("name").GetString()))).ToArray()));
+                    data.Animations.Add(new Spine.AnimationEntry(name, timeline, clip.GetProperty("duration").GetSingle()));
+                }
+        }
+
         private static Object Reference(GameObject root, string path, Type type) =>
             (Object)typeof(Resources).GetMethod("Reference", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { root, path, type });
 

@@ -92,15 +92,7 @@ namespace Rebellion.Tests
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
             GameObject prefab = BossScene.Load("boss/SpiderManBoss");
-            // Until the Spine stand-in reads spine/spiderman_boss (each attack's wind-up event "start" and fire
-            // event "fire"), the same clips are put in its skeleton here.
-            var skeleton = prefab.GetComponentInChildren<SkeletonAnimation>(true).skeletonDataAsset;
-            foreach (string name in new[] { "attack1", "attack3", "attack5" })
-            {
-                var events = new ItemList<Timeline>();
-                events.Add(new EventTimeline(new SpineEventArgs(0.2f, new Spine.EventData("start")), new SpineEventArgs(0.5f, new Spine.EventData("fire"))));
-                skeleton.GetSkeletonData().Data.Animations.Add(new AnimationEntry(name, events, 1f));
-            }
+            BossScene.ReadSkeleton(prefab.GetComponentInChildren<SkeletonAnimation>(true).skeletonDataAsset, "spine/spiderman_boss");
             return prefab;
         }
     }

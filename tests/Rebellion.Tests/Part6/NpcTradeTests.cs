@@ -15,8 +15,7 @@ namespace Rebellion.Tests
         public void Dispose() => GameSceneSetup.End();
 
         /// <summary>
-        /// A new run (chapter 1-0) with the HUD's speech bubble and the choice box, and the hero
-        /// holding the given gold.
+        /// A new run (chapter 1-0) with the HUD's speech bubble, and the hero holding the given gold.
         /// </summary>
         private static UnitController Scene(int gold)
         {
@@ -31,22 +30,6 @@ namespace Rebellion.Tests
             text.AddComponent<UnityEngine.UI.Text>();
             box.AddComponent<GameDialogBoxUI>();
 
-            // The choice box: rows cloned from an item prototype into its content.
-            var row = Engine.CreatePrefab("CheckBoxItem");
-            row.AddComponent<RectTransform>();
-            row.AddComponent<CheckBoxItem>();
-            var checkBox = Engine.CreatePrefab("CheckBox");
-            var content = Engine.CreatePrefab("Content");
-            content.transform.SetParent(checkBox.transform, false);
-            content.AddComponent<RectTransform>();
-            content.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
-            var frame = Engine.CreatePrefab("Frame");
-            frame.transform.SetParent(checkBox.transform, false);
-            frame.AddComponent<RectTransform>();
-            var boxScript = checkBox.AddComponent<CheckBox>();
-            foreach (var (field, value) in new[] { ("_proto", row), ("_content", content), ("_frame", frame) })
-                typeof(CheckBox).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boxScript, value);
-            Engine.RegisterAsset("Prefab/CheckBox", checkBox);
             // The popup and the mask that windows open over, as the start registers them.
             Program.RegisterWindowPrefabs();
 
@@ -55,16 +38,12 @@ namespace Rebellion.Tests
             return hero;
         }
 
-        /// <summary>An NPC prefab: its pick-up trigger, its Spine model and its script.</summary>
-        private static GameObject Npc<T>() where T : MonoBehaviour
+        /// <summary>The NPC of an NPC room as MapSystem spawns it: its prefab map/&lt;name&gt;, at the middle of the hero's room.</summary>
+        private static GameObject Npc(string name)
         {
-            var npc = new GameObject(typeof(T).Name);
-            npc.SetActive(false);
-            npc.AddComponent<BoxCollider2D>();
-            npc.AddComponent<Pickable>();
-            new GameObject("Master").AddComponent<Spine.Unity.SkeletonAnimation>().transform.SetParent(npc.transform, false);
-            npc.AddComponent<T>();
-            npc.SetActive(true);
+            var npc = Object.Instantiate(BossScene.Load("map/" + name));
+            npc.transform.parent = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform;
+            npc.transform.position = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
             return npc;
         }
 
@@ -88,7 +67,7 @@ namespace Rebellion.Tests
             var hero = Scene(100);
             var health = hero.Data.FindComponent<Health2>();
             health.Current = 1;
-            var healer = Npc<HealthNPC>();
+            var healer = Npc("HealthNPC");
             healer.GetComponent<HealthNPC>().Tier = 0;
 
             Talk(hero, healer);
@@ -111,7 +90,7 @@ namespace Rebellion.Tests
             health.Current = 1;
 
             // The healer refuses 20 gold for its 30-gold heal, and sells once the hero has 30.
-            var healer = Npc<HealthNPC>();
+            var healer = Npc("HealthNPC");
             healer.GetComponent<HealthNPC>().Tier = 0;
             Talk(hero, healer);
             Assert.Equal(20, gold.CurrentGold());
@@ -124,18 +103,18 @@ namespace Rebellion.Tests
 
             // The gambler offers no bet to a hero holding no more than its 30-gold stakes.
             hero.GetProperty<GoldStat>().Value = 30;
-            Talk(hero, Npc<GambleManNPC>());
+            Talk(hero, Npc("GambleManNPC"));
             Assert.Empty(Rows());
 
             // The fox asks 2 x the chapter's base price (40) and refuses 39 without a popup.
             hero.GetProperty<GoldStat>().Value = 39;
-            Talk(hero, Npc<FoxyTraderController>());
+            Talk(hero, Npc("foxyshop"));
             Assert.Null(Object.FindObjectOfType<Popup>());
             Assert.Equal(39, gold.CurrentGold());
 
             // The bandit's ammo row (60 gold) cannot be chosen with 59; fighting can.
             hero.GetProperty<GoldStat>().Value = 59;
-            Talk(hero, Npc<WantedManNPC>());
+            Talk(hero, Npc("WantedManNPC"));
             Assert.Equal(new[] { true, false }, Rows().Select(r => r.EnableButton));
         }
 
@@ -146,7 +125,7 @@ namespace Rebellion.Tests
             var gold = hero.GetComponent<GoldCmp>();
 
             // A healer room's three healers share one sale (MapSystem wires them so).
-            var group = new LinkedHealthGroup { First = Npc<HealthNPC>(), Second = Npc<HealthNPC>(), Third = Npc<HealthNPC>() };
+            var group = new LinkedHealthGroup { First = Npc("HealthNPC"), Second = Npc("HealthNPC"), Third = Npc("HealthNPC") };
             int tier = 0;
             foreach (var healer in new[] { group.First, group.Second, group.Third })
             {
@@ -160,7 +139,7 @@ namespace Rebellion.Tests
             Assert.True(group.First.GetComponent<HealthNPC>().IsPurchased);
 
             // The fox takes its price once; later talks only get a line.
-            var fox = Npc<FoxyTraderController>();
+            var fox = Npc("foxyshop");
             Talk(hero, fox);
             var popup = Object.FindObjectOfType<Popup>();
             Assert.Equal(0f, Time.timeScale);
@@ -173,7 +152,7 @@ namespace Rebellion.Tests
             Assert.Equal(100, gold.CurrentGold());
 
             // The bandit sells ammo once, and then only taunts.
-            var bandit = Npc<WantedManNPC>();
+            var bandit = Npc("WantedManNPC");
             Talk(hero, bandit);
             Rows()[1].OnClicked();
             Engine.Step();
@@ -194,7 +173,7 @@ namespace Rebellion.Tests
             weapons.PickupWeapon(11001, 1, ItemQuality.white, new KVLib.KeyValue[3]);
             var rifle = (Item.GunItem)weapons.GetWeapon(0);
             rifle.Ammo = 0;
-            Talk(hero, Npc<WantedManNPC>());
+            Talk(hero, Npc("WantedManNPC"));
             Rows()[1].OnClicked();
             Engine.Step();
             Assert.Equal(140, gold.CurrentGold());
@@ -215,7 +194,7 @@ namespace Rebellion.Tests
             Assert.True(weapons.GetWeapon(0).Id == 12000 || weapons.GetBackpackWeapon(0)?.Id == 12000);
 
             // Each bet of 30 wins 60 back or loses the stake; a fourth round is not offered.
-            var gambler = Npc<GambleManNPC>();
+            var gambler = Npc("GambleManNPC");
             for (int round = 0; round < 3; round++)
             {
                 int before = gold.CurrentGold();
@@ -234,26 +213,9 @@ namespace Rebellion.Tests
         {
             var hero = Scene(15);
             hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
-            var machine = new GameObject("VendingMachine");
-            machine.SetActive(false);
-            machine.AddComponent<BoxCollider2D>();
-            machine.AddComponent<Pickable>();
-            // The machine's opening animation raises "cast" halfway through.
-            var skeleton = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
-            var events = new Spine.ItemList<Spine.Timeline>();
-            events.Add(new Spine.EventTimeline(new Spine.SpineEventArgs(0.5f, new Spine.EventData("cast"))));
-            skeleton.GetSkeletonData().Data.Animations.Add(new Spine.AnimationEntry("open", events, 1f));
-            var spineObject = new GameObject("Spine");
-            spineObject.transform.SetParent(machine.transform, false);
-            var spine = spineObject.AddComponent<Spine.Unity.SkeletonAnimation>();
-            spine.skeletonDataAsset = skeleton;
-            var vending = machine.AddComponent<VendingMachineCtrl>();
-            vending.skeletonAnimation = spine;
-            vending.openAnimationName = "idle";
-            vending.openingAnimationName = "open";
-            vending.closeAnimationName = "close";
-            machine.AddComponent<GunChangeNPCController>();
-            machine.SetActive(true);
+            var machine = Npc("gunchangeNPC");
+            var spine = machine.GetComponentInChildren<Spine.Unity.SkeletonAnimation>();
+            BossScene.ReadSkeleton(spine.skeletonDataAsset, "spine/vending_machine");
             Engine.Step();
 
             // 10 gold for a new ability on a weapon with free slots: the machine opens.
@@ -280,7 +242,7 @@ namespace Rebellion.Tests
         public void TheRecyclerWantsAWeaponOrAnOrnamentToTrade()
         {
             var hero = Scene(0);
-            var recycler = Npc<RecycleManNPC>();
+            var recycler = Npc("RecycleManNPC");
 
             // Nothing in the backpack and no ornament: only a farewell line, and the offer stays.
             Talk(hero, recycler);
@@ -309,7 +271,7 @@ namespace Rebellion.Tests
 
             // Another recycler takes an equipped ornament for the same reward.
             weapons.PickUpOrnament(ConfigManager.Instance.GetOrnamentData(5), 1, ItemQuality.white);
-            Talk(hero, Npc<RecycleManNPC>());
+            Talk(hero, Npc("RecycleManNPC"));
             Rows()[1].OnClicked();
             var removeOrnament = Object.FindObjectOfType<RemoveOrnamentUI>();
             Engine.RunFrames(10);
