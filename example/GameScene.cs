@@ -38,7 +38,7 @@ public static class GameScene
         var spawnMgr = spawnGo.AddComponent<UnitSpawnMgr>();
         spawnMgr.CreepHolder = Program.Node(spawnGo.transform, "Creeps").transform;
         spawnMgr.ThinkerHolder = Program.Node(spawnGo.transform, "Thinkers").transform;
-        spawnMgr.BossMessageCanvasPrefab = BossMessageCanvasPrefab();
+        spawnMgr.BossMessageCanvasPrefab = Resources.Load<GameObject>("ui/BossMessageCanvas");
 
         // The battle camera: CameraController's Awake places its WorldUICamera child.
         var cameraGo = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -57,6 +57,7 @@ public static class GameScene
         BuildGameUI(gameCanvas.transform);
         BuildMiniMap(gameCanvas.transform);
         BuildChapterInfo(messageCanvas.transform);
+        BuildDialogs(messageCanvas.transform);
         LoadingUI loading = BuildLoadingUI(messageCanvas.transform);
         // The damage numbers over hit units.
         var damage = Program.Node(messageCanvas.transform, "DamageDisplayManager").AddComponent<DamageDisplayManager>();
@@ -73,87 +74,19 @@ public static class GameScene
         controller.CreepHolder = spawnMgr.CreepHolder;
         controller.ActiveObjs = new[] { gameCanvas };
         controller.loadingUI = loading;
-        controller.GameGuideCanvasPrefab = GameGuideCanvasPrefab();
+        controller.GameGuideCanvasPrefab = Resources.Load<GameObject>("ui/GameGuideCanvas");
     }
 
-    /// <summary>The prefabs that the Game scene's code loads by path: blank placeholders holding the components their scripts find.</summary>
+    /// <summary>The prefabs of src/Resources stand for themselves; what the example still registers is the new run's chest
+    /// (item/basementchest) and the basement.</summary>
     public static void RegisterPrefabs()
     {
-        Register("hero/hero_1", HeroPrefab("hero_1"));
-        // The chapter-1 tileset that GameController.ApplyChapterTileset gives a texture (art: a blank placeholder).
-        Engine.RegisterAsset("chapter_1/Chapter1Tileset", ScriptableObject.CreateInstance<CreativeSpore.SuperTilemapEditor.Tileset>());
-
         // The chest that a new run's first room holds (ConfigManager.GetChestObject, ChestType.basement and guide).
         GameObject chest = Engine.CreatePrefab("basementchest");
         chest.AddComponent<SkeletonAnimation>();
         Program.Node(chest.transform, "ItemRoot", true);
         chest.AddComponent<ChestController>();
         Engine.RegisterAsset("item/basementchest", chest);
-
-        // DirectionGuideManager's arrows toward open doors and toward monsters.
-        foreach (string guideName in new[] { "DoorGuide", "MonsterGuide" })
-        {
-            GameObject arrow = Engine.CreatePrefab(guideName);
-            Program.Node(arrow.transform, "Direct/Arrow", true);
-            Program.Node(arrow.transform, "Image", true, typeof(Image));
-            if (guideName == "DoorGuide") arrow.AddComponent<DoorGuide>();
-            else arrow.AddComponent<MonsterGuide>();
-            Register("minimap/" + guideName, arrow);
-        }
-
-        // The minimap's marks, one prefab a kind (MiniMapMark.MarkTypeToString names them).
-        for (MarkKind kind = MarkKind.StartPosition; kind <= MarkKind.BossPosition; kind++)
-        {
-            GameObject mark = Engine.CreatePrefab(kind.ToString());
-            mark.AddComponent<RectTransform>();
-            mark.AddComponent<Image>();
-            SetSerialized(mark.AddComponent<MiniMapMark>(), "_markType", kind);
-            Engine.RegisterAsset("minimap/" + MiniMapMark.MarkTypeToString(kind), mark);
-        }
-
-        // The text a buff shows over a unit (BuffEffectCmp.ShowInfo), pooled.
-        GameObject buffInfo = Engine.CreatePrefab("BuffInfo");
-        buffInfo.AddComponent<FollowTarget>();
-        Program.Node(buffInfo.transform, "Text", true, typeof(TextMesh), typeof(BuffInfoEffect));
-        Register("buff_icon/BuffInfo", buffInfo);
-
-        // A hit's damage number (DamageDisplayManager) and the hero's lock-on marker (HeroCmp), pooled.
-        GameObject display = Engine.CreatePrefab("DamageDisplay");
-        display.AddComponent<Image>();
-        display.AddComponent<ContentSizeFitter>();
-        Program.Node(display.transform, "Text", true, typeof(Text), typeof(Outline));
-        Program.Node(display.transform, "Icon", true, typeof(Image));
-        display.AddComponent<DamageDisplay>();
-        Register("ui/DamageDisplay", display);
-        // The mark over the hero while a pick-up is in reach (ExpressionCmp.ShowAttentionEffect), pooled.
-        GameObject attention = Engine.CreatePrefab("Attention");
-        attention.AddComponent<SkeletonAnimation>();
-        Register("common/Attention", attention);
-        GameObject lockTarget = Engine.CreatePrefab("LockTarget");
-        lockTarget.AddComponent<FollowTarget>();
-        Register("common/LockTarget", lockTarget);
-
-        // The game-over window that GameUI opens when the hero dies; its Again button starts a new run.
-        GameObject gameOver = Engine.CreatePrefab("GameOver");
-        Program.Node(gameOver.transform, "Panel/RewardText", true);
-        Program.Node(gameOver.transform, "PanelInfo", true);
-        gameOver.AddComponent<GameOverUI>().videoBn = Program.Node(gameOver.transform, "Panel/VideoButton", true, typeof(Image), typeof(Button));
-        Engine.RegisterAsset("Prefab/Window/GameOver", gameOver);
-
-        // The recycler's windows (RecycleManNPC): a slot prototype with its icon and OrnamentInfoUI, the selection
-        // frame, and the pick-up effect that a removal plays.
-        Register("common/MapSelectItemPickupEffect", Engine.CreatePrefab("MapSelectItemPickupEffect"));
-        foreach (WindowId id in new[] { WindowId.RemoveWeaponUI, WindowId.RemoveOrnamentUI })
-        {
-            GameObject window = Engine.CreatePrefab(id.ToString());
-            GameObject slot = Program.Node(window.transform, "Slots/Slot", true, typeof(RectTransform), typeof(Image), typeof(OrnamentInfoUI));
-            slot.SetActive(false);
-            WindowBase ui = id == WindowId.RemoveWeaponUI ? window.AddComponent<RemoveWeaponUI>() : window.AddComponent<RemoveOrnamentUI>();
-            SetSerialized(ui, "_proto", slot);
-            SetSerialized(ui, "_selectBg", Program.Node(window.transform, "SelectBg", true));
-            SetSerialized(ui, "MapSelectItemPickupEffect", "common/MapSelectItemPickupEffect");
-            Engine.RegisterAsset("Prefab/Window/" + id, window);
-        }
         RegisterBasement();
     }
 
@@ -224,55 +157,6 @@ public static class GameScene
         Engine.RegisterAsset("Prefab/Window/SelectHero", window);
     }
 
-    /// <summary>Registers a prefab under its path; a pool of that path kept from an earlier start (pools outlive Engine.Reset) takes the new prefab.</summary>
-    static void Register(string path, GameObject prefab)
-    {
-        Engine.RegisterAsset(path, prefab);
-        TrashManRecycleBin bin = TrashMan.recycleBinForGameObjectName(path);
-        if (bin != null) bin.prefab = prefab;
-    }
-
-    /// <summary>A hero (heroes.json "Prefab"): the body with HeroCmp and what it requires, a Spine model (with the outline
-    /// that HeroCmp turns on near a pick-up) with its body collider, leg and hand, and one weapon holder.</summary>
-    static GameObject HeroPrefab(string name)
-    {
-        GameObject hero = Engine.CreatePrefab(name);
-        hero.AddComponent<BoxCollider2D>();
-        hero.AddComponent<Rigidbody2D>();
-        Program.Node(hero.transform, "GunFireLight", true);
-        GameObject model = Program.Node(hero.transform, "Model", true, typeof(UnityEngine.Rendering.SortingGroup), typeof(cakeslice.Outline));
-        GameObject body = Program.Node(model.transform, "Body", true, typeof(BoxCollider2D));
-        body.layer = GameLayers.BodyLayer;
-        AddSkeleton(model);
-        AddSkeleton(Program.Node(model.transform, "Leg", true));
-        Program.Node(model.transform, "Left", true);
-        Program.Node(model.transform, "weapon", true, typeof(WeaponController));
-        hero.AddComponent<HeroModelSpineCmp>();
-        // The hand holds one weapon object that takes each weapon the hero switches to.
-        model.AddComponent<SwitchWeapon>().Intrinsic = true;
-        hero.AddComponent<HeroCmp>();
-        hero.AddComponent<CritCmp>();
-        hero.AddComponent<BuffEffectCmp>();
-        // The "!" over the hero while a pick-up is in reach (HeroCmp.RegisterPickUpEvent).
-        hero.AddComponent<ExpressionCmp>();
-        hero.GetComponent<SwitchWeapon>().Intrinsic = true;
-        hero.GetComponent<ModelSpineCmp>().SpawnAnimationName = "";
-        hero.GetComponent<ModelSpineCmp>().DeathAnimationName = "";
-        return hero;
-    }
-
-    /// <summary>A Spine skeleton with the animations that the unit states play (the prefab's serialized list).</summary>
-    static void AddSkeleton(GameObject model)
-    {
-        model.AddComponent<SkeletonAnimation>();
-        model.AddComponent<MeshRenderer>();
-        var animation = model.AddComponent<AnimationController>();
-        var defs = new List<AnimationController.AnimationDef>();
-        foreach (string clip in new[] { "idle", "run", "move", "attack", "hurt" })
-            defs.Add(new AnimationController.AnimationDef { name = clip });
-        SetSerialized(animation, "AnimationDefList", defs);
-    }
-
     /// <summary>Sets a private [SerializeField] of a prefab's script, as the prefab file holds it.</summary>
     static void SetSerialized(Component component, string field, object value) =>
         component.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(component, value);
@@ -298,9 +182,48 @@ public static class GameScene
         Program.Node(t, "TopPanel/Rongyao/notFullIcon");
         Program.Node(t, "TopPanel/Health2");
         Program.Node(t, "TopPanel/Weapons");
-        Program.Node(t, "OrnamentsPanel");
+        Program.Node(t, "TopPanel/PauseButton", false, typeof(RectTransform), typeof(Image), typeof(Button));
+        // The panels that slide off the screen when a window opens (GameUI.Hide calls back from the first).
+        Program.Node(t, "TopPanel", false, typeof(RectTransform), typeof(MoveOutOfScreen)).GetComponent<MoveOutOfScreen>().Top = true;
+        Program.Node(t, "BottomPanel", false, typeof(RectTransform), typeof(MoveOutOfScreen));
+        // The ornament slots (a hidden template copied per slot) and the ability icons with their info panel.
+        Program.Node(t, "OrnamentsPanel/OrnamentSlot/Info", false, typeof(RectTransform), typeof(Image), typeof(OrnamentInfoUI));
+        Program.Node(t, "OrnamentsPanel", false, typeof(RectTransform), typeof(OrnamentsPanel));
+        GameObject abilities = Program.Node(t, "BottomPanel/AbilityDisplay", false, typeof(RectTransform));
+        Program.Node(abilities.transform, "AbilityIconPanel/Icon/Image", false, typeof(RectTransform), typeof(Image));
+        SetSerialized(Program.Node(abilities.transform, "AbilityIconPanel/Icon", false, typeof(RectTransform), typeof(AbilityIcon)).GetComponent<AbilityIcon>(),
+            "_image", abilities.transform.Find("AbilityIconPanel/Icon/Image").GetComponent<Image>());
+        Program.Node(abilities.transform, "AbilityInfoPanel/Text", false, typeof(RectTransform), typeof(Text));
+        Program.Node(abilities.transform, "AbilityInfoPanel", false, typeof(CanvasGroup));
+        SetSerialized(abilities.AddComponent<AbilityDisplayUI>(), "_select", Program.Node(abilities.transform, "Select", false, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
         var gameUI = ui.AddComponent<GameUI>();
         gameUI.WindowContainer = Program.Node(t, "WindowContainer").transform;
+        t.Find("TopPanel/PauseButton").GetComponent<Button>().onClick.AddListener(gameUI.OnPauseClicked);
+    }
+
+    /// <summary>The message dialogs over the battle that DialogManager.Find looks up (each registers in Awake, hides in Start).</summary>
+    static void BuildDialogs(Transform canvas)
+    {
+        Program.Node(canvas, "GameMessage", false, typeof(RectTransform), typeof(Text), typeof(GameMessageUI));
+        Program.Node(canvas, "ItemMessage/Panel/Text", false, typeof(RectTransform), typeof(Text));
+        Program.Node(canvas, "ItemMessage/Panel/Icon/Text", false, typeof(RectTransform), typeof(Text));
+        Program.Node(canvas, "ItemMessage", false, typeof(RectTransform), typeof(ItemMessageUI));
+        // The weapon cards: stats, three abilities (icon, name, description) and the weapon icon.
+        foreach (var card in new[] { typeof(ItemMessageUI2), typeof(ItemMessageUI3) })
+        {
+            GameObject go = Program.Node(canvas, card.Name, false, typeof(RectTransform), typeof(Image));
+            foreach (string stat in new[] { "Attack", "Ammo", "Speed", "Acc", "SkillName1", "SkillName2", "SkillName3", "SkillDesc1", "SkillDesc2", "SkillDesc3" })
+                Program.Node(go.transform, stat, false, typeof(RectTransform), typeof(Text));
+            for (int i = 1; i <= 3; i++) Program.Node(go.transform, "Skill" + i, false, typeof(RectTransform), typeof(Image), typeof(Button));
+            Program.Node(go.transform, "WeaponIconBg/Icon", false, typeof(RectTransform), typeof(Image));
+            go.AddComponent(card);
+        }
+        Program.Node(canvas, "ProgressBar/Image", false, typeof(RectTransform), typeof(Image));
+        Program.Node(canvas, "ProgressBar", false, typeof(RectTransform), typeof(CanvasGroup), typeof(ProgressBarUI));
+        GameObject route = Program.Node(canvas, "RouteMessage", false, typeof(RectTransform));
+        SetSerialized(route.AddComponent<RouteMessage>(), "routeName", Program.Node(route.transform, "Name", false, typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>());
+        SetSerialized(route.GetComponent<RouteMessage>(), "routeDesc", Program.Node(route.transform, "Desc", false, typeof(Text)).GetComponent<Text>());
+        SetSerialized(route.GetComponent<RouteMessage>(), "routeIcon", Program.Node(route.transform, "Icon", false, typeof(Image)).GetComponent<Image>());
     }
 
     /// <summary>MiniMap with its map image and the pool root of unused marks.</summary>
@@ -340,32 +263,5 @@ public static class GameScene
             Program.Node(t, "LowerLevel/Level" + i + "/Text", false, typeof(Text));
         }
         return loading.AddComponent<LoadingUI>();
-    }
-
-    /// <summary>UnitSpawnMgr.BossMessageCanvasPrefab: the boss's health bar and its text.</summary>
-    static GameObject BossMessageCanvasPrefab()
-    {
-        GameObject canvas = Engine.CreatePrefab("BossMessageCanvas");
-        canvas.AddComponent<RectTransform>();
-        canvas.AddComponent<Canvas>();
-        var ui = canvas.AddComponent<BossMessageUI>();
-        ui.HealthImages = new[] { Program.Node(canvas.transform, "Health/Bar", true, typeof(Image)).GetComponent<Image>() };
-        ui.HealthTexts = new[] { Program.Node(canvas.transform, "Health/Text", true, typeof(Text)).GetComponent<Text>() };
-        return canvas;
-    }
-
-    /// <summary>GameController.GameGuideCanvasPrefab: the guide with its highlight mask and dialog.</summary>
-    static GameObject GameGuideCanvasPrefab()
-    {
-        GameObject guide = Engine.CreatePrefab("GameGuideCanvas");
-        Program.Node(guide.transform, "Mask", true, typeof(Image));
-        Program.Node(guide.transform, "Mask/HighLightImage", true, typeof(RectTransform), typeof(Image));
-        Program.Node(guide.transform, "Mask/Arrow", true, typeof(SkeletonGraphic));
-        // The spotlight material the mask draws with (a blank placeholder).
-        guide.transform.Find("Mask").GetComponent<Image>().material = new Material(Shader.Find("UI/Default"));
-        guide.transform.Find("Mask").gameObject.AddComponent<HighLightFocusTarget>();
-        Program.Node(guide.transform, "Dialog", true, typeof(Text), typeof(GuideUIDialog));
-        guide.AddComponent<GameGuide>();
-        return guide;
     }
 }

@@ -138,13 +138,13 @@ namespace Rebellion
         /// </summary>
         public void SetOrnament(Item.Item ornament, int index = 0, int count = 0)
         {
-            var panel = _ornamentPanels[index].GetComponentInChildren<OrnamentInfoUI>();
+            var panel = _ornamentPanels[index].GetComponentInChildren<OrnamentInfoUI>(true);
             panel.Ornament = ornament;
             panel.Count = count;
             var flag = false;
             for (int i = index + 1; i < this.SlotCount; i++)
             {
-                var p = _ornamentPanels[i].GetComponentInChildren<OrnamentInfoUI>();
+                var p = _ornamentPanels[i].GetComponentInChildren<OrnamentInfoUI>(true);
                 if (p.Ornament == null)
                 {
                     this.SetSelected(i);
@@ -156,7 +156,7 @@ namespace Rebellion
             {
                 for (int i = 0; i < index; i++)
                 {
-                    var p = _ornamentPanels[i].GetComponentInChildren<OrnamentInfoUI>();
+                    var p = _ornamentPanels[i].GetComponentInChildren<OrnamentInfoUI>(true);
                     if (p.Ornament == null)
                     {
                         this.SetSelected(i);
@@ -173,7 +173,7 @@ namespace Rebellion
 
         public void RemoveOrnament(int index = 0)
         {
-            var panel = _ornamentPanels[index].GetComponentInChildren<OrnamentInfoUI>();
+            var panel = _ornamentPanels[index].GetComponentInChildren<OrnamentInfoUI>(true);
             panel.Ornament = null;
         }
         private GameObject AquireOrnament()
@@ -189,7 +189,7 @@ namespace Rebellion
                 // creation, and pooled slots keep it.
                 go = GameObject.Instantiate(_ornamenetSlot);
                 go.transform.SetParent(_ornamenetSlot.transform.parent, false);
-                go.GetComponentInChildren<OrnamentInfoUI>().Panel = this;
+                go.GetComponentInChildren<OrnamentInfoUI>(true).Panel = this;
             }
 
             go.SetActive(true);

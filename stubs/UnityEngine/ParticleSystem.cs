@@ -10,7 +10,7 @@ namespace UnityEngine
         private float playTime;
         private bool playing;
 
-        internal float duration = 5f;
+        [SerializeField] internal float duration = 5f;
         internal bool loop = true;
         internal int maxParticles = 1000;
         internal MinMaxCurve startSize = new MinMaxCurve(1f);

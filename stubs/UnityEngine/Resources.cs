@@ -76,7 +76,7 @@ namespace UnityEngine
         /// <summary>A .prefab file is a blank prefab, or, when its text is JSON, the objects it names: each key a component
         /// type (its value the serialized fields, as JsonUtility reads them; a string for an object field names a child path
         /// of the prefab or else an asset path), "children" the child objects by name, in the same form, and the object's own
-        /// "tag", "layer", "active" (false for an object saved inactive) and "position" (local, [x, y] or [x, y, z]).</summary>
+        /// "tag", "layer" (a number or a layer name), "active" (false for an object saved inactive) and "position" (local, [x, y] or [x, y, z]).</summary>
         static GameObject PrefabFromFile(string name, string text)
         {
             var root = new GameObject(name, true);
@@ -89,9 +89,7 @@ namespace UnityEngine
                 foreach (var fill in fills)
                 {
                     JsonUtility.FromJsonOverwrite(fill.Value.GetRawText(), fill.Key);
-                    foreach (var f in JsonUtility.SerializedFields(fill.Key.GetType()))
-                        if (typeof(Object).IsAssignableFrom(f.FieldType) && fill.Value.TryGetProperty(f.Name, out var v) && v.ValueKind == System.Text.Json.JsonValueKind.String)
-                            f.SetValue(fill.Key, Reference(root, v.GetString(), f.FieldType));
+                    References(root, fill.Key, fill.Value);
                     (fill.Key as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 }
             }
@@ -115,7 +113,7 @@ namespace UnityEngine
                 switch (property.Name)
                 {
                     case "tag": go.tag = property.Value.GetString(); continue;
-                    case "layer": go.layer = property.Value.GetInt32(); continue;
+                    case "layer": go.layer = property.Value.ValueKind == System.Text.Json.JsonValueKind.String ? LayerMask.NameToLayer(property.Value.GetString()) : property.Value.GetInt32(); continue;
                     case "active": go.SetActive(property.Value.GetBoolean()); continue;
                     case "position":
                         var p = new float[3];
@@ -125,8 +123,39 @@ namespace UnityEngine
                         continue;
                 }
                 Type type = ComponentType(property.Name) ?? throw new UnityException("prefab " + go.name + ": no component type " + property.Name);
-                Component component = go.AddComponent(type);
+                // A component that an earlier one required is already there: the file holds it once.
+                Component existing = go.GetComponent(type);
+                Component component = existing != null && existing.GetType() == type ? existing : go.AddComponent(type);
                 fills.Add(new KeyValuePair<Component, System.Text.Json.JsonElement>(component, property.Value.Clone()));
+            }
+        }
+
+        /// <summary>Object fields named by a string (a child path or an asset path), also inside arrays, lists and
+        /// nested serializable objects (an event's persistent calls).</summary>
+        static void References(GameObject root, object target, System.Text.Json.JsonElement json)
+        {
+            if (target == null || json.ValueKind != System.Text.Json.JsonValueKind.Object) return;
+            foreach (var f in JsonUtility.SerializedFields(target.GetType()))
+            {
+                if (!json.TryGetProperty(f.Name, out var v)) continue;
+                Type type = f.FieldType;
+                Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+                if (typeof(Object).IsAssignableFrom(type))
+                {
+                    if (v.ValueKind == System.Text.Json.JsonValueKind.String) f.SetValue(target, Reference(root, v.GetString(), type));
+                }
+                else if (element != null && v.ValueKind == System.Text.Json.JsonValueKind.Array && f.GetValue(target) is System.Collections.IList items)
+                {
+                    int i = 0;
+                    foreach (var item in v.EnumerateArray())
+                    {
+                        if (typeof(Object).IsAssignableFrom(element) && item.ValueKind == System.Text.Json.JsonValueKind.String)
+                            items[i] = Reference(root, item.GetString(), element);
+                        else if (!element.IsValueType) References(root, items[i], item);
+                        i++;
+                    }
+                }
+                else if (!type.IsValueType && type != typeof(string)) References(root, f.GetValue(target), v);
             }
         }
 

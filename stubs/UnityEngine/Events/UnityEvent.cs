@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Events: UnityEvent and UnityAction, listeners called in the order added.
+// Stands in for UnityEngine.Events: UnityEvent and UnityAction, the persistent calls a prefab holds (target object and method name), then the listeners in the order added.
 using System;
 using System.Collections.Generic;
 
@@ -7,9 +7,40 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    /// <summary>A listener saved with a prefab or scene: a method, by name, of a component on the target object.</summary>
+    [Serializable]
+    public class PersistentCall
+    {
+        public GameObject target;
+        public string methodName;
+
+        internal void Invoke(object[] args)
+        {
+            if (target == null) return;
+            foreach (Component c in target.GetComponents<Component>())
+            {
+                foreach (var method in c.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                {
+                    int count = method.GetParameters().Length;
+                    if (method.Name != methodName || (count != 0 && count != args.Length)) continue;
+                    method.Invoke(c, count == 0 ? null : args);
+                    return;
+                }
+            }
+            Debug.LogError("UnityEvent: no method " + methodName + " on " + target.name);
+        }
+    }
+
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
+        [SerializeField] protected List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+                call.Invoke(args);
+        }
 
         protected void Add(Delegate call)
         {
@@ -33,6 +64,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (Delegate call in Calls())
                 ((UnityAction)call)();
         }
@@ -46,6 +78,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (Delegate call in Calls())
                 ((UnityAction<T0>)call)(arg0);
         }

@@ -7,7 +7,7 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        private Material material_;
+        [SerializeField] private Material m_Material;
 
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
@@ -15,8 +15,8 @@ namespace UnityEngine.UI
 
         public virtual Material material
         {
-            get => material_;
-            set => material_ = value;
+            get => m_Material;
+            set => m_Material = value;
         }
 
         public virtual Material materialForRendering => material;

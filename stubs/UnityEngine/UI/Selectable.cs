@@ -13,7 +13,8 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
 
         [Serializable]
         public class ButtonClickedEvent : UnityEvent

@@ -15,6 +15,7 @@ namespace Rebellion.Tests
         public static PlayerData SignedIn()
         {
             P3Setup.Fresh();
+            RefreshPools();
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             P3Setup.UnregisterGameModules();
             GameServer.Current = new GameServer();
@@ -46,6 +47,18 @@ namespace Rebellion.Tests
             SceneManager.LoadScene("Game");
             Engine.RunUntil(() => GameController.Instance != null && GameController.Instance.HeroEntity != null
                                   && MapSystem.Instance2.ChapterIndex == 1 && MapSystem.Instance2.Maps.RoomCount > 0, 180);
+        }
+
+        /// <summary>
+        /// The pools outlive an engine reset, and the reset destroys the prefabs they copy: each such pool takes its
+        /// prefab again from src/Resources.
+        /// </summary>
+        public static void RefreshPools()
+        {
+            var bins = (System.Collections.Generic.Dictionary<string, TrashManRecycleBin>)typeof(TrashMan)
+                .GetField("binsByName", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (TrashManRecycleBin bin in bins.Values)
+                if (bin.prefab == null) bin.prefab = Resources.Load<GameObject>(bin.name);
         }
 
         /// <summary>

@@ -42,38 +42,12 @@ namespace Rebellion.Tests
             var manager = GameManager.Instance;
             Engine.RunUntil(() => manager.IsInitFinished, 60);
             new GameObject("GameController").AddComponent<GameController>();
-            // The battle UI's damage numbers: the manager and its pooled "ui/DamageDisplay".
-            var display = Engine.CreatePrefab("DamageDisplay");
-            display.AddComponent<UnityEngine.UI.Image>();
-            display.AddComponent<UnityEngine.UI.ContentSizeFitter>();
-            var text = Engine.CreatePrefab("Text");
-            text.transform.SetParent(display.transform, false);
-            text.AddComponent<UnityEngine.UI.Text>();
-            text.AddComponent<UnityEngine.UI.Outline>();
-            Engine.CreatePrefab("Icon").transform.SetParent(display.transform, false);
-            display.transform.Find("Icon").gameObject.AddComponent<UnityEngine.UI.Image>();
-            display.AddComponent<DamageDisplay>();
-            Pool("ui/DamageDisplay", display);
+            // The battle UI's damage numbers (the pooled "ui/DamageDisplay" of src/Resources) and the battle camera.
+            GameSceneSetup.RefreshPools();
             new GameObject("DamageDisplayManager").AddComponent<DamageDisplayManager>();
-            // The hero's lock marker and the battle camera.
-            var lockTarget = Engine.CreatePrefab("LockTarget");
-            lockTarget.AddComponent<FollowTarget>();
-            Pool("common/LockTarget", lockTarget);
             var camera = new GameObject("Main Camera");
             camera.AddComponent<Camera>();
             camera.AddComponent<CameraController>();
-        }
-
-        /// <summary>
-        /// Puts a prefab behind a pool name (the pools outlive an engine reset).
-        /// </summary>
-        private static void Pool(string path, GameObject prefab)
-        {
-            var bin = TrashMan.recycleBinForGameObjectName(path);
-            if (bin == null)
-                TrashMan.manageRecycleBin(new TrashManRecycleBin(prefab, path));
-            else
-                bin.prefab = prefab;
         }
 
         /// <summary>

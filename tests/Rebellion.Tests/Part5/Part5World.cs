@@ -20,18 +20,8 @@ namespace Rebellion.Tests
             }
             Root = new GameObject("Units").transform;
             Singleton<UnitSpawnRoot>.Instance.SetRoot(Root);
-            foreach (int id in new[] { 16136, 16101, 16150 })
-            {
-                Engine.RegisterAsset("bullet/Bullet" + id, BulletPrefab("Bullet" + id));
-            }
-            // Bullet 16150 explodes: it shows the hit effect where it lands.
-            Resources.Load<GameObject>("bullet/Bullet16150").AddComponent<BulletExplosionCmp>();
-            GameObject hitEffect = Engine.CreatePrefab("BulletHitCreepEffect");
-            ParticleSystem particles = hitEffect.AddComponent<ParticleSystem>();
-            ParticleSystem.MainModule main = particles.main;
-            main.duration = 0.5f;
-            hitEffect.AddComponent<ParticleEffect>();
-            Engine.RegisterAsset("weapon/BulletHitCreepEffect", hitEffect);
+            // The bullets (16136, 16101, 16150) and the hit effect come from src/Resources.
+            GameSceneSetup.RefreshPools();
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("weapon");
             Engine.RunFrames(2);

@@ -11,17 +11,6 @@ namespace Rebellion.Tests
     [Collection("Engine")]
     public class WeaponFireTests
     {
-        private static GameObject RiflePrefab()
-        {
-            GameObject prefab = Engine.CreatePrefab("rifle");
-            prefab.AddComponent<WeaponController>();
-            prefab.AddComponent<WeaponDamageCmp>();
-            prefab.AddComponent<FireBulletCmp>();
-            prefab.AddComponent<GunCmp>();
-            Engine.CreatePrefab("Firepoint").transform.SetParent(prefab.transform, false);
-            return prefab;
-        }
-
         private static UnitController Hero(float damage)
         {
             var go = new GameObject("Hero");
@@ -42,7 +31,6 @@ namespace Rebellion.Tests
         public void GunFromConfigFiresTheBulletOfItsRowWithTheHoldersDamage()
         {
             Part5World.Reset();
-            Engine.RegisterAsset("weapon/rifle", RiflePrefab());
             UnitController hero = Hero(6f);
             // Row 11001: the rifle, bullet 16136, 6 degrees of drift.
             var rifle = new GunItem(ConfigManager.Instance.GetWeaponItemData(11001) as GunData, 1, ItemQuality.white, 0);
