@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -30,18 +29,22 @@ namespace Rebellion.Tests
         }
 
         /// <summary>
-        /// A new run taken through chapter 1-0's portal into chapter 1-1, a boss chapter of chapterconfig/chaptertest:
-        /// returns its boss room, where MapSystem spawned the chapter's first boss (the bee queen) from its prefab.
+        /// A new run taken through the Destination portals of chapters 1-0 and 2-0 into chapter 2-1, a boss chapter of
+        /// chapterconfig/chaptertest: returns its boss room, where MapSystem spawned the chapter's first boss (the bee
+        /// queen) from its prefab.
         /// </summary>
         public static Room BossRoom()
         {
             NewRun();
-            Load("chapterconfig/chaptertest");
             BeeBossPrefab();
             MapSystem maps = MapSystem.Instance2;
-            // What the Destination's portal does once the hero steps in (Protal.OnTeleport).
-            GameController.Instance.GotoNextChapter(Direction2.Left, maps.Maps.CurrentRoomIndex);
-            Engine.RunUntil(() => maps.RegionIndex == 1 && maps.Maps.CurrentRoomIndex >= 0 && GameController.Instance.MiniMapShown, 600);
+            foreach (int lower in new[] { 0, 1 })
+            {
+                // What a Destination's portal does once the hero steps in (Protal.OnTeleport: its way is Bottom).
+                GameController.Instance.GotoNextChapter(Direction2.Bottom, maps.Maps.CurrentRoomIndex);
+                Engine.RunUntil(() => maps.ChapterIndex == 2 && maps.RegionIndex == lower && maps.Maps.CurrentRoomIndex >= 0
+                                      && GameController.Instance.MiniMapShown, 600);
+            }
             return maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Boss);
         }
 
@@ -101,81 +104,31 @@ namespace Rebellion.Tests
         }
 
         /// <summary>
-        /// A prefab of src/Resources. The Resources stand-in fills a string given for an object field only at a
-        /// component's top level; until it also fills those inside serialized classes and lists (DanmakuConfig.Center,
-        /// ChainFollow.Chain, ChapterBossConfig.BossPrefab) and reads Rect fields, this fills them on the loaded prefab
-        /// from its file, by the same rule.
+        /// A prefab of src/Resources. The JsonUtility stand-in reads no Rect (its fields are not serialized): until it
+        /// does, the Rect fields that the file gives (a boss's MoveSpace, as x, y, width, height) are set here.
         /// </summary>
         internal static GameObject Load(string path)
         {
             GameObject prefab = Resources.Load<GameObject>(path);
             using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.dataPath, path + ".prefab"))))
-                FillObject(prefab, prefab.transform, doc.RootElement);
+                ReadRects(prefab.transform, doc.RootElement);
             return prefab;
         }
 
-        private static void FillObject(GameObject root, Transform at, JsonElement element)
+        private static void ReadRects(Transform at, JsonElement element)
         {
             foreach (JsonProperty property in element.EnumerateObject())
             {
                 if (property.Name == "children")
                     foreach (JsonProperty child in property.Value.EnumerateObject())
-                        FillObject(root, at.Find(child.Name), child.Value);
+                        ReadRects(at.Find(child.Name), child.Value);
                 else if (property.Value.ValueKind == JsonValueKind.Object)
-                    foreach (Component component in at.GetComponents<Component>().Where(c => c.GetType().Name == property.Name).Take(1))
-                        Fill(root, component, property.Value, false);
+                    foreach (Component component in at.GetComponents<Component>().Where(c => c.GetType().Name == property.Name))
+                        foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.FieldType == typeof(Rect)))
+                            if (property.Value.TryGetProperty(field.Name, out JsonElement r))
+                                field.SetValue(component, new Rect(r.GetProperty("x").GetSingle(), r.GetProperty("y").GetSingle(), r.GetProperty("width").GetSingle(), r.GetProperty("height").GetSingle()));
             }
         }
-
-        private static void Fill(GameObject root, object target, JsonElement element, bool nested)
-        {
-            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (!element.TryGetProperty(field.Name, out JsonElement value)) continue;
-                Type type = field.FieldType;
-                Type item = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-                if (type == typeof(Rect))
-                    field.SetValue(target, new Rect(value.GetProperty("x").GetSingle(), value.GetProperty("y").GetSingle(), value.GetProperty("width").GetSingle(), value.GetProperty("height").GetSingle()));
-                else if (nested && typeof(Object).IsAssignableFrom(type) && value.ValueKind == JsonValueKind.String)
-                    field.SetValue(target, Reference(root, value.GetString(), type));
-                else if (item != null && typeof(Object).IsAssignableFrom(item) && type.IsArray)
-                {
-                    Array refs = Array.CreateInstance(item, value.GetArrayLength());
-                    int i = 0;
-                    foreach (JsonElement name in value.EnumerateArray()) refs.SetValue(Reference(root, name.GetString(), item), i++);
-                    field.SetValue(target, refs);
-                }
-                else if (item != null && !item.IsPrimitive && item != typeof(string) && field.GetValue(target) is IList list)
-                {
-                    int i = 0;
-                    foreach (JsonElement entry in value.EnumerateArray()) Fill(root, list[i++], entry, true);
-                }
-                else if (type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && value.ValueKind == JsonValueKind.Object && field.GetValue(target) != null)
-                    Fill(root, field.GetValue(target), value, true);
-            }
-        }
-
-        /// <summary>
-        /// Until the Spine stand-in reads skeleton data files (issue 13), puts the animations that the skeleton's file in
-        /// src/Resources lists (durations and events) into its data, once.
-        /// </summary>
-        internal static void ReadSkeleton(Spine.Unity.SkeletonDataAsset asset, string path)
-        {
-            var data = asset.GetSkeletonData().Data;
-            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.dataPath, path + ".asset"))))
-                foreach (JsonElement clip in doc.RootElement.GetProperty("animations").EnumerateArray())
-                {
-                    string name = clip.GetProperty("name").GetString();
-                    if (data.FindAnimation(name) != null || !clip.TryGetProperty("events", out JsonElement events)) continue;
-                    var timeline = new Spine.ItemList<Spine.Timeline>();
-                    timeline.Add(new Spine.EventTimeline(events.EnumerateArray().Select(e =>
-                        new Spine.SpineEventArgs(e.GetProperty("time").GetSingle(), new Spine.EventData(e.GetProperty("name").GetString()))).ToArray()));
-                    data.Animations.Add(new Spine.AnimationEntry(name, timeline, clip.GetProperty("duration").GetSingle()));
-                }
-        }
-
-        private static Object Reference(GameObject root, string path, Type type) =>
-            (Object)typeof(Resources).GetMethod("Reference", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { root, path, type });
 
         /// <summary>Registers a bullet prefab under its name in the bullet bundle; returns it.</summary>
         internal static GameObject RegisterBullet(GameObject prefab)

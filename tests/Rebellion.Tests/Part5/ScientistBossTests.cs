@@ -17,8 +17,9 @@ namespace Rebellion.Tests
             try
             {
                 Room room = BossScene.NewRun();
-                // Placed as MapSystem.SpawnBoss places a chapter's boss.
-                var boss = BossScene.Spawn<ScientistBossController>(ScientistPrefab(), room.WorldBounds.center);
+                // Placed as MapSystem.SpawnBoss places a chapter's boss, the hero by the room's left wall (out of the mirrors' reach).
+                GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position = room.WorldBounds.center + new Vector2(-6f, 0f);
+                var boss = BossScene.Spawn<ScientistBossController>(ScientistPrefab(), room.WorldBounds.center + new Vector2(1f, 0f));
                 Engine.RunFrames(10);
                 var body = boss.Organ(0);
                 Assert.True(body.Unit.Controller.Data.HasStatus(UnitState2.DamageImmue));
@@ -35,18 +36,30 @@ namespace Rebellion.Tests
                 // the mirrors; each becomes a knife (a creep or a knife bullet) where its mirror was.
                 var animation = body.GetComponentInChildren<AnimationController>();
                 Assert.True(Engine.RunUntil(() => animation.GetCurrentTrack(0).Animation.Name == "move", 60));
-                Vector3[] at = null;
+                var at = new Vector3[mirrors.Length];
+                // Each knife where it first appears (knives move once thrown).
+                var knives = new Dictionary<Component, Vector3>();
+                System.Action seeKnives = () =>
+                {
+                    foreach (Component knife in Knives().Where(k => !knives.ContainsKey(k)))
+                        knives[knife] = knife.transform.position;
+                };
                 Assert.True(Engine.RunUntil(() =>
                 {
-                    if (mirrors.All(m => m.gameObject.activeSelf)) at = mirrors.Select(m => m.transform.position).ToArray();
+                    seeKnives();
+                    for (int i = 0; i < mirrors.Length; i++)
+                        if (mirrors[i].gameObject.activeSelf) at[i] = mirrors[i].transform.position;
                     return mirrors.All(m => !m.gameObject.activeSelf);
                 }, 600));
                 Assert.InRange(body.transform.localPosition.magnitude, 0f, 3.1f);
-                Engine.RunFrames(15);
+                for (int frame = 0; frame < 15; frame++)
+                {
+                    seeKnives();
+                    Engine.Step();
+                }
                 Assert.Empty(Mirrors(boss));
-                Vector3[] knives = Knives().Select(k => k.transform.position).ToArray();
-                Assert.Equal(3, knives.Length);
-                Assert.All(at, p => Assert.Contains(knives, k => Vector2.Distance(k, p) < 0.5f));
+                Assert.Equal(3, knives.Count);
+                Assert.All(at, p => Assert.Contains(knives.Values, k => Vector2.Distance(k, p) < 0.5f));
 
                 // The next round, once the throw's 5 s are up, summons three new mirrors.
                 Assert.True(Engine.RunUntil(() => Mirrors(boss).Length == 3, 400));

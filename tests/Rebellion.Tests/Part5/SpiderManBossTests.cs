@@ -96,9 +96,7 @@ namespace Rebellion.Tests
             BossScene.RegisterBullets(16121, 16123, 16124);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-            GameObject prefab = BossScene.Load("boss/SpiderManBoss");
-            BossScene.ReadSkeleton(prefab.GetComponentInChildren<SkeletonAnimation>(true).skeletonDataAsset, "spine/spiderman_boss");
-            return prefab;
+            return BossScene.Load("boss/SpiderManBoss");
         }
     }
 }

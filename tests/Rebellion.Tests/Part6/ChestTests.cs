@@ -1,13 +1,64 @@
+using System.Linq;
 using Rebellion.Item;
+using UnityEngine;
 using Xunit;
 
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// Chests: the type is drawn from the map's weights, the reward quality from the type's weights.
+    /// Chests: the type is drawn from the map's weights, the reward quality from the type's weights;
+    /// a chest of item/ opens on its skeleton's "open" event and rolls its table.
     /// </summary>
+    [Collection("Engine")]
     public class ChestTests
     {
+        [Fact]
+        public void AChestOpensOnItsEventAndShowsTheRewardItRolled()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                // Dialogs of earlier tests' scenes, which the engine reset destroyed without their OnDestroy, leave the list.
+                ((System.Collections.Generic.List<GameDialogBase>)typeof(DialogManager).GetField("dialogBases", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .GetValue(Singleton<DialogManager>.Instance)).RemoveAll(dialog => dialog == null);
+                var hero = GameController.Instance.HeroEntity.GetController();
+                foreach (ChestType type in new[] { ChestType.wooden, ChestType.golden })
+                {
+                    // Placed as MapSystem places a chest room's chest: a weapon asked for with certainty.
+                    var chest = ConfigManager.Instance.GetChestObject(new ChestResult(type, 1, new[] { new ChestItemRequest { ItemKind = ItemKind.Weapon, Probability = 1f } }));
+                    chest.transform.parent = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform;
+                    chest.transform.position = hero.transform.position + new Vector3(3f, 0f);
+                    var spine = chest.GetComponent<Spine.Unity.SkeletonAnimation>();
+                    var slot = chest.transform.Find("ItemRoot").GetChild(0).GetComponent<SpriteRenderer>();
+                    var opened = new System.Collections.Generic.List<ChestController>();
+                    chest.Unlocked += opened.Add;
+                    Engine.Step();
+
+                    // The hero walks up and presses the pick-up button: the chest plays its opening clip.
+                    hero.GetComponent<Rigidbody2D>().position = chest.transform.position;
+                    Engine.RunFrames(3);
+                    hero.GetComponent<HeroInputCmp>().Pickup();
+                    Assert.Equal("2", spine.AnimationState.GetCurrent(0).Animation.Name);
+                    Assert.Null(slot.sprite);
+                    Assert.Equal(0, chest.RemainingItems);
+
+                    // Halfway through, its "open" event rolls the weapon, shown over the chest; at the clip's end it is unlocked.
+                    Assert.True(Engine.RunUntil(() => chest.RemainingItems == 1, 60));
+                    Assert.NotNull(slot.sprite);
+                    Assert.Empty(opened);
+                    Assert.True(Engine.RunUntil(() => opened.Count == 1, 60));
+                    // The hero steps away.
+                    hero.GetComponent<Rigidbody2D>().position = chest.transform.position + new Vector3(0f, 6f);
+                    Engine.RunFrames(3);
+                }
+                Assert.Equal(2, ModuleLocator.Get<GameStatistics>().GetStat(StatType2.OpenedTreasureBox));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         private static ChestGenerator Generator()
         {
             return new ChestGenerator

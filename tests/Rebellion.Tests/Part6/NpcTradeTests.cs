@@ -219,7 +219,6 @@ namespace Rebellion.Tests
             hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
             var machine = Npc("gunchangeNPC");
             var spine = machine.GetComponentInChildren<Spine.Unity.SkeletonAnimation>();
-            BossScene.ReadSkeleton(spine.skeletonDataAsset, "spine/vending_machine");
             Engine.Step();
 
             // 10 gold for a new ability on a weapon with free slots: the machine opens.
