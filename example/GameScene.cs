@@ -197,7 +197,8 @@ public static class GameScene
         Program.Node(abilities.transform, "AbilityInfoPanel", false, typeof(CanvasGroup));
         SetSerialized(abilities.AddComponent<AbilityDisplayUI>(), "_select", Program.Node(abilities.transform, "Select", false, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
         var gameUI = ui.AddComponent<GameUI>();
-        gameUI.WindowContainer = Program.Node(t, "WindowContainer").transform;
+        // The windows open beside the HUD: GameUI.Hide switches the HUD off before Pause or Respawn opens.
+        gameUI.WindowContainer = Program.Node(canvas, "WindowContainer", false, typeof(RectTransform)).transform;
         t.Find("TopPanel/PauseButton").GetComponent<Button>().onClick.AddListener(gameUI.OnPauseClicked);
     }
 
