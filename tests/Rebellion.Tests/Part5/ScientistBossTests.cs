@@ -98,7 +98,6 @@ namespace Rebellion.Tests
             BossScene.Danmakus(track, 2, "scientist_knife");
             BossScene.RegisterBullet(Part5World.BulletPrefab("Bullet16111")).AddComponent<CircularMove>();
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            Engine.RegisterAsset("creep/SpawnBoxMonsterEffect", Engine.CreatePrefab("SpawnBoxMonsterEffect"));
             AssetBundles.AssetBundleManager.LoadBundleAndCache("creep");
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
             return BossScene.Load("boss/ScientistBoss");

@@ -15,21 +15,11 @@ namespace Rebellion.Tests
         public void Dispose() => GameSceneSetup.End();
 
         /// <summary>
-        /// A new run (chapter 1-0) with the HUD's speech bubble, and the hero holding the given gold.
+        /// A new run (chapter 1-0), the hero holding the given gold.
         /// </summary>
         private static UnitController Scene(int gold)
         {
             GameSceneSetup.NewRun();
-            var box = new GameObject("DialogBox", typeof(RectTransform));
-            box.AddComponent<CanvasGroup>();
-            new GameObject("Arrow", typeof(RectTransform)).transform.SetParent(box.transform, false);
-            var panel = new GameObject("Panel", typeof(RectTransform));
-            panel.transform.SetParent(box.transform, false);
-            var text = new GameObject("Text", typeof(RectTransform));
-            text.transform.SetParent(panel.transform, false);
-            text.AddComponent<UnityEngine.UI.Text>();
-            box.AddComponent<GameDialogBoxUI>();
-
             // The popup and the mask that windows open over, as the start registers them.
             Program.RegisterWindowPrefabs();
 
