@@ -1,15 +1,18 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using Rebellion.Danmaku;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// The boss prefabs as a boss room holds them: the boss object (its controller, unit, shared
-    /// health and death) with its organ children (organ unit, hurt and death components, Spine
-    /// model, shield, danmaku emitters), and the bullet prefabs their abilities fire.
+    /// A boss room of a new run: the boss prefabs of src/Resources/boss placed as MapSystem.SpawnBoss
+    /// places them, and the bullet prefabs their abilities fire.
     /// </summary>
     internal static class BossScene
     {
@@ -23,6 +26,26 @@ namespace Rebellion.Tests
             GameSceneSetup.NewRun();
             RegisterBullets(16136);
             return MapSystem.Instance2.Maps.CurrentRoom;
+        }
+
+        /// <summary>
+        /// A new run taken through the Destination portals of chapters 1-0 and 2-0 into chapter 2-1, a boss chapter of
+        /// chapterconfig/chaptertest: returns its boss room, where MapSystem spawned the chapter's first boss (the bee
+        /// queen) from its prefab.
+        /// </summary>
+        public static Room BossRoom()
+        {
+            NewRun();
+            BeeBossPrefab();
+            MapSystem maps = MapSystem.Instance2;
+            foreach (int lower in new[] { 0, 1 })
+            {
+                // What a Destination's portal does once the hero steps in (Protal.OnTeleport: its way is Bottom).
+                GameController.Instance.GotoNextChapter(Direction2.Bottom, maps.Maps.CurrentRoomIndex);
+                Engine.RunUntil(() => maps.ChapterIndex == 2 && maps.RegionIndex == lower && maps.Maps.CurrentRoomIndex >= 0
+                                      && GameController.Instance.MiniMapShown, 600);
+            }
+            return maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Boss);
         }
 
         /// <summary>The bee boss placed in the room as MapSystem.SpawnBoss places a chapter's boss.</summary>
@@ -67,33 +90,44 @@ namespace Rebellion.Tests
             return count;
         }
 
-        /// <summary>The bee boss: one body organ with 13 abilities and eight danmaku emitters.</summary>
+        /// <summary>The bee boss (boss/BeeQueenBoss): one body organ with 13 abilities and eight danmaku emitters.</summary>
         public static GameObject BeeBossPrefab(int health = 600)
         {
             // The volley's bullets orbit the body that they are parented to as they fly.
             RegisterBullet(Part5World.BulletPrefab("Bullet16075")).AddComponent<CircularMove>();
             RegisterBullets(16067);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            // The effect shown where the boss dies.
-            GameObject deathEffect = Engine.CreatePrefab("BossDeathEffect");
-            deathEffect.AddComponent<ParticleSystem>();
-            deathEffect.AddComponent<ParticleEffect>();
-            Engine.RegisterAsset("boss/BossDeathEffect", deathEffect);
             AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-
-            GameObject prefab = BossPrefab("BeeBoss", health);
-            Controller<BeeBossController>(prefab, 50001, "boss_bee").MoveSpace = new Rect(-8f, -5f, 16f, 10f);
-            GameObject body = Organ(prefab, "Body", "idle", "move", "wudi", "attack1", "attack2", "attack3", "attack4", "attack6");
-            body.AddComponent<Rigidbody2D>();
-            Shield(body);
-            Danmakus(body, Enumerable.Range(0, 8).Select(i => new DanmakuConfig
-            {
-                // Emitters 2, 3, 5 and 7 aim at the hero; the others fire rings.
-                DanmakuName = i == 2 || i == 3 || i == 5 || i == 7 ? "bee_aimed" : "bee_ring",
-                Center = Child(body, "Danmaku" + i).transform
-            }));
-            body.AddComponent<BeeBossBodyController>().Id = 50001;
+            GameObject prefab = Load("boss/BeeQueenBoss");
+            prefab.GetComponent<BossUnitCmp>().Health = health;
             return prefab;
+        }
+
+        /// <summary>
+        /// A prefab of src/Resources. The JsonUtility stand-in reads no Rect (its fields are not serialized): until it
+        /// does, the Rect fields that the file gives (a boss's MoveSpace, as x, y, width, height) are set here.
+        /// </summary>
+        internal static GameObject Load(string path)
+        {
+            GameObject prefab = Resources.Load<GameObject>(path);
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.dataPath, path + ".prefab"))))
+                ReadRects(prefab.transform, doc.RootElement);
+            return prefab;
+        }
+
+        private static void ReadRects(Transform at, JsonElement element)
+        {
+            foreach (JsonProperty property in element.EnumerateObject())
+            {
+                if (property.Name == "children")
+                    foreach (JsonProperty child in property.Value.EnumerateObject())
+                        ReadRects(at.Find(child.Name), child.Value);
+                else if (property.Value.ValueKind == JsonValueKind.Object)
+                    foreach (Component component in at.GetComponents<Component>().Where(c => c.GetType().Name == property.Name))
+                        foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.FieldType == typeof(Rect)))
+                            if (property.Value.TryGetProperty(field.Name, out JsonElement r))
+                                field.SetValue(component, new Rect(r.GetProperty("x").GetSingle(), r.GetProperty("y").GetSingle(), r.GetProperty("width").GetSingle(), r.GetProperty("height").GetSingle()));
+            }
         }
 
         /// <summary>Registers a bullet prefab under its name in the bullet bundle; returns it.</summary>
@@ -108,37 +142,6 @@ namespace Rebellion.Tests
         {
             foreach (int id in ids)
                 RegisterBullet(Part5World.BulletPrefab("Bullet" + id));
-        }
-
-        /// <summary>A boss prefab with its unit: a boss of the creep team with the given health.</summary>
-        internal static GameObject BossPrefab(string name, int health = 600)
-        {
-            GameObject prefab = Engine.CreatePrefab(name);
-            prefab.AddComponent<UnitController>();
-            var unit = prefab.AddComponent<BossUnitCmp>();
-            unit.Type = UnitKind2.Boss;
-            unit.Team = UnitKind.Creep;
-            unit.Health = health;
-            return prefab;
-        }
-
-        /// <summary>The boss's controller on its prefab, with its id and name.</summary>
-        internal static T Controller<T>(GameObject prefab, int id, string name) where T : BossController
-        {
-            var boss = prefab.AddComponent<T>();
-            boss.Id = id;
-            boss.Name = name;
-            return boss;
-        }
-
-        /// <summary>The organ's shield child (sprite, collider) and its shield component.</summary>
-        internal static void Shield(GameObject organ)
-        {
-            GameObject shield = Child(organ, "Shield");
-            shield.AddComponent<SpriteRenderer>();
-            shield.AddComponent<CircleCollider2D>();
-            shield.AddComponent<Shield>();
-            organ.AddComponent<ShieldCmp>();
         }
 
         /// <summary>A creep-team danmaku component on the owner with the given emitters.</summary>
@@ -159,31 +162,6 @@ namespace Rebellion.Tests
             GameObject child = Engine.CreatePrefab(name);
             child.transform.SetParent(parent.transform, false);
             return child;
-        }
-
-        /// <summary>
-        /// An organ child: its unit (creep team), the body collider under "Model/Body" and a Spine
-        /// model that knows the named animations.
-        /// </summary>
-        internal static GameObject Organ(GameObject boss, string name, params string[] animations)
-        {
-            GameObject organ = Child(boss, name);
-            var unit = organ.AddComponent<BossOrganUnitCmp>();
-            unit.Type = UnitKind2.BossOrgan;
-            unit.Team = UnitKind.Creep;
-            GameObject model = Child(organ, "Model");
-            GameObject bodyCollider = Child(model, "Body");
-            bodyCollider.layer = GameLayers.BodyLayer;
-            bodyCollider.AddComponent<BoxCollider2D>();
-            model.AddComponent<MeshRenderer>();
-            model.AddComponent<Spine.Unity.SkeletonAnimation>();
-            typeof(AnimationController).GetField("AnimationDefList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(
-                model.AddComponent<AnimationController>(), animations.Select(n => new AnimationController.AnimationDef { name = n }).ToList());
-            var spine = organ.AddComponent<ModelSpineCmp>();
-            // The organ has no spawn or death effect prefab.
-            spine.SpawnAnimationName = "";
-            spine.DeathAnimationName = "";
-            return organ;
         }
     }
 }
