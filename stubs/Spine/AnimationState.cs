@@ -246,6 +246,25 @@ namespace Spine
         }
 
         /// <summary>
+        /// Poses the skeleton's bones: from the setup pose, each track in turn applies its animation's rotate timelines at
+        /// the entry's time (wrapped into the animation when it loops, held at its end when not), so a later track wins.
+        /// </summary>
+        public void Apply(Skeleton skeleton)
+        {
+            skeleton.SetBonesToSetupPose();
+            for (int i = 0; i < tracks.Count; i++)
+            {
+                TrackEntry current = tracks.Items[i];
+                if (current == null || current.isEmpty)
+                    continue;
+                float length = current.AnimationEnd, time = current.TrackTime;
+                time = length <= 0f ? 0f : current.Loop ? time % length : Math.Min(time, length);
+                foreach (Timeline timeline in current.Animation.Timelines)
+                    (timeline as RotateTimeline)?.Apply(skeleton, time);
+            }
+        }
+
+        /// <summary>
         /// Fires the animation's events whose time was passed between before and the entry's TrackTime (on the entry's
         /// first update also those at time 0, as Spine's last applied time starts below 0); a clip that does not loop,
         /// or lasts 0, passes its events once.

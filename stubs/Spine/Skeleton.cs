@@ -1,4 +1,4 @@
-// Stand-in for the Spine runtime (Spine): skeleton data (animations, slots, skins) and the skeleton instance, without bones to draw.
+// Stand-in for the Spine runtime (Spine): skeleton data (animations, bones, slots, skins) and the skeleton instance; nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -103,6 +103,33 @@ namespace Spine
         public EventTimeline(params SpineEventArgs[] events)
         {
             Events = events;
+        }
+    }
+
+    /// <summary>A bone's rotation keys, (time, angle) pairs in time order, linear between keys.</summary>
+    public class RotateTimeline : Timeline
+    {
+        public int BoneIndex { get; private set; }
+        public float[] Frames { get; private set; }
+
+        public RotateTimeline(int boneIndex, float[] frames)
+        {
+            BoneIndex = boneIndex;
+            Frames = frames;
+        }
+
+        /// <summary>Sets the bone's rotation to the keys' angle at time (the first or last key's outside them).</summary>
+        public void Apply(Skeleton skeleton, float time)
+        {
+            if (Frames.Length == 0)
+                return;
+            int i = 0;
+            while (i + 2 < Frames.Length && Frames[i + 2] <= time)
+                i += 2;
+            float angle = Frames[i + 1];
+            if (i + 2 < Frames.Length && time > Frames[i])
+                angle += (Frames[i + 3] - angle) * (time - Frames[i]) / (Frames[i + 2] - Frames[i]);
+            skeleton.Bones.Items[BoneIndex].Rotation = angle;
         }
     }
 
@@ -213,6 +240,46 @@ namespace Spine
         }
     }
 
+    public class BoneData
+    {
+        public int Index { get; private set; }
+        public string Name { get; private set; }
+
+        public BoneData(int index, string name)
+        {
+            Index = index;
+            Name = name;
+        }
+    }
+
+    /// <summary>
+    /// A bone of a skeleton, turned by its animations' rotate timelines (the setup pose is 0 degrees). The stand-in's
+    /// bones hang from the root with no position of their own.
+    /// </summary>
+    public class Bone
+    {
+        public BoneData Data { get; private set; }
+        public Skeleton Skeleton { get; private set; }
+        public float Rotation { get; set; }
+
+        /// <summary>The bone's angle in the skeleton's space: a skeleton flipped in x mirrors it (180 - Rotation).</summary>
+        public float WorldRotationX
+        {
+            get { return Skeleton.FlipX ? 180f - Rotation : Rotation; }
+        }
+
+        public Bone(BoneData data, Skeleton skeleton)
+        {
+            Data = data;
+            Skeleton = skeleton;
+        }
+
+        public void SetToSetupPose()
+        {
+            Rotation = 0f;
+        }
+    }
+
     public class SlotData
     {
         public int Index { get; private set; }
@@ -257,13 +324,24 @@ namespace Spine
         public string Name { get; set; }
         internal bool Blank { get; set; }
         public ItemList<AnimationEntry> Animations { get; private set; }
+        public ItemList<BoneData> Bones { get; private set; }
         public ItemList<SlotData> Slots { get; private set; }
         public Skin DefaultSkin { get; set; }
 
         public SkeletonData()
         {
             Animations = new ItemList<AnimationEntry>();
+            Bones = new ItemList<BoneData>();
             Slots = new ItemList<SlotData>();
+        }
+
+        /// <summary>The bone of that name, added to the data if it has none yet.</summary>
+        internal BoneData FindOrAddBone(string boneName)
+        {
+            BoneData bone = Bones.Find(b => b.Name == boneName);
+            if (bone == null)
+                Bones.Add(bone = new BoneData(Bones.Count, boneName));
+            return bone;
         }
 
         public AnimationEntry FindAnimation(string animationName)
@@ -285,10 +363,11 @@ namespace Spine
         }
     }
 
-    /// <summary>One instance of a skeleton: its slots, skin, flip and tint.</summary>
+    /// <summary>One instance of a skeleton: its bones, slots, skin, flip and tint.</summary>
     public class Skeleton
     {
         public SkeletonData Data { get; private set; }
+        public ItemList<Bone> Bones { get; private set; }
         public ItemList<Slot> Slots { get; private set; }
         public Skin Skin { get; private set; }
         public bool FlipX;
@@ -297,6 +376,9 @@ namespace Spine
         public Skeleton(SkeletonData data)
         {
             Data = data;
+            Bones = new ItemList<Bone>();
+            foreach (BoneData boneData in data.Bones)
+                Bones.Add(new Bone(boneData, this));
             Slots = new ItemList<Slot>();
             foreach (SlotData slotData in data.Slots)
                 Slots.Add(new Slot(slotData, this));
@@ -307,6 +389,11 @@ namespace Spine
         {
             get { return FlipX; }
             set { FlipX = value; }
+        }
+
+        public Bone FindBone(string boneName)
+        {
+            return Bones.Find(b => b.Data.Name == boneName);
         }
 
         public Slot FindSlot(string slotName)
@@ -347,9 +434,15 @@ namespace Spine
                 Slots.Items[i].SetToSetupPose();
         }
 
-        /// <summary>The stand-in has no bones, so this resets the slots.</summary>
+        public void SetBonesToSetupPose()
+        {
+            for (int i = 0; i < Bones.Count; i++)
+                Bones.Items[i].SetToSetupPose();
+        }
+
         public void SetToSetupPose()
         {
+            SetBonesToSetupPose();
             SetSlotsToSetupPose();
         }
     }

@@ -5,9 +5,11 @@ using UnityEngine.UI;
 namespace Spine.Unity
 {
     /// <summary>
-    /// A skeleton asset, read from a JSON file of the data folder (Resources): its animations with their duration and
-    /// the events keyed in them, { "animations": [ { "name": "attack", "duration": 0.4, "events": [ { "name": "fire",
-    /// "time": 0.1 } ] } ] }. No Spine art ships: a new asset, or one whose file lists nothing, holds blank data.
+    /// A skeleton asset, read from a JSON file of the data folder (Resources): its animations with their duration, the
+    /// events keyed in them and their bones' rotate timelines in Spine's JSON shape, { "animations": [ { "name": "attack",
+    /// "duration": 0.4, "events": [ { "name": "fire", "time": 0.1 } ], "bones": { "arm": { "rotate": [ { "time": 0,
+    /// "angle": -90 }, { "time": 1, "angle": 90 } ] } } } ] }; the bones are those that the timelines name. No Spine art
+    /// ships: a new asset, or one whose file lists nothing, holds blank data.
     /// </summary>
     public class SkeletonDataAsset : ScriptableObject
     {
@@ -17,6 +19,8 @@ namespace Spine.Unity
             public string name;
             public float duration;
             public System.Collections.Generic.List<EventKey> events;
+            /// <summary>The "bones" object as JSON text (its keys are bone names).</summary>
+            public string bones;
         }
 
         [System.Serializable]
@@ -48,11 +52,30 @@ namespace Spine.Unity
                         keys.Sort((x, y) => x.Time.CompareTo(y.Time));
                         var timelines = new ItemList<Timeline>();
                         timelines.Add(new EventTimeline(keys.ToArray()));
+                        if (!string.IsNullOrEmpty(clip.bones))
+                            AddRotateTimelines(clip.bones, timelines);
                         skeletonData.Animations.Add(new AnimationEntry(clip.name, timelines, clip.duration));
                     }
                 }
                 return skeletonData;
             }
+        }
+
+        private void AddRotateTimelines(string bones, ItemList<Timeline> timelines)
+        {
+            using (var json = System.Text.Json.JsonDocument.Parse(bones))
+                foreach (System.Text.Json.JsonProperty bone in json.RootElement.EnumerateObject())
+                {
+                    if (!bone.Value.TryGetProperty("rotate", out System.Text.Json.JsonElement rotate))
+                        continue;
+                    var frames = new System.Collections.Generic.List<float>();
+                    foreach (System.Text.Json.JsonElement key in rotate.EnumerateArray())
+                    {
+                        frames.Add(key.TryGetProperty("time", out System.Text.Json.JsonElement time) ? time.GetSingle() : 0f);
+                        frames.Add(key.TryGetProperty("angle", out System.Text.Json.JsonElement angle) ? angle.GetSingle() : 0f);
+                    }
+                    timelines.Add(new RotateTimeline(skeletonData.FindOrAddBone(bone.Name).Index, frames.ToArray()));
+                }
         }
 
         /// <summary>A skeleton made from the asset's data (its Data lists the animations).</summary>
@@ -175,10 +198,15 @@ namespace Spine.Unity
             Update(Time.deltaTime);
         }
 
+        /// <summary>
+        /// Poses the skeleton's bones at its tracks' times as they stand (a time set by code, as an aim's, applies as set),
+        /// then advances the tracks.
+        /// </summary>
         public void Update(float deltaTime)
         {
             if (!valid)
                 return;
+            state.Apply(skeleton);
             state.Update(deltaTime * timeScale);
         }
     }
@@ -256,14 +284,42 @@ namespace Spine.Unity
         }
     }
 
-    /// <summary>Keeps its GameObject on a bone of a skeleton; the stand-in's skeletons have no bones, so it stays put.</summary>
+    /// <summary>
+    /// Keeps its GameObject on a bone of a skeleton (skeletonRenderer, or the one it hangs under): each LateUpdate it
+    /// takes the bone's angle, mirrored when the skeleton is flipped in x, and with followSkeletonFlip also its flip
+    /// (scale y -1, and its place mirrored in x: the stand-in's bones have no place, so it keeps its own). A bone that
+    /// the skeleton lacks leaves it where it is.
+    /// </summary>
     public class BoneFollower : MonoBehaviour
     {
         public SkeletonRenderer skeletonRenderer;
         public string boneName;
+        public bool followBoneRotation = true;
+        public bool followSkeletonFlip = true;
+
+        private Vector3 setupPosition;
+
+        private void Awake()
+        {
+            if (skeletonRenderer == null)
+                skeletonRenderer = GetComponentInParent<SkeletonRenderer>();
+            setupPosition = transform.localPosition;
+        }
 
         public void LateUpdate()
         {
+            Bone bone = skeletonRenderer == null || string.IsNullOrEmpty(boneName) ? null : skeletonRenderer.Skeleton.FindBone(boneName);
+            if (bone == null)
+                return;
+            bool flip = bone.Skeleton.FlipX;
+            if (followBoneRotation)
+                transform.rotation = skeletonRenderer.transform.rotation * Quaternion.Euler(0f, 0f, bone.WorldRotationX);
+            if (followSkeletonFlip)
+            {
+                transform.localScale = new Vector3(1f, flip ? -1f : 1f, 1f);
+                if (transform.parent == skeletonRenderer.transform)
+                    transform.localPosition = new Vector3(flip ? -setupPosition.x : setupPosition.x, setupPosition.y, setupPosition.z);
+            }
         }
     }
 

@@ -202,6 +202,49 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void AnAimTrackTimeTurnsTheBoneAndItsFollowerMirroredByFlipX()
+        {
+            P3Setup.Fresh();
+            var model = new GameObject("Model");
+            var skeleton = model.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = Resources.Load<SkeletonDataAsset>("hero/hero_1_SkeletonData");
+            skeleton.Initialize(true);
+            var hand = new GameObject("Right");
+            hand.transform.SetParent(model.transform, false);
+            hand.transform.localPosition = new Vector3(0.3f, 0.2f, 0f);
+            var follower = hand.AddComponent<BoneFollower>();
+            follower.boneName = "right_hand";
+
+            // The hero's aim clip turns "right_hand" from -90 degrees at time 0 to 90 at time 1: a track time set by code
+            // (AnimationController.Rotate's 0.75 for an aim up at 45 degrees) poses the bone at the next update.
+            Spine.TrackEntry aim = skeleton.AnimationState.SetAnimation(1, "idle-1", true);
+            aim.TrackTime = 0.75f;
+            Engine.Step();
+            Spine.Bone bone = skeleton.Skeleton.FindBone("right_hand");
+            Assert.Equal(45f, bone.Rotation, 3);
+            Assert.Equal(45f, hand.transform.eulerAngles.z, 3);
+            Assert.Equal(new Vector3(0.3f, 0.2f, 0f), hand.transform.localPosition);
+
+            // Flipped in x, the bone's angle a is mirrored to 180 - a, and the follower takes the flip (scale y -1, its
+            // place mirrored), so its right axis points up and to the left.
+            skeleton.Skeleton.FlipX = true;
+            aim.TrackTime = 0.75f;
+            Engine.Step();
+            Assert.Equal(135f, hand.transform.eulerAngles.z, 3);
+            Assert.Equal(-1f, hand.transform.localScale.y);
+            Assert.Equal(new Vector3(-0.3f, 0.2f, 0f), hand.transform.localPosition);
+            Assert.True(Vector3.Distance(new Vector3(-0.7071f, 0.7071f, 0f), hand.transform.right) < 1e-3f);
+
+            // Left to run, the track plays on and the bone with it; with the track cleared it rests at its setup angle.
+            Engine.RunFrames(6);
+            Assert.Equal(45f + 6 * 180f / 60f, bone.Rotation, 2);
+            skeleton.AnimationState.ClearTrack(1);
+            Engine.Step();
+            Assert.Equal(0f, bone.Rotation);
+            Assert.Equal(180f, hand.transform.eulerAngles.z, 3);
+        }
+
+        [Fact]
         public void TheHeroOfANewRunWalksByTheStickAndLeavesAttackOnceActionIsReleased()
         {
             try
