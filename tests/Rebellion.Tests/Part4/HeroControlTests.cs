@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
@@ -59,6 +60,42 @@ namespace Rebellion.Tests
             Engine.RunFrames(3);
             input.Pickup();
             Assert.Equal(new[] { hero }, pickers);
+        }
+
+        [Fact(Skip = "waits for hero/hero_1.prefab (issue-14a: Model/Right's BoneFollower on bone right_hand, idle and move isMixed) and guns.json (issue-17: FollowRotation on the guns)")]
+        public void TheHeroOfANewRunAimsAtACreepLeftAboveAndBelowAndItsBulletFliesThere()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                var hero = GameController.Instance.HeroEntity.GetController();
+                var flip = hero.transform.Find("Model").GetComponent<Spine.Unity.SkeletonAnimation>().Skeleton;
+                Transform bullets = GameObject.Find("Bullets").transform;
+                foreach (var offset in new[] { new Vector3(-2.5f, 0.5f), new Vector3(0.4f, 3f), new Vector3(2f, -2f) })
+                {
+                    // A creep (its AI off) where the hero stands: the hero locks on it, faces it and turns its arm, and
+                    // Action fires the pistol along the arm (its firepoint's right), so the bullet flies to the creep.
+                    var creep = UnitSpawnMgr.Instance.SpawnCreep(1001, hero.transform.position + offset, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
+                    var health = creep.Data.FindComponent<Health2>();
+                    float full = health.Current;
+                    Assert.True(Engine.RunUntil(() => hero.GetComponent<AimTargetCmp>().CurrentTarget == creep.Data, 60));
+                    Engine.RunFrames(2);
+                    Assert.Equal(offset.x < 0f, flip.FlipX);
+                    CrossPlatformInputManager.SetButtonDown("Action");
+                    Rigidbody2D bullet = null;
+                    Assert.True(Engine.RunUntil(() => (bullet = bullets.GetComponentsInChildren<Rigidbody2D>().FirstOrDefault(b => b.velocity != Vector2.zero)) != null, 30));
+                    CrossPlatformInputManager.SetButtonUp("Action");
+                    Vector2 towards = creep.GetComponent<ModelCmp>().BodyBounds.center - bullet.transform.position;
+                    Assert.True(Vector2.Angle(bullet.velocity, towards) < 8f, offset + ": " + bullet.velocity + " towards " + towards);
+                    Assert.True(Engine.RunUntil(() => health.Current < full, 60));
+                    creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                    Engine.RunUntil(() => bullets.GetComponentsInChildren<Rigidbody2D>().All(b => b.velocity == Vector2.zero), 120);
+                }
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
         }
 
         [Fact]
