@@ -1,61 +1,49 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// A melee creep runs the state machine of ai/creep_melee.json: "Search" (Idle, SearchTarget, TraceTarget)
+    /// A melee creep runs the state machine of ai/creep_melee.json: "Search" (SearchTarget, MoveToAttackPoint)
     /// until the Attack decision passes, then "Attack" (the Attack action), back to Search once out of reach.
     /// </summary>
     [Collection("Engine")]
     public class EnemyAiTests
     {
         [Fact]
-        public void TheCreepSearchesUntilAnEnemyIsInReachThenAttacksIt()
+        public void TheRoomsCreepsWalkToTheHeroAttackInReachAndFollowWhenHeLeaves()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(new Vector3(0, 0, 0));
-            var brain = creep.GetComponent<AiBrain>();
-            var aim = creep.GetComponent<AimTargetCmp>();
+            try
+            {
+                GameSceneSetup.NewRun();
+                var maps = MapSystem.Instance2.Maps;
+                int index = maps.RoomConfigs.FindIndex(r => r.Kind == MapCellType.Normal);
+                Room room = maps.GetRoom(index);
+                var hero = GameController.Instance.HeroEntity.GetController();
+                // The hero walks into the Normal room once the start room's doors are open: its wave wakes.
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+                hero.transform.position = room.WorldBounds.center + new Vector2(-3, 0);
+                Assert.True(Engine.RunUntil(() => maps.CurrentRoomIndex == index, 60));
+                var creeps = room.Units.ToList();
+                var start = creeps.ToDictionary(c => c, c => Vector2.Distance(c.transform.position, hero.transform.position));
 
-            Engine.RunFrames(30);
-            Assert.Equal("Search", brain.Context.CurrentState.Name);
-            Assert.True(aim.SearchEnabled);
-            Assert.Null(aim.CurrentTarget);
+                // Search finds the hero and MoveToAttackPoint walks to his side; in reach, Attack.
+                UnitController attacker = null;
+                Assert.True(Engine.RunUntil(() => (attacker = creeps.FirstOrDefault(c => c.GetComponent<AiBrain>().Context.CurrentState.Name == "Attack"
+                    && c.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Attack))) != null, 600));
+                Assert.True(Vector2.Distance(attacker.transform.position, hero.transform.position) < start[attacker]);
 
-            // An enemy within the weapon's search radius and the creep's attack range (1.5).
-            var enemy = P4Scene.SpawnCreep(new Vector3(1, 0, 0), UnitKind.Hero);
-            Engine.RunFrames(60);
-            Assert.Same(enemy.Data, aim.CurrentTarget);
-            Assert.Equal("Attack", brain.Context.CurrentState.Name);
-            Assert.True(creep.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Attack));
-        }
-
-        [Fact]
-        public void TheCreepWalksToAnEnemyOutOfReachAttacksItAndFollowsWhenItLeaves()
-        {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(new Vector3(0, 0, 0));
-            var enemy = P4Scene.SpawnCreep(new Vector3(4, 0, 0), UnitKind.Hero);
-            enemy.GetComponent<AiBrain>().StopAi();
-            // A creep of its own team is never a target.
-            P4Scene.SpawnCreep(new Vector3(0, 3, 0)).GetComponent<AiBrain>().StopAi();
-            var brain = creep.GetComponent<AiBrain>();
-            var body = creep.GetComponent<Rigidbody2D>();
-
-            // The search runs once a second (SearchTarget's default interval); Search's TraceTarget walks to it.
-            Engine.RunFrames(90);
-            Assert.Same(enemy.Data, creep.GetComponent<AimTargetCmp>().CurrentTarget);
-            Assert.Equal("Search", brain.Context.CurrentState.Name);
-            Assert.True(creep.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Walk));
-            Assert.True(body.velocity.x > 0 && body.velocity.y == 0);
-
-            enemy.transform.position = creep.transform.position + new Vector3(1, 0, 0);
-            Assert.True(Engine.RunUntil(() => brain.Context.CurrentState.Name == "Attack" && creep.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Attack), 60));
-
-            // Out of the attack range (1.5), still in the search radius: Attack goes back to Search, which follows it.
-            enemy.transform.position = creep.transform.position + new Vector3(-4, 0, 0);
-            Assert.True(Engine.RunUntil(() => brain.Context.CurrentState.Name == "Search" && body.velocity.x < 0, 180));
+                // The hero steps out of reach: Attack goes back to Search, which walks after him.
+                hero.transform.position = room.WorldBounds.center + new Vector2(4, 0);
+                float away = Vector2.Distance(attacker.transform.position, hero.transform.position);
+                Assert.True(Engine.RunUntil(() => attacker.GetComponent<AiBrain>().Context.CurrentState.Name == "Search", 120));
+                Assert.True(Engine.RunUntil(() => Vector2.Distance(attacker.transform.position, hero.transform.position) < away - 1, 300));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
         }
 
         [Fact]
