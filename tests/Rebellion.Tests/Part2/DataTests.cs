@@ -54,5 +54,27 @@ namespace Rebellion.Tests
             weapons.DestoryOrnament(0);
             Assert.Equal(max, health.Max);
         }
+
+        [Fact]
+        public void TheDaysChallengeElementsActWhenTheChallengeStartsAndRepelledOnesNeverMeet()
+        {
+            GameSceneSetup.NewRun();
+            var challenge = GameController.Instance.DailyChallenge;
+            // daily_repels.json pairs elements 1 and 2 (armour doubled, armour halved): a roll never holds both.
+            for (int seed = 0; seed < 20; seed++)
+            {
+                challenge.RollChallenges(new System.Random(seed));
+                var ids = challenge.GetChallengeIds();
+                Assert.InRange(ids.Count, 2, 3);
+                Assert.False(ids.Contains(1) && ids.Contains(2));
+            }
+
+            // Element 3 (ExtraLife, on OnCreateDailyChallenge) gives a life when the challenge run starts.
+            challenge.SetChallengesByIds(new[] { 3 });
+            challenge.ActivateChallenges();
+            int lives = GameController.Instance.RemainingLife;
+            GameController.Instance.LoadDailyChallenge(1, 0, Direction2.Bottom, -1, true);
+            Assert.True(Engine.RunUntil(() => GameController.Instance.RemainingLife == lives + 1, 60));
+        }
     }
 }
