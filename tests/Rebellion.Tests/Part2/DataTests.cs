@@ -76,5 +76,21 @@ namespace Rebellion.Tests
             GameController.Instance.LoadDailyChallenge(1, 0, Direction2.Bottom, -1, true);
             Assert.True(Engine.RunUntil(() => GameController.Instance.RemainingLife == lives + 1, 60));
         }
+
+        [Fact]
+        public void AWeaponsVendingMachineAbilityActsOnTheHeroWhileItIsHeld()
+        {
+            GameSceneSetup.NewRun();
+            UnitController hero = GameController.Instance.HeroEntity.GetController();
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            var attackSpeed = hero.Data.FindComponent<AttackSpeedStat>();
+            float speed = attackSpeed.Value;
+
+            // extra_shot of rand_abilities.txt: its passive modifier adds 15% attack speed while the weapon holds it.
+            weapons.AddWeaponAbility("extra_shot", 0, 0);
+            Assert.Equal(speed * 1.15f, attackSpeed.Value, 3);
+            weapons.RemoveWeapon(0);
+            Assert.Equal(speed, attackSpeed.Value, 3);
+        }
     }
 }
