@@ -40,19 +40,27 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void AnOrnamentAppliesItsAbilityWhileItIsWorn()
+        public void AnItemsAbilityActsOnTheHeroWhileTheItemIsHeld()
         {
             GameSceneSetup.NewRun();
             UnitController hero = GameController.Instance.HeroEntity.GetController();
             var weapons = hero.GetComponent<HeroWeaponCmp>();
             var health = hero.Data.FindComponent<Health2>();
+            var attackSpeed = hero.Data.FindComponent<AttackSpeedStat>();
             int max = health.Max;
+            float speed = attackSpeed.Value;
 
-            // Ring 5's ornament_ring_ability adds 2 to the max health while the ring is worn.
+            // Ring 5's ornament_ring_ability (Item/ornament_abilities) adds 2 to the max health while the ring is worn.
             weapons.PickUpOrnament(ConfigManager.Instance.GetOrnamentData(5), 1, ItemQuality.white);
             Assert.Equal(max + 2, health.Max);
             weapons.DestoryOrnament(0);
             Assert.Equal(max, health.Max);
+
+            // extra_shot of Item/rand_abilities adds 15% attack speed while the weapon holds it.
+            weapons.AddWeaponAbility("extra_shot", 0, 0);
+            Assert.Equal(speed * 1.15f, attackSpeed.Value, 3);
+            weapons.RemoveWeapon(0);
+            Assert.Equal(speed, attackSpeed.Value, 3);
         }
 
         [Fact]
@@ -77,20 +85,5 @@ namespace Rebellion.Tests
             Assert.True(Engine.RunUntil(() => GameController.Instance.RemainingLife == lives + 1, 60));
         }
 
-        [Fact]
-        public void AWeaponsVendingMachineAbilityActsOnTheHeroWhileItIsHeld()
-        {
-            GameSceneSetup.NewRun();
-            UnitController hero = GameController.Instance.HeroEntity.GetController();
-            var weapons = hero.GetComponent<HeroWeaponCmp>();
-            var attackSpeed = hero.Data.FindComponent<AttackSpeedStat>();
-            float speed = attackSpeed.Value;
-
-            // extra_shot of rand_abilities.txt: its passive modifier adds 15% attack speed while the weapon holds it.
-            weapons.AddWeaponAbility("extra_shot", 0, 0);
-            Assert.Equal(speed * 1.15f, attackSpeed.Value, 3);
-            weapons.RemoveWeapon(0);
-            Assert.Equal(speed, attackSpeed.Value, 3);
-        }
     }
 }
