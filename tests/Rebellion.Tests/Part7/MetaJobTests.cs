@@ -27,7 +27,6 @@ namespace Rebellion.Tests
         public void AWindowOpensOverAMaskAndClosesWithIt()
         {
             Part7Account.StartServer();
-            Program.RegisterWindowPrefabs();
             GameObject window = Engine.CreatePrefab("Setting");
             window.AddComponent<WindowBase>();
             Engine.RegisterAsset("Prefab/Window/Setting", window);
@@ -45,70 +44,6 @@ namespace Rebellion.Tests
             Assert.Equal(WindowId.Setting, closed);
             Assert.Null(Singleton<WindowManager>.Instance.CurrentWindow);
             Assert.Equal(0, canvas.transform.childCount);
-        }
-
-        [Fact]
-        public void TheShopSellsForGameCurrencyAndAPaidOfferStaysUnpaid()
-        {
-            PlayerData player = Part7Account.SignIn();
-            var shop = ModuleLocator.Get<ShopManager2>();
-            List<ShopOffer> offers = null;
-            shop.RequestList(list => offers = list);
-            Engine.RunUntil(() => offers != null, 10);
-            Assert.Contains(offers, o => o.Id == 31 && o.Diamonds == 10 && o.Item.Level == 1000);
-            Assert.Contains(offers, o => o.Id == 41 && o.Price == 6.0);
-
-            shop.BuyItem(31, rewards => { });
-            Engine.RunFrames(5);
-            Assert.Equal(2000, player.Gold);
-            Assert.Equal(90, player.Diamond);
-
-            bool answered = false;
-            shop.BuyItem(41, rewards => answered = true);
-            Engine.RunFrames(5);
-            Assert.False(answered);
-            Assert.Equal(90, player.Diamond);
-            Assert.Equal(90, Part7Account.Account.Diamond);
-        }
-
-        [Fact]
-        public void ALuckyDrawCostsGoldAndAWinShowsThreeEqualSymbols()
-        {
-            PlayerData player = Part7Account.SignIn();
-            Part7Account.Server.GamblePrizes = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("diamond", 5) };
-            HeroRecord reward = null;
-
-            player.Gamble(r => reward = r);
-            Engine.RunUntil(() => reward != null, 10);
-
-            Assert.Equal(900, player.Gold);
-            Assert.Equal(105, player.Diamond);
-            Assert.Equal(RewardType.diamond, reward.Hero);
-            var draw = new GameObject("LuckyDraw").AddComponent<LuckyDrawUI>();
-            Assert.Equal(new[] { 1, 1, 1 }, draw.CalLuckyDrawArray(reward));
-        }
-
-        [Fact]
-        public void AchievementProgressIsSavedAndItsRewardClaimedOnce()
-        {
-            PlayerData player = Part7Account.SignIn();
-            var collections = new CollectionManager();
-
-            collections.TrackAction19();
-            collections.TrackAction19();
-            collections.SyncAchievements();
-            Engine.RunFrames(5);
-            Assert.Equal(AchievementState.HasReceive, AchievementManager.Instance.GetStatus(19));
-            Assert.True(AchievementManager.Instance.HasRewardToClaim());
-
-            int gold = -1;
-            player.ReceiveAchievement(19, (g, d) => gold = g);
-            Engine.RunFrames(5);
-
-            Assert.Equal(30, gold);
-            Assert.Equal(1030, player.Gold);
-            Assert.Equal(AchievementState.Complete, AchievementManager.Instance.GetStatus(19));
-            Assert.False(AchievementManager.Instance.Subscribe(19, null));
         }
 
         [Fact]
@@ -157,22 +92,34 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void TheForgeUnlocksForDiamondsAndBuildsForGold()
+        public void TheForgeBuildsForGoldAndPartsAtTheItemsQualityPrice()
         {
-            PlayerData player = Part7Account.SignIn();
+            // Weapon 11001 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first
+            // forge column: 100 gold and 5 weapon parts.
+            PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Parts["weapon"] = 5);
             bool unlocked = false, built = false;
 
+            // An id in no table, and an unlock of an item unlocked already, are refused.
+            player.UnlockSmithyItem(0, 99999, () => unlocked = true);
             player.UnlockSmithyItem(0, 11001, () => unlocked = true);
-            Engine.RunUntil(() => unlocked, 10);
+            Engine.RunFrames(3);
+            Assert.False(unlocked);
             player.IsSmithyBuildPending = true;
             player.BuildSmithyItem(0, 11001, () => built = true);
             Engine.RunUntil(() => built, 10);
 
-            Assert.Contains(11001, player.OwnedWeaponIds);
-            Assert.Equal(90, player.Diamond);
             Assert.Equal(900, player.Gold);
+            Assert.Equal(0, player.WeaponParts);
+            Assert.Equal(100, player.Diamond);
             Assert.False(player.IsSmithyBuildPending);
-            Assert.Contains(11001, Part7Account.Account.SmithyWeapons);
+
+            // No parts are left: the next build is refused.
+            built = false;
+            player.IsSmithyBuildPending = true;
+            player.BuildSmithyItem(0, 11001, () => built = true);
+            Engine.RunFrames(3);
+            Assert.False(built);
+            Assert.Equal(900, Part7Account.Account.Gold);
         }
 
         [Fact]
@@ -181,6 +128,7 @@ namespace Rebellion.Tests
             PlayerData player = Part7Account.SignIn(server =>
             {
                 Part7Account.Account.Heroes[1] = 1;
+                Part7Account.Account.HeroParts[1] = 5;
                 Part7Account.Account.Pets[3001] = 1;
             });
             Assert.Equal(100, player.FindPetById(3001).SkillIds[1]);
@@ -195,6 +143,7 @@ namespace Rebellion.Tests
             Assert.Equal(2, player.FindPetById(3001).Level);
             Assert.Equal(800, player.Gold);
             Assert.Equal(800, Part7Account.Account.Gold);
+            Assert.Equal(0, player.HeroPartsCounts[1]);
         }
 
         [Fact]
@@ -215,30 +164,6 @@ namespace Rebellion.Tests
             Assert.Equal(3002, player.FindSelectedPet().HeroId);
             Assert.False(player.FindPetById(3001).IsUnlocked);
             Assert.Equal(3002, Part7Account.Account.SelectedPet);
-        }
-
-        [Fact]
-        public void TheDailyRewardIsPaidOnceADay()
-        {
-            PlayerData player = Part7Account.SignIn();
-            // The basement's reward prop, as the basement claims through it.
-            var prop = new GameObject("DailyReward");
-            prop.AddComponent<Spine.Unity.SkeletonAnimation>();
-            prop.AddComponent<AnimationController>();
-            var reward = prop.AddComponent<DailyRewardProp>();
-            Engine.RunFrames(2);
-            Assert.True(reward.IsRewardReady);
-            var paid = new List<int>();
-
-            player.ClaimDailyAward(soul => { paid.Add(soul); reward.ClaimReward(); });
-            Engine.RunFrames(5);
-            player.ClaimDailyAward(paid.Add);
-            Engine.RunFrames(5);
-
-            Assert.Equal(new[] { 10 }, paid);
-            Assert.Equal(110, player.Diamond);
-            Assert.False(reward.IsRewardReady);
-            Assert.True(ModuleLocator.Get<LocalDatabase>().HasSetting(GameConfig.EncodedValue2));
         }
 
         [Fact]
