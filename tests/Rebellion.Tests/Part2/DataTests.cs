@@ -40,19 +40,50 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void AnOrnamentAppliesItsAbilityWhileItIsWorn()
+        public void AnItemsAbilityActsOnTheHeroWhileTheItemIsHeld()
         {
             GameSceneSetup.NewRun();
             UnitController hero = GameController.Instance.HeroEntity.GetController();
             var weapons = hero.GetComponent<HeroWeaponCmp>();
             var health = hero.Data.FindComponent<Health2>();
+            var attackSpeed = hero.Data.FindComponent<AttackSpeedStat>();
             int max = health.Max;
+            float speed = attackSpeed.Value;
 
-            // Ring 5's ornament_ring_ability adds 2 to the max health while the ring is worn.
+            // Ring 5's ornament_ring_ability (Item/ornament_abilities) adds 2 to the max health while the ring is worn.
             weapons.PickUpOrnament(ConfigManager.Instance.GetOrnamentData(5), 1, ItemQuality.white);
             Assert.Equal(max + 2, health.Max);
             weapons.DestoryOrnament(0);
             Assert.Equal(max, health.Max);
+
+            // extra_shot of Item/rand_abilities adds 15% attack speed while the weapon holds it.
+            weapons.AddWeaponAbility("extra_shot", 0, 0);
+            Assert.Equal(speed * 1.15f, attackSpeed.Value, 3);
+            weapons.RemoveWeapon(0);
+            Assert.Equal(speed, attackSpeed.Value, 3);
         }
+
+        [Fact]
+        public void TheDaysChallengeElementsActWhenTheChallengeStartsAndRepelledOnesNeverMeet()
+        {
+            GameSceneSetup.NewRun();
+            var challenge = GameController.Instance.DailyChallenge;
+            // daily_repels.json pairs elements 1 and 2 (armour doubled, armour halved): a roll never holds both.
+            for (int seed = 0; seed < 20; seed++)
+            {
+                challenge.RollChallenges(new System.Random(seed));
+                var ids = challenge.GetChallengeIds();
+                Assert.InRange(ids.Count, 2, 3);
+                Assert.False(ids.Contains(1) && ids.Contains(2));
+            }
+
+            // Element 3 (ExtraLife, on OnCreateDailyChallenge) gives a life when the challenge run starts.
+            challenge.SetChallengesByIds(new[] { 3 });
+            challenge.ActivateChallenges();
+            int lives = GameController.Instance.RemainingLife;
+            GameController.Instance.LoadDailyChallenge(1, 0, Direction2.Bottom, -1, true);
+            Assert.True(Engine.RunUntil(() => GameController.Instance.RemainingLife == lives + 1, 60));
+        }
+
     }
 }
