@@ -138,6 +138,16 @@ namespace Rebellion
                 return _Hero;
             }
         }
+        /// <summary>
+        /// The character that the player plays, with the hero's id (Unit2.Rank) as its rid.
+        /// </summary>
+        public PlayerCharacter MVP_PlayerCharacter
+        {
+            get
+            {
+                return new PlayerCharacter { rid = _Hero.Rank };
+            }
+        }
         public Unit2 PlayerHeroEntity
         {
             get

@@ -47,6 +47,7 @@ namespace Rebellion
                 ClearMapsRoutine().Then(delegate
                     {
                         state.LoadMaps();
+                        ConfigProxy.Instance.RoleData.Rid = GameController.Instance.MVP_PlayerCharacter.rid;
                         EventAggregator.Instance.GetEvent<PlayerEnterNewChapterEvent>().Publish(new PlayerEnterNewChapterArgs());
                         Util.Log.OutputProfiler("loadtime{0}", Time.realtimeSinceStartup - startTime);
                         completion.Resolve(true);
@@ -264,6 +265,7 @@ namespace Rebellion
                     {
                         new ChapterLoadContext { Owner = this, ChapterIndex = chapter, NodeIndex = nodeIndex,
                             ExcludedDirection = Direction2.Bottom, Completion = completion }.LoadMaps();
+                        ConfigProxy.Instance.RoleData.Rid = GameController.Instance.MVP_PlayerCharacter.rid;
                         EventAggregator.Instance.GetEvent<PlayerEnterNewChapterEvent>().Publish(new PlayerEnterNewChapterArgs());
                         completion.Resolve(true);
                     });
@@ -294,6 +296,7 @@ namespace Rebellion
                     {
                         new ChapterLoadContext { Owner = this, ChapterIndex = chapter, NodeIndex = nodeIndex,
                             ExcludedDirection = Direction2.Bottom, Completion = completion }.LoadMaps();
+                        ConfigProxy.Instance.RoleData.Rid = GameController.Instance.MVP_PlayerCharacter.rid;
                         EventAggregator.Instance.GetEvent<PlayerEnterNewChapterEvent>().Publish(new PlayerEnterNewChapterArgs());
                         completion.Resolve(true);
                     });

@@ -10,7 +10,8 @@ namespace Rebellion
     /// Runs requests off the main thread and hands their results to the callbacks in Update, on
     /// the main thread. "UPDATE_DOWNLOAD" (parameters: url, file path) saves the url's content to
     /// the file and reports "UPDATE_DOWNLOAD_ONFILECOMPLETE" with the file name; a failed download
-    /// is logged and reports nothing.
+    /// is logged and reports "UPDATE_FILE_ERROR" with the file name. Its one caller,
+    /// GameStartupResCheck, sends no other kind.
     /// </summary>
     public class ThreadManager : MonoBehaviour
     {
@@ -43,7 +44,11 @@ namespace Rebellion
             }
             catch (Exception ex)
             {
-                Post(() => Debug.LogWarning("download failed: " + url + " " + ex.Message));
+                Post(() =>
+                {
+                    Debug.LogWarning("download failed: " + url + " " + ex.Message);
+                    callback?.Invoke("UPDATE_FILE_ERROR", new FileCompleteEventArgs { FileName = path });
+                });
             }
         }
 

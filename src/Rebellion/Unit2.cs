@@ -323,10 +323,10 @@ namespace Rebellion
 		}
 
 		/// <summary>
-		/// Read by the game-over window: a hero carrying an old badge keeps the daily result it is
-		/// given instead of its own data.
+		/// The dead mark (IsActive, set by DeathComponent.Die) under the name the game-over window
+		/// reads: a dead hero keeps the result taken at its death instead of its own data.
 		/// </summary>
-		public bool isOldBadge;
+		public bool isOldBadge => IsActive;
 
 		private int id;
 

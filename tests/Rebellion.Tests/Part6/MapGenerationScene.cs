@@ -1,34 +1,22 @@
-using System.Runtime.CompilerServices;
 using Rebellion.AssetBundles;
 using UnityEngine;
 
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// The Game scene's map objects on top of the battle scene: the bundles the loading scene
-    /// loads for maps, the lighting system and the MapSystem object (its map parent and object
-    /// spawner), with the chapter configs loaded as GameController.Start loads them.
+    /// The example's Game scene in a new run (GameController with the hero, MapSystem with the
+    /// "chaptertest" chapter configs) and chapter 2's bundle, as GameController.LoadChapter loads
+    /// a chapter's bundle; chapters are then loaded again through its MapSystem.
     /// </summary>
     internal static class MapGenerationScene
     {
-        public static MapSystem Fresh([CallerFilePath] string callerPath = "")
+        public static MapSystem Fresh()
         {
-            P4Scene.Fresh(callerPath);
-            int loading = 6;
-            foreach (string bundle in new[] { "map", "mapconfig", "chapterconfig", "item", "chapter_1", "chapter_2" })
-                AssetBundleManager.LoadBundleAndCache(bundle).Done(_ => loading--);
-            Engine.RunUntil(() => loading == 0, 30);
-            new GameObject("EnvironmentLighting").AddComponent<EnvironmentLightingSystem>();
-            var parent = new GameObject("Maps");
-            parent.AddComponent<BoxCollider>();
-            var go = new GameObject("MapSystem");
-            go.SetActive(false);
-            var maps = go.AddComponent<MapSystem>();
-            maps.MapParent = parent;
-            go.AddComponent<MapOjbectsSpawner>();
-            go.SetActive(true);
-            maps.LoadMapSystemConfig("chaptertest");
-            return maps;
+            GameSceneSetup.NewRun();
+            bool loaded = false;
+            AssetBundleManager.LoadBundleAndCache("chapter_2").Done(_ => loaded = true);
+            Engine.RunUntil(() => loaded, 30);
+            return MapSystem.Instance2;
         }
 
         /// <summary>Loads a chapter as GameController.LoadChapter does and runs frames until it is built.</summary>
