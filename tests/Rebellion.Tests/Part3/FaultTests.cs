@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Promises;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>
+    /// Faults met on the jobs' paths (issue 18), each through the game's code as the start joins it.
+    /// </summary>
+    [Collection("Engine")]
+    public class FaultTests
+    {
+        [Fact]
+        public void ACreepsAiWithFractionalNumbersIsBuilt()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                UnitController creep = UnitSpawnMgr.Instance.SpawnCreep(1001, MapSystem.Instance2.Maps.GetRoom(1).WorldBounds.center, 0);
+                var brain = creep.GetComponent<AiBrain>();
+                // An AI file with fractions where the state's time, a weight and the intervals are read.
+                brain.Text = new TextAsset(@"{ ""interval"": 0.25, ""states"": [
+                    { ""name"": ""Search"", ""runtime"": 0.5, ""actions"": [ { ""name"": ""SearchTarget"", ""interval"": 0.5 } ],
+                      ""transitinos"": [ { ""nexts"": { ""Search"": 0.5, ""Attack"": 1.5 } } ] },
+                    { ""name"": ""Attack"", ""actions"": [ { ""name"": ""Idle"" } ], ""transitinos"": [ { ""next"": ""Search"" } ] } ] }");
+                brain.ClearAI();
+                brain.Init(creep.Data);
+
+                Assert.Equal(0.5f, brain.States[0].Duration);
+                Assert.Equal(new[] { 0.5f, 1.5f }, ((Geometry.PrabilityTransition)brain.States[0].Transitions[0]).prabilities);
+                Engine.RunFrames(5);
+                Assert.Same(brain.States[0], brain.Context.CurrentState);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void TheLastSavedStatsAndProfileAreReadAfterARestart()
+        {
+            P3Setup.Fresh();
+            try
+            {
+                Start();
+                var stats = ModuleLocator.Get<GameStatistics>();
+                MethodInfo saveWorker = typeof(GameStatistics).GetMethod("SaveWorker", BindingFlags.NonPublic | BindingFlags.Instance);
+                // Two deaths, each saved as HeroCmp.OnDead saves it; two rewards, each saved as GameController saves one.
+                for (int death = 0; death < 2; death++)
+                {
+                    stats.IncrementStat(StatType2.HeroDeathTimes, 1);
+                    saveWorker.Invoke(stats, null);
+                    PlayerProfile.Instance.Currency += 30;
+                    PlayerProfile.Instance.Save();
+                }
+                int id = PlayerProfile.Instance.Id;
+                ModuleLocator.Get<LocalDatabase>().Dispose();
+
+                // The next start on the same save folder.
+                Engine.Reset();
+                Start();
+                Assert.Equal(2, ModuleLocator.Get<GameStatistics>().GetStat(StatType2.HeroDeathTimes));
+                Assert.Equal((id, 60), (PlayerProfile.Instance.Id, PlayerProfile.Instance.Currency));
+            }
+            finally
+            {
+                ModuleLocator.Get<LocalDatabase>()?.Dispose();
+                P3Setup.UnregisterGameModules();
+                Engine.Reset();
+            }
+        }
+
+        /// <summary>A start: GameManager opens the save folder's database, loads the profile and registers the statistics.</summary>
+        private static void Start()
+        {
+            typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            P3Setup.UnregisterGameModules();
+            GameManager.Instance.ReloadGame();
+        }
+
+        [Fact]
+        public void AThrowInAPromiseHandlerThatNothingCatchesIsLogged()
+        {
+            P3Setup.Fresh();
+            TextWriter error = Console.Error;
+            var log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                var loaded = new Promise2<bool>();
+                loaded.Then(ok => throw new InvalidOperationException("chapter fault"));
+                loaded.Then(ok => throw new InvalidOperationException("caught fault")).Catch(ex => { });
+                loaded.Done(ok => throw new InvalidOperationException("done fault"));
+                loaded.Resolve(true);
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            Assert.Contains("[Exception] System.InvalidOperationException: chapter fault", log.ToString());
+            Assert.Contains("[Exception] System.InvalidOperationException: done fault", log.ToString());
+            Assert.DoesNotContain("caught fault", log.ToString());
+        }
+
+        [Fact]
+        public void AFailedDownloadIsReportedToItsCaller()
+        {
+            string folder = P3Setup.Fresh();
+            var threads = new GameObject("GameStartupResCheck").AddComponent<ThreadManager>();
+            var request = new EventRequest { EventName = "UPDATE_DOWNLOAD" };
+            string path = Path.Combine(folder, "res", "map.bundle");
+            request.Parameters.AddRange(new object[] { "http://localhost:1/res/map.bundle", path });
+            string reported = null;
+            EventArgs args = null;
+            threads.AddEvent(request, (name, e) => { reported = name; args = e; });
+            for (int i = 0; i < 500 && reported == null; i++)
+            {
+                Engine.Step();
+                Thread.Sleep(10);
+            }
+            Assert.Equal("UPDATE_FILE_ERROR", reported);
+            Assert.Equal(path, ((FileCompleteEventArgs)args).FileName);
+            Assert.False(File.Exists(path));
+        }
+
+        [Fact]
+        public void AChapterLoadSetsThePlayedHeroAsTheRole()
+        {
+            ConfigProxy.Instance.RoleData.Rid = 0;
+            try
+            {
+                // A new run with hero 1: GameController.LoadChapter(1, 0) has MapSystem build chapter 1-0.
+                GameSceneSetup.NewRun();
+                Assert.Equal(1, ConfigProxy.Instance.RoleData.Rid);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+    }
+}
