@@ -1,4 +1,7 @@
+using System;
+using GameServerStandIn;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -6,7 +9,8 @@ using Xunit;
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// The basement, where a player with task 1 done and no run in progress picks the hero for the next run.
+    /// The basement (src/Resources/Prefab/Basement.prefab), where a player with task 1 done and no run in progress
+    /// picks the hero and pet for the next run and reaches the meta windows through its figures and props.
     /// </summary>
     [Collection("Engine")]
     public class BasementTests
@@ -16,23 +20,15 @@ namespace Rebellion.Tests
         {
             try
             {
-                PlayerData player = GameSceneSetup.SignedIn();
-                Program.RegisterWindowPrefabs();
-                player.UpdateTaskProgress(1, 1);
-                Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
-                SceneManager.LoadScene("Game");
-                Engine.RunUntil(() => BasementController.Instance != null && MapSystem.Instance2.Maps.RoomConfigs?.Count == 1, 60);
-                Engine.RunFrames(5);
+                PlayerData player = EnterBasement();
 
                 // No hero is out yet: the player taps hero 1's figure and the selection window opens.
                 Assert.Null(GameController.Instance.HeroEntity);
                 Assert.Equal(0, player.ExtraCounter);
-                SelectHero figure = BasementController.Instance.transform.Find("Hero/Hero1").GetComponent<SelectHero>();
-                figure.TapHero();
-                Engine.Step();
+                SelectHero figure = TapFigure(1);
                 var window = (SelectHeroWindow)Singleton<WindowManager>.Instance.CurrentWindow;
                 Assert.Equal("hero_1", window.HeroName);
-                window.OnSelectClicked();
+                Tap(window.transform, "Panel/RightPanel/SelectButton");
 
                 // The hero stands at the free point nearest its figure, which hides; SpawnHero keeps its id for the next run.
                 Unit2 hero = GameController.Instance.HeroEntity;
@@ -52,6 +48,159 @@ namespace Rebellion.Tests
             {
                 GameSceneSetup.End();
             }
+        }
+
+        /// <summary>The hero window's Upgrade: gold and parts paid at the server, the level bar's effect played, and the next
+        /// upgrade taken too (the upgrade in progress ends); too little gold is refused with a popup.</summary>
+        [Fact]
+        public void TheHeroWindowsUpgradeIsPaidAndTooLittleGoldIsRefused()
+        {
+            try
+            {
+                PlayerData player = EnterBasement(account =>
+                {
+                    account.Gold = 350;
+                    account.HeroParts[1] = 15;
+                });
+                TapFigure(1);
+                Transform window = Singleton<WindowManager>.Instance.CurrentWindow.transform;
+
+                // Level 2 costs 100 gold and 5 parts, level 3 200 gold and 10 parts (the server's settings).
+                Tap(window, "Panel/LeftPanel/UpgradeButton");
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(1).Level == 2, 30));
+                Assert.True(window.Find("Panel/RightPanel/lvbar/Image/spine").gameObject.activeSelf);
+                Tap(window, "Panel/LeftPanel/UpgradeButton");
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(1).Level == 3, 30));
+                Assert.Equal(50, player.Gold);
+                Assert.Equal(8, window.GetComponent<SelectHeroWindow>().Health);
+
+                Tap(window, "Panel/LeftPanel/UpgradeButton");
+                Engine.RunFrames(10);
+                Assert.Equal(3, player.FindHeroById(1).Level);
+                Assert.Equal(LocalizationManager.Translate("tips_insufficient_gold"), UnityEngine.Object.FindObjectOfType<Popup>().transform.Find("Panel/Message").GetComponent<Text>().text);
+                Assert.Equal(50, Part7Account.Account.Gold);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The pet prop opens the pet window once honor 8 is claimed: a cell per pet; the owned pet picked goes to
+        /// the server and follows the hero; a locked one cannot be picked.</summary>
+        [Fact]
+        public void APetIsPickedThroughThePetWindowAndALockedOneIsRefused()
+        {
+            try
+            {
+                PlayerData player = EnterBasement(account =>
+                {
+                    account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+                    account.Pets[3001] = 1;
+                    account.Pets[3002] = 0;   // held locked (pet/list lists only the pets an account holds)
+                });
+                TapFigure(1);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+
+                // The hero at the prop presses Action.
+                BasementController.Instance.transform.Find("Interactable/SelectPet").GetComponent<BasementProp>().OnPickUp(hero);
+                Engine.RunFrames(5);
+                var window = Assert.IsType<SelectPetWindow>(Singleton<WindowManager>.Instance.CurrentWindow);
+                Transform list = window.transform.Find("Panel/PetList");
+                Assert.Equal(3, list.childCount);   // the templates and a cell for each of pets.json's two pets
+
+                list.GetChild(1).GetComponent<Toggle>().isOn = true;
+                Tap(window.transform, "Panel/PetInfo/SelectButton");
+                Assert.True(Engine.RunUntil(() => player.FindSelectedPet()?.HeroId == 3001, 30));
+                Assert.Equal(3001, Part7Account.Account.SelectedPet);
+                Assert.Equal(3001, hero.GetComponent<HeroCmp>().HeroUnit.Rank);
+                Assert.True(window.transform.Find("Panel/PetInfo/UsedButton").gameObject.activeSelf);
+
+                Transform locked = list.GetChild(2);
+                locked.GetComponent<Toggle>().isOn = true;
+                // The locked pet's panel offers no Select; its cell offers the unlock.
+                Assert.False(window.transform.Find("Panel/PetInfo/SelectButton").gameObject.activeSelf);
+                Assert.True(locked.Find("Locked").gameObject.activeSelf);
+                Assert.Equal(3001, player.FindSelectedPet().HeroId);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The mode prop switches between the two modes; with honor 50 claimed the portal asks for the mode, and
+        /// the run starts in the one chosen.</summary>
+        [Fact]
+        public void TheModePropSwitchesTheModeAndThePortalAsksForIt()
+        {
+            try
+            {
+                EnterBasement(account => account.Honors.AddRange(System.Linq.Enumerable.Range(1, 50)));
+                TapFigure(1);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+                BasementProp modeProp = BasementController.Instance.transform.Find("Interactable/SwitchGameMode").GetComponent<BasementProp>();
+
+                modeProp.OnPickUp(hero);
+                Assert.Equal(GameMode.Hard, GameController.Instance.GameMode);
+                modeProp.OnPickUp(hero);
+                Assert.Equal(GameMode.Normal, GameController.Instance.GameMode);
+
+                BasementController.Instance.transform.Find("protal").GetComponent<Protal>().OnPickUp(hero);
+                Transform window = Assert.IsType<ChooseGameModeUI>(Singleton<WindowManager>.Instance.CurrentWindow).transform;
+                Engine.Step();
+                Assert.True(window.Find("Buttons/HardButton").GetComponent<Button>().interactable);
+                Tap(window, "Buttons/HardButton");
+                Assert.True(Engine.RunUntil(() => MapSystem.Instance2.ChapterIndex == 1 && MapSystem.Instance2.Maps.RoomCount > 1, 600));
+                Assert.Equal(GameMode.Hard, GameController.Instance.GameMode);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>Runs the start to a signed-in guest (the account prepared at the server), records task 1 and loads the
+        /// Game scene: a returning player with no run in progress enters the basement.</summary>
+        internal static PlayerData EnterBasement(Action<GameServer.Account> prepare = null)
+        {
+            PlayerData player = GameSceneSetup.SignedIn();
+            // The title screen's Launcher fetches the server's settings (the upgrade prices).
+            bool fetched = false;
+            ModuleLocator.Get<LoginManager>().FetchConfig(() => fetched = true);
+            Engine.RunUntil(() => fetched, 10);
+            if (prepare != null)
+            {
+                prepare(Part7Account.Account);
+                bool? again = null;
+                ModuleLocator.Get<LoginManager>().LoginAsGuest(ok => again = ok);
+                Engine.RunUntil(() => again.HasValue && player.IsAllDataLoaded(), 60);
+            }
+            player.UpdateTaskProgress(1, 1);
+            Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
+            SceneManager.LoadScene("Game");
+            Engine.RunUntil(() => BasementController.Instance != null && MapSystem.Instance2.Maps.RoomConfigs?.Count == 1, 60);
+            Engine.RunFrames(5);
+            return player;
+        }
+
+        /// <summary>A tap on a hero's figure, where the camera shows it.</summary>
+        internal static SelectHero TapFigure(int heroId)
+        {
+            Transform figure = BasementController.Instance.transform.Find("Hero/Hero" + heroId);
+            figure.GetComponent<TouchColliderDetector>().OnPointerClick(new PointerEventData { position = Camera.main.WorldToScreenPoint(figure.position) });
+            Engine.Step();
+            return figure.GetComponent<SelectHero>();
+        }
+
+        internal static void Tap(Transform root, string path)
+        {
+            root.Find(path).GetComponent<Button>().onClick.Invoke();
+            Engine.Step();
         }
     }
 }
