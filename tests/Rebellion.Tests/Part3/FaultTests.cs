@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using GameServerStandIn;
 using Promises;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Rebellion.Tests
@@ -14,6 +16,31 @@ namespace Rebellion.Tests
     [Collection("Engine")]
     public class FaultTests
     {
+        [Fact]
+        public void APetUpgradeInTheBasementIsPaidFromTheAccountsGold()
+        {
+            try
+            {
+                // The start's scenes to the basement with hero 1 picked, as MetaWindowTests goes there; earlier runs left
+                // honor 8 (the pet props' lock) and pet 3001 on the account.
+                GameServer.Account account = null;
+                Action<GameServer.Account> prepare = a => { account = a; a.Honors.Add(8); a.Pets[3001] = 1; a.SelectedPet = 3001; };
+                var player = (PlayerData)typeof(MetaWindowTests).GetMethod("Basement", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { prepare });
+
+                // The hero picks up the pet upgrade prop and taps Upgrade: 1000 gold pays the level.
+                BasementController.Instance.transform.Find("Interactable/PetUpgrade").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Engine.RunFrames(30);
+                Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("UpgradeButton").GetComponent<Button>().onClick.Invoke();
+                Assert.True(Engine.RunUntil(() => player.FindPetById(3001).Level == 2, 30));
+                Assert.True(player.Gold < 1000);
+                Assert.Equal(account.Gold, player.Gold);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         [Fact]
         public void ACreepsAiWithFractionalNumbersIsBuilt()
         {
