@@ -104,8 +104,9 @@ namespace UnityEngine
                 ResumeCoroutines(WaitKind.NextFrame);
                 CallOnBehaviours("LateUpdate");
                 Raise(OnLateUpdate);
-                ResumeCoroutines(WaitKind.EndOfFrame);
+                // As in Unity, objects destroyed this frame are gone before the frame ends (WaitForEndOfFrame runs after).
                 ProcessDestroyQueue();
+                ResumeCoroutines(WaitKind.EndOfFrame);
                 Sweep();
             }
             finally { s_InFrame = false; }
