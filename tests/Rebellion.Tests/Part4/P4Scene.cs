@@ -45,31 +45,27 @@ namespace Rebellion.Tests
             // The battle UI's damage numbers (the pooled "ui/DamageDisplay" of src/Resources) and the battle camera.
             GameSceneSetup.RefreshPools();
             new GameObject("DamageDisplayManager").AddComponent<DamageDisplayManager>();
+            // The content bundles that the Loading scene loads and the units' parts come from (weapons, their icons, bullets).
+            foreach (string bundle in new[] { "common", "weapon", "weapon_icon", "bullet", "hero", "creep", "ui", "buff_icon" })
+                Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache(bundle);
             var camera = new GameObject("Main Camera");
             camera.AddComponent<Camera>();
             camera.AddComponent<CameraController>();
         }
 
         /// <summary>
-        /// The creep prefab: CreepCmp (and what it requires), an AiBrain with the melee AI, a
-        /// Spine model child and one weapon child; then the spawner's SetUnit.
+        /// A creep from its prefab (creep/slime: CreepCmp, the melee AI, a Spine model and a sword holder), placed and
+        /// set up as the spawner does.
         /// </summary>
         public static UnitController SpawnCreep(Vector3 position, UnitKind team = UnitKind.Creep, int id = 1001)
         {
-            var go = NewUnitObject("creep");
-            go.AddComponent<CreepCmp>();
-            // This creep has no spawn or death effect prefab.
-            go.GetComponent<ModelSpineCmp>().SpawnAnimationName = "";
-            go.GetComponent<ModelSpineCmp>().DeathAnimationName = "";
-            go.AddComponent<AiBrain>().Text = Resources.Load<TextAsset>("ai/creep_melee");
-            go.transform.position = position;
-            go.SetActive(true);
+            var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("creep/slime"), position, Quaternion.identity);
             go.GetComponent<CreepCmp>().SetUnit(id, team);
             return go.GetComponent<UnitController>();
         }
 
         /// <summary>
-        /// The hero prefab: HeroCmp (and what it requires) on the same body; then SetUnit.
+        /// A hero from its prefab (hero/hero_&lt;id&gt;), placed and set up as the spawner does.
         /// </summary>
         public static UnitController SpawnHero(Vector3 position, int id = 1)
         {
@@ -77,67 +73,9 @@ namespace Rebellion.Tests
             var player = ModuleLocator.Get<PlayerData>();
             if (player.FindHeroById(id) == null)
                 player.Heroes.Add(new HeroData2 { HeroIdText = id.ToString(), Level = 1 });
-            var go = NewUnitObject("hero");
-            new GameObject("GunFireLight").transform.SetParent(go.transform, false);
-            var model = go.transform.Find("Model").gameObject;
-            model.AddComponent<UnityEngine.Rendering.SortingGroup>();
-            var leg = new GameObject("Leg");
-            leg.transform.SetParent(model.transform, false);
-            AddSkeleton(leg);
-            new GameObject("Left").transform.SetParent(model.transform, false);
-            go.AddComponent<HeroModelSpineCmp>();
-            // The hand holds one weapon object that takes each weapon the hero switches to.
-            model.AddComponent<SwitchWeapon>().Intrinsic = true;
-            go.AddComponent<HeroCmp>();
-            go.AddComponent<CritCmp>();
-            go.GetComponent<SwitchWeapon>().Intrinsic = true;
-            go.GetComponent<ModelSpineCmp>().SpawnAnimationName = "";
-            go.GetComponent<ModelSpineCmp>().DeathAnimationName = "";
-            go.transform.position = position;
-            go.SetActive(true);
+            var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("hero/hero_" + id), position, Quaternion.identity);
             go.GetComponent<HeroCmp>().SetUnit(id, UnitKind.Hero);
             return go.GetComponent<UnitController>();
-        }
-
-        /// <summary>
-        /// A Spine skeleton with the animations that the unit states play.
-        /// </summary>
-        private static void AddSkeleton(GameObject model)
-        {
-            model.AddComponent<Spine.Unity.SkeletonAnimation>();
-            var animation = model.AddComponent<AnimationController>();
-            typeof(AnimationController).GetField("AnimationDefList", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(animation, new List<AnimationController.AnimationDef>
-                {
-                    new AnimationController.AnimationDef { name = "idle" },
-                    new AnimationController.AnimationDef { name = "run" },
-                    new AnimationController.AnimationDef { name = "move" },
-                    new AnimationController.AnimationDef { name = "attack" },
-                    new AnimationController.AnimationDef { name = "hurt" },
-                });
-        }
-
-        /// <summary>
-        /// An inactive unit object: body collider and rigid body, a Spine model with its body
-        /// collider, and one weapon holder.
-        /// </summary>
-        private static GameObject NewUnitObject(string name)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            go.AddComponent<BoxCollider2D>();
-            go.AddComponent<Rigidbody2D>();
-            var model = new GameObject("Model");
-            model.transform.SetParent(go.transform, false);
-            var body = new GameObject("Body");
-            body.layer = GameLayers.BodyLayer;
-            body.transform.SetParent(model.transform, false);
-            body.AddComponent<BoxCollider2D>();
-            AddSkeleton(model);
-            var weapon = new GameObject("weapon");
-            weapon.transform.SetParent(model.transform, false);
-            weapon.AddComponent<WeaponController>();
-            return go;
         }
     }
 }

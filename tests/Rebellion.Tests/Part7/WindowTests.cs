@@ -19,7 +19,8 @@ namespace Rebellion.Tests
             P4Scene.Fresh();
             UnitController hero = P4Scene.SpawnHero(Vector3.zero);
             hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.green, new KVLib.KeyValue[3]);
-            GameObject prefab = HeroPanelWindow<PauseWindow>("Pause");
+            GameObject prefab = Resources.Load<GameObject>("Prefab/Window/Pause");
+            Program.RegisterWindowPrefabs();
 
             // GameUI.OnClickHostPause
             var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.Pause, new GameObject("Windows").transform, 0.8f)
@@ -31,8 +32,8 @@ namespace Rebellion.Tests
             Assert.Same(prefab.GetComponent<PauseWindow>().greenbg, window.Weapon1ColorSprite);
             Assert.Equal("weapon_11000", window.Weapon2Name);
             Assert.Same(prefab.GetComponent<PauseWindow>().whitebg, window.Weapon2ColorSprite);
-            Assert.True(window.transform.Find("HasWeapon2").gameObject.activeSelf);
-            Assert.False(window.transform.Find("NoWeapon2").gameObject.activeSelf);
+            Assert.True(window.transform.Find("Panel/Weapon2/Has").gameObject.activeSelf);
+            Assert.False(window.transform.Find("Panel/Weapon2/None").gameObject.activeSelf);
             Assert.Equal(1, window.HeroLevel);
             // The weapons hold no random abilities and the hero no tarot: their icons stay blank.
             Assert.False(window.weapon1IconTrans.Find("icons").GetChild(0).GetComponent<Image>().enabled);
@@ -54,7 +55,7 @@ namespace Rebellion.Tests
             Assert.True(window.tombObj.activeSelf);
             Assert.Equal(1, window.HeroLevel);
             Assert.Equal("weapon_11000", window.Weapon1Name);
-            Assert.True(window.transform.Find("NoWeapon2").gameObject.activeSelf);
+            Assert.True(window.transform.Find("PanelInfo/Weapon2/None").gameObject.activeSelf);
             // The run's reward comes from the server's game/end, which the stand-in does not
             // answer (it fails as when offline): the reward block stays hidden.
             Assert.False(window.transform.Find("Panel/RewardText").gameObject.activeSelf);
@@ -154,7 +155,7 @@ namespace Rebellion.Tests
             MapSystem.Instance2.RegionIndex = 3;
             // The run's save at the start of the level.
             ModuleLocator.Get<GameSessionManager>().Archive.HeroArchive = hero.GetComponent<HeroCmp>().GetArchive();
-            GameOverWindowPrefab();
+            Program.RegisterWindowPrefabs();
 
             var result = DailyChallengeEndUI.GetHeroData(hero.Data, false);
             var window = Singleton<WindowManager>.Instance.OpenWindow(WindowId.GameOver, new GameObject("Windows").transform, 0.8f)
@@ -168,76 +169,11 @@ namespace Rebellion.Tests
             return window;
         }
 
-        /// <summary>
-        /// The game over window's prefab: the hero panel, the titles, the reward block and the
-        /// progress bar that its Awake and SetPassedLevel find.
-        /// </summary>
-        private static void GameOverWindowPrefab()
-        {
-            GameOverUI window = HeroPanelWindow<GameOverUI>("GameOver").GetComponent<GameOverUI>();
-            window.failTitleImage = Child(window.transform, "FailTitle", typeof(Image)).GetComponent<Image>();
-            window.passTitle = Child(window.transform, "PassTitle").gameObject;
-            window.tombObj = Child(window.transform, "Tomb").gameObject;
-            window.videoBn = Child(window.transform, "VideoButton", typeof(Image)).gameObject;
-            Path(window.transform, "Panel/RewardText/list");
-            Child(window.transform, "PanelInfo");
-            Child(Child(window.transform, "Progress", typeof(RectTransform), typeof(GameProgressUI)), "Image", typeof(RectTransform), typeof(Image));
-            Child(window.transform, "HeroInfo", typeof(GameOverHeroInfoUI));
-        }
-
         /// <summary>The hero selection window's prefab, as the Game scene registers it, over the mask.</summary>
         private static void SelectHeroWindowPrefab()
         {
             GameScene.RegisterSelectHeroWindow();
             Program.RegisterWindowPrefabs();
-        }
-
-        private static Transform Path(Transform root, string path)
-        {
-            foreach (string name in path.Split('/'))
-                root = root.Find(name) ?? Child(root, name);
-            return root;
-        }
-
-        /// <summary>
-        /// A window prefab of type T with the hero panel that the pause and game over windows
-        /// fill: two weapon frames with three ability icons each, a tarot slot and an ornament slot.
-        /// </summary>
-        private static GameObject HeroPanelWindow<T>(string name) where T : WindowBase
-        {
-            Program.RegisterWindowPrefabs();
-            GameObject prefab = Engine.CreatePrefab(name);
-            T window = prefab.AddComponent<T>();
-            foreach (string field in new[] { "weapon1IconTrans", "weapon2IconTrans" })
-            {
-                Transform frame = Child(prefab.transform, field);
-                Transform icons = Child(frame, "icons");
-                for (int i = 0; i < 3; i++)
-                    Child(icons, "icon" + i, typeof(Image), typeof(PauseUISelectAbilityItemController));
-                typeof(T).GetField(field).SetValue(window, frame);
-            }
-            Transform tarots = Child(prefab.transform, "tarots");
-            Child(Child(tarots, "tarot"), "icon", typeof(Image), typeof(PauseUISelectAbilityItemController));
-            typeof(T).GetField("tarotTrans").SetValue(window, tarots);
-            Transform ornaments = Child(prefab.transform, "ornaments");
-            Child(Child(ornaments, "ornament", typeof(Image), typeof(PauseUISelectAbilityItemController)), "Text", typeof(Text));
-            typeof(T).GetField("ornamentTrans").SetValue(window, ornaments);
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            typeof(T).GetField("_hasWeapon2Obj", flags).SetValue(window, Child(prefab.transform, "HasWeapon2").gameObject);
-            typeof(T).GetField("_noWeapon2Obj", flags).SetValue(window, Child(prefab.transform, "NoWeapon2").gameObject);
-            foreach (string quality in new[] { "whitebg", "greenbg", "bluebg", "purplebg", "goldenbg" })
-                typeof(T).GetField(quality).SetValue(window, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
-            Engine.RegisterAsset("Prefab/Window/" + name, prefab);
-            return prefab;
-        }
-
-        private static Transform Child(Transform parent, string name, params System.Type[] components)
-        {
-            GameObject child = Engine.CreatePrefab(name);
-            child.transform.SetParent(parent, false);
-            foreach (System.Type type in components)
-                child.AddComponent(type);
-            return child.transform;
         }
     }
 }
