@@ -77,16 +77,9 @@ public static class GameScene
         controller.GameGuideCanvasPrefab = Resources.Load<GameObject>("ui/GameGuideCanvas");
     }
 
-    /// <summary>The prefabs of src/Resources stand for themselves; what the example still registers is the new run's chest
-    /// (item/basementchest) and the basement.</summary>
+    /// <summary>The in-run prefabs ship in src/Resources; what the example still registers is the basement.</summary>
     public static void RegisterPrefabs()
     {
-        // The chest that a new run's first room holds (ConfigManager.GetChestObject, ChestType.basement and guide).
-        GameObject chest = Engine.CreatePrefab("basementchest");
-        chest.AddComponent<SkeletonAnimation>();
-        Program.Node(chest.transform, "ItemRoot", true);
-        chest.AddComponent<ChestController>();
-        Engine.RegisterAsset("item/basementchest", chest);
         RegisterBasement();
     }
 

@@ -634,7 +634,7 @@ namespace Rebellion
             // over.
             if (mPickupList.Count == 0 && PickupStateChanged != null)
 			{
-				PickupStateChanged(HeroState.Attack);
+				PickupStateChanged(HeroState.Normal);
 				transform.Find("Model").GetComponent<cakeslice.Outline>().enabled = false;
 				mExpressionCmp.HideAttentionEffect();
 			}
