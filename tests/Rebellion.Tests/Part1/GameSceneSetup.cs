@@ -23,6 +23,7 @@ namespace Rebellion.Tests
             Engine.RegisterScene("Loading", Program.BuildFirstScene);
             Engine.RegisterScene("StartScene", () => { });
             Engine.RegisterScene("Game", GameScene.Build);
+            Program.RegisterWindowPrefabs();
             GameScene.RegisterPrefabs();
             SceneManager.LoadScene("Loading");
             Engine.RunUntil(() => SceneManager.GetActiveScene().name == "StartScene", 120);

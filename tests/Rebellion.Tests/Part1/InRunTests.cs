@@ -1,0 +1,70 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandardAssets.CrossPlatformInput;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>A new run of the Game scene with the in-run prefabs of src/Resources, played through the stick, Action and the HUD's buttons.</summary>
+    [Collection("Engine")]
+    public class InRunTests : System.IDisposable
+    {
+        public void Dispose() => GameSceneSetup.End();
+
+        [Fact]
+        public void ActionFiresTheHerosPistolWhoseBulletLeavesTheGunAndFlies()
+        {
+            GameSceneSetup.NewRun();
+            var hero = GameController.Instance.HeroEntity.GetController();
+            // The first room's chest is in reach where the hero appears: he walks off it first.
+            CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+            Engine.RunFrames(40);
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            Engine.RunFrames(2);
+            Assert.Equal(HeroState.Normal, GameUI.Instance.State);
+
+            CrossPlatformInputManager.SetButtonDown("Action");
+            Engine.RunFrames(10);
+            CrossPlatformInputManager.SetButtonUp("Action");
+            BulletCmp bullet = GameObject.Find("Bullets").GetComponentsInChildren<BulletCmp>().First();
+            Assert.Equal(16136, bullet.BulletId);
+            Vector3 from = bullet.transform.position;
+            Engine.RunFrames(10);
+            Assert.True(bullet.transform.position.x - from.x > 1f);
+            Assert.True(from.x > hero.transform.position.x);
+        }
+
+        [Fact]
+        public void ThePauseButtonOpensPauseAndResumeLetsTheRunGoOn()
+        {
+            GameSceneSetup.NewRun();
+            Engine.RunFrames(60);
+            Transform ui = GameUI.Instance.transform;
+            ui.Find("TopPanel/PauseButton").GetComponent<Button>().onClick.Invoke();
+            // The HUD slides off first, then the window opens and time stops.
+            Engine.RunFrames(30);
+            WindowBase pause = Singleton<WindowManager>.Instance.CurrentWindow;
+            Assert.Equal(WindowId.Pause, pause.WindowType);
+            Assert.Equal(0f, Time.timeScale);
+
+            pause.transform.Find("Panel/ResumeButton").GetComponent<Button>().onClick.Invoke();
+            Engine.RunFrames(2);
+            Assert.True(pause == null);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void TheHerosDeathOnHisLastLifeButOneOpensRespawnWhoseCountdownEndsInGameOver()
+        {
+            GameSceneSetup.NewRun();
+            Engine.RunFrames(60);
+            Assert.Equal(2, GameController.Instance.RemainingLife);
+            GameController.Instance.HeroEntity.GetController().GetComponent<DeathComponent>().Die();
+            Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is RespawnUI, 120));
+            Assert.Equal(0f, Time.timeScale);
+            // Five seconds of real time, then the game-over window.
+            Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is GameOverUI, 400));
+        }
+    }
+}
