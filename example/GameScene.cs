@@ -77,77 +77,9 @@ public static class GameScene
         controller.GameGuideCanvasPrefab = Resources.Load<GameObject>("ui/GameGuideCanvas");
     }
 
-    /// <summary>The in-run prefabs ship in src/Resources; what the example still registers is the basement.</summary>
+    /// <summary>Nothing to register: the in-run prefabs ship in src/Resources (the basement and its windows too).</summary>
     public static void RegisterPrefabs()
     {
-        RegisterBasement();
-    }
-
-    /// <summary>
-    /// GameController.LoadBasement's "Prefab/Basement": BasementController with the children its Awake, Start and
-    /// InitDataFromProfile find: a SelectHero per hero, the portal, the chest, the props, the environment, the reward
-    /// chests, LastHeroPos and the basement's tilemap; and the hero selection window that a tapped hero opens.
-    /// </summary>
-    static void RegisterBasement()
-    {
-        GameObject basement = Engine.CreatePrefab("Basement");
-        Transform t = basement.transform;
-        GameObject selectHero = Program.Node(t, "Hero/Hero1", true, typeof(BoxCollider2D), typeof(TouchColliderDetector), typeof(Pickable), typeof(SkeletonAnimation));
-        selectHero.AddComponent<SelectHero>().HeroId = 1;
-        selectHero.transform.localPosition = new Vector3(3f, 2f, 0f);
-        Program.Node(t, "protal", true, typeof(Protal)).transform.localPosition = new Vector3(8f, 6f, 0f);
-        GameObject chest = Program.Node(t, "Chest", true, typeof(SkeletonAnimation));
-        Program.Node(chest.transform, "ItemRoot", true);
-        chest.AddComponent<ChestController>();
-        GameObject dailyReward = Program.Node(t, "Interactable/DailyReward", true, typeof(SkeletonAnimation));
-        // The prop's two loops: "1" idle, "2" a reward ready.
-        SetSerialized(dailyReward.AddComponent<AnimationController>(), "AnimationDefList", new List<AnimationController.AnimationDef>
-            { new AnimationController.AnimationDef { name = "1" }, new AnimationController.AnimationDef { name = "2" } });
-        dailyReward.AddComponent<DailyRewardProp>().Prop = PropType.DailyReward;
-        Program.Node(t, "Interactable/GameEntry/Canvas/Image/Text", true, typeof(TMPro.TextMeshProUGUI));
-        Program.Node(t, "Environment/Window", true);
-        Program.Node(t, "Environment/Shadow", true);
-        t.Find("Environment").gameObject.AddComponent<BasementEnvController>();
-        foreach (string name in new[] { "RChest1", "RChest2" })
-        {
-            GameObject rChest = Program.Node(t, name, true);
-            Program.Node(rChest.transform, "skin", true, typeof(SkeletonAnimation));
-            Program.Node(rChest.transform, "ItemRoot/Canvas/Image/bar", true, typeof(Image));
-            Program.Node(rChest.transform, "ItemRoot/Canvas/Image/Text", true, typeof(TMPro.TextMeshProUGUI));
-            rChest.AddComponent<RChestController>();
-        }
-        Program.Node(t, "LastHeroPos", true).transform.localPosition = new Vector3(5f, 3f, 0f);
-        // The basement's one room: a ground tilemap of 16 x 10 cells (blank tiles).
-        GameObject tilemaps = Program.Node(t, "Tilemap", true, typeof(CreativeSpore.SuperTilemapEditor.TilemapGroup));
-        var ground = Program.Node(tilemaps.transform, MapSystem.GROUND, true).AddComponent<CreativeSpore.SuperTilemapEditor.Tilemap>();
-        for (int x = 0; x < 16; x++)
-            for (int y = 0; y < 10; y++) ground.SetTileData(x, y, 0u);
-        var controller = basement.AddComponent<BasementController>();
-        controller.WindowContainer = Program.Node(t, "Canvas/WindowContainer", true, typeof(RectTransform)).transform;
-        SetSerialized(controller, "_selectUI", Program.Node(t, "Canvas/SelectUI", true));
-        Engine.RegisterAsset("Prefab/Basement", basement);
-
-        RegisterSelectHeroWindow();
-    }
-
-    /// <summary>The hero selection window the basement opens: the buttons, bars, stat texts and ability list that its Awake finds.</summary>
-    public static void RegisterSelectHeroWindow()
-    {
-        GameObject window = Engine.CreatePrefab("SelectHero");
-        Transform w = window.transform;
-        foreach (string button in new[] { "RightPanel/SelectButton", "LeftPanel/UnlockButton", "LeftPanel/UpgradeButton", "RightPanel/lvbar/Image" })
-            Program.Node(w, "Panel/" + button, true);
-        Program.Node(w, "Panel/LeftPanel/SpecialUnlockButton/Text", true, typeof(Text));
-        Program.Node(w, "Panel/RightPanel/lvbar/bar", true, typeof(Image));
-        Program.Node(w, "Panel/LeftPanel/lvprogress/bar", true, typeof(Image));
-        Program.Node(w, "Panel/LeftPanel/lvprogress/Text", true, typeof(Text));
-        Program.Node(w, "Panel/RightPanel/TryButton/condition", true, typeof(TMPro.TextMeshProUGUI));
-        foreach (string stat in new[] { "Health", "MovementSpeed", "Armor", "CriticalChance" })
-            Program.Node(w, "Panel/RightPanel/PropertyPanel/" + stat + "/Text", true, typeof(Text));
-        Program.Node(w, "Panel/RightPanel/PropertyPanel/Ability/Image/spine", true, typeof(SkeletonGraphic));
-        Program.Node(w, "Panel/RightPanel/AbilityPanel/Scroll View/Viewport/Content", true);
-        window.AddComponent<SelectHeroWindow>();
-        Engine.RegisterAsset("Prefab/Window/SelectHero", window);
     }
 
     /// <summary>Sets a private [SerializeField] of a prefab's script, as the prefab file holds it.</summary>

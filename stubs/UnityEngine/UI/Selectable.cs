@@ -26,7 +26,8 @@ namespace UnityEngine.UI
     {
         private bool isOn_;
 
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
+        public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public bool isOn
         {

@@ -31,7 +31,6 @@ namespace Rebellion.Tests
             box.AddComponent<GameDialogBoxUI>();
 
             // The popup and the mask that windows open over, as the start registers them.
-            Program.RegisterWindowPrefabs();
 
             var hero = GameController.Instance.HeroEntity.GetController();
             hero.GetProperty<GoldStat>().Value = gold;
