@@ -160,10 +160,10 @@ public static class Program
                   && Print("  guide steps: " + string.Join(", ", Rebellion.GameGuide.GameGuide.Instance.GetDequeueOperators<Rebellion.GameGuide.GuideOperator>().ConvertAll(op => op.GetKey()))),
             () =>
             {
-                // The way a player reaches a new run from here: a run with hero 1 (SpawnHero leaves its id in ExtraCounter)
+                // The way a player reaches a new run from here: a run with hero 10001 (SpawnHero leaves its id in ExtraCounter)
                 // ends, GameUI opens the game-over window, and the player taps Again.
-                Console.WriteLine("  the player plays a run with hero 1; it ends: GameUI opens the game-over window and the player taps Again");
-                ModuleLocator.Get<PlayerData>().ExtraCounter = 1;
+                Console.WriteLine("  the player plays a run with hero 10001; it ends: GameUI opens the game-over window and the player taps Again");
+                ModuleLocator.Get<PlayerData>().ExtraCounter = 10001;
                 s_FirstGameController = GameController.Instance;
                 Singleton<WindowManager>.Instance.OpenWindow(WindowId.GameOver, GameUI.Instance.transform.parent, 0.8f).GetComponent<GameOverUI>().OnAgainClick();
             });

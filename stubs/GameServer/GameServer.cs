@@ -154,7 +154,7 @@ namespace GameServerStandIn
         {
             new Offer { Id = 1, Group = "free.gold", Fields = "\"cnt\":100", Stock = 1, GrantGold = 100 },
             new Offer { Id = 2, Group = "free.normal_box", Stock = 1, IsBox = true, GrantGold = 50 },
-            new Offer { Id = 11, Group = "daily.hero", Fields = "\"cnt\":5,\"hero_id\":1001", Gold = 300, Stock = 1 },
+            new Offer { Id = 11, Group = "daily.hero", Fields = "\"cnt\":5,\"hero_id\":10001", Gold = 300, Stock = 1 },
             new Offer { Id = 21, Group = "daily.cards", Fields = "\"card_id\":11001,\"quality\":1,\"type\":\"weapon\"", Diamond = 5, Stock = 1, CardType = "weapon", CardId = 11001 },
             new Offer { Id = 31, Group = "gold", Fields = "\"cnt\":1000", Diamond = 10, GrantGold = 1000 },
             new Offer { Id = 41, Group = "diamond", Fields = "\"cnt\":60", MoneyCents = 600 },
@@ -492,7 +492,7 @@ namespace GameServerStandIn
         /// not claimed yet, the one before it claimed (the first excepted) and the account's medals
         /// at its Count. The claim is recorded (user/info's medal_award) and its award given by
         /// AwardType: gold, diamonds, a hero at level 1 (FreeHero and GetHero: the hero of Award;
-        /// RandHero: a locked one drawn; OpenHero: the hero of Award, as hero 3's row says), double
+        /// RandHero: a locked one drawn; OpenHero: the hero of Award, as hero 10003's row says), double
         /// box coins, tickets, parts of the picked hero (hero_id), or gold in the reward list
         /// (HeroItem); an honor that opens a room gives nothing more.
         /// </summary>

@@ -33,7 +33,7 @@ namespace Rebellion.Tests
         }
 
         /// <summary>
-        /// A new run as a player reaches it (the guide done, hero 1 played, Again tapped): loads Game and returns
+        /// A new run as a player reaches it (the guide done, hero 10001 played, Again tapped): loads Game and returns
         /// once GameController.HeroEntity is set and MapSystem has built chapter 1-0.
         /// </summary>
         public static void NewRun()
@@ -41,7 +41,7 @@ namespace Rebellion.Tests
             PlayerData player = SignedIn();
             player.UpdateTaskProgress(1, 1);
             Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
-            player.ExtraCounter = 1;
+            player.ExtraCounter = 10001;
             ModuleLocator.Get<GameSessionManager>().IsSessionBusy = true;
             SceneManager.LoadScene("Game");
             Engine.RunUntil(() => GameController.Instance != null && GameController.Instance.HeroEntity != null

@@ -10,13 +10,13 @@ namespace Rebellion.Tests
         {
             try
             {
-                // The start to a signed-in guest who has done the guide, played hero 1 and tapped Again; then the
+                // The start to a signed-in guest who has done the guide, played hero 10001 and tapped Again; then the
                 // "Game" load that Launcher makes.
                 GameSceneSetup.NewRun();
 
                 Assert.NotNull(GameController.Instance);
                 Assert.NotNull(GameController.Instance.PlayerHeroEntity);
-                Assert.Equal(1, GameController.Instance.HeroEntity?.Rank);
+                Assert.Equal(10001, GameController.Instance.HeroEntity?.Rank);
                 Assert.False(ModuleLocator.Get<GameSessionManager>().IsSessionBusy);
                 // StartNewGame went on to GameController.LoadChapter(1, 0), which had MapSystem build chapter 1-0.
                 Assert.Equal(1, MapSystem.Instance2.ChapterIndex);

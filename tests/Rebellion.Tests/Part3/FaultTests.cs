@@ -161,9 +161,9 @@ namespace Rebellion.Tests
             ConfigProxy.Instance.RoleData.Rid = 0;
             try
             {
-                // A new run with hero 1: GameController.LoadChapter(1, 0) has MapSystem build chapter 1-0.
+                // A new run with hero 10001: GameController.LoadChapter(1, 0) has MapSystem build chapter 1-0.
                 GameSceneSetup.NewRun();
-                Assert.Equal(1, ConfigProxy.Instance.RoleData.Rid);
+                Assert.Equal(10001, ConfigProxy.Instance.RoleData.Rid);
             }
             finally
             {

@@ -65,15 +65,15 @@ namespace Rebellion.Tests
         }
 
         /// <summary>
-        /// A hero from its prefab (hero/hero_&lt;id&gt;), placed and set up as the spawner does.
+        /// A hero from its prefab (heroes.json's Prefab), placed and set up as the spawner does.
         /// </summary>
-        public static UnitController SpawnHero(Vector3 position, int id = 1)
+        public static UnitController SpawnHero(Vector3 position, int id = 10001)
         {
             // The player owns this hero (the login's hero list).
             var player = ModuleLocator.Get<PlayerData>();
             if (player.FindHeroById(id) == null)
                 player.Heroes.Add(new HeroData2 { HeroIdText = id.ToString(), Level = 1 });
-            var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("hero/hero_" + id), position, Quaternion.identity);
+            var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(ConfigManager.Instance.GetHeroData(id).Prefab), position, Quaternion.identity);
             go.GetComponent<HeroCmp>().SetUnit(id, UnitKind.Hero);
             return go.GetComponent<UnitController>();
         }

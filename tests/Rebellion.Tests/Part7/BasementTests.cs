@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GameServerStandIn;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -22,18 +23,18 @@ namespace Rebellion.Tests
             {
                 PlayerData player = EnterBasement();
 
-                // No hero is out yet: the player taps hero 1's figure and the selection window opens.
+                // No hero is out yet: the player taps hero 10001's figure and the selection window opens.
                 Assert.Null(GameController.Instance.HeroEntity);
                 Assert.Equal(0, player.ExtraCounter);
-                SelectHero figure = TapFigure(1);
+                SelectHero figure = TapFigure(10001);
                 var window = (SelectHeroWindow)Singleton<WindowManager>.Instance.CurrentWindow;
                 Assert.Equal("hero_1", window.HeroName);
                 Tap(window.transform, "Panel/RightPanel/SelectButton");
 
                 // The hero stands at the free point nearest its figure, which hides; SpawnHero keeps its id for the next run.
                 Unit2 hero = GameController.Instance.HeroEntity;
-                Assert.Equal(1, hero.Rank);
-                Assert.Equal(1, player.ExtraCounter);
+                Assert.Equal(10001, hero.Rank);
+                Assert.Equal(10001, player.ExtraCounter);
                 Assert.True(Vector3.Distance(figure.transform.position, hero.GetController().transform.position) < 0.5f);
                 Assert.False(figure.gameObject.activeSelf);
 
@@ -60,25 +61,62 @@ namespace Rebellion.Tests
                 PlayerData player = EnterBasement(account =>
                 {
                     account.Gold = 350;
-                    account.HeroParts[1] = 15;
+                    account.HeroParts[10001] = 15;
                 });
-                TapFigure(1);
+                TapFigure(10001);
                 Transform window = Singleton<WindowManager>.Instance.CurrentWindow.transform;
 
                 // Level 2 costs 100 gold and 5 parts, level 3 200 gold and 10 parts (the server's settings).
                 Tap(window, "Panel/LeftPanel/UpgradeButton");
-                Assert.True(Engine.RunUntil(() => player.FindHeroById(1).Level == 2, 30));
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(10001).Level == 2, 30));
                 Assert.True(window.Find("Panel/RightPanel/lvbar/Image/spine").gameObject.activeSelf);
                 Tap(window, "Panel/LeftPanel/UpgradeButton");
-                Assert.True(Engine.RunUntil(() => player.FindHeroById(1).Level == 3, 30));
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(10001).Level == 3, 30));
                 Assert.Equal(50, player.Gold);
                 Assert.Equal(8, window.GetComponent<SelectHeroWindow>().Health);
 
                 Tap(window, "Panel/LeftPanel/UpgradeButton");
                 Engine.RunFrames(10);
-                Assert.Equal(3, player.FindHeroById(1).Level);
+                Assert.Equal(3, player.FindHeroById(10001).Level);
                 Assert.Equal(LocalizationManager.Translate("tips_insufficient_gold"), UnityEngine.Object.FindObjectOfType<Popup>().transform.Find("Panel/Message").GetComponent<Text>().text);
                 Assert.Equal(50, Part7Account.Account.Gold);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The locked hero 10007's figure opens its window with the try price (SelectHeroWindow.HEROTRY_GEM_DEF) and,
+        /// honor 6 claimed, the Unlock button: refused with 50 diamonds, taken for 60 once honor 5 brings 20 more.</summary>
+        [Fact]
+        public void ALockedHerosWindowOffersItsUnlockForDiamonds()
+        {
+            try
+            {
+                PlayerData player = EnterBasement(account =>
+                {
+                    account.Diamond = 50;
+                    account.Medal = 20;
+                    account.Honors.AddRange(new[] { 1, 2, 3, 4, 6 });
+                });
+                TapFigure(10007);
+                Transform window = Singleton<WindowManager>.Instance.CurrentWindow.transform;
+                Assert.Equal("hero_2", window.GetComponent<SelectHeroWindow>().HeroName);
+                Assert.Equal("需要60钻石开启", window.Find("Panel/RightPanel/TryButton/condition").GetComponent<TMPro.TextMeshProUGUI>().text);
+                Assert.False(window.Find("Panel/RightPanel/SelectButton").gameObject.activeSelf);
+
+                Tap(window, "Panel/LeftPanel/UnlockButton");
+                Engine.RunFrames(5);
+                Assert.Equal(LocalizationManager.Translate("tips_unlock_insufficient_soul"), UnityEngine.Object.FindObjectOfType<Popup>().transform.Find("Panel/Message").GetComponent<Text>().text);
+                Assert.Equal(0, player.FindHeroById(10007).Level);
+
+                player.ReceiveHonorReward(ConfigManager.Instance.GetRongYaoConfig(5), items => { });
+                Assert.True(Engine.RunUntil(() => player.Diamond == 70, 10));
+                Tap(window, "Panel/LeftPanel/UnlockButton");
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(10007).Level == 1, 30));
+                Assert.Equal(10, Part7Account.Account.Diamond);
+                Assert.True(window.Find("Panel/RightPanel/SelectButton").gameObject.activeSelf);
             }
             finally
             {
@@ -99,7 +137,7 @@ namespace Rebellion.Tests
                     account.Pets[3001] = 1;
                     account.Pets[3002] = 0;   // held locked (pet/list lists only the pets an account holds)
                 });
-                TapFigure(1);
+                TapFigure(10001);
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
                 Engine.RunFrames(30);
                 UnitController hero = GameController.Instance.HeroEntity.GetController();
@@ -139,7 +177,7 @@ namespace Rebellion.Tests
             try
             {
                 EnterBasement(account => account.Honors.AddRange(System.Linq.Enumerable.Range(1, 50)));
-                TapFigure(1);
+                TapFigure(10001);
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
                 Engine.RunFrames(30);
                 UnitController hero = GameController.Instance.HeroEntity.GetController();
@@ -191,7 +229,7 @@ namespace Rebellion.Tests
         /// <summary>A tap on a hero's figure, where the camera shows it.</summary>
         internal static SelectHero TapFigure(int heroId)
         {
-            Transform figure = BasementController.Instance.transform.Find("Hero/Hero" + heroId);
+            Transform figure = BasementController.Instance.GetComponentsInChildren<SelectHero>(true).First(f => f.HeroId == heroId).transform;
             figure.GetComponent<TouchColliderDetector>().OnPointerClick(new PointerEventData { position = Camera.main.WorldToScreenPoint(figure.position) });
             Engine.Step();
             return figure.GetComponent<SelectHero>();

@@ -127,23 +127,23 @@ namespace Rebellion.Tests
         {
             PlayerData player = Part7Account.SignIn(server =>
             {
-                Part7Account.Account.Heroes[1] = 1;
-                Part7Account.Account.HeroParts[1] = 5;
+                Part7Account.Account.Heroes[10001] = 1;
+                Part7Account.Account.HeroParts[10001] = 5;
                 Part7Account.Account.Pets[3001] = 1;
             });
             Assert.Equal(100, player.FindPetById(3001).SkillIds[1]);
             int done = 0;
 
-            player.UpgradeHero(1, () => done++);
+            player.UpgradeHero(10001, () => done++);
             Engine.RunUntil(() => done == 1, 10);
             player.UpgradePet(3001, () => done++);
             Engine.RunUntil(() => done == 2, 10);
 
-            Assert.Equal(2, player.FindHeroById(1).Level);
+            Assert.Equal(2, player.FindHeroById(10001).Level);
             Assert.Equal(2, player.FindPetById(3001).Level);
             Assert.Equal(800, player.Gold);
             Assert.Equal(800, Part7Account.Account.Gold);
-            Assert.Equal(0, player.HeroPartsCounts[1]);
+            Assert.Equal(0, player.HeroPartsCounts[10001]);
         }
 
         [Fact]

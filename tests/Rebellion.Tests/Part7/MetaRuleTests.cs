@@ -60,7 +60,7 @@ namespace Rebellion.Tests
             Engine.RunUntil(() => offers != null, 10);
             int bought = 0;
 
-            // Hero offer 11: 5 parts of hero 1001 for 300 gold, one in stock.
+            // Hero offer 11: 5 parts of hero 10001 for 300 gold, one in stock.
             shop.BuyItem(11, rewards => bought++);
             shop.BuyItem(11, rewards => bought++);   // dropped: the first buy is still in flight
             Engine.RunFrames(5);
@@ -69,7 +69,7 @@ namespace Rebellion.Tests
 
             Assert.Equal(1, bought);
             Assert.Equal(700, player.Gold);
-            Assert.Equal(5, player.HeroPartsCounts[1001]);
+            Assert.Equal(5, player.HeroPartsCounts[10001]);
             Assert.Equal(0, offers.Find(o => o.Id == 11).RemainingClaims);
         }
 

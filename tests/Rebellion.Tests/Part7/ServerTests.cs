@@ -30,7 +30,7 @@ namespace Rebellion.Tests
                 GameServer.Current.MedalsPerStage = 5;
                 GameSessionManager session = ModuleLocator.Get<GameSessionManager>();
                 player.UpdateTaskProgress(1, 1);
-                player.ExtraCounter = 1;   // hero 1, the hero of the last run
+                player.ExtraCounter = 10001;   // hero 10001, the hero of the last run
                 session.StartNewGame(() => { session.IsSessionBusy = true; SceneManager.LoadScene("Game"); });
                 Assert.True(Engine.RunUntil(() => session.Archive.ChapterUpper == 1 && session.ArchiveId != 0, 300));
                 int won = -1;
@@ -62,7 +62,7 @@ namespace Rebellion.Tests
                 Assert.Equal(5, player.Medal);
                 Assert.Equal(1100, player.Gold);
                 Basement(player);
-                Tap(TapHero(1).transform, "Panel/RightPanel/SelectButton");
+                Tap(TapHero(10001).transform, "Panel/RightPanel/SelectButton");
                 Engine.RunFrames(5);
                 BasementController.Instance.transform.Find("Interactable/Forge").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
                 Engine.Step();
@@ -89,34 +89,34 @@ namespace Rebellion.Tests
         {
             try
             {
-                // An account with 60 gold and the 5 parts of hero 1 that level 2 needs.
+                // An account with 60 gold and the 5 parts of hero 10001 that level 2 needs.
                 PlayerData player = GameSceneSetup.SignedIn();
                 GameServer.Account account = Part7Account.Account;
                 account.Gold = 60;
-                account.HeroParts[1] = 5;
+                account.HeroParts[10001] = 5;
                 player.RequestUserInfo();
                 Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
                 Basement(player);
                 // The shop's list holds the day's free offers, which the basement's shop prop reads.
                 Assert.True(ModuleLocator.Get<ShopManager2>().HasFreeItems());
 
-                // Hero 1's window: the price of level 2 comes from the config reply (ServerSettings.LevelRewards).
-                SelectHeroWindow window = TapHero(1);
+                // Hero 10001's window: the price of level 2 comes from the config reply (ServerSettings.LevelRewards).
+                SelectHeroWindow window = TapHero(10001);
                 Assert.Equal(100, window.UpgradePrice);
                 Tap(window.transform, "Panel/LeftPanel/UpgradeButton");
                 Engine.RunFrames(3);
                 Assert.NotNull(Object.FindObjectOfType<Popup>());
-                Assert.Equal(1, account.Heroes[1]);
+                Assert.Equal(1, account.Heroes[10001]);
 
                 // Honor 1 brings 100 gold: the upgrade is taken at the same price, with the parts.
                 player.ReceiveHonorReward(ConfigManager.Instance.GetRongYaoConfig(1), items => { });
                 Assert.True(Engine.RunUntil(() => player.Gold == 160, 10));
                 Tap(window.transform, "Panel/LeftPanel/UpgradeButton");
-                Assert.True(Engine.RunUntil(() => player.FindHeroById(1).Level == 2, 10));
-                Assert.Equal(2, account.Heroes[1]);
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(10001).Level == 2, 10));
+                Assert.Equal(2, account.Heroes[10001]);
                 Assert.Equal(60, account.Gold);
                 Assert.Equal(60, player.Gold);
-                Assert.Equal(0, account.HeroParts[1]);
+                Assert.Equal(0, account.HeroParts[10001]);
                 // Level 3 costs 200 gold and 10 parts, as the window now shows.
                 Assert.Equal(200, window.UpgradePrice);
             }
@@ -134,23 +134,23 @@ namespace Rebellion.Tests
                 PlayerData player = GameSceneSetup.SignedIn();
                 GameServer.Account account = Part7Account.Account;
 
-                // Hero 2 is locked (level 0) and unlocks for 60 diamonds (heroes.json); the account has 100. The unlock
+                // Hero 10007 is locked (level 0) and unlocks for 60 diamonds (heroes.json); the account has 100. The unlock
                 // goes through the call that the hero window's Unlock makes (SelectHeroWindow.OnUnlockClicked).
-                HeroData2 hero = player.FindHeroById(2);
+                HeroData2 hero = player.FindHeroById(10007);
                 Assert.Equal(0, hero.Level);
                 Assert.Equal(60, hero.Experience);
-                player.UpgradeHero(2, null);
-                Assert.True(Engine.RunUntil(() => player.FindHeroById(2).Level == 1, 10));
+                player.UpgradeHero(10007, null);
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(10007).Level == 1, 10));
                 Assert.Equal(40, player.Diamond);
                 Assert.Equal(40, account.Diamond);
-                Assert.Equal(1, account.Heroes[2]);
+                Assert.Equal(1, account.Heroes[10007]);
 
-                // Hero 3 unlocks with honor 12, which the account has not claimed: refused.
+                // Hero 10003 unlocks with honor 12, which the account has not claimed: refused.
                 bool unlocked = false;
-                player.UpgradeHero(3, () => unlocked = true);
+                player.UpgradeHero(10003, () => unlocked = true);
                 Engine.RunFrames(3);
                 Assert.False(unlocked);
-                Assert.False(account.Heroes.ContainsKey(3));
+                Assert.False(account.Heroes.ContainsKey(10003));
             }
             finally
             {
@@ -229,8 +229,7 @@ namespace Rebellion.Tests
         /// <summary>The player taps a hero's figure in the basement: its selection window.</summary>
         private static SelectHeroWindow TapHero(int id)
         {
-            BasementController.Instance.transform.Find("Hero/Hero" + id).GetComponent<SelectHero>().TapHero();
-            Engine.Step();
+            BasementTests.TapFigure(id);
             return (SelectHeroWindow)Singleton<WindowManager>.Instance.CurrentWindow;
         }
 
