@@ -7,7 +7,7 @@ using Xunit;
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// Hero 1 of heroes.json (pistol 11000) driven through its HeroInputCmp, as the battle UI's
+    /// Hero 10001 of heroes.json (pistol 11002) driven through its HeroInputCmp, as the battle UI's
     /// stick and buttons drive it.
     /// </summary>
     [Collection("Engine")]
@@ -46,7 +46,7 @@ namespace Rebellion.Tests
             weapons.PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
             Assert.Equal(12000, weapons.GetWeapon(0).Id);
             input.SwitchWeapon();
-            Assert.Equal(11000, weapons.GetWeapon(0).Id);
+            Assert.Equal(11002, weapons.GetWeapon(0).Id);
             Assert.Equal(12000, weapons.NextWeapon().Id);
 
             // Something in reach (its trigger entered) is picked up with the pick-up button.
@@ -110,9 +110,10 @@ namespace Rebellion.Tests
             Assert.Equal(11001, rifle.Id);
             Assert.Equal(1, rifle.Ammo);
 
-            // The backpack pistol has unlimited ammo (-1), which the search for a loaded gun passes
-            // over, so the shared default gun is lent and the rifle stashed.
+            // The backpack pistol is empty too, so the search for a loaded gun finds none: the shared
+            // default gun is lent and the rifle stashed.
             rifle.Ammo = 0;
+            ((Item.GunItem)pistol).Ammo = 0;
             Assert.True(hero.GetComponent<HeroInputCmp>().Attack(0));
             Engine.RunFrames(2);
             var inHand = (Item.GunItem)weapons.GetWeapon(0);

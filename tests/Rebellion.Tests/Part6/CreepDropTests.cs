@@ -82,6 +82,39 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The hero's starting pistol (heroes.json Weapon) is not the default gun that an ammo pick-up puts
+        /// away: after the pick-up the pistol is still in hand, and the next kill reads it.</summary>
+        [Fact]
+        public void AnAmmoPickUpLeavesTheStartingPistolInHand()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                var hero = GameController.Instance.HeroEntity.GetController();
+                var weapons = hero.GetComponent<HeroWeaponCmp>();
+                Transform drops = MapSystem.Instance2.DropItemManager.DropRoot;
+                var creep = UnitSpawnMgr.Instance.SpawnCreep(1001, hero.transform.position + new Vector3(2f, 0f), MapSystem.Instance2.Maps.CurrentRoomIndex);
+                creep.Data.AddComponent(new AmmoStat(1));
+                creep.UpdateProperty(StatType.Ammo);
+                creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                var dropped = drops.GetComponentsInChildren<Rebellion.DropItem.AutoPickupCmp>();
+
+                Engine.RunFrames(120);
+                foreach (var drop in dropped)
+                    hero.GetComponent<Rigidbody2D>().position = drop.transform.position;
+                Assert.True(Engine.RunUntil(() => drops.GetComponentsInChildren<Rebellion.DropItem.AutoPickupCmp>().Length == 0, 120));
+                Assert.Equal(11002, weapons.GetWeapon(0)?.Id);
+
+                var next = UnitSpawnMgr.Instance.SpawnCreep(1001, hero.transform.position + new Vector3(2f, 0f), MapSystem.Instance2.Maps.CurrentRoomIndex);
+                next.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                Assert.Equal(2, ModuleLocator.Get<GameStatistics>().GetStat(StatType2.CreepKilledThisJourney));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         [Fact]
         public void EachKillInTheHerosRoomDropsOneOfTheRoutesMonsterItemsByItsChance()
         {

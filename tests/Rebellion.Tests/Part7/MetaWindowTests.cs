@@ -124,7 +124,7 @@ namespace Rebellion.Tests
                 }
 
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
-                Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, shown);
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_12000] unknown" }, shown);
             }
             finally
             {

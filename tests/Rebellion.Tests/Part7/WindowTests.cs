@@ -29,7 +29,7 @@ namespace Rebellion.Tests
 
             Assert.Equal("weapon_12000", window.Weapon1Name);
             Assert.Same(prefab.GetComponent<PauseWindow>().greenbg, window.Weapon1ColorSprite);
-            Assert.Equal("weapon_11000", window.Weapon2Name);
+            Assert.Equal("weapon_11002", window.Weapon2Name);
             Assert.Same(prefab.GetComponent<PauseWindow>().whitebg, window.Weapon2ColorSprite);
             Assert.True(window.transform.Find("Panel/Weapon2/Has").gameObject.activeSelf);
             Assert.False(window.transform.Find("Panel/Weapon2/None").gameObject.activeSelf);
@@ -53,7 +53,7 @@ namespace Rebellion.Tests
             Assert.Equal(0, ModuleLocator.Get<GameStatistics>().GetStat(StatType2.CreepKilledThisJourney));
             Assert.True(window.tombObj.activeSelf);
             Assert.Equal(1, window.HeroLevel);
-            Assert.Equal("weapon_11000", window.Weapon1Name);
+            Assert.Equal("weapon_11002", window.Weapon1Name);
             Assert.True(window.transform.Find("PanelInfo/Weapon2/None").gameObject.activeSelf);
             // The run's reward comes from the server's game/end: the run's archive holds no chapter yet, so the loss is
             // sent as 1-0, the first stage: one medal.
