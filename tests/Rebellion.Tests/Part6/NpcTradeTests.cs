@@ -54,6 +54,29 @@ namespace Rebellion.Tests
             hero.GetComponent<HeroInputCmp>().Pickup();
         }
 
+        /// <summary>The angel's blessing and the devil's bargain (for 2 of max armour), each spawned as MapSystem spawns its
+        /// NPC room, drop item abilities of their own lists.</summary>
+        [Fact]
+        public void TheAngelAndTheDevilGiveAbilitiesOfTheirLists()
+        {
+            var hero = Scene(0);
+            var armor = hero.GetComponent<ArmorCmp>().Armor;
+            int maxArmor = armor.MaxArmor;
+            Transform drops = MapSystem.Instance2.DropItemManager.DropRoot;
+            foreach (var (spawn, ids) in new[] { ("SpawnAngleNpc", new[] { 35, 40, 41, 43 }), ("SpawnDevilNpc", new[] { 17, 26, 27, 34, 36, 37, 42 }) })
+            {
+                typeof(MapSystem).GetMethod(spawn, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MapSystem.Instance2, new object[] { MapSystem.Instance2.Maps.CurrentRoom });
+                GameObject npc = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform.GetChild(MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform.childCount - 1).gameObject;
+                Talk(hero, npc);
+                Rows()[0].OnClicked();
+                Engine.RunFrames(40);
+                Assert.Contains(drops.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>(), d => d.Item.ItemType == Item.ItemKind.Ability && ids.Contains(d.Item.Id));
+                Object.FindObjectOfType<CheckBox>()?.CloseCheckBox();
+                Engine.Step();
+            }
+            Assert.Equal(maxArmor - 2, armor.MaxArmor);
+        }
+
         [Fact]
         public void AHealerTakesItsPriceAndHealsOnce()
         {

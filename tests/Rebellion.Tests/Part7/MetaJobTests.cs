@@ -94,18 +94,18 @@ namespace Rebellion.Tests
         [Fact]
         public void TheForgeBuildsForGoldAndPartsAtTheItemsQualityPrice()
         {
-            // Weapon 11001 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first
+            // Weapon 11002 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first
             // forge column: 100 gold and 5 weapon parts.
             PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Parts["weapon"] = 5);
             bool unlocked = false, built = false;
 
             // An id in no table, and an unlock of an item unlocked already, are refused.
             player.UnlockSmithyItem(0, 99999, () => unlocked = true);
-            player.UnlockSmithyItem(0, 11001, () => unlocked = true);
+            player.UnlockSmithyItem(0, 11002, () => unlocked = true);
             Engine.RunFrames(3);
             Assert.False(unlocked);
             player.IsSmithyBuildPending = true;
-            player.BuildSmithyItem(0, 11001, () => built = true);
+            player.BuildSmithyItem(0, 11002, () => built = true);
             Engine.RunUntil(() => built, 10);
 
             Assert.Equal(900, player.Gold);
@@ -116,7 +116,7 @@ namespace Rebellion.Tests
             // No parts are left: the next build is refused.
             built = false;
             player.IsSmithyBuildPending = true;
-            player.BuildSmithyItem(0, 11001, () => built = true);
+            player.BuildSmithyItem(0, 11002, () => built = true);
             Engine.RunFrames(3);
             Assert.False(built);
             Assert.Equal(900, Part7Account.Account.Gold);

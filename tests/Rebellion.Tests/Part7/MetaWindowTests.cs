@@ -161,6 +161,42 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The rifle 11001 (UnlockType 3, open from the start) waits in the forge for its card: refused without it,
+        /// unlocked for upgrade.json's diamonds once the shop's day card is bought.</summary>
+        [Fact]
+        public void TheForgeUnlocksAWeaponOnceItsCardIsBought()
+        {
+            try
+            {
+                PlayerData player = Basement(account => Honors(account, 2));
+                ForgeWindow._selectPanel = -1;
+                GameObject forge = Prop("Forge");
+                ForgeCellIndexCallback rifle = forge.GetComponentsInChildren<ForgeCellIndexCallback>().Single(c => c.CellIndex == 2);
+                Assert.Equal(11001, Singleton<NpcChoicePool>.Instance.GetEntryAt(2).Id);
+                Assert.Equal(ForgeItemState.Open, Singleton<NpcChoicePool>.Instance.GetEntryAt(2).State);
+                Tap(rifle.transform, "");
+                Tap(forge.transform, "RightPanel/WeaponPanel/UnlockButton");
+                Assert.Equal(LocalizationManager.Translate("tips_insufficient_scroll"), UnityEngine.Object.FindObjectOfType<Toast>().transform.Find("Message").GetComponent<Text>().text);
+
+                // The shop's day card (its buy call, as the shop window's offer makes it) brings the rifle's card.
+                var shop = ModuleLocator.Get<ShopManager2>();
+                List<ShopOffer> offers = null;
+                shop.RequestList(list => offers = list);
+                Engine.RunUntil(() => offers != null, 10);
+                shop.BuyItem(21, rewards => { });
+                Assert.True(Engine.RunUntil(() => player.WeaponCardIds.Contains(11001), 10));
+                Assert.Equal(95, player.Diamond);
+                Tap(forge.transform, "RightPanel/WeaponPanel/UnlockButton");
+                Assert.True(Engine.RunUntil(() => Part7Account.Account.SmithyWeapons.Contains(11001), 30));
+                Assert.Equal(85, player.Diamond);
+                Assert.Contains(11001, Singleton<NpcChoicePool>.Instance.WeaponIds);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         [Fact]
         public void TheForgeRefusesToMakeAWeaponWithTooLittleGold()
         {
