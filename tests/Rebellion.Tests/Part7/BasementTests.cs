@@ -169,6 +169,41 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The pet in use follows the hero (ai/pet_follow) and, killed, comes back after its RespawnTime with
+        /// its AI on again.</summary>
+        [Fact]
+        public void ThePetFollowsTheHeroAndComesBackAfterItsDeath()
+        {
+            try
+            {
+                EnterBasement(account =>
+                {
+                    account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+                    account.Pets[3001] = 1;
+                    account.SelectedPet = 3001;
+                });
+                TapFigure(10001);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+                UnitController pet = hero.GetComponent<HeroCmp>().HeroUnit.GetController();
+
+                hero.GetComponent<Rigidbody2D>().position += new Vector2(6f, 0f);
+                Assert.True(Engine.RunUntil(() => Vector2.Distance(pet.transform.position, hero.transform.position) < 1f, 300));
+
+                UnitController creep = UnitSpawnMgr.Instance.SpawnCreep(1001, pet.transform.position + new Vector3(1.5f, 0f), MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
+                pet.GetComponent<HurtHealthCmp>().TakeDamage(creep.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                Engine.RunFrames(5);
+                Assert.False(pet.GetComponent<AiBrain>().enabled);
+                Assert.True(Engine.RunUntil(() => pet.GetComponent<AiBrain>().enabled, 60 * 12));
+                Assert.Equal(10, pet.Data.FindComponent<Health2>().Current);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         /// <summary>The mode prop switches between the two modes; with honor 50 claimed the portal asks for the mode, and
         /// the run starts in the one chosen.</summary>
         [Fact]
