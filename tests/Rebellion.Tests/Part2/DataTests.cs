@@ -13,17 +13,17 @@ namespace Rebellion.Tests
         public void Dispose() => GameSceneSetup.End();
 
         [Fact]
-        public void Chapter2LoadsOnItsTables()
+        public void Chapter2LoadsOnItsTablesWithAnNpcRoom()
         {
             GameSceneSetup.NewRun();
             // The portal where chapter 1-0's boss falls (Protal3) takes the hero on, entering from the bottom.
             GameController.Instance.GotoNextChapter(Direction2.Bottom, MapSystem.Instance2.Maps.CurrentRoomIndex);
             Assert.True(Engine.RunUntil(() => MapSystem.Instance2.ChapterIndex == 2 && MapSystem.Instance2.Maps.RoomCount > 0, 300));
-            // OnChapterReady: DecideAllCreeps plans the Normal room's waves and drops on chapter 2-0's rows (the life
-            // flask table's among them), then the hero enters the pass room it came in by.
+            // OnChapterReady: DecideAllCreeps plans the chapter's drops on chapter 2-0's rows (the life flask table's
+            // among them), then the hero enters the pass room it came in by.
             Assert.True(Engine.RunUntil(() => MapSystem.Instance2.Maps.CurrentRoomIndex != -1, 120));
-            Room fight = MapSystem.Instance2.Maps.RoomConfigs.Find(r => r.Kind == MapCellType.Normal);
-            Assert.All(fight.Names, n => Assert.False(string.IsNullOrEmpty(n)));
+            // route.json's chapter 2 row: its middle room becomes a gamble room or a vault.
+            Assert.Contains(MapSystem.Instance2.Maps.GetRoom(1).Kind, new[] { MapCellType.Gamble, MapCellType.Vault });
         }
     }
 }
