@@ -64,34 +64,6 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void KilledCreepsJoinTheCollectionAndPayTheirRewardOnce()
-        {
-            PlayerData player = Part7Account.SignIn();
-            var collections = new CollectionManager();
-            ModuleLocator.Unregister<CollectionManager>(); ModuleLocator.Register(collections);
-
-            collections.IncrementCreep(1001);
-            collections.IncrementCreep(1001);
-            collections.SubmitPendingCreeps();
-            Engine.RunFrames(5);
-            player.RequestMonsterList();
-            Engine.RunFrames(5);
-            Assert.True(collections.IsCreepOwned(1001));
-            Assert.Equal(2, collections.GetCreepState(1001).PlayerKills);
-            var rewards = new List<int>();
-
-            var entry = new CollectionItem<int>(1001, true, false, null, "", "");
-            player.AwardMonster(entry, (gold, diamond) => rewards.Add(gold));
-            Engine.RunFrames(5);
-            player.AwardMonster(entry, (gold, diamond) => rewards.Add(gold));
-            Engine.RunFrames(5);
-
-            Assert.Equal(new[] { 20 }, rewards);
-            Assert.Equal(1020, player.Gold);
-            Assert.True(collections.GetCreepState(1001).IsDiscovered);
-        }
-
-        [Fact]
         public void TheForgeBuildsForGoldAndPartsAtTheItemsQualityPrice()
         {
             // Weapon 11001 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first

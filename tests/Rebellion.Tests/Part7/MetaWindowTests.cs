@@ -105,26 +105,36 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void TheCollectionsWindowShowsTheWeaponsCollected()
+        public void TheCollectionsWindowShowsTheCreepsAndWeaponsCollectedAndPaysACreepOnce()
         {
             try
             {
-                Basement(account => Honors(account, 15));
-                ModuleLocator.Get<CollectionManager>().AddWeapon(11001);
+                PlayerData player = Basement(account => Honors(account, 15));
+                var collections = ModuleLocator.Get<CollectionManager>();
+                collections.IncrementCreep(1001);
+                collections.IncrementCreep(1001);
+                collections.SubmitPendingCreeps();
+                collections.AddWeapon(11001);
+                Engine.RunFrames(3);
+                player.RequestMonsterList();
+                Engine.RunFrames(3);
                 GameObject window = Prop("Collections");
+                Engine.RunFrames(3);
+
+                // The first creep shows at once; its reward (20 gold) is paid as it shows, and once.
+                var creep = window.transform.Find("Panel/Creep/Info").GetComponent<CreepInfoUI>();
+                Assert.Equal("[creep_1001]", creep.Name);
+                Tap(window.transform, "Panel/Creep/Info/Award");
+                Engine.RunFrames(3);
+                Assert.Equal(1020, player.Gold);
+                Assert.Equal(new[] { "[creep_1001] 2", "[creep_1002] unknown" }, Shown(window.transform.Find("Panel/Creep/List/Content"),
+                    () => creep.Name + (creep.UnknownGO.activeSelf ? " unknown" : " " + creep.PlayerKills)));
 
                 Tap(window.transform, "Tabs/WeaponToggle");
-                var info = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
-                Transform cells = window.transform.Find("Panel/Weapon/List/Content");
-                var shown = new List<string>();
-                foreach (Transform cell in cells)
-                {
-                    Tap(cell, "");
-                    shown.Add(info.Name + (info.UnknownGO.activeSelf ? " unknown" : ""));
-                }
-
+                var weapon = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
-                Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, shown);
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
+                    () => weapon.Name + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
             }
             finally
             {
@@ -309,6 +319,18 @@ namespace Rebellion.Tests
             Engine.RunFrames(3);
             WindowBase window = Singleton<WindowManager>.Instance.CurrentWindow;
             return window ? window.gameObject : null;
+        }
+
+        /// <summary>Each cell of a list tapped in turn, and what the info panel then shows.</summary>
+        private static List<string> Shown(Transform cells, Func<string> info)
+        {
+            var shown = new List<string>();
+            foreach (Transform cell in cells)
+            {
+                Tap(cell, "");
+                shown.Add(info());
+            }
+            return shown;
         }
 
         private static string Price(ShopItem item) => item.transform.Find("bar/price").GetComponent<TMPro.TextMeshProUGUI>().text;
