@@ -37,7 +37,6 @@ public static class Program
         GameServer.Current = new GameServer();
         HttpClient.Instance.SetUrl(Environment.GetEnvironmentVariable("REBELLION_SERVER_URL") ?? "http://localhost/api");
 
-        GameScene.RegisterPrefabs();
         Engine.RegisterScene(FirstScene, BuildFirstScene);
         Engine.RegisterScene("StartScene", BuildStartScene);
         Engine.RegisterScene("Game", GameScene.Build);

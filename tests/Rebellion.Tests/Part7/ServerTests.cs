@@ -261,7 +261,6 @@ namespace Rebellion.Tests
             Engine.RegisterScene("Loading", Program.BuildFirstScene);
             Engine.RegisterScene("StartScene", Program.BuildStartScene);
             Engine.RegisterScene("Game", GameScene.Build);
-            GameScene.RegisterPrefabs();
             SceneManager.LoadScene("Loading");
             Assert.True(Engine.RunUntil(() => ModuleLocator.Get<LoginManager>() is LoginManager login && login.IsLoggedIn
                                               && ModuleLocator.Get<PlayerData>().IsAllDataLoaded(), 180));
