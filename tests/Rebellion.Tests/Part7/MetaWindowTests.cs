@@ -213,8 +213,10 @@ namespace Rebellion.Tests
                 Assert.Equal("10", window.transform.Find("Soul/Amount").GetComponent<Text>().text);
                 Assert.Equal(110, player.Diamond);
                 Assert.False(prop.IsRewardReady);
-                UnityEngine.Object.Destroy(window);
+                // Closed by its button once the HUD has slid away; the prop then gives nothing more today.
                 Engine.RunFrames(30);
+                Tap(window.transform, "CloseButton");
+                Assert.True(window == null);
                 Assert.Null(Prop("DailyReward"));
                 Assert.Equal(110, player.Diamond);
             }
