@@ -100,6 +100,7 @@ public static class GameScene
         Program.Node(t, "TopPanel/Rongyao/bar", false, typeof(Image));
         Program.Node(t, "TopPanel/Rongyao/fullIcon");
         Program.Node(t, "TopPanel/Rongyao/notFullIcon");
+        Program.Node(t, "TopPanel/Rongyao", false, typeof(Image), typeof(Button));
         Program.Node(t, "TopPanel/Health2");
         Program.Node(t, "TopPanel/Weapons");
         Program.Node(t, "TopPanel/PauseButton", false, typeof(RectTransform), typeof(Image), typeof(Button));
@@ -120,6 +121,7 @@ public static class GameScene
         // The windows open beside the HUD: GameUI.Hide switches the HUD off before Pause or Respawn opens.
         gameUI.WindowContainer = Program.Node(canvas, "WindowContainer", false, typeof(RectTransform)).transform;
         t.Find("TopPanel/PauseButton").GetComponent<Button>().onClick.AddListener(gameUI.OnPauseClicked);
+        t.Find("TopPanel/Rongyao").GetComponent<Button>().onClick.AddListener(gameUI.OnClickRongYao);
     }
 
     /// <summary>The message dialogs over the battle that DialogManager.Find looks up (each registers in Awake, hides in Start).</summary>

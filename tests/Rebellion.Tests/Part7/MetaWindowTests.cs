@@ -258,7 +258,7 @@ namespace Rebellion.Tests
             try
             {
                 PlayerData player = Basement(account => account.Medal = 12);
-                GameUI.Instance.OnClickRongYao();
+                GameUI.Instance.transform.Find("TopPanel/Rongyao").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 Engine.Step();
                 Transform list = Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("Scroll View/Viewport/Content/Right/list");
 

@@ -46,7 +46,7 @@ namespace Rebellion.Tests
 
                 // The basement's honor window: the player taps honor 1 (no medals needed: 100 gold), then honor 2 (the forge).
                 Basement(player);
-                GameUI.Instance.OnClickRongYao();
+                GameUI.Instance.transform.Find("TopPanel/Rongyao").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 Engine.Step();
                 Transform list = Object.FindObjectOfType<RongYaoUI>().transform.Find("Scroll View/Viewport/Content/Right/list");
                 Tap(list, "Item1/bn");
