@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
@@ -62,7 +63,7 @@ namespace Rebellion.Tests
             Assert.Equal(new[] { hero }, pickers);
         }
 
-        [Fact(Skip = "waits for hero/hero_1.prefab (issue-14a: Model/Right's BoneFollower on bone right_hand, idle and move isMixed) and guns.json (issue-17: FollowRotation on the guns)")]
+        [Fact(Skip = "waits for guns.json (r2a: FollowRotation on guns 11000 and 11001)")]
         public void TheHeroOfANewRunAimsAtACreepLeftAboveAndBelowAndItsBulletFliesThere()
         {
             try
@@ -71,7 +72,12 @@ namespace Rebellion.Tests
                 var hero = GameController.Instance.HeroEntity.GetController();
                 var flip = hero.transform.Find("Model").GetComponent<Spine.Unity.SkeletonAnimation>().Skeleton;
                 Transform bullets = GameObject.Find("Bullets").transform;
-                foreach (var offset in new[] { new Vector3(-2.5f, 0.5f), new Vector3(0.4f, 3f), new Vector3(2f, -2f) })
+                // The first room's chest is in reach where the hero appears (Action would open it): he walks off it first.
+                CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+                Engine.RunFrames(40);
+                CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+                Engine.RunFrames(2);
+                foreach (var offset in new[] { new Vector3(-2.5f, 0.5f), new Vector3(0.8f, 3f), new Vector3(2f, -2f) })
                 {
                     // A creep (its AI off) where the hero stands: the hero locks on it, faces it and turns its arm, and
                     // Action fires the pistol along the arm (its firepoint's right), so the bullet flies to the creep.
@@ -91,6 +97,44 @@ namespace Rebellion.Tests
                     creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
                     Engine.RunUntil(() => bullets.GetComponentsInChildren<Rigidbody2D>().All(b => b.velocity == Vector2.zero), 120);
                 }
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void InTheBasementTheHeroWalksOntoTheShopAndActionOpensIt()
+        {
+            try
+            {
+                // The player taps hero 1's figure and selects it: the hero stands where the figure was.
+                BasementTests.EnterBasement();
+                Transform figure = BasementController.Instance.transform.Find("Hero/Hero1");
+                figure.GetComponent<TouchColliderDetector>().OnPointerClick(new PointerEventData { position = Camera.main.WorldToScreenPoint(figure.position) });
+                Engine.Step();
+                BasementTests.Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                var hero = GameController.Instance.HeroEntity.GetController();
+
+                // The stick held towards the shop until the hero stands in its trigger (BasementProp takes a collider
+                // tagged Unit with the hero's UnitController), then Action opens the shop.
+                Transform shop = BasementController.Instance.transform.Find("Interactable/Shop/Trigger");
+                Assert.True(Engine.RunUntil(() =>
+                {
+                    Vector2 way = shop.position - hero.transform.position;
+                    CrossPlatformInputManager.SetAxis("Horizontal", way.normalized.x);
+                    CrossPlatformInputManager.SetAxis("Vertical", way.normalized.y);
+                    return way.magnitude < 0.2f;
+                }, 300));
+                CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+                CrossPlatformInputManager.SetAxis("Vertical", 0f);
+                Engine.RunFrames(2);
+                CrossPlatformInputManager.SetButtonDown("Action");
+                Engine.RunFrames(2);
+                CrossPlatformInputManager.SetButtonUp("Action");
+                Assert.True(Singleton<WindowManager>.Instance.CurrentWindow is WindowBase window && window.WindowType == WindowId.Shop);
             }
             finally
             {
