@@ -63,7 +63,7 @@ namespace Rebellion.Tests
             Assert.Equal(new[] { hero }, pickers);
         }
 
-        [Fact(Skip = "waits for guns.json (r2a: FollowRotation on guns 11000 and 11001)")]
+        [Fact]
         public void TheHeroOfANewRunAimsAtACreepLeftAboveAndBelowAndItsBulletFliesThere()
         {
             try
