@@ -263,7 +263,9 @@ namespace Rebellion.Tests
                 Assert.Equal(-speed * 24 * 0.02f, hero.transform.position.x - start.x, 3);
                 Assert.Equal(start.y, hero.transform.position.y, 3);
 
-                // Action held attacks; released, the attack's clip ends and the hero leaves Attack.
+                // The walk took him off the first room's chest, where Action would open it: Action held attacks;
+                // released, the attack's clip ends and the hero leaves Attack.
+                Assert.Equal(HeroState.Normal, GameUI.Instance.State);
                 var states = hero.GetComponent<StateMachineCmp>();
                 CrossPlatformInputManager.SetButtonDown("Action");
                 Engine.RunFrames(2);
