@@ -133,7 +133,7 @@ namespace Rebellion.Tests
                 Tap(window.transform, "Tabs/WeaponToggle");
                 var weapon = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
-                Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
                     () => weapon.Name + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
             }
             finally
