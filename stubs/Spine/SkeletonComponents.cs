@@ -99,15 +99,25 @@ namespace Spine.Unity
     {
         public SkeletonDataAsset skeletonDataAsset;
         public bool valid;
-        public Skeleton skeleton;
+        private Skeleton built;
 
-        public Skeleton Skeleton
+        /// <summary>
+        /// Spine's own Awake builds the skeleton, and Spine's components are awakened before the scripts that read them
+        /// in theirs (a figure's SelectHero reads its child's); here it is built at its first read if Awake has not run.
+        /// </summary>
+        public Skeleton skeleton
         {
             get
             {
                 Initialize(false);
-                return skeleton;
+                return built;
             }
+            set { built = value; }
+        }
+
+        public Skeleton Skeleton
+        {
+            get { return skeleton; }
         }
 
         public SkeletonDataAsset SkeletonDataAsset

@@ -1,4 +1,7 @@
+using System.Linq;
+using Rebellion.DropItem;
 using UnityEngine;
+using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
 namespace Rebellion.Tests
@@ -56,6 +59,95 @@ namespace Rebellion.Tests
             }
             finally
             {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The hero walks with the stick until it stands on the target.</summary>
+        private static void WalkTo(UnitController hero, Vector2 target)
+        {
+            for (int i = 0; i < 600 && Vector2.Distance(hero.transform.position, target) > 0.15f; i++)
+            {
+                Vector2 step = (target - (Vector2)hero.transform.position).normalized;
+                CrossPlatformInputManager.SetAxis("Horizontal", step.x);
+                CrossPlatformInputManager.SetAxis("Vertical", step.y);
+                Engine.Step();
+            }
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            CrossPlatformInputManager.SetAxis("Vertical", 0f);
+            Engine.RunFrames(3);
+        }
+
+        /// <summary>The Action button pressed and released, as the HUD reads it.</summary>
+        private static void Action()
+        {
+            CrossPlatformInputManager.SetButtonDown("Action");
+            Engine.Step();
+            CrossPlatformInputManager.SetButtonUp("Action");
+            Engine.RunFrames(3);
+        }
+
+        /// <summary>
+        /// The vending machine's ability, once it has landed (its trigger is off while it is thrown), is walked onto and
+        /// taken with Action: it flies to the HUD's selected slot and is written on the sword in hand, whose modifier the
+        /// hero then has. A chest's ornament taken with Action is worn in the HUD's selected slot and its +2 max health acts.
+        /// </summary>
+        [Fact]
+        public void AnAbilityAndAnOrnamentWalkedOntoAreTakenWithActionAndAct()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                var hero = GameController.Instance.HeroEntity.GetController();
+                hero.GetProperty<GoldStat>().Value = 10;
+                var weapons = hero.GetComponent<HeroWeaponCmp>();
+                weapons.PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+                Transform drops = MapSystem.Instance2.DropItemManager.DropRoot;
+
+                // The vending machine as MapSystem places it in its room; the hero walks to it and pays.
+                var machine = Object.Instantiate(Resources.Load<GameObject>("map/gunchangeNPC"));
+                machine.transform.parent = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform;
+                machine.transform.position = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
+                Engine.Step();
+                WalkTo(hero, machine.transform.position);
+                Action();
+                Object.FindObjectOfType<Popup>().transform.Find("Panel/Buttons/Button1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Assert.True(Engine.RunUntil(() => drops.GetComponentsInChildren<DropItemCmp>().Any(d => d.Item.ItemType == Item.ItemKind.Ability), 90));
+                var drop = drops.GetComponentsInChildren<DropItemCmp>().Single(d => d.Item.ItemType == Item.ItemKind.Ability);
+                string name = drop.Item.ItemDataBase.Name;
+                var trigger = drop.GetComponentInChildren<Collider2D>();
+                Assert.False(trigger.enabled);
+                Assert.True(Engine.RunUntil(() => trigger.enabled, 120));
+
+                WalkTo(hero, (Vector2)drop.transform.position + new Vector2(0f, -3f));
+                WalkTo(hero, drop.transform.position);
+                Action();
+                Assert.False(drop.gameObject.activeInHierarchy);
+                Assert.Equal(1, GameUI.Instance.AbilityDisplay.SelectedIndex);
+                Assert.True(Engine.RunUntil(() => weapons.GetWeapon(0).RandomAbilityDatas[0] != null, 60));
+                Assert.Equal(name, weapons.GetWeapon(0).RandomAbilityDatas[0].Key);
+                Assert.NotNull(hero.GetComponent<AbilityCmp>().GetAbilityByName(name));
+
+                // A chest that gives an ornament (of the lowest rarity: the ring) beside the hero: Action opens it, Action takes it.
+                var health = hero.Data.FindComponent<Health2>();
+                int max = health.Max;
+                var chest = ConfigManager.Instance.GetChestObject(new ChestResult(ChestType.wooden, 1, new[] { new ChestItemRequest { ItemKind = Item.ItemKind.Ornament, Probability = 1f } }));
+                chest.transform.parent = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform;
+                chest.transform.position = hero.transform.position + new Vector3(0f, -3f);
+                Engine.Step();
+                WalkTo(hero, chest.transform.position);
+                Action();
+                Assert.True(Engine.RunUntil(() => chest.IsUnlock(), 120));
+                Action();
+                Assert.Equal(0, chest.RemainingItems);
+                Assert.Equal(5, weapons.GetOrnament(0).Slot);
+                Assert.Equal(max + 2, health.Max);
+                Assert.Equal(1, GameUI.Instance.Ornaments.SelectedIndex);
+            }
+            finally
+            {
+                CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+                CrossPlatformInputManager.SetAxis("Vertical", 0f);
                 GameSceneSetup.End();
             }
         }

@@ -100,6 +100,10 @@ namespace Rebellion.Tests
                     account.Medal = 20;
                     account.Honors.AddRange(new[] { 1, 2, 3, 4, 6 });
                 });
+                // Honor 6 claimed, hero 10007's figure shows its model; hero 10003's (honor 12 not claimed) its locked look.
+                Transform figures = BasementController.Instance.transform.Find("Hero");
+                Assert.True(figures.Find("Hero2/Model").gameObject.activeSelf);
+                Assert.True(figures.Find("Hero3/Model2").gameObject.activeSelf && !figures.Find("Hero3/Model").gameObject.activeSelf);
                 TapFigure(10007);
                 Transform window = Singleton<WindowManager>.Instance.CurrentWindow.transform;
                 Assert.Equal("hero_2", window.GetComponent<SelectHeroWindow>().HeroName);
