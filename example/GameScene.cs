@@ -107,8 +107,12 @@ public static class GameScene
         // The panels that slide off the screen when a window opens (GameUI.Hide calls back from the first).
         Program.Node(t, "TopPanel", false, typeof(RectTransform), typeof(MoveOutOfScreen)).GetComponent<MoveOutOfScreen>().Top = true;
         Program.Node(t, "BottomPanel", false, typeof(RectTransform), typeof(MoveOutOfScreen));
-        // The ornament slots (a hidden template copied per slot) and the ability icons with their info panel.
-        Program.Node(t, "OrnamentsPanel/OrnamentSlot/Info", false, typeof(RectTransform), typeof(Image), typeof(OrnamentInfoUI));
+        // The ornament slots (a hidden template copied per slot; a tap selects the slot that the next ornament picked up
+        // fills, its saved call copied with it) and the ability icons with their info panel.
+        Program.Node(t, "OrnamentsPanel/OrnamentSlot/Info", false, typeof(RectTransform), typeof(Image));
+        GameObject slot = Program.Node(t, "OrnamentsPanel/OrnamentSlot", false, typeof(OrnamentInfoUI), typeof(Button));
+        ((List<UnityEngine.Events.PersistentCall>)typeof(UnityEngine.Events.UnityEventBase).GetField("m_PersistentCalls", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(slot.GetComponent<Button>().onClick)).Add(new UnityEngine.Events.PersistentCall { target = slot, methodName = "SetSelected" });
         Program.Node(t, "OrnamentsPanel", false, typeof(RectTransform), typeof(OrnamentsPanel));
         GameObject abilities = Program.Node(t, "BottomPanel/AbilityDisplay", false, typeof(RectTransform));
         Program.Node(abilities.transform, "AbilityIconPanel/Icon/Image", false, typeof(RectTransform), typeof(Image));

@@ -90,7 +90,8 @@ namespace Rebellion.Tests
         /// <summary>
         /// The vending machine's ability, once it has landed (its trigger is off while it is thrown), is walked onto and
         /// taken with Action: it flies to the HUD's selected slot and is written on the sword in hand, whose modifier the
-        /// hero then has. A chest's ornament taken with Action is worn in the HUD's selected slot and its +2 max health acts.
+        /// hero then has. A chest's ornament taken with Action is worn in the HUD's selected slot and its +2 max health acts;
+        /// another ornament taken into the slot that a tap selects pushes it out.
         /// </summary>
         [Fact]
         public void AnAbilityAndAnOrnamentWalkedOntoAreTakenWithActionAndAct()
@@ -143,6 +144,20 @@ namespace Rebellion.Tests
                 Assert.Equal(5, weapons.GetOrnament(0).Slot);
                 Assert.Equal(max + 2, health.Max);
                 Assert.Equal(1, GameUI.Instance.Ornaments.SelectedIndex);
+
+                // A tap on a HUD slot selects it; on the ring's, the charm (8) dropped beside the hero is worn in its place
+                // and the ring goes back to the floor, its health with it.
+                Transform slots = GameUI.Instance.Ornaments.transform;
+                slots.GetChild(3).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Assert.Equal(2, GameUI.Instance.Ornaments.SelectedIndex);
+                slots.GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                var charm = MapSystem.Instance2.DropItemManager.DropOrnament((Vector2)hero.transform.position + new Vector2(-3f, 0f), 8);
+                Assert.True(Engine.RunUntil(() => charm.GetComponentInChildren<Collider2D>().enabled, 120));
+                WalkTo(hero, charm.transform.position);
+                Action();
+                Assert.Equal(8, weapons.GetOrnament(0).Slot);
+                Assert.Equal(max, health.Max);
+                Assert.Contains(drops.GetComponentsInChildren<DropItemCmp>(), d => d.Item.Id == 5);
             }
             finally
             {
