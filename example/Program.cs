@@ -165,7 +165,7 @@ public static class Program
                 Console.WriteLine("  the player plays a run with hero 1; it ends: GameUI opens the game-over window and the player taps Again");
                 ModuleLocator.Get<PlayerData>().ExtraCounter = 1;
                 s_FirstGameController = GameController.Instance;
-                Singleton<WindowManager>.Instance.OpenWindow(WindowId.GameOver, GameUI.Instance.transform.parent, 0.8f).GetComponent<GameOverUI>().OnAgainClick();
+                Tap(Singleton<WindowManager>.Instance.OpenWindow(WindowId.GameOver, GameUI.Instance.transform.parent, 0.8f).transform, "Panel/AgainButton");
             });
         Add("Again: GameSessionManager.StartNewGame at the server stand-in, the session marked busy, the Game scene loaded again",
             () => GameController.Instance != null && GameController.Instance != s_FirstGameController);

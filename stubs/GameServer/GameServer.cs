@@ -56,14 +56,32 @@ namespace GameServerStandIn
             /// <summary>Forge parts, and the cards (scrolls) that a forge unlock needs, by type (weapon, component, decorations).</summary>
             public Dictionary<string, int> Parts = new Dictionary<string, int>();
             public Dictionary<string, List<int>> Cards = new Dictionary<string, List<int>>();
-            /// <summary>The daily challenge run in progress (its ticket) and the best score.</summary>
+            /// <summary>The daily challenge run in progress (its ticket), the best score, and each day's result by server date (yyyy-MM-dd).</summary>
             public string ChallengeTicket = "";
             public int ChallengeBest;
+            public Dictionary<string, ChallengeDay> ChallengeDays = new Dictionary<string, ChallengeDay>();
+            /// <summary>Gold box coins (the gold reward chest's).</summary>
+            public int GoldBoxCoin;
             /// <summary>The creep collection: kills and deaths by creep id, and the ids whose reward was taken.</summary>
             public Dictionary<int, int[]> Monsters = new Dictionary<int, int[]>();
             public HashSet<int> MonstersAwarded = new HashSet<int>();
             /// <summary>Server day (UTC date) of the last daily reward.</summary>
             public DateTime DailyAwardDay = DateTime.MinValue;
+        }
+
+        /// <summary>
+        /// An account's daily challenge on one day: its best run (score, time, the run's extra), the
+        /// runs ended, the highest run count whose task award was taken, and whether the day's rank
+        /// award was taken.
+        /// </summary>
+        public class ChallengeDay
+        {
+            public int Score;
+            public double UseTime;
+            public string Extra = "";
+            public int Runs;
+            public int TaskAward;
+            public bool RankAward;
         }
 
         /// <summary>An achievement of the game's table (data folder achievement/achievement.json).</summary>
@@ -130,6 +148,29 @@ namespace GameServerStandIn
         public int ChallengeCost { get; set; } = 10;
 
         /// <summary>
+        /// The daily challenge's task awards: the runs of a day that each award needs (the window's
+        /// thresholds), and what it gives (a reward name of the reply: "gold", "diamond",
+        /// "normal_box_coin", "gold_box_coin", "ticket", with its amount).
+        /// </summary>
+        public List<(int Runs, string Reward, int Amount)> ChallengeTaskAwards { get; set; } = new List<(int, string, int)>
+        {
+            (3, "gold", 200), (7, "gold_box_coin", 10), (15, "ticket", 1),
+        };
+
+        /// <summary>Diamonds of a finished day's rank award by rank (1 to 10), as the leaderboard's rows show them; the board lists the top ten.</summary>
+        public int[] ChallengeRankSouls { get; set; } = { 50, 40, 30, 20, 10, 5, 5, 5, 5, 5 };
+
+        /// <summary>
+        /// The reward chests (box/open's box_type 0, normal, and 1, gold): the box coins an opening
+        /// costs, and what it gives: gold, parts of one of the account's heroes drawn by Random,
+        /// weapon parts and diamonds.
+        /// </summary>
+        public List<(int Cost, int Gold, int HeroParts, int WeaponParts, int Diamond)> Boxes { get; set; } = new List<(int, int, int, int, int)>
+        {
+            (30, 100, 5, 0, 0), (10, 300, 0, 5, 10),
+        };
+
+        /// <summary>
         /// Gold a lucky draw costs, and its prizes: a reward name of the reply ("gold", "diamond",
         /// "ticket"; "empty" wins nothing) with its amount, each as likely; Random draws one.
         /// </summary>
@@ -165,7 +206,8 @@ namespace GameServerStandIn
             _routes = new Dictionary<string, Func<IDictionary<string, string>, string>>
             {
                 { "config", f => Ok("\"min_version\":" + MinVersion.ToString(CultureInfo.InvariantCulture) + ",\"time\":" + Now()
-                    + ",\"upgrade_gold\":" + JsonSerializer.Serialize(HeroUpgradeGold) + ",\"upgrade_parts\":" + JsonSerializer.Serialize(HeroUpgradeParts)) },
+                    + ",\"upgrade_gold\":" + JsonSerializer.Serialize(HeroUpgradeGold) + ",\"upgrade_parts\":" + JsonSerializer.Serialize(HeroUpgradeParts)
+                    + ",\"normal_box_cost\":" + Boxes[0].Cost + ",\"gold_box_cost\":" + Boxes[1].Cost) },
                 { "login/guest", LoginGuest },
                 { "login/session", f => WithAccount(f, UserReply) },
                 // The test has ended: the check refuses every start, whatever code is sent.
@@ -185,11 +227,15 @@ namespace GameServerStandIn
                 { "monster/update", f => WithAccount(f, a => UpdateMonsters(a, f)) },
                 { "monster/award", f => WithAccount(f, a => AwardMonster(a, f)) },
                 { "hero/upgrade", f => WithAccount(f, a => UpgradeHero(a, f)) },
-                { "pet/upgrade", f => WithAccount(f, a => Upgrade(a, a.Pets, f, "pet_id")) },
+                { "pet/upgrade", f => WithAccount(f, a => UpgradePet(a, f)) },
+                { "box/open", f => WithAccount(f, a => OpenBox(a, f)) },
                 { "pet/select", f => WithAccount(f, a => SelectPet(a, f)) },
                 { "challenge/seed", f => Ok("\"seed\":" + (int)(DateTime.UtcNow.Date - new DateTime(1970, 1, 1)).TotalDays + ",\"factor\":[" + string.Join(",", ChallengeFactors) + "]") },
                 { "challenge/start", f => WithAccount(f, StartChallenge) },
                 { "challenge/end", f => WithAccount(f, a => EndChallenge(a, f)) },
+                { "challenge/leaderboard", f => WithAccount(f, a => Leaderboard(a, f)) },
+                { "challenge/taskAward", f => WithAccount(f, ChallengeTaskAward) },
+                { "challenge/topAward", f => WithAccount(f, a => ChallengeTopAward(a, f)) },
                 { "game/start", f => WithAccount(f, a => Ok("\"ticket\":\"" + (a.GameTicket = Guid.NewGuid().ToString("N")) + "\"")) },
                 { "game/end", f => WithAccount(f, a => EndGame(a, f)) },
                 { "archive/get", f => WithAccount(f, a => Ok("\"aid\":" + a.ArchiveId + ",\"data\":" + Quote(a.Archive))) },
@@ -293,6 +339,10 @@ namespace GameServerStandIn
                 foreach (JsonNode hero in Rows("heroes"))
                     if ((int)hero["UnlockType"] == 0)
                         account.Heroes[(int)hero["Id"]] = 1;
+                // And the pets that need no unlock, at level 1.
+                foreach (JsonNode pet in Rows("pets"))
+                    if ((int)pet["UnlockType"] == 0)
+                        account.Pets[(int)pet["Id"]] = 1;
                 Add(account);
             }
             return UserReply(account);
@@ -320,7 +370,8 @@ namespace GameServerStandIn
                 + ",\"daily_award\":" + (account.DailyAwardDay != DateTime.UtcNow.Date ? "true" : "false")
                 + ",\"achievement\":[" + string.Join(",", achievements) + "]"
                 + ",\"medal\":" + account.Medal + ",\"medal_award\":[" + string.Join(",", account.Honors) + "]"
-                + ",\"normal_box_coin\":" + account.NormalBoxCoin + ",\"double_normal_box_coin\":" + account.DoubleNormalBoxCoin
+                + ",\"normal_box_coin\":" + account.NormalBoxCoin + ",\"double_normal_box_coin\":" + account.DoubleNormalBoxCoin + ",\"gold_box_coin\":" + account.GoldBoxCoin
+                + ",\"challange_award\":" + (RankAwards(account, null).Count > 0 ? "true" : "false")
                 + ",\"parts_hero\":[" + string.Join(",", account.HeroParts.Select(p => "{\"id\":" + p.Key + ",\"cnt\":" + p.Value + "}")) + "]"
                 + string.Concat(SmithyTypes.Select(type => ",\"parts_" + type + "\":" + PartsOf(account, type) + ",\"card_" + type + "\":[" + string.Join(",", CardsOf(account, type)) + "]")));
         }
@@ -396,21 +447,29 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Owned pets as PlayerData.RequestPetList reads them: the first five fields are the gold
-        /// each level's upgrade costs (read by position), then the id, level and whether it is in use.
+        /// Every pet of pets.json as PlayerData.RequestPetList reads it: the first five fields are the
+        /// gold that leaving each level costs (read by position; level 0 is the unlock, at the pet's
+        /// UnlockAmount), then the id, the account's level (0 while locked) and whether it is in use.
         /// </summary>
         private List<string> PetEntries(Account account)
         {
             var entries = new List<string>();
-            foreach (var pair in account.Pets)
+            foreach (JsonNode pet in Rows("pets"))
             {
+                int id = (int)pet["Id"];
                 var entry = new StringBuilder("{");
                 for (int level = 0; level < 5; level++)
-                    entry.Append("\"" + (level + 1) + "\":{\"gold\":" + UpgradeGoldPerLevel * level + "},");
-                entry.Append("\"pet_id\":" + pair.Key + ",\"level\":" + pair.Value + ",\"used\":" + (pair.Key == account.SelectedPet ? "true" : "false") + "}");
+                    entry.Append("\"" + (level + 1) + "\":{\"gold\":" + PetPrice(pet, level) + "},");
+                entry.Append("\"pet_id\":" + id + ",\"level\":" + account.Pets.GetValueOrDefault(id) + ",\"used\":" + (id == account.SelectedPet ? "true" : "false") + "}");
                 entries.Add(entry.ToString());
             }
             return entries;
+        }
+
+        /// <summary>The gold that takes a pet of pets.json from level to the next: its UnlockAmount from 0, UpgradeGoldPerLevel per level after.</summary>
+        private int PetPrice(JsonNode pet, int level)
+        {
+            return level == 0 ? (int)pet["UnlockAmount"] : UpgradeGoldPerLevel * level;
         }
 
         private static readonly string[] SmithyTypes = { "weapon", "component", "decorations" };
@@ -679,30 +738,62 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Raises an owned pet one level for UpgradeGoldPerLevel gold per level it has.
+        /// Raises a pet of pets.json one level for its price (PetPrice): from level 0 this unlocks it.
         /// </summary>
-        private string Upgrade(Account account, Dictionary<int, int> levels, IDictionary<string, string> fields, string idName)
+        private string UpgradePet(Account account, IDictionary<string, string> fields)
         {
-            string idText;
-            int id, level;
-            if (!fields.TryGetValue(idName, out idText) || !int.TryParse(idText, out id) || !levels.TryGetValue(id, out level))
+            int id = IntField(fields, "pet_id"), level = account.Pets.GetValueOrDefault(id);
+            JsonNode pet = Row("pets", id);
+            if (pet == null)
                 return Error(BadRequest);
-            int cost = UpgradeGoldPerLevel * level;
+            int cost = PetPrice(pet, level);
             if (account.Gold < cost)
                 return Error(NotEnough);
             account.Gold -= cost;
-            levels[id] = level + 1;
-            return Ok("\"" + idName + "\":" + id + ",\"level\":" + (level + 1) + ",\"gold\":" + cost);
+            account.Pets[id] = level + 1;
+            return Ok("\"pet_id\":" + id + ",\"level\":" + (level + 1) + ",\"gold\":" + cost);
         }
 
         private string SelectPet(Account account, IDictionary<string, string> fields)
         {
-            string idText;
-            int id;
-            if (!fields.TryGetValue("pet_id", out idText) || !int.TryParse(idText, out id) || !account.Pets.ContainsKey(id))
+            int id = IntField(fields, "pet_id");
+            if (account.Pets.GetValueOrDefault(id) < 1)
                 return Error(BadRequest);
             account.SelectedPet = id;
             return Ok("");
+        }
+
+        /// <summary>
+        /// Opens a reward chest of Boxes (box_type 0 for normal box coins, 1 for gold box coins) once
+        /// the account holds its cost: the coins are taken and its rewards given, as ParseRewards
+        /// reads them.
+        /// </summary>
+        private string OpenBox(Account account, IDictionary<string, string> fields)
+        {
+            int type = IntField(fields, "box_type");
+            if (type < 0 || type >= Boxes.Count)
+                return Error(BadRequest);
+            var box = Boxes[type];
+            if ((type == 0 ? account.NormalBoxCoin : account.GoldBoxCoin) < box.Cost)
+                return Error(NotEnough);
+            if (type == 0)
+                account.NormalBoxCoin -= box.Cost;
+            else
+                account.GoldBoxCoin -= box.Cost;
+            var rewards = new List<string>();
+            account.Gold += box.Gold;
+            if (box.Gold > 0) rewards.Add("\"gold\":" + box.Gold);
+            List<int> heroes = account.Heroes.Where(h => h.Value > 0).Select(h => h.Key).ToList();
+            if (box.HeroParts > 0 && heroes.Count > 0)
+            {
+                int hero = heroes[Random.Next(heroes.Count)];
+                account.HeroParts[hero] = account.HeroParts.GetValueOrDefault(hero) + box.HeroParts;
+                rewards.Add("\"hero\":[{\"id\":" + hero + ",\"cnt\":" + box.HeroParts + "}]");
+            }
+            account.Parts["weapon"] = PartsOf(account, "weapon") + box.WeaponParts;
+            if (box.WeaponParts > 0) rewards.Add("\"weapon\":" + box.WeaponParts);
+            account.Diamond += box.Diamond;
+            return Ok("\"base\":{" + string.Join(",", rewards) + "},\"extend\":{\"diamond\":" + box.Diamond + "},\"" + (type == 0 ? "normal" : "gold") + "_box_coin\":" + box.Cost);
         }
 
         /// <summary>
@@ -731,7 +822,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Ends the run of the given ticket: the score is the number of rooms cleared (the "times"
-        /// list).
+        /// list). The day's result counts the run and keeps the best one (more rooms, or as many in
+        /// less time) with its extra.
         /// </summary>
         private string EndChallenge(Account account, IDictionary<string, string> fields)
         {
@@ -748,7 +840,99 @@ namespace GameServerStandIn
             if (record)
                 account.ChallengeBest = score;
             account.ChallengeTicket = "";
+            string today = Today();
+            if (!account.ChallengeDays.TryGetValue(today, out ChallengeDay day))
+                account.ChallengeDays[today] = day = new ChallengeDay();
+            if (day.Runs++ == 0 || score > day.Score || (score == day.Score && time < day.UseTime))
+            {
+                day.Score = score;
+                day.UseTime = time;
+                fields.TryGetValue("extra", out day.Extra);
+            }
             return Ok("\"score\":" + score + ",\"use_time\":" + time.ToString("0.0##", CultureInfo.InvariantCulture) + ",\"new_record\":" + (record ? "true" : "false"));
+        }
+
+        /// <summary>The server day of the daily challenge, as ChallengeClient.FormatDate writes it.</summary>
+        private static string Today()
+        {
+            return DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The accounts with a daily challenge result on the day, best first (more rooms, then less time).</summary>
+        private List<Account> Ranking(string date)
+        {
+            return _bySession.Values.Where(a => a.ChallengeDays.ContainsKey(date ?? ""))
+                .OrderByDescending(a => a.ChallengeDays[date].Score).ThenBy(a => a.ChallengeDays[date].UseTime).ThenBy(a => a.Uid).ToList();
+        }
+
+        private static string ChallengeEntry(Account account, ChallengeDay day, string more = "")
+        {
+            return "{\"uid\":" + account.Uid + ",\"nickname\":" + Quote(account.Nickname) + ",\"avatar\":\"\",\"score\":" + day.Score
+                + ",\"use_time\":" + day.UseTime.ToString("0.0##", CultureInfo.InvariantCulture) + ",\"extra\":" + Quote(day.Extra) + more + "}";
+        }
+
+        /// <summary>
+        /// A day's leaderboard: the ten best results of the accounts ("scores"), and the asking
+        /// account's own ("my") with its runs that day, the task award taken and whether the rank
+        /// award was taken; "my" is empty when it has no result that day.
+        /// </summary>
+        private string Leaderboard(Account account, IDictionary<string, string> fields)
+        {
+            fields.TryGetValue("date", out string date);
+            var scores = Ranking(date).Take(ChallengeRankSouls.Length).Select(a => ChallengeEntry(a, a.ChallengeDays[date]));
+            string my = account.ChallengeDays.TryGetValue(date ?? "", out ChallengeDay day)
+                ? ChallengeEntry(account, day, ",\"challenge_cnt\":" + day.Runs + ",\"challenge_award_cnt\":" + day.TaskAward + ",\"rank_award\":" + (day.RankAward ? "true" : "false"))
+                : "{}";
+            return Ok("\"scores\":[" + string.Join(",", scores) + "],\"my\":" + my);
+        }
+
+        /// <summary>
+        /// Today's next task award of ChallengeTaskAwards, once the day's runs reach its count; the
+        /// reply's challenge_award_cnt is that count.
+        /// </summary>
+        private string ChallengeTaskAward(Account account)
+        {
+            account.ChallengeDays.TryGetValue(Today(), out ChallengeDay day);
+            var award = ChallengeTaskAwards.FirstOrDefault(a => a.Runs > (day?.TaskAward ?? 0));
+            if (day == null || award.Reward == null || day.Runs < award.Runs)
+                return Error(NotEnough);
+            day.TaskAward = award.Runs;
+            switch (award.Reward)
+            {
+                case "gold": account.Gold += award.Amount; break;
+                case "diamond": account.Diamond += award.Amount; break;
+                case "normal_box_coin": account.NormalBoxCoin += award.Amount; break;
+                case "gold_box_coin": account.GoldBoxCoin += award.Amount; break;
+                case "ticket": account.Ticket += award.Amount; break;
+            }
+            return Ok("\"challenge_award_cnt\":" + award.Runs + "," + Quote(award.Reward) + ":" + award.Amount);
+        }
+
+        /// <summary>The account's rank awards not taken yet: the finished days (before today; only the given one when date is set) where it ranked in the top ten, with their diamonds.</summary>
+        private List<(ChallengeDay Day, int Soul)> RankAwards(Account account, string date)
+        {
+            var awards = new List<(ChallengeDay, int)>();
+            foreach (var pair in account.ChallengeDays)
+            {
+                int rank = Ranking(pair.Key).IndexOf(account);
+                if (!pair.Value.RankAward && string.CompareOrdinal(pair.Key, Today()) < 0 && (date == null || date == pair.Key) && rank < ChallengeRankSouls.Length)
+                    awards.Add((pair.Value, ChallengeRankSouls[rank]));
+            }
+            return awards;
+        }
+
+        /// <summary>Takes the rank awards of RankAwards (of the given date, or every finished day): their diamonds (soul).</summary>
+        private string ChallengeTopAward(Account account, IDictionary<string, string> fields)
+        {
+            fields.TryGetValue("date", out string date);
+            var awards = RankAwards(account, date);
+            if (awards.Count == 0)
+                return Error(NotEnough);
+            foreach (var award in awards)
+                award.Day.RankAward = true;
+            int soul = awards.Sum(a => a.Soul);
+            account.Diamond += soul;
+            return Ok("\"soul\":" + soul);
         }
 
         /// <summary>The daily reward, once a server day.</summary>

@@ -24,8 +24,7 @@ namespace Rebellion.Tests
                 // The start's scenes to the basement with hero 1 picked, as MetaWindowTests goes there; earlier runs left
                 // honor 8 (the pet props' lock) and pet 3001 on the account.
                 GameServer.Account account = null;
-                Action<GameServer.Account> prepare = a => { account = a; a.Honors.Add(8); a.Pets[3001] = 1; a.SelectedPet = 3001; };
-                var player = (PlayerData)typeof(MetaWindowTests).GetMethod("Basement", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { prepare });
+                PlayerData player = MetaWindowTests.Basement(a => { account = a; a.Honors.Add(8); a.Pets[3001] = 1; a.SelectedPet = 3001; });
 
                 // The hero picks up the pet upgrade prop and taps Upgrade: 1000 gold pays the level.
                 BasementController.Instance.transform.Find("Interactable/PetUpgrade").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
@@ -37,6 +36,30 @@ namespace Rebellion.Tests
             }
             finally
             {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Theory]
+        [InlineData(2, WindowId.Respawn)]
+        [InlineData(1, WindowId.GameOver)]
+        public void TheHerosDeathOpensRespawnWithALifeLeftAndGameOverWithNone(int lives, WindowId window)
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                GameController.Instance.RemainingLife = lives;
+                GameController.Instance.HeroEntity.GetSceneComponent<DeathComponent>().Die();
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is WindowBase open && open && open.WindowType == window, 600));
+                Engine.RunFrames(5);
+                if (window == WindowId.GameOver)
+                    Assert.Equal(1, ((GameOverUI)Singleton<WindowManager>.Instance.CurrentWindow).HeroLevel);
+                else
+                    Assert.Equal(0f, Time.timeScale);
+            }
+            finally
+            {
+                Time.timeScale = 1f;
                 GameSceneSetup.End();
             }
         }

@@ -96,8 +96,6 @@ namespace Rebellion.Tests
                 PlayerData player = EnterBasement(account =>
                 {
                     account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-                    account.Pets[3001] = 1;
-                    account.Pets[3002] = 0;   // held locked (pet/list lists only the pets an account holds)
                 });
                 TapFigure(1);
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");

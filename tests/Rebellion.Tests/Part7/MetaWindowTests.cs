@@ -283,7 +283,7 @@ namespace Rebellion.Tests
         /// The start's scenes to the basement with hero 1 picked; prepare fills the account at the server (what earlier
         /// runs left on it) before the sign-in that loads it.
         /// </summary>
-        private static PlayerData Basement(Action<GameServer.Account> prepare = null)
+        internal static PlayerData Basement(Action<GameServer.Account> prepare = null)
         {
             PlayerData player = GameSceneSetup.SignedIn();
             // The achievement table binds the PlayerData of its first use.
