@@ -157,7 +157,7 @@ namespace GameServerStandIn
             (3, "gold", 200), (7, "gold_box_coin", 10), (15, "ticket", 1),
         };
 
-        /// <summary>Diamonds of a finished day's rank award by rank (1 to 10), as the leaderboard's rows show them; the board lists the top ten.</summary>
+        /// <summary>Diamonds of a finished day's rank award by rank (1 to 10), as the leaderboard's rows show them.</summary>
         public int[] ChallengeRankSouls { get; set; } = { 50, 40, 30, 20, 10, 5, 5, 5, 5, 5 };
 
         /// <summary>
@@ -872,14 +872,14 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// A day's leaderboard: the ten best results of the accounts ("scores"), and the asking
+        /// A day's leaderboard: the accounts' results, best first ("scores"), and the asking
         /// account's own ("my") with its runs that day, the task award taken and whether the rank
         /// award was taken; "my" is empty when it has no result that day.
         /// </summary>
         private string Leaderboard(Account account, IDictionary<string, string> fields)
         {
             fields.TryGetValue("date", out string date);
-            var scores = Ranking(date).Take(ChallengeRankSouls.Length).Select(a => ChallengeEntry(a, a.ChallengeDays[date]));
+            var scores = Ranking(date).Select(a => ChallengeEntry(a, a.ChallengeDays[date]));
             string my = account.ChallengeDays.TryGetValue(date ?? "", out ChallengeDay day)
                 ? ChallengeEntry(account, day, ",\"challenge_cnt\":" + day.Runs + ",\"challenge_award_cnt\":" + day.TaskAward + ",\"rank_award\":" + (day.RankAward ? "true" : "false"))
                 : "{}";

@@ -86,10 +86,10 @@ namespace Rebellion.Tests
             }
         }
 
-        /// <summary>The pet prop opens the pet window once honor 8 is claimed: a cell per pet; the owned pet picked goes to
-        /// the server and follows the hero; a locked one cannot be picked.</summary>
+        /// <summary>The pet prop opens the pet window once honor 8 is claimed: a cell per pet of pets.json; the owned pet
+        /// picked goes to the server and follows the hero; a locked one cannot be picked, and is unlocked for its price.</summary>
         [Fact]
-        public void APetIsPickedThroughThePetWindowAndALockedOneIsRefused()
+        public void APetIsPickedThroughThePetWindowAndALockedOneIsRefusedUntilBought()
         {
             try
             {
@@ -118,10 +118,14 @@ namespace Rebellion.Tests
 
                 Transform locked = list.GetChild(2);
                 locked.GetComponent<Toggle>().isOn = true;
-                // The locked pet's panel offers no Select; its cell offers the unlock.
+                // The locked pet's panel offers no Select; its cell offers the unlock, at its price in pets.json (200 gold).
                 Assert.False(window.transform.Find("Panel/PetInfo/SelectButton").gameObject.activeSelf);
                 Assert.True(locked.Find("Locked").gameObject.activeSelf);
                 Assert.Equal(3001, player.FindSelectedPet().HeroId);
+                Tap(locked, "Locked/UnlockButton");
+                Assert.True(Engine.RunUntil(() => player.FindPetById(3002).Level == 1, 30));
+                Assert.Equal((800, 800), (player.Gold, Part7Account.Account.Gold));
+                Assert.False(locked.Find("Locked").gameObject.activeSelf);
             }
             finally
             {

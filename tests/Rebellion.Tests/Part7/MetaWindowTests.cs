@@ -252,6 +252,68 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The day's board ranks the accounts' results; yesterday's rank award is taken as the window opens, and the
+        /// task award of three runs from its button, once.</summary>
+        [Fact]
+        public void TheDailyChallengeWindowRanksTheDaysResultsAndPaysItsAwards()
+        {
+            try
+            {
+                string today = ChallengeClient.FormatDate(DateTime.UtcNow), yesterday = ChallengeClient.FormatDate(DateTime.UtcNow.AddDays(-1));
+                PlayerData player = Basement(account =>
+                {
+                    Honors(account, 10);
+                    // Another device's guest played better today and worse yesterday.
+                    string other = GameServer.Current.Handle("/api/login/guest", new Dictionary<string, string> { { "guest", "other device" } }).Split('"')[7];
+                    GameServer.Current.FindAccount(other).ChallengeDays[today] = new GameServer.ChallengeDay { Score = 5, UseTime = 80, Runs = 1 };
+                    GameServer.Current.FindAccount(other).ChallengeDays[yesterday] = new GameServer.ChallengeDay { Score = 1, UseTime = 20, Runs = 1 };
+                    account.ChallengeDays[today] = new GameServer.ChallengeDay { Score = 4, UseTime = 60, Runs = 3 };
+                    account.ChallengeDays[yesterday] = new GameServer.ChallengeDay { Score = 2, UseTime = 90, Runs = 1 };
+                });
+                Prop("DailyChallenge");
+                Transform window = UnityEngine.Object.FindObjectOfType<DailyChallengeUI>().transform;
+                Assert.Equal(new[] { "1 Guest10002 5", "2 Guest10001 4" }, window.Find("HeroListPanel/VerticalScroll/Content").Cast<Transform>().Take(2)
+                    .Select(row => row.Find("No/Text").GetComponent<Text>().text + " " + row.Find("Name").GetComponent<Text>().text + " " + row.Find("Score").GetComponent<Text>().text));
+                Assert.Equal(150, player.Diamond);
+
+                Tap(window, "RightPanel/Reward/Button");
+                Tap(window, "RightPanel/Reward/Button");
+                Engine.RunFrames(3);
+                Assert.Equal((1200, 150), (Part7Account.Account.Gold, Part7Account.Account.Diamond));
+                Assert.Equal(1200, player.Gold);
+                Assert.False(window.Find("RightPanel/Reward/Button").gameObject.activeSelf);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The normal reward chest opens for its box coins and shows its rewards; with too few coins left it stays shut.</summary>
+        [Fact]
+        public void ARewardChestOpensForItsBoxCoins()
+        {
+            try
+            {
+                PlayerData player = Basement(account => account.NormalBoxCoin = 40);
+                var chest = BasementController.Instance.transform.Find("RChest1").GetComponent<RChestController>();
+                chest.OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Engine.RunFrames(3);
+                Assert.Equal(WindowId.OpenBox, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
+                Assert.Equal((10, 1100, 5), (player.NormalBoxCoin, player.Gold, player.HeroPartsCounts[1]));
+
+                Singleton<WindowManager>.Instance.CurrentWindow.CloseWindow();
+                Engine.RunFrames(30);
+                chest.OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Engine.RunFrames(3);
+                Assert.Equal((10, 1100), (Part7Account.Account.NormalBoxCoin, Part7Account.Account.Gold));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         [Fact]
         public void HonorsAreClaimedInTheirOrderInTheHonorWindow()
         {
