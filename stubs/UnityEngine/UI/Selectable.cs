@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.UI's controls (Selectable, Button, Toggle, Slider, ScrollRect, InputField, Dropdown): values and events held; a value set in code raises its change event, and no input arrives but what the code sends.
+// Stands in for UnityEngine.UI's controls (Selectable, Button, Slider, ScrollRect, InputField, Dropdown): values and events held; a value set in code raises its change event, and no input arrives but what the code sends.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -18,31 +18,6 @@ namespace UnityEngine.UI
 
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
-        {
-        }
-    }
-
-    public class Toggle : Selectable
-    {
-        private bool isOn_;
-
-        [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
-        public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        public bool isOn
-        {
-            get => isOn_;
-            set
-            {
-                if (isOn_ == value)
-                    return;
-                isOn_ = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool>
         {
         }
     }

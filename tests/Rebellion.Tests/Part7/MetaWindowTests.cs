@@ -130,9 +130,11 @@ namespace Rebellion.Tests
                 Assert.Equal(new[] { "[creep_1001] 2", "[creep_1002] unknown" }, Shown(window.transform.Find("Panel/Creep/List/Content"),
                     () => creep.Name + (creep.UnknownGO.activeSelf ? " unknown" : " " + creep.PlayerKills)));
 
+                // The tabs are one group: the weapon tab on turns the creep tab off, and its panel goes.
                 Tap(window.transform, "Tabs/WeaponToggle");
                 var weapon = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
+                Assert.False(window.transform.Find("Panel/Creep").gameObject.activeSelf);
                 Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
                     () => weapon.Name + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
             }

@@ -31,7 +31,7 @@ namespace Rebellion.Tests
         }
 
         /// <summary>The settings window (Prefab/Window/Setting, opened by the pause window's setting button): its toggles,
-        /// tapped, store the music, sound and joystick settings.</summary>
+        /// tapped, store the music, sound and joystick settings; the two joystick toggles are one group.</summary>
         [Fact]
         public void TheSettingsWindowsTogglesStoreTheSettings()
         {
@@ -50,6 +50,7 @@ namespace Rebellion.Tests
 
             Assert.Equal(music.isOn, settings.MusicOn);
             Assert.Equal(JoystickMode.Movable, settings.ControlMode);
+            Assert.False(window.Find("Fixed").GetComponent<Toggle>().isOn);
             Assert.True(window.Find("MovableIllustration").gameObject.activeSelf);
             Assert.False(window.Find("FixedIllustration").gameObject.activeSelf);
             Assert.Equal(music.isOn, new GameSettings().MusicOn);
