@@ -1089,9 +1089,10 @@ namespace Rebellion
             // the hide tween ends. CurrentWindow must already be the window just opened, so
             // callers open the window first and call this afterwards.
             _hideUIOnEnabled = true;
-            Singleton<WindowManager>.Instance.CurrentWindow.Closable = false;
+            WindowBase window = Singleton<WindowManager>.Instance.CurrentWindow;
+            window.Closable = false;
 
-            GameUI.Instance.Hide(true,0.3f, OnFinishHide);
+            GameUI.Instance.Hide(true,0.3f, () => OnFinishHide(window));
 
         }
 
@@ -1177,13 +1178,13 @@ namespace Rebellion
         }
 
         /// <summary>
-        /// Reverses HideUIAnimToggle. Prop actions are accepted again and the current window can
-        /// close.
+        /// Reverses HideUIAnimToggle. Prop actions are accepted again and the window that it made
+        /// unclosable can close, even when another window was opened over it during the hide.
         /// </summary>
-        void OnFinishHide()
+        void OnFinishHide(WindowBase window)
         {
             _hideUIOnEnabled = false;
-            Singleton<WindowManager>.Instance.CurrentWindow.Closable = true;
+            window.Closable = true;
 
         }
 

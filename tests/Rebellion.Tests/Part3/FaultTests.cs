@@ -64,6 +64,40 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>
+        /// The daily challenge prop's window opens, and yesterday's rank award opens OpenBox over it; the box is closed
+        /// before the HUD has slid away. The hide's end releases the window that the prop opened, which then closes.
+        /// </summary>
+        [Fact]
+        public void APropsWindowClosesAfterAWindowOverItClosedDuringTheHudsHide()
+        {
+            try
+            {
+                MetaWindowTests.Basement(a =>
+                {
+                    a.Medal = ConfigManager.Instance.GetRongYaoConfig(10).Count;
+                    a.Honors.AddRange(System.Linq.Enumerable.Range(1, 10));
+                    a.ChallengeDays[ChallengeClient.FormatDate(DateTime.UtcNow)] = new GameServer.ChallengeDay { Score = 1, Runs = 1 };
+                    a.ChallengeDays[ChallengeClient.FormatDate(DateTime.UtcNow.AddDays(-1))] = new GameServer.ChallengeDay { Score = 3, Runs = 1 };
+                });
+                BasementController.Instance.transform.Find("Interactable/DailyChallenge").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Engine.RunFrames(3);
+                WindowBase box = Singleton<WindowManager>.Instance.CurrentWindow;
+                Assert.Equal(WindowId.OpenBox, box.WindowType);
+                box.transform.Find("CloseButton").GetComponent<Button>().onClick.Invoke();
+                Engine.RunFrames(30);
+
+                var daily = UnityEngine.Object.FindObjectOfType<DailyChallengeUI>();
+                daily.transform.Find("CloseButton").GetComponent<Button>().onClick.Invoke();
+                Engine.RunFrames(5);
+                Assert.True(daily == null);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         [Fact]
         public void ACreepsAiWithFractionalNumbersIsBuilt()
         {
