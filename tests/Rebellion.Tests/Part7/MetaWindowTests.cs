@@ -135,7 +135,7 @@ namespace Rebellion.Tests
                 var weapon = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
                 Assert.False(window.transform.Find("Panel/Creep").gameObject.activeSelf);
-                Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
                     () => weapon.Name + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
             }
             finally
@@ -302,7 +302,7 @@ namespace Rebellion.Tests
                 chest.OnPickUp(GameController.Instance.HeroEntity.GetController());
                 Engine.RunFrames(3);
                 Assert.Equal(WindowId.OpenBox, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
-                Assert.Equal((10, 1100, 5), (player.NormalBoxCoin, player.Gold, player.HeroPartsCounts[1]));
+                Assert.Equal((10, 1100, 5), (player.NormalBoxCoin, player.Gold, player.HeroPartsCounts[10001]));
 
                 Singleton<WindowManager>.Instance.CurrentWindow.CloseWindow();
                 Engine.RunFrames(30);
@@ -322,7 +322,7 @@ namespace Rebellion.Tests
             try
             {
                 PlayerData player = Basement(account => account.Medal = 12);
-                GameUI.Instance.OnClickRongYao();
+                GameUI.Instance.transform.Find("TopPanel/Rongyao").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 Engine.Step();
                 Transform list = Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("Scroll View/Viewport/Content/Right/list");
 
