@@ -11,13 +11,6 @@ namespace UnityEngine.UI
         [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
         public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-        /// <summary>The group this toggle belongs to; joining it while on turns the group's others off.</summary>
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set => SetToggleGroup(value, true);
-        }
-
         /// <summary>
         /// Setting a new value raises onValueChanged. In an active group, a toggle turned on turns the
         /// others off (each raising its own event), and the last one on stays on unless the group
@@ -41,23 +34,17 @@ namespace UnityEngine.UI
             }
         }
 
-        private void OnEnable() => SetToggleGroup(m_Group, false);
-
-        private void OnDisable() => SetToggleGroup(null, false);
-
-        private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
+        /// <summary>An enabled toggle is one of its group (m_Group), and joining it while on turns the others off.</summary>
+        private void OnEnable()
         {
-            if (m_Group != null)
-                m_Group.UnregisterToggle(this);
-            if (setMemberValue)
-                m_Group = newGroup;
-            if (newGroup != null && isActiveAndEnabled)
-            {
-                newGroup.RegisterToggle(this);
-                if (isOn)
-                    newGroup.NotifyToggleOn(this);
-            }
+            if (m_Group == null)
+                return;
+            m_Group.RegisterToggle(this);
+            if (isOn)
+                m_Group.NotifyToggleOn(this);
         }
+
+        private void OnDisable() => m_Group?.UnregisterToggle(this);
 
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>

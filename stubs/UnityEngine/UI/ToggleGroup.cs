@@ -10,7 +10,7 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_AllowSwitchOff;
         [System.NonSerialized] private List<Toggle> m_Toggles = new List<Toggle>();
 
-        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
+        public bool allowSwitchOff => m_AllowSwitchOff;
 
         /// <summary>Turns every other toggle of the group off, each raising its change event.</summary>
         public void NotifyToggleOn(Toggle toggle)
