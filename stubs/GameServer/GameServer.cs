@@ -1,4 +1,4 @@
-// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in a file of the save folder and answers the title flow (config, login, the ended test), the account, honors, achievements, the daily reward, upgrades and the forge priced from the data, runs, the daily challenge, the run archive and the shop.
+// Stand-in for the game's HTTP server: an in-process server that the UnityWebRequest stand-in reaches for addresses on this machine; it keeps accounts in a file of the save folder and answers the title flow (config, login, the ended test), the account, honors, achievements, the daily reward, heroes and pets, upgrades and the forge priced from the data, the reward chests, runs, the daily challenge and its board and awards, the run archive and the shop.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
