@@ -114,8 +114,8 @@ namespace Rebellion
 
         private void SetAwardVisible(int no)
         {
-            // Ranks above 10 hide the reward. no must be at least 1 to index AwardCounts.
-            if (no > 10)
+            // Ranks above 10 hide the reward, and so does 0: the player's own row when the day's list lacks the player.
+            if (no < 1 || no > 10)
             {
                 award.gameObject.SetActive(false);
                 return;

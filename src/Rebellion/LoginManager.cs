@@ -92,6 +92,9 @@ namespace Rebellion
                         if (data.TryGetValue(setting.Item1, out value))
                             foreach (string level in value.Keys)
                                 setting.Item2[int.Parse(level)] = (int)value[level];
+                    // The box coins that open a normal and a gold reward chest.
+                    if (data.TryGetValue("normal_box_cost", out value)) ServerSettings.RetryLimit = (int)value;
+                    if (data.TryGetValue("gold_box_cost", out value)) ServerSettings.TimeoutSeconds = (int)value;
                 }
                 callback?.Invoke();
             }, error => callback?.Invoke());

@@ -276,6 +276,8 @@ namespace Rebellion.Tests
                 });
                 GameObject window = Prop("DailyChallenge");
                 Assert.Equal(ChallengeClient.FormatDate(ServerSettings.ServerTime), window.transform.Find("HeroListPanel/LookTime").GetComponent<Text>().text);
+                // No result today: the own row shows no rank award, and the day's board is laid out (at least 10 rows).
+                Assert.True(window.transform.Find("HeroListPanel/VerticalScroll/Content").childCount >= 10);
 
                 Tap(window.transform, "RightPanel/StartButton");
                 Engine.RunFrames(60);
@@ -333,8 +335,15 @@ namespace Rebellion.Tests
         {
             try
             {
-                PlayerData player = Basement(account => account.NormalBoxCoin = 40);
+                PlayerData player = Basement(account =>
+                {
+                    account.NormalBoxCoin = 40;
+                    // The server's settings, as Launcher fetches them at the title, give the chests' costs.
+                    ModuleLocator.Get<LoginManager>().FetchConfig(null);
+                });
                 var chest = BasementController.Instance.transform.Find("RChest1").GetComponent<RChestController>();
+                // The chest's bar counts the coins against the cost the server's settings give.
+                Assert.Equal("40/30", chest.transform.Find("ItemRoot/Canvas/Image/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
                 chest.OnPickUp(GameController.Instance.HeroEntity.GetController());
                 Engine.RunFrames(3);
                 Assert.Equal(WindowId.OpenBox, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
