@@ -16,6 +16,9 @@ namespace Rebellion.Tests
         {
             P3Setup.Fresh();
             RefreshPools();
+            // Dialogs of earlier scenes, which the engine reset destroyed without their OnDestroy, leave DialogManager's list.
+            ((System.Collections.Generic.List<GameDialogBase>)typeof(DialogManager).GetField("dialogBases", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(Singleton<DialogManager>.Instance)).RemoveAll(dialog => dialog == null);
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             P3Setup.UnregisterGameModules();
             GameServer.Current = new GameServer();

@@ -18,9 +18,6 @@ namespace Rebellion.Tests
             try
             {
                 GameSceneSetup.NewRun();
-                // Dialogs of earlier tests' scenes, which the engine reset destroyed without their OnDestroy, leave the list.
-                ((System.Collections.Generic.List<GameDialogBase>)typeof(DialogManager).GetField("dialogBases", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .GetValue(Singleton<DialogManager>.Instance)).RemoveAll(dialog => dialog == null);
                 var hero = GameController.Instance.HeroEntity.GetController();
                 foreach (ChestType type in new[] { ChestType.wooden, ChestType.golden })
                 {
