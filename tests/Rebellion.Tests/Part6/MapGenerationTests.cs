@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
 namespace Rebellion.Tests
@@ -20,7 +21,7 @@ namespace Rebellion.Tests
             // Chapter 1-0 of chaptertest: route_1 asks for a 4-room chain of "normal_map" leaving Right, and one of
             // its open room kinds (a chest or an NPC room) for a Normal room whose neighbours are Normal or the end: the third.
             var maps = MapGenerationScene.Fresh();
-            Assert.True(MapGenerationScene.Load(maps, 1, 0, Direction2.Bottom));
+            RouteRoom(maps, kind => true);
             Assert.Equal("route_1", maps.CurrentUnit.Title);
 
             MapLayout layout = maps.Maps;
@@ -48,7 +49,7 @@ namespace Rebellion.Tests
             Assert.Equal((byte)CellGrid.CellState.Fill, CellAt(layout, rooms[1].RightDoor.Door.Bounds.center));
             // The last route node ends in a portal to the next chapter.
             Assert.True(maps.CurrentHolder.IsLeaf);
-            Assert.True(rooms[3].Tilemap.GetComponentInChildren<Protal>().TransferToNextChapter);
+            Assert.True(rooms[3].Tilemap.GetComponentInChildren<Protal>(true).TransferToNextChapter);
         }
 
         [Fact]
@@ -88,6 +89,84 @@ namespace Rebellion.Tests
             Assert.Equal((0, 1), (pass.GridPosition.Y, layout.GetRoom(0).GridPosition.Y));
             Assert.True(pass.WorldBounds.yMax < layout.GetRoom(0).WorldBounds.yMin);
             Assert.Equal(3, layout.RoomObjectCount);
+        }
+
+        /// <summary>
+        /// Chapter 1-0 loaded again (GameController.LoadChapter, as a run loads it) until route_1 gives its 4-room chain
+        /// with an open room of the wanted kind; returns once the start room is open.
+        /// </summary>
+        private static Room RouteRoom(MapSystem maps, Func<MapCellType, bool> wanted)
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                GameController.Instance.LoadChapter(1, 0, Direction2.Bottom, -1);
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 600));
+                if (maps.Maps.RoomCount == 4 && wanted(maps.Maps.GetRoom(2).Kind))
+                    return maps.Maps.GetRoom(2);
+            }
+            throw new Xunit.Sdk.XunitException("route_1 never gave the room");
+        }
+
+        [Fact]
+        public void ARoutesChestRoomHoldsAChestThatOpensAndRolls()
+        {
+            var maps = MapGenerationScene.Fresh();
+            Room room = RouteRoom(maps, kind => kind == MapCellType.Chest);
+            Assert.Equal("forest94", room.Description);
+            var chest = room.Tilemap.GetComponentInChildren<ChestController>(true);
+            Assert.Equal(room.WorldBounds.center, (Vector2)chest.transform.position);
+
+            // The hero steps off the first room's chest (in reach where he appears), walks in once the room is open
+            // and up to the chest, and presses the pick-up button: it opens and rolls its weapon.
+            var hero = GameController.Instance.HeroEntity.GetController();
+            hero.GetComponent<Rigidbody2D>().position += new Vector2(0f, 3f);
+            Engine.RunFrames(3);
+            hero.transform.position = room.WorldBounds.center + new Vector2(0f, -2f);
+            Assert.True(Engine.RunUntil(() => maps.Maps.CurrentRoomIndex == 2 && GameController.Instance.MiniMapShown, 300));
+            hero.GetComponent<Rigidbody2D>().position = chest.transform.position;
+            Engine.RunFrames(3);
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.True(Engine.RunUntil(() => chest.RemainingItems == 1, 120));
+        }
+
+        [Fact]
+        public void ARoutesNpcRoomHoldsItsNpcAndOpensToTheHero()
+        {
+            var maps = MapGenerationScene.Fresh();
+            // Any of route_1's NPC kinds but the vault, which scatters its drops instead of holding an NPC.
+            Room room = RouteRoom(maps, kind => kind != MapCellType.Chest && kind != MapCellType.Vault);
+            Assert.Contains(room.Kind, maps.CurrentUnit.TypeChances.Select(t => t.MapType));
+            Assert.Contains(room.Tilemap.GetComponentsInChildren<MonoBehaviour>(true),
+                c => c is Pickable || c is IPickUpTarget && !(c is GambleTableController table && table.CurrentItem == null));
+
+            // The hero walks in once the start room is open: an NPC room is not locked.
+            var hero = GameController.Instance.HeroEntity.GetController();
+            hero.transform.position = room.WorldBounds.center + new Vector2(0f, -2f);
+            Assert.True(Engine.RunUntil(() => maps.Maps.CurrentRoomIndex == 2, 60));
+            Assert.False(room.IsLocked);
+            Assert.True(maps.CanOpenCurrentMapDoors());
+        }
+
+        [Fact]
+        public void Chapter2EnteredFromTheLeftPutsTheHeroInASidePassThatLeadsIntoItsFirstRoom()
+        {
+            MapGenerationScene.Fresh();
+            // The way a pass room at the right of a Destination takes the hero on (GameController.GotoNextChapter).
+            GameController.Instance.LoadChapter(2, 0, Direction2.Left, -1);
+            MapSystem maps = MapSystem.Instance2;
+            Assert.True(Engine.RunUntil(() => maps.ChapterIndex == 2 && maps.Maps.CurrentRoomIndex != -1, 300));
+            MapLayout layout = maps.Maps;
+            Room pass = layout.CurrentRoom;
+            Assert.Equal(MapCellType.Hori_Pass, pass.Kind);
+            Assert.Equal("forest95", pass.Description);
+            Assert.Equal(layout.CurrentRoomIndex, layout.GetRoom(0).LeftDoor.TargetMapId);
+            Assert.True(pass.WorldBounds.xMax < layout.GetRoom(0).WorldBounds.xMin);
+
+            // The stick to the right walks him into room 0.
+            CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+            bool entered = Engine.RunUntil(() => layout.CurrentRoomIndex == 0, 300);
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            Assert.True(entered);
         }
     }
 }

@@ -172,17 +172,14 @@ namespace Rebellion.Tests
             Assert.Equal(140, gold.CurrentGold());
             Assert.Equal(1, rifle.Ammo);
 
-            // A gamble table shows the gun it holds, priced at the chapter's base price (20), and sells it.
-            var table = new GameObject("GambleTable");
-            var skin = new GameObject("Skin");
-            skin.transform.SetParent(table.transform, false);
-            skin.AddComponent<SpriteRenderer>();
-            skin.AddComponent<cakeslice.Outline>();
-            var gambleTable = table.AddComponent<GambleTableController>();
+            // A gamble table of the room prefab (the start room and the gamble room load forest93) shows the gun
+            // MapSystem places on it, priced at the chapter's base price (20), and sells it when the hero takes it.
+            var gambleTable = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.GetComponentsInChildren<GambleTableController>()[0];
+            var skin = gambleTable.transform.Find("Skin");
             gambleTable.PlaceItem(new ChestReward(Item.ItemKind.Gun, 12000, 1, ItemQuality.white, new KVLib.KeyValue[3]));
             Assert.NotNull(skin.GetComponent<SpriteRenderer>().sprite);
             Assert.Equal(20, gambleTable.Price);
-            gambleTable.OnPickUp(hero);
+            Talk(hero, gambleTable.gameObject);
             Assert.Equal(120, gold.CurrentGold());
             Assert.True(weapons.GetWeapon(0).Id == 12000 || weapons.GetBackpackWeapon(0)?.Id == 12000);
 
