@@ -1,6 +1,8 @@
-// Stands in for Unity's 2D physics: queries answer from the enabled colliders' bounds (box casts ignore the angle); each fixed step moves bodies by their velocity and sends trigger and collision messages for overlapping bounds (no solver).
+// Stands in for Unity's 2D physics: queries answer from the enabled colliders' bounds (box casts ignore the angle); each fixed step moves bodies by their velocity and sends trigger and collision messages for overlapping bounds (no solver), less the layer pairs of the project's settings.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -23,6 +25,22 @@ namespace UnityEngine
         private static readonly List<Contact> s_PendingExits = new List<Contact>();
         private static int s_Sending;
 
+        static Physics2D() => ReadSettings();
+
+        /// <summary>
+        /// The project's layer collision matrix, as the engine reads its project settings at start: Physics2DSettings.json
+        /// of the data folder lists by name the layer pairs that do not meet ({ "ignoredLayerPairs": [ ["Pickup", "Body"] ] }).
+        /// </summary>
+        private static void ReadSettings()
+        {
+            string file = Path.Combine(Application.dataPath, "Physics2DSettings.json");
+            if (!File.Exists(file))
+                return;
+            using JsonDocument settings = JsonDocument.Parse(File.ReadAllText(file));
+            foreach (JsonElement pair in settings.RootElement.GetProperty("ignoredLayerPairs").EnumerateArray())
+                IgnoreLayerCollision(LayerMask.NameToLayer(pair[0].GetString()), LayerMask.NameToLayer(pair[1].GetString()));
+        }
+
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
             if (ignore)
@@ -37,13 +55,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Forgets contacts and ignored layer pairs (Engine.Reset).</summary>
+        /// <summary>Forgets contacts and the layer pairs that code set, and reads the project's settings again (Engine.Reset).</summary>
         internal static void ResetAll()
         {
             s_Contacts.Clear();
             s_PendingExits.Clear();
             s_Sending = 0;
             Array.Clear(s_IgnoredLayers, 0, s_IgnoredLayers.Length);
+            ReadSettings();
         }
 
         /// <summary>

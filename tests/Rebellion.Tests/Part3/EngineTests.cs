@@ -158,6 +158,28 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void ALayerPairOfTheProjectsPhysicsSettingsNeverMeets()
+        {
+            P3Setup.Fresh();
+            // Physics2DSettings.json of the data folder: a pick-up's trigger (layer Pickup) meets a unit's root collider
+            // (Unit), not the body under it (Body), so the unit enters the pick-up once.
+            var drop = new GameObject("Drop");
+            drop.layer = GameLayers.PickupLayer;
+            drop.AddComponent<BoxCollider2D>().isTrigger = true;
+            var log = drop.AddComponent<P3Contacts>().Log;
+            var unit = new GameObject("Unit");
+            unit.layer = GameLayers.UnitLayer;
+            unit.AddComponent<BoxCollider2D>();
+            unit.AddComponent<Rigidbody2D>();
+            var body = new GameObject("Body");
+            body.layer = GameLayers.BodyLayer;
+            body.transform.SetParent(unit.transform, false);
+            body.AddComponent<BoxCollider2D>().isTrigger = true;
+            Engine.RunFrames(3);
+            Assert.Equal("trigger enter Unit", Assert.Single(log, e => e.StartsWith("trigger enter")));
+        }
+
+        [Fact]
         public void AButtonSetBetweenFramesIsDownInTheNextFrameOnly()
         {
             P3Setup.Fresh();

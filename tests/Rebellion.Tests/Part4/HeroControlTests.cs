@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityStandardAssets.CrossPlatformInput;
@@ -104,6 +105,109 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The stick held towards a point until the hero stands on it, then let go.</summary>
+        private static void WalkTo(UnitController hero, Vector3 point)
+        {
+            Assert.True(Engine.RunUntil(() =>
+            {
+                Vector2 way = point - hero.transform.position;
+                CrossPlatformInputManager.SetAxis("Horizontal", way.normalized.x);
+                CrossPlatformInputManager.SetAxis("Vertical", way.normalized.y);
+                return way.magnitude < 0.15f;
+            }, 300));
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            CrossPlatformInputManager.SetAxis("Vertical", 0f);
+            Engine.RunFrames(2);
+        }
+
+        private static void PressAction()
+        {
+            CrossPlatformInputManager.SetButtonDown("Action");
+            Engine.RunFrames(2);
+            CrossPlatformInputManager.SetButtonUp("Action");
+            Engine.RunFrames(2);
+        }
+
+        [Fact]
+        public void ADroppedRifleWalkedOntoIsPickedUpWithActionAndActionThenAttacksWithIt()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                // Dialogs of earlier tests' scenes, which the engine reset destroyed without their OnDestroy, leave the list
+                // (the drop's outline shows the item through DialogManager.Find<ItemMessageUI2>).
+                ((List<GameDialogBase>)typeof(DialogManager).GetField("dialogBases", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(Singleton<DialogManager>.Instance)).RemoveAll(dialog => dialog == null);
+                var hero = GameController.Instance.HeroEntity.GetController();
+                // Off the first room's chest, a rifle dropped as the game drops weapons (a boss, a bandit, a full backpack).
+                WalkTo(hero, hero.transform.position + new Vector3(2.5f, 0f));
+                MapSystem.Instance2.DropItemManager.DropWeapon(11001, 1, 3, hero.transform.position + new Vector3(-1.5f, -1f), Vector3.zero);
+                Engine.RunFrames(60);
+                Transform drop = MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>().Single().transform;
+
+                // Walked onto, the HUD offers the pick-up; Action takes the rifle into the hand and the HUD is back to Normal
+                // (the drop's trigger meets the hero's root collider alone, so no second registration outlives the drop).
+                WalkTo(hero, drop.position);
+                Assert.Equal(HeroState.Pickup, GameUI.Instance.State);
+                PressAction();
+                Assert.Equal(11001, hero.GetComponent<HeroWeaponCmp>().GetWeapon(0).Id);
+                Assert.Equal(HeroState.Normal, GameUI.Instance.State);
+
+                // Action now attacks: the rifle's bullet leaves for the bullets' root.
+                Transform bullets = GameObject.Find("Bullets").transform;
+                CrossPlatformInputManager.SetButtonDown("Action");
+                Assert.True(Engine.RunUntil(() => hero.GetComponent<StateMachineCmp>().IsFSMState(UnitState.Attack), 10));
+                Assert.True(Engine.RunUntil(() => bullets.GetComponentsInChildren<BulletCmp>().Length > 0, 40));
+                CrossPlatformInputManager.SetButtonUp("Action");
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void ACreepAgainstTheHerosSwordIsHurtOnlyByASwingAndOnce()
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                var hero = GameController.Instance.HeroEntity.GetController();
+                WalkTo(hero, hero.transform.position + new Vector3(2.5f, 0f));
+                hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+                Engine.RunFrames(5);
+                Transform tip = hero.GetComponentInChildren<Item.SwordCmp>().GetComponent<Item.FireCmp>().Firepoint;
+
+                // A creep (its AI off) standing against the sword's tip for a second: no Action, no damage.
+                int room = MapSystem.Instance2.Maps.CurrentRoomIndex;
+                var creep = UnitSpawnMgr.Instance.SpawnCreep(1001, tip.position + new Vector3(0.3f, 0f), room, UnitKind.Creep, false);
+                var health = creep.Data.FindComponent<Health2>();
+                float full = health.Current;
+                Engine.RunFrames(60);
+                Assert.Equal(full, health.Current);
+
+                // One swing: its melee bullet hits the creep once, and is gone before a creep that walks in later.
+                var seen = new List<float> { health.Current };
+                CrossPlatformInputManager.SetButtonDown("Action");
+                Engine.RunFrames(2);
+                CrossPlatformInputManager.SetButtonUp("Action");
+                for (int i = 0; i < 90; i++)
+                {
+                    Engine.Step();
+                    if (health.Current != seen[seen.Count - 1]) seen.Add(health.Current);
+                }
+                Assert.Equal(2, seen.Count);
+                Assert.True(seen[1] < full);
+                var later = UnitSpawnMgr.Instance.SpawnCreep(1001, tip.position + new Vector3(0.3f, 0.3f), room, UnitKind.Creep, false);
+                Engine.RunFrames(60);
+                Assert.Equal(full, later.Data.FindComponent<Health2>().Current);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         [Fact]
         public void InTheBasementTheHeroWalksOntoTheShopAndActionOpensIt()
         {
@@ -120,20 +224,8 @@ namespace Rebellion.Tests
 
                 // The stick held towards the shop until the hero stands in its trigger (BasementProp takes a collider
                 // tagged Unit with the hero's UnitController), then Action opens the shop.
-                Transform shop = BasementController.Instance.transform.Find("Interactable/Shop/Trigger");
-                Assert.True(Engine.RunUntil(() =>
-                {
-                    Vector2 way = shop.position - hero.transform.position;
-                    CrossPlatformInputManager.SetAxis("Horizontal", way.normalized.x);
-                    CrossPlatformInputManager.SetAxis("Vertical", way.normalized.y);
-                    return way.magnitude < 0.2f;
-                }, 300));
-                CrossPlatformInputManager.SetAxis("Horizontal", 0f);
-                CrossPlatformInputManager.SetAxis("Vertical", 0f);
-                Engine.RunFrames(2);
-                CrossPlatformInputManager.SetButtonDown("Action");
-                Engine.RunFrames(2);
-                CrossPlatformInputManager.SetButtonUp("Action");
+                WalkTo(hero, BasementController.Instance.transform.Find("Interactable/Shop/Trigger").position);
+                PressAction();
                 Assert.True(Singleton<WindowManager>.Instance.CurrentWindow is WindowBase window && window.WindowType == WindowId.Shop);
             }
             finally
