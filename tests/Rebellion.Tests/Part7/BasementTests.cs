@@ -124,18 +124,16 @@ namespace Rebellion.Tests
             }
         }
 
-        /// <summary>The pet prop opens the pet window once honor 8 is claimed: a cell per pet; the owned pet picked goes to
-        /// the server and follows the hero; a locked one cannot be picked.</summary>
+        /// <summary>The pet prop opens the pet window once honor 8 is claimed: a cell per pet of pets.json; the owned pet
+        /// picked goes to the server and follows the hero; a locked one cannot be picked, and is unlocked for its price.</summary>
         [Fact]
-        public void APetIsPickedThroughThePetWindowAndALockedOneIsRefused()
+        public void APetIsPickedThroughThePetWindowAndALockedOneIsRefusedUntilBought()
         {
             try
             {
                 PlayerData player = EnterBasement(account =>
                 {
                     account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-                    account.Pets[3001] = 1;
-                    account.Pets[3002] = 0;   // held locked (pet/list lists only the pets an account holds)
                 });
                 TapFigure(10001);
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
@@ -158,10 +156,49 @@ namespace Rebellion.Tests
 
                 Transform locked = list.GetChild(2);
                 locked.GetComponent<Toggle>().isOn = true;
-                // The locked pet's panel offers no Select; its cell offers the unlock.
+                // The locked pet's panel offers no Select; its cell offers the unlock, at its price in pets.json (200 gold).
                 Assert.False(window.transform.Find("Panel/PetInfo/SelectButton").gameObject.activeSelf);
                 Assert.True(locked.Find("Locked").gameObject.activeSelf);
                 Assert.Equal(3001, player.FindSelectedPet().HeroId);
+                Tap(locked, "Locked/UnlockButton");
+                Assert.True(Engine.RunUntil(() => player.FindPetById(3002).Level == 1, 30));
+                Assert.Equal((800, 800), (player.Gold, Part7Account.Account.Gold));
+                Assert.False(locked.Find("Locked").gameObject.activeSelf);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The pet in use follows the hero (ai/pet_follow) and, killed, comes back after its RespawnTime with
+        /// its AI on again.</summary>
+        [Fact]
+        public void ThePetFollowsTheHeroAndComesBackAfterItsDeath()
+        {
+            try
+            {
+                EnterBasement(account =>
+                {
+                    account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+                    account.Pets[3001] = 1;
+                    account.SelectedPet = 3001;
+                });
+                TapFigure(10001);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+                UnitController pet = hero.GetComponent<HeroCmp>().HeroUnit.GetController();
+
+                hero.GetComponent<Rigidbody2D>().position += new Vector2(6f, 0f);
+                Assert.True(Engine.RunUntil(() => Vector2.Distance(pet.transform.position, hero.transform.position) < 1f, 300));
+
+                UnitController creep = UnitSpawnMgr.Instance.SpawnCreep(1001, pet.transform.position + new Vector3(1.5f, 0f), MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
+                pet.GetComponent<HurtHealthCmp>().TakeDamage(creep.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                Engine.RunFrames(5);
+                Assert.False(pet.GetComponent<AiBrain>().enabled);
+                Assert.True(Engine.RunUntil(() => pet.GetComponent<AiBrain>().enabled, 60 * 12));
+                Assert.Equal(10, pet.Data.FindComponent<Health2>().Current);
             }
             finally
             {
