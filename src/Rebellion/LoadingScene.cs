@@ -26,7 +26,7 @@ namespace Rebellion
             AssetBundleList = new string[]{ 
                 "common", "weapon", "achievement", "ui", "minimap", "map", "mapconfig",  "hero", 
             "chapterconfig", "ability", "creep", "item", "ability_icon", "pet", "buff_icon", "pet_icon", 
-            "hero_icon", "creep_icon", "sound", "statue", "ai", "dailychallenge","coin_icon","weapon_icon", "bullet"
+            "hero_icon", "creep_icon", "sound", "statue", "ai", "dailychallenge","coin_icon","weapon_icon", "bullet", "boss"
         };
 
             // Everything loaded before is dropped first, so loading starts from an empty set.

@@ -7,6 +7,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using UnityEngine.Bindings;
 
 namespace UnityEngine
 {
@@ -49,17 +50,20 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
-                    if (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) yield return f;
+                    if (f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(NativeNameAttribute), false)) yield return f;
                 }
             }
         }
+
+        /// <summary>The name a field is serialized under: an engine value type's native name (Rect's x, y, width, height).</summary>
+        internal static string SerializedName(FieldInfo f) => f.GetCustomAttribute<NativeNameAttribute>()?.Name ?? f.Name;
 
         static void Populate(object obj, JsonElement element)
         {
             if (element.ValueKind != JsonValueKind.Object) return;
             foreach (FieldInfo f in SerializedFields(obj.GetType()))
             {
-                if (!element.TryGetProperty(f.Name, out JsonElement value)) continue;
+                if (!element.TryGetProperty(SerializedName(f), out JsonElement value)) continue;
                 try
                 {
                     object current = f.GetValue(obj);
@@ -109,7 +113,7 @@ namespace UnityEngine
             w.WriteStartObject();
             foreach (FieldInfo f in SerializedFields(obj.GetType()))
             {
-                w.WritePropertyName(f.Name);
+                w.WritePropertyName(SerializedName(f));
                 WriteValue(w, f.GetValue(obj), f.FieldType);
             }
             w.WriteEndObject();
@@ -146,5 +150,16 @@ namespace UnityEngine
             }
             WriteObject(w, value);
         }
+    }
+}
+
+namespace UnityEngine.Bindings
+{
+    /// <summary>The name under which the engine serializes a field of its own types.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class NativeNameAttribute : Attribute
+    {
+        public NativeNameAttribute(string name) { Name = name; }
+        public string Name { get; }
     }
 }

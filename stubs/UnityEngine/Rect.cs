@@ -1,13 +1,17 @@
 // Stand-in for UnityEngine.Rect: 2D rectangle value.
 using System;
 using System.Globalization;
+using UnityEngine.Bindings;
 
 namespace UnityEngine
 {
     [Serializable]
     public struct Rect : IEquatable<Rect>
     {
-        float m_XMin, m_YMin, m_Width, m_Height;
+        [NativeName("x")] float m_XMin;
+        [NativeName("y")] float m_YMin;
+        [NativeName("width")] float m_Width;
+        [NativeName("height")] float m_Height;
 
         public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
         public Rect(Vector2 position, Vector2 size) { m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y; }

@@ -1,10 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Text.Json;
-using Rebellion.Danmaku;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -12,19 +6,17 @@ namespace Rebellion.Tests
 {
     /// <summary>
     /// A boss room of a new run: the boss prefabs of src/Resources/boss placed as MapSystem.SpawnBoss
-    /// places them, and the bullet prefabs their abilities fire.
+    /// places them.
     /// </summary>
     internal static class BossScene
     {
         /// <summary>
-        /// A new run in the Game scene (GameSceneSetup.NewRun: the hero spawned into
-        /// GameController, chapter 1-0 built) with the bullet prefab of the boss's rings. Returns
-        /// the room the hero is in.
+        /// A new run in the Game scene (GameSceneSetup.NewRun: the hero spawned into GameController, chapter 1-0 built).
+        /// Returns the room the hero is in.
         /// </summary>
         public static Room NewRun()
         {
             GameSceneSetup.NewRun();
-            RegisterBullets(16136);
             return MapSystem.Instance2.Maps.CurrentRoom;
         }
 
@@ -36,7 +28,6 @@ namespace Rebellion.Tests
         public static Room BossRoom()
         {
             NewRun();
-            BeeBossPrefab();
             MapSystem maps = MapSystem.Instance2;
             foreach (int lower in new[] { 0, 1 })
             {
@@ -48,10 +39,11 @@ namespace Rebellion.Tests
             return maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Boss);
         }
 
-        /// <summary>The bee boss placed in the room as MapSystem.SpawnBoss places a chapter's boss.</summary>
-        public static BeeBossController SpawnBee(Vector3 position, int health = 600)
+        /// <summary>The bee boss (boss/BeeQueenBoss: one body organ with 13 abilities and eight danmaku emitters) placed
+        /// in the room as MapSystem.SpawnBoss places a chapter's boss.</summary>
+        public static BeeBossController SpawnBee(Vector3 position)
         {
-            var boss = Spawn<BeeBossController>(BeeBossPrefab(health), position);
+            var boss = Spawn<BeeBossController>(Load("boss/BeeQueenBoss"), position);
             Engine.RunFrames(10);
             return boss;
         }
@@ -90,78 +82,7 @@ namespace Rebellion.Tests
             return count;
         }
 
-        /// <summary>The bee boss (boss/BeeQueenBoss): one body organ with 13 abilities and eight danmaku emitters.</summary>
-        public static GameObject BeeBossPrefab(int health = 600)
-        {
-            // The volley's bullets orbit the body that they are parented to as they fly.
-            RegisterBullet(Part5World.BulletPrefab("Bullet16075")).AddComponent<CircularMove>();
-            RegisterBullets(16067);
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-            GameObject prefab = Load("boss/BeeQueenBoss");
-            prefab.GetComponent<BossUnitCmp>().Health = health;
-            return prefab;
-        }
-
-        /// <summary>
-        /// A prefab of src/Resources. The JsonUtility stand-in reads no Rect (its fields are not serialized): until it
-        /// does, the Rect fields that the file gives (a boss's MoveSpace, as x, y, width, height) are set here.
-        /// </summary>
-        internal static GameObject Load(string path)
-        {
-            GameObject prefab = Resources.Load<GameObject>(path);
-            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.dataPath, path + ".prefab"))))
-                ReadRects(prefab.transform, doc.RootElement);
-            return prefab;
-        }
-
-        private static void ReadRects(Transform at, JsonElement element)
-        {
-            foreach (JsonProperty property in element.EnumerateObject())
-            {
-                if (property.Name == "children")
-                    foreach (JsonProperty child in property.Value.EnumerateObject())
-                        ReadRects(at.Find(child.Name), child.Value);
-                else if (property.Value.ValueKind == JsonValueKind.Object)
-                    foreach (Component component in at.GetComponents<Component>().Where(c => c.GetType().Name == property.Name))
-                        foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.FieldType == typeof(Rect)))
-                            if (property.Value.TryGetProperty(field.Name, out JsonElement r))
-                                field.SetValue(component, new Rect(r.GetProperty("x").GetSingle(), r.GetProperty("y").GetSingle(), r.GetProperty("width").GetSingle(), r.GetProperty("height").GetSingle()));
-            }
-        }
-
-        /// <summary>Registers a bullet prefab under its name in the bullet bundle; returns it.</summary>
-        internal static GameObject RegisterBullet(GameObject prefab)
-        {
-            Engine.RegisterAsset("bullet/" + prefab.name, prefab);
-            return prefab;
-        }
-
-        /// <summary>Registers a plain (linear) bullet prefab for each id.</summary>
-        internal static void RegisterBullets(params int[] ids)
-        {
-            foreach (int id in ids)
-                RegisterBullet(Part5World.BulletPrefab("Bullet" + id));
-        }
-
-        /// <summary>A creep-team danmaku component on the owner with the given emitters.</summary>
-        internal static void Danmakus(GameObject owner, IEnumerable<DanmakuConfig> danmakus)
-        {
-            var danmaku = owner.AddComponent<DanmakuCmp>();
-            danmaku.Team = UnitKind.Creep;
-            danmaku.Danmakus = danmakus.ToList();
-        }
-
-        /// <summary>A creep-team danmaku component with count emitters of the named danmaku, all at the owner.</summary>
-        internal static void Danmakus(GameObject owner, int count, string name) =>
-            Danmakus(owner, Enumerable.Range(0, count).Select(_ => new DanmakuConfig { DanmakuName = name, Center = owner.transform }));
-
-        /// <summary>A new prefab object under the parent.</summary>
-        internal static GameObject Child(GameObject parent, string name)
-        {
-            GameObject child = Engine.CreatePrefab(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
+        /// <summary>A prefab of src/Resources.</summary>
+        internal static GameObject Load(string path) => Resources.Load<GameObject>(path);
     }
 }

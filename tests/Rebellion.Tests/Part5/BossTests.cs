@@ -64,7 +64,7 @@ namespace Rebellion.Tests
         {
             Room room = BossScene.NewRun();
             Unit2 hero = GameController.Instance.HeroEntity;
-            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center, 600);
+            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center);
             BossScene.Meet(boss);
             var hurt = boss.Organ(0).GetComponent<BossHurtCmp>();
 
@@ -92,7 +92,7 @@ namespace Rebellion.Tests
         {
             Room room = BossScene.NewRun();
             Unit2 hero = GameController.Instance.HeroEntity;
-            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center, 600);
+            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center);
             BossScene.Meet(boss);
             var died = new List<BossController>();
             boss.Died += died.Add;

@@ -19,7 +19,7 @@ namespace Rebellion.Tests
                 Transform hero = GameController.Instance.HeroEntity.GetController().transform;
                 Vector2 heroAt = hero.position;
                 // Placed as MapSystem.SpawnBoss places it, JumpDistance (7) from the hero.
-                var boss = BossScene.Spawn<MillipedeBossController>(MillipedePrefab(), heroAt + new Vector2(7f, 0f));
+                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), heroAt + new Vector2(7f, 0f));
                 Engine.RunFrames(10);
                 BossScene.Meet(boss);
                 Assert.True(boss.IsAwake);
@@ -61,21 +61,6 @@ namespace Rebellion.Tests
             {
                 GameSceneSetup.End();
             }
-        }
-
-        /// <summary>
-        /// The millipede (boss/MillipedeBoss) with the bullets it fires: the barrage's bullet is a parabola that bursts
-        /// into a ring where it lands.
-        /// </summary>
-        private static GameObject MillipedePrefab()
-        {
-            GameObject barrage = BossScene.RegisterBullet(Part5World.BulletPrefab<ParabolaMove>("Bullet16136"));
-            BossScene.Child(barrage, "Skeleton").AddComponent<Spine.Unity.SkeletonAnimation>();
-            BossScene.Danmakus(barrage, 9, "millipede_ring");
-            BossScene.RegisterBullets(16067, 16075);
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-            return BossScene.Load("boss/MillipedeBoss");
         }
     }
 }

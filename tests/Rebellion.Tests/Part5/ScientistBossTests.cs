@@ -19,7 +19,7 @@ namespace Rebellion.Tests
                 Room room = BossScene.NewRun();
                 // Placed as MapSystem.SpawnBoss places a chapter's boss, the hero by the room's left wall (out of the mirrors' reach).
                 GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position = room.WorldBounds.center + new Vector2(-6f, 0f);
-                var boss = BossScene.Spawn<ScientistBossController>(ScientistPrefab(), room.WorldBounds.center + new Vector2(1f, 0f));
+                var boss = BossScene.Spawn<ScientistBossController>(BossScene.Load("boss/ScientistBoss"), room.WorldBounds.center + new Vector2(1f, 0f));
                 Engine.RunFrames(10);
                 var body = boss.Organ(0);
                 Assert.True(body.Unit.Controller.Data.HasStatus(UnitState2.DamageImmue));
@@ -86,21 +86,6 @@ namespace Rebellion.Tests
                 if (rank >= 19903 && rank <= 19906 || rank == 16109 || rank == 16112) knives.Add(unit);
             }
             return knives;
-        }
-
-        /// <summary>The scientist (boss/ScientistBoss), with the bullets and effect its mirrors and knives use.</summary>
-        private static GameObject ScientistPrefab()
-        {
-            BossScene.RegisterBullets(16119, 16112, 16113);
-            // The tracking knife circles the boss and fires at the hero; the triangle's bullets circle their creep.
-            GameObject track = BossScene.RegisterBullet(Part5World.BulletPrefab("Bullet16109"));
-            track.AddComponent<CircularMove>();
-            BossScene.Danmakus(track, 2, "scientist_knife");
-            BossScene.RegisterBullet(Part5World.BulletPrefab("Bullet16111")).AddComponent<CircularMove>();
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("creep");
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-            return BossScene.Load("boss/ScientistBoss");
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Rebellion.Tests
             {
                 Room room = BossScene.NewRun();
                 Unit2 hero = GameController.Instance.HeroEntity;
-                var boss = BossScene.Spawn<SpiderManBoss>(SpiderManPrefab(), room.WorldBounds.center + new Vector2(6f, 0f));
+                var boss = BossScene.Spawn<SpiderManBoss>(BossScene.Load("boss/SpiderManBoss"), room.WorldBounds.center + new Vector2(6f, 0f));
                 var animation = boss.Organ(0).GetComponentInChildren<AnimationController>();
                 record = () =>
                 {
@@ -86,17 +86,5 @@ namespace Rebellion.Tests
 
         private static int Spawned(int id) =>
             Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>(true).Count(b => b.Controller.Data.Rank == id);
-
-        /// <summary>
-        /// The spider-man boss (boss/SpiderManBoss: one body organ that starts burrowed, four danmaku emitters and a
-        /// silk emitter) and the bullets its phase-0 abilities fire.
-        /// </summary>
-        private static GameObject SpiderManPrefab()
-        {
-            BossScene.RegisterBullets(16121, 16123, 16124);
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-            return BossScene.Load("boss/SpiderManBoss");
-        }
     }
 }
