@@ -41,7 +41,7 @@ namespace Rebellion.Tests
             Part5World.Reset();
             var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
             UnitController creep = Creep(new Vector3(2f, 0f, 0f), 30);
-            BulletCmp bullet = Fire(16136, hero, Vector3.zero, Vector2.right, 10f);
+            BulletCmp bullet = Fire(16137, hero, Vector3.zero, Vector2.right, 10f);
 
             HitResult result = bullet.GetComponent<BulletCollisionCmp>().Collision(creep.GetComponent<Collider2D>());
             Engine.RunFrames(1);
@@ -57,7 +57,7 @@ namespace Rebellion.Tests
             Part5World.Reset();
             var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
             UnitController friend = Creep(new Vector3(2f, 0f, 0f), 30, UnitKind.Hero);
-            BulletCmp bullet = Fire(16136, hero, Vector3.zero, Vector2.right, 10f);
+            BulletCmp bullet = Fire(16137, hero, Vector3.zero, Vector2.right, 10f);
 
             Assert.Equal(HitResult.NotHit, bullet.GetComponent<BulletCollisionCmp>().Collision(friend.GetComponent<Collider2D>()));
             Assert.Equal(30, friend.GetComponent<HealthCmp>().UnitData.Current);
@@ -94,7 +94,7 @@ namespace Rebellion.Tests
             UnitController first = Creep(new Vector3(2f, 0f, 0f), 30);
             Creep(new Vector3(2f, 6f, 0f), 30);
             UnitController near = Creep(new Vector3(2f, -3f, 0f), 30);
-            BulletCmp bullet = Fire(16136, hero, new Vector3(2f, 0f, 0f), Vector2.right, 10f);
+            BulletCmp bullet = Fire(16137, hero, new Vector3(2f, 0f, 0f), Vector2.right, 10f);
             bullet.EnableChaining();
             bullet.GetComponent<BulletUnitCollisionCmp>().FindDamagedUnitCmp();
 
@@ -122,8 +122,8 @@ namespace Rebellion.Tests
             Part5World.Reset();
             var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
             Collider2D wall = Wall(new Vector3(3f, 0f, 0f));
-            BulletCmp plain = Fire(16136, hero, new Vector3(2.4f, 0f, 0f), Vector2.right, 10f);
-            BulletCmp bouncing = Fire(16136, hero, new Vector3(2.4f, 0.5f, 0f), Vector2.right, 10f);
+            BulletCmp plain = Fire(16137, hero, new Vector3(2.4f, 0f, 0f), Vector2.right, 10f);
+            BulletCmp bouncing = Fire(16137, hero, new Vector3(2.4f, 0.5f, 0f), Vector2.right, 10f);
             bouncing.EnableBounce();
 
             Assert.Equal(HitResult.Hitted, plain.GetComponent<BulletCollisionCmp>().Collision(wall));

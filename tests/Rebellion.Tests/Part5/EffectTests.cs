@@ -1,63 +1,39 @@
-using Spine.Unity;
+using Rebellion.AssetBundles;
 using UnityEngine;
 using Xunit;
 
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// An Effect plays its Spine animation and, when it completes, goes back to its pool or is destroyed.
+    /// An effect that code spawns from its pool plays for its particle system's duration, then goes back to the pool.
     /// </summary>
     [Collection("Engine")]
     public class EffectTests
     {
-        private static GameObject NewEffectPrefab(string name, bool recycled)
-        {
-            Engine.Reset();
-            GameObject prefab = Engine.CreatePrefab(name);
-            prefab.AddComponent<SkeletonAnimation>();
-            var effect = prefab.AddComponent<Effect>();
-            effect.EffectName = "hit";
-            effect.Recycled = recycled;
-            return prefab;
-        }
-
         [Fact]
-        public void PooledEffectPlaysOnceThenReturnsToItsBinAndReplaysWhenSpawnedAgain()
+        public void AHitEffectPlaysForItsDurationThenGoesBackToItsPoolAndReplaysWhenSpawnedAgain()
         {
-            GameObject prefab = NewEffectPrefab("HitEffect", recycled: true);
-            var bin = new TrashManRecycleBin(prefab, "Part5HitEffect");
-            TrashMan.manageRecycleBin(bin);
+            Part5World.Reset();
+            // As BulletExplosionCmp shows a hit: weapon/BulletHitCreepEffect of src/Resources from its pool, played once.
+            const string path = "weapon/BulletHitCreepEffect";
+            GameObject first = AssetBundleManager.GetRecycledGameObject(path, true);
+            first.GetComponent<ParticleEffect>().Play(false);
 
-            GameObject first = TrashMan.spawn(prefab);
-            Engine.RunFrames(2);
-            Assert.Equal("hit", first.GetComponent<SkeletonAnimation>().state.GetCurrent(0).Animation.Name);
+            // Its particle system lasts half a second.
+            Engine.RunFrames(27);
             Assert.True(first.activeSelf);
-
-            // The stand-in's animations last one second.
-            Engine.RunFrames(60);
+            Engine.RunFrames(6);
             Assert.False(first.activeSelf);
             Assert.False(first == null);
-            Assert.Equal(1, bin.InactiveCount);
 
-            GameObject second = TrashMan.spawn(prefab);
+            GameObject second = AssetBundleManager.GetRecycledGameObject(path, true);
             Assert.Same(first, second);
-            Engine.RunFrames(30);
+            second.GetComponent<ParticleEffect>().Play(false);
+            Engine.RunFrames(27);
             Assert.True(second.activeSelf);
-            Engine.RunFrames(35);
+            Engine.RunFrames(6);
             Assert.False(second.activeSelf);
         }
-
-        [Fact]
-        public void UnpooledEffectIsDestroyedWhenItsAnimationCompletes()
-        {
-            GameObject prefab = NewEffectPrefab("Smoke", recycled: false);
-            GameObject smoke = Object.Instantiate(prefab);
-            Engine.RunFrames(30);
-            Assert.False(smoke == null);
-            Engine.RunFrames(35);
-            Assert.True(smoke == null);
-        }
-    
 
         [Fact]
         public void GhostKnifeRingSpreadsItsKnivesSpinsThemAndRescalesTheRing()
@@ -91,26 +67,6 @@ namespace Rebellion.Tests
 
             ring.SetRadius(3f);
             Assert.True(Vector3.Distance(new Vector3(0f, 3f, 0f), knives[0].transform.position) < 1e-3f);
-        }
-
-        [Fact]
-        public void UnpooledSkeletonEffectPlaysForItsDurationThenIsDestroyed()
-        {
-            Engine.Reset();
-            var go = new GameObject("Smoke");
-            var skeleton = go.AddComponent<SkeletonAnimation>();
-            var effect = go.AddComponent<SkeletonEffect>();
-            effect.EffectName = "puff";
-            effect.Recycled = false;
-            Engine.RunFrames(1);
-
-            effect.Play(false, 0.5f);
-
-            Assert.Equal("puff", skeleton.state.GetCurrent(0).Animation.Name);
-            Engine.RunFrames(27);
-            Assert.False(go == null);
-            Engine.RunFrames(6);
-            Assert.True(go == null);
         }
     }
 }

@@ -20,30 +20,11 @@ namespace Rebellion.Tests
             }
             Root = new GameObject("Units").transform;
             Singleton<UnitSpawnRoot>.Instance.SetRoot(Root);
-            // The bullets (16136, 16101, 16150) and the hit effect come from src/Resources.
+            // The bullets and the hit effect come from src/Resources.
             GameSceneSetup.RefreshPools();
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("weapon");
             Engine.RunFrames(2);
-        }
-
-        public static GameObject BulletPrefab(string name) => BulletPrefab<LinearMove>(name);
-
-        public static GameObject BulletPrefab<TMove>(string name) where TMove : BaseMove
-        {
-            GameObject prefab = Engine.CreatePrefab(name);
-            prefab.AddComponent<Rigidbody2D>();
-            prefab.AddComponent<CircleCollider2D>();
-            prefab.AddComponent<UnitModifierCmp>();
-            prefab.AddComponent<UnitController>();
-            prefab.AddComponent<LifeTimeCmp>();
-            prefab.AddComponent<BulletDieCmp>();
-            prefab.AddComponent<TMove>();
-            prefab.AddComponent<BulletCmp>();
-            prefab.AddComponent<BulletCollisionCmp>();
-            prefab.AddComponent<BulletUnitCollisionCmp>();
-            prefab.AddComponent<BulletObjectCollisionCmp>();
-            return prefab;
         }
 
         public static Transform Root;

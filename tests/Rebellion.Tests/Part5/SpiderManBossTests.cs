@@ -50,7 +50,7 @@ namespace Rebellion.Tests
                         aimed.Add(b);
                         headings.Add(Vector2.Angle(b.MoveBehaviour.GetVelocity(), heroCenter - (Vector2)b.transform.position));
                     }
-                    sector.AddRange(Live(16136).Except(sector));
+                    sector.AddRange(Live(16137).Except(sector));
                     return new[] { "attack1", "attack3", "attack5" }.All(played.Contains) && played.Last() == "move";
                 }, 1800));
                 string[] run = played.Skip(2).ToArray();
