@@ -24,6 +24,8 @@ namespace Rebellion.Tests
         public void ARunPlaysEachGroupOfThePhaseOnceOneAfterAnother()
         {
             Room room = BossScene.NewRun();
+            // The hero stands well away from the boss, out of its bullets' reach (a hero that dies pauses the game).
+            GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position = room.WorldBounds.center + new Vector2(-30f, 0f);
             BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center);
             // Phase 0 holds the groups {0} (the volley) and {2} (the roll); the turn settles after
             // the body's four shielded seconds. The boss is not awake, so only this run plays.

@@ -62,5 +62,33 @@ namespace Rebellion.Tests
                 GameSceneSetup.End();
             }
         }
+
+        [Fact]
+        public void TheMillipedesTunnelToTheMiddleOfItsSpaceComesUpThere()
+        {
+            try
+            {
+                Room room = BossScene.NewRun();
+                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
+                Engine.RunFrames(10);
+                var body = boss.Organ(0);
+                var model = body.GetComponentInChildren<AnimationController>(true).gameObject;
+
+                // Ability 6 (from phase 1 on): it dives ("attack"), tunnels underground to the cell at the middle of its
+                // move space and comes up there ("attack2").
+                bool done = false, under = false;
+                boss.UseAbility(6).Then(() => done = true);
+                Assert.True(Engine.RunUntil(() => { under |= !model.activeSelf; return done; }, 600));
+                Assert.True(under);
+                Assert.True(model.activeSelf);
+                CellGrid layout = MapSystem.Instance2.Layout;
+                Vector2 middle = layout.ToWorld(layout.ToCell(boss.GetMoveSpaceInWorld().center));
+                Assert.InRange(Vector2.Distance(body.transform.position, middle), 0f, 0.01f);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
     }
 }
