@@ -64,48 +64,20 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void KilledCreepsJoinTheCollectionAndPayTheirRewardOnce()
-        {
-            PlayerData player = Part7Account.SignIn();
-            var collections = new CollectionManager();
-            ModuleLocator.Unregister<CollectionManager>(); ModuleLocator.Register(collections);
-
-            collections.IncrementCreep(1001);
-            collections.IncrementCreep(1001);
-            collections.SubmitPendingCreeps();
-            Engine.RunFrames(5);
-            player.RequestMonsterList();
-            Engine.RunFrames(5);
-            Assert.True(collections.IsCreepOwned(1001));
-            Assert.Equal(2, collections.GetCreepState(1001).PlayerKills);
-            var rewards = new List<int>();
-
-            var entry = new CollectionItem<int>(1001, true, false, null, "", "");
-            player.AwardMonster(entry, (gold, diamond) => rewards.Add(gold));
-            Engine.RunFrames(5);
-            player.AwardMonster(entry, (gold, diamond) => rewards.Add(gold));
-            Engine.RunFrames(5);
-
-            Assert.Equal(new[] { 20 }, rewards);
-            Assert.Equal(1020, player.Gold);
-            Assert.True(collections.GetCreepState(1001).IsDiscovered);
-        }
-
-        [Fact]
         public void TheForgeBuildsForGoldAndPartsAtTheItemsQualityPrice()
         {
-            // Weapon 11001 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first
+            // Weapon 11002 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first
             // forge column: 100 gold and 5 weapon parts.
             PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Parts["weapon"] = 5);
             bool unlocked = false, built = false;
 
             // An id in no table, and an unlock of an item unlocked already, are refused.
             player.UnlockSmithyItem(0, 99999, () => unlocked = true);
-            player.UnlockSmithyItem(0, 11001, () => unlocked = true);
+            player.UnlockSmithyItem(0, 11002, () => unlocked = true);
             Engine.RunFrames(3);
             Assert.False(unlocked);
             player.IsSmithyBuildPending = true;
-            player.BuildSmithyItem(0, 11001, () => built = true);
+            player.BuildSmithyItem(0, 11002, () => built = true);
             Engine.RunUntil(() => built, 10);
 
             Assert.Equal(900, player.Gold);
@@ -116,7 +88,7 @@ namespace Rebellion.Tests
             // No parts are left: the next build is refused.
             built = false;
             player.IsSmithyBuildPending = true;
-            player.BuildSmithyItem(0, 11001, () => built = true);
+            player.BuildSmithyItem(0, 11002, () => built = true);
             Engine.RunFrames(3);
             Assert.False(built);
             Assert.Equal(900, Part7Account.Account.Gold);
@@ -127,23 +99,23 @@ namespace Rebellion.Tests
         {
             PlayerData player = Part7Account.SignIn(server =>
             {
-                Part7Account.Account.Heroes[1] = 1;
-                Part7Account.Account.HeroParts[1] = 5;
+                Part7Account.Account.Heroes[10001] = 1;
+                Part7Account.Account.HeroParts[10001] = 5;
                 Part7Account.Account.Pets[3001] = 1;
             });
             Assert.Equal(100, player.FindPetById(3001).SkillIds[1]);
             int done = 0;
 
-            player.UpgradeHero(1, () => done++);
+            player.UpgradeHero(10001, () => done++);
             Engine.RunUntil(() => done == 1, 10);
             player.UpgradePet(3001, () => done++);
             Engine.RunUntil(() => done == 2, 10);
 
-            Assert.Equal(2, player.FindHeroById(1).Level);
+            Assert.Equal(2, player.FindHeroById(10001).Level);
             Assert.Equal(2, player.FindPetById(3001).Level);
             Assert.Equal(800, player.Gold);
             Assert.Equal(800, Part7Account.Account.Gold);
-            Assert.Equal(0, player.HeroPartsCounts[1]);
+            Assert.Equal(0, player.HeroPartsCounts[10001]);
         }
 
         [Fact]

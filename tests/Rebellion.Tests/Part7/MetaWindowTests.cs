@@ -105,26 +105,36 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void TheCollectionsWindowShowsTheWeaponsCollected()
+        public void TheCollectionsWindowShowsTheCreepsAndWeaponsCollectedAndPaysACreepOnce()
         {
             try
             {
-                Basement(account => Honors(account, 15));
-                ModuleLocator.Get<CollectionManager>().AddWeapon(11001);
+                PlayerData player = Basement(account => Honors(account, 15));
+                var collections = ModuleLocator.Get<CollectionManager>();
+                collections.IncrementCreep(1001);
+                collections.IncrementCreep(1001);
+                collections.SubmitPendingCreeps();
+                collections.AddWeapon(11001);
+                Engine.RunFrames(3);
+                player.RequestMonsterList();
+                Engine.RunFrames(3);
                 GameObject window = Prop("Collections");
+                Engine.RunFrames(3);
+
+                // The first creep shows at once; its reward (20 gold) is paid as it shows, and once.
+                var creep = window.transform.Find("Panel/Creep/Info").GetComponent<CreepInfoUI>();
+                Assert.Equal("[creep_1001]", creep.Name);
+                Tap(window.transform, "Panel/Creep/Info/Award");
+                Engine.RunFrames(3);
+                Assert.Equal(1020, player.Gold);
+                Assert.Equal(new[] { "[creep_1001] 2", "[creep_1002] unknown" }, Shown(window.transform.Find("Panel/Creep/List/Content"),
+                    () => creep.Name + (creep.UnknownGO.activeSelf ? " unknown" : " " + creep.PlayerKills)));
 
                 Tap(window.transform, "Tabs/WeaponToggle");
-                var info = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
-                Transform cells = window.transform.Find("Panel/Weapon/List/Content");
-                var shown = new List<string>();
-                foreach (Transform cell in cells)
-                {
-                    Tap(cell, "");
-                    shown.Add(info.Name + (info.UnknownGO.activeSelf ? " unknown" : ""));
-                }
-
+                var weapon = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
-                Assert.Equal(new[] { "[weapon_11001]", "[weapon_12000] unknown" }, shown);
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
+                    () => weapon.Name + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
             }
             finally
             {
@@ -154,6 +164,42 @@ namespace Rebellion.Tests
                 Assert.Equal(900, player.Gold);
                 Assert.Equal(3, player.WeaponParts);
                 Assert.False(player.IsSmithyBuildPending);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The rifle 11001 (UnlockType 3, open from the start) waits in the forge for its card: refused without it,
+        /// unlocked for upgrade.json's diamonds once the shop's day card is bought.</summary>
+        [Fact]
+        public void TheForgeUnlocksAWeaponOnceItsCardIsBought()
+        {
+            try
+            {
+                PlayerData player = Basement(account => Honors(account, 2));
+                ForgeWindow._selectPanel = -1;
+                GameObject forge = Prop("Forge");
+                ForgeCellIndexCallback rifle = forge.GetComponentsInChildren<ForgeCellIndexCallback>().Single(c => c.CellIndex == 2);
+                Assert.Equal(11001, Singleton<NpcChoicePool>.Instance.GetEntryAt(2).Id);
+                Assert.Equal(ForgeItemState.Open, Singleton<NpcChoicePool>.Instance.GetEntryAt(2).State);
+                Tap(rifle.transform, "");
+                Tap(forge.transform, "RightPanel/WeaponPanel/UnlockButton");
+                Assert.Equal(LocalizationManager.Translate("tips_insufficient_scroll"), UnityEngine.Object.FindObjectOfType<Toast>().transform.Find("Message").GetComponent<Text>().text);
+
+                // The shop's day card (its buy call, as the shop window's offer makes it) brings the rifle's card.
+                var shop = ModuleLocator.Get<ShopManager2>();
+                List<ShopOffer> offers = null;
+                shop.RequestList(list => offers = list);
+                Engine.RunUntil(() => offers != null, 10);
+                shop.BuyItem(21, rewards => { });
+                Assert.True(Engine.RunUntil(() => player.WeaponCardIds.Contains(11001), 10));
+                Assert.Equal(95, player.Diamond);
+                Tap(forge.transform, "RightPanel/WeaponPanel/UnlockButton");
+                Assert.True(Engine.RunUntil(() => Part7Account.Account.SmithyWeapons.Contains(11001), 30));
+                Assert.Equal(85, player.Diamond);
+                Assert.Contains(11001, Singleton<NpcChoicePool>.Instance.WeaponIds);
             }
             finally
             {
@@ -203,8 +249,10 @@ namespace Rebellion.Tests
                 Assert.Equal("10", window.transform.Find("Soul/Amount").GetComponent<Text>().text);
                 Assert.Equal(110, player.Diamond);
                 Assert.False(prop.IsRewardReady);
-                UnityEngine.Object.Destroy(window);
+                // Closed by its button once the HUD has slid away; the prop then gives nothing more today.
                 Engine.RunFrames(30);
+                Tap(window.transform, "CloseButton");
+                Assert.True(window == null);
                 Assert.Null(Prop("DailyReward"));
                 Assert.Equal(110, player.Diamond);
             }
@@ -246,7 +294,7 @@ namespace Rebellion.Tests
             try
             {
                 PlayerData player = Basement(account => account.Medal = 12);
-                GameUI.Instance.OnClickRongYao();
+                GameUI.Instance.transform.Find("TopPanel/Rongyao").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 Engine.Step();
                 Transform list = Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("Scroll View/Viewport/Content/Right/list");
 
@@ -309,6 +357,18 @@ namespace Rebellion.Tests
             Engine.RunFrames(3);
             WindowBase window = Singleton<WindowManager>.Instance.CurrentWindow;
             return window ? window.gameObject : null;
+        }
+
+        /// <summary>Each cell of a list tapped in turn, and what the info panel then shows.</summary>
+        private static List<string> Shown(Transform cells, Func<string> info)
+        {
+            var shown = new List<string>();
+            foreach (Transform cell in cells)
+            {
+                Tap(cell, "");
+                shown.Add(info());
+            }
+            return shown;
         }
 
         private static string Price(ShopItem item) => item.transform.Find("bar/price").GetComponent<TMPro.TextMeshProUGUI>().text;
