@@ -130,9 +130,11 @@ namespace Rebellion.Tests
                 Assert.Equal(new[] { "[creep_1001] 2", "[creep_1002] unknown" }, Shown(window.transform.Find("Panel/Creep/List/Content"),
                     () => creep.Name + (creep.UnknownGO.activeSelf ? " unknown" : " " + creep.PlayerKills)));
 
+                // The tabs are one group: the weapon tab on turns the creep tab off, and its panel goes.
                 Tap(window.transform, "Tabs/WeaponToggle");
                 var weapon = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
+                Assert.False(window.transform.Find("Panel/Creep").gameObject.activeSelf);
                 Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
                     () => weapon.Name + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
             }
@@ -274,6 +276,8 @@ namespace Rebellion.Tests
                 });
                 GameObject window = Prop("DailyChallenge");
                 Assert.Equal(ChallengeClient.FormatDate(ServerSettings.ServerTime), window.transform.Find("HeroListPanel/LookTime").GetComponent<Text>().text);
+                // No result today: the own row shows no rank award, and the day's board is laid out (at least 10 rows).
+                Assert.True(window.transform.Find("HeroListPanel/VerticalScroll/Content").childCount >= 10);
 
                 Tap(window.transform, "RightPanel/StartButton");
                 Engine.RunFrames(60);
@@ -281,6 +285,75 @@ namespace Rebellion.Tests
                 Assert.Equal(0, player.Ticket);
                 Assert.Equal(GameMode.Daily, GameController.Instance.GameMode);
                 Assert.True(BasementController.Instance == null);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The day's board ranks the accounts' results; yesterday's rank award is taken as the window opens, and the
+        /// task award of three runs from its button, once.</summary>
+        [Fact]
+        public void TheDailyChallengeWindowRanksTheDaysResultsAndPaysItsAwards()
+        {
+            try
+            {
+                string today = ChallengeClient.FormatDate(DateTime.UtcNow), yesterday = ChallengeClient.FormatDate(DateTime.UtcNow.AddDays(-1));
+                PlayerData player = Basement(account =>
+                {
+                    Honors(account, 10);
+                    // Another device's guest played better today and worse yesterday.
+                    string other = GameServer.Current.Handle("/api/login/guest", new Dictionary<string, string> { { "guest", "other device" } }).Split('"')[7];
+                    GameServer.Current.FindAccount(other).ChallengeDays[today] = new GameServer.ChallengeDay { Score = 5, UseTime = 80, Runs = 1 };
+                    GameServer.Current.FindAccount(other).ChallengeDays[yesterday] = new GameServer.ChallengeDay { Score = 1, UseTime = 20, Runs = 1 };
+                    account.ChallengeDays[today] = new GameServer.ChallengeDay { Score = 4, UseTime = 60, Runs = 3 };
+                    account.ChallengeDays[yesterday] = new GameServer.ChallengeDay { Score = 2, UseTime = 90, Runs = 1 };
+                });
+                Prop("DailyChallenge");
+                Transform window = UnityEngine.Object.FindObjectOfType<DailyChallengeUI>().transform;
+                Assert.Equal(new[] { "1 Guest10002 5", "2 Guest10001 4" }, window.Find("HeroListPanel/VerticalScroll/Content").Cast<Transform>().Take(2)
+                    .Select(row => row.Find("No/Text").GetComponent<Text>().text + " " + row.Find("Name").GetComponent<Text>().text + " " + row.Find("Score").GetComponent<Text>().text));
+                Assert.Equal(150, player.Diamond);
+
+                Tap(window, "RightPanel/Reward/Button");
+                Tap(window, "RightPanel/Reward/Button");
+                Engine.RunFrames(3);
+                Assert.Equal((1200, 150), (Part7Account.Account.Gold, Part7Account.Account.Diamond));
+                Assert.Equal(1200, player.Gold);
+                Assert.False(window.Find("RightPanel/Reward/Button").gameObject.activeSelf);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The normal reward chest opens for its box coins and shows its rewards; with too few coins left it stays shut.</summary>
+        [Fact]
+        public void ARewardChestOpensForItsBoxCoins()
+        {
+            try
+            {
+                PlayerData player = Basement(account =>
+                {
+                    account.NormalBoxCoin = 40;
+                    // The server's settings, as Launcher fetches them at the title, give the chests' costs.
+                    ModuleLocator.Get<LoginManager>().FetchConfig(null);
+                });
+                var chest = BasementController.Instance.transform.Find("RChest1").GetComponent<RChestController>();
+                // The chest's bar counts the coins against the cost the server's settings give.
+                Assert.Equal("40/30", chest.transform.Find("ItemRoot/Canvas/Image/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+                chest.OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Engine.RunFrames(3);
+                Assert.Equal(WindowId.OpenBox, Singleton<WindowManager>.Instance.CurrentWindow.WindowType);
+                Assert.Equal((10, 1100, 5), (player.NormalBoxCoin, player.Gold, player.HeroPartsCounts[10001]));
+
+                Singleton<WindowManager>.Instance.CurrentWindow.CloseWindow();
+                Engine.RunFrames(30);
+                chest.OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Engine.RunFrames(3);
+                Assert.Equal((10, 1100), (Part7Account.Account.NormalBoxCoin, Part7Account.Account.Gold));
             }
             finally
             {
@@ -319,7 +392,7 @@ namespace Rebellion.Tests
         /// The start's scenes to the basement with hero 1 picked; prepare fills the account at the server (what earlier
         /// runs left on it) before the sign-in that loads it.
         /// </summary>
-        private static PlayerData Basement(Action<GameServer.Account> prepare = null)
+        internal static PlayerData Basement(Action<GameServer.Account> prepare = null)
         {
             PlayerData player = GameSceneSetup.SignedIn();
             // The achievement table binds the PlayerData of its first use.
