@@ -24,8 +24,7 @@ namespace Rebellion.Tests
                 // The start's scenes to the basement with hero 1 picked, as MetaWindowTests goes there; earlier runs left
                 // honor 8 (the pet props' lock) and pet 3001 on the account.
                 GameServer.Account account = null;
-                Action<GameServer.Account> prepare = a => { account = a; a.Honors.Add(8); a.Pets[3001] = 1; a.SelectedPet = 3001; };
-                var player = (PlayerData)typeof(MetaWindowTests).GetMethod("Basement", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { prepare });
+                PlayerData player = MetaWindowTests.Basement(a => { account = a; a.Honors.Add(8); a.Pets[3001] = 1; a.SelectedPet = 3001; });
 
                 // The hero picks up the pet upgrade prop and taps Upgrade: 1000 gold pays the level.
                 BasementController.Instance.transform.Find("Interactable/PetUpgrade").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
@@ -34,6 +33,64 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => player.FindPetById(3001).Level == 2, 30));
                 Assert.True(player.Gold < 1000);
                 Assert.Equal(account.Gold, player.Gold);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Theory]
+        [InlineData(2, WindowId.Respawn)]
+        [InlineData(1, WindowId.GameOver)]
+        public void TheHerosDeathOpensRespawnWithALifeLeftAndGameOverWithNone(int lives, WindowId window)
+        {
+            try
+            {
+                GameSceneSetup.NewRun();
+                GameController.Instance.RemainingLife = lives;
+                GameController.Instance.HeroEntity.GetSceneComponent<DeathComponent>().Die();
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is WindowBase open && open && open.WindowType == window, 600));
+                Engine.RunFrames(5);
+                if (window == WindowId.GameOver)
+                    Assert.Equal(1, ((GameOverUI)Singleton<WindowManager>.Instance.CurrentWindow).HeroLevel);
+                else
+                    Assert.Equal(0f, Time.timeScale);
+            }
+            finally
+            {
+                Time.timeScale = 1f;
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>
+        /// The daily challenge prop's window opens, and yesterday's rank award opens OpenBox over it; the box is closed
+        /// before the HUD has slid away. The hide's end releases the window that the prop opened, which then closes.
+        /// </summary>
+        [Fact]
+        public void APropsWindowClosesAfterAWindowOverItClosedDuringTheHudsHide()
+        {
+            try
+            {
+                MetaWindowTests.Basement(a =>
+                {
+                    a.Medal = ConfigManager.Instance.GetRongYaoConfig(10).Count;
+                    a.Honors.AddRange(System.Linq.Enumerable.Range(1, 10));
+                    a.ChallengeDays[ChallengeClient.FormatDate(DateTime.UtcNow)] = new GameServer.ChallengeDay { Score = 1, Runs = 1 };
+                    a.ChallengeDays[ChallengeClient.FormatDate(DateTime.UtcNow.AddDays(-1))] = new GameServer.ChallengeDay { Score = 3, Runs = 1 };
+                });
+                BasementController.Instance.transform.Find("Interactable/DailyChallenge").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Engine.RunFrames(3);
+                WindowBase box = Singleton<WindowManager>.Instance.CurrentWindow;
+                Assert.Equal(WindowId.OpenBox, box.WindowType);
+                box.transform.Find("CloseButton").GetComponent<Button>().onClick.Invoke();
+                Engine.RunFrames(30);
+
+                var daily = UnityEngine.Object.FindObjectOfType<DailyChallengeUI>();
+                daily.transform.Find("CloseButton").GetComponent<Button>().onClick.Invoke();
+                Engine.RunFrames(5);
+                Assert.True(daily == null);
             }
             finally
             {

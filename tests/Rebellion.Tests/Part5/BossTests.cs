@@ -24,6 +24,8 @@ namespace Rebellion.Tests
         public void ARunPlaysEachGroupOfThePhaseOnceOneAfterAnother()
         {
             Room room = BossScene.NewRun();
+            // The hero stands well away from the boss, out of its bullets' reach (a hero that dies pauses the game).
+            GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position = room.WorldBounds.center + new Vector2(-30f, 0f);
             BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center);
             // Phase 0 holds the groups {0} (the volley) and {2} (the roll); the turn settles after
             // the body's four shielded seconds. The boss is not awake, so only this run plays.
@@ -64,7 +66,7 @@ namespace Rebellion.Tests
         {
             Room room = BossScene.NewRun();
             Unit2 hero = GameController.Instance.HeroEntity;
-            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center, 600);
+            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center);
             BossScene.Meet(boss);
             var hurt = boss.Organ(0).GetComponent<BossHurtCmp>();
 
@@ -92,7 +94,7 @@ namespace Rebellion.Tests
         {
             Room room = BossScene.NewRun();
             Unit2 hero = GameController.Instance.HeroEntity;
-            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center, 600);
+            BeeBossController boss = BossScene.SpawnBee(room.WorldBounds.center);
             BossScene.Meet(boss);
             var died = new List<BossController>();
             boss.Died += died.Add;

@@ -19,7 +19,7 @@ namespace Rebellion.Tests
                 Transform hero = GameController.Instance.HeroEntity.GetController().transform;
                 Vector2 heroAt = hero.position;
                 // Placed as MapSystem.SpawnBoss places it, JumpDistance (7) from the hero.
-                var boss = BossScene.Spawn<MillipedeBossController>(MillipedePrefab(), heroAt + new Vector2(7f, 0f));
+                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), heroAt + new Vector2(7f, 0f));
                 Engine.RunFrames(10);
                 BossScene.Meet(boss);
                 Assert.True(boss.IsAwake);
@@ -63,19 +63,32 @@ namespace Rebellion.Tests
             }
         }
 
-        /// <summary>
-        /// The millipede (boss/MillipedeBoss) with the bullets it fires: the barrage's bullet is a parabola that bursts
-        /// into a ring where it lands.
-        /// </summary>
-        private static GameObject MillipedePrefab()
+        [Fact]
+        public void TheMillipedesTunnelToTheMiddleOfItsSpaceComesUpThere()
         {
-            GameObject barrage = BossScene.RegisterBullet(Part5World.BulletPrefab<ParabolaMove>("Bullet16136"));
-            BossScene.Child(barrage, "Skeleton").AddComponent<Spine.Unity.SkeletonAnimation>();
-            BossScene.Danmakus(barrage, 9, "millipede_ring");
-            BossScene.RegisterBullets(16067, 16075);
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
-            AssetBundles.AssetBundleManager.LoadBundleAndCache("boss");
-            return BossScene.Load("boss/MillipedeBoss");
+            try
+            {
+                Room room = BossScene.NewRun();
+                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
+                Engine.RunFrames(10);
+                var body = boss.Organ(0);
+                var model = body.GetComponentInChildren<AnimationController>(true).gameObject;
+
+                // Ability 6 (from phase 1 on): it dives ("attack"), tunnels underground to the cell at the middle of its
+                // move space and comes up there ("attack2").
+                bool done = false, under = false;
+                boss.UseAbility(6).Then(() => done = true);
+                Assert.True(Engine.RunUntil(() => { under |= !model.activeSelf; return done; }, 600));
+                Assert.True(under);
+                Assert.True(model.activeSelf);
+                CellGrid layout = MapSystem.Instance2.Layout;
+                Vector2 middle = layout.ToWorld(layout.ToCell(boss.GetMoveSpaceInWorld().center));
+                Assert.InRange(Vector2.Distance(body.transform.position, middle), 0f, 0.01f);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
         }
     }
 }
