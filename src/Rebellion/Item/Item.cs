@@ -39,6 +39,9 @@ namespace Rebellion.Item
         public Item(ItemDataBase data, int level, ItemQuality quality, int count = 0) : base(data, level, quality)
         {
             _slotCount = count;
+            // A weapon dropped or given with slots shows them empty from the start (ability pick-ups fill them).
+            if (count > 0)
+                EnsureSlots();
         }
 
         /// <summary>
