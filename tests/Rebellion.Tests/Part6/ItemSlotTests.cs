@@ -88,10 +88,11 @@ namespace Rebellion.Tests
         }
 
         /// <summary>
-        /// The vending machine's ability, once it has landed (its trigger is off while it is thrown), is walked onto and
+        /// A sword dropped with slots is taken with Action. The vending machine's ability, once it has landed (its trigger
+        /// is off while it is thrown; it reuses the sword's pooled drop, its trigger smaller than the machine's), is walked onto and
         /// taken with Action: it flies to the HUD's selected slot and is written on the sword in hand, whose modifier the
         /// hero then has. A chest's ornament taken with Action is worn in the HUD's selected slot and its +2 max health acts;
-        /// another ornament taken into the slot that a tap selects pushes it out. A weapon walked onto is taken with its slots.
+        /// another ornament taken into the slot that a tap selects pushes it out.
         /// </summary>
         [Fact]
         public void AnAbilityAndAnOrnamentWalkedOntoAreTakenWithActionAndAct()
@@ -103,7 +104,15 @@ namespace Rebellion.Tests
                 hero.GetProperty<GoldStat>().Value = 10;
                 var weapons = hero.GetComponent<HeroWeaponCmp>();
                 Transform drops = MapSystem.Instance2.DropItemManager.DropRoot;
-                weapons.PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
+
+                // A sword with 3 slots, dropped as a creep's weapon drop, taken with Action: in hand, its slots empty.
+                MapSystem.Instance2.DropItemManager.DropWeapon(12000, 1, 3, hero.transform.position + new Vector3(-3f, 0f));
+                var sword = drops.GetComponentsInChildren<DropItemCmp>().Single(d => d.Item.Id == 12000);
+                Assert.True(Engine.RunUntil(() => sword.GetComponentInChildren<Collider2D>().enabled, 120));
+                WalkTo(hero, sword.transform.position);
+                Action();
+                Assert.Equal(12000, weapons.GetWeapon(0).Id);
+                Assert.Equal(new KVLib.KeyValue[3], weapons.GetWeapon(0).RandomAbilityDatas);
 
                 // The vending machine as MapSystem places it in its room; the hero walks to it and pays.
                 var machine = Object.Instantiate(Resources.Load<GameObject>("map/gunchangeNPC"));
@@ -158,15 +167,6 @@ namespace Rebellion.Tests
                 Assert.Equal(8, weapons.GetOrnament(0).Slot);
                 Assert.Equal(max, health.Max);
                 Assert.Contains(drops.GetComponentsInChildren<DropItemCmp>(), d => d.Item.Id == 5);
-
-                // A rifle with 3 slots, dropped as a creep's weapon drop, taken with Action: in hand, its slots empty.
-                MapSystem.Instance2.DropItemManager.DropWeapon(11001, 1, 3, hero.transform.position + new Vector3(3f, 0f));
-                var rifle = drops.GetComponentsInChildren<DropItemCmp>().Single(d => d.Item.Id == 11001);
-                Assert.True(Engine.RunUntil(() => rifle.GetComponentInChildren<Collider2D>().enabled, 120));
-                WalkTo(hero, rifle.transform.position);
-                Action();
-                Assert.Equal(11001, weapons.GetWeapon(0).Id);
-                Assert.Equal(new KVLib.KeyValue[3], weapons.GetWeapon(0).RandomAbilityDatas);
             }
             finally
             {
