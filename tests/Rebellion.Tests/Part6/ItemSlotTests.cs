@@ -137,6 +137,7 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => weapons.GetWeapon(0).RandomAbilityDatas[0] != null, 60));
                 Assert.Equal(name, weapons.GetWeapon(0).RandomAbilityDatas[0].Key);
                 Assert.NotNull(hero.GetComponent<AbilityCmp>().GetAbilityByName(name));
+                Assert.NotNull(hero.GetComponent<UnitModifierCmp>().GetModifierByName(name + "_modifier"));
 
                 // A chest that gives an ornament (of the lowest rarity: the ring) beside the hero: Action opens it, Action takes it.
                 var health = hero.Data.FindComponent<Health2>();
