@@ -119,7 +119,7 @@ namespace Rebellion.Tests
             Assert.Equal(new BossController[] { boss }, died);
             Assert.Equal(new BossController[] { boss }, defeated);
             // A portal to the next chapter opens where the boss fell.
-            Assert.Contains(MapSystem.Instance2.MapParent.GetComponentsInChildren<Protal>(), p => p.transform.position == boss.transform.position);
+            Protal3 portal = MapSystem.Instance2.MapParent.GetComponentsInChildren<Protal3>().Single(p => p.transform.position == boss.transform.position);
             Assert.Equal(0, BossScene.LiveBullets());
             // Three life flasks, the body's ten ammo pickups, and a weapon or an ornament.
             var drops = MapSystem.Instance2.MapParent.GetComponentsInChildren<DropItemCmp>().Select(d => d.Item.ItemType).ToList();
@@ -129,6 +129,20 @@ namespace Rebellion.Tests
             // Its abilities have stopped.
             Engine.RunFrames(600);
             Assert.Equal(0, BossScene.LiveBullets());
+
+            // The hero walks onto the portal and takes it with Action (the loot dropped there is picked up first): the
+            // next chapter loads.
+            int chapter = MapSystem.Instance2.ChapterIndex, region = MapSystem.Instance2.RegionIndex;
+            hero.GetController().GetComponent<Rigidbody2D>().position = portal.transform.position;
+            Engine.RunFrames(3);
+            bool moved() => MapSystem.Instance2.ChapterIndex != chapter || MapSystem.Instance2.RegionIndex != region;
+            for (int press = 0; press < 4 && !Engine.RunUntil(moved, 120); press++)
+            {
+                UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetButtonDown("Action");
+                Engine.RunFrames(2);
+                UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetButtonUp("Action");
+            }
+            Assert.True(Engine.RunUntil(moved, 600));
         }
     }
 }
