@@ -19,6 +19,8 @@ namespace Rebellion.Tests
             {
                 Room room = NewRunNormalRoom(out int roomIndex);
                 var hero = GameController.Instance.HeroEntity.GetController();
+                // The sword from the start room's chest in hand: its kills count for the weapon achievements too.
+                hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.white, new KVLib.KeyValue[3]);
                 int cleared = 0;
                 UnitSpawnMgr.Instance.CreepsCleared += () => cleared++;
 
