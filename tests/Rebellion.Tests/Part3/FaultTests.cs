@@ -49,8 +49,12 @@ namespace Rebellion.Tests
             {
                 GameSceneSetup.NewRun();
                 GameController.Instance.RemainingLife = lives;
-                GameController.Instance.HeroEntity.GetSceneComponent<DeathComponent>().Die();
-                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is WindowBase open && open && open.WindowType == window, 600));
+                // He stands in the Normal room once its doors open, and its creeps' swings kill him.
+                var maps = MapSystem.Instance2.Maps;
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+                GameController.Instance.HeroEntity.GetController().transform.position =
+                    maps.GetRoom(maps.RoomConfigs.FindIndex(r => r.Kind == MapCellType.Normal)).WorldBounds.center + new Vector2(-3, 0);
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is WindowBase open && open && open.WindowType == window, 1800));
                 Engine.RunFrames(5);
                 if (window == WindowId.GameOver)
                     Assert.Equal(1, ((GameOverUI)Singleton<WindowManager>.Instance.CurrentWindow).HeroLevel);

@@ -11,18 +11,24 @@ namespace Rebellion.Tests
     [Collection("Engine")]
     public class EnemyAiTests
     {
+        /// <summary>A new run, once the start room's doors are open; returns chapter 1-0's first Normal room.</summary>
+        static Room NewRunAtTheNormalRoom(out MapLayout maps, out int index, out UnitController hero)
+        {
+            GameSceneSetup.NewRun();
+            maps = MapSystem.Instance2.Maps;
+            index = maps.RoomConfigs.FindIndex(r => r.Kind == MapCellType.Normal);
+            hero = GameController.Instance.HeroEntity.GetController();
+            Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+            return maps.GetRoom(index);
+        }
+
         [Fact]
         public void TheRoomsCreepsWalkToTheHeroAttackInReachAndFollowWhenHeLeaves()
         {
             try
             {
-                GameSceneSetup.NewRun();
-                var maps = MapSystem.Instance2.Maps;
-                int index = maps.RoomConfigs.FindIndex(r => r.Kind == MapCellType.Normal);
-                Room room = maps.GetRoom(index);
-                var hero = GameController.Instance.HeroEntity.GetController();
+                Room room = NewRunAtTheNormalRoom(out var maps, out int index, out var hero);
                 // The hero walks into the Normal room once the start room's doors are open: its wave wakes.
-                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
                 hero.transform.position = room.WorldBounds.center + new Vector2(-3, 0);
                 Assert.True(Engine.RunUntil(() => maps.CurrentRoomIndex == index, 60));
                 var creeps = room.Units.ToList();
@@ -39,6 +45,32 @@ namespace Rebellion.Tests
                 float away = Vector2.Distance(attacker.transform.position, hero.transform.position);
                 Assert.True(Engine.RunUntil(() => attacker.GetComponent<AiBrain>().Context.CurrentState.Name == "Search", 120));
                 Assert.True(Engine.RunUntil(() => Vector2.Distance(attacker.transform.position, hero.transform.position) < away - 1, 300));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void TheRoomsCreepsHitTheHeroWithTheirSwingWhicheverSideHeStandsOn()
+        {
+            try
+            {
+                Room room = NewRunAtTheNormalRoom(out _, out _, out var hero);
+                // Each swing that meets him (also in the 0.3 s after a hit, which refuses damage): from a creep on his right?
+                var fromRight = new System.Collections.Generic.List<bool>();
+                hero.GetComponent<HurtBaseCmp>().BeforeDamage += (attacker, info) =>
+                    fromRight.Add(attacker.GetController().transform.position.x > hero.transform.position.x);
+                int Left() => hero.Data.FindComponent<Health2>().Current + hero.Data.FindComponent<ArmorStats>().ArmorValue;
+                int before = Left();
+
+                // In the room's left part the creeps come from his right, swing to their left and hit; then from his left.
+                hero.transform.position = room.WorldBounds.center + new Vector2(-3, 0);
+                Assert.True(Engine.RunUntil(() => fromRight.Contains(true), 900));
+                hero.transform.position = room.WorldBounds.center + new Vector2(4, 0);
+                Assert.True(Engine.RunUntil(() => fromRight.Contains(false), 900));
+                Assert.True(Left() < before);
             }
             finally
             {
