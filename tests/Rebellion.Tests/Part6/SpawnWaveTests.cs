@@ -61,6 +61,9 @@ namespace Rebellion.Tests
                 }
                 Assert.Equal(1, cleared);
                 Assert.True(room.IsCleared());
+                // The cleared room drops a weapon or an item ability (the route's DropItems for a map).
+                Assert.Contains(MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>(),
+                    d => d.Item.ItemType == Item.ItemKind.Weapon || d.Item.ItemType == Item.ItemKind.Ability);
                 Assert.True(Engine.RunUntil(() => hero.GetComponent<GoldCmp>().CurrentGold() == coins, 300));
             }
             finally
