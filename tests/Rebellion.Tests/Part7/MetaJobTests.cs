@@ -27,9 +27,6 @@ namespace Rebellion.Tests
         public void AWindowOpensOverAMaskAndClosesWithIt()
         {
             Part7Account.StartServer();
-            GameObject window = Engine.CreatePrefab("Setting");
-            window.AddComponent<WindowBase>();
-            Engine.RegisterAsset("Prefab/Window/Setting", window);
             var canvas = new GameObject("Canvas");
             WindowId? closed = null;
             Singleton<WindowManager>.Instance.CloseCallback = id => closed = id;
