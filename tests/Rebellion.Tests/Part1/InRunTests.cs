@@ -28,7 +28,7 @@ namespace Rebellion.Tests
             Engine.RunFrames(10);
             CrossPlatformInputManager.SetButtonUp("Action");
             BulletCmp bullet = GameObject.Find("Bullets").GetComponentsInChildren<BulletCmp>().First();
-            Assert.Equal(16136, bullet.BulletId);
+            Assert.Equal(16137, bullet.BulletId);
             Vector3 from = bullet.transform.position;
             Engine.RunFrames(10);
             Assert.True(bullet.transform.position.x - from.x > 1f);

@@ -17,6 +17,7 @@ namespace Rebellion.Tests
             {
                 BossScene.NewRun();
                 Transform hero = GameController.Instance.HeroEntity.GetController().transform;
+                Health2 heroHealth = GameController.Instance.HeroEntity.FindComponent<Health2>();
                 Vector2 heroAt = hero.position;
                 // Placed as MapSystem.SpawnBoss places it, JumpDistance (7) from the hero.
                 var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), heroAt + new Vector2(7f, 0f));
@@ -32,18 +33,24 @@ namespace Rebellion.Tests
                 var body = boss.Organ(0);
                 var animation = body.GetComponentInChildren<AnimationController>(true);
                 var seen = new List<string>();
-                var aimed = new Dictionary<BulletCmp, float>();
+                // Bullets come from one pool, so the spit may fly the barrage's ring bullets again: each spawn is told by
+                // the bullet turning live, and the spit's by the clip playing then.
+                var live = new HashSet<BulletCmp>();
+                var aimed = new List<float>();
                 Engine.RunUntil(() =>
                 {
                     string name = animation.GetCurrentTrack(0).Animation.Name;
                     if (seen.Count == 0 || seen[seen.Count - 1] != name)
                         seen.Add(name);
+                    // The hero is kept alive (the spit at three units would kill it and the run would pause).
+                    heroHealth.Current = heroHealth.Max;
                     // As the millipede dives the hero steps aside.
                     if (name == "attack" && (Vector2)hero.position == heroAt)
                         hero.position = heroAt + new Vector2(0f, 3f);
+                    live.RemoveWhere(b => !b.gameObject.activeSelf);
                     foreach (BulletCmp b in Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>())
-                        if (b.Controller.Data.Rank == 16067 && !aimed.ContainsKey(b))
-                            aimed[b] = Vector2.Angle(b.MoveBehaviour.GetVelocity(), hero.position - body.transform.position);
+                        if (b.Controller.Data.Rank == 16067 && live.Add(b) && name.StartsWith("attack10"))
+                            aimed.Add(Vector2.Angle(b.MoveBehaviour.GetVelocity(), hero.position - body.transform.position));
                     return seen.Contains("attack1000") && seen.Contains("attack2");
                 }, 1200);
                 string[] starts = { "attack10", "attack" }, ends = { "attack1000", "attack2" };
@@ -53,9 +60,52 @@ namespace Rebellion.Tests
 
                 // The spit's bullets fly from the head at the hero (within its random 5 degrees).
                 Assert.NotEmpty(aimed);
-                Assert.All(aimed.Values, angle => Assert.InRange(angle, 0f, 6f));
+                Assert.All(aimed, angle => Assert.InRange(angle, 0f, 6f));
                 // The hero stood JumpDistance away inside the move space: the burrow comes up where it stood.
                 Assert.InRange(Vector2.Distance(body.transform.position, heroAt), 0f, 0.1f);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
+        public void TheBurrowsBarrageLobsShellsThatBurstIntoRingsWhereTheyLand()
+        {
+            try
+            {
+                Room room = BossScene.NewRun();
+                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
+                Engine.RunFrames(10);
+                GameController.Instance.HeroEntity.GetController().transform.position = room.WorldBounds.center + new Vector2(-8f, 5f);
+
+                // Ability 1: as it dives it lobs six shells (bullet 16136) at cells of its move space; each lands and
+                // bursts into a ring of eight bullets (16067, "millipede_ring") flying out from where it fell.
+                var shells = new Dictionary<BulletCmp, Vector2>();
+                var rings = new List<(Vector2 at, Vector2 velocity)>();
+                var live = new HashSet<BulletCmp>();
+                bool done = false;
+                boss.UseAbility(1).Then(() => done = true);
+                Assert.True(Engine.RunUntil(() =>
+                {
+                    live.RemoveWhere(b => !b.gameObject.activeSelf);
+                    foreach (BulletCmp b in Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>())
+                    {
+                        if (b.BulletId == 16136 && b.MoveBehaviour is ParabolaMove move && !move.IsLaunched)
+                            shells[b] = b.transform.position;
+                        if (b.BulletId == 16067 && live.Add(b))
+                            rings.Add((b.transform.position, b.MoveBehaviour.GetVelocity()));
+                    }
+                    return done;
+                }, 1200));
+
+                Assert.Equal(6, shells.Count);
+                Assert.Equal(6 * 8, rings.Count);
+                foreach (var (at, velocity) in rings)
+                {
+                    Assert.Contains(shells.Values, landed => Mathf.Abs(Vector2.Distance(landed, at) - 1f) < 0.01f && Vector2.Angle(velocity, at - landed) < 1f);
+                }
             }
             finally
             {

@@ -80,6 +80,63 @@ namespace Rebellion.Tests
             }
         }
 
+        [Fact]
+        public void TurnedToPhaseTwoItSlamsASoundWaveOnTheHeroAndRunsItsSilkVolley()
+        {
+            try
+            {
+                Room room = BossScene.NewRun();
+                Unit2 hero = GameController.Instance.HeroEntity;
+                var boss = BossScene.Spawn<SpiderManBoss>(BossScene.Load("boss/SpiderManBoss"), (Vector2)hero.GetController().transform.position + new Vector2(3f, 0f));
+                Engine.RunFrames(10);
+                BossScene.Meet(boss);
+                Unit2 body = boss.Organ(0).Unit.Controller.Data;
+                var animation = boss.Organ(0).GetComponentInChildren<AnimationController>();
+                var hurt = boss.Organ(0).GetComponent<BossHurtCmp>();
+                // Hits the hero takes from the body's own abilities (no bullet).
+                var waves = new List<float>();
+                hero.GetSceneComponent<HurtBaseCmp>().AfterDamage += (attacker, damage) =>
+                {
+                    if (attacker == body && damage.Bullet == null)
+                        waves.Add(damage.Total);
+                };
+                var health = hero.FindComponent<Health2>();
+                System.Action keepAlive = () => health.Current = health.Max;
+                Engine.OnUpdate += keepAlive;
+                try
+                {
+                    // Two hits turn it to phase 1, then (its shield down) to phase 2; each turn it slams ("wudi"), and
+                    // the slam's sound wave (spiderman_sound_wave) hurts the hero within its reach.
+                    hurt.TakeDamage(hero, new DamageInfo(150f, 0f, false, DamageKind.Normal, true));
+                    Engine.RunFrames(300);
+                    waves.Clear();
+                    hurt.TakeDamage(hero, new DamageInfo(150f, 0f, false, DamageKind.Normal, true));
+                    Assert.Equal(2, boss.Phase);
+                    Assert.True(Engine.RunUntil(() => waves.Count > 0, 120));
+                    Assert.Equal(new[] { 2f }, waves);
+
+                    // Phase 2 holds the silk volley ("attack6"), which the body runs and then goes on to the next group.
+                    var played = new List<string>();
+                    Assert.True(Engine.RunUntil(() =>
+                    {
+                        string name = animation.GetCurrentTrack(0).Animation.Name;
+                        if (played.Count == 0 || played[played.Count - 1] != name)
+                            played.Add(name);
+                        int at = played.IndexOf("attack6");
+                        return at >= 0 && played.Skip(at + 1).Any(n => n.StartsWith("attack"));
+                    }, 3600), string.Join(",", played));
+                }
+                finally
+                {
+                    Engine.OnUpdate -= keepAlive;
+                }
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         private static IEnumerable<BulletCmp> Live(int id) =>
             Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>()
                 .Where(b => b.gameObject.activeSelf && b.Controller.Data.Rank == id);

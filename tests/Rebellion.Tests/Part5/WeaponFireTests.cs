@@ -32,7 +32,7 @@ namespace Rebellion.Tests
         {
             Part5World.Reset();
             UnitController hero = Hero(6f);
-            // Row 11001: the rifle, bullet 16136, 6 degrees of drift.
+            // Row 11001: the rifle, bullet 16137, 6 degrees of drift.
             var rifle = new GunItem(ConfigManager.Instance.GetWeaponItemData(11001) as GunData, 1, ItemQuality.white, 0);
             GameObject weapon = Object.Instantiate(AssetBundleManager.LoadAsset<GameObject>(rifle.Prefab), hero.transform);
             var controller = weapon.GetComponent<WeaponController>();
@@ -42,7 +42,7 @@ namespace Rebellion.Tests
 
             var bullets = Part5World.LiveBullets();
             BulletCmp bullet = Assert.Single(bullets);
-            Assert.Equal(16136, bullet.BulletId);
+            Assert.Equal(16137, bullet.BulletId);
             Assert.Equal(6f, bullet.Damage);
             Assert.Same(hero.Data, bullet.Controller.Owner);
             Vector2 velocity = bullet.MoveBehaviour.GetVelocity();
