@@ -582,6 +582,7 @@ namespace Rebellion
 
         public void StartupPassiveAbility1()
         {
+            StartCoroutine(SpawnBees());
         }
         private System.Collections.IEnumerator SpawnBees()
         {

@@ -448,7 +448,7 @@ namespace Rebellion
             // ClearMapsRoutine exits the controller entered here.
             if (chapterIndex != -1 && CurrentChapterLower != -1)
             {
-                Color[] colors = chapterConfigs[chapterIndex][CurrentChapterLower].EnvironmentLightings;
+                Color[] colors = GetCurChapterConfig(GameController.Instance.GameMode).EnvironmentLightings;
                 if (colors != null && colors.Length > 0)
                 {
                     Debug.LogFormat("{1}-{2}设置环境光数量：{0}", colors.Length, chapterIndex, CurrentChapterLower);

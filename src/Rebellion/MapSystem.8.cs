@@ -551,7 +551,7 @@ namespace Rebellion {
         }
 
         public bool IsGuideChapter() {
-            return chapterConfigs[chapterIndex][CurrentChapterLower].ChapterType == ChapterType.Guide;
+            return GetChapterType(chapterIndex, CurrentChapterLower, GameController.Instance.GameMode) == ChapterType.Guide;
         }
 
         public ChapterType GetChapterType(int chapter, int index, GameMode mode) {

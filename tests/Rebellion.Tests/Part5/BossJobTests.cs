@@ -53,6 +53,14 @@ namespace Rebellion.Tests
             Assert.True(Engine.RunUntil(() => { watch(); return headings.Count > 0; }, 600));
             Assert.Contains(headings.Values, angle => angle < 5f);
             Assert.All(headings.Values, angle => Assert.InRange(angle, 0f, 25f));
+
+            // Awake, it calls up a bee (creep 10001) every 18 s; nothing started its spawning before.
+            var health = hero.FindComponent<Health2>();
+            Assert.True(Engine.RunUntil(() =>
+            {
+                health.Current = health.Max;
+                return UnitSpawnMgr.Instance.CreepHolder.GetComponentsInChildren<UnitController>().Any(u => u.Data.Rank == 10001);
+            }, 20 * 60));
         }
 
         private static BulletCmp[] Aimed() =>

@@ -114,6 +114,33 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void TheMillipedeCallsUpOneMinionAtATime()
+        {
+            try
+            {
+                Room room = BossScene.NewRun();
+                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
+                Engine.RunFrames(10);
+
+                // Ability 4 ("attack5") spawns creep 10098 and ends with its clip (it hung without one); a second cast while the minion lives adds none.
+                bool done = false;
+                boss.UseAbility(4).Then(() => done = true);
+                Assert.True(Engine.RunUntil(() => done, 600));
+                Engine.RunFrames(120);
+                boss.UseAbility(4);
+                Engine.RunFrames(120);
+                var minion = Assert.Single(UnitSpawnMgr.Instance.CreepHolder.GetComponentsInChildren<UnitController>());
+                Assert.Equal(10098, minion.Data.Rank);
+                // Its AI wakes once its "born" clip has played.
+                Assert.True(minion.GetComponent<AiBrain>().enabled);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
         public void TheMillipedesTunnelToTheMiddleOfItsSpaceComesUpThere()
         {
             try

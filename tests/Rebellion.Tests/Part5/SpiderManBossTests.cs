@@ -137,6 +137,27 @@ namespace Rebellion.Tests
             }
         }
 
+        [Fact]
+        public void ItsSpawnCastBringsTwoSpiderlings()
+        {
+            try
+            {
+                Room room = BossScene.NewRun();
+                var boss = BossScene.Spawn<SpiderManBoss>(BossScene.Load("boss/SpiderManBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
+                Engine.RunFrames(10);
+                BossScene.Meet(boss);
+
+                // Ability 3 ("attack5") spawns two spiders, creep 10016, at its fire event.
+                boss.UseAbility(3);
+                Engine.RunFrames(120);
+                Assert.Equal(new[] { 10016, 10016 }, UnitSpawnMgr.Instance.CreepHolder.GetComponentsInChildren<UnitController>().Select(u => u.Data.Rank));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         private static IEnumerable<BulletCmp> Live(int id) =>
             Singleton<UnitSpawnRoot>.Instance.GetRoot().GetComponentsInChildren<BulletCmp>()
                 .Where(b => b.gameObject.activeSelf && b.Controller.Data.Rank == id);

@@ -285,6 +285,29 @@ namespace Rebellion.Tests
                 Assert.Equal(0, player.Ticket);
                 Assert.Equal(GameMode.Daily, GameController.Instance.GameMode);
                 Assert.True(BasementController.Instance == null);
+
+                // The day's map loads (it threw on the normal chapter table's lighting), with the hero in its first room.
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 400));
+                var maps = MapSystem.Instance2.Maps;
+                Assert.Equal(0, maps.CurrentRoomIndex);
+                // One room cleared, then the last life lost in the next: the end window scores the run.
+                GameController.Instance.RemainingLife = 1;
+                var hero = GameController.Instance.HeroEntity.GetController();
+                int fight = maps.RoomConfigs.FindIndex(r => r.Kind == MapCellType.Normal);
+                Room room = maps.GetRoom(fight);
+                hero.transform.position = room.WorldBounds.center + new Vector2(-3, 0);
+                while (room.UnitThreshold < room.EnemyCount || room.UnitCount > 0)
+                {
+                    Assert.True(Engine.RunUntil(() => room.UnitCount > 0 && room.Units.All(u => u.gameObject.activeSelf), 600));
+                    foreach (var creep in room.Units.ToList())
+                        creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                    Engine.RunFrames(60);
+                }
+                Engine.RunFrames(120);
+                hero.transform.position = maps.GetRoom(maps.RoomConfigs.FindIndex(fight + 1, r => r.Kind == MapCellType.Normal)).WorldBounds.center;
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is DailyChallengeEndUI, 2400));
+                Engine.RunFrames(300);
+                Assert.Equal("1", Singleton<WindowManager>.Instance.CurrentWindow.transform.GetComponentsInChildren<Text>(true).First(t => t.name == "Score").text);
             }
             finally
             {
