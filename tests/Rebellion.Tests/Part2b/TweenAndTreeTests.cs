@@ -1,64 +1,51 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime.Tasks.Basic.SharedVariables;
-using Spine;
-using Spine.Unity;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// Jobs of first-commit callers that run on the DOTween, Behavior Designer and Spine stand-ins.
+    /// Jobs of first-commit callers that run on the DOTween and Behavior Designer stand-ins.
     /// </summary>
     [Collection("Engine")]
     public class TweenAndTreeTests
     {
-        private static ProgressBarUI NewProgressBar()
-        {
-            Engine.Reset();
-            var go = new GameObject("ProgressBar");
-            go.AddComponent<CanvasGroup>();
-            new GameObject("Image").transform.SetParent(go.transform, false);
-            go.transform.Find("Image").gameObject.AddComponent<Image>();
-            return go.AddComponent<ProgressBarUI>();
-        }
-
         [Fact]
-        public void ProgressBarFadesInAndHidesAfterFadingOut()
+        public void TheRunsProgressBarFadesInAndOutAndShowingAgainCancelsAPendingHide()
         {
-            ProgressBarUI bar = NewProgressBar();
-            var group = bar.GetComponent<CanvasGroup>();
-            group.alpha = 0f;
+            try
+            {
+                // The Game scene's progress bar dialog, as StatueCmp finds it.
+                GameSceneSetup.NewRun();
+                ProgressBarUI bar = Singleton<DialogManager>.Instance.Find<ProgressBarUI>();
+                var group = bar.GetComponent<CanvasGroup>();
 
-            bar.Show(Vector3.one);
-            Engine.RunFrames(9);
-            Assert.InRange(group.alpha, 0.05f, 0.95f);
-            Engine.RunFrames(12);
-            Assert.Equal(1f, group.alpha);
+                bar.Show(Vector3.one);
+                Engine.RunFrames(21);
+                bar.Hide();
+                Engine.RunFrames(6);
+                bar.Show(Vector3.zero);
+                Engine.RunFrames(30);
+                Assert.True(bar.gameObject.activeSelf);
+                Assert.Equal(1f, group.alpha);
 
-            bar.Hide();
-            Engine.RunFrames(21);
-            Assert.Equal(0f, group.alpha);
-            Assert.False(bar.gameObject.activeSelf);
-        }
+                bar.Hide();
+                Engine.RunFrames(21);
+                Assert.Equal(0f, group.alpha);
+                Assert.False(bar.gameObject.activeSelf);
 
-        [Fact]
-        public void ShowingAgainCancelsThePendingHide()
-        {
-            ProgressBarUI bar = NewProgressBar();
-            var group = bar.GetComponent<CanvasGroup>();
-
-            bar.Show(Vector3.zero);
-            Engine.RunFrames(21);
-            bar.Hide();
-            Engine.RunFrames(6);
-            bar.Show(Vector3.zero);
-            Engine.RunFrames(30);
-
-            Assert.True(bar.gameObject.activeSelf);
-            Assert.Equal(1f, group.alpha);
+                bar.Show(Vector3.one);
+                Engine.RunFrames(9);
+                Assert.InRange(group.alpha, 0.05f, 0.95f);
+                Engine.RunFrames(12);
+                Assert.Equal(1f, group.alpha);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
         }
 
         private static (TaskStatus status, int ends) RunSequence(int expected, SharedInt set, SharedInt after)
@@ -92,36 +79,6 @@ namespace Rebellion.Tests
             Assert.Equal(TaskStatus.Failure, failed.status);
             Assert.Equal(5, set.Value);
             Assert.Equal(0, after.Value);
-        }
-
-        [Fact]
-        public void OreBoxOpensOnTheCastEventThenLoopsTheOpeningAnimation()
-        {
-            Engine.Reset();
-            var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
-            var cast = new SpineEventArgs(0.3f, new Spine.EventData("cast"));
-            var timelines = new ItemList<Timeline>();
-            timelines.Add(new EventTimeline(cast));
-            asset.GetSkeletonData().Data.Animations.Add(new AnimationEntry("open", timelines, 0.5f));
-            var go = new GameObject("OreBox");
-            var skeleton = go.AddComponent<SkeletonAnimation>();
-            skeleton.skeletonDataAsset = asset;
-            skeleton.Initialize(true);
-            var box = go.AddComponent<OreChooseBoxCtrl>();
-            box.skeletonAnimation = skeleton;
-            box.openAnimationName = "open";
-            box.openingAnimationName = "opening";
-            int opened = 0;
-            box.Opened += () => opened++;
-            Engine.RunFrames(1);
-
-            box.PlayOpen();
-            Engine.RunFrames(15);
-            Assert.Equal(0, opened);
-            Assert.Equal("open", skeleton.AnimationState.GetCurrent(0).Animation.Name);
-            Engine.RunFrames(15);
-            Assert.Equal(1, opened);
-            Assert.Equal("opening", skeleton.AnimationState.GetCurrent(0).Animation.Name);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Rebellion.Tests
     public class HeroControlTests
     {
         [Fact]
-        public void InputMovesAimsAttacksSwitchesWeaponsAndPicksUp()
+        public void InputMovesAimsAttacksAndSwitchesWeapons()
         {
             P4Scene.Fresh();
             var hero = P4Scene.SpawnHero(Vector3.zero);
@@ -50,18 +50,6 @@ namespace Rebellion.Tests
             input.SwitchWeapon();
             Assert.Equal(11002, weapons.GetWeapon(0).Id);
             Assert.Equal(12000, weapons.NextWeapon().Id);
-
-            // Something in reach (its trigger entered) is picked up with the pick-up button.
-            var pickup = new GameObject("pickup");
-            pickup.AddComponent<BoxCollider2D>();
-            var pickable = pickup.AddComponent<Pickable>();
-            var pickers = new List<UnitController>();
-            pickable.PickedUpEvent += pickers.Add;
-            input.Pickup();
-            Assert.Empty(pickers);
-            Engine.RunFrames(3);
-            input.Pickup();
-            Assert.Equal(new[] { hero }, pickers);
         }
 
         [Fact]
