@@ -126,6 +126,18 @@ public static class GameScene
         gameUI.WindowContainer = Program.Node(canvas, "WindowContainer", false, typeof(RectTransform)).transform;
         t.Find("TopPanel/PauseButton").GetComponent<Button>().onClick.AddListener(gameUI.OnPauseClicked);
         t.Find("TopPanel/Rongyao").GetComponent<Button>().onClick.AddListener(gameUI.OnClickRongYao);
+        // The hero's health and armor bars (HealthUI2 finds them by name), bound one way to the values that GameUI
+        // mirrors from the hero, as the scene's UnityWeld bindings would.
+        Transform health = t.Find("TopPanel/Health2");
+        foreach (string bar in new[] { "Blood", "Armor", "TempArmor", "middlebar" })
+            Program.Node(health, bar, false, typeof(RectTransform), typeof(Image));
+        foreach (string bar in new[] { "Blood", "Armor", "TempArmor" }) Program.Node(health, bar + "/count", false, typeof(RectTransform), typeof(Text));
+        var healthUI = health.gameObject.AddComponent<HealthUI2>();
+        gameUI.PropertyChanged += (sender, e) =>
+        {
+            if (e.PropertyName is "Health" or "MaxHealth" or "Armor" or "MaxArmor" or "ArmorTemp" or "MaxArmorTemp")
+                typeof(HealthUI2).GetProperty(e.PropertyName).SetValue(healthUI, typeof(GameUI).GetProperty(e.PropertyName).GetValue(gameUI));
+        };
     }
 
     /// <summary>The message dialogs over the battle that DialogManager.Find looks up (each registers in Awake, hides in Start).</summary>
