@@ -3,6 +3,7 @@ using System.Linq;
 using GameServerStandIn;
 using UnityEngine;
 using Xunit;
+using Guide = Rebellion.GameGuide.GameGuide;
 
 namespace Rebellion.Tests
 {
@@ -162,33 +163,29 @@ namespace Rebellion.Tests
         [Fact]
         public void TheGuideShowsItsDialogAndStepsToTheEnd()
         {
-            PlayerData player = Part7Account.SignIn();
-            new GameObject("GameMessageCanvas").AddComponent<Canvas>();
-            new GameObject("GameCanvas").AddComponent<Canvas>();
-            var guideObject = new GameObject("Guide");
-            guideObject.SetActive(false);
-            var maskObject = new GameObject("Mask");
-            maskObject.transform.SetParent(guideObject.transform, false);
-            maskObject.AddComponent<Rebellion.GameGuide.HighLightFocusTarget>();
-            var dialogObject = new GameObject("Dialog");
-            dialogObject.transform.SetParent(guideObject.transform, false);
-            var text = dialogObject.AddComponent<UnityEngine.UI.Text>();
-            dialogObject.AddComponent<Rebellion.GameGuide.GuideUIDialog>();
-            var guide = guideObject.AddComponent<Rebellion.GameGuide.GameGuide>();
-            guideObject.SetActive(true);
+            try
+            {
+                // A first run: with no task 1 progress, the Game scene's GameController loads the shipped guide canvas and starts it.
+                PlayerData player = GameSceneSetup.SignedIn();
+                UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+                Assert.True(Engine.RunUntil(() => Guide.Instance != null && Guide.Instance.GetDequeueOperators<Rebellion.GameGuide.GuideOperator>().Count > 0, 60));
+                Guide guide = Guide.Instance;
+                var text = guide.Dialog.GetComponent<UnityEngine.UI.Text>();
+                Assert.Equal("guide_move", text.text);
+                Assert.Equal(Guide.GuideState.Running, guide.State);
 
-            guide.StartGuide();
-            Engine.RunFrames(2);
-            Assert.Equal("guide_move", text.text);
-            Assert.Equal(Rebellion.GameGuide.GameGuide.GuideState.Running, guide.State);
-
-            Engine.RunFrames(90);
-            Assert.Null(text.text);
-            Assert.Equal(Rebellion.GameGuide.GameGuide.GuideState.End, guide.State);
-            Assert.Equal(new[] { "PopDialog", "WaitForTime", "HideDialog" },
-                guide.GetDequeueOperators<Rebellion.GameGuide.GuideOperator>().Select(op => op.GetKey()));
-            // The finished guide records task 1.
-            Assert.Equal(1, player.GetAchievementValues()[1]);
+                Engine.RunFrames(90);
+                Assert.Null(text.text);
+                Assert.Equal(Guide.GuideState.End, guide.State);
+                Assert.Equal(new[] { "PopDialog", "WaitForTime", "HideDialog" },
+                    guide.GetDequeueOperators<Rebellion.GameGuide.GuideOperator>().Select(op => op.GetKey()));
+                // The finished guide records task 1.
+                Assert.Equal(1, player.GetAchievementValues()[1]);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
         }
     }
 }
