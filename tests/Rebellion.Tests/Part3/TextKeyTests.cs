@@ -1,5 +1,3 @@
-using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Rebellion.Tests
@@ -20,12 +18,9 @@ namespace Rebellion.Tests
             {
                 ConfigManager.Instance.Load();
                 WeaponData pistol = ConfigManager.Instance.GetWeaponData(11000);
-                var info = new GameObject("WeaponInfo").AddComponent<WeaponInfoUI>();
-                info.UnknownGO = new GameObject("Unknown");
-                info.Icon = new GameObject("Icon").AddComponent<Image>();
-                info.AwardGo = new GameObject("Award");
+                var info = Singleton<WindowManager>.Instance.OpenWindow(WindowId.Collections, null).transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
 
-                // The entry the weapon collection list makes for a weapon not picked up yet.
+                // The collections window's weapon panel, with the entry its list makes for a weapon not picked up yet.
                 info.SetInfo(new CollectionItem<int>(pistol.Id, false, false, pistol, pistol.Texture, ""));
 
                 Assert.Equal("随身携带的可靠手枪", info.Description);

@@ -156,7 +156,7 @@ namespace Rebellion.Tests
 
             Assert.Null(reward);
             Assert.Equal(900, player.Gold);
-            var draw = new GameObject("LuckyDraw").AddComponent<LuckyDrawUI>();
+            var draw = Singleton<WindowManager>.Instance.OpenWindow(WindowId.LuckyDraw, null).GetComponent<LuckyDrawUI>();
             for (int i = 0; i < 20; i++)
             {
                 int[] symbols = draw.CalLuckyDrawArray(null);
