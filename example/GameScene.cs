@@ -127,17 +127,18 @@ public static class GameScene
         t.Find("TopPanel/PauseButton").GetComponent<Button>().onClick.AddListener(gameUI.OnPauseClicked);
         t.Find("TopPanel/Rongyao").GetComponent<Button>().onClick.AddListener(gameUI.OnClickRongYao);
         // The hero's health and armor bars (HealthUI2 finds them by name), bound one way to the values that GameUI
-        // mirrors from the hero, as the scene's UnityWeld bindings would.
+        // mirrors from the hero by the scene's UnityWeld bindings.
         Transform health = t.Find("TopPanel/Health2");
         foreach (string bar in new[] { "Blood", "Armor", "TempArmor", "middlebar" })
             Program.Node(health, bar, false, typeof(RectTransform), typeof(Image));
         foreach (string bar in new[] { "Blood", "Armor", "TempArmor" }) Program.Node(health, bar + "/count", false, typeof(RectTransform), typeof(Text));
-        var healthUI = health.gameObject.AddComponent<HealthUI2>();
-        gameUI.PropertyChanged += (sender, e) =>
+        health.gameObject.AddComponent<HealthUI2>();
+        foreach (string value in new[] { "Health", "MaxHealth", "Armor", "MaxArmor", "ArmorTemp", "MaxArmorTemp" })
         {
-            if (e.PropertyName is "Health" or "MaxHealth" or "Armor" or "MaxArmor" or "ArmorTemp" or "MaxArmorTemp")
-                typeof(HealthUI2).GetProperty(e.PropertyName).SetValue(healthUI, typeof(GameUI).GetProperty(e.PropertyName).GetValue(gameUI));
-        };
+            var binding = health.gameObject.AddComponent<UnityWeld.Binding.OneWayPropertyBinding>();
+            binding.viewModelPropertyName = "GameUI." + value;
+            binding.uiPropertyName = "HealthUI2." + value;
+        }
     }
 
     /// <summary>The message dialogs over the battle that DialogManager.Find looks up (each registers in Awake, hides in Start).</summary>

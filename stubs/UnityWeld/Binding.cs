@@ -1,4 +1,4 @@
-// Stand-in for UnityWeld.Binding (data binding of view models to Unity UI): the binding marks, the bound list, and the plain binders that prefabs hold (a view per item of a list, a view model value copied onto a view); nothing is drawn.
+// Stand-in for UnityWeld.Binding (data binding of view models to Unity UI): the binding marks, the bound list, and the plain binders that prefabs hold (a view per item of a list, a view model value copied onto a view and kept up to date); nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -71,11 +71,25 @@ namespace UnityWeld.Binding
     }
 
     /// <summary>Copies a view model's property ("Type.Property", the type's name only) onto a property of a component of
-    /// its object ("Component.Property") when its template is bound.</summary>
+    /// its object ("Component.Property") when its template is bound, or, outside a template, from the view model above it
+    /// at Start and again on each PropertyChanged of that property.</summary>
     public class OneWayPropertyBinding : MonoBehaviour
     {
         public string viewModelPropertyName;
         public string uiPropertyName;
+
+        private void Start()
+        {
+            string[] from = viewModelPropertyName.Split('.');
+            foreach (Component owner in gameObject.GetComponentsInParent<Component>(true))
+            {
+                if (owner.GetType().Name != from[0]) continue;
+                Apply(owner);
+                if (owner is System.ComponentModel.INotifyPropertyChanged notify)
+                    notify.PropertyChanged += (sender, e) => { if (e.PropertyName == from[1]) Apply(owner); };
+                return;
+            }
+        }
 
         internal void Apply(object viewModel)
         {

@@ -123,20 +123,23 @@ namespace Rebellion.Tests
 
                 // The first creep shows at once; its reward (20 gold) is paid as it shows, and once.
                 var creep = window.transform.Find("Panel/Creep/Info").GetComponent<CreepInfoUI>();
-                Assert.Equal("[creep_1001]", creep.Name);
+                Text creepName = window.transform.Find("Panel/Creep/Info/Name").GetComponent<Text>();
+                Assert.Equal("[creep_1001]", creepName.text);
                 Tap(window.transform, "Panel/Creep/Info/Award");
                 Engine.RunFrames(3);
                 Assert.Equal(1020, player.Gold);
                 Assert.Equal(new[] { "[creep_1001] 2", "[creep_1002] unknown" }, Shown(window.transform.Find("Panel/Creep/List/Content"),
-                    () => creep.Name + (creep.UnknownGO.activeSelf ? " unknown" : " " + creep.PlayerKills)));
+                    () => creepName.text + (creep.UnknownGO.activeSelf ? " unknown" : " " + creep.PlayerKills)));
 
                 // The tabs are one group: the weapon tab on turns the creep tab off, and its panel goes.
                 Tap(window.transform, "Tabs/WeaponToggle");
                 var weapon = window.transform.Find("Panel/Weapon/Info").GetComponent<WeaponInfoUI>();
+                Text weaponName = window.transform.Find("Panel/Weapon/Info/Name").GetComponent<Text>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
                 Assert.False(window.transform.Find("Panel/Creep").gameObject.activeSelf);
                 Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
-                    () => weapon.Name + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
+                    () => weaponName.text + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
+                Assert.Equal("近战挥砍的长剑", window.transform.Find("Panel/Weapon/Info/Description").GetComponent<Text>().text);
             }
             finally
             {
