@@ -7,28 +7,20 @@ namespace Rebellion.Tests
     /// A bullet spawned from its config touches a unit or a wall, and the hit resolves by the bullet's rules.
     /// </summary>
     [Collection("Engine")]
-    public class BulletHitTests
+    public class BulletHitTests : Part5RunTest
     {
-        private static UnitController Creep(Vector3 position, int health, UnitKind team = UnitKind.Creep)
-        {
-            var go = new GameObject("Creep");
-            go.tag = Tags.UnitTag;
-            go.layer = GameLayers.BodyLayer;
-            go.transform.position = position;
-            go.AddComponent<CircleCollider2D>();
-            var controller = go.AddComponent<UnitController>();
-            go.AddComponent<HealthCmp>();
-            go.AddComponent<HurtHealthCmp>();
-            var unit = new Unit2(1, UnitKind2.Creep, team);
-            unit.AddComponent(new Health2(health));
-            controller.Init(unit);
-            return controller;
-        }
+        // Creep 1001: the slime (creep/slime), 10 health, no armour.
+        private static UnitController Creep(Vector3 position, UnitKind team = UnitKind.Creep) => Part5World.Creep(1001, position, team);
 
-        private static BulletCmp Fire(int bulletId, Unit2 owner, Vector3 from, Vector2 direction, float damage)
+        /// <summary>What a bullet touches of a unit: its body collider, tagged Unit.</summary>
+        private static Collider2D Body(UnitController unit) => unit.transform.Find("Model/Body").GetComponent<Collider2D>();
+
+        private static int Health(UnitController unit) => unit.GetComponent<HealthCmp>().UnitData.Current;
+
+        private static BulletCmp Fire(int bulletId, Vector3 from, Vector2 direction, float damage)
         {
-            UnitController spawned = Singleton<UnitSpawnRoot>.Instance.SpawnUnit("bullet/Bullet" + bulletId, bulletId, owner.Team, from);
-            spawned.Owner = owner;
+            UnitController spawned = Singleton<UnitSpawnRoot>.Instance.SpawnUnit("bullet/Bullet" + bulletId, bulletId, UnitKind.Hero, from);
+            spawned.Owner = Part5World.Hero.Data;
             var bullet = spawned.GetComponent<BulletCmp>();
             bullet.Damage = damage;
             bullet.StartMoveBullet(direction);
@@ -38,74 +30,74 @@ namespace Rebellion.Tests
         [Fact]
         public void PlainBulletDamagesTheUnitItTouchesAndDies()
         {
-            Part5World.Reset();
-            var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
-            UnitController creep = Creep(new Vector3(2f, 0f, 0f), 30);
-            BulletCmp bullet = Fire(16137, hero, Vector3.zero, Vector2.right, 10f);
+            Part5World.Run();
+            UnitController creep = Creep(new Vector3(2f, 0f, 0f));
+            BulletCmp bullet = Fire(16137, Vector3.zero, Vector2.right, 4f);
 
-            HitResult result = bullet.GetComponent<BulletCollisionCmp>().Collision(creep.GetComponent<Collider2D>());
+            HitResult result = bullet.GetComponent<BulletCollisionCmp>().Collision(Body(creep));
             Engine.RunFrames(1);
 
             Assert.Equal(HitResult.Hitted, result);
-            Assert.Equal(20, creep.GetComponent<HealthCmp>().UnitData.Current);
+            Assert.Equal(6, Health(creep));
             Assert.False(bullet.gameObject.activeSelf);
         }
     
         [Fact]
         public void BulletPassesOverUnitsOfItsOwnTeam()
         {
-            Part5World.Reset();
-            var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
-            UnitController friend = Creep(new Vector3(2f, 0f, 0f), 30, UnitKind.Hero);
-            BulletCmp bullet = Fire(16137, hero, Vector3.zero, Vector2.right, 10f);
+            Part5World.Run();
+            UnitController friend = Creep(new Vector3(2f, 0f, 0f), UnitKind.Hero);
+            BulletCmp bullet = Fire(16137, Vector3.zero, Vector2.right, 4f);
 
-            Assert.Equal(HitResult.NotHit, bullet.GetComponent<BulletCollisionCmp>().Collision(friend.GetComponent<Collider2D>()));
-            Assert.Equal(30, friend.GetComponent<HealthCmp>().UnitData.Current);
+            Assert.Equal(HitResult.NotHit, bullet.GetComponent<BulletCollisionCmp>().Collision(Body(friend)));
+            Assert.Equal(10, Health(friend));
             Assert.True(bullet.gameObject.activeSelf);
         }
 
         [Fact]
         public void PiercingBulletHurtsEveryUnitItTouchesOnceAndFliesOn()
         {
-            Part5World.Reset();
-            var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
-            UnitController first = Creep(new Vector3(2f, 0f, 0f), 30);
-            UnitController second = Creep(new Vector3(4f, 0f, 0f), 30);
+            Part5World.Run();
+            UnitController first = Creep(new Vector3(2f, 0f, 0f));
+            UnitController second = Creep(new Vector3(4f, 0f, 0f));
             // Bullet 16101 has PierceType 2: it starts piercing.
-            BulletCmp bullet = Fire(16101, hero, Vector3.zero, Vector2.right, 10f);
+            BulletCmp bullet = Fire(16101, Vector3.zero, Vector2.right, 4f);
             var collision = bullet.GetComponent<BulletCollisionCmp>();
 
-            Assert.Equal(HitResult.Pierce, collision.Collision(first.GetComponent<Collider2D>()));
-            Assert.Equal(HitResult.Pierce, collision.Collision(second.GetComponent<Collider2D>()));
+            Assert.Equal(HitResult.Pierce, collision.Collision(Body(first)));
+            Assert.Equal(HitResult.Pierce, collision.Collision(Body(second)));
             // A unit it already pierced is not hit again on a later contact.
-            Assert.Equal(HitResult.NotHit, collision.Collision(first.GetComponent<Collider2D>()));
+            Assert.Equal(HitResult.NotHit, collision.Collision(Body(first)));
             Engine.RunFrames(1);
 
-            Assert.Equal(20, first.GetComponent<HealthCmp>().UnitData.Current);
-            Assert.Equal(20, second.GetComponent<HealthCmp>().UnitData.Current);
+            Assert.Equal(6, Health(first));
+            Assert.Equal(6, Health(second));
             Assert.True(bullet.gameObject.activeSelf);
         }
 
         [Fact]
         public void ChainingBulletTurnsToTheNearestUnitNotYetHit()
         {
-            Part5World.Reset();
-            var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
-            UnitController first = Creep(new Vector3(2f, 0f, 0f), 30);
-            Creep(new Vector3(2f, 6f, 0f), 30);
-            UnitController near = Creep(new Vector3(2f, -3f, 0f), 30);
-            BulletCmp bullet = Fire(16137, hero, new Vector3(2f, 0f, 0f), Vector2.right, 10f);
+            Part5World.Run();
+            UnitController first = Creep(new Vector3(2f, 0f, 0f));
+            Creep(new Vector3(2f, 6f, 0f));
+            UnitController near = Creep(new Vector3(2f, -3f, 0f));
+            BulletCmp bullet = Fire(16137, new Vector3(2f, 0f, 0f), Vector2.right, 4f);
             bullet.EnableChaining();
             bullet.GetComponent<BulletUnitCollisionCmp>().FindDamagedUnitCmp();
 
-            Assert.Equal(HitResult.Pierce2, bullet.GetComponent<BulletCollisionCmp>().Collision(first.GetComponent<Collider2D>()));
+            Assert.Equal(HitResult.Pierce2, bullet.GetComponent<BulletCollisionCmp>().Collision(Body(first)));
             Vector3 velocity = bullet.MoveBehaviour.GetVelocity();
             Assert.InRange(Vector2.Angle(Vector2.down, velocity), 0f, 0.5f);
             Assert.Equal(8f, velocity.magnitude, 3);
-            Assert.Equal(20, first.GetComponent<HealthCmp>().UnitData.Current);
+            Assert.Equal(6, Health(first));
             Assert.True(bullet.gameObject.activeSelf);
         }
 
+        /// <summary>
+        /// A wall as the map's collider boxes stand (tag Object). The shipped rooms carry none to take: their tileset has no
+        /// tile collision and their layers no Collider2D child for MapSystem.ShiftTilesAndRebuildColliders to fill.
+        /// </summary>
         private static Collider2D Wall(Vector3 position)
         {
             var wall = new GameObject("Wall");
@@ -119,11 +111,10 @@ namespace Rebellion.Tests
         [Fact]
         public void WallStopsAPlainBulletAndReflectsABouncingOne()
         {
-            Part5World.Reset();
-            var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
+            Part5World.Run();
             Collider2D wall = Wall(new Vector3(3f, 0f, 0f));
-            BulletCmp plain = Fire(16137, hero, new Vector3(2.4f, 0f, 0f), Vector2.right, 10f);
-            BulletCmp bouncing = Fire(16137, hero, new Vector3(2.4f, 0.5f, 0f), Vector2.right, 10f);
+            BulletCmp plain = Fire(16137, new Vector3(2.4f, 0f, 0f), Vector2.right, 4f);
+            BulletCmp bouncing = Fire(16137, new Vector3(2.4f, 0.5f, 0f), Vector2.right, 4f);
             bouncing.EnableBounce();
 
             Assert.Equal(HitResult.Hitted, plain.GetComponent<BulletCollisionCmp>().Collision(wall));
@@ -139,10 +130,9 @@ namespace Rebellion.Tests
         [Fact]
         public void ExplodingBulletLeavesAHitEffectThatEndsAndGoesBackToItsPool()
         {
-            Part5World.Reset();
-            var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
+            Part5World.Run();
             Collider2D wall = Wall(new Vector3(3f, 0f, 0f));
-            BulletCmp bullet = Fire(16150, hero, new Vector3(2.4f, 0f, 0f), Vector2.right, 10f);
+            BulletCmp bullet = Fire(16150, new Vector3(2.4f, 0f, 0f), Vector2.right, 4f);
 
             Assert.Equal(HitResult.Hitted, bullet.GetComponent<BulletCollisionCmp>().Collision(wall));
             TrashManRecycleBin bin = TrashMan.recycleBinForGameObjectName("weapon/BulletHitCreepEffect");

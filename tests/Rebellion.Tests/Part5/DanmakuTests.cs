@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Rebellion.Danmaku;
 using UnityEngine;
 using Xunit;
@@ -6,31 +7,36 @@ using Xunit;
 namespace Rebellion.Tests
 {
     [Collection("Engine")]
-    public class DanmakuTests
+    public class DanmakuTests : Part5RunTest
     {
-        private static DanmakuCmp Shooter(string danmakuName, out Unit2 unit, string firstName = null)
+        /// <summary>The bee boss of src/Resources (boss/BeeQueenBoss) placed in the run's first room: its body's emitters.</summary>
+        private static DanmakuCmp Bee()
         {
-            Part5World.Reset();
-            var boss = new GameObject("Boss");
-            boss.transform.position = new Vector3(3f, 2f, 0f);
-            var danmaku = boss.AddComponent<DanmakuCmp>();
-            danmaku.Danmakus = new List<DanmakuConfig> { new DanmakuConfig { DanmakuName = danmakuName, Center = boss.transform } };
-            if (firstName != null)
-            {
-                danmaku.Danmakus.Insert(0, new DanmakuConfig { DanmakuName = firstName, Center = boss.transform });
-            }
-            danmaku.Team = UnitKind.Creep;
-            unit = new Unit2(1, UnitKind2.Boss, UnitKind.Creep);
-            Damage2 damage = unit.GetOrAddComponent<Damage2>();
-            damage.Base = damage.Value = 7;
-            danmaku.Init(unit);
-            return danmaku;
+            Part5World.Run();
+            return BossScene.SpawnBee(new Vector3(3f, 2f, 0f)).GetComponentInChildren<DanmakuCmp>();
+        }
+
+        /// <summary>
+        /// Patterns of danmakus.txt that no shipped emitter names, given to the bee's emitter at its first centre as a
+        /// prefab's Danmakus entries name them; returns the first new slot. They name no BulletDamage, so the emitter
+        /// reads its unit's Damage2, which a boss's row does not give.
+        /// </summary>
+        private static int Add(DanmakuCmp danmaku, params string[] names)
+        {
+            danmaku.Unit.GetOrAddComponent<Damage2>();
+            int slot = danmaku.Danmakus.Count;
+            Transform center = danmaku.Danmakus[0].Center;
+            danmaku.Danmakus = names.Select(name => new DanmakuConfig { DanmakuName = name, Center = center }).ToList();
+            danmaku.Init(danmaku.Unit);
+            return slot;
         }
 
         [Fact]
         public void RingPatternFromConfigFiresItsBulletsOutwardFromTheCenter()
         {
-            DanmakuCmp danmaku = Shooter("ring8", out Unit2 unit);
+            // The bee's first emitter: "bee_ring", eight bullets of 2 damage on a ring of radius 1 round Body/Danmaku0.
+            DanmakuCmp danmaku = Bee();
+            Vector2 center = danmaku.Danmakus[0].Center.position;
 
             danmaku.Play(0);
 
@@ -38,13 +44,13 @@ namespace Rebellion.Tests
             Assert.Equal(8, bullets.Count);
             foreach (BulletCmp bullet in bullets)
             {
-                Vector2 offset = (Vector2)bullet.transform.position - new Vector2(3f, 2f);
+                Vector2 offset = (Vector2)bullet.transform.position - center;
                 Assert.InRange(offset.magnitude, 0.99f, 1.01f);
                 Vector2 velocity = bullet.MoveBehaviour.GetVelocity();
                 Assert.InRange(Vector2.Angle(offset, velocity), 0f, 0.5f);
                 Assert.InRange(velocity.magnitude, 7.99f, 8.01f);
-                Assert.Equal(7f, bullet.Damage);
-                Assert.Same(unit, bullet.Controller.Owner);
+                Assert.Equal(2f, bullet.Damage);
+                Assert.Same(danmaku.Unit, bullet.Controller.Owner);
             }
         }
     
@@ -52,8 +58,8 @@ namespace Rebellion.Tests
         public void RepeatedRingFiresAgainEachIntervalUntilItsCountOrAStop()
         {
             // "ring8_thrice": the ring three times, half a second apart.
-            DanmakuCmp danmaku = Shooter("ring8_thrice", out _);
-            danmaku.Play(0);
+            DanmakuCmp danmaku = Bee();
+            danmaku.Play(Add(danmaku, "ring8_thrice"));
             Assert.Equal(8, Part5World.LiveBullets().Count);
             Engine.RunFrames(33);
             Assert.Equal(16, Part5World.LiveBullets().Count);
@@ -62,8 +68,8 @@ namespace Rebellion.Tests
             Engine.RunFrames(30);
             Assert.Equal(24, Part5World.LiveBullets().Count);
 
-            danmaku = Shooter("ring8_thrice", out _);
-            danmaku.Play(0);
+            danmaku = Bee();
+            danmaku.Play(Add(danmaku, "ring8_thrice"));
             Engine.RunFrames(33);
             danmaku.StopAll();
             Engine.RunFrames(60);
@@ -74,8 +80,9 @@ namespace Rebellion.Tests
         public void FunctionPatternLaysItsBulletsAlongTheCurve()
         {
             // "sine_wall": y = 1 * sin(2x) for x from 0 in steps of 0.5, ten bullets, standing still.
-            DanmakuCmp danmaku = Shooter("sine_wall", out _);
-            danmaku.Play(0);
+            DanmakuCmp danmaku = Bee();
+            Vector2 center = danmaku.Danmakus[0].Center.position;
+            danmaku.Play(Add(danmaku, "sine_wall"));
             Engine.RunFrames(5);
 
             List<BulletCmp> bullets = Part5World.LiveBullets();
@@ -83,7 +90,7 @@ namespace Rebellion.Tests
             var xs = new List<float>();
             foreach (BulletCmp bullet in bullets)
             {
-                Vector2 local = (Vector2)bullet.transform.position - new Vector2(3f, 2f);
+                Vector2 local = (Vector2)bullet.transform.position - center;
                 Assert.Equal(Mathf.Sin(2f * local.x), local.y, 3);
                 xs.Add(local.x);
             }
@@ -97,12 +104,13 @@ namespace Rebellion.Tests
         [Fact]
         public void DanmakuMissingFromTheConfigTakesNoSlot()
         {
-            DanmakuCmp danmaku = Shooter("ring8", out _, firstName: "no_such_danmaku");
+            DanmakuCmp danmaku = Bee();
+            int slot = Add(danmaku, "no_such_danmaku", "ring8_thrice");
 
-            danmaku.Play(0);
+            danmaku.Play(slot);
 
             Assert.Equal(8, Part5World.LiveBullets().Count);
-            Assert.Throws<System.ArgumentOutOfRangeException>(() => danmaku.Play(1));
+            Assert.Throws<System.ArgumentOutOfRangeException>(() => danmaku.Play(slot + 1));
         }
     }
 }

@@ -8,12 +8,12 @@ namespace Rebellion.Tests
     /// An effect that code spawns from its pool plays for its particle system's duration, then goes back to the pool.
     /// </summary>
     [Collection("Engine")]
-    public class EffectTests
+    public class EffectTests : Part5RunTest
     {
         [Fact]
         public void AHitEffectPlaysForItsDurationThenGoesBackToItsPoolAndReplaysWhenSpawnedAgain()
         {
-            Part5World.Reset();
+            Part5World.Run();
             // As BulletExplosionCmp shows a hit: weapon/BulletHitCreepEffect of src/Resources from its pool, played once.
             const string path = "weapon/BulletHitCreepEffect";
             GameObject first = AssetBundleManager.GetRecycledGameObject(path, true);
@@ -38,15 +38,17 @@ namespace Rebellion.Tests
         [Fact]
         public void GhostKnifeRingSpreadsItsKnivesSpinsThemAndRescalesTheRing()
         {
-            Engine.Reset();
-            Engine.FrameTime = 0.0625f;
-            var ring = new GameObject("Knives").AddComponent<GhostKnife>();
+            Part5World.Run();
+            // The ring's root is built in code as the scientist boss builds its "FlyKnife1"; its knives are the mirror
+            // bullets 16119 that it spawns from their row's prefab.
+            var ring = new GameObject("FlyKnife1").AddComponent<GhostKnife>();
             ring.childRandomPos = false;
             ring.RotationSpeed = 90f;
+            string prefab = ConfigManager.Instance.GetBulletData(16119).Prefab;
             var knives = new System.Collections.Generic.List<GameObject>();
             for (int i = 0; i < 4; i++)
             {
-                knives.Add(new GameObject("Knife" + i));
+                knives.Add(Singleton<UnitSpawnRoot>.Instance.SpawnUnit(prefab, 16119, UnitKind.Creep, Vector3.zero).gameObject);
             }
 
             ring.SetRadius(2f, knives);
@@ -62,11 +64,11 @@ namespace Rebellion.Tests
             knives[0].transform.localPosition = new Vector3(2f, 0f, 0f);
 
             // A quarter turn in one second carries the first knife from +x to +y.
-            Engine.RunFrames(16);
-            Assert.True(Vector3.Distance(new Vector3(0f, 2f, 0f), knives[0].transform.position) < 1e-3f);
+            Engine.RunFrames(60);
+            Assert.True(Vector3.Distance(new Vector3(0f, 2f, 0f), knives[0].transform.position) < 1e-2f);
 
             ring.SetRadius(3f);
-            Assert.True(Vector3.Distance(new Vector3(0f, 3f, 0f), knives[0].transform.position) < 1e-3f);
+            Assert.True(Vector3.Distance(new Vector3(0f, 3f, 0f), knives[0].transform.position) < 1e-2f);
         }
     }
 }

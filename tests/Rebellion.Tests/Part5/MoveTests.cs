@@ -7,8 +7,9 @@ namespace Rebellion.Tests
     /// Movers step their object frame by frame in the stand-in's loop.
     /// </summary>
     [Collection("Engine")]
-    public class MoveTests
+    public class MoveTests : Part5RunTest
     {
+        // Parabola is a bare component that no prefab or code of the game adds: a plain host carries it.
         [Fact]
         public void ParabolaArcsUpAndLandsOnTheOffsetThenCallsBackOnce()
         {
@@ -43,14 +44,13 @@ namespace Rebellion.Tests
             Assert.True(go.transform.position.y > 1f);
         }
 
+        /// <summary>The bee's orbiting bullet 16075 from its row's prefab, round a point as the bee's body stands for it.</summary>
         private static (Transform moon, CircularMove move) NewOrbit(bool rotateByVelocity)
         {
-            Engine.Reset();
-            Engine.FrameTime = 0.0625f;
+            Part5World.Run();
             var center = new GameObject("Center").transform;
-            var moon = new GameObject("Moon").transform;
-            moon.position = new Vector3(2f, 0f, 0f);
-            var move = moon.gameObject.AddComponent<CircularMove>();
+            var moon = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(ConfigManager.Instance.GetBulletData(16075).Prefab, 16075, UnitKind.Creep, new Vector3(2f, 0f, 0f)).transform;
+            var move = moon.gameObject.GetComponent<CircularMove>();
             move.RotateAroundTransform = center;
             move.RotateSpeed = 90f;
             move.RotateByVelocity = rotateByVelocity;
@@ -61,7 +61,7 @@ namespace Rebellion.Tests
         public void CircularMoveOrbitsItsCenterAtItsSpeedAndDirection()
         {
             var (moon, _) = NewOrbit(rotateByVelocity: true);
-            Engine.RunFrames(16);
+            Engine.RunFrames(60);
             // 90 degrees a second for one second, anticlockwise: (2, 0) goes to (0, 2), turned with it.
             Assert.InRange(moon.position.x, -0.05f, 0.05f);
             Assert.InRange(moon.position.y, 1.95f, 2.05f);
@@ -69,7 +69,7 @@ namespace Rebellion.Tests
 
             var (clockwise, move) = NewOrbit(rotateByVelocity: false);
             move.SetDirection(true);
-            Engine.RunFrames(16);
+            Engine.RunFrames(60);
             Assert.InRange(clockwise.position.y, -2.05f, -1.95f);
             // Without RotateByVelocity it orbits without turning.
             Assert.Equal(Quaternion.identity, clockwise.rotation);

@@ -1,18 +1,22 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace Rebellion.Tests
 {
-    /// <summary>Engine state, config and bullet prefabs that the part-5 tests share.</summary>
+    /// <summary>A new run of the example's Game scene that the part-5 tests play in, and the units it spawns from src/Resources.</summary>
     internal static class Part5World
     {
+        /// <summary>
+        /// A fresh engine with the tables, the bullet and weapon bundles and a bullet root, for the bullet-move tests.
+        /// The Audio object stands for the Game scene's, which the sound manager plays through.
+        /// </summary>
         public static void Reset()
         {
             P3Setup.Fresh();
             ConfigManager.Instance.Load();
             if (ModuleLocator.Get<Audio>() == null)
             {
-                // The scene's audio object: the sound manager plays through it.
                 var audio = new GameObject("Audio");
                 new GameObject("Music").AddComponent<AudioSource>().transform.SetParent(audio.transform, false);
                 new GameObject("Effect").AddComponent<AudioSource>().transform.SetParent(audio.transform, false);
@@ -20,14 +24,29 @@ namespace Rebellion.Tests
             }
             Root = new GameObject("Units").transform;
             Singleton<UnitSpawnRoot>.Instance.SetRoot(Root);
-            // The bullets and the hit effect come from src/Resources.
             GameSceneSetup.RefreshPools();
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("bullet");
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("weapon");
             Engine.RunFrames(2);
         }
 
+        /// <summary>A new run (GameSceneSetup.NewRun): the hero in the first room, the scene's bullet root and pools.</summary>
+        public static void Run()
+        {
+            GameSceneSetup.NewRun();
+            Root = Singleton<UnitSpawnRoot>.Instance.GetRoot();
+        }
         public static Transform Root;
+
+
+        /// <summary>The run's hero, spawned by GameController from its heroes.json row (hero/hero_1).</summary>
+        public static UnitController Hero => GameController.Instance.HeroEntity.GetController();
+
+        /// <summary>A creep of creeps.json placed as UnitSpawnMgr.SpawnUnit places it, by its prefab through UnitSpawner.</summary>
+        public static UnitController Creep(int id, Vector3 position, UnitKind team = UnitKind.Creep)
+        {
+            return Singleton<UnitSpawner>.Instance.SpawnUnit(ConfigManager.Instance.GetCreepData(id).Prefab, id, team, position);
+        }
 
         public static List<BulletCmp> LiveBullets()
         {
@@ -41,5 +60,20 @@ namespace Rebellion.Tests
             }
             return list;
         }
+    }
+
+    /// <summary>
+    /// A test of a run: it plays with a fresh SoundManager and gives the earlier one back when it ends. The
+    /// SoundManager outlives the engine reset, and its seed timer's carried time decides which random draws the
+    /// next run's bosses get: a test that starts a run leaves the tests after it as it found them.
+    /// </summary>
+    public abstract class Part5RunTest : System.IDisposable
+    {
+        private static readonly FieldInfo Sound = typeof(Singleton<SoundManager>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object earlier = Sound.GetValue(null);
+
+        protected Part5RunTest() => Sound.SetValue(null, null);
+
+        public void Dispose() => Sound.SetValue(null, earlier);
     }
 }

@@ -1,4 +1,3 @@
-using Rebellion.AssetBundles;
 using Rebellion.Item;
 using UnityEngine;
 using Xunit;
@@ -6,49 +5,33 @@ using Xunit;
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// A gun from the weapon config, held by a hero, fires the bullet that its config row names.
+    /// A gun from the weapon config, held by the run's hero, fires the bullet that its config row names.
     /// </summary>
     [Collection("Engine")]
-    public class WeaponFireTests
+    public class WeaponFireTests : Part5RunTest
     {
-        private static UnitController Hero(float damage)
-        {
-            var go = new GameObject("Hero");
-            go.AddComponent<UnitModifierCmp>();
-            var controller = go.AddComponent<UnitController>();
-            go.AddComponent<AbilityCmp>();
-            go.AddComponent<DeathComponent>();
-            go.AddComponent<ModelCmp>();
-            var hero = new Unit2(1, UnitKind2.Hero, UnitKind.Hero);
-            Damage2 stat = hero.GetOrAddComponent<Damage2>();
-            stat.Base = stat.Value = damage;
-            hero.GetOrAddComponent<AttackSpeedStat>();
-            controller.Init(hero);
-            return controller;
-        }
-
         [Fact]
         public void GunFromConfigFiresTheBulletOfItsRowWithTheHoldersDamage()
         {
-            Part5World.Reset();
-            UnitController hero = Hero(6f);
-            // Row 11001: the rifle, bullet 16137, 6 degrees of drift.
-            var rifle = new GunItem(ConfigManager.Instance.GetWeaponItemData(11001) as GunData, 1, ItemQuality.white, 0);
-            GameObject weapon = Object.Instantiate(AssetBundleManager.LoadAsset<GameObject>(rifle.Prefab), hero.transform);
-            var controller = weapon.GetComponent<WeaponController>();
-            controller.Init(rifle, hero.Data);
+            Part5World.Run();
+            UnitController hero = Part5World.Hero;
+            // Row 11002 of hero 10001: the pistol (weapon/pistol), bullet 16137, 3 degrees of drift.
+            WeaponController pistol = hero.GetComponentInChildren<WeaponController>();
+            Assert.Equal(11002, pistol.Data.Id);
 
-            controller.Attack(null, null);
+            pistol.Attack(null, null);
 
-            var bullets = Part5World.LiveBullets();
-            BulletCmp bullet = Assert.Single(bullets);
+            BulletCmp bullet = Assert.Single(Part5World.LiveBullets());
             Assert.Equal(16137, bullet.BulletId);
-            Assert.Equal(6f, bullet.Damage);
+            float damage = hero.Data.FindComponent<Damage2>().Value;
+            Assert.True(damage > 0f);
+            Assert.Equal(damage, bullet.Damage);
             Assert.Same(hero.Data, bullet.Controller.Owner);
             Vector2 velocity = bullet.MoveBehaviour.GetVelocity();
             Assert.Equal(8f, velocity.magnitude, 3);
-            Assert.InRange(Vector2.Angle(Vector2.right, velocity), 0f, 6.01f);
-            Assert.True(controller.IsCoolingDown);
+            // Within the drift of where the hero aims.
+            Assert.InRange(Vector2.Angle(pistol.GetComponent<FireBulletCmp>().AimDirection, velocity), 0f, 3.01f);
+            Assert.True(pistol.IsCoolingDown);
         }
     }
 }
