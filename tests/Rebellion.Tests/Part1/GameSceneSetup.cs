@@ -20,6 +20,8 @@ namespace Rebellion.Tests
             ((System.Collections.Generic.List<GameDialogBase>)typeof(DialogManager).GetField("dialogBases", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(Singleton<DialogManager>.Instance)).RemoveAll(dialog => dialog == null);
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // The SoundManager outlives the engine reset; its seed timer draws from Random, so each run starts with a new one.
+            typeof(Singleton<SoundManager>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             P3Setup.UnregisterGameModules();
             GameServer.Current = new GameServer();
             HttpClient.Instance.SetUrl("http://localhost/api");

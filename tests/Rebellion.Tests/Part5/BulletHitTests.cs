@@ -7,7 +7,7 @@ namespace Rebellion.Tests
     /// A bullet spawned from its config touches a unit or a wall, and the hit resolves by the bullet's rules.
     /// </summary>
     [Collection("Engine")]
-    public class BulletHitTests : Part5RunTest
+    public class BulletHitTests
     {
         // Creep 1001: the slime (creep/slime), 10 health, no armour.
         private static UnitController Creep(Vector3 position, UnitKind team = UnitKind.Creep) => Part5World.Creep(1001, position, team);

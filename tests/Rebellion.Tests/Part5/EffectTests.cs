@@ -8,7 +8,7 @@ namespace Rebellion.Tests
     /// An effect that code spawns from its pool plays for its particle system's duration, then goes back to the pool.
     /// </summary>
     [Collection("Engine")]
-    public class EffectTests : Part5RunTest
+    public class EffectTests
     {
         [Fact]
         public void AHitEffectPlaysForItsDurationThenGoesBackToItsPoolAndReplaysWhenSpawnedAgain()

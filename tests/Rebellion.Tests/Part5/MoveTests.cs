@@ -7,7 +7,7 @@ namespace Rebellion.Tests
     /// Movers step their object frame by frame in the stand-in's loop.
     /// </summary>
     [Collection("Engine")]
-    public class MoveTests : Part5RunTest
+    public class MoveTests
     {
         // Parabola is a bare component that no prefab or code of the game adds: a plain host carries it.
         [Fact]

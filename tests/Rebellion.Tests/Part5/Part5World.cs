@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace Rebellion.Tests
@@ -60,20 +59,5 @@ namespace Rebellion.Tests
             }
             return list;
         }
-    }
-
-    /// <summary>
-    /// A test of a run: it plays with a fresh SoundManager and gives the earlier one back when it ends. The
-    /// SoundManager outlives the engine reset, and its seed timer's carried time decides which random draws the
-    /// next run's bosses get: a test that starts a run leaves the tests after it as it found them.
-    /// </summary>
-    public abstract class Part5RunTest : System.IDisposable
-    {
-        private static readonly FieldInfo Sound = typeof(Singleton<SoundManager>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly object earlier = Sound.GetValue(null);
-
-        protected Part5RunTest() => Sound.SetValue(null, null);
-
-        public void Dispose() => Sound.SetValue(null, earlier);
     }
 }

@@ -110,6 +110,8 @@ namespace Rebellion.Tests
                     hurt.TakeDamage(hero, new DamageInfo(150f, 0f, false, DamageKind.Normal, true));
                     Engine.RunFrames(300);
                     waves.Clear();
+                    // (The body moves between casts: the hero stands by it for the slam.)
+                    hero.GetController().transform.position = (Vector2)boss.Organ(0).transform.position + new Vector2(1.5f, 0f);
                     hurt.TakeDamage(hero, new DamageInfo(150f, 0f, false, DamageKind.Normal, true));
                     Assert.Equal(2, boss.Phase);
                     Assert.True(Engine.RunUntil(() => waves.Count > 0, 120));

@@ -8,7 +8,7 @@ namespace Rebellion.Tests
     /// A gun from the weapon config, held by the run's hero, fires the bullet that its config row names.
     /// </summary>
     [Collection("Engine")]
-    public class WeaponFireTests : Part5RunTest
+    public class WeaponFireTests
     {
         [Fact]
         public void GunFromConfigFiresTheBulletOfItsRowWithTheHoldersDamage()
