@@ -210,6 +210,41 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The pet's sword follows its skeleton's weapon bone, so it mirrors with the pet's facing: a creep on
+        /// either side is hit (on the left it never was while the sword stayed on the right).</summary>
+        [Fact]
+        public void ThePetsSwingHitsACreepOnEitherSide()
+        {
+            try
+            {
+                EnterBasement(account =>
+                {
+                    account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+                    account.Pets[3001] = 1;
+                    account.SelectedPet = 3001;
+                });
+                TapFigure(10001);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+                UnitController pet = hero.GetComponent<HeroCmp>().HeroUnit.GetController();
+                Health2 heroHealth = hero.Data.FindComponent<Health2>();
+                foreach (float side in new[] { -1.5f, 1.5f })
+                {
+                    UnitController creep = UnitSpawnMgr.Instance.SpawnCreep(1001, pet.transform.position + new Vector3(side, 0f), MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
+                    creep.GetComponent<AiBrain>().enabled = false;
+                    Health2 health = creep.Data.FindComponent<Health2>();
+                    Assert.True(Engine.RunUntil(() => { heroHealth.Current = heroHealth.Max; return health.Current < health.Max; }, 600), "side " + side);
+                    creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                    Engine.RunFrames(60);
+                }
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         /// <summary>The mode prop switches between the two modes; with honor 50 claimed the portal asks for the mode, and
         /// the run starts in the one chosen.</summary>
         [Fact]
