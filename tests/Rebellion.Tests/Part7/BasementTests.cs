@@ -175,6 +175,23 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>Pet 3001 owned and in use, hero 10001 picked in the basement: the hero and the pet that follows it.</summary>
+        private static UnitController HeroWithPet(out UnitController pet)
+        {
+            EnterBasement(account =>
+            {
+                account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+                account.Pets[3001] = 1;
+                account.SelectedPet = 3001;
+            });
+            TapFigure(10001);
+            Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+            Engine.RunFrames(30);
+            UnitController hero = GameController.Instance.HeroEntity.GetController();
+            pet = hero.GetComponent<HeroCmp>().HeroUnit.GetController();
+            return hero;
+        }
+
         /// <summary>The pet in use follows the hero (ai/pet_follow) and, killed, comes back after its RespawnTime with
         /// its AI on again.</summary>
         [Fact]
@@ -182,17 +199,7 @@ namespace Rebellion.Tests
         {
             try
             {
-                EnterBasement(account =>
-                {
-                    account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-                    account.Pets[3001] = 1;
-                    account.SelectedPet = 3001;
-                });
-                TapFigure(10001);
-                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
-                Engine.RunFrames(30);
-                UnitController hero = GameController.Instance.HeroEntity.GetController();
-                UnitController pet = hero.GetComponent<HeroCmp>().HeroUnit.GetController();
+                UnitController hero = HeroWithPet(out UnitController pet);
 
                 hero.GetComponent<Rigidbody2D>().position += new Vector2(6f, 0f);
                 Assert.True(Engine.RunUntil(() => Vector2.Distance(pet.transform.position, hero.transform.position) < 1f, 300));
@@ -217,17 +224,7 @@ namespace Rebellion.Tests
         {
             try
             {
-                EnterBasement(account =>
-                {
-                    account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-                    account.Pets[3001] = 1;
-                    account.SelectedPet = 3001;
-                });
-                TapFigure(10001);
-                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
-                Engine.RunFrames(30);
-                UnitController hero = GameController.Instance.HeroEntity.GetController();
-                UnitController pet = hero.GetComponent<HeroCmp>().HeroUnit.GetController();
+                UnitController hero = HeroWithPet(out UnitController pet);
                 Health2 heroHealth = hero.Data.FindComponent<Health2>();
                 foreach (float side in new[] { -1.5f, 1.5f })
                 {
