@@ -35,6 +35,14 @@ namespace UnityWeld.Binding
         {
             return viewModel;
         }
+
+        /// <summary>The nearest component on the object or above it whose type has the given name (a binding's view model).</summary>
+        internal static Component ViewModelAbove(GameObject view, string typeName)
+        {
+            foreach (Component owner in view.GetComponentsInParent<Component>(true))
+                if (owner.GetType().Name == typeName) return owner;
+            return null;
+        }
     }
 
     /// <summary>Makes a view from the template under templatesRoot for each item of the list that viewModelPropertyName
@@ -47,18 +55,15 @@ namespace UnityWeld.Binding
         private void Start()
         {
             string[] parts = viewModelPropertyName.Split('.');
-            foreach (Component owner in gameObject.GetComponentsInParent<Component>(true))
+            Component owner = Template.ViewModelAbove(gameObject, parts[0]);
+            if (owner == null) return;
+            var list = (IList)owner.GetType().GetProperty(parts[1]).GetValue(owner);
+            foreach (object item in list) Add(item);
+            ((INotifyCollectionChanged)list).CollectionChanged += (sender, e) =>
             {
-                if (owner.GetType().Name != parts[0]) continue;
-                var list = (IList)owner.GetType().GetProperty(parts[1]).GetValue(owner);
-                foreach (object item in list) Add(item);
-                ((INotifyCollectionChanged)list).CollectionChanged += (sender, e) =>
-                {
-                    if (e.NewItems != null)
-                        foreach (object item in e.NewItems) Add(item);
-                };
-                return;
-            }
+                if (e.NewItems != null)
+                    foreach (object item in e.NewItems) Add(item);
+            };
         }
 
         private void Add(object item)
@@ -81,14 +86,11 @@ namespace UnityWeld.Binding
         private void Start()
         {
             string[] from = viewModelPropertyName.Split('.');
-            foreach (Component owner in gameObject.GetComponentsInParent<Component>(true))
-            {
-                if (owner.GetType().Name != from[0]) continue;
-                Apply(owner);
-                if (owner is System.ComponentModel.INotifyPropertyChanged notify)
-                    notify.PropertyChanged += (sender, e) => { if (e.PropertyName == from[1]) Apply(owner); };
-                return;
-            }
+            Component owner = Template.ViewModelAbove(gameObject, from[0]);
+            if (owner == null) return;
+            Apply(owner);
+            if (owner is System.ComponentModel.INotifyPropertyChanged notify)
+                notify.PropertyChanged += (sender, e) => { if (e.PropertyName == from[1]) Apply(owner); };
         }
 
         internal void Apply(object viewModel)

@@ -70,14 +70,21 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>A new run with the millipede of src/Resources placed five units right of its first room's centre.</summary>
+        private static MillipedeBossController NewMillipede(out Room room)
+        {
+            room = BossScene.NewRun();
+            var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
+            Engine.RunFrames(10);
+            return boss;
+        }
+
         [Fact]
         public void TheBurrowsBarrageLobsShellsThatBurstIntoRingsWhereTheyLand()
         {
             try
             {
-                Room room = BossScene.NewRun();
-                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
-                Engine.RunFrames(10);
+                var boss = NewMillipede(out Room room);
                 GameController.Instance.HeroEntity.GetController().transform.position = room.WorldBounds.center + new Vector2(-8f, 5f);
 
                 // Ability 1: as it dives it lobs six shells (bullet 16136) at cells of its move space; each lands and
@@ -118,9 +125,7 @@ namespace Rebellion.Tests
         {
             try
             {
-                Room room = BossScene.NewRun();
-                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
-                Engine.RunFrames(10);
+                var boss = NewMillipede(out Room room);
 
                 // Ability 4 ("attack5") spawns creep 10098 and ends with its clip (it hung without one); a second cast while the minion lives adds none.
                 bool done = false;
@@ -145,9 +150,7 @@ namespace Rebellion.Tests
         {
             try
             {
-                Room room = BossScene.NewRun();
-                var boss = BossScene.Spawn<MillipedeBossController>(BossScene.Load("boss/MillipedeBoss"), room.WorldBounds.center + new Vector2(5f, 0f));
-                Engine.RunFrames(10);
+                var boss = NewMillipede(out Room room);
                 var body = boss.Organ(0);
                 var model = body.GetComponentInChildren<AnimationController>(true).gameObject;
 
