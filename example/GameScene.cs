@@ -84,7 +84,7 @@ public static class GameScene
     /// <summary>GameUI and the children its Awake and Start find.</summary>
     static void BuildGameUI(Transform canvas)
     {
-        var ui = Program.Node(canvas, "GameUI");
+        var ui = Program.Node(canvas, "GameUI", false, typeof(RectTransform));
         Transform t = ui.transform;
         Program.Node(t, "BottomPanel/ActionButton/Button/Image/Charger", false, typeof(Image), typeof(ChargeUI));
         Program.Node(t, "BottomPanel/MobileJoystick", false, typeof(Image), typeof(Joystick));
@@ -95,7 +95,7 @@ public static class GameScene
         Program.Node(t, "TopPanel/Ticket/Text", false, typeof(Text));
         Program.Node(t, "TopPanel/Rongyao/name", false, typeof(Text));
         Program.Node(t, "TopPanel/Rongyao/head", false, typeof(RawImage));
-        Program.Node(t, "TopPanel/Rongyao/Image (4)");
+        Program.Node(t, "TopPanel/Rongyao/Image (4)", false, typeof(RectTransform));
         Program.Node(t, "TopPanel/Rongyao/count", false, typeof(TMPro.TextMeshProUGUI));
         Program.Node(t, "TopPanel/Rongyao/bar", false, typeof(Image));
         Program.Node(t, "TopPanel/Rongyao/fullIcon");
@@ -138,6 +138,15 @@ public static class GameScene
             var binding = health.gameObject.AddComponent<UnityWeld.Binding.OneWayPropertyBinding>();
             binding.viewModelPropertyName = "GameUI." + value;
             binding.uiPropertyName = "HealthUI2." + value;
+        }
+        // The run's gold and the basement's diamonds, bound one way to GameUI's values through UnityWeld's int-to-string adapter.
+        foreach (string value in new[] { "Gold", "Soul" })
+        {
+            var binding = Program.Node(t, "TopPanel/" + value + "/Text", false, typeof(RectTransform), typeof(Text), typeof(UnityWeld.Binding.OneWayPropertyBinding))
+                .GetComponent<UnityWeld.Binding.OneWayPropertyBinding>();
+            binding.viewModelPropertyName = "GameUI." + value;
+            binding.uiPropertyName = "Text.text";
+            binding.viewAdapterTypeName = "UnityWeld.Binding.Adapters.IntToStringAdapter";
         }
     }
 

@@ -95,6 +95,8 @@ namespace Rebellion
                     // The box coins that open a normal and a gold reward chest.
                     if (data.TryGetValue("normal_box_cost", out value)) ServerSettings.RetryLimit = (int)value;
                     if (data.TryGetValue("gold_box_cost", out value)) ServerSettings.TimeoutSeconds = (int)value;
+                    // The diamonds of a paid revive (RespawnUI).
+                    if (data.TryGetValue("revival_cost", out value)) ServerSettings.ItemCount = (int)value;
                 }
                 callback?.Invoke();
             }, error => callback?.Invoke());

@@ -418,10 +418,10 @@ namespace Rebellion
             {
                 item1.gameObject.SetActive(false);
             }
-            item0.GetChild(0).GetComponentInChildren<Text>().text = extraCount.ToString();
+            item0.GetChild(0).GetComponentInChildren<Text>(true).text = extraCount.ToString();
             item0.GetChild(1).GetComponentInChildren<Text>().text = baseReward.ToString();
-            item1.GetChild(1).GetComponentInChildren<Text>().text = goldReward.ToString();
-            item2.GetChild(0).GetComponentInChildren<Text>().text = extraCount.ToString();
+            item1.GetChild(1).GetComponentInChildren<Text>(true).text = goldReward.ToString();
+            item2.GetChild(0).GetComponentInChildren<Text>(true).text = extraCount.ToString();
             // The total shown excludes the medal, e.g. base 100 + gold 20 = 120. rewardMedal and
             // rewardGold are the bases that the video reward adds to.
             rewardMedal = baseReward + goldReward;

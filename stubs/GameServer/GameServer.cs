@@ -143,6 +143,9 @@ namespace GameServerStandIn
         public int MedalsPerStage { get; set; } = 1;
         public int BoxCoinsPerStage { get; set; } = 10;
 
+        /// <summary>Diamonds a paid revive costs (game/revival; the config reply's revival_cost).</summary>
+        public int RevivalCost { get; set; } = 20;
+
         /// <summary>Ids of today's daily challenge elements, and the diamonds a run costs without a ticket.</summary>
         public int[] ChallengeFactors { get; set; } = new int[0];
         public int ChallengeCost { get; set; } = 10;
@@ -207,7 +210,7 @@ namespace GameServerStandIn
             {
                 { "config", f => Ok("\"min_version\":" + MinVersion.ToString(CultureInfo.InvariantCulture) + ",\"time\":" + Now()
                     + ",\"upgrade_gold\":" + JsonSerializer.Serialize(HeroUpgradeGold) + ",\"upgrade_parts\":" + JsonSerializer.Serialize(HeroUpgradeParts)
-                    + ",\"normal_box_cost\":" + Boxes[0].Cost + ",\"gold_box_cost\":" + Boxes[1].Cost) },
+                    + ",\"normal_box_cost\":" + Boxes[0].Cost + ",\"gold_box_cost\":" + Boxes[1].Cost + ",\"revival_cost\":" + RevivalCost) },
                 { "login/guest", LoginGuest },
                 { "login/session", f => WithAccount(f, UserReply) },
                 // The test has ended: the check refuses every start, whatever code is sent.
@@ -238,6 +241,7 @@ namespace GameServerStandIn
                 { "challenge/topAward", f => WithAccount(f, a => ChallengeTopAward(a, f)) },
                 { "game/start", f => WithAccount(f, a => Ok("\"ticket\":\"" + (a.GameTicket = Guid.NewGuid().ToString("N")) + "\"")) },
                 { "game/end", f => WithAccount(f, a => EndGame(a, f)) },
+                { "game/revival", f => WithAccount(f, Revive) },
                 { "archive/get", f => WithAccount(f, a => Ok("\"aid\":" + a.ArchiveId + ",\"data\":" + Quote(a.Archive))) },
                 { "archive/set", f => WithAccount(f, a => SetArchive(a, f)) },
                 { "archive/use", f => WithAccount(f, a => Ok("")) },
@@ -620,6 +624,15 @@ namespace GameServerStandIn
             account.Medal += stages * MedalsPerStage;
             account.NormalBoxCoin += stages * BoxCoinsPerStage;
             return Ok("\"medal\":" + stages * MedalsPerStage + ",\"normal_box_coin\":" + stages * BoxCoinsPerStage + ",\"gid\":" + ++account.Games);
+        }
+
+        /// <summary>A paid revive: RevivalCost diamonds, refused when the account has fewer; the reply's soul is the charge.</summary>
+        private string Revive(Account account)
+        {
+            if (account.Diamond < RevivalCost)
+                return Error(NotEnough);
+            account.Diamond -= RevivalCost;
+            return Ok("\"soul\":" + RevivalCost);
         }
 
         private static int IntField(IDictionary<string, string> fields, string name)

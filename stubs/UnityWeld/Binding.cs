@@ -1,4 +1,4 @@
-// Stand-in for UnityWeld.Binding (data binding of view models to Unity UI): the binding marks, the bound list, and the plain binders that prefabs hold (a view per item of a list, a view model value copied onto a view and kept up to date); nothing is drawn.
+// Stand-in for UnityWeld.Binding (data binding of view models to Unity UI): the binding marks, the bound list, and the plain binders that prefabs hold (a view per item of a list, a view model value copied onto a view and kept up to date, an int shown as text); nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -75,13 +75,20 @@ namespace UnityWeld.Binding
         }
     }
 
+    /// <summary>Converts a bound value on its way to the view (named by a binding's viewAdapterTypeName).</summary>
+    public interface IAdapter
+    {
+        object Convert(object valueIn);
+    }
+
     /// <summary>Copies a view model's property ("Type.Property", the type's name only) onto a property of a component of
-    /// its object ("Component.Property") when its template is bound, or, outside a template, from the view model above it
-    /// at Start and again on each PropertyChanged of that property.</summary>
+    /// its object ("Component.Property"), through the adapter that viewAdapterTypeName names if any, when its template is
+    /// bound, or, outside a template, from the view model above it at Start and again on each PropertyChanged of that property.</summary>
     public class OneWayPropertyBinding : MonoBehaviour
     {
         public string viewModelPropertyName;
         public string uiPropertyName;
+        public string viewAdapterTypeName;
 
         private void Start()
         {
@@ -98,10 +105,21 @@ namespace UnityWeld.Binding
             string[] from = viewModelPropertyName.Split('.'), to = uiPropertyName.Split('.');
             if (viewModel == null || viewModel.GetType().Name != from[0]) return;
             object value = viewModel.GetType().GetProperty(from[1]).GetValue(viewModel);
+            if (!string.IsNullOrEmpty(viewAdapterTypeName))
+                value = ((IAdapter)Activator.CreateInstance(Type.GetType(viewAdapterTypeName, true))).Convert(value);
             foreach (Component view in GetComponents<Component>())
                 if (view.GetType().Name == to[0])
                     view.GetType().GetProperty(to[1]).SetValue(view, value);
         }
+    }
+}
+
+namespace UnityWeld.Binding.Adapters
+{
+    /// <summary>Shows an int as its text.</summary>
+    public class IntToStringAdapter : IAdapter
+    {
+        public object Convert(object valueIn) => ((int)valueIn).ToString();
     }
 }
 

@@ -47,6 +47,7 @@ namespace Rebellion.Tests
             WindowBase pause = Singleton<WindowManager>.Instance.CurrentWindow;
             Assert.Equal(WindowId.Pause, pause.WindowType);
             Assert.Equal(0f, Time.timeScale);
+            Assert.Equal("weapon_11002", pause.transform.Find("Panel/Weapon1/Name").GetComponent<Text>().text);
 
             pause.transform.Find("Panel/ResumeButton").GetComponent<Button>().onClick.Invoke();
             Engine.RunFrames(2);
@@ -65,6 +66,26 @@ namespace Rebellion.Tests
             Assert.Equal(0f, Time.timeScale);
             // Five seconds of real time, then the game-over window.
             Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is GameOverUI, 400));
+        }
+
+        [Fact]
+        public void ARevivePaidInDiamondsAtTheServersPriceBringsTheHeroBackWithHisShockWave()
+        {
+            GameSceneSetup.NewRun();
+            // The title screen's Launcher fetches the server's settings (the revive's price).
+            ModuleLocator.Get<LoginManager>().FetchConfig(null);
+            Engine.RunFrames(60);
+            Unit2 dead = GameController.Instance.HeroEntity;
+            dead.GetController().GetComponent<DeathComponent>().Die();
+            Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is RespawnUI, 120));
+            Transform window = Singleton<WindowManager>.Instance.CurrentWindow.transform;
+            Assert.Equal("20", window.Find("Panel/SoulButton/Text").GetComponent<Text>().text);
+
+            window.Find("Panel/SoulButton").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => GameObject.Find("ShockWave") != null, 60));
+            Assert.NotSame(dead, GameController.Instance.HeroEntity);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal((80, 80), (ModuleLocator.Get<PlayerData>().Diamond, Part7Account.Account.Diamond));
         }
     }
 }

@@ -275,6 +275,52 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>A Hard run from the portal: the HUD shows the gold picked up; lost with no gold box coins, it shows its
+        /// whole reward, and the basement after it the mode (the Hard run kept), the medal won flying to the HUD's honor
+        /// count and the diamonds.</summary>
+        [Fact]
+        public void ALostHardRunShowsItsWholeRewardAndTheBasementAfterItTheModeAndTheMedalWon()
+        {
+            try
+            {
+                PlayerData player = EnterBasement(account => account.Medal = 5);
+                TapFigure(10001);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                UnitController hero = GameController.Instance.HeroEntity.GetController();
+                BasementController.Instance.transform.Find("Interactable/SwitchGameMode").GetComponent<BasementProp>().OnPickUp(hero);
+                BasementController.Instance.transform.Find("protal").GetComponent<Protal>().OnPickUp(hero);
+                Assert.True(Engine.RunUntil(() => MapSystem.Instance2.ChapterIndex == 1 && MapSystem.Instance2.Maps.RoomCount > 1, 600));
+
+                var creep = UnitSpawnMgr.Instance.SpawnCreep(1001, hero.transform.position + new Vector3(2f, 0f), MapSystem.Instance2.Maps.CurrentRoomIndex);
+                creep.Data.AddComponent(new GoldStat(17));
+                creep.UpdateProperty(StatType.Gold);
+                creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                Text gold = GameUI.Instance.transform.Find("TopPanel/Gold/Text").GetComponent<Text>();
+                Assert.True(Engine.RunUntil(() => gold.text == "17", 120));
+
+                GameController.Instance.RemainingLife = 1;
+                hero.GetComponent<DeathComponent>().Die();
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is GameOverUI, 300));
+                Transform list = Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("Panel/RewardText/list");
+                // Stage 1-0: 10 normal box coins, no gold box coins (the hidden counts read 0).
+                Assert.True(Engine.RunUntil(() => list.Find("Item2/Value/Text").GetComponent<Text>().text == "10", 120));
+                Assert.Equal("0", list.Find("Item0/Count/Text").GetComponent<Text>().text);
+                Assert.Equal(1, player.FindHeroById(10001).Quality);
+
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/OkButton");
+                Assert.True(Engine.RunUntil(() => BasementController.Instance != null, 120));
+                Assert.Equal(LocalizationManager.Translate("Normal") + LocalizationManager.Translate("mode"), BasementController.Instance.ModeText);
+                var honor = GameUI.Instance.transform.Find("TopPanel/Rongyao/count").GetComponent<TMPro.TextMeshProUGUI>();
+                Assert.True(Engine.RunUntil(() => honor.text == "6", 300));
+                Assert.Equal("100", GameUI.Instance.transform.Find("TopPanel/Soul/Text").GetComponent<Text>().text);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         /// <summary>Runs the start to a signed-in guest (the account prepared at the server), records task 1 and loads the
         /// Game scene: a returning player with no run in progress enters the basement.</summary>
         internal static PlayerData EnterBasement(Action<GameServer.Account> prepare = null)
