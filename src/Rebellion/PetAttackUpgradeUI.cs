@@ -50,6 +50,13 @@ namespace Rebellion
                 Popup.Create(LocalizationManager.Translate("tips_insufficient_soul"), null, 0).AddAction(LocalizationManager.Translate("button_ok"), null);
                 return;
             }
+
+            Singleton<SoundManager>.Instance.PlaySound(8001, false);
+            _petTalentData.AttackLevel++;
+            _petTalentData.Save(true);
+            PlayerProfile.Instance.Currency -= upgradePriceValue;
+            PlayerProfile.Instance.Save();
+            SetPetTalentData(_petTalentData);
         }
     }
 }

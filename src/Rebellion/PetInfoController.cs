@@ -163,14 +163,14 @@ namespace Rebellion
                 Avatar = avatarSprite;
             }
 
-            // enableSelect means the pet is usable. The button shows "used" when the hero's
-            // current unit Id equals this pet's Id, otherwise "select".
+            // enableSelect means the pet is usable. The button shows "used" when the pet that
+            // follows the hero is this pet (its Rank is the pet's id), otherwise "select".
             _selectButtonObj.SetActive(enableSelect);
             _usedButtonObj.SetActive(false);
             if (enableSelect)
             {
                 HeroCmp hero = GameController.Instance.HeroEntity.GetCmp<HeroCmp>();
-                if (hero.HeroUnit != null && hero.HeroUnit.Id == petData.Id)
+                if (hero.HeroUnit != null && hero.HeroUnit.Rank == petData.Id)
                 {
                     _selectButtonObj.SetActive(false);
                     _usedButtonObj.SetActive(true);

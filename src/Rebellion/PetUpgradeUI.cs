@@ -35,9 +35,8 @@ namespace Rebellion
             {
                 PetData petData = ConfigManager.Instance.GetPetData(petProgress.HeroId);
                 ShowMaxLevelState(false);
-                // The price is SkillIds[Level + 1], while the description uses
-                // LevelAbilities[Level].
-                UpgradePrice = petProgress.SkillIds[petProgress.Level + 1];
+                // The price is SkillIds[Level], the gold the server charges to leave this level.
+                UpgradePrice = petProgress.SkillIds[petProgress.Level];
                 ProgressText = $"{petProgress.Level + 1}/{GameConfig.ConfigInt05}";
                 Progress = (float)(petProgress.Level + 1) / GameConfig.ConfigInt05;
                 Description = LocalizationManager.Translate(petData.LevelAbilities[petProgress.Level]);

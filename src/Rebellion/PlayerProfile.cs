@@ -352,7 +352,8 @@ namespace Rebellion
 
 
 
-            pets = database.GetTable<PetSaveData>().Where( pet => pet.PetSlotIndex == Id).ToDictionary(pet => pet.PetId);
+            // PetSaveData.Save adds a row at each save (LocalDatabase.Insert never replaces), so a pet's last row is its latest.
+            pets = database.GetTable<PetSaveData>().Where( pet => pet.PetSlotIndex == Id).GroupBy(pet => pet.PetId).ToDictionary(group => group.Key, group => group.Last());
 
             // When this profile has no stored pets, every configured pet with UnlockType 0 is
             // granted and saved. This happens on every load that finds none.

@@ -61,7 +61,7 @@ namespace Rebellion
             // The info panel is filled only when the hero has a unit, and then as selectable.
             if (hero.HeroUnit != null)
             {
-                PetData petData = ConfigManager.Instance.GetPetData(hero.HeroUnit.Id);
+                PetData petData = ConfigManager.Instance.GetPetData(hero.HeroUnit.Rank);
                 _petInfoCtrl.SetData(petData, true);
             }
         }

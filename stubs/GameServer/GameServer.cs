@@ -118,6 +118,8 @@ namespace GameServerStandIn
             /// <summary>The forge card a "daily.cards" offer grants: its type and id.</summary>
             public string CardType;
             public int CardId;
+            /// <summary>The hero parts a "daily.hero" offer grants: the hero's id and the count.</summary>
+            public int HeroId, HeroParts;
         }
 
         private readonly Dictionary<string, Func<IDictionary<string, string>, string>> _routes;
@@ -195,7 +197,7 @@ namespace GameServerStandIn
         {
             new Offer { Id = 1, Group = "free.gold", Fields = "\"cnt\":100", Stock = 1, GrantGold = 100 },
             new Offer { Id = 2, Group = "free.normal_box", Stock = 1, IsBox = true, GrantGold = 50 },
-            new Offer { Id = 11, Group = "daily.hero", Fields = "\"cnt\":5,\"hero_id\":10001", Gold = 300, Stock = 1 },
+            new Offer { Id = 11, Group = "daily.hero", Fields = "\"cnt\":5,\"hero_id\":10001", Gold = 300, Stock = 1, HeroId = 10001, HeroParts = 5 },
             new Offer { Id = 21, Group = "daily.cards", Fields = "\"card_id\":11001,\"quality\":1,\"type\":\"weapon\"", Diamond = 5, Stock = 1, CardType = "weapon", CardId = 11001 },
             new Offer { Id = 31, Group = "gold", Fields = "\"cnt\":1000", Diamond = 10, GrantGold = 1000 },
             new Offer { Id = 41, Group = "diamond", Fields = "\"cnt\":60", MoneyCents = 600 },
@@ -1019,6 +1021,8 @@ namespace GameServerStandIn
             account.Gold += offer.GrantGold;
             if (offer.CardType != null && !CardsOf(account, offer.CardType).Contains(offer.CardId))
                 CardsOf(account, offer.CardType).Add(offer.CardId);
+            if (offer.HeroParts > 0)
+                account.HeroParts[offer.HeroId] = account.HeroParts.GetValueOrDefault(offer.HeroId) + offer.HeroParts;
             if (offer.IsBox)
                 return Ok("\"base\":{\"gold\":" + offer.GrantGold + "}");
             return Ok(offer.GrantGold > 0 ? "\"gold\":" + offer.GrantGold : "");

@@ -26,13 +26,14 @@ namespace Rebellion.Tests
                 GameServer.Account account = null;
                 PlayerData player = MetaWindowTests.Basement(a => { account = a; a.Honors.Add(8); a.Pets[3001] = 1; a.SelectedPet = 3001; });
 
-                // The hero picks up the pet upgrade prop and taps Upgrade: 1000 gold pays the level.
+                // The hero picks up the pet upgrade prop and taps Upgrade: 1000 gold pays the level at the price shown.
                 BasementController.Instance.transform.Find("Interactable/PetUpgrade").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
                 Engine.RunFrames(30);
-                Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("UpgradeButton").GetComponent<Button>().onClick.Invoke();
+                var window = (PetUpgradeUI)Singleton<WindowManager>.Instance.CurrentWindow;
+                int shown = window.UpgradePrice;
+                window.transform.Find("UpgradeButton").GetComponent<Button>().onClick.Invoke();
                 Assert.True(Engine.RunUntil(() => player.FindPetById(3001).Level == 2, 30));
-                Assert.True(player.Gold < 1000);
-                Assert.Equal(account.Gold, player.Gold);
+                Assert.Equal((1000 - shown, account.Gold), (player.Gold, player.Gold));
             }
             finally
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using GameServerStandIn;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -175,14 +176,62 @@ namespace Rebellion.Tests
             }
         }
 
-        /// <summary>Pet 3001 owned and in use, hero 10001 picked in the basement: the hero and the pet that follows it.</summary>
-        private static UnitController HeroWithPet(out UnitController pet)
+        /// <summary>With pet 3002 following the hero, the pet prop opens the pet window on it, shown in use.</summary>
+        [Fact]
+        public void ThePetWindowOpensOnThePetThatFollowsTheHero()
+        {
+            try
+            {
+                UnitController hero = HeroWithPet(out _, 3002);
+                BasementController.Instance.transform.Find("Interactable/SelectPet").GetComponent<BasementProp>().OnPickUp(hero);
+                Engine.RunFrames(5);
+                Transform info = Assert.IsType<SelectPetWindow>(Singleton<WindowManager>.Instance.CurrentWindow).transform.Find("Panel/PetInfo");
+                Assert.Equal("pet_3002", info.GetComponent<PetInfoController>().PetName);
+                Assert.True(info.Find("UsedButton").gameObject.activeSelf);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The pet's life and attack props: each level is bought with souls at upgrade.json's price and saved with
+        /// the pet, which the next start reads; too few souls are refused with a popup.</summary>
+        [Theory]
+        [InlineData("PetLifeUpgrade")]
+        [InlineData("PetAttackUpgrade")]
+        public void APetsLifeAndAttackLevelsAreBoughtWithSouls(string prop)
+        {
+            try
+            {
+                UnitController hero = HeroWithPet(out _);
+                PlayerProfile.Instance.Currency = 350;
+                BasementController.Instance.transform.Find("Interactable/" + prop).GetComponent<BasementProp>().OnPickUp(hero);
+                Engine.RunFrames(5);
+                // Levels 1 and 2 cost 100 and 200 souls; level 3's 400 is refused.
+                for (int tap = 0; tap < 3; tap++)
+                    Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "UpgradeButton");
+                Engine.RunFrames(5);
+                Assert.Equal(LocalizationManager.Translate("tips_insufficient_soul"), UnityEngine.Object.FindObjectOfType<Popup>().transform.Find("Panel/Message").GetComponent<Text>().text);
+
+                typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                PetSaveData pet = PlayerProfile.Instance.GetPet(3001);
+                Assert.Equal((2, 50), (prop == "PetLifeUpgrade" ? pet.LifeLevel : pet.AttackLevel, PlayerProfile.Instance.Currency));
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>A pet (3001 unless given) owned and in use, hero 10001 picked in the basement: the hero and the pet that follows it.</summary>
+        private static UnitController HeroWithPet(out UnitController pet, int petId = 3001)
         {
             EnterBasement(account =>
             {
                 account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-                account.Pets[3001] = 1;
-                account.SelectedPet = 3001;
+                account.Pets[petId] = 1;
+                account.SelectedPet = petId;
             });
             TapFigure(10001);
             Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");

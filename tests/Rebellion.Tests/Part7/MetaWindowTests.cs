@@ -18,7 +18,7 @@ namespace Rebellion.Tests
     public class MetaWindowTests
     {
         [Fact]
-        public void TheShopSellsForGoldAndDiamondsAndLeavesAMoneyOfferUnpaid()
+        public void TheShopSellsForGoldAndDiamondsItsHeroPartsPayAnUpgradeAndAMoneyOfferStaysUnpaid()
         {
             try
             {
@@ -42,6 +42,11 @@ namespace Rebellion.Tests
                 Buy(shop, "DailyHero");
                 Assert.Equal(1700, player.Gold);
                 Assert.True(shop.transform.Find("Panel/Items/DailyHero/hasbuy").gameObject.activeSelf);
+
+                // Its 5 parts of hero 10001, held at the server, pay the hero's upgrade in the hero window.
+                Tap(shop.transform, "Panel/CloseButton");
+                Tap(Prop("HeroLevelUp").transform, "scale/HeroInfoPanel/UpgradeButton");
+                Assert.True(Engine.RunUntil(() => player.FindHeroById(10001).Level == 2, 30));
             }
             finally
             {
