@@ -248,7 +248,7 @@ namespace Rebellion.Tests
         /// The next start on the same save folder: the start's scenes from Loading, a server stand-in that reads the
         /// accounts back from its file, and the title's sign-in with the session the last start saved.
         /// </summary>
-        private static PlayerData NextStart()
+        internal static PlayerData NextStart()
         {
             string saves = Application.persistentDataPath;
             GameSceneSetup.End();
