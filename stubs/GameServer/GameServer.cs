@@ -208,6 +208,7 @@ namespace GameServerStandIn
                 { "config", f => Ok("\"min_version\":" + MinVersion.ToString(CultureInfo.InvariantCulture) + ",\"time\":" + Now()
                     + ",\"upgrade_gold\":" + JsonSerializer.Serialize(HeroUpgradeGold) + ",\"upgrade_parts\":" + JsonSerializer.Serialize(HeroUpgradeParts)
                     + ",\"normal_box_cost\":" + Boxes[0].Cost + ",\"gold_box_cost\":" + Boxes[1].Cost) },
+                { "time", f => Ok("\"time\":" + Now()) },
                 { "login/guest", LoginGuest },
                 { "login/session", f => WithAccount(f, UserReply) },
                 // The test has ended: the check refuses every start, whatever code is sent.
