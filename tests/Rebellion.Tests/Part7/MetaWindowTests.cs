@@ -213,7 +213,7 @@ namespace Rebellion.Tests
         }
 
         [Fact]
-        public void TheForgeRefusesToMakeAWeaponWithTooLittleGold()
+        public void TheForgeRefusesToMakeAWeaponWithTooLittleGoldOrTooFewParts()
         {
             try
             {
@@ -234,6 +234,15 @@ namespace Rebellion.Tests
                 Assert.Equal(50, player.Gold);
                 Assert.Equal(8, player.WeaponParts);
                 Assert.True(player.IsSmithyBuildPending);
+
+                // With the gold but 2 of the 5 parts: refused for the parts, in the language file's text.
+                (Part7Account.Account.Gold, Part7Account.Account.Parts["weapon"]) = (1000, 2);
+                player.RequestUserInfo();
+                Assert.True(Engine.RunUntil(() => player.WeaponParts == 2, 30));
+                Tap(forge.transform, "RightPanel/WeaponPanel/ForeButton");
+                Engine.RunFrames(5);
+                Assert.Contains("零件不足", forge.transform.parent.GetComponentsInChildren<Toast>().Select(t => t.transform.Find("Message").GetComponent<Text>().text));
+                Assert.Equal((1000, 2), (player.Gold, player.WeaponParts));
             }
             finally
             {
@@ -279,6 +288,12 @@ namespace Rebellion.Tests
                 });
                 GameObject window = Prop("DailyChallenge");
                 Assert.Equal(ChallengeClient.FormatDate(ServerSettings.ServerTime), window.transform.Find("HeroListPanel/LookTime").GetComponent<Text>().text);
+                // The countdown to the server's next day, on the clock that the server answers at "time".
+                Assert.Contains(window.transform.Find("RightPanel/TimeRemain").GetComponent<Text>().text, new[] { 0, 2 }.Select(late =>
+                {
+                    TimeSpan left = ServerSettings.ServerTime.Date.AddDays(1) - ServerSettings.ServerTime.AddSeconds(-late);
+                    return string.Format(LocalizationManager.Translate("daily_challenge_remain_time_tip"), left.Hours, left.Minutes);
+                }));
                 // No result today: the own row shows no rank award, and the day's board is laid out (at least 10 rows).
                 Assert.True(window.transform.Find("HeroListPanel/VerticalScroll/Content").childCount >= 10);
 
