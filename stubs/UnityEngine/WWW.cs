@@ -1,4 +1,4 @@
-// Stands in for Unity's WWW: file addresses and local paths are read from disk (an asset bundle there is a folder of the data folder); any other address fails as when offline.
+// Stands in for Unity's WWW: file addresses and local paths are read from disk (an asset bundle there is a folder of the data folder, an error when it lacks one); any other address fails as when offline.
 using System;
 using System.IO;
 using System.Text;
@@ -27,6 +27,8 @@ namespace UnityEngine
             localPath = LocalPath(url);
             if (localPath == null)
                 error = "Cannot resolve destination host";
+            else if (!Directory.Exists(Path.Combine(Application.dataPath, BundleName())))
+                error = "Cannot find file " + localPath;
         }
 
         public string url { get; }
@@ -41,13 +43,15 @@ namespace UnityEngine
         {
             get
             {
-                if (localPath == null)
-                    return null;
-                string root = Path.GetFullPath(Application.streamingAssetsPath) + Path.DirectorySeparatorChar;
-                string full = Path.GetFullPath(localPath);
-                string bundleName = full.StartsWith(root, StringComparison.Ordinal) ? full.Substring(root.Length) : Path.GetFileName(full);
-                return new AssetBundle(bundleName.Replace('\\', '/'));
+                return localPath == null ? null : new AssetBundle(BundleName());
             }
+        }
+
+        private string BundleName()
+        {
+            string root = Path.GetFullPath(Application.streamingAssetsPath) + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(localPath);
+            return (full.StartsWith(root, StringComparison.Ordinal) ? full.Substring(root.Length) : Path.GetFileName(full)).Replace('\\', '/');
         }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url, true);

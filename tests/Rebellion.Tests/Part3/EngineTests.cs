@@ -64,14 +64,18 @@ namespace Rebellion.Tests
             Assert.Null(AssetBundleManager.LoadAsset<TextAsset>("not_loaded/chs"));
 
             // A prefab of a loaded bundle is spawned through its recycle bin.
-            Engine.RegisterAsset("p3fx/spark", Engine.CreatePrefab("spark"));
             ready = false;
-            AssetBundleManager.LoadBundleWithDependencies("p3fx").Done(_ => ready = true);
+            AssetBundleManager.LoadBundleWithDependencies("common").Done(_ => ready = true);
             Assert.True(Engine.RunUntil(() => ready, 60));
-            var spark = AssetBundleManager.GetRecycledGameObject("p3fx/spark");
-            Assert.True(spark.activeSelf);
-            TrashMan.despawn(spark);
-            Assert.Same(spark, AssetBundleManager.GetRecycledGameObject("p3fx/spark"));
+            var attention = AssetBundleManager.GetRecycledGameObject("common/Attention");
+            Assert.True(attention.activeSelf);
+            TrashMan.despawn(attention);
+            Assert.Same(attention, AssetBundleManager.GetRecycledGameObject("common/Attention"));
+
+            // A bundle that the data folder lacks is reported: the load rejects.
+            System.Exception missing = null;
+            AssetBundleManager.LoadBundleWithDependencies("chapter_9").Then(_ => { }, e => missing = e);
+            Assert.True(Engine.RunUntil(() => missing != null, 60));
         }
 
         [Fact]
