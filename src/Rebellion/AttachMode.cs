@@ -6,9 +6,11 @@ namespace Rebellion
     public enum AttachMode
     {
         AttachOrigin,
-        Attach,
         FollowOrigin,
         FollowModelCenter,
         PenetrateModel,
+
+        // The same mode under the name that Ability2's effects read (spawned on the unit and attached to its model).
+        Attach = FollowOrigin,
     }
 }

@@ -348,7 +348,10 @@ namespace Rebellion {
                                 // With a guard creep, the chest object is removed and the slot
                                 // layout below never runs. The creep's death drops the rolled
                                 // loot, plus one extra: a coin drop or a small health bottle, with
-                                // about even odds since Random.value lies in [0, 1).
+                                // about even odds since Random.value lies in [0, 1). The hero
+                                // standing at it lets go of it first (no trigger exit comes from
+                                // a destroyed chest).
+                                heroCmp.UnRegisterPickUpEvent(this);
                                 Destroy(gameObject);
                                 return;
                             }

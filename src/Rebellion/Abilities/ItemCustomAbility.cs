@@ -640,7 +640,7 @@ namespace Rebellion.Abilities
             }
             else
             {
-                var slowModifier = IceDebuffModifier.CreateIceDebuff(source, target, ability);
+                var slowModifier = SlowDebuffModifier.CreateSlowDebuff(source, target, ability);
                 slowModifier.DurationSeconds = slowProperty.Scale;
                 modifierCmp.AddModifier(slowModifier);
             }

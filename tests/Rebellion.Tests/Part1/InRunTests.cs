@@ -29,10 +29,48 @@ namespace Rebellion.Tests
             CrossPlatformInputManager.SetButtonUp("Action");
             BulletCmp bullet = GameObject.Find("Bullets").GetComponentsInChildren<BulletCmp>().First();
             Assert.Equal(16137, bullet.BulletId);
+            // The shot spends a round of the pistol's 80 (its AmmoMeterCmp hands the shot on to the gun).
+            Assert.Equal(79, ((Item.GunItem)hero.GetComponent<HeroWeaponCmp>().GetWeapon(0)).Ammo);
             Vector3 from = bullet.transform.position;
             Engine.RunFrames(10);
             Assert.True(bullet.transform.position.x - from.x > 1f);
             Assert.True(from.x > hero.transform.position.x);
+        }
+
+        /// <summary>
+        /// The item abilities poison_bullet, fire and slow_bullet on the pistol's three slots: the hero's bullets poison,
+        /// burn and slow a creep they hit, each debuff showing its cloud on the creep.
+        /// </summary>
+        [Fact]
+        public void ElementAbilitiesOnThePistolPoisonBurnAndSlowACreepItsBulletsHit()
+        {
+            GameSceneSetup.NewRun();
+            var hero = GameController.Instance.HeroEntity.GetController();
+            hero.Data.FindComponent<Health2>().Current = hero.Data.FindComponent<Health2>().Max = 1000;
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            weapons.AddWeaponAbility("poison_bullet", 0, 0);
+            weapons.AddWeaponAbility("fire", 0, 1);
+            weapons.AddWeaponAbility("slow_bullet", 0, 2);
+            CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+            Engine.RunFrames(40);
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            var creep = UnitSpawnMgr.Instance.SpawnCreep(1001, hero.transform.position + new Vector3(3f, 0f), MapSystem.Instance2.Maps.CurrentRoomIndex);
+            creep.Data.FindComponent<Health2>().Current = creep.Data.FindComponent<Health2>().Max = 100000;
+            var modifiers = creep.GetComponent<UnitModifierCmp>();
+            var seen = Abilities.AbilityAttribute.None;
+            var clouds = new System.Collections.Generic.HashSet<string>();
+
+            CrossPlatformInputManager.SetButtonDown("Action");
+            Engine.RunUntil(() =>
+            {
+                seen |= modifiers.CombinedAttributes;
+                clouds.UnionWith(creep.GetComponentsInChildren<BaseEffect>().Select(e => e.name));
+                return seen.HasFlag(Abilities.AbilityAttribute.Poison | Abilities.AbilityAttribute.Fire | Abilities.AbilityAttribute.Slow);
+            }, 3000);
+            CrossPlatformInputManager.SetButtonUp("Action");
+            Assert.True(seen.HasFlag(Abilities.AbilityAttribute.Poison | Abilities.AbilityAttribute.Fire | Abilities.AbilityAttribute.Slow));
+            Assert.False(seen.HasFlag(Abilities.AbilityAttribute.Ice));
+            Assert.Superset(new System.Collections.Generic.HashSet<string> { "PoisonCluster", "FireCluster", "IceCluster" }, clouds);
         }
 
         [Fact]

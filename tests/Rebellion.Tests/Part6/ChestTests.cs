@@ -19,6 +19,7 @@ namespace Rebellion.Tests
             {
                 GameSceneSetup.NewRun();
                 var hero = GameController.Instance.HeroEntity.GetController();
+                Vector3 start = hero.transform.position;
                 foreach (ChestType type in new[] { ChestType.wooden, ChestType.golden })
                 {
                     // Placed as MapSystem places a chest room's chest: a weapon asked for with certainty.
@@ -49,6 +50,20 @@ namespace Rebellion.Tests
                     Engine.RunFrames(3);
                 }
                 Assert.Equal(2, ModuleLocator.Get<GameStatistics>().GetStat(StatType2.OpenedTreasureBox));
+
+                // A trap chest (MapSystem makes one chest room's chest in five call creep 10081): its "open" event calls
+                // the creep in its place, and the hero, let go of the chest, can fire again.
+                var trap = ConfigManager.Instance.GetChestObject(new ChestResult(ChestType.wooden, 1, new[] { new ChestItemRequest { ItemKind = ItemKind.Weapon, Probability = 1f } }));
+                trap.CreepSpawnId = 10081;
+                trap.transform.parent = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform;
+                trap.transform.position = start + new Vector3(-3f, 0f);
+                Engine.Step();
+                hero.GetComponent<Rigidbody2D>().position = trap.transform.position;
+                Engine.RunFrames(3);
+                hero.GetComponent<HeroInputCmp>().Pickup();
+                Assert.True(Engine.RunUntil(() => trap == null, 60));
+                Assert.Contains(UnitSpawnMgr.Instance.CreepHolder.GetComponentsInChildren<UnitController>(), creep => creep.Data.Rank == 10081);
+                Assert.Equal(HeroState.Normal, GameUI.Instance.State);
             }
             finally
             {

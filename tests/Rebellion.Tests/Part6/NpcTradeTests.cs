@@ -128,10 +128,12 @@ namespace Rebellion.Tests
             Assert.Null(Object.FindObjectOfType<Popup>());
             Assert.Equal(39, gold.CurrentGold());
 
-            // The bandit's ammo row (60 gold) cannot be chosen with 59; fighting can.
+            // The bandit's ammo row (60 gold) cannot be chosen with 59; fighting can: he turns into his creep, 19902.
             hero.GetProperty<GoldStat>().Value = 59;
             Talk(hero, Npc("WantedManNPC"));
             Assert.Equal(new[] { true, false }, Rows().Select(r => r.EnableButton));
+            Rows()[0].OnClicked();
+            Assert.Contains(UnitSpawnMgr.Instance.CreepHolder.GetComponentsInChildren<UnitController>(), creep => creep.Data.Rank == 19902);
         }
 
         [Fact]

@@ -64,6 +64,10 @@ namespace Rebellion.Tests
                 // The cleared room drops a weapon or an item ability (the route's DropItems for a map).
                 Assert.Contains(MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>(),
                     d => d.Item.ItemType == Item.ItemKind.Weapon || d.Item.ItemType == Item.ItemKind.Ability);
+                // It lays its supply, a pair of map_select_item (the hero takes one), at the room's two SupplyPoint markers.
+                var supply = MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.ShiningItemPickupCmp>(true);
+                Assert.Equal(2, supply.Length);
+                Assert.All(supply, pickup => Assert.True(room.WorldBounds.Contains(pickup.transform.position)));
                 Assert.True(Engine.RunUntil(() => hero.GetComponent<GoldCmp>().CurrentGold() == coins, 300));
             }
             finally
