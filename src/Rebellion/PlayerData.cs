@@ -1060,6 +1060,11 @@ namespace Rebellion
 						int level = (int)data["level"];
 						pet.Level = level;
 						pet.NotifyLevelChanged();
+						// Level 1 is the unlock: the profile gets the pet's save data, which its life and attack upgrades raise.
+						if (level == 1)
+						{
+							PlayerProfile.Instance.AddPet(result);
+						}
 					}
 					int cost = (int)data["gold"];
 					Gold -= cost;
@@ -1505,6 +1510,11 @@ namespace Rebellion
 						if (level > 1)
 						{
 							UpdateTaskProgress(3, 1);
+						}
+						// Level 1 is the unlock: the profile gets the hero's save data (OnHeroAdded shows it unlocked).
+						else
+						{
+							PlayerProfile.Instance.AddHero(heroId);
 						}
 					}
 					if (data.TryGetValue("diamond", out field))

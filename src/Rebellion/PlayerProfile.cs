@@ -339,14 +339,25 @@ namespace Rebellion
 
 
 
-            // HeroId must be unique within a profile, or ToDictionary throws.
-            heroes = database.GetTable<HeroSaveData>().Where( hero => hero.HeroSlotIndex == Id).ToDictionary(hero => hero.HeroId);
+            // HeroSaveData.Save adds a row at each save, as PetSaveData.Save does, so a hero's last row is its latest.
+            heroes = database.GetTable<HeroSaveData>().Where( hero => hero.HeroSlotIndex == Id).GroupBy(hero => hero.HeroId).ToDictionary(group => group.Key, group => group.Last());
 
+            // As for pets below: with no stored heroes, every configured hero with UnlockType 0 is granted and saved.
             if (heroes == null || heroes.Count == 0)
 
             {
 
                 heroes = new Dictionary<int, HeroSaveData>();
+
+
+
+                foreach( KeyValuePair<int, HeroData> heroEntry in ConfigManager.Instance.GetHeroData().Where( kv => kv.Value.UnlockType == 0 ) )
+
+                {
+
+                    AddHero(heroEntry.Key, false);
+
+                }
 
             }
 

@@ -122,6 +122,14 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => player.FindHeroById(10007).Level == 1, 30));
                 Assert.Equal(10, Part7Account.Account.Diamond);
                 Assert.True(window.Find("Panel/RightPanel/SelectButton").gameObject.activeSelf);
+
+                // Picked, the hero unlocked now has its speed bought with souls at the speed prop.
+                Tap(window, "Panel/RightPanel/SelectButton");
+                Engine.RunFrames(30);
+                PlayerProfile.Instance.Currency = 100;
+                BasementController.Instance.transform.Find("Interactable/HeroSpeedUpgrade").GetComponent<BasementProp>().OnPickUp(GameController.Instance.HeroEntity.GetController());
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "UpgradeButton");
+                Assert.Equal((1, 0), (PlayerProfile.Instance.StageIndexValue, PlayerProfile.Instance.Currency));
             }
             finally
             {
@@ -169,6 +177,15 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => player.FindPetById(3002).Level == 1, 30));
                 Assert.Equal((800, 800), (player.Gold, Part7Account.Account.Gold));
                 Assert.False(locked.Find("Locked").gameObject.activeSelf);
+
+                // Picked, the pet unlocked later has its life bought with souls at the life prop.
+                Tap(window.transform, "Panel/PetInfo/SelectButton");
+                Assert.True(Engine.RunUntil(() => player.FindSelectedPet().HeroId == 3002 && window.Closable, 30));
+                Tap(window.transform, "Panel/CloseButton");
+                PlayerProfile.Instance.Currency = 100;
+                BasementController.Instance.transform.Find("Interactable/PetLifeUpgrade").GetComponent<BasementProp>().OnPickUp(hero);
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "UpgradeButton");
+                Assert.Equal((1, 0), (PlayerProfile.Instance.GetPet(3002).LifeLevel, PlayerProfile.Instance.Currency));
             }
             finally
             {
@@ -195,12 +212,14 @@ namespace Rebellion.Tests
             }
         }
 
-        /// <summary>The pet's life and attack props: each level is bought with souls at upgrade.json's price and saved with
-        /// the pet, which the next start reads; too few souls are refused with a popup.</summary>
+        /// <summary>The pet's life and attack props and the hero's speed prop: each level is bought with souls at upgrade.json's
+        /// price and saved with the pet or the profile (the hero's save data granted at the first start), which the next start
+        /// reads; too few souls are refused with a popup.</summary>
         [Theory]
         [InlineData("PetLifeUpgrade")]
         [InlineData("PetAttackUpgrade")]
-        public void APetsLifeAndAttackLevelsAreBoughtWithSouls(string prop)
+        [InlineData("HeroSpeedUpgrade")]
+        public void APetsLifeAndAttackAndTheHerosSpeedAreBoughtWithSouls(string prop)
         {
             try
             {
@@ -216,7 +235,8 @@ namespace Rebellion.Tests
 
                 typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 PetSaveData pet = PlayerProfile.Instance.GetPet(3001);
-                Assert.Equal((2, 50), (prop == "PetLifeUpgrade" ? pet.LifeLevel : pet.AttackLevel, PlayerProfile.Instance.Currency));
+                int level = prop == "HeroSpeedUpgrade" ? PlayerProfile.Instance.StageIndexValue : prop == "PetLifeUpgrade" ? pet.LifeLevel : pet.AttackLevel;
+                Assert.Equal((2, 50), (level, PlayerProfile.Instance.Currency));
             }
             finally
             {
