@@ -376,6 +376,10 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => list.Find("Item2/Value/Text").GetComponent<Text>().text == "10", 120));
                 Assert.Equal("0", list.Find("Item0/Count/Text").GetComponent<Text>().text);
                 Assert.Equal(1, player.FindHeroById(10001).Quality);
+                // Continue shows the run's weapons by name (the pistol in hand).
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/ContinueButton");
+                Engine.RunFrames(2);
+                Assert.Equal("weapon_11002", Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("PanelInfo/Weapon1/Name").GetComponent<Text>().text);
 
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/OkButton");
                 Assert.True(Engine.RunUntil(() => BasementController.Instance != null, 120));
