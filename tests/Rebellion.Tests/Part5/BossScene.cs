@@ -1,5 +1,7 @@
 using System.Linq;
 using UnityEngine;
+using UnityStandardAssets.CrossPlatformInput;
+using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Rebellion.Tests
@@ -70,6 +72,51 @@ namespace Rebellion.Tests
             UnitSpawnMgr.Instance.SpawnBoss();
             Engine.RunUntil(() => boss.IsAwake, 300);
             Engine.RunFrames(1);
+        }
+
+        /// <summary>
+        /// The hero walks into the boss room, the boss wakes, and the hero's hits on its organs fell it (the hero's
+        /// health kept up). Returns the fallen boss.
+        /// </summary>
+        internal static BossController Fell(Room room)
+        {
+            Unit2 hero = GameController.Instance.HeroEntity;
+            var health = hero.FindComponent<Health2>();
+            hero.GetController().GetComponent<Rigidbody2D>().position = room.WorldBounds.center + new Vector2(-5.5f, 0f);
+            Assert.True(Engine.RunUntil(() => { health.Current = health.Max; return room.Boss != null && room.Boss.IsAwake; }, 600));
+            BossController boss = room.Boss;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                health.Current = health.Max;
+                if (Time.frameCount % 60 == 0)
+                    foreach (BossHurtCmp organ in boss.GetComponentsInChildren<BossHurtCmp>())
+                        organ.TakeDamage(hero, new DamageInfo(100000f, 0f, false, DamageKind.Normal, true));
+                return boss.Dead;
+            }, 3600));
+            return boss;
+        }
+
+        /// <summary>
+        /// The hero walks onto a portal, on a side of it where no loot lies (a weapon picked up there would be swapped
+        /// for his own, again and again), and takes it with Action until the next chapter is built and its first room open.
+        /// </summary>
+        internal static void TakePortal(Vector2 position)
+        {
+            MapSystem maps = MapSystem.Instance2;
+            int chapter = maps.ChapterIndex, region = maps.RegionIndex;
+            Vector2[] loot = maps.MapParent.GetComponentsInChildren<Pickable>().Select(p => (Vector2)p.transform.position).ToArray();
+            Vector2 spot = new[] { Vector2.zero, Vector2.left, Vector2.right, Vector2.up, Vector2.down }.Select(side => position + side)
+                .OrderByDescending(at => loot.Select(l => Mathf.Max(Mathf.Abs(l.x - at.x), Mathf.Abs(l.y - at.y))).DefaultIfEmpty(9f).Min()).First();
+            GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position = spot;
+            Engine.RunFrames(3);
+            bool moved() => maps.ChapterIndex != chapter || maps.RegionIndex != region;
+            for (int press = 0; press < 3 && !Engine.RunUntil(moved, 120); press++)
+            {
+                CrossPlatformInputManager.SetButtonDown("Action");
+                Engine.RunFrames(2);
+                CrossPlatformInputManager.SetButtonUp("Action");
+            }
+            Assert.True(Engine.RunUntil(() => moved() && GameController.Instance.MiniMapShown, 600));
         }
 
         /// <summary>The boss's bullets in flight.</summary>

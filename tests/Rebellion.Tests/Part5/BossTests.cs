@@ -130,19 +130,51 @@ namespace Rebellion.Tests
             Engine.RunFrames(600);
             Assert.Equal(0, BossScene.LiveBullets());
 
-            // The hero walks onto the portal and takes it with Action (the loot dropped there is picked up first): the
-            // next chapter loads.
-            int chapter = MapSystem.Instance2.ChapterIndex, region = MapSystem.Instance2.RegionIndex;
-            hero.GetController().GetComponent<Rigidbody2D>().position = portal.transform.position;
-            Engine.RunFrames(3);
-            bool moved() => MapSystem.Instance2.ChapterIndex != chapter || MapSystem.Instance2.RegionIndex != region;
-            for (int press = 0; press < 4 && !Engine.RunUntil(moved, 120); press++)
+            // The hero walks onto the portal and takes it with Action: the next chapter loads.
+            BossScene.TakePortal(portal.transform.position);
+        }
+
+        [Fact]
+        public void ARunTakenThroughThePortalsIsPassedAt3_5AndTheCameraFollowsTheHeroAgainAfterEachBossFalls()
+        {
+            BossScene.NewRun();
+            MapSystem maps = MapSystem.Instance2;
+            Transform heroLookAt = CameraController.Instance.FollowTarget;
+            var reached = new List<string>();
+            for (int stage = 0; stage < 12; stage++)
             {
-                UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetButtonDown("Action");
-                Engine.RunFrames(2);
-                UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetButtonUp("Action");
+                reached.Add(maps.ChapterIndex + "-" + maps.RegionIndex);
+                Room bossRoom = maps.Maps.RoomConfigs.FirstOrDefault(r => r.Kind == MapCellType.Boss);
+                if (bossRoom == null)
+                {
+                    // A Normal chapter ends in its Destination room's portal.
+                    Room end = maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Destination);
+                    BossScene.TakePortal(end.Tilemap.GetComponentInChildren<Protal>().transform.position);
+                    continue;
+                }
+                BossScene.Fell(bossRoom);
+                // The camera pans to the fallen boss, and a second later follows the hero again.
+                Engine.RunFrames(150);
+                Assert.Same(heroLookAt, CameraController.Instance.FollowTarget);
+                // Where the boss fell a portal leads on; the last stage has none.
+                Protal3 portal = maps.MapParent.GetComponentInChildren<Protal3>();
+                if (portal == null)
+                    break;
+                BossScene.TakePortal(portal.transform.position);
             }
-            Assert.True(Engine.RunUntil(moved, 600));
+            Assert.Equal(new[] { "1-0", "2-0", "2-1", "2-2", "2-3", "2-4", "3-0", "3-1", "3-2", "3-3", "3-4", "3-5" }, reached);
+
+            // The run is passed: the game over window shows it passed at 3-5 with the run's hero, and OK opens MissionCompleted.
+            Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is GameOverUI, 600));
+            var window = (GameOverUI)Singleton<WindowManager>.Instance.CurrentWindow;
+            Engine.RunFrames(120);
+            Assert.True(window.isGamePass);
+            Assert.Equal("3-5", window.ProgressLevel);
+            Assert.True(window.transform.Find("Panel/PassTitle").gameObject.activeSelf);
+            Assert.Equal(1, window.HeroLevel);
+            window.transform.Find("Panel/OkButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Engine.RunFrames(2);
+            Assert.IsType<MissionCompleted>(Singleton<WindowManager>.Instance.CurrentWindow);
         }
     }
 }

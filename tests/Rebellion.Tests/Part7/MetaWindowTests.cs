@@ -297,16 +297,9 @@ namespace Rebellion.Tests
                 GameController.Instance.RemainingLife = 1;
                 var hero = GameController.Instance.HeroEntity.GetController();
                 int fight = maps.RoomConfigs.FindIndex(r => r.Kind == MapCellType.Normal);
-                Room room = maps.GetRoom(fight);
-                hero.transform.position = room.WorldBounds.center + new Vector2(-3, 0);
-                while (room.UnitThreshold < room.EnemyCount || room.UnitCount > 0)
-                {
-                    Assert.True(Engine.RunUntil(() => room.UnitCount > 0 && room.Units.All(u => u.gameObject.activeSelf), 600));
-                    foreach (var creep in room.Units.ToList())
-                        creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
-                    Engine.RunFrames(60);
-                }
+                Clear(maps.GetRoom(fight));
                 Engine.RunFrames(120);
+                Enter(maps.GetRoom(fight + 1));
                 hero.transform.position = maps.GetRoom(maps.RoomConfigs.FindIndex(fight + 1, r => r.Kind == MapCellType.Normal)).WorldBounds.center;
                 Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is DailyChallengeEndUI, 2400));
                 Engine.RunFrames(300);
@@ -316,6 +309,82 @@ namespace Rebellion.Tests
             {
                 GameSceneSetup.End();
             }
+        }
+
+        [Fact]
+        public void ADailyChallengeRunTakesItsBossesPortalsToItsLastStage3_1WhereItIsScored()
+        {
+            try
+            {
+                Basement(account =>
+                {
+                    Honors(account, 10);
+                    account.Ticket = 1;
+                });
+                GameObject window = Prop("DailyChallenge");
+                // The player reads the window a moment (the HUD slides away meanwhile) before starting.
+                Engine.RunFrames(60);
+                Tap(window.transform, "RightPanel/StartButton");
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 400));
+
+                // Each stage: its rooms walked in turn (fight rooms cleared, the boss felled), then the portal where the
+                // boss fell taken with Action.
+                MapSystem maps = MapSystem.Instance2;
+                var reached = new List<string>();
+                for (int stage = 0; stage < 3; stage++)
+                {
+                    reached.Add(maps.ChapterIndex + "-" + maps.RegionIndex);
+                    foreach (Room room in maps.Maps.RoomConfigs.Where(r => r.Kind != MapCellType.Vert_Pass).ToList())
+                    {
+                        if (room.Kind == MapCellType.Boss)
+                            BossScene.Fell(room);
+                        else if (room.Kind == MapCellType.Normal)
+                            Clear(room);
+                        else
+                            Enter(room);
+                    }
+                    Protal3 portal = maps.MapParent.GetComponentInChildren<Protal3>();
+                    if (portal == null)
+                        break;
+                    BossScene.TakePortal(portal.transform.position);
+                }
+                Assert.Equal(new[] { "1-1", "2-1", "3-1" }, reached);
+
+                // The last stage's boss ends the run: the end window scores the rooms cleared (the fights and the boss of
+                // each stage: 3 in 1-1, 2 in 2-1 and 3-1).
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is DailyChallengeEndUI, 600));
+                Engine.RunFrames(300);
+                Assert.Equal("7", Singleton<WindowManager>.Instance.CurrentWindow.transform.GetComponentsInChildren<Text>(true).First(t => t.name == "Score").text);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        /// <summary>The hero walks into a room of the run's map (and, with doors opening, stays until they are open).</summary>
+        private static void Enter(Room room, bool untilOpen = true)
+        {
+            GameController.Instance.HeroEntity.GetController().transform.position = room.WorldBounds.center + new Vector2(-3, 0);
+            Assert.True(Engine.RunUntil(() => MapSystem.Instance2.Maps.CurrentRoom == room, 300));
+            if (untilOpen)
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+        }
+
+        /// <summary>The hero walks into a fight room and hits its creeps, wave after wave, until the room is cleared and
+        /// its doors open.</summary>
+        private static void Clear(Room room)
+        {
+            Enter(room, false);
+            UnitController hero = GameController.Instance.HeroEntity.GetController();
+            while (room.UnitThreshold < room.EnemyCount || room.UnitCount > 0)
+            {
+                Assert.True(Engine.RunUntil(() => room.UnitCount > 0 && room.Units.All(u => u.gameObject.activeSelf), 600));
+                foreach (var creep in room.Units.ToList())
+                    creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                Engine.RunFrames(60);
+            }
+            Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
         }
 
         /// <summary>The day's board ranks the accounts' results; yesterday's rank award is taken as the window opens, and the
