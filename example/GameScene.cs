@@ -111,8 +111,7 @@ public static class GameScene
         // fills, its saved call copied with it) and the ability icons with their info panel.
         Program.Node(t, "OrnamentsPanel/OrnamentSlot/Info", false, typeof(RectTransform), typeof(Image));
         GameObject slot = Program.Node(t, "OrnamentsPanel/OrnamentSlot", false, typeof(OrnamentInfoUI), typeof(Button));
-        ((List<UnityEngine.Events.PersistentCall>)typeof(UnityEngine.Events.UnityEventBase).GetField("m_PersistentCalls", BindingFlags.NonPublic | BindingFlags.Instance)
-            .GetValue(slot.GetComponent<Button>().onClick)).Add(new UnityEngine.Events.PersistentCall { target = slot, methodName = "SetSelected" });
+        SavedCall(slot.GetComponent<Button>(), slot, "SetSelected");
         Program.Node(t, "OrnamentsPanel", false, typeof(RectTransform), typeof(OrnamentsPanel));
         GameObject abilities = Program.Node(t, "BottomPanel/AbilityDisplay", false, typeof(RectTransform));
         Program.Node(abilities.transform, "AbilityIconPanel/Icon/Image", false, typeof(RectTransform), typeof(Image));
@@ -154,7 +153,9 @@ public static class GameScene
             GameObject go = Program.Node(canvas, card.Name, false, typeof(RectTransform), typeof(Image));
             foreach (string stat in new[] { "Attack", "Ammo", "Speed", "Acc", "SkillName1", "SkillName2", "SkillName3", "SkillDesc1", "SkillDesc2", "SkillDesc3" })
                 Program.Node(go.transform, stat, false, typeof(RectTransform), typeof(Text));
-            for (int i = 1; i <= 3; i++) Program.Node(go.transform, "Skill" + i, false, typeof(RectTransform), typeof(Image), typeof(Button));
+            // A tap on an ability slot tells the card which slot (OnAbilityNTouched: the ability swapper's window takes it).
+            for (int i = 1; i <= 3; i++)
+                SavedCall(Program.Node(go.transform, "Skill" + i, false, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>(), go, "OnAbility" + i + "Touched");
             Program.Node(go.transform, "WeaponIconBg/Icon", false, typeof(RectTransform), typeof(Image));
             go.AddComponent(card);
         }
@@ -204,4 +205,9 @@ public static class GameScene
         }
         return loading.AddComponent<LoadingUI>();
     }
+
+    /// <summary>Joins a button to a method of a component on the target, as a saved call of the scene (copied with its object).</summary>
+    static void SavedCall(Button button, GameObject target, string method) =>
+        ((List<UnityEngine.Events.PersistentCall>)typeof(UnityEngine.Events.UnityEventBase).GetField("m_PersistentCalls", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(button.onClick)).Add(new UnityEngine.Events.PersistentCall { target = target, methodName = method });
 }

@@ -78,11 +78,17 @@ public class RepleceAbilityTable : MonoBehaviour
 		if (_robotAnimation) {
 			_robotAnimation.state.SetAnimation(0, "idle3", true);
 		}
-		var chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
-		// The price always uses white quality for the current chapter, whatever the weapon.
-		var gold = ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
 		var goldCmp = controller.GetComponent<GoldCmp>();
-		goldCmp.ConsumeGold(gold);
+		goldCmp.ConsumeGold(Price());
+	}
+
+	/// <summary>
+	/// The price always uses white quality for the current chapter, whatever the weapon.
+	/// </summary>
+	static int Price()
+	{
+		var chapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
+		return ConfigManager.Instance.ItemPrices.GetPriceByQuality(chapter, ItemQuality.white, MapSystem.Instance2.ChapterIndex);
 	}
 
 	void OnDialogClosed(WindowId windowId)
@@ -143,6 +149,7 @@ public class RepleceAbilityTable : MonoBehaviour
 			_repleceUI.SettingUIByWeaponAbility(ItemNum, EmptyPosition);
 			
 			_repleceUI.Show(true);
+			_repleceUI.UpdatePrice(Price());
 		} else {
 			PopDialog(LocalizationManager.Translate("cant_replece_ability_dialog"), transform.position + 2 * Vector3.up);				
 		}

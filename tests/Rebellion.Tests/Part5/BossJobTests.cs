@@ -31,14 +31,15 @@ namespace Rebellion.Tests
             // hops that each fire a fan at the hero), one group after the other.
             var animation = body.GetComponentInChildren<AnimationController>();
             // The first fan flies at the hero: the headings of its bullets, taken in the frame they appear (bullets move
-            // at each fixed step), spread round the hero's direction.
+            // at each fixed step), spread round the boss's direction to the hero.
             Vector2 heroCenter = hero.GetSceneComponent<ModelCmp>().Center;
+            var bodyModel = body.GetComponentInChildren<ModelCmp>();
             var headings = new System.Collections.Generic.Dictionary<BulletCmp, float>();
             System.Action watch = () =>
             {
                 if (headings.Count == 0)
                     foreach (BulletCmp bullet in Aimed())
-                        headings[bullet] = Vector2.Angle(bullet.MoveBehaviour.GetVelocity(), heroCenter - (Vector2)bullet.transform.position);
+                        headings[bullet] = Vector2.Angle(bullet.MoveBehaviour.GetVelocity(), heroCenter - (Vector2)bodyModel.Center);
             };
             bool rolled = false, volleyed = false;
             Engine.RunUntil(() =>

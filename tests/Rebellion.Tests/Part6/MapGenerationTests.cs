@@ -80,7 +80,7 @@ namespace Rebellion.Tests
             // Past chapter 1 a pass room is laid on the entry side of room 0, linked one way only.
             Assert.True(MapGenerationScene.Load(maps, 2, 0, Direction2.Bottom));
             MapLayout layout = maps.Maps;
-            Assert.Equal(4, layout.RoomCount);
+            Assert.Equal(5, layout.RoomCount);
             Room pass = layout.GetRoom(3);
             Assert.Equal(MapCellType.Vert_Pass, pass.Kind);
             Assert.Equal("forest96", pass.Description);
@@ -88,7 +88,16 @@ namespace Rebellion.Tests
             Assert.Equal((0, 0), (pass.TopDoor.TargetMapId, pass.TopDoor.SourceMapId));
             Assert.Equal((0, 1), (pass.GridPosition.Y, layout.GetRoom(0).GridPosition.Y));
             Assert.True(pass.WorldBounds.yMax < layout.GetRoom(0).WorldBounds.yMin);
-            Assert.Equal(3, layout.RoomObjectCount);
+            Assert.Equal(4, layout.RoomObjectCount);
+
+            // Chapter 2's route is followed by its boss route: the Destination holds no portal but the fox, and the pass room
+            // laid beside it (room 4) is the way on to that route.
+            Room destination = layout.GetRoom(2);
+            Assert.Equal(MapCellType.Destination, destination.Kind);
+            Assert.NotNull(destination.Tilemap.GetComponentInChildren<FoxyTraderController>());
+            Assert.Null(destination.Tilemap.GetComponentInChildren<Protal>(true));
+            Assert.True(maps.MapToRoute(4, out int next));
+            Assert.Equal(RouteType.BossRoute, maps.CurrentHolder[next].Value.Chapter);
         }
 
         /// <summary>
@@ -147,6 +156,32 @@ namespace Rebellion.Tests
             Assert.True(maps.CanOpenCurrentMapDoors());
         }
 
+        /// <summary>route_1's open room can be the healers' room (a supply room: three healers or an item table), the
+        /// bandit's, the angel's or the devil's, each holding its NPC: route_1 is loaded with that one of its kinds.</summary>
+        [Fact]
+        public void Route1LaysTheHealersTheBanditTheAngelAndTheDevil()
+        {
+            var maps = MapGenerationScene.Fresh();
+            MapDefinition route = ConfigManager.Instance.GetRoute(1, RouteType.Origin);
+            MapIndex_MapType_Chance[] kinds = route.TypeChances;
+            try
+            {
+                foreach (var (kind, npc) in new[] { (MapCellType.Supply, typeof(HealthNPC)), (MapCellType.Supply, typeof(ItemTableController)), (MapCellType.WantedMan, typeof(WantedManNPC)),
+                             (MapCellType.AngleNpc, typeof(AngleNpcController)), (MapCellType.DevilNpc, typeof(DevilNPC)) })
+                {
+                    route.TypeChances = kinds.Where(t => t.MapType == kind).ToArray();
+                    Room room = null;
+                    for (int i = 0; i < 6 && room?.Tilemap.GetComponentInChildren(npc, true) == null; i++)
+                        room = RouteRoom(maps, k => k == kind);
+                    Assert.NotNull(room.Tilemap.GetComponentInChildren(npc, true));
+                }
+            }
+            finally
+            {
+                route.TypeChances = kinds;
+            }
+        }
+
         [Fact]
         public void Chapter2EnteredFromTheLeftPutsTheHeroInASidePassThatLeadsIntoItsFirstRoom()
         {
@@ -167,6 +202,13 @@ namespace Rebellion.Tests
             bool entered = Engine.RunUntil(() => layout.CurrentRoomIndex == 0, 300);
             CrossPlatformInputManager.SetAxis("Horizontal", 0f);
             Assert.True(entered);
+
+            // Walked into the pass room beside the Destination once room 0 is open, he goes on to chapter 2-1 on the boss route.
+            Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+            Room exit = layout.RoomConfigs.Last(r => r.Kind == MapCellType.Hori_Pass || r.Kind == MapCellType.Vert_Pass);
+            GameController.Instance.HeroEntity.GetController().transform.position = exit.WorldBounds.center;
+            Assert.True(Engine.RunUntil(() => maps.RegionIndex == 1 && layout.CurrentRoomIndex != -1, 600));
+            Assert.Equal(RouteType.BossRoute, maps.CurrentUnit.Chapter);
         }
     }
 }

@@ -43,6 +43,12 @@ namespace Rebellion.Tests
             return box == null ? new CheckBoxItem[0] : box.GetComponentsInChildren<CheckBoxItem>();
         }
 
+        /// <summary>A row's button (Frame/Content/Item/Button of Prefab/CheckBox), which the player taps.</summary>
+        private static UnityEngine.UI.Button Button(CheckBoxItem row) => row.transform.Find("Button").GetComponent<UnityEngine.UI.Button>();
+
+        /// <summary>A tap on a row: its button's onClick.</summary>
+        private static void Tap(CheckBoxItem row) => Button(row).onClick.Invoke();
+
         /// <summary>The hero walks away, then into the NPC's trigger, and presses the pick-up button.</summary>
         private static void Talk(UnitController hero, GameObject npc)
         {
@@ -68,7 +74,7 @@ namespace Rebellion.Tests
                 typeof(MapSystem).GetMethod(spawn, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MapSystem.Instance2, new object[] { MapSystem.Instance2.Maps.CurrentRoom });
                 GameObject npc = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform.GetChild(MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform.childCount - 1).gameObject;
                 Talk(hero, npc);
-                Rows()[0].OnClicked();
+                Tap(Rows()[0]);
                 Engine.RunFrames(40);
                 Assert.Contains(drops.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>(), d => d.Item.ItemType == Item.ItemKind.Ability && ids.Contains(d.Item.Id));
                 Object.FindObjectOfType<CheckBox>()?.CloseCheckBox();
@@ -128,10 +134,13 @@ namespace Rebellion.Tests
             Assert.Null(Object.FindObjectOfType<Popup>());
             Assert.Equal(39, gold.CurrentGold());
 
-            // The bandit's ammo row (60 gold) cannot be chosen with 59; fighting can.
+            // The bandit's ammo row (60 gold) cannot be tapped with 59; fighting can: he turns into creep 19902.
             hero.GetProperty<GoldStat>().Value = 59;
             Talk(hero, Npc("WantedManNPC"));
-            Assert.Equal(new[] { true, false }, Rows().Select(r => r.EnableButton));
+            Engine.Step();
+            Assert.Equal(new[] { true, false }, Rows().Select(r => Button(r).interactable));
+            Tap(Rows()[0]);
+            Assert.Contains(MapSystem.Instance2.Maps.CurrentRoom.Units, u => u.Data.Rank == 19902);
         }
 
         [Fact]
@@ -170,7 +179,7 @@ namespace Rebellion.Tests
             // The bandit sells ammo once, and then only taunts.
             var bandit = Npc("WantedManNPC");
             Talk(hero, bandit);
-            Rows()[1].OnClicked();
+            Tap(Rows()[1]);
             Engine.Step();
             Assert.Equal(40, gold.CurrentGold());
             hero.GetComponent<HeroInputCmp>().Pickup();
@@ -190,7 +199,7 @@ namespace Rebellion.Tests
             var rifle = (Item.GunItem)weapons.GetWeapon(0);
             rifle.Ammo = 0;
             Talk(hero, Npc("WantedManNPC"));
-            Rows()[1].OnClicked();
+            Tap(Rows()[1]);
             Engine.Step();
             Assert.Equal(140, gold.CurrentGold());
             Assert.Equal(1, rifle.Ammo);
@@ -212,7 +221,7 @@ namespace Rebellion.Tests
             {
                 int before = gold.CurrentGold();
                 Talk(hero, gambler);
-                Rows()[0].OnClicked();
+                Tap(Rows()[0]);
                 Assert.Equal(30, System.Math.Abs(gold.CurrentGold() - before));
                 Object.FindObjectOfType<CheckBox>().CloseCheckBox();
                 Engine.Step();
@@ -267,7 +276,7 @@ namespace Rebellion.Tests
             // The weapon row opens the remove window; the backpack's slot removed, the hero's max health rises by 1.
             var health = hero.Data.FindComponent<Health2>();
             int maxHealth = health.Armor;
-            Rows()[0].OnClicked();
+            Tap(Rows()[0]);
             var removeWeapon = Object.FindObjectOfType<RemoveWeaponUI>();
             Engine.RunFrames(10);
             removeWeapon.SetSelected(1);
@@ -284,12 +293,55 @@ namespace Rebellion.Tests
             // Another recycler takes an equipped ornament for the same reward.
             weapons.PickUpOrnament(ConfigManager.Instance.GetOrnamentData(5), 1, ItemQuality.white);
             Talk(hero, Npc("RecycleManNPC"));
-            Rows()[1].OnClicked();
+            Tap(Rows()[1]);
             var removeOrnament = Object.FindObjectOfType<RemoveOrnamentUI>();
             Engine.RunFrames(10);
             removeOrnament.OnRemove();
             Assert.False(weapons.HasEquipOrnament());
             Assert.Equal(maxHealth + 2, health.Armor);
+        }
+
+        /// <summary>The ability swapper (its room's NPC, sumReplectAbNPC) opens its window on the weapon card: the window shows the
+        /// code's price for a swap (white quality: 0), and a tap on the card's first ability slot writes the swapper's ability
+        /// there, the old one dropped.</summary>
+        [Fact]
+        public void TheAbilitySwapperWritesItsAbilityOnTheTappedSlot()
+        {
+            var hero = Scene(0);
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            weapons.AddWeaponAbility("fire", 0, 0);
+            var swapper = Npc("sumReplectAbNPC").GetComponent<RepleceAbilityTable>();
+            Talk(hero, swapper.gameObject);
+            var window = Object.FindObjectOfType<RepleceAbilityUI>();
+            Assert.Equal("0", window.transform.Find("Panel/Text").GetComponent<UnityEngine.UI.Text>().text);
+            Engine.Step();
+
+            Singleton<DialogManager>.Instance.Find<ItemMessageUI2>(null).transform.Find("Skill1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Engine.RunFrames(60);
+            Assert.Equal(swapper._ability, weapons.GetWeapon(0).RandomAbilityDatas[0].Key);
+            Assert.Contains(MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>(), d => d.Item.ItemType == Item.ItemKind.Ability && d.Item.Id == 1);
+        }
+
+        /// <summary>The sacrifice table gives abilities of its types (summon, crit, basic) for nothing; the sacrifice NPC sells
+        /// one of its types (summon, melee) for 42-48 gold in chapter 1, refusing a hero short of it.</summary>
+        [Fact]
+        public void TheSacrificeTableAndItsNpcGiveAbilitiesOfTheirTypes()
+        {
+            var hero = Scene(30);
+            var gold = hero.GetComponent<GoldCmp>();
+            System.Func<int[], int> dropped = ids => MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>()
+                .Count(d => d.Item.ItemType == Item.ItemKind.Ability && ids.Contains(d.Item.Id));
+            Talk(hero, Npc("SacrificedTable"));
+            Assert.InRange(dropped(new[] { 2, 3, 4, 43, 44 }), 1, 2);
+
+            int[] npcTypes = { 44, 45 };
+            int before = dropped(npcTypes);
+            Talk(hero, Npc("SacrificedNPC"));
+            Assert.Equal((30, before), (gold.CurrentGold(), dropped(npcTypes)));
+            hero.GetProperty<GoldStat>().Value = 60;
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Assert.Equal(before + 1, dropped(npcTypes));
+            Assert.InRange(gold.CurrentGold(), 12, 18);
         }
     }
 }
