@@ -586,7 +586,7 @@ namespace Rebellion
 			RouteRoot.Traverse(result =>
 			{
 				nodes.Add(result);
-				return false;
+				return true;
 			});
 
 			// 存储
@@ -638,7 +638,7 @@ namespace Rebellion
 			RouteRoot.Traverse(result =>
 			{
 				nodes.Add(result);
-				return false;
+				return true;
 			});
 
 			// 存储

@@ -147,9 +147,18 @@ namespace Rebellion.Tests
                 Room bossRoom = maps.Maps.RoomConfigs.FirstOrDefault(r => r.Kind == MapCellType.Boss);
                 if (bossRoom == null)
                 {
-                    // A Normal chapter ends in its Destination room's portal.
-                    Room end = maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Destination);
-                    BossScene.TakePortal(end.Tilemap.GetComponentInChildren<Protal>().transform.position);
+                    // A Normal chapter ends in its Destination room's portal, or, where the boss route follows (2-0, the
+                    // fox's), in the pass room beside it.
+                    Protal exit = maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Destination).Tilemap.GetComponentInChildren<Protal>();
+                    if (exit != null)
+                    {
+                        BossScene.TakePortal(exit.transform.position);
+                        continue;
+                    }
+                    int region = maps.RegionIndex;
+                    GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position =
+                        maps.Maps.RoomConfigs.Last(r => r.Kind == MapCellType.Hori_Pass || r.Kind == MapCellType.Vert_Pass).WorldBounds.center;
+                    Assert.True(Engine.RunUntil(() => maps.RegionIndex != region && GameController.Instance.MiniMapShown, 600));
                     continue;
                 }
                 BossScene.Fell(bossRoom);
