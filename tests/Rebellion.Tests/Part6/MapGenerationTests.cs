@@ -159,7 +159,7 @@ namespace Rebellion.Tests
         /// <summary>route_1's open room can be the healers' room (a supply room: three healers or an item table), the
         /// bandit's, the angel's or the devil's, each holding its NPC: route_1 is loaded with that one of its kinds.</summary>
         [Fact]
-        public void Route1LaysTheHealersTheBanditTheAngelAndTheDevil()
+        public void Route1LaysTheHealersTheBanditTheAngelTheDevilTheGirlAndTheDeathTable()
         {
             var maps = MapGenerationScene.Fresh();
             MapDefinition route = ConfigManager.Instance.GetRoute(1, RouteType.Origin);
@@ -167,7 +167,8 @@ namespace Rebellion.Tests
             try
             {
                 foreach (var (kind, npc) in new[] { (MapCellType.Supply, typeof(HealthNPC)), (MapCellType.Supply, typeof(ItemTableController)), (MapCellType.WantedMan, typeof(WantedManNPC)),
-                             (MapCellType.AngleNpc, typeof(AngleNpcController)), (MapCellType.DevilNpc, typeof(DevilNPC)) })
+                             (MapCellType.AngleNpc, typeof(AngleNpcController)), (MapCellType.DevilNpc, typeof(DevilNPC)),
+                             (MapCellType.NormalNpc, typeof(LittleRedHatGirlNPC)), (MapCellType.Death, typeof(DeathTable)) })
                 {
                     route.TypeChances = kinds.Where(t => t.MapType == kind).ToArray();
                     Room room = null;

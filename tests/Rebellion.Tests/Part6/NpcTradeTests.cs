@@ -36,6 +36,14 @@ namespace Rebellion.Tests
             return npc;
         }
 
+        /// <summary>An NPC room's NPC laid as MapSystem lays it (its Spawn method) in the hero's room.</summary>
+        private static Transform Lay(string spawn)
+        {
+            Transform room = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform;
+            typeof(MapSystem).GetMethod(spawn, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MapSystem.Instance2, new object[] { MapSystem.Instance2.Maps.CurrentRoom });
+            return room.GetChild(room.childCount - 1);
+        }
+
         /// <summary>The rows of the choice box now open, or none.</summary>
         private static CheckBoxItem[] Rows()
         {
@@ -71,9 +79,7 @@ namespace Rebellion.Tests
             Transform drops = MapSystem.Instance2.DropItemManager.DropRoot;
             foreach (var (spawn, ids) in new[] { ("SpawnAngleNpc", new[] { 35, 40, 41, 43 }), ("SpawnDevilNpc", new[] { 17, 26, 27, 34, 36, 37, 42 }) })
             {
-                typeof(MapSystem).GetMethod(spawn, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MapSystem.Instance2, new object[] { MapSystem.Instance2.Maps.CurrentRoom });
-                GameObject npc = MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform.GetChild(MapSystem.Instance2.Maps.CurrentRoom.Tilemap.transform.childCount - 1).gameObject;
-                Talk(hero, npc);
+                Talk(hero, Lay(spawn).gameObject);
                 Tap(Rows()[0]);
                 Engine.RunFrames(40);
                 Assert.Contains(drops.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>(), d => d.Item.ItemType == Item.ItemKind.Ability && ids.Contains(d.Item.Id));
@@ -81,6 +87,41 @@ namespace Rebellion.Tests
                 Engine.Step();
             }
             Assert.Equal(maxArmor - 2, armor.MaxArmor);
+        }
+
+        /// <summary>The red-hat girl, laid as MapSystem lays her, gives her weapon (10141) or 90 gold, each for 3 health, and
+        /// offers neither to a hero of 3 health; the death table hands its weapon (10141) or ornament (4) to the hero and wakes
+        /// its reaper.</summary>
+        [Fact]
+        public void TheRedHatGirlTradesHealthAndTheDeathTableHandsOverItsItem()
+        {
+            var hero = Scene(10);
+            var health = hero.Data.FindComponent<Health2>();
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            health.Current = 3;
+            Talk(hero, Lay("SpawnLittleRedHatGirl").gameObject);
+            Engine.Step();
+            Assert.Equal(new[] { false, false }, Rows().Select(r => Button(r).interactable));
+            health.Current = 6;
+            hero.GetComponent<HeroInputCmp>().Pickup();
+            Tap(Rows()[0]);
+            Engine.RunFrames(40);
+            Assert.Contains(MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>(), d => d.Item.Id == 10141);
+            health.Current = 6;
+            Talk(hero, Lay("SpawnLittleRedHatGirl").gameObject);
+            Tap(Rows()[1]);
+            Assert.Equal((100, 3), (hero.GetComponent<GoldCmp>().CurrentGold(), health.Current));
+
+            for (int i = 0; i < 8 && !(weapons.GetWeapon(0).Id == 10141 && weapons.FindOrnament(4) == 0); i++)
+            {
+                health.Current = 6;
+                Transform table = Lay("SpawnDeathTable");
+                Talk(hero, table.gameObject);
+                Assert.Null(table.Find("Icon").GetComponent<SpriteRenderer>().sprite);
+                table.position += Vector3.right * 50f;
+            }
+            Assert.Equal((10141, 0), (weapons.GetWeapon(0).Id, weapons.FindOrnament(4)));
+            Assert.All(UnitSpawnMgr.Instance.CreepHolder.GetComponentsInChildren<GrimReaperCmp>(), reaper => Assert.Equal(hero.Data, reaper.GetComponent<AimTargetCmp>().CurrentTarget));
         }
 
         [Fact]

@@ -142,7 +142,7 @@ namespace Rebellion.Tests
                 Text weaponName = window.transform.Find("Panel/Weapon/Info/Name").GetComponent<Text>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
                 Assert.False(window.transform.Find("Panel/Creep").gameObject.activeSelf);
-                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_10120] unknown", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_10120] unknown", "[weapon_10141] unknown", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
                     () => weaponName.text + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
                 Assert.Equal("近战挥砍的长剑", window.transform.Find("Panel/Weapon/Info/Description").GetComponent<Text>().text);
             }
@@ -191,9 +191,9 @@ namespace Rebellion.Tests
                 PlayerData player = Basement(account => Honors(account, 2));
                 ForgeWindow._selectPanel = -1;
                 GameObject forge = Prop("Forge");
-                ForgeCellIndexCallback rifle = forge.GetComponentsInChildren<ForgeCellIndexCallback>().Single(c => c.CellIndex == 3);
-                Assert.Equal(11001, Singleton<NpcChoicePool>.Instance.GetEntryAt(3).Id);
-                Assert.Equal(ForgeItemState.Open, Singleton<NpcChoicePool>.Instance.GetEntryAt(3).State);
+                ForgeCellIndexCallback rifle = forge.GetComponentsInChildren<ForgeCellIndexCallback>().Single(c => c.CellIndex == 4);
+                Assert.Equal(11001, Singleton<NpcChoicePool>.Instance.GetEntryAt(4).Id);
+                Assert.Equal(ForgeItemState.Open, Singleton<NpcChoicePool>.Instance.GetEntryAt(4).State);
                 Tap(rifle.transform, "");
                 Tap(forge.transform, "RightPanel/WeaponPanel/UnlockButton");
                 Assert.Equal(LocalizationManager.Translate("tips_insufficient_scroll"), UnityEngine.Object.FindObjectOfType<Toast>().transform.Find("Message").GetComponent<Text>().text);
