@@ -50,12 +50,9 @@ public static class GameScene
         // MapSystem's chapter load sets the chapter's light through it.
         new GameObject("EnvironmentLightingSystem").AddComponent<EnvironmentLightingSystem>();
 
-        // The canvases that GameGuide finds by name; GameController.Awake switches on ActiveObjs (the game canvas, off in the scene).
+        // The canvases that GameGuide finds by name; GameController.Awake switches on ActiveObjs (the game canvas).
         var gameCanvas = new GameObject("GameCanvas", typeof(RectTransform), typeof(Canvas)) { tag = "UICanvas" };
-        gameCanvas.SetActive(false);
         var messageCanvas = new GameObject("GameMessageCanvas", typeof(RectTransform), typeof(Canvas));
-        BuildGameUI(gameCanvas.transform);
-        BuildMiniMap(gameCanvas.transform);
         BuildChapterInfo(messageCanvas.transform);
         BuildDialogs(messageCanvas.transform);
         LoadingUI loading = BuildLoadingUI(messageCanvas.transform);
@@ -70,7 +67,8 @@ public static class GameScene
         dialogBox.transform.Find("Panel").gameObject.AddComponent<RectTransform>();
         dialogBox.AddComponent<GameDialogBoxUI>();
 
-        var controller = new GameObject("GameController").AddComponent<GameController>();
+        GameController controller = BuildGameUI(gameCanvas.transform);
+        BuildMiniMap(gameCanvas.transform);
         controller.CreepHolder = spawnMgr.CreepHolder;
         controller.ActiveObjs = new[] { gameCanvas };
         controller.loadingUI = loading;
@@ -81,8 +79,9 @@ public static class GameScene
     static void SetSerialized(Component component, string field, object value) =>
         component.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(component, value);
 
-    /// <summary>GameUI and the children its Awake and Start find.</summary>
-    static void BuildGameUI(Transform canvas)
+    /// <summary>GameUI and the children its Awake and Start find; GameController starts before GameUI, whose Start
+    /// switches the run's HUD off in the basement that GameController.Start loads.</summary>
+    static GameController BuildGameUI(Transform canvas)
     {
         var ui = Program.Node(canvas, "GameUI", false, typeof(RectTransform));
         Transform t = ui.transform;
@@ -120,6 +119,7 @@ public static class GameScene
         Program.Node(abilities.transform, "AbilityInfoPanel/Text", false, typeof(RectTransform), typeof(Text));
         Program.Node(abilities.transform, "AbilityInfoPanel", false, typeof(CanvasGroup));
         SetSerialized(abilities.AddComponent<AbilityDisplayUI>(), "_select", Program.Node(abilities.transform, "Select", false, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+        var controller = new GameObject("GameController").AddComponent<GameController>();
         var gameUI = ui.AddComponent<GameUI>();
         // The windows open beside the HUD: GameUI.Hide switches the HUD off before Pause or Respawn opens.
         gameUI.WindowContainer = Program.Node(canvas, "WindowContainer", false, typeof(RectTransform)).transform;
@@ -147,6 +147,7 @@ public static class GameScene
             binding.uiPropertyName = "Text.text";
             binding.viewAdapterTypeName = "UnityWeld.Binding.Adapters.IntToStringAdapter";
         }
+        return controller;
     }
 
     /// <summary>The message dialogs over the battle that DialogManager.Find looks up (each registers in Awake, hides in Start).</summary>

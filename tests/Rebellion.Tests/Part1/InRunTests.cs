@@ -99,7 +99,12 @@ namespace Rebellion.Tests
             GameSceneSetup.NewRun();
             Engine.RunFrames(60);
             Assert.Equal(2, GameController.Instance.RemainingLife);
-            GameController.Instance.HeroEntity.GetController().GetComponent<DeathComponent>().Die();
+            UnitController hero = GameController.Instance.HeroEntity.GetController();
+            hero.GetComponent<DeathComponent>().Die();
+            // His die clip, then his tomb, then the window.
+            Assert.Equal("die", hero.transform.Find("Model").GetComponent<Spine.Unity.SkeletonAnimation>().AnimationState.GetCurrent(0).Animation.Name);
+            Assert.True(Engine.RunUntil(() => GameObject.Find("HeroTomb") != null, 120));
+            Assert.Null(Singleton<WindowManager>.Instance.CurrentWindow);
             Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is RespawnUI, 120));
             Assert.Equal(0f, Time.timeScale);
             // Five seconds of real time, then the game-over window.
@@ -115,7 +120,7 @@ namespace Rebellion.Tests
             Engine.RunFrames(60);
             Unit2 dead = GameController.Instance.HeroEntity;
             dead.GetController().GetComponent<DeathComponent>().Die();
-            Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is RespawnUI, 120));
+            Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is RespawnUI, 240));
             Transform window = Singleton<WindowManager>.Instance.CurrentWindow.transform;
             Assert.Equal("20", window.Find("Panel/SoulButton/Text").GetComponent<Text>().text);
 

@@ -264,7 +264,8 @@ namespace Rebellion.Tests
                 Talk(hero, gambler);
                 Tap(Rows()[0]);
                 Assert.Equal(30, System.Math.Abs(gold.CurrentGold() - before));
-                Object.FindObjectOfType<CheckBox>().CloseCheckBox();
+                // The player closes the box with its close button.
+                Object.FindObjectOfType<CheckBox>().transform.Find("Frame/CloseButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 Engine.Step();
             }
             Talk(hero, gambler);

@@ -381,7 +381,7 @@ namespace Rebellion.Tests
                 Engine.RunFrames(2);
                 Assert.Equal("weapon_11002", Singleton<WindowManager>.Instance.CurrentWindow.transform.Find("PanelInfo/Weapon1/Name").GetComponent<Text>().text);
 
-                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/OkButton");
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "PanelInfo/OkButton");
                 Assert.True(Engine.RunUntil(() => BasementController.Instance != null, 120));
                 Assert.Equal(LocalizationManager.Translate("Normal") + LocalizationManager.Translate("mode"), BasementController.Instance.ModeText);
                 var honor = GameUI.Instance.transform.Find("TopPanel/Rongyao/count").GetComponent<TMPro.TextMeshProUGUI>();
