@@ -136,7 +136,7 @@ namespace Rebellion
 				goSM.transform.parent = map.Tilemap.transform;
 				goSM.transform.position = cCenter;
 
-				cTables = goSM.GetComponentsInChildren<ShopTableController>();
+				cTables = goSM.GetComponentsInChildren<ShopTableController>(true);
 			}
 
 			List<ChestReward> otherItemList = new List<ChestReward>();
