@@ -139,7 +139,7 @@ namespace Rebellion.Tests
                 Assert.NotNull(hero.GetComponent<AbilityCmp>().GetAbilityByName(name));
                 Assert.NotNull(hero.GetComponent<UnitModifierCmp>().GetModifierByName(name + "_modifier"));
 
-                // A chest that gives an ornament (of the lowest rarity: the ring) beside the hero: Action opens it, Action takes it.
+                // A chest that gives an ornament (of the lowest rarity: the ring, bell or bead, each +2 max health) beside the hero: Action opens it, Action takes it.
                 var health = hero.Data.FindComponent<Health2>();
                 int max = health.Max;
                 var chest = ConfigManager.Instance.GetChestObject(new ChestResult(ChestType.wooden, 1, new[] { new ChestItemRequest { ItemKind = Item.ItemKind.Ornament, Probability = 1f } }));
@@ -151,7 +151,8 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => chest.IsUnlock(), 120));
                 Action();
                 Assert.Equal(0, chest.RemainingItems);
-                Assert.Equal(5, weapons.GetOrnament(0).Slot);
+                int ring = weapons.GetOrnament(0).Slot;
+                Assert.Contains(ring, new[] { 5, 6, 7 });
                 Assert.Equal(max + 2, health.Max);
                 Assert.Equal(1, GameUI.Instance.Ornaments.SelectedIndex);
 
@@ -167,7 +168,7 @@ namespace Rebellion.Tests
                 Action();
                 Assert.Equal(8, weapons.GetOrnament(0).Slot);
                 Assert.Equal(max, health.Max);
-                Assert.Contains(drops.GetComponentsInChildren<DropItemCmp>(), d => d.Item.Id == 5);
+                Assert.Contains(drops.GetComponentsInChildren<DropItemCmp>(), d => d.Item.Id == ring);
             }
             finally
             {
