@@ -142,7 +142,8 @@ namespace Rebellion.Tests
                 Text weaponName = window.transform.Find("Panel/Weapon/Info/Name").GetComponent<Text>();
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
                 Assert.False(window.transform.Find("Panel/Creep").gameObject.activeSelf);
-                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_10120] unknown", "[weapon_10141] unknown", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
+                Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_10120] unknown", "[weapon_10141] unknown", "[weapon_10079] unknown", "[weapon_10110] unknown",
+                    "[weapon_10117] unknown", "[weapon_10118] unknown", "[weapon_10140] unknown", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
                     () => weaponName.text + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
                 Assert.Equal("近战挥砍的长剑", window.transform.Find("Panel/Weapon/Info/Description").GetComponent<Text>().text);
             }
