@@ -53,9 +53,9 @@ namespace Rebellion
 
         private void OnDisable()
         {
-            // Tables are looked up again so handlers come off the tables present now. Removing a
-            // handler that was never added does nothing.
-            shopTables = GetComponentsInChildren<ShopTableController>();
+            // Tables are looked up again, inactive ones too (a room off camera is switched off with
+            // its tables), so every handler comes off. Removing one never added does nothing.
+            shopTables = GetComponentsInChildren<ShopTableController>(true);
             foreach (var item in shopTables)
             {
                 item.Purchased -= OnBuy;

@@ -81,7 +81,7 @@ namespace Rebellion
         public System.Random DailyChallengeRandom;
         public UnityEngine.GameObject[] ActiveObjs;
         public LoadingUI loadingUI;
-        public KeyValuePair<string, float>[] SumAbilityProArr;
+        public KeyValuePair<string, float>[] SumAbilityProArr = _sumAbilityTypes;
         [UnityEngine.HideInInspector]
         private static GameController _instance = null;
         /// <summary>
@@ -1257,24 +1257,25 @@ namespace Rebellion
             mapSys.DropItemManager.DropWeapon(reward.Id, 1, weaponSlotCount, dropPosition, targetPosition);
         }
 
+        // Six entries with equal weights of 17; the summon road samples two of them.
+        private static readonly KeyValuePair<string, float>[] _sumAbilityTypes = new KeyValuePair<string, float>[6]
+        {
+            new KeyValuePair<string, float>("summon", 17f),
+            new KeyValuePair<string, float>("crit", 17f),
+            new KeyValuePair<string, float>("melee", 17f),
+            new KeyValuePair<string, float>("control", 17f),
+            new KeyValuePair<string, float>("fire", 17f),
+            new KeyValuePair<string, float>("posion", 17f)
+        };
+
         private void HandleAbilityPro()
         {
             MapDefinition room = MapSys.CurrentUnit;
             // Only the map titled "召唤之路" rolls a new pool. Elsewhere SumAbilityProArr keeps its
-            // previous value, which may be null.
+            // previous value, at first all six types.
             if (room == null || !(room.Title == "召唤之路"))
                 return;
-            // Six entries with equal weights of 17; two of them are sampled.
-            KeyValuePair<string, float>[] source = new KeyValuePair<string, float>[6]
-            {
-                new KeyValuePair<string, float>("summon", 17f),
-                new KeyValuePair<string, float>("crit", 17f),
-                new KeyValuePair<string, float>("melee", 17f),
-                new KeyValuePair<string, float>("control", 17f),
-                new KeyValuePair<string, float>("fire", 17f),
-                new KeyValuePair<string, float>("posion", 17f)
-            };
-            this.SumAbilityProArr = RandomHelper.Sample<KeyValuePair<string, float>>(source, 2);
+            this.SumAbilityProArr = RandomHelper.Sample<KeyValuePair<string, float>>(_sumAbilityTypes, 2);
         }
 
         public string[] GetSumAbilitys(int pickCount)

@@ -60,7 +60,7 @@ namespace Rebellion
 
         private void OnDisable()
         {
-            _shopTables = GetComponentsInChildren<ShopTableController>();
+            _shopTables = GetComponentsInChildren<ShopTableController>(true);
             foreach (var item in _shopTables)
             {
                 item.Purchased -= OnBuy;
