@@ -54,6 +54,7 @@ namespace Rebellion
             Singleton<SoundManager>.Instance.PlaySound(8001, false);
             _petTalentData.AttackLevel++;
             _petTalentData.Save(true);
+            _petTalentData.OnPetRefreshed?.Invoke();
             PlayerProfile.Instance.Currency -= upgradePriceValue;
             PlayerProfile.Instance.Save();
             SetPetTalentData(_petTalentData);

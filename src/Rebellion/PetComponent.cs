@@ -126,6 +126,11 @@ namespace Rebellion {
                 // Damage and attack speed are recomputed only after every weapon is equipped.
                 controller.UpdateProperty(StatType.Damage);
                 controller.UpdateProperty(StatType.AttackSpeed);
+
+                // The life and attack levels bought in the basement; an upgrade window buying one
+                // refreshes the pet that follows.
+                PlayerProfile.Instance.GetPet(id).OnPetRefreshed = ApplyTalent;
+                ApplyTalent();
             }
             var rigidbody = GetComponent<Rigidbody2D>();
             if (rigidbody) {
@@ -174,6 +179,21 @@ namespace Rebellion {
                     ab.Owner = AbilityScope.Unit;
                     abilityCmp.AddAbility(ab);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Health's base (Armor) and each weapon's damage scale from the pet's bought levels; the
+        /// health is filled to the new maximum.
+        /// </summary>
+        void ApplyTalent() {
+            var talent = PlayerProfile.Instance.GetPet(_pet.Id);
+            var health = controller.Data.FindComponent<Health2>();
+            health.Armor = talent.ApplyLifeBonus(_pet.Health);
+            controller.UpdateProperty(StatType.MaxHealth);
+            health.Current = health.Max;
+            foreach (var damage in GetComponentsInChildren<WeaponDamageCmp>()) {
+                damage.DamageScale = talent.GetAttackMultiplier();
             }
         }
 

@@ -469,7 +469,8 @@ namespace Rebellion
 
 
 
-            return speed;
+            // Stage n reads entry n-1 of hero_speed, whose speed is a percent: 5 makes 4 into 4.2.
+            return speed * (speedData[StageIndexValue - 1]["speed"].ToFloat() / 100f + 1);
 
         }
 

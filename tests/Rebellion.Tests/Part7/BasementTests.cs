@@ -245,13 +245,15 @@ namespace Rebellion.Tests
         }
 
         /// <summary>A pet (3001 unless given) owned and in use, hero 10001 picked in the basement: the hero and the pet that follows it.</summary>
-        private static UnitController HeroWithPet(out UnitController pet, int petId = 3001)
+        internal static UnitController HeroWithPet(out UnitController pet, int petId = 3001)
         {
             EnterBasement(account =>
             {
                 account.Honors.AddRange(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
                 account.Pets[petId] = 1;
                 account.SelectedPet = petId;
+                // Bought (PlayerData.UpgradePet to level 1), a pet gets the profile's row for its life and attack levels.
+                if (PlayerProfile.Instance.GetPet(petId) == null) PlayerProfile.Instance.AddPet(petId);
             });
             TapFigure(10001);
             Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/RightPanel/SelectButton");
