@@ -22,8 +22,8 @@ namespace Rebellion.Tests
             // OnChapterReady: DecideAllCreeps plans the chapter's drops on chapter 2-0's rows (the life flask table's
             // among them), then the hero enters the pass room it came in by.
             Assert.True(Engine.RunUntil(() => MapSystem.Instance2.Maps.CurrentRoomIndex != -1, 120));
-            // route.json's chapter 2 row: its middle room becomes a gamble room or a vault.
-            Assert.Contains(MapSystem.Instance2.Maps.GetRoom(1).Kind, new[] { MapCellType.Gamble, MapCellType.Vault });
+            // route.json's chapter 2 row: its middle room becomes one of the row's room kinds.
+            Assert.Contains(MapSystem.Instance2.Maps.GetRoom(1).Kind, ConfigManager.Instance.GetRoute(2, RouteType.Origin).TypeChances.Select(t => t.MapType));
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace Rebellion.Tests
         }
 
         /// <summary>The hero walks with the stick until it stands on the target.</summary>
-        private static void WalkTo(UnitController hero, Vector2 target)
+        internal static void WalkTo(UnitController hero, Vector2 target)
         {
             for (int i = 0; i < 600 && Vector2.Distance(hero.transform.position, target) > 0.15f; i++)
             {

@@ -142,8 +142,8 @@ namespace Rebellion.Tests
         public void ARoutesNpcRoomHoldsItsNpcAndOpensToTheHero()
         {
             var maps = MapGenerationScene.Fresh();
-            // Any of route_1's NPC kinds but the vault, which scatters its drops instead of holding an NPC.
-            Room room = RouteRoom(maps, kind => kind != MapCellType.Chest && kind != MapCellType.Vault);
+            // Any of route_1's NPC kinds but the vault and the trap room, which lay drops instead of holding an NPC.
+            Room room = RouteRoom(maps, kind => kind != MapCellType.Chest && kind != MapCellType.Vault && kind != MapCellType.Trap);
             Assert.Contains(room.Kind, maps.CurrentUnit.TypeChances.Select(t => t.MapType));
             Assert.Contains(room.Tilemap.GetComponentsInChildren<MonoBehaviour>(true),
                 c => c is Pickable || c is IPickUpTarget && !(c is GambleTableController table && table.CurrentItem == null));
