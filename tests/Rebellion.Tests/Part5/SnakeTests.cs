@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Rebellion.Tests
+{
+    /// <summary>The millipede's snake (boss/Snake), which its body sends at the hero from phase 2 on in its room of 2-2.</summary>
+    [Collection("Engine")]
+    public class SnakeTests
+    {
+        [Fact]
+        public void TheMillipedesSnakesFollowTheHeroInItsRoomAndDieOnAWallOrAHit()
+        {
+            TextWriter error = System.Console.Error;
+            bool logging = Debug.unityLogger.logEnabled;
+            var log = new StringWriter();
+            try
+            {
+                // The run taken to 2-2 as a player takes it: 2-1's boss felled, the portal where it fell taken.
+                BossScene.Fell(BossScene.BossRoom());
+                Engine.RunFrames(150);
+                BossScene.TakePortal(MapSystem.Instance2.MapParent.GetComponentInChildren<Protal3>().transform.position);
+                Assert.Equal(2, MapSystem.Instance2.RegionIndex);
+                Room room = MapSystem.Instance2.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Boss);
+                Unit2 hero = GameController.Instance.HeroEntity;
+                var health = hero.FindComponent<Health2>();
+                Transform heroAt = hero.GetController().transform;
+                hero.GetController().GetComponent<Rigidbody2D>().position = room.WorldBounds.center + new Vector2(-5.5f, 0f);
+                Assert.True(Engine.RunUntil(() => { health.Current = health.Max; return room.Boss != null && room.Boss.IsAwake; }, 600));
+                var boss = Assert.IsType<MillipedeBossController>(room.Boss);
+                var snakes = (List<RetroSnakerCmp>)typeof(MillipedeBossBodyController).GetField("_snakers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(boss.Organ(0));
+
+                // The hero's hits take it to phase 2 (a phase a hit, each after the shield of the last), where it sends a snake every 15 s.
+                var hurt = boss.Organ(0).GetComponent<BossHurtCmp>();
+                while (boss.Phase < 2)
+                {
+                    hurt.TakeDamage(hero, new DamageInfo(boss.Stats.Max * 0.2f, 0f, false, DamageKind.Normal, true));
+                    Engine.RunUntil(() => { health.Current = health.Max; return false; }, 250);
+                }
+                Debug.unityLogger.logEnabled = true;
+                System.Console.SetError(log);
+                // Each snake's head stays in the room while it lives; where it ends is kept (the pool sends the same
+                // snake again once it has ended).
+                var seen = new HashSet<RetroSnakerCmp>();
+                int sent = 0;
+                var ends = new List<(Vector2 head, Vector2 hero)>();
+                Rect inside = room.WorldBounds;
+                Engine.RunUntil(() =>
+                {
+                    health.Current = health.Max;
+                    foreach (RetroSnakerCmp snake in snakes)
+                    {
+                        if (seen.Add(snake))
+                        {
+                            sent++;
+                            snake.Died += s => { seen.Remove(s); ends.Add((s.transform.position, heroAt.position)); };
+                        }
+                        Assert.True(inside.Contains(snake.transform.position), "snake at " + snake.transform.position + " out of " + inside);
+                    }
+                    return false;
+                }, 60 * 60);
+                Assert.True(sent >= 3, "snakes: " + sent);
+                Assert.True(ends.Count >= 2, "ended: " + ends.Count);
+                // It ends on the hero, or on the room's walls (its outer ring of cells).
+                CellGrid layout = MapSystem.Instance2.Layout;
+                Rect floor = new Rect(inside.position + layout.CellSize, inside.size - 2f * layout.CellSize);
+                foreach (var (head, at) in ends)
+                    Assert.True(Vector2.Distance(head, at) < 1.5f || !floor.Contains(head), "ended at " + head + ", the hero at " + at);
+
+                // Felled, the millipede sends no more; the snake still out ends, none is left.
+                BossScene.Fell(room);
+                Assert.True(Engine.RunUntil(() => { health.Current = health.Max; return snakes.Count == 0; }, 20 * 60));
+                Assert.DoesNotContain("RetroSnakerCmp", log.ToString());
+            }
+            finally
+            {
+                System.Console.SetError(error);
+                Debug.unityLogger.logEnabled = logging;
+                GameSceneSetup.End();
+            }
+        }
+    }
+}
