@@ -46,7 +46,10 @@ namespace Rebellion.Tests
                 // snake again once it has ended).
                 var seen = new HashSet<RetroSnakerCmp>();
                 int sent = 0;
-                var ends = new List<(Vector2 head, Vector2 hero)>();
+                // A unit it ends on: the hero, or one of the millipede's organs (a hit that hurts the boss).
+                var units = boss.OrganList.Select(o => o.transform).Append(heroAt).ToList();
+                Vector2 Nearest(Vector2 head) => units.Select(u => (Vector2)u.position).OrderBy(u => Vector2.Distance(u, head)).First();
+                var ends = new List<(Vector2 head, Vector2 unit)>();
                 Rect inside = room.WorldBounds;
                 Engine.RunUntil(() =>
                 {
@@ -56,7 +59,7 @@ namespace Rebellion.Tests
                         if (seen.Add(snake))
                         {
                             sent++;
-                            snake.Died += s => { seen.Remove(s); ends.Add((s.transform.position, heroAt.position)); };
+                            snake.Died += s => { seen.Remove(s); ends.Add((s.transform.position, Nearest(s.transform.position))); };
                         }
                         Assert.True(inside.Contains(snake.transform.position), "snake at " + snake.transform.position + " out of " + inside);
                     }
@@ -64,11 +67,10 @@ namespace Rebellion.Tests
                 }, 60 * 60);
                 Assert.True(sent >= 3, "snakes: " + sent);
                 Assert.True(ends.Count >= 2, "ended: " + ends.Count);
-                // It ends on the hero, or on the room's walls (its outer ring of cells).
-                CellGrid layout = MapSystem.Instance2.Layout;
-                Rect floor = new Rect(inside.position + layout.CellSize, inside.size - 2f * layout.CellSize);
+                // It ends on the hero or the millipede, or on a wall: a collider of the room tagged Object, in its reach.
+                var walls = room.Tilemap.GetComponentsInChildren<Collider2D>().Where(c => c.CompareTag(Tags.ObjectTag)).ToList();
                 foreach (var (head, at) in ends)
-                    Assert.True(Vector2.Distance(head, at) < 1.5f || !floor.Contains(head), "ended at " + head + ", the hero at " + at);
+                    Assert.True(Vector2.Distance(head, at) < 1.5f || walls.Any(w => Vector2.Distance(w.bounds.ClosestPoint(head), head) < 1f), "ended at " + head + ", the nearest unit at " + at);
 
                 // Felled, the millipede sends no more; the snake still out ends, none is left.
                 BossScene.Fell(room);
