@@ -20,30 +20,13 @@ namespace Rebellion.Tests
         /// </summary>
         private static Room Chapter3Room(MapCellType kind)
         {
-            MapDefinition route = ConfigManager.Instance.GetRoute(3, RouteType.Origin);
-            MapIndex_MapType_Chance[] kinds = route.TypeChances;
-            route.TypeChances = kinds.Where(t => t.MapType == kind).ToArray();
-            MapSystem maps = MapSystem.Instance2;
-            GameController.Instance.LoadChapter(3, 0, Direction2.Bottom, -1);
-            bool loaded = Engine.RunUntil(() => maps.ChapterIndex == 3 && maps.Maps.RoomConfigs.Any(r => r.Kind == kind) && GameController.Instance.MiniMapShown, 900);
-            route.TypeChances = kinds;
-            Assert.True(loaded);
+            Room room = MapGenerationScene.RouteRoom(3, kind, Direction2.Bottom);
             // The hero may come in by a pass room: he walks into the start room and waits for its doors.
-            Room start = maps.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Start);
-            ItemSlotTests.WalkTo(GameController.Instance.HeroEntity.GetController(), start.WorldBounds.center);
-            Assert.True(Engine.RunUntil(() => maps.Maps.CurrentRoom == start && GameController.Instance.MiniMapShown, 300));
-            return maps.Maps.RoomConfigs.Single(r => r.Kind == kind);
+            MapGenerationScene.WalkToStart();
+            return room;
         }
 
         private static bool DoorsOpen(Room room) => room.Tilemap.GetComponentsInChildren<DoorController>().Any(d => d.IsOpen);
-
-        /// <summary>The hero walks on from the room into the chapter's Destination.</summary>
-        private static void WalkOn(UnitController hero)
-        {
-            Room destination = MapSystem.Instance2.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Destination);
-            ItemSlotTests.WalkTo(hero, destination.WorldBounds.center);
-            Assert.Same(destination, MapSystem.Instance2.Maps.CurrentRoom);
-        }
 
         /// <summary>
         /// The ore choice shuts the hero in; as he reaches its boxes they open onto two free item abilities, the right one
@@ -77,7 +60,7 @@ namespace Rebellion.Tests
             foreach (UnitController guardian in guardians)
                 guardian.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
             Assert.True(Engine.RunUntil(() => DoorsOpen(room), 300));
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
 
         /// <summary>
@@ -125,7 +108,7 @@ namespace Rebellion.Tests
             Assert.False(tables.Single(t => t.name == "Left").gameObject.activeSelf);
             guardian.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
             Assert.True(Engine.RunUntil(() => DoorsOpen(room) && gold.CurrentGold() == 10, 300));
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
 
         /// <summary>
@@ -162,7 +145,7 @@ namespace Rebellion.Tests
             Assert.True(hero.GetComponentInChildren<RectTransform>().GetChild(0).gameObject.activeSelf);
             Engine.RunFrames(120);
             Assert.True(card == null);
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
 
             room = Chapter3Room(MapCellType.Tarot2);
             ItemSlotTests.WalkTo(hero, room.WorldBounds.center);
@@ -170,7 +153,7 @@ namespace Rebellion.Tests
             string[] offered = MapSystem.Instance2.MapParent.GetComponentsInChildren<TarotController>().Select(c => c.AbilityId).ToArray();
             Assert.Equal(2, offered.Intersect(tarots).Count());
             Assert.DoesNotContain(bought, offered);
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
     }
 }

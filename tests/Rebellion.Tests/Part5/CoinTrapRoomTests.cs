@@ -24,35 +24,7 @@ namespace Rebellion.Tests
             // The hero steps off the first room's chest, in reach where he appears.
             GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position += new Vector2(0f, 3f);
             Engine.RunFrames(3);
-            MapDefinition route = ConfigManager.Instance.GetRoute(2, RouteType.Origin);
-            MapIndex_MapType_Chance[] kinds = route.TypeChances;
-            route.TypeChances = kinds.Where(t => t.MapType == kind).ToArray();
-            try
-            {
-                for (int i = 0; i < 12; i++)
-                {
-                    GameController.Instance.LoadChapter(2, 0, Direction2.Bottom, -1);
-                    Assert.True(Engine.RunUntil(() => maps.ChapterIndex == 2 && maps.Maps.CurrentRoomIndex != -1 && GameController.Instance.MiniMapShown, 600));
-                    Room room = maps.Maps.RoomConfigs.FirstOrDefault(r => r.Kind == kind);
-                    if (room != null && wanted(room))
-                        return room;
-                }
-            }
-            finally
-            {
-                route.TypeChances = kinds;
-            }
-            throw new Xunit.Sdk.XunitException("route_2 never laid the room");
-        }
-
-        /// <summary>From the entry pass the hero walks into the start room, and waits there until its doors open.</summary>
-        private static UnitController WalkToStart()
-        {
-            var maps = MapSystem.Instance2.Maps;
-            var hero = GameController.Instance.HeroEntity.GetController();
-            ItemSlotTests.WalkTo(hero, maps.GetRoom(0).WorldBounds.center);
-            Assert.True(Engine.RunUntil(() => maps.CurrentRoomIndex == 0 && GameController.Instance.MiniMapShown, 300));
-            return hero;
+            return MapGenerationScene.RouteRoom(2, kind, Direction2.Bottom, wanted);
         }
 
         /// <summary>The hero walks from the start room into the room.</summary>
@@ -60,16 +32,6 @@ namespace Rebellion.Tests
         {
             ItemSlotTests.WalkTo(hero, room.WorldBounds.center);
             Assert.Equal(room, MapSystem.Instance2.Maps.CurrentRoom);
-        }
-
-        /// <summary>Once the room's doors open, the hero walks on into the Destination.</summary>
-        private static void WalkOn(UnitController hero)
-        {
-            var maps = MapSystem.Instance2.Maps;
-            Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
-            Room destination = maps.RoomConfigs.First(r => r.Kind == MapCellType.Destination);
-            ItemSlotTests.WalkTo(hero, destination.WorldBounds.center);
-            Assert.True(Engine.RunUntil(() => maps.CurrentRoom == destination, 60));
         }
 
         /// <summary>The hero's health and armour together.</summary>
@@ -82,12 +44,12 @@ namespace Rebellion.Tests
         {
             Room room = RouteRoom(MapCellType.Coin, r => r.Tilemap.GetComponentInChildren<SimpleTrapCmp>(true) != null);
             Assert.Equal(room.WorldBounds.center, (Vector2)room.Tilemap.GetComponentInChildren<SimpleTrapCmp>(true).transform.position);
-            var hero = WalkToStart();
+            var hero = MapGenerationScene.WalkToStart();
             int life = Life(hero);
             WalkIn(hero, room);
             Assert.True(Engine.RunUntil(() => hero.GetComponent<GoldCmp>().CurrentGold() == 90, 120));
             Assert.True(Engine.RunUntil(() => Life(hero) < life, 90));
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
 
         /// <summary>The coin thieves' room (hidden on the map) holds five thieves (creep 10079), asleep until the hero walks
@@ -98,7 +60,7 @@ namespace Rebellion.Tests
         {
             Room room = RouteRoom(MapCellType.HitCoin, r => true);
             Assert.False(room.IsMapVisible);
-            var hero = WalkToStart();
+            var hero = MapGenerationScene.WalkToStart();
             // Walking towards it, the hero brings the room into view: its controller spawns five thieves, asleep.
             Vector2 way = (room.WorldBounds.center - (Vector2)hero.transform.position).normalized;
             CrossPlatformInputManager.SetAxis("Horizontal", way.x);
@@ -129,7 +91,7 @@ namespace Rebellion.Tests
             // Those not killed reach the portal and vanish there, the room opens, and the hero walks on.
             Assert.True(Engine.RunUntil(() => units.All(u => u.IsActive), 300));
             Assert.Equal(1, gold.CurrentGold());
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
 
         /// <summary>The trap room lays chapter 2's trap map (Trap1 of the chapter_1 bundle) at its middle, its spikes registered
@@ -142,7 +104,7 @@ namespace Rebellion.Tests
             Vector2 center = room.WorldBounds.center;
             Assert.True(MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>().Any(d => (Vector2)d.transform.position == center)
                         || room.Tilemap.GetComponentsInChildren<ChestController>(true).Any(c => (Vector2)c.transform.position == center));
-            var hero = WalkToStart();
+            var hero = MapGenerationScene.WalkToStart();
             WalkIn(hero, room);
             var traps = room.Tilemap.GetComponentInChildren<TrapCmpMgr>();
             Assert.Equal("Trap1(Clone)", traps.name);
@@ -152,7 +114,7 @@ namespace Rebellion.Tests
             int life = Life(hero);
             ItemSlotTests.WalkTo(hero, spikes[0].transform.position);
             Assert.True(Engine.RunUntil(() => Life(hero) < life, 90));
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
     }
 }

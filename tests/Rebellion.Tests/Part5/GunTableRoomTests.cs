@@ -17,26 +17,8 @@ namespace Rebellion.Tests
         /// one of its rooms is of that kind. Returns that room once the start room is open.</summary>
         private static Room Run(MapCellType kind)
         {
-            var maps = MapGenerationScene.Fresh();
-            MapDefinition route = ConfigManager.Instance.GetRoute(1, RouteType.Origin);
-            MapIndex_MapType_Chance[] kinds = route.TypeChances;
-            try
-            {
-                route.TypeChances = kinds.Where(t => t.MapType == kind).ToArray();
-                for (int i = 0; i < 20; i++)
-                {
-                    GameController.Instance.LoadChapter(1, 0, Direction2.Bottom, -1);
-                    Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 600));
-                    Room room = maps.Maps.RoomConfigs.FirstOrDefault(r => r.Kind == kind);
-                    if (room != null)
-                        return room;
-                }
-            }
-            finally
-            {
-                route.TypeChances = kinds;
-            }
-            throw new Xunit.Sdk.XunitException("route_1 never laid " + kind);
+            MapGenerationScene.Fresh();
+            return MapGenerationScene.RouteRoom(1, kind, Direction2.Bottom);
         }
 
         /// <summary>The hero stands at the room's door from its neighbour and walks in with the stick to the target.</summary>

@@ -15,26 +15,11 @@ namespace Rebellion.Tests
     {
         public void Dispose() => GameSceneSetup.End();
 
-        /// <summary>
-        /// A new run taken on to chapter 2-0 as a pass room beside the Destination takes it (GameController.LoadChapter),
-        /// route_2 narrowed to the kind; returns the room of that kind once the hero stands in the entry pass room.
-        /// </summary>
+        /// <summary>A new run taken on to chapter 2-0 as a pass room beside the Destination takes it, route_2 narrowed to the kind.</summary>
         private static Room Chapter2Room(MapCellType kind)
         {
-            var maps = MapGenerationScene.Fresh();
-            MapDefinition route = ConfigManager.Instance.GetRoute(2, RouteType.Origin);
-            route.TypeChances = route.TypeChances.Where(t => t.MapType == kind).ToArray();
-            GameController.Instance.LoadChapter(2, 0, Direction2.Left, -1);
-            Assert.True(Engine.RunUntil(() => maps.ChapterIndex == 2 && maps.Maps.CurrentRoomIndex != -1 && GameController.Instance.MiniMapShown, 600));
-            return maps.Maps.RoomConfigs.Single(r => r.Kind == kind);
-        }
-
-        /// <summary>The hero walks on from the room into the chapter's Destination.</summary>
-        private static void WalkOn(UnitController hero)
-        {
-            Room destination = MapSystem.Instance2.Maps.RoomConfigs.Single(r => r.Kind == MapCellType.Destination);
-            ItemSlotTests.WalkTo(hero, destination.WorldBounds.center);
-            Assert.Same(destination, MapSystem.Instance2.Maps.CurrentRoom);
+            MapGenerationScene.Fresh();
+            return MapGenerationScene.RouteRoom(2, kind, Direction2.Left);
         }
 
         /// <summary>
@@ -69,7 +54,7 @@ namespace Rebellion.Tests
             ItemSlotTests.Action();
             Assert.Equal(0, gold.CurrentGold());
             Assert.Null(ammo.CurrentItem);
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
 
         /// <summary>
@@ -96,7 +81,7 @@ namespace Rebellion.Tests
                 Assert.NotEqual(-1, hero.GetComponent<HeroWeaponCmp>().FindOrnament(item.Id));
             else
                 Assert.True(Engine.RunUntil(() => hero.GetComponent<AbilityCmp>().GetAbilityByName(item.ItemDataBase.Name) != null, 60));
-            WalkOn(hero);
+            MapGenerationScene.WalkOn(hero);
         }
     }
 }
