@@ -143,9 +143,9 @@ namespace Rebellion.Tests
                 Assert.True(window.transform.Find("Panel/Weapon").gameObject.activeSelf);
                 Assert.False(window.transform.Find("Panel/Creep").gameObject.activeSelf);
                 Assert.Equal(new[] { "[weapon_11001]", "[weapon_11002]", "[weapon_10120] unknown", "[weapon_10141] unknown", "[weapon_10079] unknown", "[weapon_10110] unknown",
-                    "[weapon_10117] unknown", "[weapon_10118] unknown", "[weapon_10140] unknown", "[weapon_12000] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
+                    "[weapon_10117] unknown", "[weapon_10118] unknown", "[weapon_10140] unknown", "[weapon_12000] unknown", "[weapon_12001] unknown" }, Shown(window.transform.Find("Panel/Weapon/List/Content"),
                     () => weaponName.text + (weapon.UnknownGO.activeSelf ? " unknown" : "")));
-                Assert.Equal("近战挥砍的长剑", window.transform.Find("Panel/Weapon/Info/Description").GetComponent<Text>().text);
+                Assert.Equal("挥得慢、砍得重的重剑", window.transform.Find("Panel/Weapon/Info/Description").GetComponent<Text>().text);
             }
             finally
             {
@@ -192,9 +192,9 @@ namespace Rebellion.Tests
                 PlayerData player = Basement(account => Honors(account, 2));
                 ForgeWindow._selectPanel = -1;
                 GameObject forge = Prop("Forge");
-                ForgeCellIndexCallback rifle = forge.GetComponentsInChildren<ForgeCellIndexCallback>().Single(c => c.CellIndex == 4);
-                Assert.Equal(11001, Singleton<NpcChoicePool>.Instance.GetEntryAt(4).Id);
-                Assert.Equal(ForgeItemState.Open, Singleton<NpcChoicePool>.Instance.GetEntryAt(4).State);
+                ForgeCellIndexCallback rifle = forge.GetComponentsInChildren<ForgeCellIndexCallback>().Single(c => c.CellIndex == 5);
+                Assert.Equal(11001, Singleton<NpcChoicePool>.Instance.GetEntryAt(5).Id);
+                Assert.Equal(ForgeItemState.Open, Singleton<NpcChoicePool>.Instance.GetEntryAt(5).State);
                 Tap(rifle.transform, "");
                 Tap(forge.transform, "RightPanel/WeaponPanel/UnlockButton");
                 Assert.Equal(LocalizationManager.Translate("tips_insufficient_scroll"), UnityEngine.Object.FindObjectOfType<Toast>().transform.Find("Message").GetComponent<Text>().text);
