@@ -145,7 +145,7 @@ namespace Rebellion
             m_oldAbilityInfos = new ItemIconEntry[m_abilityCount];
 
             var has = new Dictionary<string, bool>();
-            m_newRandomAbilities = new List<string>();
+            m_newRandomAbilities = new List<string>(new string[m_abilityCount]);
             int v = 0;
             for (; v < m_abilityCount; v++)
             {
@@ -161,7 +161,7 @@ namespace Rebellion
                         if (IsInExcludeWeapons(configPair, m_oldWeapon.WeaponData.Category))
                         {
                             has[abilityName] = true;
-                            m_newRandomAbilities.Add(abilityName_temp);
+                            m_newRandomAbilities[v] = abilityName_temp;
                             RefreshItemUI(abilityName_temp, configPair, v);
                         }
                     }
@@ -184,6 +184,8 @@ namespace Rebellion
             // promise, so it does not depend on the loop variable.
             for (var i = 0; i < m_abilityCount; ++i)
             {
+                // A slot left unrolled keeps its ability: no flight, no change.
+                if (m_newRandomAbilities[i] == null) continue;
                 var pos = m_itemMessageUI.GetAbilityIcon(i).transform.position;
 
                 var itemMessageUi = Singleton<DialogManager>.Instance.Find<ItemMessageUI3>(null);
