@@ -367,8 +367,8 @@ namespace Rebellion
         {
             if (m_weaponPos == 0)
             {
-                // The old key is removed before the new one is added to the same slot.
-                _heroWeaponCmp.RemoveWeaponAbility(oldAbility, m_weaponPos);
+                // The slot's old ability is removed before the new one is added to it.
+                _heroWeaponCmp.RemoveWeaponAbility(m_weaponPos, _slot);
                 _heroWeaponCmp.AddWeaponAbility(newAbility, m_weaponPos, _slot);
             }
             else

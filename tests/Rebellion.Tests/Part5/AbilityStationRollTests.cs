@@ -10,10 +10,13 @@ namespace Rebellion.Tests
     {
         public void Dispose() => GameSceneSetup.End();
 
-        /// <summary>With three abilities on the weapon, the roll of seed 8 leaves its middle row empty: after OK each
-        /// shown row's ability lands on its own slot and the unrolled slot keeps its ability.</summary>
-        [Fact]
-        public void AnUnrolledSlotKeepsItsAbilityAndTheRolledOnesLandOnTheirRows()
+        /// <summary>With three abilities on the weapon, the roll of seed 8 leaves its middle row empty, and seed 6 rolls
+        /// into slot 0 the ability slot 2 held: after OK each shown row's ability lands on its own slot and an unrolled
+        /// slot keeps its ability.</summary>
+        [Theory]
+        [InlineData(8)]
+        [InlineData(6)]
+        public void AnUnrolledSlotKeepsItsAbilityAndTheRolledOnesLandOnTheirRows(int seed)
         {
             MapGenerationScene.Fresh();
             Room room = MapGenerationScene.RouteRoom(1, MapCellType.GunChoose, Direction2.Bottom);
@@ -26,15 +29,15 @@ namespace Rebellion.Tests
             string[] old = { "fire", "damage_increase", "damage_increase_2" };
             for (int i = 0; i < 3; i++)
                 weapons.AddWeaponAbility(old[i], 0, i);
-            Random.InitState(8);
+            Random.InitState(seed);
             ItemSlotTests.Action();
             Transform window = Object.FindObjectOfType<RepleceWeapon2AbilityUI>().transform;
             window.Find("tip/btnOk").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             string[] rows = Enumerable.Range(0, 3).Select(i => window.Find("Items/AbilityItem" + i + "/AbilityName").GetComponent<UnityEngine.UI.Text>().text).ToArray();
-            Assert.True(string.IsNullOrEmpty(rows[1]));
             Engine.RunFrames(240);
             var abilities = weapons.GetWeapon(0).RandomAbilityDatas;
-            Assert.Equal(new[] { rows[0], old[1], rows[2] }, new[] { LocalizationManager.Translate(abilities[0].Key), abilities[1].Key, LocalizationManager.Translate(abilities[2].Key) });
+            Assert.Equal(Enumerable.Range(0, 3).Select(i => string.IsNullOrEmpty(rows[i]) ? old[i] : rows[i]),
+                abilities.Select((a, i) => string.IsNullOrEmpty(rows[i]) ? a?.Key : LocalizationManager.Translate(a?.Key)));
         }
     }
 }
