@@ -23,6 +23,8 @@ namespace Rebellion.Tests
             CrossPlatformInputManager.SetAxis("Horizontal", 0f);
             Engine.RunFrames(2);
             Assert.Equal(HeroState.Normal, GameUI.Instance.State);
+            // He fires at the doorway ahead once its door has opened (a closed or opening door stops bullets).
+            Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
 
             CrossPlatformInputManager.SetButtonDown("Action");
             Engine.RunFrames(10);
