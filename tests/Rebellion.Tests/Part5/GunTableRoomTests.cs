@@ -70,8 +70,8 @@ namespace Rebellion.Tests
 
         private static Rebellion.DropItem.DropItemCmp[] Drops() => MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.DropItemCmp>();
 
-        /// <summary>The weapon station's window (RepleceWeapon2) swaps the weapon in hand for another of its kind at its level, and
-        /// the ability station goes; in a second run the ability station's window (RepleceWeapon2Ability) rolls new abilities
+        /// <summary>The weapon station's window (RepleceWeapon2) swaps the weapon in hand, a sword of level 3 and one slot taken
+        /// from the floor, for the other sword at its level, quality and slots, and the ability station goes; in a second run the ability station's window (RepleceWeapon2Ability) rolls new abilities
         /// into the weapon's slots once OK is tapped, and the weapon station goes. The price is white's: nothing.</summary>
         [Fact]
         public void TheGunChooseRoomSwapsTheWeaponOrRollsItsAbilities()
@@ -81,13 +81,13 @@ namespace Rebellion.Tests
             var hero = WalkIn(room, stations.Single(c => c.type == 0).transform.position);
             var weapons = hero.GetComponent<HeroWeaponCmp>();
             hero.GetProperty<GoldStat>().Value = 50;
+            TakeWeapon(hero, 12000, 3, 1);
             var old = weapons.GetWeapon(0);
             Action();
             Tap(Object.FindObjectOfType<RepleceWeapon2UI>().transform, "OK");
             Engine.Step();
             var swapped = weapons.GetWeapon(0);
-            Assert.NotEqual(old.Id, swapped.Id);
-            Assert.Equal((old.WeaponData.Category, old.Level, 50), (swapped.WeaponData.Category, swapped.Level, hero.GetComponent<GoldCmp>().CurrentGold()));
+            Assert.Equal((12001, old.WeaponData.Category, 3, old.Quality, 1, 50), (swapped.Id, swapped.WeaponData.Category, swapped.Level, swapped.Quality, swapped.SlotCount, hero.GetComponent<GoldCmp>().CurrentGold()));
             Assert.Null(Object.FindObjectOfType<RepleceWeapon2UI>());
             Assert.False(stations.Single(c => c.type == 1).gameObject.activeSelf);
             GoesOn(room);
@@ -107,6 +107,31 @@ namespace Rebellion.Tests
             Assert.True(Engine.RunUntil(() => abilities.All(a => a != null) && abilities[0].Key != "fire", 300));
             Assert.Equal(3, abilities.Select(a => a.Key).Distinct().Count());
             GoesOn(room);
+        }
+
+        /// <summary>With three abilities on the weapon, the roll of seed 8 leaves its middle row empty, and seed 6 rolls
+        /// into slot 0 the ability slot 2 held: after OK each shown row's ability lands on its own slot and an unrolled
+        /// slot keeps its ability.</summary>
+        [Theory]
+        [InlineData(8)]
+        [InlineData(6)]
+        public void TheAbilityStationPutsEachRolledAbilityOnItsRowsSlot(int seed)
+        {
+            Room room = Run(MapCellType.GunChoose);
+            var hero = WalkIn(room, room.Tilemap.GetComponentsInChildren<GunChooseController>(true).Single(c => c.type == 1).transform.position);
+            var weapons = hero.GetComponent<HeroWeaponCmp>();
+            string[] old = { "fire", "damage_increase", "damage_increase_2" };
+            for (int i = 0; i < 3; i++)
+                weapons.AddWeaponAbility(old[i], 0, i);
+            Random.InitState(seed);
+            Action();
+            Transform window = Object.FindObjectOfType<RepleceWeapon2AbilityUI>().transform;
+            Tap(window, "tip/btnOk");
+            string[] rows = Enumerable.Range(0, 3).Select(i => window.Find("Items/AbilityItem" + i + "/AbilityName").GetComponent<UnityEngine.UI.Text>().text).ToArray();
+            Engine.RunFrames(240);
+            var abilities = weapons.GetWeapon(0).RandomAbilityDatas;
+            Assert.Equal(Enumerable.Range(0, 3).Select(i => string.IsNullOrEmpty(rows[i]) ? old[i] : rows[i]),
+                abilities.Select((a, i) => string.IsNullOrEmpty(rows[i]) ? a?.Key : LocalizationManager.Translate(a?.Key)));
         }
 
         /// <summary>With a level-3 gun of one slot (taken from the floor), the level table refuses 19 gold (chapter 1's base
@@ -160,7 +185,7 @@ namespace Rebellion.Tests
             GoesOn(room);
         }
 
-        /// <summary>The combining table wants a weapon in the backpack; with one it takes both weapons and, once its animation
+        /// <summary>The combining table wants a weapon in the backpack, and its tip says so; with one it takes both weapons and, once its animation
         /// has played, drops its combined weapon (one of five the hero does not hold), which the hero takes with Action.</summary>
         [Fact]
         public void TheGunCombineRoomCombinesTwoWeaponsIntoItsOwn()
@@ -171,6 +196,8 @@ namespace Rebellion.Tests
             var weapons = hero.GetComponent<HeroWeaponCmp>();
             Action();
             Assert.Null(Object.FindObjectOfType<Popup>());
+            var tip = Singleton<DialogManager>.Instance.Find<GameDialogBoxUI>(null).transform.Find("Panel/Text");
+            Assert.Equal("合成需要两把武器", tip.GetComponent<UnityEngine.UI.Text>().text);
             int first = weapons.GetWeapon(0).Id;
             TakeWeapon(hero, 12000, 1, 3);
             Assert.Equal((12000, first), (weapons.GetWeapon(0).Id, weapons.GetBackpackWeapon(0).Id));
