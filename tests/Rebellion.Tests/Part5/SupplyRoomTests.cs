@@ -1,4 +1,3 @@
-using System.Linq;
 using Rebellion.DropItem;
 using UnityEngine;
 using Xunit;
@@ -22,16 +21,7 @@ namespace Rebellion.Tests
             var pistol = (Item.GunItem)hero.GetComponent<HeroWeaponCmp>().GetWeapon(0);
             pistol.Ammo = 5;
             var rooms = MapSystem.Instance2.Maps.RoomConfigs;
-            Room before = rooms[rooms.IndexOf(room) - 1];
-            ItemSlotTests.WalkTo(hero, before.WorldBounds.center);
-            while (before.UnitThreshold < before.EnemyCount || before.UnitCount > 0)
-            {
-                Assert.True(Engine.RunUntil(() => before.UnitCount > 0 && before.Units.All(u => u.gameObject.activeSelf), 600));
-                foreach (var creep in before.Units.ToList())
-                    creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
-                Engine.RunFrames(60);
-            }
-            Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+            MetaWindowTests.Clear(rooms[rooms.IndexOf(room) - 1]);
 
             var table = room.Tilemap.GetComponentInChildren<ItemTableController>(true);
             Assert.Equal(Item.ItemKind.Ammo, table.PlacedItem.GetComponent<DropItemCmp>().Item.ItemType);

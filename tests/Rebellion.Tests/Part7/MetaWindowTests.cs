@@ -394,7 +394,7 @@ namespace Rebellion.Tests
 
         /// <summary>The hero walks into a fight room and hits its creeps, wave after wave, until the room is cleared and
         /// its doors open.</summary>
-        private static void Clear(Room room)
+        internal static void Clear(Room room)
         {
             Enter(room, false);
             UnitController hero = GameController.Instance.HeroEntity.GetController();
