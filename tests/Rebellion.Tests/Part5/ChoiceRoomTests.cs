@@ -32,14 +32,19 @@ namespace Rebellion.Tests
         /// The ore choice shuts the hero in; as he reaches its boxes they open onto two free item abilities, the right one
         /// the fire ability (the one of its type). Taken with Action, it is on his weapon and both tables are emptied; a
         /// second later the left box opens the doors or stands as a guardian (creep 10083 or 10084), whose death opens them.
+        /// So with the start weapon in hand, and with sword 12001 taken from the floor (the start weapon in the backpack).
         /// </summary>
-        [Fact]
-        public void TheOreChoiceGivesOneOfItsAbilitiesAndTheOtherBoxOpensTheDoorsOrGuardsThem()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(12001)]
+        public void TheOreChoiceGivesOneOfItsAbilitiesAndTheOtherBoxOpensTheDoorsOrGuardsThem(int taken)
         {
             GameSceneSetup.NewRun();
             Room room = Chapter3Room(MapCellType.OreChoose);
             var hero = GameController.Instance.HeroEntity.GetController();
             var weapons = hero.GetComponent<HeroWeaponCmp>();
+            if (taken != 0)
+                GunTableRoomTests.TakeWeapon(hero, taken, 1, 3);
             ItemSlotTests.WalkTo(hero, room.WorldBounds.center);
             Assert.Same(room, MapSystem.Instance2.Maps.CurrentRoom);
             Assert.False(DoorsOpen(room));

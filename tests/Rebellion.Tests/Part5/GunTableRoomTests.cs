@@ -51,7 +51,7 @@ namespace Rebellion.Tests
         }
 
         /// <summary>A weapon dropped beside the hero (as a creep's weapon drop) that he walks onto and takes with Action.</summary>
-        private static void TakeWeapon(UnitController hero, int id, int level, int slots)
+        internal static void TakeWeapon(UnitController hero, int id, int level, int slots)
         {
             // DropWeapon hands its third argument to the item as its level and its fourth as its slot count.
             MapSystem.Instance2.DropItemManager.DropWeapon(id, level, slots, hero.transform.position + new Vector3(-3f, 0f));
