@@ -16,14 +16,16 @@ namespace Rebellion.Tests
 
         /// <summary>
         /// Chapter 2 loaded as a run loads it (GameController.LoadChapter), route_2 narrowed to the kind, until it lays a
-        /// room of that kind that the check accepts; returns it once the hero's room is open.
+        /// room of that kind that the check accepts; returns it once the hero's room is open. A seed other than 0 seeds the
+        /// run's draws first.
         /// </summary>
-        private static Room RouteRoom(MapCellType kind, System.Func<Room, bool> wanted)
+        private static Room RouteRoom(MapCellType kind, System.Func<Room, bool> wanted, int seed = 0)
         {
             MapSystem maps = MapGenerationScene.Fresh();
             // The hero steps off the first room's chest, in reach where he appears.
             GameController.Instance.HeroEntity.GetController().GetComponent<Rigidbody2D>().position += new Vector2(0f, 3f);
             Engine.RunFrames(3);
+            if (seed != 0) Random.InitState(seed);
             return MapGenerationScene.RouteRoom(2, kind, Direction2.Bottom, wanted);
         }
 
@@ -54,11 +56,12 @@ namespace Rebellion.Tests
 
         /// <summary>The coin thieves' room (hidden on the map) holds five thieves (creep 10079), asleep until the hero walks
         /// in; then they wake, and shots and hits knock coins out of them for the run's gold as their health falls by
-        /// groups, while they flee to the portal and vanish there; the room opens and the run goes on.</summary>
+        /// groups, while they flee to the portal and vanish there; the room opens and the run goes on. In the run of seed 6
+        /// a thief stands on the floor two rows above the closed bottom door, clear of the doorway's cells, and flees too.</summary>
         [Fact]
         public void TheThievesWakeAsTheHeroWalksInDropCoinsWhenHitAndFleeThroughThePortal()
         {
-            Room room = RouteRoom(MapCellType.HitCoin, r => true);
+            Room room = RouteRoom(MapCellType.HitCoin, r => true, 6);
             Assert.False(room.IsMapVisible);
             var hero = MapGenerationScene.WalkToStart();
             // Walking towards it, the hero brings the room into view: its controller spawns five thieves, asleep.
@@ -74,6 +77,8 @@ namespace Rebellion.Tests
             Assert.Equal(5, thieves.Length);
             Assert.All(thieves, t => Assert.Equal(10079, t.GetComponent<UnitController>().Data.Rank));
             Assert.All(thieves, t => Assert.False(t.GetComponent<AiBrain>().enabled));
+            Rect door = room.BottomDoor.Door.Bounds;
+            Assert.Contains(thieves, t => new Rect(door.xMin, door.yMax + 0.68f, door.width, 0.68f).Contains(t.transform.position));
             // The thieves' units of this spawn: a thief's object goes back to its pool and may come back as a later one.
             Unit2[] units = thieves.Select(t => t.GetComponent<UnitController>().Data).ToArray();
 
