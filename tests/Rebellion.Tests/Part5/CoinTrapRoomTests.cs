@@ -56,12 +56,12 @@ namespace Rebellion.Tests
 
         /// <summary>The coin thieves' room (hidden on the map) holds five thieves (creep 10079), asleep until the hero walks
         /// in; then they wake, and shots and hits knock coins out of them for the run's gold as their health falls by
-        /// groups, while they flee to the portal and vanish there; the room opens and the run goes on. In the run of seed 6
-        /// a thief stands on the floor two rows above the closed bottom door, clear of the doorway's cells, and flees too.</summary>
+        /// groups, while they flee to the portal and vanish there; the room opens and the run goes on. In the run of seed 15
+        /// a thief stands on the floor cell beside the right door, which closes behind the hero, and flees too.</summary>
         [Fact]
         public void TheThievesWakeAsTheHeroWalksInDropCoinsWhenHitAndFleeThroughThePortal()
         {
-            Room room = RouteRoom(MapCellType.HitCoin, r => true, 6);
+            Room room = RouteRoom(MapCellType.HitCoin, r => true, 15);
             Assert.False(room.IsMapVisible);
             var hero = MapGenerationScene.WalkToStart();
             // Walking towards it, the hero brings the room into view: its controller spawns five thieves, asleep.
@@ -77,12 +77,13 @@ namespace Rebellion.Tests
             Assert.Equal(5, thieves.Length);
             Assert.All(thieves, t => Assert.Equal(10079, t.GetComponent<UnitController>().Data.Rank));
             Assert.All(thieves, t => Assert.False(t.GetComponent<AiBrain>().enabled));
-            Rect door = room.BottomDoor.Door.Bounds;
-            Assert.Contains(thieves, t => new Rect(door.xMin, door.yMax + 0.68f, door.width, 0.68f).Contains(t.transform.position));
+            Rect door = room.RightDoor.Door.Bounds;
+            Assert.Contains(thieves, t => new Rect(door.xMin - 0.68f, door.yMin, 0.68f, door.height).Contains(t.transform.position));
             // The thieves' units of this spawn: a thief's object goes back to its pool and may come back as a later one.
             Unit2[] units = thieves.Select(t => t.GetComponent<UnitController>().Data).ToArray();
 
             WalkIn(hero, room);
+            Assert.False(room.RightDoor.Door.IsOpen);
             var gold = hero.GetComponent<GoldCmp>();
             Assert.True(Engine.RunUntil(() => thieves.All(t => t.GetComponent<AiBrain>().enabled), 60));
             // Action held: the hero shoots the nearest thief (350 health in chapter 2, one coin group a 88 lost).
