@@ -8,11 +8,12 @@ public class AutoDisplay : MonoBehaviour
 	public event Action<AutoDisplay> BecameInvisible;
 
 	/// <summary>
-	/// Both callbacks set the active state first, so handlers see the new state.
+	/// Both callbacks set the children's active state first, so handlers see the new state.
+	/// The object itself stays active so its renderer keeps receiving visibility callbacks.
 	/// </summary>
 	private void OnBecameInvisible()
 	{
-		this.gameObject.SetActive(false);
+		this.SetChildrenActive(false);
 		if (null != BecameInvisible)
 		{
 			BecameInvisible(this);
@@ -21,10 +22,18 @@ public class AutoDisplay : MonoBehaviour
 
 	private void OnBecameVisible()
 	{
-		this.gameObject.SetActive(true);
+		this.SetChildrenActive(true);
 		if (null != BecameVisible)
 		{
 			BecameVisible(this);
+		}
+	}
+
+	private void SetChildrenActive(bool active)
+	{
+		foreach (Transform child in this.transform)
+		{
+			child.gameObject.SetActive(active);
 		}
 	}
 }
