@@ -25,7 +25,9 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.Math
         
         public override void OnReset()
         {
-            ClampedFloat = MinFloat = MaxFloat = SharedFloat.FromFloat(0f);
+            ClampedFloat = SharedFloat.FromFloat(0f);
+            MinFloat = SharedFloat.FromFloat(0f);
+            MaxFloat = SharedFloat.FromFloat(0f);
         }
     }
 }

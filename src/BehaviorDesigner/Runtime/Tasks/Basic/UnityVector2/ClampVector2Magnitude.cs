@@ -26,7 +26,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            InputVector = ClampedResult = SharedVector2.FromVector2(Vector2.zero);
+            InputVector = SharedVector2.FromVector2(Vector2.zero);
+            ClampedResult = SharedVector2.FromVector2(Vector2.zero);
             MaxLength = SharedFloat.FromFloat(0f);
         }
     }

@@ -30,7 +30,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
         public override void OnReset()
         {
             InputVector = SharedVector2.FromVector2(Vector2.zero);
-            XResult = YResult = SharedFloat.FromFloat(0f);
+            XResult = SharedFloat.FromFloat(0f);
+            YResult = SharedFloat.FromFloat(0f);
         }
     }
 }

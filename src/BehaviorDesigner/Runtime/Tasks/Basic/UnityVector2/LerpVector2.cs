@@ -28,7 +28,9 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            FromVector = ToVector = LerpResult = SharedVector2.FromVector2(Vector2.zero);
+            FromVector = SharedVector2.FromVector2(Vector2.zero);
+            ToVector = SharedVector2.FromVector2(Vector2.zero);
+            LerpResult = SharedVector2.FromVector2(Vector2.zero);
             Amount = SharedFloat.FromFloat(0f);
         }
     }

@@ -28,7 +28,9 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            CurrentPosition = TargetPosition = MoveResult = SharedVector2.FromVector2(Vector2.zero);
+            CurrentPosition = SharedVector2.FromVector2(Vector2.zero);
+            TargetPosition = SharedVector2.FromVector2(Vector2.zero);
+            MoveResult = SharedVector2.FromVector2(Vector2.zero);
             MoveSpeed = SharedFloat.FromFloat(0f);
         }
     }

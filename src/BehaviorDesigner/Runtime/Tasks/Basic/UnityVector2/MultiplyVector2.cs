@@ -26,7 +26,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            InputVector = ProductResult = SharedVector2.FromVector2(Vector2.zero);
+            InputVector = SharedVector2.FromVector2(Vector2.zero);
+            ProductResult = SharedVector2.FromVector2(Vector2.zero);
             Multiplier = SharedFloat.FromFloat(0f);
         }
     }

@@ -24,7 +24,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            InputVector = NormalizedResult = SharedVector2.FromVector2(Vector2.zero);
+            InputVector = SharedVector2.FromVector2(Vector2.zero);
+            NormalizedResult = SharedVector2.FromVector2(Vector2.zero);
         }
     }
 }

@@ -34,7 +34,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
         public override void OnReset()
         {
             TargetVector = SharedVector2.FromVector2(Vector2.zero);
-            XValue = YValue = SharedFloat.FromFloat(0f);
+            XValue = SharedFloat.FromFloat(0f);
+            YValue = SharedFloat.FromFloat(0f);
         }
     }
 }

@@ -23,7 +23,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            SourceVector = TargetVector = SharedVector2.FromVector2(Vector2.zero);
+            SourceVector = SharedVector2.FromVector2(Vector2.zero);
+            TargetVector = SharedVector2.FromVector2(Vector2.zero);
         }
     }
 }

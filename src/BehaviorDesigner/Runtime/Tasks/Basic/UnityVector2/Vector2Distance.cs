@@ -26,7 +26,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            FirstVector = SecondVector = SharedVector2.FromVector2(Vector2.zero);
+            FirstVector = SharedVector2.FromVector2(Vector2.zero);
+            SecondVector = SharedVector2.FromVector2(Vector2.zero);
             DistanceResult = SharedFloat.FromFloat(0f);
         }
     }

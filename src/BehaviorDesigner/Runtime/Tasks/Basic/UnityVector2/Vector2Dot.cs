@@ -26,7 +26,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector2
 
         public override void OnReset()
         {
-            LeftVector = RightVector = SharedVector2.FromVector2(Vector2.zero);
+            LeftVector = SharedVector2.FromVector2(Vector2.zero);
+            RightVector = SharedVector2.FromVector2(Vector2.zero);
             DotResult = SharedFloat.FromFloat(0f);
         }
     }

@@ -30,8 +30,11 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector3
 
 		public override void OnReset()
 		{
-            CurrentEuler = TargetEuler = RotationResult = SharedVector3.FromVector3(Vector3.zero);
-			MaxDegreesDelta = MaxMagnitudeDelta = SharedFloat.FromFloat(0f);
+            CurrentEuler = SharedVector3.FromVector3(Vector3.zero);
+            TargetEuler = SharedVector3.FromVector3(Vector3.zero);
+            RotationResult = SharedVector3.FromVector3(Vector3.zero);
+			MaxDegreesDelta = SharedFloat.FromFloat(0f);
+			MaxMagnitudeDelta = SharedFloat.FromFloat(0f);
 		}
 	}
 }

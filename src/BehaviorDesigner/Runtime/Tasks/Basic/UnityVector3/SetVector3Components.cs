@@ -39,7 +39,9 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector3
 		public override void OnReset()
 		{
 			TargetVector = SharedVector3.FromVector3(Vector3.zero);
-			XValue = YValue = ZValue = SharedFloat.FromFloat(0f);
+			XValue = SharedFloat.FromFloat(0f);
+			YValue = SharedFloat.FromFloat(0f);
+			ZValue = SharedFloat.FromFloat(0f);
 		}
 	}
 }

@@ -23,7 +23,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityVector3
 
         public override void OnReset()
         {
-            SourceVector = TargetVector = SharedVector3.FromVector3(Vector3.zero);
+            SourceVector = SharedVector3.FromVector3(Vector3.zero);
+            TargetVector = SharedVector3.FromVector3(Vector3.zero);
         }
     }
 }
