@@ -25,7 +25,7 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.Math
         
         public override void OnReset()
         {
-            ClampedInt = MinInt = MaxInt = SharedInt.FromInt(0);
+            ClampedInt = SharedInt.FromInt(0); MinInt = SharedInt.FromInt(0); MaxInt = SharedInt.FromInt(0);
         }
     }
 }
