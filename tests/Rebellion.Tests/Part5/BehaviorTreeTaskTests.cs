@@ -2,6 +2,7 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime.Tasks.Basic.Math;
 using BehaviorDesigner.Runtime.Tasks.Basic.SharedVariables;
+using BehaviorDesigner.Runtime.Tasks.Basic.UnityDebug;
 using BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject;
 using UnityEngine;
 using Xunit;
@@ -48,6 +49,15 @@ namespace Rebellion.Tests
             Assert.Equal(TaskStatus.Success, tree.ExecutionStatus);
             Assert.False(door.activeSelf);
             Assert.Equal(10f, clamped.Value);
+        }
+
+        [Fact]
+        public void LogFormatWithNoArgumentLogsItsTextAndSucceeds()
+        {
+            Engine.Reset();
+            BehaviorTree tree = NewTree("Log", new LogFormat2 { Format = SharedString.FromString("the guard wakes"), IsError = SharedBool.FromBool(false) });
+            Engine.RunFrames(2);
+            Assert.Equal(TaskStatus.Success, tree.ExecutionStatus);
         }
 
         /// <summary>Counts its runs; the status it returns is set by the test.</summary>

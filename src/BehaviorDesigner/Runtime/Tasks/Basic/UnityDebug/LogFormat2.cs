@@ -68,8 +68,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityDebug
             } 
             else 
             {
-                // Null is returned when no argument is bound at all.
-                return null;
+                // An empty array is returned when no argument is bound at all.
+                return new object[0];
             }
             return parameters;
         }
