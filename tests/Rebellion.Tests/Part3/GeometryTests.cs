@@ -47,6 +47,19 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void QuaternionFromEulerDegreesTurnsAboutTheAxesAndSlerpTakesTheShortWay()
+        {
+            Assert.Equal(DoubleQuaternion.Identity, DoubleQuaternion.FromEulerDegrees(new Vector3d(0, 0, 0)));
+            var quarter = DoubleQuaternion.FromEulerDegrees(new Vector3d(0, 0, 90));
+            var turned = quarter * new Vector3d(1, 0, 0);
+            Assert.Equal(0.0, turned.x, 9);
+            Assert.Equal(1.0, turned.y, 9);
+            // -quarter is the same turn: halfway to it is that turn, not a zero blend.
+            var half = quarter.Slerp(quarter, new DoubleQuaternion(-quarter.X, -quarter.Y, -quarter.Z, -quarter.W), 0.5) * new Vector3d(1, 0, 0);
+            Assert.Equal(1.0, half.y, 9);
+        }
+
+        [Fact]
         public void JacobiEigenFindsTheEigenvaluesOfASymmetricMatrix()
         {
             var m = new Matrix3x32(2, 1, 0, 1, 2, 0, 0, 0, 5);
