@@ -330,7 +330,8 @@ namespace Common.Mathematics.LinearAlgebra {
 			if (t <= 0.0f) return new FloatQuaternion(from);
 			if (t >= 1.0f) return new FloatQuaternion(to);
 
-			var d = Math.Abs(from.X*to.X + from.Y*to.Y + from.Z*to.Z + from.W*to.W);
+			var d = from.X*to.X + from.Y*to.Y + from.Z*to.Z + from.W*to.W;
+			if (d < 0) { d = -d; to = new FloatQuaternion(-to.X, -to.Y, -to.Z, -to.W); }
 			float factorA, factorB;
 			// Near d = 1 the value 1/sin(angle) would blow up, so linear weights are used and the
 			// final normalize restores unit length.
@@ -382,10 +383,10 @@ namespace Common.Mathematics.LinearAlgebra {
 
 			FloatQuaternion result;
 
-			result.X = fCosRoll * fCosYaw * fCosPitch + fSinRoll * fSinYaw * fSinPitch;
-			result.Y = fCosRoll * fCosYaw * fSinPitch - fSinRoll * fSinYaw * fCosPitch;
-			result.Z = fCosRoll * fSinYaw * fCosPitch + fSinRoll * fCosYaw * fSinPitch;
-			result.W = fSinRoll * fCosYaw * fCosPitch - fCosRoll * fSinYaw * fSinPitch;
+			result.W = fCosRoll * fCosYaw * fCosPitch + fSinRoll * fSinYaw * fSinPitch;
+			result.Z = fCosRoll * fCosYaw * fSinPitch - fSinRoll * fSinYaw * fCosPitch;
+			result.Y = fCosRoll * fSinYaw * fCosPitch + fSinRoll * fCosYaw * fSinPitch;
+			result.X = fSinRoll * fCosYaw * fCosPitch - fCosRoll * fSinYaw * fSinPitch;
 
 			return result;
 		}
