@@ -104,9 +104,9 @@ namespace Common.Mathematics.LinearAlgebra
 			JacobiEigen(ASTASSTAT, out e, out sigma_2);
 
 			s = default(Matrix3x32);
-			s.M00 = Math.Sqrt(sigma_2.x);
-			s.M11 = Math.Sqrt(sigma_2.y);
-			s.M22 = Math.Sqrt(sigma_2.z);
+			s.M00 = Math.Sqrt(Math.Max(0.0, sigma_2.x));
+			s.M11 = Math.Sqrt(Math.Max(0.0, sigma_2.y));
+			s.M22 = Math.Sqrt(Math.Max(0.0, sigma_2.z));
 			
 			double recipsigma_x = sigma_2.x;
 			if (recipsigma_x<=1e-15)
