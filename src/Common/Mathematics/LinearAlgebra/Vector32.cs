@@ -1,6 +1,7 @@
 namespace Common.Mathematics.LinearAlgebra
 {
     using System;
+    using System.Globalization;
 
     /// <summary>
     /// Mutable value type. The void methods change the instance in place, so calling them on a
@@ -193,7 +194,7 @@ namespace Common.Mathematics.LinearAlgebra
 
         public override string ToString()
         {
-            return X + "," + Y + "," + Z;
+            return X.ToString(CultureInfo.InvariantCulture) + "," + Y.ToString(CultureInfo.InvariantCulture) + "," + Z.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -207,9 +208,9 @@ namespace Common.Mathematics.LinearAlgebra
             try
             {
                 var parts = value.Split(new[] { "," }, StringSplitOptions.None);
-                result.X = float.Parse(parts[0]);
-                result.Y = float.Parse(parts[1]);
-                result.Z = float.Parse(parts[2]);
+                result.X = float.Parse(parts[0], CultureInfo.InvariantCulture);
+                result.Y = float.Parse(parts[1], CultureInfo.InvariantCulture);
+                result.Z = float.Parse(parts[2], CultureInfo.InvariantCulture);
             }
             catch
             {
