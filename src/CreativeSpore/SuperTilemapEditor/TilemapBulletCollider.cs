@@ -382,8 +382,8 @@ namespace CreativeSpore.SuperTilemapEditor {
                                                     pointsList1.AddLast(node1.Value);
                                                 }
                                             } else {
-                                                for(var node1 = pointList.Last.Previous; node1 != null; node1 = node1.Previous) {
-                                                    pointsList1.AddLast(node1.Value);
+                                                for(var node1 = pointList.First.Next; node1 != null; node1 = node1.Next) {
+                                                    pointsList1.AddFirst(node1.Value);
                                                 }
                                             }
                                             // Here the current list is folded into the one at idx1
@@ -406,8 +406,8 @@ namespace CreativeSpore.SuperTilemapEditor {
                                                     pointsList1.AddLast(node1.Value);
                                                 }
                                             } else {
-                                                for (var node1 = pointList.Last.Previous; node1 != null; node1 = node1.Previous) {
-                                                    pointsList1.AddLast(node1.Value);
+                                                for (var node1 = pointList.First.Next; node1 != null; node1 = node1.Next) {
+                                                    pointsList1.AddFirst(node1.Value);
                                                 }
                                             }
                                             m_newColPoints.RemoveAt(i);
