@@ -429,14 +429,22 @@ namespace Geometry
 
                 var r = UnityEngine.Random.Range(0.0f, 1.0f);
 
-                // If no entry exceeds r, i stays -1. All-zero weights end here, because 0/0 is NaN
-                // and every comparison with NaN is false.
+                // If no entry exceeds r, the last positive weight is picked. All-zero weights leave
+                // i at -1, because 0/0 is NaN and every comparison with NaN is false.
                 for (int j = 0; j < pp.Length; j++)
                 {
                     if (r < pp[j])
                     {
                         i = j;
                         break;
+                    }
+                }
+
+                if (i == -1 && sum > 0)
+                {
+                    for (int j = weights.Length - 1; j >= 0; j--)
+                    {
+                        if (weights[j] > 0) { i = j; break; }
                     }
                 }
 
