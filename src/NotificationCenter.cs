@@ -11,7 +11,7 @@ public static class NotificationCenter
     public delegate void ParamsHandler(params object[] arg);
 
     /// <summary>
-    /// Keyed by any object; one multicast delegate per name may mix both handler types.
+    /// Keyed by any name paired with a handler type; one multicast delegate per name and handler type.
     /// </summary>
     private static Dictionary<object, Delegate> _listeners = new Dictionary<object, Delegate>();
 
@@ -27,6 +27,7 @@ public static class NotificationCenter
 
 	private static void AddListener(object name, Delegate listener)
 	{
+		name = new KeyValuePair<object, Type>(name, listener.GetType());
 		Delegate d;
         if (!_listeners.TryGetValue(name, out d))
         {
@@ -42,6 +43,7 @@ public static class NotificationCenter
     
     public static void RemoveObserver(object name, ParameterlessHandler listener)
     {
+        name = new KeyValuePair<object, Type>(name, typeof(ParameterlessHandler));
         Delegate d;
         if (!_listeners.TryGetValue(name, out d))
         {
@@ -62,6 +64,7 @@ public static class NotificationCenter
 
     public static void RemoveObserver(object name, ParamsHandler listener)
     {
+        name = new KeyValuePair<object, Type>(name, typeof(ParamsHandler));
         Delegate d;
         if (!_listeners.TryGetValue(name, out d))
         {
@@ -81,6 +84,7 @@ public static class NotificationCenter
     
     public static void PostNotification(object name)
     {
+        name = new KeyValuePair<object, Type>(name, typeof(ParameterlessHandler));
         Delegate d;
         if (!_listeners.TryGetValue(name, out d))
         {
@@ -117,6 +121,7 @@ public static class NotificationCenter
     /// </summary>
     public static void PostNotification(object name, params object[] args)
     {
+        name = new KeyValuePair<object, Type>(name, typeof(ParamsHandler));
         Delegate d;
         if (!_listeners.TryGetValue(name, out d))
         {

@@ -54,6 +54,21 @@ namespace Rebellion.Tests
             NotificationCenter.PostNotification("p3.note", new object[] { 3 });
             Assert.Equal(new[] { "args2" }, log);
         }
+
+        [Fact]
+        public void NotificationCenterNameTakesBothHandlerKinds()
+        {
+            var log = new List<string>();
+            NotificationCenter.ParameterlessHandler bare = () => log.Add("bare");
+            NotificationCenter.ParamsHandler withArgs = args => log.Add("args" + args.Length);
+            NotificationCenter.AddObserver("p3.mixed", bare);
+            NotificationCenter.AddObserver("p3.mixed", withArgs);
+            NotificationCenter.PostNotification("p3.mixed");
+            NotificationCenter.PostNotification("p3.mixed", new object[] { 1 });
+            NotificationCenter.RemoveObserver("p3.mixed", bare);
+            NotificationCenter.RemoveObserver("p3.mixed", withArgs);
+            Assert.Equal(new[] { "bare", "args1" }, log);
+        }
     }
 
     public class ModuleLocatorTests
