@@ -739,7 +739,9 @@ namespace Rebellion.Abilities {
             }
             else if (v.Contains("$CASTER_ATTACK")) {
                 Damage2 commandInfo = mModel.FindComponent<Damage2>();
-                members.MemberMap["$CASTER_ATTACK"].value = commandInfo.Value;
+                if (commandInfo != null) {
+                    members.MemberMap["$CASTER_ATTACK"].value = commandInfo.Value;
+                }
             }
             else if (v.Contains("$CHAPTER_UPPER")) {
                 members.MemberMap["$CHAPTER_UPPER"].value =MapSystem.Instance2.ChapterIndex;
