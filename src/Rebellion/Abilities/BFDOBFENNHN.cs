@@ -414,6 +414,13 @@ namespace Rebellion.Abilities
                     i.Initialize();
                 }
             }
+            if (onNotEqual != null)
+            {
+                foreach (var i in onNotEqual)
+                {
+                    i.Initialize();
+                }
+            }
             if (onLesser != null)
             {
                 foreach (var i in onLesser)
