@@ -110,6 +110,9 @@ namespace Rebellion.Abilities
             UnitModifierCmp mdfComp = ab.GetCaster().GetSceneComponent<UnitModifierCmp>();
             if(mdfComp != null){
                  Ability2 mdf = mdfComp.GetModifierByName("modifier_berserker_double_add_state");
+                if(mdf == null){
+                    return;
+                }
                 float addTimeSum = mdf.DurationSeconds + eleValue;
                 mdf.DurationSeconds = addTimeSum;
 
