@@ -111,7 +111,7 @@ namespace Rebellion.Abilities
 			// Stops bursts still running from earlier Execute calls.
 			foreach ( KeyValuePair< Coroutine, UnitController > running in runningCoroutines )
 			{
-				running.Value.StopCoroutine( running.Key );
+				if ( running.Value != null ) running.Value.StopCoroutine( running.Key );
 			}
 			runningCoroutines.Clear();
 		}
