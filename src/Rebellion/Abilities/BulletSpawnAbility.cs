@@ -51,9 +51,8 @@ namespace Rebellion.Abilities
 						u.GetComponent<DeathComponent>().DestoryOnDeath = true;
 						BulletCmp bullet = u.GetComponent<BulletCmp>();
 
-						// This is read before Owner is replaced, because the owner set at spawn
-						// decides which path the new bullet takes.
-						Unit2 originalMaster = u.Owner;
+						// The owner of the hit bullet decides which path the new bullet takes.
+						Unit2 originalMaster = bulletCmp.GetComponent<UnitController>().Owner;
 
 						u.Owner = caster;
 
