@@ -11,7 +11,7 @@ namespace Rebellion.Abilities
     /// </summary>
     public class DamageBonusAbility : AbilityAction2
     {
-        private EnemyType[] enemyTypes;
+        private EnemyType[] enemyTypes = new EnemyType[0];
         
         private AbilityOperation operation = AbilityOperation.Bonus;
         
