@@ -48,7 +48,7 @@ namespace Rebellion.Abilities
                 
                 // When AbilityFile is given, Abilities and ModifierNames must be present too,
                 // since their values are split without a null check.
-                childAbilityFile = wAbilityData["AbilityFile"].Value;
+                childAbilityFile = wAbilityData["AbilityFile"] != null ? wAbilityData["AbilityFile"].Value : null;
                 if (childAbilityFile != null)
                 {
                     string wAbilities = wAbilityData["Abilities"].Value;//能力：複数ある場合は「,」で区切る
