@@ -261,7 +261,7 @@ namespace Rebellion.Abilities
         public void SetModifierValue(ModifierProperty property, float value)
         {
             ParsedValue<ModifierProperty> entry;
-            if (properties.TryGetValue(property, out entry))
+            if (properties != null && properties.TryGetValue(property, out entry))
             {
                 entry.Text = value.ToString();
                 properties[property] = entry;
@@ -271,7 +271,7 @@ namespace Rebellion.Abilities
         public void SetModifierValue(ModifierProperty property, int value)
         {
             ParsedValue<ModifierProperty> entry;
-            if (properties.TryGetValue(property, out entry))
+            if (properties != null && properties.TryGetValue(property, out entry))
             {
                 entry.Text = value.ToString();
                 properties[property] = entry;
