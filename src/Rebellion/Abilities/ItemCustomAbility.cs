@@ -1028,6 +1028,8 @@ namespace Rebellion.Abilities
             object storedTimes = ability.GetData("ContactWithEnemyDic");
             if (storedTimes != null)
                 lastContactTimes = storedTimes as Dictionary<int, float>;
+            else
+                ability.SetData("ContactWithEnemyDic", lastContactTimes);
             List<AbilityTarget> list = ListPool<AbilityTarget>.Get();
             TargetResolver.ResolveTargets(list, data["Target"], ability, e, t);
             foreach (var vtargetData in list)
@@ -2503,7 +2505,7 @@ namespace Rebellion.Abilities
             // Only colliders on BulletObjectLayer end the 50-unit probe. Units on other layers do
             // not shorten the line.
             var hit = Physics2D.Linecast(start, end, 1 << GameLayers.BulletObjectLayer);
-            Vector2 temp = hit.point;
+            Vector2 temp = hit.collider != null ? hit.point : end;
             float distance = 1;
             // The link count is the distance to the linecast hit divided by the 1-unit spacing,
             // truncated. A hit 7.6 units away gives 7 links, moving at 0.1, 2, 4, … 12.
@@ -2568,7 +2570,7 @@ namespace Rebellion.Abilities
                 dir = dirs[j];
                 Vector2 end = start + dir * 50.0f;
                 var hit = Physics2D.Linecast(start, end, 1 << GameLayers.BulletObjectLayer);
-                Vector2 temp = hit.point;
+                Vector2 temp = hit.collider != null ? hit.point : end;
 
                 float distance = 1;
                 var num = (int) ((temp - start).magnitude / distance);
