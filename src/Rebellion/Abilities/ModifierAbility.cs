@@ -56,7 +56,7 @@ namespace Rebellion.Abilities
                     var weaponCmp = target.TargetUnit.GetSceneComponent<WeaponCmp>();
                     if (!weaponCmp)
                     {
-                        return;
+                        continue;
                     }
                     // Item modifiers only ever go on the weapon in slot 0.
                     var weapon = weaponCmp.GetWeapon(0);
