@@ -69,7 +69,7 @@ namespace Rebellion.Abilities
                         var weaponCmp = unit.TargetUnit.GetSceneComponent<WeaponCmp>();
                         if(weaponCmp == null)
                         {
-                            return;
+                            continue;
                         }
                         var Weapon = weaponCmp.GetWeapon(0);
                         for (int i = 0; i < modifierNames.Length; i++)
@@ -134,7 +134,11 @@ namespace Rebellion.Abilities
             int weaponDamageValue = 0;
             if (FireUnit != null)
             {
-                weaponDamageValue = (int)FireUnit.GetSceneComponent<WeaponCmp>().GetWeaponDamage(0);
+                var fireWeaponCmp = FireUnit.GetSceneComponent<WeaponCmp>();
+                if (fireWeaponCmp != null)
+                {
+                    weaponDamageValue = (int)fireWeaponCmp.GetWeaponDamage(0);
+                }
             }
 
             foreach (var target in list)
