@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using KVLib;
 using UnityEngine;
 
@@ -28,9 +29,9 @@ namespace Rebellion.Abilities
             chances = new float[array.Length];
             for (int i = 0; i < array.Length; i++)
             {
-                // float.Parse uses the current culture and throws on any entry that is not a
+                // float.Parse uses the invariant culture and throws on any entry that is not a
                 // number. This includes an empty Chance, which splits into one empty entry.
-                chances[i] = float.Parse(array[i]);
+                chances[i] = float.Parse(array[i], CultureInfo.InvariantCulture);
             }
             // Only OnSuccess0..n-1 and OnFailure0..n-1 are read, with n being the weight count. A
             // key such as OnSuccess3 is ignored when only three weights exist.
