@@ -19,7 +19,7 @@ namespace Rebellion.Abilities
             TargetResolver.ResolveTargets(targets, targetData, owner, context, caster);
             foreach (AbilityTarget target in targets)
             {
-                target.TargetUnit.GetSceneComponent<DeathComponent>().Die(null, null, true);
+                target.TargetUnit.GetSceneComponent<DeathComponent>().Die(null, null, !remove);
             }
             global::Utils.ListPool<AbilityTarget>.Release(targets);
         }
