@@ -285,9 +285,9 @@ namespace Rebellion.Abilities
                     var spawnInfoIdx = 0;
                     if (string.IsNullOrEmpty(mSpawnAnimation))
                     {
-                        for (var i = 0; i < mUnitCount; i++)
+                        for (var i = 0; i < mUnitCount && spawnInfos.Count > 0; i++)
                         {
-                            var basePos = spawnInfos[spawnInfoIdx].GetPosition();
+                            var basePos = spawnInfos[spawnInfoIdx++ % spawnInfos.Count].GetPosition();
                             SpawnUnit(spawnIdx++, createIdx, basePos);
                         }
                     }
@@ -296,7 +296,7 @@ namespace Rebellion.Abilities
                         var modfierCmp = createIdx.GetController().GetComponent<UnitModifierCmp>();
                         var modifiler = modfierCmp.GetModifierByNameAndCaster(mModifierName, createIdx);
 
-                        for (var i = 0; i < mUnitCount; i++)
+                        for (var i = 0; i < mUnitCount && spawnInfos.Count > 0; i++)
                         {
                             bool isValidSpawn = true;
                             if (mDieOnModifierDestroy)
@@ -315,7 +315,7 @@ namespace Rebellion.Abilities
                                 }
                             }
 
-                            var basePos = spawnInfos[spawnInfoIdx].GetPosition();
+                            var basePos = spawnInfos[spawnInfoIdx++ % spawnInfos.Count].GetPosition();
 
                             var effect = AssetBundleManager.GetRecycledGameObject(mSpawnAnimation, true);
                             effect.transform.position = AdjustPos(basePos);
