@@ -37,10 +37,17 @@ namespace Rebellion.Abilities
             ModelSpineCmp spine = casterUnit.GetSceneComponent<ModelSpineCmp>();
             // The prior state is saved so the timed callback restores it instead of forcing it
             // unlocked.
-            previousLock = spine.MovementLocked;
+            if (coroutine != null)
+            {
+                casterUnit.GetController().StopCoroutine(coroutine);
+            }
+            else
+            {
+                previousLock = spine.MovementLocked;
+            }
             spine.MovementLocked = lockOn;
             // The restore runs on the caster's controller, the same one Initialize stops.
-            coroutine = casterUnit.GetController().StartCoroutine(WaitAndInvoke(duration, () => spine.MovementLocked = previousLock));
+            coroutine = casterUnit.GetController().StartCoroutine(WaitAndInvoke(duration, () => { spine.MovementLocked = previousLock; coroutine = null; }));
         }
 
         private IEnumerator WaitAndInvoke(float seconds, Action callback)
@@ -60,6 +67,7 @@ namespace Rebellion.Abilities
                 {
                     unit.GetController().StopCoroutine(coroutine);
                 }
+                coroutine = null;
             }
         }
     }
