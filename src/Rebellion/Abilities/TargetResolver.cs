@@ -231,7 +231,8 @@ namespace Rebellion.Abilities
             if (targetCfg != null)
             {
                 // Without a "Target" key, the script receives a null unit.
-                target = ParseSelectTargetType(targetCfg.Value, ability, selectTarget).TargetUnit;
+                var parsedTarget = ParseSelectTargetType(targetCfg.Value, ability, selectTarget);
+                target = parsedTarget != null ? parsedTarget.TargetUnit : null;
             }
             paraList.Add(target);
             methodInfo.Invoke(null, paraList.ToArray());
@@ -277,7 +278,10 @@ namespace Rebellion.Abilities
                         else
                         {
                             centerTarget = ParseSelectTargetType(item.Value, ability, selectTarget);
-                            center = (UnityEngine.Vector3)centerTarget.GetPosition();
+                            if (centerTarget != null)
+                            {
+                                center = (UnityEngine.Vector3)centerTarget.GetPosition();
+                            }
                         }
                         break;
                     case "Radius":
