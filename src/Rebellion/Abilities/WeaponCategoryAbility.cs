@@ -48,7 +48,7 @@ namespace Rebellion.Abilities
                 WeaponItem weapon = target.TargetUnit.GetSceneComponent<WeaponCmp>().GetWeapon(slot);
                 // This is overwritten per target, so after Execute it reflects only the last
                 // target resolved.
-                lastResult = weapon.Category == category;
+                lastResult = weapon != null && weapon.Category == category;
 
                 if (lastResult)
                 {
