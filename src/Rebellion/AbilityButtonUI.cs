@@ -22,7 +22,7 @@ namespace Rebellion
                 abilityIcon = value;
                 // The sprite is looked up with the "_1" suffix. Setting the same icon skips the
                 // load.
-                AssetBundles.AssetBundleManager.LoadAsset<Sprite>(abilityIcon + "_1");
+                coolDownImage.sprite = AssetBundles.AssetBundleManager.LoadAsset<Sprite>(abilityIcon + "_1");
             }
         }
 
