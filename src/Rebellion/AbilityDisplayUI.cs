@@ -189,7 +189,7 @@ namespace Rebellion
 				}
 				if (!foundEmpty && _pendingReplaceCount == 0)
 				{
-					if (_selectedIndex < 0)
+					if (_selectedIndex < 0 && count > 0)
 					{
 						SelectedIndex = 0;
 					}
@@ -287,7 +287,7 @@ namespace Rebellion
 			Unit2 hero = GameController.Instance.HeroEntity;
 			HeroWeaponCmp heroWeapon = hero.GetSceneComponent<HeroWeaponCmp>();
 			Rebellion.Item.WeaponItem weapon = heroWeapon.GetWeapon(0);
-			if (weapon.RandomAbilityDatas == null || weapon.RandomAbilityDatas.Length == 0)
+			if (weapon == null || weapon.RandomAbilityDatas == null || weapon.RandomAbilityDatas.Length == 0)
 			{
 				return false;
 			}
