@@ -81,6 +81,8 @@ namespace Rebellion
         // 开始匀速运动时间
         private float speedLimitTime;
 
+        private float speedLimitStartTime;
+
         private bool reachedSpeedLimit = false;
 
         private Vector2 accelerationForce;
@@ -100,9 +102,9 @@ namespace Rebellion
             }
 
 
-            // The switch is time based, counted from Move. Once it triggers, no more force is
+            // The switch is time based, counted from the last Move or Reflect. Once it triggers, no more force is
             // added for the rest of this move.
-            if (EnableSpeedLimit && Time.time - _startMoveTime >= speedLimitTime)
+            if (EnableSpeedLimit && Time.time - speedLimitStartTime >= speedLimitTime)
             {
                 body.velocity = moveDirection * this.SpeedLimit;
                 reachedSpeedLimit = true;
@@ -128,6 +130,7 @@ namespace Rebellion
         {
             // Cleared so that a Reflect starts accelerating again from the new velocity.
             reachedSpeedLimit = false;
+            speedLimitStartTime = Time.time;
             body.velocity = direction * speed;
             accelerationForce = direction * this.Acc;
             moveDirection = direction;
