@@ -136,6 +136,7 @@ namespace Rebellion
                 else
                 {
                     normal.GetComponent<Image>().material = null;
+                    item_icon.GetComponent<Image>().material = null;
                 }
             }
         }
