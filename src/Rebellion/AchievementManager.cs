@@ -78,7 +78,7 @@ namespace Rebellion
             {
                 callback?.Invoke(current, total);
             });
-            return false;
+            return true;
         }
         /// <summary>
         /// IsEnabled wins over progress. Otherwise, with Count 10, a record count of 10 gives
