@@ -245,6 +245,11 @@ namespace Rebellion
                     JsonData actionName;
                     itemData.TryGetValue("name", out actionName);
                     Geometry.AiAction action = CreateAction((string)actionName);
+                    if (action == null)
+                    {
+                        States = null;
+                        return;
+                    }
                     // Once true, this stays true across rebuilds, because ClearAI does not reset
                     // it.
                     this.HasAttackAction = action is AttackAction || this.HasAttackAction;
@@ -304,6 +309,12 @@ namespace Rebellion
                         {
                             decisionData.TryGetValue("name", out nameData);
                             Geometry.BehaviourNode decision = CreateDecision((string)nameData);
+                            if (decision == null)
+                            {
+                                Debug.LogError("not find decision:" + (string)nameData);
+                                States = null;
+                                return;
+                            }
                             decision.LoadFromJson(decisionData);
                             decision.OnEnter(Context);
                             transition.decision = decision;
