@@ -59,7 +59,7 @@ namespace Rebellion
             unitArmor = controller.Unit.FindComponent<ArmorTempStats>();
             fastRestore = false;
 
-            regenStopped = myArmor.ArmorValue < myArmor.MaxArmor;
+            regenStopped = myArmor.ArmorValue >= myArmor.MaxArmor;
         }
 
         void Update()

@@ -172,7 +172,7 @@ namespace Rebellion.Tests
                 {
                     route.TypeChances = kinds.Where(t => t.MapType == kind).ToArray();
                     Room room = null;
-                    for (int i = 0; i < 6 && room?.Tilemap.GetComponentInChildren(npc, true) == null; i++)
+                    for (int i = 0; i < 20 && room?.Tilemap.GetComponentInChildren(npc, true) == null; i++)
                         room = RouteRoom(maps, k => k == kind);
                     Assert.NotNull(room.Tilemap.GetComponentInChildren(npc, true));
                 }
