@@ -138,7 +138,8 @@ namespace Rebellion
             Icon.gameObject.SetActive(item.Unlocked);
             if (item.Unlocked)
             {
-                Icon.sprite = AssetBundleManager.LoadAsset<Sprite>(data["AbilityTexture"].Value);
+                var texture = data["AbilityTexture"];
+                Icon.sprite = texture != null ? AssetBundleManager.LoadAsset<Sprite>(texture.Value) : null;
                 Icon.SetNativeSize();
             }
             AwardGo.transform.GetComponent<Button>().interactable = !item.IsAward;
