@@ -46,7 +46,7 @@ namespace Rebellion.Battle
 		{
 			// Coarse test around the box centre first; a circle that fails it is reported as no
 			// hit.
-			if (!IsWithinDistance(circle.Center, area.Center, Fixed.CGGOAEGPNFP(circle.Radius, area.MinHalfExtent())))
+			if (!IsWithinDistance(circle.Center, area.Center, Fixed.CGGOAEGPNFP(circle.Radius, Fixed.CGGOAEGPNFP(area.HalfWidth, area.HalfHeight))))
 			{
 				return false;
 			}
