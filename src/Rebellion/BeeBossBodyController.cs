@@ -593,12 +593,12 @@ namespace Rebellion
                 var time = Mathf.Max(beeSpawnInterval - (beeCount * 2), beeSpawnMinInterval);
                 yield return new WaitForSeconds(time);
 
-                beeCount = beeCount + 1;
-                // Past BeeMaxLimit, the round spawns nothing and waits again.
-                if (beeCount > BeeMaxLimit)
+                // At BeeMaxLimit, the round spawns nothing and waits again.
+                if (beeCount >= BeeMaxLimit)
                 {
                     continue;
                 }
+                beeCount = beeCount + 1;
 
                 var circleDirect = GeometryUtils.RadianToVector2(Random.Range(0f, Mathf.PI * 2));
 
