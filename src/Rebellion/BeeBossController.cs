@@ -130,7 +130,7 @@ namespace Rebellion
                  // player always gives a random direction.
                  if (UnityEngine.Random.Range(-1f, 1f) > 0 && PlayerUnit != null)
                  {
-                     dir = (PlayerUnit.transform.position - body.transform.position);
+                     dir = ((Vector2)(PlayerUnit.transform.position - body.transform.position)).normalized;
                  }
                  else
                  {
