@@ -144,12 +144,12 @@ namespace Rebellion
 
         public static bool operator ==(BitField x, BitField y)
         {
-            return x.Equals(y);
+            return object.ReferenceEquals(x, y) || (!object.ReferenceEquals(x, null) && !object.ReferenceEquals(y, null) && x.Equals(y));
         }
 
         public static bool operator !=(BitField x, BitField y)
         {
-            return !x.Equals(y);
+            return !(x == y);
         }
 
         public static BitField operator &(BitField x, BitField y)

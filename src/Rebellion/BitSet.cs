@@ -44,13 +44,12 @@ namespace Rebellion
 
         public static bool operator ==(BitSet left, BitSet right)
         {
-            // left must not be null; the call is made on it.
-            return left.Equals(right);
+            return (BitField)left == right;
         }
 
         public static bool operator !=(BitSet left, BitSet right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         public override bool Equals(object obj)
