@@ -362,6 +362,8 @@ namespace Rebellion
 
                     LifeTime.StartLife();
 
+                    lastRange = rangeStat.Value;
+
                     if (LifeRecalculated != null)
                     {
                         LifeRecalculated(LifeTime.Life);
