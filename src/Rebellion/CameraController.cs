@@ -325,8 +325,8 @@ namespace Rebellion {
 				if (shake.Elapsed > shake.Duration) {
 					shakeEffects.Remove(shake);
 				} else {
-					// The phase grows by 1 every Steps seconds. LastStep tracks its whole part.
-					float phase = shake.Elapsed / shake.Steps;
+					// The phase grows by 1 every Period seconds. LastStep tracks its whole part.
+					float phase = shake.Elapsed / shake.Period;
 					ShakeType type = shake.Type;
 					switch (type) {
 					case ShakeType.Displace:
