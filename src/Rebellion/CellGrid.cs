@@ -30,8 +30,8 @@ namespace Rebellion
             // gives (1.0+0.34)/0.68 = 1.97, which becomes cell 1; cell 1 spans 0.34..1.02.
             return new Point2D
             (
-                (int)((x + CellSize.x / 2 - Origin.x) / CellSize.x),
-                (int)((y + CellSize.y / 2 - Origin.y) / CellSize.y)
+                Mathf.FloorToInt((x + CellSize.x / 2 - Origin.x) / CellSize.x),
+                Mathf.FloorToInt((y + CellSize.y / 2 - Origin.y) / CellSize.y)
             );
         }
         public Point2D ToCell(Vector2 worldPos)
