@@ -21,8 +21,8 @@ public class ChallengeClient : GameModule
             {
                 var loginManager = ModuleLocator.Get<LoginManager>();
                 // The placeholder is built once from the login data and then reused as is. Score,
-                // weight and rank are 0, and the same instance is stored for every day at 503, so
-                // edits made through one day's entry show on every day still holding it.
+                // weight and rank are 0, and each day stores its own copy of it at 503, so
+                // edits made through one day's entry do not show on other days.
                 __playerScore = new UnitProfile()
                 {
                     Title = loginManager.Avatar,
@@ -338,8 +338,8 @@ public class ChallengeClient : GameModule
         extra = extra ?? string.Empty;
         var dict = new Dictionary<string, string>();
         dict.Add("score", score.ToString());
-        // Same culture-dependent formatting as in EndChallenge.
-        dict.Add("use_time", useTime.ToString());
+        // Same culture-invariant formatting as in EndChallenge.
+        dict.Add("use_time", useTime.ToString(CultureInfo.InvariantCulture));
         dict.Add("extra", extra);
         dict.Add("session", LoginManager.Session);
         HttpClient.PostJson(url, dict).Then(data =>
@@ -373,9 +373,9 @@ public class ChallengeClient : GameModule
         dict.Add("ticket", _ticket);
         dict.Add("times", times);
         dict.Add("bloods", bloods);
-        // float.ToString uses the current culture, so the decimal separator follows the device
-        // locale.
-        dict.Add("use_time", useTime.ToString());
+        // float.ToString uses the invariant culture, so the decimal separator does not follow the
+        // device locale.
+        dict.Add("use_time", useTime.ToString(CultureInfo.InvariantCulture));
         // extra is just times followed directly by bloods, with no separator.
         dict.Add("extra", times + bloods);
         dict.Add("info", info);
@@ -475,9 +475,9 @@ public class ChallengeClient : GameModule
         bool valid = false;
         if (string.IsNullOrEmpty(day))
         {
-            // With no day given, today's date comes from the device clock (DateTime.Now), and the
+            // With no day given, today's date comes from the server time, and the
             // board counts as today's.
-            day = DateTime.Now.ToString(_dateFormat);
+            day = ServerSettings.ServerTime.ToString(_dateFormat);
             valid = true;
         }
         else
@@ -551,7 +551,17 @@ public class ChallengeClient : GameModule
                 else
                 {
                     //初始化
-                    _myScoreCache[day] = SelfEntry;
+                    var self = SelfEntry;
+                    _myScoreCache[day] = new UnitProfile()
+                    {
+                        Title = self.Title,
+                        Description = self.Description,
+                        Cost = self.Cost,
+                        Id = self.Id,
+                        Weight = self.Weight,
+                        Icon = self.Icon,
+                        MaxCount = self.MaxCount
+                    };
                     var _ = data["data"];
                     var _scores = _["scores"];
                     var length = _scores.Count;
@@ -690,11 +700,14 @@ public class ChallengeClient : GameModule
                 {
                     var items = new List<HeroRecord>();
                     var len = (int) _["challenge_award_cnt"];
-                    // The entry for the day must already be in _myScoreCache, which
-                    // FetchLeaderboard fills. Otherwise the indexer throws inside the callback and
-                    // the rewards below are not applied. The day itself is never sent to the
-                    // server.
-                    _myScoreCache[day].Rank = len;
+                    // The rank is updated only when the entry for the day is already in
+                    // _myScoreCache, which FetchLeaderboard fills. The day itself is never sent
+                    // to the server.
+                    UnitProfile myEntry;
+                    if (_myScoreCache.TryGetValue(day, out myEntry))
+                    {
+                        myEntry.Rank = len;
+                    }
 
                     var property = ModuleLocator.Get<PlayerData>();
                     JsonData value;
