@@ -45,7 +45,7 @@ namespace Rebellion
             }
             float percent = process / Duration;
             // Colors needs at least one entry.
-            sprite.color = Color.Lerp(Colors[lastIndex], Colors[nextIndex], percent);
+            sprite.color = Color.Lerp(Colors[lastIndex], Colors[nextIndex % Colors.Length], percent);
             process += Time.deltaTime;
         }
     }
