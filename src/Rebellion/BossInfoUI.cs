@@ -339,15 +339,18 @@ namespace Rebellion
         {
             Debug.Log("领取图鉴奖励:" + item.Key);
 
-            ModuleLocator.Get<PlayerData>().AwardMonster(item, AddCollectionEffect);
+            var awardItem = item;
+            ModuleLocator.Get<PlayerData>().AwardMonster(awardItem, (gold, diamond) => {
+                awardItem.IsAward = true;
+                AddCollectionEffect(gold, diamond);
+            });
         }
 
         /// <summary>
-        /// Marks the item claimed and flies icons only for amounts above zero.
+        /// Flies icons only for amounts above zero.
         /// </summary>
         private void AddCollectionEffect(int gold, int diamond)
         {
-            item.IsAward = true;
 
 
             Debug.Log("获得金币:" + gold);

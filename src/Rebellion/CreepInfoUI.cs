@@ -187,8 +187,9 @@ namespace Rebellion
         public void OnGetAward()
         {
             Debug.Log("领取图鉴奖励:" + _creepRank.Key);
-            ModuleLocator.Get<PlayerData>().AwardMonster(_creepRank, (gold, hua) => {
-                _creepRank.IsAward = true;
+            var awardItem = _creepRank;
+            ModuleLocator.Get<PlayerData>().AwardMonster(awardItem, (gold, hua) => {
+                awardItem.IsAward = true;
                 Debug.Log("获得金币:" + gold);
                 Debug.Log("获得钻石:" + hua);
                 {//播放动画
