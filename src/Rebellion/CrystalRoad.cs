@@ -26,7 +26,7 @@ namespace Rebellion
             int count = Mathf.CeilToInt(Vector3.Distance(transform.position, destination) / Unit);
             if (count < 1)
             {
-                points = new Vector3[] { transform.position };
+                points[0] = transform.position;
                 count = 1;
             }
             else
@@ -108,9 +108,9 @@ namespace Rebellion
                 {
                     direction = aim;
                 }
-                else if (Vector2.Angle(direction, aim) >= 0)
+                else if (Vector2.SignedAngle(direction, aim) < 0)
                 {
-                    // Otherwise the heading turns 30 degrees clockwise.
+                    // A target clockwise of the heading turns it 30 degrees clockwise.
                     direction = Quaternion.Euler(0, 0, -30) * direction;
                 }
                 else
