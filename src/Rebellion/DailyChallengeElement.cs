@@ -233,6 +233,11 @@ namespace Rebellion
 					m_onStartDailyChallengeCache.Add(RegAbility);
 				}
 
+				if (HasFlag(Moments, DailyChallengeElement.ChallengeMoments.OnFinishDailyChallenge))
+				{
+					m_onFinishDailyChallengeCache.Add(RegAbility);
+				}
+
 				if (HasFlag(Moments, DailyChallengeElement.ChallengeMoments.OnFinishChapter))
 				{
 					m_onFinishChapterCache.Add(OnFinishedChapter);
