@@ -157,6 +157,9 @@ namespace Rebellion{
             Unit2 hr = GameController.Instance.HeroEntity;
             // The current hero's Rank is removed, so the pick comes from the other ids.
             heroes.Remove(hr.Rank);
+            if(heroes.Count == 0){
+                return null;
+            }
 
             HeroCmp hc = hr.GetSceneComponent<HeroCmp>();
             DataBundle hpd = hc.GetSave();
@@ -224,8 +227,12 @@ namespace Rebellion{
                 
             }
 
-            // This handler stays on HeroSpawned, and no undo callback is returned.
+            // This handler stays on HeroSpawned, and the returned callback stops it from acting.
+            bool halveActive = true;
             UnitSpawnMgr.Instance.HeroSpawned += (Unit2 hr6)=>{
+                if(!halveActive){
+                    return;
+                }
                 Health2 hc4;
                 hc4 = hr6.FindComponent<Health2>();
                 int oldValue = hc4.Armor;
@@ -234,7 +241,9 @@ namespace Rebellion{
                 hr6.GetController().UpdateProperty(StatType.MaxHealth);
             };
 
-            return null;
+            return ()=>{
+                halveActive = false;
+            };
         }
         /// <summary>
         /// Doubles Armor in the same way, then heals by the amount added so current health rises
@@ -253,7 +262,11 @@ namespace Rebellion{
                 hr.GetSceneComponent<HealthCmp>().Heal(healthAdded, false);
             }
 
+            bool doubleActive = true;
             UnitSpawnMgr.Instance.HeroSpawned += (Unit2 hr2)=>{
+                if(!doubleActive){
+                    return;
+                }
                 Health2 hc2;
                 hc2 = hr2.FindComponent<Health2>();
                 int oldValue = hc2.Armor;
@@ -263,7 +276,9 @@ namespace Rebellion{
                 hr2.GetSceneComponent<HealthCmp>().Heal(healthAdded, false);
             };
             
-            return null;
+            return ()=>{
+                doubleActive = false;
+            };
         }
     }
 }
