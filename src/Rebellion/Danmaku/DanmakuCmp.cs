@@ -59,6 +59,7 @@ namespace Rebellion.Danmaku
                 {
                     var kvs = kv.Children as List<KeyValue>;
                     var cmp = DanmakuFactory.CreateDanmaku(this, kvs[0]);
+                    if (cmp == null) continue;
                     cmp.Initialize(danmakuCmp.Center);
                     _danmakuCmps.Add(cmp);
                 }
