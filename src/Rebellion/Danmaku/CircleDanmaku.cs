@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using KVLib;
@@ -73,8 +74,8 @@ namespace Rebellion.Danmaku
                 foreach (Match itemDomainKV in Regex.Matches(domainKV.Value, @"\[(.+?)\]"))
                 {
                     var strs = itemDomainKV.Groups[1].Value.Split(',');
-                    _defaultDomain[0] = float.Parse(strs[0]);
-                    _defaultDomain[1] = float.Parse(strs[1]);
+                    _defaultDomain[0] = float.Parse(strs[0], CultureInfo.InvariantCulture);
+                    _defaultDomain[1] = float.Parse(strs[1], CultureInfo.InvariantCulture);
                     break;
                 }
             }
@@ -83,8 +84,8 @@ namespace Rebellion.Danmaku
                 foreach (Match itemCodomainKV in Regex.Matches(codomainKV.Value, @"\[(.+?)\]"))
                 {
                     var strs = itemCodomainKV.Groups[1].Value.Split(',');
-                    _defaultCodomain[0] = float.Parse(strs[0]);
-                    _defaultCodomain[1] = float.Parse(strs[1]);
+                    _defaultCodomain[0] = float.Parse(strs[0], CultureInfo.InvariantCulture);
+                    _defaultCodomain[1] = float.Parse(strs[1], CultureInfo.InvariantCulture);
                     break;
                 }
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using KVLib;
 using UnityEngine;
@@ -25,7 +26,7 @@ namespace Rebellion.Danmaku
                 foreach (Match match in Regex.Matches(pointsKV.Value, @"\[(.+?)\]"))
                 {
                     var strs = match.Groups[1].Value.Split(',');
-                    _points.Add(new Vector2(float.Parse(strs[0]), float.Parse(strs[1])));
+                    _points.Add(new Vector2(float.Parse(strs[0], CultureInfo.InvariantCulture), float.Parse(strs[1], CultureInfo.InvariantCulture)));
                 }
             }
             if (kv["Loop"] is { } loopKV)

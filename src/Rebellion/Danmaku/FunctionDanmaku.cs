@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using KVLib;
 using UnityEngine;
@@ -36,8 +37,8 @@ namespace Rebellion.Danmaku
                 foreach (Match itemDomainKV in Regex.Matches(domainKV.Value, @"\[(.+?)\]"))
                 {
                     var strs = itemDomainKV.Groups[1].Value.Split(',');
-                    _defaultDomain[0] = float.Parse(strs[0]);
-                    _defaultDomain[1] = float.Parse(strs[1]);
+                    _defaultDomain[0] = float.Parse(strs[0], CultureInfo.InvariantCulture);
+                    _defaultDomain[1] = float.Parse(strs[1], CultureInfo.InvariantCulture);
                     break;
                 }
             }
@@ -48,7 +49,7 @@ namespace Rebellion.Danmaku
                 _params = new float[tmps.Length];
                 for (int i = 0; i < tmps.Length; i++)
                 {
-                    _params[i] = float.Parse(tmps[i]);
+                    _params[i] = float.Parse(tmps[i], CultureInfo.InvariantCulture);
                 }
             }
         }
