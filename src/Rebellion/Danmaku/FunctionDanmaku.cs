@@ -93,8 +93,8 @@ namespace Rebellion.Danmaku
 
         public void Null(Transform center)
         {
-            // This adds the center's world position as the only offset.
-            Offsets.Add(center.position);
+            // This adds a zero offset, so the only bullet sits at the center.
+            Offsets.Add(Vector2.zero);
         }
 
         public void Sin(Transform center)
