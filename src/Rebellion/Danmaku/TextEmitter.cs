@@ -129,6 +129,8 @@ namespace Rebellion.Danmaku
                     }
                 }
             }
+
+            UnityEngine.Object.Destroy(copyTexture);
         }
     }
 }
