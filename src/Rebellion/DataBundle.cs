@@ -152,7 +152,7 @@ namespace Rebellion
             {
                 foreach (var record in CounterRecords)
                 {
-                    record.ProgressJson();
+                    record.RevertJson();
                     database.Insert(record, true);
                 }
             }
