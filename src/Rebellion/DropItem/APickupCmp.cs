@@ -188,18 +188,22 @@ namespace Rebellion.DropItem
         private void TryPickUp(Unit2 collector)
         {
             // With a positive cost, the pickup is refused with a message when gold is short.
+            GoldCmp gold = null;
             if (PickupCost > 0)
             {
-                GoldCmp gold = collector.GetSceneComponent<GoldCmp>();
+                gold = collector.GetSceneComponent<GoldCmp>();
                 if (gold.CurrentGold() < PickupCost)
                 {
                     Singleton<DialogManager>.Instance2.Find<GameMessageUI>(null).Show("金币不足" + PickupCost, 3f);
                     return;
                 }
-                gold.ConsumeGold(PickupCost);
             }
             if (collector.GetSceneComponent<HeroCmp>().PickUpItem(DropComponent.Item, base.transform.position))
             {
+                if (gold != null)
+                {
+                    gold.ConsumeGold(PickupCost);
+                }
                 RaisePicked(collector);
                 ClearEvent();
                 TrashMan.despawn(base.gameObject);
