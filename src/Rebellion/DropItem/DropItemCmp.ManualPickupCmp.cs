@@ -22,7 +22,7 @@ namespace Rebellion.DropItem
         }
 
         /// <summary>
-        /// Gold is checked and taken before the hero picks the item. A shortfall shows a message
+        /// Gold is checked before the hero picks the item and taken once the pickup succeeds. A shortfall shows a message
         /// and leaves the item in place.
         /// </summary>
         protected virtual void OnPickedUp(UnitController unit)
@@ -35,13 +35,13 @@ namespace Rebellion.DropItem
                     Singleton<DialogManager>.Instance.Find<GameMessageUI>().Show("金币不足"+ PickupCost, 3);
                     return;
                 }
-                else
-                {
-                    goldCmp.ConsumeGold(PickupCost);
-                }
             }
             if(unit.GetComponent<HeroCmp>().PickUpItem(DropComponent.Item,this.transform.position))
             {
+                if(PickupCost > 0)
+                {
+                    unit.GetComponent<GoldCmp>().ConsumeGold(PickupCost);
+                }
                 // Picked listeners run before ClearEvent removes them. Then the object goes back
                 // to the pool.
                 RaisePicked(unit.Data);
