@@ -81,7 +81,7 @@ namespace Rebellion {
                 var dir = Vector2.Reflect(GetDirect(), normal);
 
                 // Restarts growth from the current position with _dtime reset to 0.
-                this.BeginExpand(dir.normalized, dir.magnitude);
+                this.BeginExpand(dir.normalized, GetSpeed());
                 _bulletCmp.AdjustShadowPosition(_bulletCmp.ShadowHeight);
 
                 return true;
