@@ -12,7 +12,7 @@ namespace Rebellion
         public event Action Died;
         public bool DiscardAfterDead = true;
         /// <summary>
-        /// These buffers are reused every frame so Update does not allocate.
+        /// These buffers are reused every frame and are only reallocated when the max particle count grows.
         /// </summary>
         ParticleSystem.Particle[] particles = new ParticleSystem.Particle[60];
         ParticleSystem.Particle[] particlesShadow = new ParticleSystem.Particle[60];
@@ -59,6 +59,12 @@ namespace Rebellion
                 return;
             }
 
+            int maxCount = Math.Max(PS_Main.main.maxParticles, PS_Shadow.main.maxParticles);
+            if (particles.Length < maxCount)
+            {
+                particles = new ParticleSystem.Particle[maxCount];
+                particlesShadow = new ParticleSystem.Particle[maxCount];
+            }
             PS_Main.GetParticles(particles);
             PS_Shadow.GetParticles(particlesShadow);
             int particleCount = PS_Main.particleCount;
