@@ -377,6 +377,7 @@ namespace Rebellion
 			_weaponIconResize.Resize ();
 			// Turned back on for every weapon shown, because the free entry below hides it.
 			_diamondBtnObj.SetActive(true);
+			_freeBtnObj.SetActive(false);
 			switch (rarity) {
 			case ForgeItemState.Unlock:
 				this.IconMaterial = null;
@@ -475,6 +476,8 @@ namespace Rebellion
 				this.IconColor = Color.white;
 				this.PriceDiamond = 0;
 				this._unlockBtnObj.SetActive(true);
+				_diamondBtnObj.SetActive(true);
+				_freeBtnObj.SetActive(false);
 				this._makeBtnObj.SetActive(false);
 				this._partPanel.SetActive(false);
 				JsonData tempData2 = ConfigManager.Instance.UpgradeData["other_made"];
@@ -532,6 +535,8 @@ namespace Rebellion
 				this.IconColor = Color.white;
 				this.PriceDiamond = 0;
 				this._unlockBtnObj.SetActive(true);
+				_diamondBtnObj.SetActive(true);
+				_freeBtnObj.SetActive(false);
 				this._makeBtnObj.SetActive(false);
 				this._partPanel.SetActive(false);
 				JsonData tempData1 = ConfigManager.Instance.UpgradeData["other_made"];
