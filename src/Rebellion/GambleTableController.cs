@@ -137,6 +137,7 @@ namespace Rebellion
                 return;
             }
             Debug.Log("获得物品");
+            var paidPrice = Price;
             gold.ConsumeGold(Price);
 
             if (CurrentItem.ItemType == ItemKind.Gun)
@@ -164,7 +165,7 @@ namespace Rebellion
             var param = new Dictionary<string, object>();
             param.Add("user_id", PlayerProfile.Instance.DeviceId);
             param.Add("hero_id", heroWeaponCmp.Controller.Data.Id);
-            param.Add("count", Price);
+            param.Add("count", paidPrice);
             AnalyticsTracker.TrackEvent(eventKey, param);
             #endregion
         }
