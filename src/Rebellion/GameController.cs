@@ -880,7 +880,10 @@ namespace Rebellion
                 if (this.popChoose == null)
                     this.PopExitChoose();
                 else
+                {
                     UnityEngine.Object.Destroy(this.popChoose);
+                    UnityEngine.Time.timeScale = 1f;
+                }
             }
         }
 
