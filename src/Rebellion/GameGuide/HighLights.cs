@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Board;
 using KVLib;
 using UnityEngine;
@@ -37,9 +38,9 @@ namespace Rebellion.GameGuide
             if (t != null)
             {
                 // Position is "x,y", for example "1.5,-2". It needs both parts, and float.Parse
-                // uses the current culture.
+                // uses the invariant culture.
                 var arr = t.Value.Split(new[] {','});
-                _focusLocalPosition = new Vector2(float.Parse(arr[0]), float.Parse(arr[1]));
+                _focusLocalPosition = new Vector2(float.Parse(arr[0], CultureInfo.InvariantCulture), float.Parse(arr[1], CultureInfo.InvariantCulture));
             }
 
             t = kv["Diameter"];

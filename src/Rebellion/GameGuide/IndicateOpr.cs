@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Board;
 using KVLib;
 using Rebellion.AssetBundles;
@@ -39,7 +40,7 @@ namespace Rebellion.GameGuide
                 {
                     // Same "x,y" format as HighLightPosStep. Both parts are required.
                     var arr = t.Value.Split(new[] {','});
-                    _focusLocalPosition = new Vector2(float.Parse(arr[0]), float.Parse(arr[1]));
+                    _focusLocalPosition = new Vector2(float.Parse(arr[0], CultureInfo.InvariantCulture), float.Parse(arr[1], CultureInfo.InvariantCulture));
                 }
             }
 
@@ -231,7 +232,7 @@ namespace Rebellion.GameGuide
                 if (t != null)
                 {
                     var arr = t.Value.Split(new[] {','});
-                    _focusLocalPosition = new Vector2(float.Parse(arr[0]), float.Parse(arr[1]));
+                    _focusLocalPosition = new Vector2(float.Parse(arr[0], CultureInfo.InvariantCulture), float.Parse(arr[1], CultureInfo.InvariantCulture));
                 }
             }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using KVLib;
 
@@ -23,7 +24,7 @@ namespace Rebellion.GameGuide
 
             kv = keyValue["Position"];
             string[] pos = kv.Value.Split(',');
-            mPosition = new Vector2(float.Parse(pos[0]), float.Parse(pos[1]));
+            mPosition = new Vector2(float.Parse(pos[0], CultureInfo.InvariantCulture), float.Parse(pos[1], CultureInfo.InvariantCulture));
         }
 
         public override void Execute()

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Rebellion.Item;
 using Rebellion.DropItem;
 using UnityEngine;
@@ -48,7 +49,7 @@ namespace Rebellion.GameGuide
                 // Position is "x,y", an offset from the tilemap origin of map MapIndex. For
                 // example, "3.5,-2" gives (3.5, -2).
                 string[] pos = kv.Value.Split(',');
-                mPosition = new Vector2(float.Parse(pos[0]), float.Parse(pos[1]));
+                mPosition = new Vector2(float.Parse(pos[0], CultureInfo.InvariantCulture), float.Parse(pos[1], CultureInfo.InvariantCulture));
             }
 
         }
