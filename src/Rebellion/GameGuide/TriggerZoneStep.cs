@@ -1,3 +1,4 @@
+using System.Globalization;
 using KVLib;
 using Rebellion.AssetBundles;
 using UnityEngine;
@@ -21,9 +22,9 @@ namespace Rebellion.GameGuide
 			mapIndex = keyValue.GetInt();
 			keyValue = data["Position"];
 			// Position is "x,y", for example "1.5,-2" gives (1.5, -2). With fewer than two parts,
-			// indexing throws. float.Parse follows the current culture.
+			// indexing throws. float.Parse uses the invariant culture.
 			string[] array = keyValue.Value.Split(',');
-			offset = new Vector2(float.Parse(array[0]), float.Parse(array[1]));
+			offset = new Vector2(float.Parse(array[0], CultureInfo.InvariantCulture), float.Parse(array[1], CultureInfo.InvariantCulture));
 			keyValue = data["Diameter"];
 			diameter = keyValue.GetFloat();
 		}
