@@ -204,8 +204,14 @@ namespace Rebellion
 					// The database is disposed before its file is overwritten. ReloadGame then
 					// reopens it.
 					ModuleLocator.Get<LocalDatabase>().Dispose();
-					File.WriteAllBytes(filepath, bytes);
-					ReloadGame();
+					try
+					{
+						File.WriteAllBytes(filepath, bytes);
+					}
+					finally
+					{
+						ReloadGame();
+					}
 					if (PlayerProfile.Instance.DeviceId != saveKey)
 					{
 						PlayerProfile.Instance.DeviceId = saveKey;
@@ -240,6 +246,7 @@ namespace Rebellion
 		{
 			ModuleLocator.Unregister<LocalDatabase>();
 			InitData();
+			_gameSave = null;
 			PlayerProfile.Instance.ClearCollections();
 			PlayerProfile.Instance.Load();
 			ModuleLocator.Unregister<GameStatistics>();
