@@ -192,13 +192,15 @@ namespace Rebellion
         //选择新存档
         public void Reset()
         {
-            // Only the GameSave, item and slot rows are cleared. Units, player and session keep
+            // Only the GameSave, item, slot and unit rows are cleared. Player and session keep
             // their rows and fields.
             isLoaded = false;
             items = null;
+            units = null;
             database.DeleteAll<GameSave>();
             database.DeleteAll<RawMapConfig>();
             database.DeleteAll<IntListRecord>();
+            database.DeleteAll<GridCoord>();
 
         }
 
