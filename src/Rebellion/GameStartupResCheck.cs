@@ -128,6 +128,14 @@ namespace Rebellion
             string tmpPersistentDataPath = resRootPath;
             string tmpStreamingAssetsPath = AppContentPath();
 
+            if (string.Equals(tmpPersistentDataPath, tmpStreamingAssetsPath, StringComparison.OrdinalIgnoreCase))
+            {
+                PlayerPrefs.SetInt(ExtractCompleteKey, 1);
+                EventBus.EJLEMEMOEPL("EXTRACT_FINISH");
+                startChekUpdateResource();
+                yield break;
+            }
+
             if (Directory.Exists(tmpPersistentDataPath))
             {
                 Directory.Delete(tmpPersistentDataPath, true);
@@ -342,6 +350,7 @@ namespace Rebellion
                 }
             }
             var tmpStartTime2 = Time.realtimeSinceStartup;
+            var tmpAllDownloaded = true;
             foreach (var tmpServerFileInfoPair in tmpNeedUpdateFiles)
             {
                 var tmpFileRelativePath = tmpServerFileInfoPair.Key;
@@ -393,11 +402,18 @@ namespace Rebellion
                     {
                         ModuleLocator.Get<ResourceManager>().MarkResourceReady(tmpFileRelativePath);
                     }
+                    else
+                    {
+                        tmpAllDownloaded = false;
+                    }
                 }
             }
 
             //写入文件
-            File.WriteAllBytes(tmpOutPath + "allfiles.txt", serverFileBytes);
+            if (tmpAllDownloaded)
+            {
+                File.WriteAllBytes(tmpOutPath + "allfiles.txt", serverFileBytes);
+            }
             yield return new WaitForEndOfFrame();
             OnUpdateComplete(tmpFileInfoLines.Count, tmpFileInfoLines.Count);
         }
