@@ -16,6 +16,8 @@ namespace Rebellion
 
         List<Vector2> pos = new List<Vector2>();
 
+        List<GameObject> copies = new List<GameObject>();
+
         public float SetRadius(float radius)
         {
             // An unchanged radius spawns nothing. Both paths return 1.
@@ -24,13 +26,21 @@ namespace Rebellion
                 return 1;
             }
             this.radius = radius;
+            foreach (var c in copies)
+            {
+                Destroy(c);
+            }
+            copies.Clear();
+            pos.Clear();
             global::Utils.GeometryUtils.SpreadPointsOnCircle(transform.position, Vector2.right, radius, 5, pos, -1f);
             // The template is activated so clones start active, then hidden again so it is never
             // shown itself.
             Fire.SetActive(true);
             foreach (var p in pos)
             {
-                Instantiate(Fire, p, Quaternion.identity).transform.SetParent(transform);
+                var copy = Instantiate(Fire, p, Quaternion.identity);
+                copy.transform.SetParent(transform);
+                copies.Add(copy);
             }
             Fire.SetActive(false);
             return 1f;
