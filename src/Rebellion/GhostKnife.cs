@@ -114,6 +114,10 @@ namespace Rebellion
                 var child = transform.GetChild(i++);
                 Vector2 _p = child.localPosition;
                 float r = _p.magnitude;
+                if (r == 0f)
+                {
+                    continue;
+                }
                 float rate = newRadius / r;
                 _p = new Vector2(_p.x * rate, _p.y * rate);
                 child.localPosition = _p;
