@@ -109,7 +109,12 @@ namespace Rebellion
         /// </summary>
         private void DropItem()
         {
+            _dropedKey = null;
             DrawAbility();
+            if (_dropedKey == null)
+            {
+                return;
+            }
             _executed = true;
 
             ConsumePrice();
