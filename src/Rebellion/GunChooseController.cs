@@ -174,6 +174,7 @@ public class GunChooseController : MonoBehaviour {
             }
         }
         int count = 0;
+        int index = 0;
         while (replaceCount > 0)
         {
             count += 1;
@@ -183,7 +184,6 @@ public class GunChooseController : MonoBehaviour {
             List<KeyValue> newabilityDatas = Singleton<RandomItemAbilityPool>.Instance.DrawAbilities(replaceCount, oldWeapon.WeaponData.Category);
             if (newabilityDatas != null)
             {
-                int index = 0;
                 foreach (KeyValue newAbilityData in newabilityDatas) // 多个技能
                 {
                     // 检查技能能否添加
@@ -276,7 +276,7 @@ public class GunChooseController : MonoBehaviour {
         {
             return false;
         }
-        if (weaponOri.RandomAbilityDatas.Length == 0)
+        if (weaponOri.RandomAbilityDatas == null || weaponOri.RandomAbilityDatas.Length == 0)
         {
             return false;
         }

@@ -109,7 +109,7 @@ namespace Rebellion
                 return false;
             }
 
-            if (weapon0.RandomAbilityDatas.Length == 0)
+            if (weapon0.RandomAbilityDatas == null || weapon0.RandomAbilityDatas.Length == 0)
             {
                 return false;
             }
