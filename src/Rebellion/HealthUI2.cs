@@ -170,11 +170,13 @@ namespace Rebellion
 			tempArmorText = transform.Find("count").GetComponent<Text>();
 			middleBar = base.transform.Find("middlebar").GetComponent<Image>();
 			initialized = true;
-			// Only RefreshArmor is replayed. It also runs the armor layout.
+			// All refreshes are replayed. RefreshArmor also runs the armor layout.
 			if (refreshPending)
 			{
 				refreshPending = false;
+				RefreshHealth();
 				RefreshArmor();
+				RefreshTempArmor();
 			}
 		}
 
