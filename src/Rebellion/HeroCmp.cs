@@ -141,9 +141,12 @@ namespace Rebellion
 			{
 				Debug.LogError("playerHero is null:" + heroId);
 			}
-			heroInstanceData.AddComponent( new SingleStat(playerHero.Level) );
+			else
+			{
+				heroInstanceData.AddComponent( new SingleStat(playerHero.Level) );
 
-			playerHero.OnLevelChanged += OnLevelChanged;
+				playerHero.OnLevelChanged += OnLevelChanged;
+			}
 
 			// Setup uses speed index 0. UpdateMovementProperty later reads MovementSpeed at the
 			// saved hero level each time a stage advances.
@@ -177,12 +180,18 @@ namespace Rebellion
             heroInstanceData.AddComponent(new SummonDamage2(1f));
             controller.Init( heroInstanceData );
 			
-			AddHeroAbilities(playerHero);
+			if (playerHero != null)
+			{
+				AddHeroAbilities(playerHero);
+			}
 
 			
 			// Grants every level ability from level 2 up to the current level in one pass. After
 			// this, OnLevelChanged adds one level at a time.
-			AddLevelAbilities(2, playerHero.Level);
+			if (playerHero != null)
+			{
+				AddLevelAbilities(2, playerHero.Level);
+			}
             heroInstanceData.AddComponent(new ZeroFloatStat(1f));
 
             for ( int i = 0; i < heroData.Weapon.Length; ++i )
@@ -483,6 +492,10 @@ namespace Rebellion
 			if (GameController.Instance != null)
 			{
 				GameController.Instance.ChapterCleared -= OnClearChapter;
+			}
+			if (PlayerProfile.Instance != null)
+			{
+				PlayerProfile.Instance.OnStageAdvanced -= UpdateMovementProperty;
 			}
 		}
 
