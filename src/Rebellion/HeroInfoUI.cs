@@ -500,8 +500,7 @@ namespace Rebellion
                 }
 
                 // The single template child is cloned once per extra skill. Later refreshes reuse
-                // the existing children, so skills must have at least as many entries as there are
-                // children.
+                // the existing children, and children beyond the number of skills are hidden.
                 if (skillContainer.childCount == 1)
                 {
                     GameObject go = skillContainer.GetChild(0).gameObject;
@@ -518,6 +517,10 @@ namespace Rebellion
 
                 for (int i = 0; i < skillContainer.childCount; i++)
                 {
+                    bool hasSkill = i < skills.Count;
+                    skillContainer.GetChild(i).gameObject.SetActive(hasSkill);
+                    if (!hasSkill)
+                        continue;
                     SelectHeroPassiveItemController itemC = skillContainer.GetChild(i).GetComponent<SelectHeroPassiveItemController>();
                     itemC.SetData(skills[i]);
                     if (needPlayAni && toUnlockIndex != -1 && toUnlockIndex == i)
