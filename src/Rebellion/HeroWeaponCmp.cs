@@ -172,7 +172,7 @@ namespace Rebellion
         {
             // Any ability in that slot is removed before the new one is added, so a slot never
             // holds two.
-            Slots[weaponIndex].RemoveRandomAbilityAt(abilitySlot);
+            backpackWeapons[weaponIndex].RemoveRandomAbilityAt(abilitySlot);
 
             KeyValue abilityData = ConfigManager.Instance.GetAbility("Item/rand_abilities", abilityKey);
 
@@ -776,7 +776,7 @@ namespace Rebellion
             // all match on this id.
             ornamentSlots[slot].Slot = item.Id;
 
-            ReActiveItem(item, 0);
+            ReActiveItem(item, slot);
 
             AddOrnamentAbility(item);
         }

@@ -50,6 +50,11 @@ namespace Rebellion.Tests
                 Assert.Null(abilities.GetAbilityByName("fire"));
                 Assert.Equal(dropped + 4, drops.childCount);
 
+                // An ability written on the backpack's weapon takes its slot there; the same slot of the hand's weapon keeps its own.
+                weapons.AddWeaponAbility("fire", 0, 0);
+                weapons.AddBackWeaponAbility("damage_increase", 0, 0);
+                Assert.Equal(("fire", "damage_increase"), (weapons.GetWeapon(0).RandomAbilityDatas[0].Key, weapons.GetBackpackWeapon(0).RandomAbilityDatas[0].Key));
+
                 // Removing the hand's weapon takes the backpack's; removing that lends the default gun.
                 weapons.RemoveWeapon(0);
                 Assert.Equal(start, weapons.GetWeapon(0).Id);
