@@ -137,18 +137,26 @@ namespace Rebellion{
                         rejected(new ApplicationException(www.error));
                     }
                     else {
-                        JsonData jsonData = JsonMapper.ToObject(www.downloadHandler.text);
-                        // The reply must carry an integer "error" field. A nonzero code shows a
-                        // toast, but the promise still resolves with the full JSON, so callers
-                        // must check the code themselves.
-                        int code = (int)jsonData["error"];
+                        JsonData jsonData;
+                        int code;
+                        try {
+                            jsonData = JsonMapper.ToObject(www.downloadHandler.text);
+                            // The reply must carry an integer "error" field. A nonzero code shows a
+                            // toast, but the promise still resolves with the full JSON, so callers
+                            // must check the code themselves.
+                            code = (int)jsonData["error"];
+                        }
+                        catch (Exception e) {
+                            rejected(e);
+                            yield break;
+                        }
                         ShowErrorToast(code);
                         resolved(jsonData);
                     }
                 }
                 finally {
                     // Disposal runs on every exit from the try, including an exception thrown by
-                    // parsing or by the resolved callback.
+                    // the resolved callback.
                     www.Dispose();
                 }
             }
@@ -238,8 +246,16 @@ namespace Rebellion{
                         rejected(new ApplicationException(www.error));
                     }
                     else {
-                        JsonData jsonData = JsonMapper.ToObject(www.downloadHandler.text);
-                        int code = (int)jsonData["error"];
+                        JsonData jsonData;
+                        int code;
+                        try {
+                            jsonData = JsonMapper.ToObject(www.downloadHandler.text);
+                            code = (int)jsonData["error"];
+                        }
+                        catch (Exception e) {
+                            rejected(e);
+                            yield break;
+                        }
                         ShowErrorToast(code);
                         resolved(jsonData);
                     }
@@ -272,8 +288,16 @@ namespace Rebellion{
                     rejected(new ApplicationException(www.error));
                 }
                 else {
-                    JsonData jsonData = JsonMapper.ToObject(www.downloadHandler.text);
-                    int code = (int)jsonData["error"];
+                    JsonData jsonData;
+                    int code;
+                    try {
+                        jsonData = JsonMapper.ToObject(www.downloadHandler.text);
+                        code = (int)jsonData["error"];
+                    }
+                    catch (Exception e) {
+                        rejected(e);
+                        yield break;
+                    }
                     ShowErrorToast(code);
                     resolved(jsonData);
                 }
