@@ -306,7 +306,8 @@ namespace Rebellion.Item
                     ComputeModifiedFloat(_baseDriftAngle, flag, out _driftAngle);
                     break;
                 case ItemFlag.SearchRange:
-                    ComputeModifiedFloat(_baseSearchRadius, flag, out _searchRadius);
+                    ComputeModifiedFloat(_baseSearchRadius, flag, out float searchRadius);
+                    SearchRadius = searchRadius;
                     break;
             }
         }
