@@ -62,8 +62,8 @@ namespace Rebellion.Item
 		public IPromise<bool> Play(System.Action hit, float attackPerSpeed)
 		{
 			var promise = new Promise2<bool>();
-			// Only the latest play's promise is tracked; the callbacks settle whichever one is
-			// current.
+			// Only the latest play's promise is tracked; Complete settles the current one, End
+			// settles its own.
 			_promise = promise;
 
 			// 速さに合わせてスキの時間を調整
@@ -101,14 +101,14 @@ namespace Rebellion.Item
 
 			entry.End += e =>
 			{
-				if (_promise != null)
+				if (promise.CurState == EPromiseState.Pending)
 				{
-					if (_promise.CurState == EPromiseState.Pending)
-					{
-						// Reaching End while still pending means the attack was cut short; resolve
-						// false.
-						_promise.Resolve(false);
-					}
+					// Reaching End while still pending means the attack was cut short; resolve
+					// false.
+					promise.Resolve(false);
+				}
+				if (_promise == promise)
+				{
 					_promise = null;
 				}
 			};
