@@ -189,7 +189,7 @@ namespace Rebellion
 				Image image = abilityIcons[i];
 				// Only slots holding an ability shake and become tappable. Other slots keep their
 				// current state.
-				if (i < item.RandomAbilityDatas.Length && item.RandomAbilityDatas[i] != null)
+				if (item.RandomAbilityDatas != null && i < item.RandomAbilityDatas.Length && item.RandomAbilityDatas[i] != null)
 				{
 					image.GetComponent<Button>().enabled = true;
 					image.GetComponent<Image>().raycastTarget = true;
