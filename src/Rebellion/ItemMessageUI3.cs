@@ -301,6 +301,9 @@ namespace Rebellion
                     sp = AssetBundleManager.LoadAsset<Sprite>(purple_item_bg);
                     var height3 = sp.textureRect.height;
                     break;
+                case ItemQuality.golden:
+                    sp = AssetBundleManager.LoadAsset<Sprite>(golden_item_bg);
+                    break;
             }
             itemBg.sprite = sp;
         }
