@@ -80,11 +80,11 @@ namespace Rebellion
                         && !DamagedUnits.HasUnit(unit.Data))
                     {
                         var pos2 = (Vector2)t.transform.position + t.offset;
-                        var toTarget = pos2 - (Vector2)position;
+                        var toTarget = pos2 - hitPoint;
                         var distance = toTarget.magnitude;
 
                         // Skips candidates that have a BulletObjectLayer collider in the way.
-                        if (!Physics2D.Raycast(position, toTarget, distance, 1 << GameLayers.BulletObjectLayer))
+                        if (!Physics2D.Raycast(hitPoint, toTarget, distance, 1 << GameLayers.BulletObjectLayer))
                         {
                             if (distance < minDis)
                             {
