@@ -156,7 +156,7 @@ namespace Rebellion
             //击中某物
             RaycastHit2D hit = _castResults[0];
             //计算激光终点
-            Vector2 hitPoint=hit.point+hit.normal*hit.fraction;
+            Vector2 hitPoint=hit.point+hit.normal*RayBoxDepth;
             //如果终点与起点重合
             if (hitPoint == keyPoint)
             {
