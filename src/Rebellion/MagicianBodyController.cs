@@ -163,10 +163,11 @@ namespace Rebellion
                     true, 1f, true).Then((bool b) =>
                     {
                         Idle();
-                        if (!b)
+                        if (!b || ghostKnife == null)
                         {
                             promise.Resolve();
-                            ghostKnife.RotationSpeed = 300;
+                            if (ghostKnife != null)
+                                ghostKnife.RotationSpeed = 300;
                         }
                     });
             });
@@ -700,6 +701,9 @@ namespace Rebellion
             if (status.Current <= 0)
             {
                 magicianController.GetComponent<DeathComponent>().Die(null, null, true);
+                if (BossMessageUI.Instance)
+                    BossMessageUI.Instance.SetBossMessage(status, false);
+                return;
             }
             switch (magicianController.phase)
             {
