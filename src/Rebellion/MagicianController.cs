@@ -162,7 +162,7 @@ namespace Rebellion
                 // picks a random direction.
                 if (UnityEngine.Random.Range(-1f, 1f) > 0 && PlayerUnit)
                 {
-                    targetDir = (PlayerUnit.transform.position - bodyController.transform.position);
+                    targetDir = ((Vector2)(PlayerUnit.transform.position - bodyController.transform.position)).normalized;
                 }
                 else
                 {
