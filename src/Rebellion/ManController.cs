@@ -446,14 +446,17 @@ namespace Rebellion
                         // bolt is despawned with it.
                         var idex = eList.IndexOf(r1.GetController());
                         eList.RemoveAt(idex);
-                        TrashMan.despawn(ldcAry[idex].gameObject);
-                        ldcAry.RemoveAt(idex);
+                        if (idex < ldcAry.Count)
+                        {
+                            TrashMan.despawn(ldcAry[idex].gameObject);
+                            ldcAry.RemoveAt(idex);
+                        }
                     };
                     ArcMoveTo(e.transform, pos[i], 10f);
                     m_FangSpear++;
                 }, 0.1f, () =>
                {
-                   for (int i = 0; i < 4; i++)
+                   for (int i = 0; i < eList.Count; i++)
                    {
                        var go = AssetBundleManager.GetRecycledGameObject("boss/Bossline", true);
                        var gama = go.GetComponent<LightningBoltScript>();
@@ -661,9 +664,9 @@ namespace Rebellion
                 StopCoroutine(_moveToPositionCoroutine);
             }
             Vector2 dir = p - (Vector2)transform.position;
-            // The arrival time uses MovementSpeed and speedOff only, while Move also multiplies
-            // the velocity by _testSpeed.
-            float time = dir.magnitude /MovementSpeed / speedOff;
+            // The arrival time uses MovementSpeed, speedOff and _testSpeed, matching the velocity
+            // that Move sets.
+            float time = dir.magnitude /MovementSpeed / speedOff / _testSpeed;
             Move(dir, speedOff, playEvent);
             _moveToPositionCoroutine = StartCoroutine(CoroutineExtensions.YieldDelay(this, time, () =>
             {
