@@ -88,6 +88,11 @@ namespace Rebellion
                                 new Vector2(Random.Range(min.x, max.x), Random.Range(min.y, max.y)),
                                 new Point2D(3, 3), index);
                             
+                            if (position == null)
+                            {
+                                Destroy(item);
+                                continue;
+                            }
                             item.transform.position =position.Value;
                         }
                     }
