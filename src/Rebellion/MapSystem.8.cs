@@ -312,6 +312,7 @@ namespace Rebellion {
                             mtimes = 1.2f;
                         }
                         for (int j = 0; j < ms.Count; ++j) {
+                            ms[j] = JsonConvert.DeserializeObject<Monster_Spawn_Struct>(JsonConvert.SerializeObject(ms[j]));
                             for(int l = 0; l < ms[j].Monsters.Count; ++l) {
                                 ms[j].Monsters[l].Count = Mathf.RoundToInt(ms[j].Monsters[l].Count*mtimes);
                             }
