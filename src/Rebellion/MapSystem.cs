@@ -647,6 +647,9 @@ public partial class MapSystem : MonoBehaviour {
       // Existing maps are cleared before the random map is loaded.
       ClearMapsRoutine().Then(() => { state.LoadRandomMap(); });
     }
+    else {
+      state.completion.Resolve(false);
+    }
 
     return state.completion;
   }
