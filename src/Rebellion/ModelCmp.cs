@@ -584,11 +584,14 @@ namespace Rebellion
             handle.transform.position = transform.position;
 
             var effect = handle.GetComponent<BaseEffect>();
-            effect.Stopped += () =>
+            System.Action onSpawnStopped = null;
+            onSpawnStopped = () =>
             {
+                effect.Stopped -= onSpawnStopped;
                 controller.ResetState(UnitState2.DamageImmue);
                 promise.Resolve(true);
             };
+            effect.Stopped += onSpawnStopped;
 
             effect.Play(false, -1f);
 
@@ -813,7 +816,13 @@ namespace Rebellion
                         aniEffect.ApplyDefaultVelocity();
                     }
                 }
-                effect.Stopped += () => { corpsePromise.Resolve(true); };
+                System.Action onDeathStopped = null;
+                onDeathStopped = () =>
+                {
+                    effect.Stopped -= onDeathStopped;
+                    corpsePromise.Resolve(true);
+                };
+                effect.Stopped += onDeathStopped;
                 effect.Play(false, -1f);
 
                 return corpsePromise;
