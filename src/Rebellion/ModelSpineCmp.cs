@@ -225,7 +225,7 @@ namespace Rebellion
 
                 if (ShadowObject)
                 {
-                    ShadowObject.SetActive(false);
+                    ShadowObject.SetActive(true);
                 }
 
                 DOTween.To((val) =>
@@ -356,7 +356,7 @@ namespace Rebellion
         {
             return new List<Spine.TrackEntry>()
             {
-                 AnimationDriver.PlayAnimation(name, forceStop, timeScale)
+                 AnimationDriver.PlayAnimation(ResolveAnimationName(name), forceStop, timeScale)
             };
         }
 
@@ -374,7 +374,7 @@ namespace Rebellion
             int loopCount = 1;
             var remainingDuration = 0f;
             
-            var animationInfo = GetAnimationInfo(name);
+            var animationInfo = GetAnimationInfo(ResolveAnimationName(name));
 
             if (duration > 0)
             {
