@@ -52,10 +52,11 @@ namespace Rebellion {
 					int part = (int)(entityScale / 0.68f);
 					int startOffset = Random.Range(0, part + 1);
 					startPos.x += startOffset * 0.68f;
+					startDir = startPos - (Vector2)monster.transform.position;
 
 					if (projector.GetState(startPos) == CellGrid.CellState.Space) {
-						// Movement and arrival use startDir, measured before the shift; the
-						// shifted point only decides whether this side is free.
+						// Movement and arrival use startDir, measured to the shifted point
+						// once it is known to be free.
 						if (Mathf.Abs(startDir.x) < stopRange && Mathf.Abs(startDir.y) < stopRange) {
 							if (context.Memory.OnDoSuccess != null) {
 								context.Memory.OnDoSuccess(context);
@@ -113,6 +114,7 @@ namespace Rebellion {
 					int part = (int)(entityScale / 0.68f);
 					int startOffset = Random.Range(0, part + 1);
 					endPos.x -= startOffset * 0.68f;
+					endDir = endPos - (Vector2)monster.transform.position;
 
 					if (projector.GetState(endPos) == CellGrid.CellState.Space) {
 						if (Mathf.Abs(endDir.x) < stopRange && Mathf.Abs(endDir.y) < stopRange) {
