@@ -12,6 +12,13 @@ namespace Rebellion {
 		public override void Execute(AiAgent context, float dt) {
 			Vector3 move = context.Target.GetSceneComponent<MoveToPointCmp>().GetPoint() -
 				(Vector3)(context.Target.GetController().transform.position);
+			if (move.sqrMagnitude <= stopRange * stopRange) {
+				context.Target.GetSceneComponent<InputCmp>().Stand();
+				if (context.Memory.OnDoSuccess != null) {
+					context.Memory.OnDoSuccess(context);
+				}
+				return ;
+			}
 
 			// 碰撞到墙壁
 			var unit = context.Target.GetController();

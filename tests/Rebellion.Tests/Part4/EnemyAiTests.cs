@@ -124,5 +124,19 @@ namespace Rebellion.Tests
             Assert.Empty(creep.GetComponent<UnitModifierCmp>().GetModifiers());
             Assert.Equal(1.5f, creep.Data.FindComponent<Speed2>().Value);
         }
+
+        /// <summary>A coin thief (creep/thief, ai/coin_thief) sent to a point walks there and stands once in reach of it.</summary>
+        [Fact]
+        public void AThiefSentToAPointStandsThere()
+        {
+            P4Scene.Fresh();
+            var thief = Object.Instantiate(Resources.Load<GameObject>("creep/thief"), Vector3.zero, Quaternion.identity);
+            thief.GetComponent<CreepCmp>().SetUnit(10079, UnitKind.Creep);
+            thief.GetComponent<MoveToPointCmp>().SetPoint(new Vector3(2f, 0f, 0f));
+
+            Engine.RunFrames(150);
+            Assert.Equal(Vector2.zero, thief.GetComponent<Rigidbody2D>().velocity);
+            Assert.InRange(Vector2.Distance(thief.transform.position, new Vector2(2f, 0f)), 0f, 0.3f);
+        }
     }
 }
