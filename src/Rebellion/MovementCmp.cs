@@ -25,7 +25,7 @@ namespace Rebellion
         private float CurrMoveSpeed;
         private float presetMoveSpeed = 5;
         private Speed2 currModel;
-        public float MoveSpeed { get { return currModel.Value; } set { currModel.Value = presetMoveSpeed; } }
+        public float MoveSpeed { get { return currModel.Value; } set { currModel.Value = value; } }
         public float MoveSpeedLimit { get { return currModel.Base; } }
         public Vector2 MoveDirection
         {
