@@ -120,13 +120,14 @@ namespace Rebellion
             }
         }
         /// <summary>
-        /// Needs at least one slot. The last slot is removed first and keeps its content while
+        /// Needs at least one slot. The last slot is removed first and is emptied before it is
         /// pooled.
         /// </summary>
         public void RemoveOrnamentSlot()
         {
             var index = _ornamentPanels.Count - 1;
             var p = _ornamentPanels[index];
+            RemoveOrnament(index);
             p.SetActive(false);
             this._unusedPanels.Push(p);
             _ornamentPanels.RemoveAt(index);
