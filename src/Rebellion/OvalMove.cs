@@ -16,9 +16,9 @@ namespace Rebellion {
             // 現在座標
             Vector3 d = transform.position - RotateAroundTransform.position;
 
-            // Recovers the phase from the current bearing by inverting the angle formula in
+            // Recovers the phase from the current position by inverting the position and angle formulas in
             // Update, so the orbit continues from here.
-            float angle = Mathf.Atan2(d.y, d.x);
+            float angle = Mathf.Atan2(d.y * radiusX, d.x * radiusY);
             if (angle < 0) angle += _PI2;
 
             if (directionSign == 1f) {
