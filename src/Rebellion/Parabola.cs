@@ -37,9 +37,10 @@ namespace Rebellion
 					isMoving = false;
 					if (onFinished != null)
 					{
-						// Cleared after the call, so the callback runs once.
-						onFinished();
+						// Cleared before the call, so the callback runs once.
+						Action callback = onFinished;
 						onFinished = null;
+						callback();
 					}
 				}
 			}
