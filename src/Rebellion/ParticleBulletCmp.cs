@@ -269,12 +269,12 @@ namespace Rebellion
             if (other.CompareTag(Tags.UnitTag) && hasParitlceBulletUnitCollisionCmp)
             {
                 var result = particleBulletUnitCollisionCmp.Process(other.GetComponent<Collider2D>());
-                // Process has already applied damage. The hit is recorded and explosions spawned
-                // only when a BulletExplosionCmp is present.
-                if (result == HitResult.Hitted && hasBulletExplosionCmp)
+                // Process has already applied damage. The hit is recorded, and explosions are
+                // spawned only when a BulletExplosionCmp is present.
+                if (result == HitResult.Hitted)
                 {
                     hittedUnits.Add(new RecentHit() { hitObject = other, hitTime = Time.time });
-                    numCollisionEvents = particleSystems[0].GetCollisionEvents(other, collisionEvents);
+                    numCollisionEvents = hasBulletExplosionCmp ? particleSystems[0].GetCollisionEvents(other, collisionEvents) : 0;
                     // One explosion per contact point of the first system with this object.
                     for (int i = 0; i < numCollisionEvents; i++)
                     {
