@@ -99,6 +99,7 @@ namespace Rebellion
 			var emission =   Particles.emission;
 			// Emission is turned off first so that live particles finish their lifetime.
 			emission.enabled =false;
+			Particles.Stop(true, ParticleSystemStopBehavior.StopEmitting);
 			
 			
 			if (SmoothHide)

@@ -50,6 +50,14 @@ namespace UnityEngine
 
         public void Stop() => playing = false;
 
+        /// <summary>StopEmitting leaves live particles to finish their lifetime; StopEmittingAndClear removes them.</summary>
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            playing = false;
+            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
+                particles.Clear();
+        }
+
         public bool IsAlive() => IsAlive(true);
 
         /// <summary>Emitting, or holding particles that have not yet lived out their lifetime.</summary>
@@ -216,6 +224,12 @@ namespace UnityEngine
                 return null;
             }
         }
+    }
+
+    public enum ParticleSystemStopBehavior
+    {
+        StopEmittingAndClear,
+        StopEmitting,
     }
 
     public enum ParticleSystemTriggerEventType
