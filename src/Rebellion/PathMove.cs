@@ -140,7 +140,9 @@ namespace Rebellion
 			
 			// The tail continues along the last segment's direction, so the bullet does not turn
 			// after the final waypoint.
-			Vector3 dirct = (_pathArr[_pathArr.Length - 1] - _pathArr[_pathArr.Length - 2]).normalized;
+			Vector3 dirct = _pathArr.Length > 1
+				? (_pathArr[_pathArr.Length - 1] - _pathArr[_pathArr.Length - 2]).normalized
+				: (_pathArr[0] - transform.position).normalized;
 			Vector3 vec = _pathArr[_pathArr.Length - 1] + dirct * _speed * ExtraDuration;
 			
 			var tweener2 = transform.DOMove (vec, ExtraDuration, false).SetEase (Ease.Linear);
