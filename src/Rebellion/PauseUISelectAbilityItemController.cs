@@ -23,7 +23,7 @@ namespace Rebellion
             // The offset is half the item width across and 40 up, passed through the canvas's
             // local-to-world matrix. It is added to corner 1 (top-left), and the toast is placed
             // with pivot (0.5, 0).
-            Vector3 offset = new Vector3((worldCorners[3].x - worldCorners[0].x) * 0.5f, 40, 0);
+            Vector3 offset = new Vector3((worldCorners[3].x - worldCorners[0].x) * 0.5f / c.transform.lossyScale.x, 40, 0);
             offset = c.transform.localToWorldMatrix.MultiplyVector(offset);
             toast.SetPosition(worldCorners[1] + offset,
                 new Vector2(0.5f, 0));
