@@ -321,7 +321,9 @@ namespace Rebellion
                 int num4 = tarotList.Count - tarotTrans.childCount;
                 for (int l = 0; l < num4; l++)
                 {
-                    Object.Instantiate(gameObject).transform.SetParent(tarotTrans);
+                    GameObject tarotObj = Object.Instantiate(gameObject);
+                    tarotObj.transform.SetParent(tarotTrans);
+                    tarotObj.transform.localScale = Vector3.one;
                     num3++;
                 }
             }
