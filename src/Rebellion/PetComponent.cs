@@ -85,6 +85,7 @@ namespace Rebellion {
                 data.AddComponent(new Health2(conf.Health));
 
                 // listen to owner level
+                petData.OnLevelChanged -= OnLevelup;
                 petData.OnLevelChanged += OnLevelup;
 
                 controller.Init(data);
