@@ -2283,6 +2283,7 @@ namespace Rebellion
 							HeroId = 0,
 							Level = num8
 						});
+						AddTicket(num8);
 					}
 				}
 				if (extendData.TryGetValue("weapon", out field) && field.Count > 0)
