@@ -100,6 +100,8 @@ namespace Rebellion
         /// <param name="value"></param>
         public void SetCounter(string key,int value)
         {
+            lock (syncLock)
+            {
             //先清除之前的key
             if (counters.ContainsKey(key))
             {
@@ -116,6 +118,7 @@ namespace Rebellion
                 IsIgnored = true,
             };
             counters[key] = playerWithResourceUnlockData;
+            }
         }
 
         /// <summary>
@@ -125,6 +128,8 @@ namespace Rebellion
         /// <param name="value"></param>
         public void AddCounter(string key,int value)
         {
+            lock (syncLock)
+            {
             // Zero does nothing and creates no record. Negative values subtract with no floor: 3
             // plus -5 gives -2.
             if (value == 0) return;
@@ -144,6 +149,7 @@ namespace Rebellion
                     IsIgnored = true,
                 };
                 counters[key] = temp;
+            }
             }
         }
         #endregion
@@ -174,6 +180,8 @@ namespace Rebellion
         /// <param name="flag"></param>
         public void SetFlag(int id, bool flag)
         {
+            lock (syncLock)
+            {
             AchievementReceiveRecord temp;
             if (receiveRecords.TryGetValue(id, out temp))
             {
@@ -192,6 +200,7 @@ namespace Rebellion
                     IsIgnored = true,
                 };
                 receiveRecords[id] = temp;
+            }
             }
         }
         #endregion
@@ -223,6 +232,8 @@ namespace Rebellion
         /// <param name="unlocked"></param>
         public void SetUnlocked(int id, bool unlocked)
         {
+            lock (syncLock)
+            {
             ExchangeUnlockState temp;
             if (unlockStates.TryGetValue(id, out temp))
             {
@@ -241,6 +252,7 @@ namespace Rebellion
                     IsDirty = true,
                 };
                 unlockStates[id] = temp;
+            }
             }
         }
         #endregion
@@ -315,6 +327,8 @@ namespace Rebellion
             int sync = 0;
             LocalDatabase sQLite = ModuleLocator.Get<LocalDatabase>();
 
+            lock (syncLock)
+            {
             // 计数列表
             foreach (KeyValuePair<string, AchievementPlayerRecord> i in counters)
             {
@@ -349,6 +363,7 @@ namespace Rebellion
                     sync++;
                 }
             }
+            }
         }
         public void ResetAll()
         {
@@ -359,6 +374,10 @@ namespace Rebellion
             sQLite.DropTable<AchievementReceiveRecord>();
             sQLite.DropTable<ExchangeUnlockState>();
             sQLite.DropTable<PlayerPoints>();
+            sQLite.CreateTable<AchievementPlayerRecord>();
+            sQLite.CreateTable<AchievementReceiveRecord>();
+            sQLite.CreateTable<ExchangeUnlockState>();
+            sQLite.CreateTable<PlayerPoints>();
             counters.Clear();
             receiveRecords.Clear();
             unlockStates.Clear();
