@@ -160,7 +160,7 @@ namespace Rebellion
 				    case PortalState.Active:
 					    // Track 1 is set only when it is not already playing "animation", so
 					    // changing state does not restart the loop.
-					    if (skl.AnimationState == null || skl.AnimationState.Tracks.Count == 0 ||
+					    if (skl.AnimationState == null || skl.AnimationState.GetCurrent(1) == null ||
 					        !string.Equals(skl.AnimationState.GetCurrent(1).Animation.Name, "animation",
 						        StringComparison.Ordinal))
 					    {
@@ -176,7 +176,7 @@ namespace Rebellion
 					    }
 					    break;
 				    case PortalState.carrying:
-					    if (skl.AnimationState == null || skl.AnimationState.Tracks.Count == 0 ||
+					    if (skl.AnimationState == null || skl.AnimationState.GetCurrent(1) == null ||
 					        !string.Equals(skl.AnimationState.GetCurrent(1).Animation.Name, "animation",
 						        StringComparison.Ordinal))
 					    {
@@ -195,7 +195,7 @@ namespace Rebellion
 
 					    break;
 				    case PortalState.Trigger:
-					    if (skl.AnimationState == null || skl.AnimationState.Tracks.Count == 0 ||
+					    if (skl.AnimationState == null || skl.AnimationState.GetCurrent(1) == null ||
 					        !string.Equals(skl.AnimationState.GetCurrent(1).Animation.Name, "animation",
 						        StringComparison.Ordinal))
 					    {
