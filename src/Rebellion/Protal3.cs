@@ -14,8 +14,8 @@ namespace Rebellion
 	public class Protal3 : MonoBehaviour, IPickUpTarget
 	{
 		/// <summary>
-		/// Carrying is set only by TeleportRoutine and nothing here leaves it; OnEnable is what
-		/// returns the portal to Active.
+		/// Carrying is set only by TeleportRoutine, which leaves it for Active only when
+		/// DisabledAfterTransfer is off; otherwise OnEnable is what returns the portal to Active.
 		/// </summary>
 		public enum PortalState
 		{
@@ -159,6 +159,10 @@ namespace Rebellion
 				component.EnableInput = true;
 			}
 			hero.GetComponent<HeroCmp>().UnRegisterPickUpEvent(this);
+			if (!this.DisabledAfterTransfer)
+			{
+				State = PortalState.Active;
+			}
 		}
 
 		private void SpawnFog()
