@@ -681,7 +681,9 @@ namespace Rebellion
                 var addCounter = tarots.Count - tarotTrans.childCount;
                 for (var i = 0; i < addCounter; i++)
                 {
-                    Instantiate(tarotItem).transform.SetParent(tarotTrans);
+                    var t = Instantiate(tarotItem);
+                    t.transform.SetParent(tarotTrans);
+                    t.transform.localScale = Vector3.one;
                     tarotItemCount++;
                 }
             }
