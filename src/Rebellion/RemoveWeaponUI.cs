@@ -114,9 +114,9 @@ public class RemoveWeaponUI : WindowBase
 			hasWeaponCount++;
 		}
 		
-		// The slot count follows the number of non-null weapons, from 0 to 2. For example, one
-		// weapon gives one slot.
-		var addCount = hasWeaponCount - WeaponSlotCount;
+		// There are always two slots, one per weapon position. A missing weapon leaves its slot
+		// empty.
+		var addCount = 2 - WeaponSlotCount;
 
 		if (addCount > 0)
 		{
