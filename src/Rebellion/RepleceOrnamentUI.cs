@@ -111,11 +111,27 @@ namespace Rebellion
                 return;
             }
 
+            var weapon = GameController.Instance.HeroEntity.GetSceneComponent<HeroWeaponCmp>();
+
+            // A stack keeps its slot after one ornament is destroyed, so the picked item needs a
+            // matching or empty slot elsewhere. Without one, nothing is changed.
+            var selectedOrnament = weapon.GetOrnament(_selectedIndex);
+            if (selectedOrnament != null && selectedOrnament.Items.Count > 1
+                && !_ornaments.Exists(slot =>
+                {
+                    var info = slot.GetComponentInChildren<OrnamentInfoUI>();
+                    return info.Ornament != null
+                        && info.Ornament.Id == _pickedItem.Id;
+                })
+                && weapon.GetFirstEmptyOrnamentSlot(false) == -1)
+            {
+                return;
+            }
+
             // Set before the weapon is changed, so repeated presses return early.
             _replacing = true;
             _ornament.enabled = false;
 
-            var weapon = GameController.Instance.HeroEntity.GetSceneComponent<HeroWeaponCmp>();
             weapon.DestoryOrnament(_selectedIndex);
             // The slot can still hold an ornament after one is destroyed, for example a stack of
             // two. In that case the picked item may not take its place.
