@@ -335,6 +335,7 @@ namespace Rebellion
             if (gunData != null)
             {
                 Ammo = gunData.Ammo[item.Level - 1];
+                ActiveAmmo = true;
                 if (!m_HideUpgradeInfo && item.Level < GameConfig.ConfigInt07)
                 {
                     int ammoUp = gunData.Ammo[item.Level] - Ammo;
@@ -357,6 +358,7 @@ namespace Rebellion
                 ActiveIntervalUp = false;
 
                 Accurate = gunData.DriftAngle;
+                ActiveAccurate = true;
                 ActiveAccurateUp = false;
             }
             else
