@@ -73,6 +73,7 @@ namespace Rebellion
         {
             if (ModuleLocator.Get<PlayerData>().Diamond >= ServerSettings.ItemCount)
             {
+                StopAllCoroutines();
                 // Nothing respawns until GameSessionManager invokes this callback; the window
                 // stays open until then.
                 ModuleLocator.Get<GameSessionManager>().RequestRevival(delegate
