@@ -139,6 +139,7 @@ namespace Rebellion
 
             for (int i = 0; i < heros.Count; i++)
             {
+                scrollTrans.GetChild(i).gameObject.SetActive(true);
                 var item = scrollTrans.GetChild(i).GetComponent<RongYaoChooseHeroItem>();
                 item.SetHero(heros[i].HeroId, this);
             }
