@@ -316,11 +316,11 @@ namespace Rebellion
                 StartCoroutine(CoroutineExtensions.YieldDelay(this, 0.2f, () =>
                 {
                     RandomHelper.Shuffle(knifeKinds);
-                    int[] randArray = new int[index];
+                    int[] randArray = new int[Mathf.Max(index, 4)];
                     // The phase 0 branch fills exactly three slots and the other branches fill
-                    // four, so they rely on CreateMirror having spawned 3 mirrors in phase 0 and 4
-                    // in later phases. The phase 1 loop instead fills however many mirrors there
-                    // are. Kinds map as 0 normal, 1 tracking, 2 same-height laser, 3 triangle, 4
+                    // four, so the array has at least four slots: a phase change between summon
+                    // and throw leaves unused slots rather than overrunning it. The phase 1 loop
+                    // instead fills however many mirrors there are. Kinds map as 0 normal, 1 tracking, 2 same-height laser, 3 triangle, 4
                     // laser path, 5 same line.
                     if (bossController.phase == 0)
                     {
@@ -858,7 +858,7 @@ namespace Rebellion
         /// </summary>
         private void RemoveAllFog()
         {
-            for (int i = 0; i < fogList.Count; i++)
+            for (int i = fogList.Count - 1; i >= 0; i--)
             {
                 fogList[i].GetComponent<DeathComponent>().Die(null, null, true);
             }
