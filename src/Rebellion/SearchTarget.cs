@@ -118,7 +118,7 @@ namespace Rebellion
                             if (hitBoController == null) break;
 
                             var hitModelCmp = hitBoController.ModelCmp;
-                            if (hitModelCmp.GetInstanceID() == gameObject.GetInstanceID()) continue;
+                            if (hitModelCmp.gameObject.GetInstanceID() == gameObject.GetInstanceID()) continue;
                             if (!campRelationPack.IsTargetType(controller.Data, hitModelCmp.Controller.Data)) continue;
 
                             canView = unitController == hitModelCmp.Controller;
@@ -146,7 +146,7 @@ namespace Rebellion
                                 if (hitBoController == null) break;
 
                                 var hitModelCmp = hitBoController.ModelCmp;
-                                if (hitModelCmp.GetInstanceID() == gameObject.GetInstanceID()) continue;
+                                if (hitModelCmp.gameObject.GetInstanceID() == gameObject.GetInstanceID()) continue;
                                 if (!campRelationPack.IsTargetType(controller.Data, hitModelCmp.Controller.Data)) continue;
 
                                 canView = unitController == hitModelCmp.Controller;
@@ -169,8 +169,7 @@ namespace Rebellion
                         findTarget = unitController;
 
                         float analysisDistance = cachedMainHitDistance;
-                        if (analysisDistance < minDistance)
-                            minDistance = analysisDistance;
+                        minDistance = analysisDistance;
                     }
                     else if (maxMonsterRarityType == monsterRarityType)
                     {
@@ -198,7 +197,7 @@ namespace Rebellion
                         preferredTarget.GetOrAddComponent<ModeHolder>().Mode)
                     {
                         var vec = (preferredTarget.GetController().transform.position - transform.position).sqrMagnitude;
-                        if (vec < Radius * Radius)
+                        if (vec < Radius * Radius && !preferredTarget.HasStatus(UnitState2.InStealth))
                         {
                             findTarget = preferredTarget.GetController();
                         }
