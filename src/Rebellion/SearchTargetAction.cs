@@ -7,6 +7,16 @@ namespace Rebellion {
 		private int m_type = 0;
 		private float m_interval = 1.0f;
 		private float m_acc = 0f;
+		private AiAgent m_context;
+
+		private void OnFindTarget(Unit2 target) {
+			// A null target from the event does not finish the action.
+			if (target != null) {
+				if (m_context.Memory.OnDoFinish != null) {
+					m_context.Memory.OnDoFinish(m_context);
+				}
+			}
+		}
 
 		public override void Execute(AiAgent context, float dt) {
 
@@ -15,6 +25,11 @@ namespace Rebellion {
 		public override void SetActive(AiAgent context, bool isActive) {
 			base.SetActive(context, isActive);
 			context.Target.GetSceneComponent<AimTargetCmp>().SearchEnabled = isActive;
+			// Only the active action listens, with a single handler.
+			context.Target.GetSceneComponent<AimTargetCmp>().FindTargetEvent -= OnFindTarget;
+			if (isActive) {
+				context.Target.GetSceneComponent<AimTargetCmp>().FindTargetEvent += OnFindTarget;
+			}
 		}
 
 		/// <summary>
@@ -26,14 +41,7 @@ namespace Rebellion {
 			var aimTarget = context.Target.GetSceneComponent<AimTargetCmp>();
 			aimTarget.SearchEnabled = false;
 			aimTarget.SearchInterval = m_interval;
-			// A null target from the event does not finish the action.
-			aimTarget.FindTargetEvent += (target) => {
-				if (target != null) {
-					if (context.Memory.OnDoFinish != null) {
-						context.Memory.OnDoFinish(context);
-					}
-				}
-			};
+			m_context = context;
 		}
 
 		/// <summary>
