@@ -98,12 +98,12 @@ namespace Rebellion
             UnityEngine.Debug.LogError("OnClicked");
             Singleton<SoundManager>.Instance.PlaySound(9008, false);
             var kv = _viewModel.Ability;
-            var texture = kv["AbilityTexture"].Value;
+            var texture = kv["AbilityTexture"]?.Value;
             
             var tips = LocalizationManager.Translate(kv.Key + GameConfig.DescriptionSuffix);
             // The toast is parented to the enclosing canvas at the item's position, with its arrow
             // pointing up.
-            MessageToast.Create(GetComponentInParent<Canvas>().transform, tips, transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
+            _Message = MessageToast.Create(GetComponentInParent<Canvas>().transform, tips, transform.position, ArrowFrame.ArrowDirection.Up, 0.3f);
         }
 
         public void OnReleased()
