@@ -385,7 +385,7 @@ namespace Rebellion
                 buttonSelect.SetActive(true);
                 buttonUnlock.SetActive(false);
                 buttonSpecialUnlock.SetActive(false);
-                buttonUpgrade.SetActive(true);
+                buttonUpgrade.SetActive(mHeroData.Level > 0 && mHeroData.Level < GameConfig.ConfigInt02);
                 mGoPropertyPanel.SetActive(true);
                 mGoAbilityPanel.SetActive(true);
                 mGoButtonTry.SetActive(false);
@@ -509,10 +509,10 @@ namespace Rebellion
                 // dialog uses lastHero.Rank and appears 1.36 units above where that hero stood,
                 // while HeroEntity is read again inside the callbacks.
                 Unit2 lastHero = GameController.Instance.HeroEntity;
-                Vector3 heroPos = lastHero.GetController().transform.position;
                 UnitController monster = GameController.Instance.HeroEntity.GetController();
                 if (monster)
                 {
+                    Vector3 heroPos = monster.transform.position;
                     Vector2 monsterPos = monster.transform.position;
                     BasementController.Instance.SwitchHero(mHeroData.HeroId).OnComplete(delegate
                     {

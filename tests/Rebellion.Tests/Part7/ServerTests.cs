@@ -127,6 +127,28 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void TheHeroWindowOfTheChosenHeroAtTheTopLevelShowsNoUpgrade()
+        {
+            try
+            {
+                // Hero 10001, the one the basement starts with, at level 10, the top (GameConfig.ConfigInt02).
+                PlayerData player = GameSceneSetup.SignedIn();
+                Part7Account.Account.Heroes[10001] = GameConfig.ConfigInt02;
+                player.RequestUserInfo();
+                Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
+                Basement(player);
+
+                SelectHeroWindow window = TapHero(10001);
+                Assert.True(window.transform.Find("Panel/RightPanel/SelectButton").gameObject.activeSelf);
+                Assert.False(window.transform.Find("Panel/LeftPanel/UpgradeButton").gameObject.activeSelf);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
+        [Fact]
         public void AHeroUnlockTakesItsPriceFromTheHeroTable()
         {
             try
