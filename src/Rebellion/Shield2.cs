@@ -131,6 +131,7 @@ namespace Rebellion
             // Visibility switches at once by activating the child object.
             DOTween.Kill(GetInstanceID());
             m_Renderer.SetActive(true);
+            DOVirtual.DelayedCall(time, () => promise.Resolve()).SetId(GetInstanceID());
             return promise;
         }
 

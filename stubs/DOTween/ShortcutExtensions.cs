@@ -314,4 +314,14 @@ namespace DG.Tweening
             return DOTween.To(() => target.anchoredPosition, v => target.anchoredPosition = v, endValue, duration).Targeting(target);
         }
     }
+
+    /// <summary>A tween that only waits: its OnComplete fires after the delay.</summary>
+    public static class DOVirtual
+    {
+        public static Tween DelayedCall(float delay, TweenCallback callback)
+        {
+            float elapsed = 0f;
+            return DOTween.To(() => elapsed, x => elapsed = x, delay, delay).OnComplete(callback);
+        }
+    }
 }
