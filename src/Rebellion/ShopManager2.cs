@@ -47,7 +47,7 @@ namespace Rebellion
         /// </summary>
         public bool HasFreeItems()
         {
-            return dailyGoldOffer.RemainingClaims > 0 || dailyFreeBox.RemainingClaims > 0;
+            return (dailyGoldOffer != null && dailyGoldOffer.RemainingClaims > 0) || (dailyFreeBox != null && dailyFreeBox.RemainingClaims > 0);
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace Rebellion
                         List<HeroRecord> bns = null;
                         var playerModel = ModuleLocator.Get<PlayerData>();
                         bool isDispatchedGold = false;
-                        if (response.TryGetValue("data",out JsonData dataNode))
+                        if (savedBeanClass != null && response.TryGetValue("data",out JsonData dataNode))
                         {
                             // Boxes take their rewards from the reply data. Everything else is
                             // credited locally from the cached offer.
