@@ -246,6 +246,7 @@ namespace Rebellion
             if (endGo)
             {
                 TrashMan.despawnAfterDelay(endGo, 0.1f);
+                endGo = null;
             }
             TrashMan.despawnAfterDelay(gameObject, 0.1f);
             UnitController unitController = bossController.PlayerUnit;
