@@ -232,7 +232,7 @@ namespace Rebellion
                 {
                     if (Boss.Dead)
                     {
-                        for (int i = 0; i < monsters.Count; i++)
+                        for (int i = monsters.Count - 1; i >= 0; i--)
                         {
                             monsters[i].GetComponent<DeathComponent>().Die(null, null, true);
                         }
@@ -312,7 +312,7 @@ namespace Rebellion
                                 {
                                     phaseTimer = 0f;
                                     phaseIndex = 7;
-                                    promise.Resolve();
+                                    return true;
                                 }
                                 break;
                         }
@@ -793,12 +793,13 @@ namespace Rebellion
         public override void OnTakeDamage(Unit2 attacker, DamageInfo damage)
         {
             Health2 health = BossController.Health.UnitData;
-            // Death is requested before the phase checks, and the switch still runs afterwards in
-            // the same call.
+            // Death is requested before the phase checks, and the switch is then skipped in the
+            // same call.
             if (health.Current <= 0)
             {
                 BossController.GetComponent<DeathComponent>().Die(null, null, true);
             }
+            else
             switch (BossController.phase)
             {
                 case 0:
