@@ -164,6 +164,8 @@ namespace Rebellion
                         break;
                     case 3:
                         this.m_SfxForSkillDic[target.ItemId] = target;
+                        RegisterSfx(target, "_begin");
+                        RegisterSfx(target, "_loop");
                         RegisterSfx(target, "_split");
                         RegisterSfx(target, "_bounce");
                         RegisterSfx(target, "_pierce");
@@ -172,6 +174,8 @@ namespace Rebellion
                     case 10:
                         this.m_SfxForMonsterDic[target.ItemId] = target;
                         RegisterSfx(target, "_wake");
+                        RegisterIndexedSfx(target, "_attack_");
+                        RegisterIndexedSfx(target, "_death_");
                         RegisterSfx(target, "_attack");
                         RegisterSfx(target, "_death");
                         break;
@@ -185,6 +189,8 @@ namespace Rebellion
                         RegisterSfx(target, "_death");
                         RegisterSfx(target, "_ability");
                         RegisterSfx(target, "_reborn");
+                        RegisterIndexedSfx(target, "_death_");
+                        RegisterIndexedSfx(target, "_ability_");
                         break;
                     case 22:
                         this.m_SfxForStateDic[target.ItemId] = target;
@@ -216,6 +222,12 @@ namespace Rebellion
                 num++;
             }
             return num;
+        }
+
+        private void RegisterIndexedSfx(Entry entry, string suffix)
+        {
+            for (int i = 0; CountVariants(entry.Name + suffix + i) > 0; i++)
+                RegisterSfx(entry, suffix + i);
         }
 
         private void RegisterSfx(Entry entry, string suffix = null)
@@ -690,7 +702,7 @@ namespace Rebellion
             AudioClip clip = LoadConfigData(m_SfxNameBuilder.ToString());
             if (clip == null)
                 return null;
-            return m_GameAudio.PlaySfx(clip, position, 0f, true, false);
+            return m_GameAudio.PlaySfx(clip, position, 0f, false, false);
         }
 
         public UnityEngine.AudioSource PlayEntryAttached(int soundId, Vector3 position)
