@@ -297,7 +297,7 @@ public class SpiderManBoss : BossController
             // angle.
             if (UnityEngine.Random.Range(-1f, 1f) > 0f && Boss.PlayerUnit != null)
             {
-                Direction = Boss.PlayerUnit.transform.position - BossBody.transform.position;
+                Direction = ((Vector2) (Boss.PlayerUnit.transform.position - BossBody.transform.position)).normalized;
             }
             else
             {
@@ -339,6 +339,7 @@ public class SpiderManBoss : BossController
                 return;
             }
 
+            Boss.runPromise = null;
             Promise.Reject(new Exception("ability faield!"));
         }
     }
