@@ -83,7 +83,7 @@ namespace Rebellion
             // The physics body is created at the player's position as a 0.69-unit cube. WakeUp is
             // meant to run once, since every call creates another body and subscribes the handlers
             // again.
-            physicsBody = boss.PhysicsWorld.CreateRidgidBody(new Bounds(boss.PlayerUnit.transform.position + new Vector3(0, 0, 0), new Vector3(0.69f, 0.69f, 0.69f)), 0.34f, 1.0, 1.0);
+            physicsBody = boss.PhysicsWorld.CreateRidgidBody(new Bounds((boss.PlayerUnit ? boss.PlayerUnit.transform.position : transform.position) + new Vector3(0, 0, 0), new Vector3(0.69f, 0.69f, 0.69f)), 0.34f, 1.0, 1.0);
             collisionBody = boss.PhysicsWorld.AddCollisionBody(physicsBody, true);
             if (boss.PlayerUnit)
             {
@@ -238,7 +238,7 @@ namespace Rebellion
 
             // The count is raised before the animation plays and is lowered only by OnSpiderDied.
             // Its value therefore covers casts still in progress.
-            spiderCount += 3;
+            spiderCount += 2;
             var count = 0;
             SpineModel.PlayAnimationWithEvent("attack5",
                     () =>
