@@ -480,6 +480,8 @@ namespace Rebellion {
                     // position1 is in the parent's local space (FastMove compares it with
                     // localPosition), so the parent position is added to get a world launch point.
                     this.CreateSpider(Unit.Controller.Data, emptyPoint.Value, (Vector2)this.transform.parent.position + _spiderQueenController.position1);
+                } else if (_spiderCount > 0) {
+                    _spiderCount--;
                 }
             }
             
@@ -510,7 +512,9 @@ namespace Rebellion {
                     TrashMan.despawnAfterDelay(fullNamePrefab, 3);
                     giantSpider.GetComponent<ModelSpineCmp>().PlayAnimation("dan", true, true);
                     Singleton<SoundManager>.Instance.PlayThrottled(57007, transform.position, false);
+                    _pendingEggs++;
                     StartCoroutine(CoroutineExtensions.YieldDelay(this, 10f, () => {
+                        _pendingEggs--;
                         // After 10 seconds the egg hatches only if the creep still exists and its
                         // Data.IsActive is false.
                         if (giantSpider != null && !giantSpider.Data.IsActive)
@@ -530,7 +534,7 @@ namespace Rebellion {
                                 UnitKind.Creep,
                                 false
                             );
-                            // The count drops only when the hatched creep dies, and it never goes
+                            // The count drops when the hatched creep dies, and it never goes
                             // below zero.
                             MonsterSpider.GetComponent<DeathComponent>().Died += killer => {
                                 if (_spiderCount > 0) {
@@ -538,6 +542,8 @@ namespace Rebellion {
                                 }
                             };
                         });
+                        } else if (_spiderCount > 0) {
+                            _spiderCount--;
                         }
                     }));
                 });
@@ -690,6 +696,7 @@ namespace Rebellion {
         }
         
         private int _spiderCount = 0;
+        private int _pendingEggs = 0;
         public int maxSpider = 3;
 
         public IPromise2 Ability7() {
@@ -991,6 +998,8 @@ namespace Rebellion {
             SpineModel.StopAnimation();
             // Clearing this lets Ability3 start the summon loop again after a Stop.
             _summoning = false;
+            _spiderCount = Mathf.Max(0, _spiderCount - _pendingEggs);
+            _pendingEggs = 0;
 
             rigidbody2D.velocity = Vector2.zero;
             Idle();
@@ -1025,13 +1034,13 @@ namespace Rebellion {
         /// <param name="source"></param>
         public override void OnTakeDamage(Unit2 attacker, DamageInfo source) {
             Health2 healthCmp = _spiderQueenController.Health.UnitData;
-            // This check runs before the phase clamp below, and the clamp can still raise Current
-            // afterwards.
+            // This check runs before the phase clamp below, and the clamp is skipped once Current
+            // is zero or below.
             if (healthCmp.Current <= 0) {
                 _spiderQueenController.GetComponent<DeathComponent>().Die(null, null, true);
             }
             
-            switch (_spiderQueenController.phase) {
+            switch (healthCmp.Current > 0 ? _spiderQueenController.phase : -1) {
                 case 0:
                     // Clamping health to the threshold stops one large hit from skipping a phase.
                     // With Max 1000, phase 0 holds near 840, phase 1 near 670 and phase 2 near
