@@ -82,7 +82,7 @@ namespace Rebellion
                 requestState = GetState(transitionState);
                 // CanEnter runs before the current state exits, and states copy their payload
                 // here. The payload is kept even if the transition is later refused.
-                if (requestState.CanEnter(m_currState, inEvent, eventData))
+                if (requestState != null && requestState.CanEnter(m_currState, inEvent, eventData))
                 {
                     m_currState.TryExit();
                     m_currState = requestState;
