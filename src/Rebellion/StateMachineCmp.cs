@@ -32,10 +32,12 @@ namespace Rebellion
 
         public void Init(Unit2 unit)
         {
+            bool rebuild = _machine == null || _unit != unit
+                || (unit.Kind == UnitKind2.Hero && _movementMachine == null);
             _unit = unit;
-            // The machines are built only on the first Init. Later calls replace _unit and restart
-            // the existing machines, but the states are not rebuilt for the new unit.
-            if (_machine == null)
+            // The machines are built on the first Init and rebuilt when a different unit (or a hero
+            // without a movement machine) is passed. Other calls restart the existing machines.
+            if (rebuild)
             {
                 BuildStateMachine(unit);
                 if (_unit.Kind == UnitKind2.Hero)
