@@ -41,5 +41,6 @@ namespace Rebellion
         EnterHardChapter4,
         NormalRoadChapterUpper1,
         HardRoadChapterUpper1,
+        EnterNormalChapter4,
     }
 }

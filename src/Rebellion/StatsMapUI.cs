@@ -17,7 +17,7 @@ namespace Rebellion
 				StatType2.EnterNormalChapter1,
 				StatType2.EnterNormalChapter2,
 				StatType2.EnterNormalChapter3,
-				StatType2.EnterHardChapter4,
+				StatType2.EnterNormalChapter4,
 				StatType2.EnterHardChapter1,
 				StatType2.EnterHardChapter2,
 				StatType2.EnterHardChapter3,
