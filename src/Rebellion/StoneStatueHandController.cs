@@ -475,17 +475,18 @@ namespace Rebellion
 
 		private Tweener EndShadow(float targetY)
 		{
-			// Contact damage is raised when EndShadow is called, which happens while the hop
-			// sequence is built, not when the drop starts. The OnComplete below sets it back to 0
-			// after the first drop lands.
+			// Contact damage is raised when the drop starts. The OnComplete below sets it back
+			// to 0 when the drop lands.
 			ContactDamage2 contactDamage = Unit.Controller.Data.FindComponent<ContactDamage2>();
-			contactDamage.Value = 4;
 			float shadowHeight = 3f;
 			float shadowTime = 0.2f;
 
 			// The drop waits 0.3 s and takes 0.2 s, then fires pattern 0 downward and shakes the
 			// camera.
-			Tweener shadowTweener = transform.DOMoveY(targetY, shadowTime, false).SetId(GetInstanceID()).SetDelay(0.3f).OnComplete(() =>
+			Tweener shadowTweener = transform.DOMoveY(targetY, shadowTime, false).SetId(GetInstanceID()).SetDelay(0.3f).OnStart(() =>
+				{
+					contactDamage.Value = 4;
+				}).OnComplete(() =>
 				{
 					m_DanmakuCmp.SetDirect(0, Vector2.down);
 					m_DanmakuCmp.Play(0);
@@ -694,7 +695,7 @@ namespace Rebellion
 			var move1 = transform.DOMove(end_position, time2).SetEase(Ease.Linear).SetId(GetInstanceID());
 			var move2 = transform.DOMove(OriginPosition, Vector2.Distance(end_position, OriginPosition) / MoveSpeed).SetId(GetInstanceID());
 
-			Sequence sequence = DOTween.Sequence();
+			Sequence sequence = DOTween.Sequence().SetId(GetInstanceID());
 
 			sequence.Append(tempMove);
 			sequence.AppendCallback(() =>
