@@ -499,6 +499,7 @@ namespace Rebellion
             else
             {
                 StartPlayRain();
+                promise.Resolve();
             }
             return promise;
         }
@@ -945,7 +946,7 @@ namespace Rebellion
                 StopCoroutine(movement);
             }
 
-            StartCoroutine(CoroutineExtensions.YieldDelay(this, ur, delegate
+            movement = StartCoroutine(CoroutineExtensions.YieldDelay(this, ur, delegate
             {
                 Idle(showAnime);
                 promise.Resolve();
