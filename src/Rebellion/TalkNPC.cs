@@ -45,6 +45,8 @@ namespace Rebellion
                 {
 
                     _candidates.Clear();
+                    if (talk.Length == 1)
+                        _lastTalkIndex = -1;
                     // The previous line is left out of the pool. With 4 lines and the last shown
                     // 2, the candidates are 0, 1 and 3.
                     int size = (_lastTalkIndex >= 0 && _lastTalkIndex < talk.Length) ? talk.Length - 1 : talk.Length;
