@@ -279,6 +279,7 @@ namespace Rebellion
                 }
                 else
                 {
+                    laserPoints.Remove(cell);
                     traps[cell] = trap;
                 }
             }
