@@ -474,6 +474,7 @@ namespace Rebellion
 
         public void RemoveModifierByNameAndAbilityAndCaster(string name, Abilities.Ability3 ability, Unit2 caster)
         {
+            List<Abilities.Ability2> released = new List<Abilities.Ability2>();
             BitSet properties = BitSet.Zero;
             UnitState2 immunities = UnitState2.None;
             Abilities.AbilityAttribute attributes = Abilities.AbilityAttribute.None;
@@ -490,6 +491,7 @@ namespace Rebellion
                         immunities |= CollectImmunities(modifier);
                         attributes |= modifier.CurrentAttributes;
                         modifier.Remove(false);
+                        released.Add(modifier);
 
                         return true;
                     }
@@ -507,7 +509,8 @@ namespace Rebellion
                     if (modifier.GetCaster() == caster &&
                         string.Equals(modifier.AbilityKey, name, StringComparison.OrdinalIgnoreCase))
                     {
-                        modifier.Remove(false);
+                        if (!released.Contains(modifier))
+                            modifier.Remove(false);
 
                         return true;
                     }
@@ -805,12 +808,14 @@ namespace Rebellion
 
         public void Clear()
         {
-            // Each modifier is released while the list is still full. The lists are emptied only
-            // afterwards.
-            modifiers.ForEach(x => { ReleaseModifier(x); });
+            // The lists are emptied first, then each modifier is released so the refreshes see no
+            // active modifiers.
+            List<Abilities.Ability2> released = new List<Abilities.Ability2>(modifiers);
 
             modifiers.Clear();
             ordinalModifiers.Clear();
+
+            released.ForEach(x => { ReleaseModifier(x); });
 
         }
 
