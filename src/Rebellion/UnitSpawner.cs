@@ -128,6 +128,7 @@ namespace Rebellion
                         unit.SetUnit(id, group);
                     }
                     var ctrl = go.GetComponent<UnitController>();
+                    ctrl.bornPos = pos;
                     DeathComponent ds = go.GetComponent<DeathComponent>();
                     if (ds)
                     {
