@@ -283,6 +283,7 @@ namespace Rebellion
             {
                 // Ammo follows the same 1-based indexing and preview rule as Damage.
                 this.Ammo = (int)gun_data.Ammo[weapon.Level - 1];
+                this.ActiveAmmo = true;
                 ///技能等級提昇
                 if (!_upgraded && weapon.Level < GameConfig.ConfigInt07)
                 {
@@ -307,6 +308,7 @@ namespace Rebellion
                 this.ActiveIntervalUp = false;
 
                 this.Accurate = gun_data.DriftAngle;
+                this.ActiveAccurate = true;
                 this.ActiveAccurateUp = false;
             }
             else
@@ -338,7 +340,6 @@ namespace Rebellion
             }
 
             // 升級武器
-            _weapon.SlotCount++;
             var player = _currentHero.GetComponent<HeroWeaponCmp>();
             var m = player.GetComponent<GoldCmp>();
             // The price depends on the current chapter and region.
@@ -355,6 +356,7 @@ namespace Rebellion
                 _errMsgText.text = LocalizationManager.Translate("gold_not_enough") + $"<color='#ff0000'>{gold}</color>";
                 return;
             }
+            _weapon.SlotCount++;
             // Guns below their JunkQuality are flushed up to that quality before the new slot is
             // rolled.
             if (_weapon is GunItem changeWeapon2)
