@@ -258,6 +258,7 @@ namespace Rebellion
             if (gun_data != null)
             {
                 this.Ammo = (int)gun_data.Ammo[weapon.Level - 1];
+                this.ActiveAmmo = true;
                 ///技能等級提昇
                 if (!_upgraded)
                 {
@@ -283,6 +284,7 @@ namespace Rebellion
                 this.ActiveIntervalUp = false;
 
                 this.Accurate = gun_data.DriftAngle;
+                this.ActiveAccurate = true;
                 this.ActiveAccurateUp = false;
             }
             else
