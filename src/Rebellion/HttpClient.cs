@@ -137,21 +137,7 @@ namespace Rebellion{
                         rejected(new ApplicationException(www.error));
                     }
                     else {
-                        JsonData jsonData;
-                        int code;
-                        try {
-                            jsonData = JsonMapper.ToObject(www.downloadHandler.text);
-                            // The reply must carry an integer "error" field. A nonzero code shows a
-                            // toast, but the promise still resolves with the full JSON, so callers
-                            // must check the code themselves.
-                            code = (int)jsonData["error"];
-                        }
-                        catch (Exception e) {
-                            rejected(e);
-                            yield break;
-                        }
-                        ShowErrorToast(code);
-                        resolved(jsonData);
+                        SettleReply(www.downloadHandler.text, resolved, rejected);
                     }
                 }
                 finally {
@@ -246,18 +232,7 @@ namespace Rebellion{
                         rejected(new ApplicationException(www.error));
                     }
                     else {
-                        JsonData jsonData;
-                        int code;
-                        try {
-                            jsonData = JsonMapper.ToObject(www.downloadHandler.text);
-                            code = (int)jsonData["error"];
-                        }
-                        catch (Exception e) {
-                            rejected(e);
-                            yield break;
-                        }
-                        ShowErrorToast(code);
-                        resolved(jsonData);
+                        SettleReply(www.downloadHandler.text, resolved, rejected);
                     }
                 }
                 finally {
@@ -288,23 +263,32 @@ namespace Rebellion{
                     rejected(new ApplicationException(www.error));
                 }
                 else {
-                    JsonData jsonData;
-                    int code;
-                    try {
-                        jsonData = JsonMapper.ToObject(www.downloadHandler.text);
-                        code = (int)jsonData["error"];
-                    }
-                    catch (Exception e) {
-                        rejected(e);
-                        yield break;
-                    }
-                    ShowErrorToast(code);
-                    resolved(jsonData);
+                    SettleReply(www.downloadHandler.text, resolved, rejected);
                 }
             }
             finally {
                 www.Dispose();
             }
+        }
+
+        /// <summary>
+        /// The reply must be JSON with an integer "error" field, else the promise rejects. A nonzero
+        /// code shows a toast, but the promise still resolves with the full JSON, so callers must
+        /// check the code themselves.
+        /// </summary>
+        private void SettleReply(string text, Action<JsonData> resolved, Action<Exception> rejected) {
+            JsonData jsonData;
+            int code;
+            try {
+                jsonData = JsonMapper.ToObject(text);
+                code = (int)jsonData["error"];
+            }
+            catch (Exception e) {
+                rejected(e);
+                return;
+            }
+            ShowErrorToast(code);
+            resolved(jsonData);
         }
 
         /// <summary>
