@@ -75,7 +75,7 @@ namespace Rebellion
         void AttachWeapon(Sprite AttachSprite, string skinSlot, string skinKey)
 		{
             // A new material is created on every call.
-            var material = new Material(Shader.Find(DefaultStraightAlphaShader));
+            var material = new Material(Shader.Find(DefaultPMAShader));
             material.mainTexture = AttachSprite.texture;
             var attachment = AttachSprite.ToRegionAttachmentPMAClone(material);
 
