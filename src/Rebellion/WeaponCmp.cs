@@ -389,7 +389,7 @@ namespace Rebellion
                         // them resolves false.
                         Promise2<bool>.All(new IPromise<bool>[] { Spine.PlayAnimationWithEvent(animName, null, true, speed, false),
                             StartAttack(weaponController) })
-                            .Done((array) =>
+                            .Then((array) =>
                             {
                                 var ret = true;
                                 foreach (var baseRet in array)
@@ -402,6 +402,9 @@ namespace Rebellion
                                 }
 
                                 allPromise.Resolve(ret);
+                            }, (exception) =>
+                            {
+                                allPromise.Reject(exception);
                             });
                         promise = allPromise;
                     }
@@ -595,9 +598,9 @@ namespace Rebellion
 
         public float GetWeaponDamage(int slotIndex)
         {
-            if (Slots[0] == null)
+            if (Slots[slotIndex] == null)
                 return 0;
-            return Slots[0].Damage;
+            return Slots[slotIndex].Damage;
         }
 
         private void SetFlip(string bondName, bool isVisble)
