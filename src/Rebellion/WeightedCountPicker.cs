@@ -55,7 +55,7 @@ namespace Rebellion
             for (int i = 0; i < c; i++) result[i] = 1;
             int r = monsterCount - c;
 
-            if (r > 0)
+            if (c > 0 && r > 0)
             {
                 // E.g. 10 monsters in 3 slots give lower_limit 4, perCount 2 and dev 2/9.
                 int lower_limit = (monsterCount / 2) - 1;    // 每次分配的上限
