@@ -75,12 +75,12 @@ namespace Rebellion
             if (Dead || !IsAwake)
                 return;
 
-            // Only one Run at a time. Clearing runPromise when it resolves lets the next frame
-            // start a fresh loop with a new shuffle.
+            // Only one Run at a time. Clearing runPromise when it settles, resolved or rejected,
+            // lets the next frame start a fresh loop with a new shuffle.
             if (runPromise == null)
             {
                 runPromise = Run();
-                runPromise.Then(() =>
+                runPromise.Finally(() =>
                 {
                     runPromise = null;
                 });
@@ -99,7 +99,7 @@ namespace Rebellion
                 // a random heading.
                 if (Random.Range(-1f, 1f) > 0 && PlayerUnit)
                 {
-                    direction = PlayerUnit.transform.position - ab.transform.position;
+                    direction = ((Vector2)(PlayerUnit.transform.position - ab.transform.position)).normalized;
                 }
                 else
                 {
