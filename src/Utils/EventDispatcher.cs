@@ -24,7 +24,6 @@ namespace Utils
         private readonly Dictionary<EventKey, Delegate> listeners = new Dictionary<EventKey, Delegate>();
         private Dictionary<EventKey, Delegate> pendingChanges = new Dictionary<EventKey, Delegate>();
         private List<EventKey> emptyKeys = new List<EventKey>();
-        private object[] invokeArgs = new object[2];
 
         public void AddListener(EventKey key, Delegate listener)
         {
@@ -115,12 +114,11 @@ namespace Utils
             listeners.TryGetValue(key, out Delegate handlers);
             if (handlers != null)
             {
-                invokeArgs[0] = sender;
-                invokeArgs[1] = args;
+                object[] callArgs = new object[] { sender, args };
                 // Listeners run in order with (sender, args) and must take two parameters these
                 // values fit. A listener's exception arrives wrapped in TargetInvocationException,
                 // and the remaining listeners do not run.
-                handlers.DynamicInvoke(invokeArgs);
+                handlers.DynamicInvoke(callArgs);
             }
         }
 
