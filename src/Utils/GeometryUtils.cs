@@ -429,7 +429,7 @@ namespace Utils
             Vector2 rowSize = new Vector2((itemSize.x + spacing) * items.Length - spacing, itemSize.y);
             Vector2 start = anchorPosition - new Vector2(rowSize.x * rowPivot.x, rowSize.y * rowPivot.y);
 
-            Vector2 pivotDelta = itemPivot - rowPivot;
+            Vector2 pivotDelta = itemPivot;
             Vector2 pivotOffset = new Vector2(itemSize.x * pivotDelta.x, itemSize.y * pivotDelta.y);
 
             start += pivotOffset;

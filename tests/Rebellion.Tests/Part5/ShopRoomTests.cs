@@ -59,7 +59,7 @@ namespace Rebellion.Tests
 
         /// <summary>
         /// The ability room's and the ornament room's three item tables each hold a free pick-up (an item ability, an
-        /// ornament); the hero walks onto one, takes it with Action, and the hero has it.
+        /// ornament), set in a row centred on the room's item mark; the hero walks onto one, takes it with Action, and the hero has it.
         /// </summary>
         [Theory]
         [InlineData(MapCellType.Ability)]
@@ -71,6 +71,9 @@ namespace Rebellion.Tests
             ItemSlotTests.WalkTo(hero, room.WorldBounds.center);
             ItemTableController[] tables = room.Tilemap.GetComponentsInChildren<ItemTableController>();
             Assert.Equal(3, tables.Length);
+            MapItemMark marker = room.Tilemap.GetComponentInChildren<MapItemMark>();
+            Vector2 mark = marker.transform.localToWorldMatrix.MultiplyPoint3x4(marker.Point.center);
+            Assert.True(Vector2.Distance(tables[1].transform.position, mark) < 0.5f, "the row is centred on the room's item mark");
             int gold = hero.GetComponent<GoldCmp>().CurrentGold();
             var item = tables[0].PlacedItem.GetComponent<DropItemCmp>().Item;
             ItemSlotTests.WalkTo(hero, tables[0].PlacedItem.transform.position);
