@@ -11,6 +11,7 @@ namespace Utils
     {
         private static double spareGaussian;
         private static bool generateGaussian;
+        private static readonly System.Random gaussianRandom = new System.Random();
 
         #region List
 
@@ -188,7 +189,7 @@ namespace Utils
                 return spareGaussian * standardDeviation + mean;
             }
 
-            System.Random random = new System.Random();
+            System.Random random = gaussianRandom;
             double u1, u2;
 
             do
