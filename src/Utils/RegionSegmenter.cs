@@ -63,7 +63,9 @@ namespace Utils
                             }
                             else
                             {
-                                CloseRun(segment, column, row);
+                                RunSegment closedRun = CloseRun(segment, column, row);
+                                if (closedRun != null)
+                                    segments.Add(closedRun);
                             }
                         }//for
 
