@@ -15,8 +15,7 @@ namespace Utils
             get { return _group; }
             set
             {
-                _group = value;
-                SetSelectionGroup(_group, true);
+                SetSelectionGroup(value, true);
             }
         }
 
@@ -49,7 +48,7 @@ namespace Utils
                 _group = newGroup;
             }
 
-            // During OnDisable, enabled is already false, so the item is not registered again.
+            // During OnDisable, the item is no longer active, so it is not registered again.
             if (_group != null && IsActive())
             {
                 _group.RegisterSelection(this);
@@ -65,7 +64,7 @@ namespace Utils
 
         private bool IsActive()
         {
-            return enabled && gameObject.activeSelf;
+            return enabled && gameObject.activeInHierarchy;
         }
 
         public void Select()
@@ -93,7 +92,7 @@ namespace Utils
             Debug.Log("unselect " + name);
             _isOn = false;
 
-            if (_group != null && enabled && gameObject.activeSelf)
+            if (_group != null && IsActive())
             {
                 _group.NoitifySelected(this);
             }
