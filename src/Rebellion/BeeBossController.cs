@@ -103,15 +103,15 @@ namespace Rebellion
                 return;
             }
 
-            // A null promise means no loop is running. Done clears it so the next frame starts a
-            // fresh cycle.
+            // A null promise means no loop is running. Finally clears it, whether the loop ended
+            // or failed, so the next frame starts a fresh cycle; Done still reports a failure.
             if (skillCoroutine == null)
             {
                 skillCoroutine = Run();
-                skillCoroutine.Done(() =>
+                skillCoroutine.Finally(() =>
                 {
                     skillCoroutine = null;
-                });
+                }).Done();
             }
         }
 
