@@ -67,7 +67,7 @@ namespace Rebellion
             if (currentRun == null)
             {
                 currentRun = Run();
-                currentRun.IBJOBKOHHOD(ClearCurrentRun);
+                currentRun.Finally(ClearCurrentRun);
             }
         }
         public IPromise2 Run()
