@@ -256,10 +256,11 @@ public sealed class LuckyDrawUI : WindowBase
         // overwritten.
         var tempArray = new int[array.Length];
         var n = array.Length;
+        var random = new System.Random();
         for (var i = 0; i < array.Length; i++)
         {
             //随机数
-            var mIndex = new System.Random().Next(0, n);
+            var mIndex = random.Next(0, n);
             tempArray[i] = array[mIndex];
             for (var j = (int)mIndex; j < array.Length - 1; j++) array[j] = array[j + 1];
             n--;
