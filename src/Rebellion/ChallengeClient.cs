@@ -551,17 +551,7 @@ public class ChallengeClient : GameModule
                 else
                 {
                     //初始化
-                    var self = SelfEntry;
-                    _myScoreCache[day] = new UnitProfile()
-                    {
-                        Title = self.Title,
-                        Description = self.Description,
-                        Cost = self.Cost,
-                        Id = self.Id,
-                        Weight = self.Weight,
-                        Icon = self.Icon,
-                        MaxCount = self.MaxCount
-                    };
+                    _myScoreCache[day] = SelfEntry.Clone();
                     var _ = data["data"];
                     var _scores = _["scores"];
                     var length = _scores.Count;

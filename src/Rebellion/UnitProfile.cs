@@ -18,5 +18,10 @@ namespace Rebellion {
             return ((Slot > 0 && Slot <= 10) && (!IsDisabled));
         }
 
+        public UnitProfile Clone()
+        {
+            return (UnitProfile)MemberwiseClone();
+        }
+
     }
 }
