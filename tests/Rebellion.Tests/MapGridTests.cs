@@ -18,7 +18,7 @@ namespace Rebellion.Tests
     {
         private static string DataFolder([CallerFilePath] string callerPath = "")
         {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "..", "src", "Resources"));
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "src", "Resources"));
         }
 
         [Fact]

@@ -51,6 +51,6 @@ namespace Rebellion.Tests
         }
 
         static string DataFolder([CallerFilePath] string callerPath = "") =>
-            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "..", "src", "Resources"));
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "src", "Resources"));
     }
 }

@@ -14,7 +14,7 @@ namespace Rebellion.Tests
     {
         public static string Fresh([CallerFilePath] string callerPath = "")
         {
-            string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "..", "src", "Resources"));
+            string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "src", "Resources"));
             Environment.SetEnvironmentVariable("UNITY_DATA_PATH", resources);
             string persistent = Path.Combine(Path.GetTempPath(), "RebellionPart3Tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(persistent);
