@@ -75,11 +75,11 @@ namespace Rebellion.Tests
         public void FixedArithmeticIsExactOnBinaryFractions()
         {
             var a = Fixed.Create(2.5f);
-            Assert.Equal(Fixed.Create(5), Fixed.DCEMHCHKFGO(a, 2));
-            Assert.Equal(Fixed.FromNumber(1.25), Fixed.LFNPJCBMGOB(a, 2));
-            Assert.Equal(Fixed.FromNumber(0.5), Fixed.LHFBHKPLINE(a, Fixed.BJAFGEAIBCA(2)));
+            Assert.Equal(Fixed.Create(5), Fixed.Product(a, 2));
+            Assert.Equal(Fixed.FromNumber(1.25), Fixed.Quotient(a, 2));
+            Assert.Equal(Fixed.FromNumber(0.5), Fixed.Difference(a, Fixed.FromInteger(2)));
             Assert.Equal(Fixed.Create(3), Fixed.Sqrt(Fixed.Create(9)));
-            Assert.True(Fixed.GPCAPFOPCBO(a, 2) && Fixed.LOJDOAIHJCM(a, a) && !Fixed.LDAHDFDKLGJ(a, 2));
+            Assert.True(Fixed.GreaterThan(a, 2) && Fixed.NotGreater(a, a) && !Fixed.IsLess(a, 2));
             Assert.Equal(Fixed.Zero, Fixed.Sqrt(Fixed.Create(-4)));
         }
 

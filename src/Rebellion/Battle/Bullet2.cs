@@ -4,8 +4,8 @@ namespace Rebellion.Battle
 {
 	public class Bullet2 : Projectile
 	{
-		private Fixed flightTime = Fixed.BKAIDFANOBF;
-		private Fixed speed = Fixed.BKAIDFANOBF;
+		private Fixed flightTime = Fixed.ZeroValue;
+		private Fixed speed = Fixed.ZeroValue;
 		public override void Update()
 		{
 			base.Update();
@@ -17,7 +17,7 @@ namespace Rebellion.Battle
 			// Flight time comes from distance and speed. base.Launch has already run Configure, so
 			// speed is set by this point.
 			Fixed a = Vector32.Distance(from, to);
-			flightTime = Fixed.LFNPJCBMGOB(a, speed);
+			flightTime = Fixed.Quotient(a, speed);
 		}
 
 		public override void OnStart()
@@ -35,7 +35,7 @@ namespace Rebellion.Battle
 
 		public override void Configure()
 		{
-			speed = Fixed.BJAFGEAIBCA(10L);
+			speed = Fixed.FromInteger(10L);
 		}
 
 		private void OnArrive()

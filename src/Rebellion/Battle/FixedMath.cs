@@ -7,12 +7,12 @@ namespace Rebellion.Battle
 	{
 		public static Fixed Clamp(Fixed value, Fixed min, Fixed max)
 		{
-			if (Fixed.LDAHDFDKLGJ(value, min))
+			if (Fixed.IsLess(value, min))
 			{
 				value = min;
 			}
 
-			if (Fixed.GPCAPFOPCBO(value, max))
+			if (Fixed.GreaterThan(value, max))
 			{
 				value = max;
 			}
@@ -25,13 +25,13 @@ namespace Rebellion.Battle
 			// Squared distances avoid a square root: (0,0) to (3,4) gives 25, compared with 5 × 5
 			// = 25.
 			Fixed sqrDistance = Vector22.LengthSquared(Vector22.Subtract(first, second));
-			Fixed sqrLimit = Fixed.DCEMHCHKFGO(distance, distance);
-			return Fixed.LOJDOAIHJCM(sqrDistance, sqrLimit);
+			Fixed sqrLimit = Fixed.Product(distance, distance);
+			return Fixed.NotGreater(sqrDistance, sqrLimit);
 		}
 
 		public static bool Collides(CircleRange first, CircleRange second)
 		{
-			return IsWithinDistance(first.Center, second.Center, Fixed.CGGOAEGPNFP(first.Radius, second.Radius));
+			return IsWithinDistance(first.Center, second.Center, Fixed.Sum(first.Radius, second.Radius));
 		}
 
 		/// <summary>
@@ -46,7 +46,7 @@ namespace Rebellion.Battle
 		{
 			// Coarse test around the box centre first; a circle that fails it is reported as no
 			// hit.
-			if (!IsWithinDistance(circle.Center, area.Center, Fixed.CGGOAEGPNFP(circle.Radius, Fixed.CGGOAEGPNFP(area.HalfWidth, area.HalfHeight))))
+			if (!IsWithinDistance(circle.Center, area.Center, Fixed.Sum(circle.Radius, Fixed.Sum(area.HalfWidth, area.HalfHeight))))
 			{
 				return false;
 			}
@@ -59,11 +59,11 @@ namespace Rebellion.Battle
 			// Rotates the circle centre into the box's frame about the box centre, then tests as
 			// if unrotated.
 			Fixed rotation = area.Angle;
-			rotation = Fixed.EENGDLELFPG(rotation);
+			rotation = Fixed.Opposite(rotation);
 			var obAABB = circle;
 			var plrOBB = area;
 			obAABB.Center = Interpolate(circle.Center, area.Center, rotation);
-			plrOBB.Angle = Fixed.BKAIDFANOBF;
+			plrOBB.Angle = Fixed.ZeroValue;
 			return CollidesAxisAligned(obAABB, plrOBB);
 		}
 
@@ -84,18 +84,18 @@ namespace Rebellion.Battle
 
 		public static Vector22 Interpolate(Vector22 point, Vector22 pivot, Fixed angle)
 		{
-			Fixed xDir1 = Fixed.BICCJOPOEDE(angle);
-			Fixed yDir1 = Fixed.MFCLOJPIPNP(angle);
+			Fixed xDir1 = Fixed.Sin(angle);
+			Fixed yDir1 = Fixed.Cos(angle);
 			// x coordinate of rotated Center
-			Fixed x1 = Fixed.CGGOAEGPNFP(Fixed.LHFBHKPLINE(Fixed.DCEMHCHKFGO(yDir1, Fixed.LHFBHKPLINE(point.X, pivot.X)), Fixed.DCEMHCHKFGO(xDir1, Fixed.LHFBHKPLINE(point.Y, pivot.Y))), pivot.X);
+			Fixed x1 = Fixed.Sum(Fixed.Difference(Fixed.Product(yDir1, Fixed.Difference(point.X, pivot.X)), Fixed.Product(xDir1, Fixed.Difference(point.Y, pivot.Y))), pivot.X);
 			// y coordinate of rotated Center
-			Fixed y1 = Fixed.CGGOAEGPNFP(Fixed.CGGOAEGPNFP(Fixed.DCEMHCHKFGO(xDir1, Fixed.LHFBHKPLINE(point.X, pivot.X)), Fixed.DCEMHCHKFGO(yDir1, Fixed.LHFBHKPLINE(point.Y, pivot.Y))), pivot.Y);
+			Fixed y1 = Fixed.Sum(Fixed.Sum(Fixed.Product(xDir1, Fixed.Difference(point.X, pivot.X)), Fixed.Product(yDir1, Fixed.Difference(point.Y, pivot.Y))), pivot.Y);
 			return new Vector22(x1, y1);
 		}
 
 		public static bool Collides(AreaBounds first, AreaBounds second)
 		{
-			IsWithinDistance(first.Center, second.Center, Fixed.CGGOAEGPNFP(first.MinHalfExtent(), second.MinHalfExtent()));
+			IsWithinDistance(first.Center, second.Center, Fixed.Sum(first.MinHalfExtent(), second.MinHalfExtent()));
 			return false;
 		}
 	}

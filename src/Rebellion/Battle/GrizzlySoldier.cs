@@ -21,7 +21,7 @@ namespace Rebellion.Battle
 
 		public override void OnAttack()
 		{
-			ResetHealth(Fixed.BJAFGEAIBCA(200L));
+			ResetHealth(Fixed.FromInteger(200L));
 		}
 	}
 }

@@ -57,12 +57,12 @@ namespace Rebellion.Battle
 
 		public Fixed Range(Fixed min, Fixed max)
 		{
-			if (Fixed.GPCAPFOPCBO(min, max))
+			if (Fixed.GreaterThan(min, max))
 			{
 				throw new System.ArgumentOutOfRangeException("minValue", string.Format("'{0}' can not be greater than '{1}'", (object)min, (object)max));
 			}
-			uint num = (uint) (max.HDBNHKIEPKM - min.HDBNHKIEPKM);
-			return Fixed.DLHGKIAKPJG(Next(num) + min.HDBNHKIEPKM);
+			uint num = (uint) (max.RawValue - min.RawValue);
+			return Fixed.FromRaw(Next(num) + min.RawValue);
 		}
 	}//랜덤을 이런식으로 돌릴수 있단다.
 }

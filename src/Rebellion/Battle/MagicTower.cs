@@ -30,9 +30,9 @@ namespace Rebellion.Battle
 		public override void OnAttack()
 		{
 			// SellPrice is also the cooldown duration that AttackState passes on.
-			SetArmor(Fixed.BJAFGEAIBCA(50L));
-			AttackRange = Fixed.CGGOAEGPNFP(Fixed.BJAFGEAIBCA(6L), GameState.Random.Range(1, 3));
-			SellPrice = Fixed.BJAFGEAIBCA(1L);
+			SetArmor(Fixed.FromInteger(50L));
+			AttackRange = Fixed.Sum(Fixed.FromInteger(6L), GameState.Random.Range(1, 3));
+			SellPrice = Fixed.FromInteger(1L);
 		}
 	}
 }

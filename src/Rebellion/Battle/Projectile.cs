@@ -61,6 +61,6 @@ namespace Rebellion.Battle
 		{
 		}
 
-		protected Fixed Damage = Fixed.BKAIDFANOBF;
+		protected Fixed Damage = Fixed.ZeroValue;
 	}
 }

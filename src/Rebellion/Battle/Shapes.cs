@@ -31,7 +31,7 @@ namespace Rebellion.Battle
 
         public Fixed MinHalfExtent()
         {
-            return Fixed.LDAHDFDKLGJ(HalfWidth, HalfHeight) ? HalfWidth : HalfHeight;
+            return Fixed.IsLess(HalfWidth, HalfHeight) ? HalfWidth : HalfHeight;
         }
 
         public bool IsRotated()
@@ -44,8 +44,8 @@ namespace Rebellion.Battle
         /// </summary>
         public bool Contains(Vector22 point)
         {
-            return Fixed.NotLess(point.X, MinX) && Fixed.LOJDOAIHJCM(point.X, MaxX)
-                && Fixed.NotLess(point.Y, MinY) && Fixed.LOJDOAIHJCM(point.Y, MaxY);
+            return Fixed.NotLess(point.X, MinX) && Fixed.NotGreater(point.X, MaxX)
+                && Fixed.NotLess(point.Y, MinY) && Fixed.NotGreater(point.Y, MaxY);
         }
     }
 }

@@ -42,9 +42,9 @@ namespace Rebellion.Battle
 				Soldier2 a = GameState.Soldiers[i];
 				Fixed b = Vector32.Distance(Unit.DefaultPose, a.DefaultPose);
 				DistanceLog += b.ToString() + ",";
-				if (Fixed.LOJDOAIHJCM(b, Unit.AttackRange))
+				if (Fixed.NotGreater(b, Unit.AttackRange))
 				{
-					AccumulatedDistance = Fixed.CGGOAEGPNFP(AccumulatedDistance, b);
+					AccumulatedDistance = Fixed.Sum(AccumulatedDistance, b);
 					Unit.Parent = a;
 					Unit.AddDeathListener(a);
 					a.AddDependent(Unit);

@@ -45,7 +45,7 @@ namespace Rebellion.Battle
 		/// </summary>
 		private void CheckTargetOutOfRange()
 		{
-			if (Parent != null && Fixed.GPCAPFOPCBO(Vector32.Distance(DefaultPose, Parent.DefaultPose), AttackRange))
+			if (Parent != null && Fixed.GreaterThan(Vector32.Distance(DefaultPose, Parent.DefaultPose), AttackRange))
 			{
 				SetStateImmediate(StateId.TowerStandState);
 			}

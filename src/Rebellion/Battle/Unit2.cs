@@ -193,7 +193,7 @@ namespace Rebellion.Battle
         public void TakeDamage(Fixed damage, bool critical)
         {
             health = Fixed.Subtract(health, damage);
-            if (Fixed.LOJDOAIHJCM(health, Fixed.Zero))
+            if (Fixed.NotGreater(health, Fixed.Zero))
             {
                 IsDead = true;
             }
