@@ -176,7 +176,7 @@ namespace Common.Mathematics.LinearAlgebra {
 			// their directions count.
 			Vector3d v1 = from.Normalized;
 			Vector3d v2 = to.Normalized;
-			double d = 1.0 + Vector3d.EAKODGMBLDI(v1,v2);
+			double d = 1.0 + Vector3d.DotProduct(v1,v2);
 
 			double s;
 			// Below this threshold 2 * s would be near zero and the division below would blow up,
@@ -210,7 +210,7 @@ namespace Common.Mathematics.LinearAlgebra {
 				// W = sqrt(d / 2). For example, d = 1 gives W = 0.7071.
 				s = Math.Sqrt(0.5 * d);
 
-			    Vector3d c = Vector3d.LFNPJCBMGOB(v1.BLGJECKNFDD(v2), 2 * s);
+			    Vector3d c = Vector3d.Quotient(v1.CrossProduct(v2), 2 * s);
 				X = c.x;
 				Y = c.y;
 				Z = c.z;

@@ -58,15 +58,15 @@ namespace Common.Mathematics.LinearAlgebra
         public static Vector3d Divide(Vector3d a, double s) => a / s;
 
         /// <summary>The vector divided by s.</summary>
-        public static Vector3d LFNPJCBMGOB(Vector3d a, double s) => a / s;
+        public static Vector3d Quotient(Vector3d a, double s) => a / s;
 
         public static double Dot(Vector3d a, Vector3d b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
-        public static double EAKODGMBLDI(Vector3d a, Vector3d b) => Dot(a, b);
+        public static double DotProduct(Vector3d a, Vector3d b) => Dot(a, b);
 
         public Vector3d Cross(Vector3d v) => new Vector3d(y * v.z - z * v.y, z * v.x - x * v.z, x * v.y - y * v.x);
 
-        public Vector3d BLGJECKNFDD(Vector3d v) => Cross(v);
+        public Vector3d CrossProduct(Vector3d v) => Cross(v);
 
         public double this[int i]
         {
