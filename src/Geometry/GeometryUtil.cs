@@ -39,7 +39,7 @@ namespace Geometry
 
         public static ClosestPointResult ClosestPoint(LineSegment segment, Vector2 point)
         {
-            return ClosestPoint(segment.AHPIGLGFECM, segment.JFCOFMLFCBC, point);
+            return ClosestPoint(segment.StartPoint, segment.EndPoint, point);
         }
 
         public static ClosestPointResult ClosestPoint(Vector2 a, Vector2 b, Vector2 point)
@@ -50,7 +50,7 @@ namespace Geometry
 
         public static Vector2 ClosestPointOnSegment(LineSegment segment, Vector2 point)
         {
-            return ClosestPointOnSegment(segment.AHPIGLGFECM, segment.JFCOFMLFCBC, point);
+            return ClosestPointOnSegment(segment.StartPoint, segment.EndPoint, point);
         }
 
         /// <summary>
@@ -186,12 +186,12 @@ namespace Geometry
 
         /// <summary>
         /// Returns 1 with one point, or 0 with null points for distinct parallel lines. For the
-        /// same line it returns -1, with points holding line1's AHPIGLGFECM and JFCOFMLFCBC.
+        /// same line it returns -1, with points holding line1's FirstPoint and SecondPoint.
         /// </summary>
         public static int IntersectLines(Line line1, Line line2, out Vector2[] points)
         {
-            var v1 = line1.JFCOFMLFCBC - line1.AHPIGLGFECM;
-            var v2 = line2.JFCOFMLFCBC - line2.AHPIGLGFECM;
+            var v1 = line1.SecondPoint - line1.FirstPoint;
+            var v2 = line2.SecondPoint - line2.FirstPoint;
 
             // A cross product of the direction vectors near zero means the lines are parallel. The
             // tolerance is absolute, so it also scales with the length of v1 and v2.
@@ -199,10 +199,10 @@ namespace Geometry
             {
                 // Parallel lines coincide when a point of line2 lies on line1, which shows as a
                 // zero cross product with v1.
-                var v01 = line2.JFCOFMLFCBC - line1.AHPIGLGFECM;
+                var v01 = line2.SecondPoint - line1.FirstPoint;
                 if (ApproximatelyEqual(v1.x * v01.y - v1.y * v01.x, 0))
                 {
-                    points = new Vector2[] { line1.AHPIGLGFECM, line1.JFCOFMLFCBC };
+                    points = new Vector2[] { line1.FirstPoint, line1.SecondPoint };
                     return -1;
                 }
                 else
@@ -217,22 +217,22 @@ namespace Geometry
                 // or v2.x is never used as a divisor.
                 if (ApproximatelyEqual(v1.x, 0))
                 {
-                    var p = new Vector2(line1.AHPIGLGFECM.x, line2.AHPIGLGFECM.y - (v2.y * (line2.AHPIGLGFECM.x - line1.AHPIGLGFECM.x)) / v2.x);
+                    var p = new Vector2(line1.FirstPoint.x, line2.FirstPoint.y - (v2.y * (line2.FirstPoint.x - line1.FirstPoint.x)) / v2.x);
                     points = new Vector2[] { p };
                 }
                 else if (ApproximatelyEqual(v1.y, 0))
                 {
-                    var p = new Vector2(line2.AHPIGLGFECM.x - (v2.x * (line2.AHPIGLGFECM.y - line1.AHPIGLGFECM.y)) / v2.y, line1.AHPIGLGFECM.y);
+                    var p = new Vector2(line2.FirstPoint.x - (v2.x * (line2.FirstPoint.y - line1.FirstPoint.y)) / v2.y, line1.FirstPoint.y);
                     points = new Vector2[] { p };
                 }
                 else if (ApproximatelyEqual(v2.x, 0))
                 {
-                    var p = new Vector2(line2.AHPIGLGFECM.x, line1.AHPIGLGFECM.y - (v1.y * (line1.AHPIGLGFECM.x - line2.AHPIGLGFECM.x)) / v1.x);
+                    var p = new Vector2(line2.FirstPoint.x, line1.FirstPoint.y - (v1.y * (line1.FirstPoint.x - line2.FirstPoint.x)) / v1.x);
                     points = new Vector2[] { p };
                 }
                 else if (ApproximatelyEqual(v2.y, 0))
                 {
-                    var p = new Vector2(line1.AHPIGLGFECM.x - (v1.x * (line1.AHPIGLGFECM.y - line2.AHPIGLGFECM.y)) / v1.y, line2.AHPIGLGFECM.y);
+                    var p = new Vector2(line1.FirstPoint.x - (v1.x * (line1.FirstPoint.y - line2.FirstPoint.y)) / v1.y, line2.FirstPoint.y);
                     points = new Vector2[] { p };
                 }
                 else
@@ -243,8 +243,8 @@ namespace Geometry
                     float slope1 = v1.y / v1.x;
                     float slope2 = v2.y / v2.x;
 
-                    float intercept1 = line1.AHPIGLGFECM.y - slope1 * line1.AHPIGLGFECM.x;
-                    float p_x = (line2.AHPIGLGFECM.y - slope2 * line2.AHPIGLGFECM.x - intercept1) / (slope1 - slope2);
+                    float intercept1 = line1.FirstPoint.y - slope1 * line1.FirstPoint.x;
+                    float p_x = (line2.FirstPoint.y - slope2 * line2.FirstPoint.x - intercept1) / (slope1 - slope2);
                     float p_y = slope1 * p_x + intercept1;
 
                     var p = new Vector2(p_x, p_y);
@@ -262,13 +262,13 @@ namespace Geometry
         /// </summary>
         public static int IntersectLineSegment(Line line, LineSegment segment, out Vector2[] points)
         {
-            var l2 = new Line(segment.AHPIGLGFECM, segment.JFCOFMLFCBC);
+            var l2 = new Line(segment.StartPoint, segment.EndPoint);
             var t = IntersectLines(line, l2, out points);
             if (t == 0) { return t; }
             if (t == 1)
             {
-                MinMax(segment.AHPIGLGFECM.x, segment.JFCOFMLFCBC.x, out float x_min_min, out float x_max_max);
-                MinMax(segment.AHPIGLGFECM.y, segment.JFCOFMLFCBC.y, out float y_min_min, out float y_max_max);
+                MinMax(segment.StartPoint.x, segment.EndPoint.x, out float x_min_min, out float x_max_max);
+                MinMax(segment.StartPoint.y, segment.EndPoint.y, out float y_min_min, out float y_max_max);
 
                 var p = points[0];
 
@@ -282,7 +282,7 @@ namespace Geometry
             }
             else
             {
-                points = new Vector2[] { segment.AHPIGLGFECM, segment.JFCOFMLFCBC };
+                points = new Vector2[] { segment.StartPoint, segment.EndPoint };
                 return -1;
             }
 
@@ -294,11 +294,11 @@ namespace Geometry
         /// </summary>
         public static int IntersectSegments(LineSegment segment1, LineSegment segment2, out Vector2[] points)
         {
-            MinMax(segment1.AHPIGLGFECM.x, segment1.JFCOFMLFCBC.x, out float b_x_min, out float b_x_max);
-            MinMax(segment1.AHPIGLGFECM.y, segment1.JFCOFMLFCBC.y, out float b_y_min, out float b_y_max);
+            MinMax(segment1.StartPoint.x, segment1.EndPoint.x, out float b_x_min, out float b_x_max);
+            MinMax(segment1.StartPoint.y, segment1.EndPoint.y, out float b_y_min, out float b_y_max);
 
-            MinMax(segment2.AHPIGLGFECM.x, segment2.JFCOFMLFCBC.x, out float e_x_min, out float e_x_max);
-            MinMax(segment2.AHPIGLGFECM.y, segment2.JFCOFMLFCBC.y, out float e_y_min, out float e_y_max);
+            MinMax(segment2.StartPoint.x, segment2.EndPoint.x, out float e_x_min, out float e_x_max);
+            MinMax(segment2.StartPoint.y, segment2.EndPoint.y, out float e_y_min, out float e_y_max);
 
 
             // Disjoint bounding boxes cannot meet. Passing this test also guarantees the boxes
@@ -310,8 +310,8 @@ namespace Geometry
             }
             else
             {
-                var l1 = new Line(segment1.AHPIGLGFECM, segment1.JFCOFMLFCBC);
-                var l2 = new Line(segment2.AHPIGLGFECM, segment2.JFCOFMLFCBC);
+                var l1 = new Line(segment1.StartPoint, segment1.EndPoint);
+                var l2 = new Line(segment2.StartPoint, segment2.EndPoint);
 
                 var result = IntersectLines(l1, l2, out points);
                 if (result == 0) { return result; }
@@ -341,11 +341,11 @@ namespace Geometry
                     // between the second and third ends. Sort by y when segment1 is vertical,
                     // otherwise by x. Example: (0,0)-(1,1) with (0.5,0.5)-(2,2) sorts by x to 0,
                     // 0.5, 1, 2, giving (0.5,0.5)-(1,1).
-                    var lv = segment1.JFCOFMLFCBC - segment1.AHPIGLGFECM;
+                    var lv = segment1.EndPoint - segment1.StartPoint;
                     var pp = new Vector2[]
                     {
-                        segment1.AHPIGLGFECM,segment1.JFCOFMLFCBC,
-                        segment2.AHPIGLGFECM,segment2.JFCOFMLFCBC
+                        segment1.StartPoint,segment1.EndPoint,
+                        segment2.StartPoint,segment2.EndPoint
                     };
 
                     if (ApproximatelyEqual(lv.x, 0))

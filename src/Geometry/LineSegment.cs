@@ -3,44 +3,44 @@ using UnityEngine;
 namespace Geometry
 {
     /// <summary>
-    /// The segment between two points; AHPIGLGFECM is its start and JFCOFMLFCBC its end.
+    /// The segment between two points, from StartPoint to EndPoint.
     /// </summary>
     public struct LineSegment
     {
-        public Vector2 AHPIGLGFECM;
-        public Vector2 JFCOFMLFCBC;
+        public Vector2 StartPoint;
+        public Vector2 EndPoint;
 
         public LineSegment(Vector2 start, Vector2 end)
         {
-            AHPIGLGFECM = start;
-            JFCOFMLFCBC = end;
+            StartPoint = start;
+            EndPoint = end;
         }
 
         public Vector2 Start
         {
-            get { return AHPIGLGFECM; }
-            set { AHPIGLGFECM = value; }
+            get { return StartPoint; }
+            set { StartPoint = value; }
         }
 
         public Vector2 End
         {
-            get { return JFCOFMLFCBC; }
-            set { JFCOFMLFCBC = value; }
+            get { return EndPoint; }
+            set { EndPoint = value; }
         }
     }
 
     /// <summary>
-    /// The infinite line through two points, AHPIGLGFECM and JFCOFMLFCBC.
+    /// The infinite line through two points, FirstPoint and SecondPoint.
     /// </summary>
     public struct Line
     {
-        public Vector2 AHPIGLGFECM;
-        public Vector2 JFCOFMLFCBC;
+        public Vector2 FirstPoint;
+        public Vector2 SecondPoint;
 
         public Line(Vector2 first, Vector2 second)
         {
-            AHPIGLGFECM = first;
-            JFCOFMLFCBC = second;
+            FirstPoint = first;
+            SecondPoint = second;
         }
     }
 
