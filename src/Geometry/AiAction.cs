@@ -13,7 +13,7 @@ namespace Geometry
         /// <summary>
         /// Read by AiPlan on each tick: an active action is updated.
         /// </summary>
-        public bool EGMADHABMMB
+        public bool Active
         {
             get { return IsActive; }
         }
@@ -21,7 +21,7 @@ namespace Geometry
         /// <summary>
         /// Called by AiPlan on each tick; runs Update.
         /// </summary>
-        public void MCECOJBFBPE(AiAgent agent, float deltaTime)
+        public void Tick(AiAgent agent, float deltaTime)
         {
             Update(agent, deltaTime);
         }

@@ -65,9 +65,9 @@ namespace Geometry
         {
             for (int i = 0; i < this.Behaviours.Length; i++)
             {
-                if (this.Behaviours[i].EGMADHABMMB || agent.JustEntered)
+                if (this.Behaviours[i].Active || agent.JustEntered)
                 {
-                    this.Behaviours[i].MCECOJBFBPE(agent, deltaTime);
+                    this.Behaviours[i].Tick(agent, deltaTime);
                 }
             }
         }
