@@ -20,7 +20,7 @@ namespace Rebellion.Battle
 			if (a != null)
 			{
 				a.Render(0f);
-				a.HGPCJLOAEPA();
+				a.StartInterpolation();
 				GameState.Bullets.Add(a);
 			}
 		}

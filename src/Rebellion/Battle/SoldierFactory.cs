@@ -7,7 +7,7 @@ namespace Rebellion.Battle
 			Soldier2 a = new GrizzlySoldier();
 			// Once it is in Soldiers, every StandState update measures its distance.
 			GameState.Soldiers.Add(a);
-			a.HGPCJLOAEPA();
+			a.StartInterpolation();
 			return a;
 		}
 	}

@@ -48,7 +48,7 @@ namespace Rebellion.Battle
         /// <summary>
         /// Starts a moving unit's interpolation from where it stands.
         /// </summary>
-        public void HGPCJLOAEPA()
+        public void StartInterpolation()
         {
             StorePreviousState();
             RenderPose = DefaultPose;
