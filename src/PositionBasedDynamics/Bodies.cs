@@ -113,9 +113,9 @@ namespace PositionBasedDynamics.Bodies
     }
 
     /// <summary>RigidBody with the member names some callers use.</summary>
-    public class NFOMBEHLJHM : RigidBody
+    public class WorldRigidBody : RigidBody
     {
-        internal NFOMBEHLJHM(Vector3d[] positions, double particleRadius) : base(positions, particleRadius)
+        internal WorldRigidBody(Vector3d[] positions, double particleRadius) : base(positions, particleRadius)
         {
         }
 

@@ -37,9 +37,9 @@ namespace PositionBasedDynamics.Collisions
     }
 
     /// <summary>CollisionBody under the name some callers use.</summary>
-    public class HPCIFJBFBBC : CollisionBody
+    public class WorldCollisionBody : CollisionBody
     {
-        internal HPCIFJBFBBC(Body body, bool solid) : base(body, solid)
+        internal WorldCollisionBody(Body body, bool solid) : base(body, solid)
         {
         }
     }
@@ -62,7 +62,7 @@ namespace PositionBasedDynamics
         private readonly List<CollisionBody> collisionBodies = new List<CollisionBody>();
 
         /// <summary>A rigid body of particles radius apart filling bounds (one particle at least).</summary>
-        public NFOMBEHLJHM CreateRidgidBody(Bounds bounds, float radius, double mass, double stiffness)
+        public WorldRigidBody CreateRidgidBody(Bounds bounds, float radius, double mass, double stiffness)
         {
             double diameter = radius * 2.0;
             int nx = Mathf.Max(1, (int)(bounds.size.x / diameter));
@@ -79,14 +79,14 @@ namespace PositionBasedDynamics
                             bounds.min.y + (y + 0.5) * bounds.size.y / ny,
                             bounds.min.z + (z + 0.5) * bounds.size.z / nz);
                     }
-            var body = new NFOMBEHLJHM(positions, radius);
+            var body = new WorldRigidBody(positions, radius);
             AddBody(body);
             return body;
         }
 
-        public HPCIFJBFBBC AddCollisionBody(Body body, bool solid)
+        public WorldCollisionBody AddCollisionBody(Body body, bool solid)
         {
-            var collisionBody = new HPCIFJBFBBC(body, solid);
+            var collisionBody = new WorldCollisionBody(body, solid);
             collisionBodies.Add(collisionBody);
             return collisionBody;
         }

@@ -44,9 +44,9 @@ namespace Rebellion
 
         private SilkEmitter[] silkEmitters;
 
-        private NFOMBEHLJHM physicsBody;
+        private WorldRigidBody physicsBody;
 
-        private HPCIFJBFBBC collisionBody;
+        private WorldCollisionBody collisionBody;
 
         private AbilityCmp abilities;
 
