@@ -16,8 +16,8 @@ namespace Rebellion.Tests
         [Fact]
         public void AnItemAbilityComputesItsLevelExpressionAndReadsPlainValuesAsTheyAre()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(Vector3.zero);
+            BattleScene.Fresh();
+            var creep = BattleScene.SpawnCreep(Vector3.zero);
             var data = KVParser.KV1.Parse(
                 "\"orb\"\n{\n\t\"AbilityBehavior\"\t\"BEHAVIOR_PASSIVE\"\n\t\"AbilitySpecial\"\n\t{\n" +
                 "\t\t\"damage\"\t\"$ITEM_LEVEL*10+5\"\n\t\t\"radius\"\t\"12\"\n\t}\n}\n");

@@ -15,8 +15,8 @@ namespace Rebellion.Tests
         [Fact]
         public void ACreepAbilityIsAddedCastCooledDownAndReleased()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(Vector3.zero, UnitKind.Creep, 1002);
+            BattleScene.Fresh();
+            var creep = BattleScene.SpawnCreep(Vector3.zero, UnitKind.Creep, 1002);
             var abilities = creep.GetComponent<AbilityCmp>();
             var warcry = abilities.GetAbilityByName("warcry");
             Assert.NotNull(warcry);
@@ -39,11 +39,11 @@ namespace Rebellion.Tests
         [Fact]
         public void ATargetAbilityChecksTeamRangeAndItsCastLimit()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(Vector3.zero, UnitKind.Creep, 1002);
-            var friend = P4Scene.SpawnCreep(new Vector3(1, 0, 0));
-            var near = P4Scene.SpawnCreep(new Vector3(1.5f, 0, 0), UnitKind.Hero);
-            var far = P4Scene.SpawnCreep(new Vector3(6, 0, 0), UnitKind.Hero);
+            BattleScene.Fresh();
+            var creep = BattleScene.SpawnCreep(Vector3.zero, UnitKind.Creep, 1002);
+            var friend = BattleScene.SpawnCreep(new Vector3(1, 0, 0));
+            var near = BattleScene.SpawnCreep(new Vector3(1.5f, 0, 0), UnitKind.Hero);
+            var far = BattleScene.SpawnCreep(new Vector3(6, 0, 0), UnitKind.Hero);
             var strike = creep.GetComponent<AbilityCmp>().GetAbilityByName("strike");
             Assert.Same(strike, creep.GetComponent<AbilityCmp>().PrimaryAbility);
 

@@ -80,7 +80,7 @@ namespace Rebellion.Tests
                 Engine.RunFrames(10);
                 Assert.Equal(3, player.FindHeroById(10001).Level);
                 Assert.Equal(LocalizationManager.Translate("tips_insufficient_gold"), UnityEngine.Object.FindObjectOfType<Popup>().transform.Find("Panel/Message").GetComponent<Text>().text);
-                Assert.Equal(50, Part7Account.Account.Gold);
+                Assert.Equal(50, GuestAccount.Account.Gold);
             }
             finally
             {
@@ -120,7 +120,7 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => player.Diamond == 70, 10));
                 Tap(window, "Panel/LeftPanel/UnlockButton");
                 Assert.True(Engine.RunUntil(() => player.FindHeroById(10007).Level == 1, 30));
-                Assert.Equal(10, Part7Account.Account.Diamond);
+                Assert.Equal(10, GuestAccount.Account.Diamond);
                 Assert.True(window.Find("Panel/RightPanel/SelectButton").gameObject.activeSelf);
 
                 // Picked, the hero unlocked now has its speed bought with souls at the speed prop.
@@ -163,7 +163,7 @@ namespace Rebellion.Tests
                 list.GetChild(1).GetComponent<Toggle>().isOn = true;
                 Tap(window.transform, "Panel/PetInfo/SelectButton");
                 Assert.True(Engine.RunUntil(() => player.FindSelectedPet()?.HeroId == 3001, 30));
-                Assert.Equal(3001, Part7Account.Account.SelectedPet);
+                Assert.Equal(3001, GuestAccount.Account.SelectedPet);
                 Assert.Equal(3001, hero.GetComponent<HeroCmp>().HeroUnit.Rank);
                 Assert.True(window.transform.Find("Panel/PetInfo/UsedButton").gameObject.activeSelf);
 
@@ -175,7 +175,7 @@ namespace Rebellion.Tests
                 Assert.Equal(3001, player.FindSelectedPet().HeroId);
                 Tap(locked, "Locked/UnlockButton");
                 Assert.True(Engine.RunUntil(() => player.FindPetById(3002).Level == 1, 30));
-                Assert.Equal((800, 800), (player.Gold, Part7Account.Account.Gold));
+                Assert.Equal((800, 800), (player.Gold, GuestAccount.Account.Gold));
                 Assert.False(locked.Find("Locked").gameObject.activeSelf);
 
                 // Picked, the pet unlocked later has its life bought with souls at the life prop.
@@ -407,7 +407,7 @@ namespace Rebellion.Tests
             Engine.RunUntil(() => fetched, 10);
             if (prepare != null)
             {
-                prepare(Part7Account.Account);
+                prepare(GuestAccount.Account);
                 bool? again = null;
                 ModuleLocator.Get<LoginManager>().LoginAsGuest(ok => again = ok);
                 Engine.RunUntil(() => again.HasValue && player.IsAllDataLoaded(), 60);

@@ -10,7 +10,7 @@ namespace Rebellion.Tests
     public class BulletHitTests
     {
         // Creep 1001: the slime (creep/slime), 10 health, no armour.
-        private static UnitController Creep(Vector3 position, UnitKind team = UnitKind.Creep) => Part5World.Creep(1001, position, team);
+        private static UnitController Creep(Vector3 position, UnitKind team = UnitKind.Creep) => GameRun.Creep(1001, position, team);
 
         /// <summary>What a bullet touches of a unit: its body collider, tagged Unit.</summary>
         private static Collider2D Body(UnitController unit) => unit.transform.Find("Model/Body").GetComponent<Collider2D>();
@@ -20,7 +20,7 @@ namespace Rebellion.Tests
         private static BulletCmp Fire(int bulletId, Vector3 from, Vector2 direction, float damage)
         {
             UnitController spawned = Singleton<UnitSpawnRoot>.Instance.SpawnUnit("bullet/Bullet" + bulletId, bulletId, UnitKind.Hero, from);
-            spawned.Owner = Part5World.Hero.Data;
+            spawned.Owner = GameRun.Hero.Data;
             var bullet = spawned.GetComponent<BulletCmp>();
             bullet.Damage = damage;
             bullet.StartMoveBullet(direction);
@@ -30,7 +30,7 @@ namespace Rebellion.Tests
         [Fact]
         public void PlainBulletDamagesTheUnitItTouchesAndDies()
         {
-            Part5World.Run();
+            GameRun.Run();
             UnitController creep = Creep(new Vector3(2f, 0f, 0f));
             BulletCmp bullet = Fire(16137, Vector3.zero, Vector2.right, 4f);
 
@@ -45,7 +45,7 @@ namespace Rebellion.Tests
         [Fact]
         public void BulletPassesOverUnitsOfItsOwnTeam()
         {
-            Part5World.Run();
+            GameRun.Run();
             UnitController friend = Creep(new Vector3(2f, 0f, 0f), UnitKind.Hero);
             BulletCmp bullet = Fire(16137, Vector3.zero, Vector2.right, 4f);
 
@@ -57,7 +57,7 @@ namespace Rebellion.Tests
         [Fact]
         public void PiercingBulletHurtsEveryUnitItTouchesOnceAndFliesOn()
         {
-            Part5World.Run();
+            GameRun.Run();
             UnitController first = Creep(new Vector3(2f, 0f, 0f));
             UnitController second = Creep(new Vector3(4f, 0f, 0f));
             // Bullet 16101 has PierceType 2: it starts piercing.
@@ -78,7 +78,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ChainingBulletTurnsToTheNearestUnitNotYetHit()
         {
-            Part5World.Run();
+            GameRun.Run();
             UnitController first = Creep(new Vector3(2f, 0f, 0f));
             Creep(new Vector3(2f, 6f, 0f));
             UnitController near = Creep(new Vector3(2f, -3f, 0f));
@@ -111,7 +111,7 @@ namespace Rebellion.Tests
         [Fact]
         public void WallStopsAPlainBulletAndReflectsABouncingOne()
         {
-            Part5World.Run();
+            GameRun.Run();
             Collider2D wall = Wall(new Vector3(3f, 0f, 0f));
             BulletCmp plain = Fire(16137, new Vector3(2.4f, 0f, 0f), Vector2.right, 4f);
             BulletCmp bouncing = Fire(16137, new Vector3(2.4f, 0.5f, 0f), Vector2.right, 4f);
@@ -130,7 +130,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ExplodingBulletLeavesAHitEffectThatEndsAndGoesBackToItsPool()
         {
-            Part5World.Run();
+            GameRun.Run();
             Collider2D wall = Wall(new Vector3(3f, 0f, 0f));
             BulletCmp bullet = Fire(16150, new Vector3(2.4f, 0f, 0f), Vector2.right, 4f);
 

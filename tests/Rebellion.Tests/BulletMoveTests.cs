@@ -19,7 +19,7 @@ namespace Rebellion.Tests
         [Fact]
         public void LinearBulletFliesAtItsConfigSpeedAndDiesWhenItsRangeIsFlown()
         {
-            Part5World.Reset();
+            GameRun.Reset();
             // Row 16137 (the danmaku rings' plain bullet): speed 8, range 16, so it lives two seconds.
             BulletCmp bullet = Spawn("bullet/Bullet16137", 16137, Vector3.zero);
             bullet.StartMoveBullet(new Vector2(0f, 3f));
@@ -36,7 +36,7 @@ namespace Rebellion.Tests
         [Fact]
         public void SpeedChangeInFlightKeepsTheRangeLeftToFly()
         {
-            Part5World.Reset();
+            GameRun.Reset();
             BulletCmp bullet = Spawn("bullet/Bullet16137", 16137, Vector3.zero);
             bullet.StartMoveBullet(Vector2.right);
             Engine.RunFrames(60);
@@ -55,7 +55,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ParabolaStepsItsBodyEachFixedStepAlongItsArcAndLandsOnItsMark()
         {
-            Part5World.Reset();
+            GameRun.Reset();
             int steps = 0;
             System.Action count = () => steps++;
             Engine.OnFixedUpdate += count;

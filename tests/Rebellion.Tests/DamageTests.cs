@@ -10,9 +10,9 @@ namespace Rebellion.Tests
         [Fact]
         public void AHitTakesHealthAndALethalOneKillsAndTellsTheListeners()
         {
-            P4Scene.Fresh();
-            var attacker = P4Scene.SpawnCreep(new Vector3(0, 0, 0));
-            var victim = P4Scene.SpawnCreep(new Vector3(1, 0, 0));
+            BattleScene.Fresh();
+            var attacker = BattleScene.SpawnCreep(new Vector3(0, 0, 0));
+            var victim = BattleScene.SpawnCreep(new Vector3(1, 0, 0));
             var health = victim.Data.FindComponent<Health2>();
             var died = new List<Unit2>();
             victim.GetComponent<DeathComponent>().Died += died.Add;
@@ -33,9 +33,9 @@ namespace Rebellion.Tests
         [Fact]
         public void HeroArmourTakesTheHitBeforeHealthTemporaryArmourFirst()
         {
-            P4Scene.Fresh();
-            var hero = P4Scene.SpawnHero(Vector3.zero);
-            var creep = P4Scene.SpawnCreep(new Vector3(5, 0, 0));
+            BattleScene.Fresh();
+            var hero = BattleScene.SpawnHero(Vector3.zero);
+            var creep = BattleScene.SpawnCreep(new Vector3(5, 0, 0));
             var health = hero.Data.FindComponent<Health2>();
             var armour = hero.Data.FindComponent<ArmorStats>();
             var temporary = hero.Data.FindComponent<ArmorTempStats>();
@@ -71,9 +71,9 @@ namespace Rebellion.Tests
         [Fact]
         public void CritRollsOnTheHeroAndWeaponChanceAndTheCriticalStateForcesIt()
         {
-            P4Scene.Fresh();
-            var hero = P4Scene.SpawnHero(Vector3.zero);
-            var creep = P4Scene.SpawnCreep(new Vector3(5, 0, 0));
+            BattleScene.Fresh();
+            var hero = BattleScene.SpawnHero(Vector3.zero);
+            var creep = BattleScene.SpawnCreep(new Vector3(5, 0, 0));
             var crit = hero.GetComponent<CritCmp>();
             var stats = hero.Data.FindComponent<CritStats>();
             // The hero's 5 plus the pistol's 5.
@@ -104,9 +104,9 @@ namespace Rebellion.Tests
         [Fact]
         public void AnUndeadOrNoPopupHitLeavesOneHealthAndKillsNobody()
         {
-            P4Scene.Fresh();
-            var attacker = P4Scene.SpawnCreep(new Vector3(5, 0, 0), UnitKind.Hero);
-            var victim = P4Scene.SpawnCreep(Vector3.zero);
+            BattleScene.Fresh();
+            var attacker = BattleScene.SpawnCreep(new Vector3(5, 0, 0), UnitKind.Hero);
+            var victim = BattleScene.SpawnCreep(Vector3.zero);
             var health = victim.Data.FindComponent<Health2>();
             var killers = new List<Unit2>();
             victim.GetComponent<DeathComponent>().KilledBy += (unit, killer) => killers.Add(killer);

@@ -12,7 +12,7 @@ namespace Rebellion.Tests
         /// <summary>The bee boss of src/Resources (boss/BeeQueenBoss) placed in the run's first room: its body's emitters.</summary>
         private static DanmakuCmp Bee()
         {
-            Part5World.Run();
+            GameRun.Run();
             return BossScene.SpawnBee(new Vector3(3f, 2f, 0f)).GetComponentInChildren<DanmakuCmp>();
         }
 
@@ -38,7 +38,7 @@ namespace Rebellion.Tests
 
             danmaku.Play(0);
 
-            List<BulletCmp> bullets = Part5World.LiveBullets();
+            List<BulletCmp> bullets = GameRun.LiveBullets();
             Assert.Equal(8, bullets.Count);
             foreach (BulletCmp bullet in bullets)
             {
@@ -60,7 +60,7 @@ namespace Rebellion.Tests
 
             danmaku.Play(slot);
 
-            Assert.Equal(8, Part5World.LiveBullets().Count);
+            Assert.Equal(8, GameRun.LiveBullets().Count);
             Assert.Throws<System.ArgumentOutOfRangeException>(() => danmaku.Play(slot + 1));
         }
     }

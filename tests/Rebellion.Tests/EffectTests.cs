@@ -13,7 +13,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AHitEffectPlaysForItsDurationThenGoesBackToItsPoolAndReplaysWhenSpawnedAgain()
         {
-            Part5World.Run();
+            GameRun.Run();
             // As BulletExplosionCmp shows a hit: weapon/BulletHitCreepEffect of src/Resources from its pool, played once.
             const string path = "weapon/BulletHitCreepEffect";
             GameObject first = AssetBundleManager.GetRecycledGameObject(path, true);
@@ -38,7 +38,7 @@ namespace Rebellion.Tests
         [Fact]
         public void GhostKnifeRingSpreadsItsKnivesSpinsThemAndRescalesTheRing()
         {
-            Part5World.Run();
+            GameRun.Run();
             // The ring's root is built in code as the scientist boss builds its "FlyKnife1"; its knives are the mirror
             // bullets 16119 that it spawns from their row's prefab.
             var ring = new GameObject("FlyKnife1").AddComponent<GhostKnife>();

@@ -81,8 +81,8 @@ namespace Rebellion.Tests
         [Fact]
         public void WeightedTransitionsKeepOnlyNamedStatesAndAMissingDecisionAlwaysPasses()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(Vector3.zero);
+            BattleScene.Fresh();
+            var creep = BattleScene.SpawnCreep(Vector3.zero);
             var brain = creep.GetComponent<AiBrain>();
             brain.Text = new TextAsset(@"{ ""states"": [
                 { ""name"": ""Idle"", ""actions"": [ { ""name"": ""Idle"" } ],
@@ -106,8 +106,8 @@ namespace Rebellion.Tests
         [Fact]
         public void AChangeSpeedActionKeepsOneSpeedModifierOnWhileItsStateRuns()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(Vector3.zero);
+            BattleScene.Fresh();
+            var creep = BattleScene.SpawnCreep(Vector3.zero);
             var brain = creep.GetComponent<AiBrain>();
             brain.Text = new TextAsset(@"{ ""states"": [ { ""name"": ""Rage"",
                 ""actions"": [ { ""name"": ""ChangeSpeed"", ""speed_bonus"": 2, ""duration"": 1 } ],
@@ -129,7 +129,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AThiefSentToAPointStandsThere()
         {
-            P4Scene.Fresh();
+            BattleScene.Fresh();
             var thief = Object.Instantiate(Resources.Load<GameObject>("creep/thief"), Vector3.zero, Quaternion.identity);
             thief.GetComponent<CreepCmp>().SetUnit(10079, UnitKind.Creep);
             thief.GetComponent<MoveToPointCmp>().SetPoint(new Vector3(2f, 0f, 0f));

@@ -29,7 +29,7 @@ namespace Rebellion.Tests
         [Fact]
         public void TrashManReusesDespawnedInstancesAndDestroysOthers()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             var prefab = Engine.CreatePrefab("P3Spark");
             TrashMan.manageRecycleBin(new TrashManRecycleBin(prefab, "p3/spark"));
             var first = TrashMan.spawn(prefab, new Vector3(1, 2, 0), Quaternion.identity);
@@ -54,7 +54,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AssetBundleManagerLoadsABundleOfTheDataFolder()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             AssetBundleManager.UnloadBundle(true);
             bool ready = false;
             AssetBundleManager.Initialize().Then(_ => AssetBundleManager.LoadBundleWithDependencies("languages")).Done(_ => ready = true);
@@ -81,7 +81,7 @@ namespace Rebellion.Tests
         [Fact]
         public void CoroutineHelpersWaitForTheirConditionOrTimeout()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             var host = new GameObject("P3Host").AddComponent<P3Host>();
             var log = new List<string>();
             bool open = false;
@@ -97,7 +97,7 @@ namespace Rebellion.Tests
         [Fact]
         public void BodiesMoveByTheirVelocityAtEachFixedStepAndToMovePositionAtTheNext()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             var body = new GameObject("Body").AddComponent<Rigidbody2D>();
             body.velocity = new Vector2(-5f, 1f);
             Engine.RunFrames(30);
@@ -117,7 +117,7 @@ namespace Rebellion.Tests
         [Fact]
         public void OverlappingCollidersMeetWhenOneHasABodyUnlessTheirLayersAreIgnored()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             GameObject Box(string name, Vector3 at, bool trigger)
             {
                 var go = new GameObject(name);
@@ -164,7 +164,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ALayerPairOfTheProjectsPhysicsSettingsNeverMeets()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             // Physics2DSettings.json of the data folder: a pick-up's trigger (layer Pickup) meets a unit's root collider
             // (Unit), not the body under it (Body), so the unit enters the pick-up once.
             var drop = new GameObject("Drop");
@@ -186,7 +186,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AButtonSetBetweenFramesIsDownInTheNextFrameOnly()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             Engine.Step();
             CrossPlatformInputManager.SetButtonDown("Action");
             CrossPlatformInputManager.SetAxis("Horizontal", -1f);
@@ -207,7 +207,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AClipOfTheSkeletonDataRaisesItsEventsAndEndsAfterItsDuration()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             var go = new GameObject("Model");
             var skeleton = go.AddComponent<SkeletonAnimation>();
             skeleton.skeletonDataAsset = Resources.Load<SkeletonDataAsset>("hero/hero_1_SkeletonData");
@@ -230,7 +230,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AnAimTrackTimeTurnsTheBoneAndItsFollowerMirroredByFlipX()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             var model = new GameObject("Model");
             var skeleton = model.AddComponent<SkeletonAnimation>();
             skeleton.skeletonDataAsset = Resources.Load<SkeletonDataAsset>("hero/hero_1_SkeletonData");

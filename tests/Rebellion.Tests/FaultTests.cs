@@ -133,7 +133,7 @@ namespace Rebellion.Tests
         [Fact]
         public void TheLastSavedStatsAndProfileAreReadAfterARestart()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             try
             {
                 Start();
@@ -159,7 +159,7 @@ namespace Rebellion.Tests
             finally
             {
                 ModuleLocator.Get<LocalDatabase>()?.Dispose();
-                P3Setup.UnregisterGameModules();
+                EngineSetup.UnregisterGameModules();
                 Engine.Reset();
             }
         }
@@ -168,14 +168,14 @@ namespace Rebellion.Tests
         private static void Start()
         {
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            P3Setup.UnregisterGameModules();
+            EngineSetup.UnregisterGameModules();
             GameManager.Instance.ReloadGame();
         }
 
         [Fact]
         public void AThrowInAPromiseHandlerThatNothingCatchesIsLogged()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             TextWriter error = Console.Error;
             var log = new StringWriter();
             Console.SetError(log);
@@ -199,7 +199,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AFailedDownloadIsReportedToItsCaller()
         {
-            string folder = P3Setup.Fresh();
+            string folder = EngineSetup.Fresh();
             var threads = new GameObject("GameStartupResCheck").AddComponent<ThreadManager>();
             var request = new EventRequest { EventName = "UPDATE_DOWNLOAD" };
             string path = Path.Combine(folder, "res", "map.bundle");

@@ -14,7 +14,7 @@ namespace Rebellion.Tests
         /// <summary>Runs the start to a signed-in guest whose account is loaded; the Game scene is registered, not loaded.</summary>
         public static PlayerData SignedIn()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             RefreshPools();
             // Dialogs of earlier scenes, which the engine reset destroyed without their OnDestroy, leave DialogManager's list.
             ((System.Collections.Generic.List<GameDialogBase>)typeof(DialogManager).GetField("dialogBases", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -22,7 +22,7 @@ namespace Rebellion.Tests
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             // The SoundManager outlives the engine reset; its seed timer draws from Random, so each run starts with a new one.
             typeof(Singleton<SoundManager>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            P3Setup.UnregisterGameModules();
+            EngineSetup.UnregisterGameModules();
             GameServer.Current = new GameServer();
             HttpClient.Instance.SetUrl("http://localhost/api");
             Engine.RegisterScene("Loading", Program.BuildFirstScene);

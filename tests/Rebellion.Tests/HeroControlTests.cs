@@ -18,8 +18,8 @@ namespace Rebellion.Tests
         [Fact]
         public void InputMovesAimsAttacksAndSwitchesWeapons()
         {
-            P4Scene.Fresh();
-            var hero = P4Scene.SpawnHero(Vector3.zero);
+            BattleScene.Fresh();
+            var hero = BattleScene.SpawnHero(Vector3.zero);
             var input = hero.GetComponent<HeroInputCmp>();
             var body = hero.GetComponent<Rigidbody2D>();
 
@@ -33,7 +33,7 @@ namespace Rebellion.Tests
             Assert.Equal(Vector2.zero, body.velocity);
 
             // An enemy in the weapon's search radius becomes the aim target.
-            var creep = P4Scene.SpawnCreep(new Vector3(3, 0, 0));
+            var creep = BattleScene.SpawnCreep(new Vector3(3, 0, 0));
             Engine.RunFrames(20);
             Assert.Same(creep.Data, hero.GetComponent<AimTargetCmp>().CurrentTarget);
 
@@ -225,8 +225,8 @@ namespace Rebellion.Tests
         [Fact]
         public void AnEmptyGunIsStashedAndTheDefaultGunTakesTheHand()
         {
-            P4Scene.Fresh();
-            var hero = P4Scene.SpawnHero(Vector3.zero);
+            BattleScene.Fresh();
+            var hero = BattleScene.SpawnHero(Vector3.zero);
             var weapons = hero.GetComponent<HeroWeaponCmp>();
             weapons.PickupWeapon(11001, 1, ItemQuality.white, new KVLib.KeyValue[3]);
             var rifle = (Item.GunItem)weapons.GetWeapon(0);

@@ -130,7 +130,7 @@ namespace Rebellion.Tests
             Assert.True(Engine.RunUntil(() => GameObject.Find("ShockWave") != null, 60));
             Assert.NotSame(dead, GameController.Instance.HeroEntity);
             Assert.Equal(1f, Time.timeScale);
-            Assert.Equal((80, 80), (ModuleLocator.Get<PlayerData>().Diamond, Part7Account.Account.Diamond));
+            Assert.Equal((80, 80), (ModuleLocator.Get<PlayerData>().Diamond, GuestAccount.Account.Diamond));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Rebellion.Tests
         [Fact]
         public void SettingsReadBackTheLastValueStoredOrTheDefault()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             using (var db = new LocalDatabase("p3settings.db"))
             {
                 int changes = 0;
@@ -29,7 +29,7 @@ namespace Rebellion.Tests
         [Fact]
         public void HeroSaveRecordsRoundTripThroughTheDatabase()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             ModuleLocator.Unregister<LocalDatabase>();
             var db = new LocalDatabase("p3save.db");
             ModuleLocator.Register(db);
@@ -69,8 +69,8 @@ namespace Rebellion.Tests
         [Fact]
         public void GameSaveIsReadBackByTheNextStartFromTheSameDatabaseFile()
         {
-            P3Setup.Fresh();
-            P3Setup.UnregisterGameModules();
+            EngineSetup.Fresh();
+            EngineSetup.UnregisterGameModules();
             try
             {
                 // ReloadGame opens the "data" database as the start's InitData does.
@@ -104,7 +104,7 @@ namespace Rebellion.Tests
             finally
             {
                 ModuleLocator.Get<LocalDatabase>()?.Dispose();
-                P3Setup.UnregisterGameModules();
+                EngineSetup.UnregisterGameModules();
                 Engine.Reset();
             }
         }

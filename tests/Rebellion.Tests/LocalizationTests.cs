@@ -8,7 +8,7 @@ namespace Rebellion.Tests
         [Fact]
         public void KeysAreTranslatedFromTheLanguageTableAndUnknownKeysShowThemselves()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             Assert.Equal("确定", LocalizationManager.Translate("button_ok"));
             Assert.True(LocalizationManager.HasKey("button_cancel"));
             Assert.Equal("no_such_key", LocalizationManager.Translate("no_such_key"));

@@ -10,7 +10,7 @@ namespace Rebellion.Tests
     {
         private static LoginManager StartLogin(bool serverOnThisMachine)
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             GameServer.Current = serverOnThisMachine ? new GameServer() : null;
             HttpClient.Instance.SetUrl(serverOnThisMachine ? "http://localhost/api" : "https://api.example/api");
             return new LoginManager();
@@ -65,7 +65,7 @@ namespace Rebellion.Tests
         [Fact]
         public void TheServerClockOffsetMovesServerTime()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             DateTime ahead = DateTime.UtcNow.AddHours(1);
             ServerSettings.SyncServerTime((int)new DateTimeOffset(ahead).ToUnixTimeSeconds());
 
@@ -76,7 +76,7 @@ namespace Rebellion.Tests
         [Fact]
         public void GameCenterSignInOnTheTitleScreenLogsNobodyIn()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             GameServer.Current = new GameServer();
             HttpClient.Instance.SetUrl("http://localhost/api");
 

@@ -13,7 +13,7 @@ namespace Rebellion.Tests
         [Fact]
         public void WaitSecondsThenRunsItsCallbackOnceWhenItsWaitHasPassed()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             // A window closes one second after its removal, as RemoveWeaponUI does.
             var window = new GameObject("P3Window").AddComponent<P3Host>();
             float start = Time.time;

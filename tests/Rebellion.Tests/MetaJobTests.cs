@@ -17,7 +17,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ALoginLoadsTheAccountThatTheTitleScreenWaitsFor()
         {
-            PlayerData player = Part7Account.SignIn();
+            PlayerData player = GuestAccount.SignIn();
 
             Assert.True(player.IsAllDataLoaded());
             Assert.Equal(1000, player.Gold);
@@ -27,7 +27,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AWindowOpensOverAMaskAndClosesWithIt()
         {
-            Part7Account.StartServer();
+            GuestAccount.StartServer();
             var canvas = new GameObject("Canvas");
             WindowId? closed = null;
             Singleton<WindowManager>.Instance.CloseCallback = id => closed = id;
@@ -47,7 +47,7 @@ namespace Rebellion.Tests
         [Fact]
         public void CollectedWeaponsAndAbilitiesStayCollectedOnTheNextStart()
         {
-            Part7Account.SignIn();
+            GuestAccount.SignIn();
             ModuleLocator.Unregister<GameSessionManager>(); ModuleLocator.Register(new GameSessionManager());
             var collections = new CollectionManager();
 
@@ -66,7 +66,7 @@ namespace Rebellion.Tests
         {
             // Weapon 11002 (quality 1, unlocked from the start: UnlockType 0) is built for upgrade.json's first
             // forge column: 100 gold and 5 weapon parts.
-            PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Parts["weapon"] = 5);
+            PlayerData player = GuestAccount.SignIn(server => GuestAccount.Account.Parts["weapon"] = 5);
             bool unlocked = false, built = false;
 
             // An id in no table, and an unlock of an item unlocked already, are refused.
@@ -89,17 +89,17 @@ namespace Rebellion.Tests
             player.BuildSmithyItem(0, 11002, () => built = true);
             Engine.RunFrames(3);
             Assert.False(built);
-            Assert.Equal(900, Part7Account.Account.Gold);
+            Assert.Equal(900, GuestAccount.Account.Gold);
         }
 
         [Fact]
         public void HeroAndPetUpgradesSpendGoldAndRaiseTheLevel()
         {
-            PlayerData player = Part7Account.SignIn(server =>
+            PlayerData player = GuestAccount.SignIn(server =>
             {
-                Part7Account.Account.Heroes[10001] = 1;
-                Part7Account.Account.HeroParts[10001] = 5;
-                Part7Account.Account.Pets[3001] = 1;
+                GuestAccount.Account.Heroes[10001] = 1;
+                GuestAccount.Account.HeroParts[10001] = 5;
+                GuestAccount.Account.Pets[3001] = 1;
             });
             Assert.Equal(100, player.FindPetById(3001).SkillIds[1]);
             int done = 0;
@@ -112,18 +112,18 @@ namespace Rebellion.Tests
             Assert.Equal(2, player.FindHeroById(10001).Level);
             Assert.Equal(2, player.FindPetById(3001).Level);
             Assert.Equal(800, player.Gold);
-            Assert.Equal(800, Part7Account.Account.Gold);
+            Assert.Equal(800, GuestAccount.Account.Gold);
             Assert.Equal(0, player.HeroPartsCounts[10001]);
         }
 
         [Fact]
         public void SelectingAPetMakesItTheOneInUse()
         {
-            PlayerData player = Part7Account.SignIn(server =>
+            PlayerData player = GuestAccount.SignIn(server =>
             {
-                Part7Account.Account.Pets[3001] = 1;
-                Part7Account.Account.Pets[3002] = 1;
-                Part7Account.Account.SelectedPet = 3001;
+                GuestAccount.Account.Pets[3001] = 1;
+                GuestAccount.Account.Pets[3002] = 1;
+                GuestAccount.Account.SelectedPet = 3001;
             });
             Assert.Equal(3001, player.FindSelectedPet().HeroId);
             bool selected = false;
@@ -133,14 +133,14 @@ namespace Rebellion.Tests
 
             Assert.Equal(3002, player.FindSelectedPet().HeroId);
             Assert.False(player.FindPetById(3001).IsUnlocked);
-            Assert.Equal(3002, Part7Account.Account.SelectedPet);
+            Assert.Equal(3002, GuestAccount.Account.SelectedPet);
         }
 
         [Fact]
         public void ADailyChallengeTakesItsEntryAndScoresTheRoomsCleared()
         {
-            PlayerData player = Part7Account.SignIn();
-            Part7Account.Server.ChallengeFactors = new[] { 3, 7 };
+            PlayerData player = GuestAccount.SignIn();
+            GuestAccount.Server.ChallengeFactors = new[] { 3, 7 };
             var challenge = ModuleLocator.Get<ChallengeClient>();
             int[] factors = null;
             bool started = false;

@@ -15,7 +15,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AShopListThatFailsOfflineCanBeFetchedOnceTheServerAnswers()
         {
-            Part7Account.SignIn();
+            GuestAccount.SignIn();
             var canvas = new GameObject("UICanvas");
             canvas.tag = "UICanvas";
             HttpClient.Instance.SetUrl("https://api.example/api");
@@ -36,13 +36,13 @@ namespace Rebellion.Tests
         [Fact]
         public void TheShopListIsFetchedOnceADay()
         {
-            Part7Account.SignIn();
+            GuestAccount.SignIn();
             var shop = ModuleLocator.Get<ShopManager2>();
             List<ShopOffer> first = null, second = null;
             shop.RequestList(list => first = list);
             Engine.RunUntil(() => first != null, 10);
 
-            Part7Account.Server.Offers.Clear();
+            GuestAccount.Server.Offers.Clear();
             shop.RequestList(list => second = list);
 
             Assert.False(shop.NeedsRefresh());
@@ -53,7 +53,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ASoldOutOfferIsRefusedAndChargesNothing()
         {
-            PlayerData player = Part7Account.SignIn();
+            PlayerData player = GuestAccount.SignIn();
             var shop = ModuleLocator.Get<ShopManager2>();
             List<ShopOffer> offers = null;
             shop.RequestList(list => offers = list);
@@ -76,7 +76,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AnAchievementBelowItsCountCannotBeClaimed()
         {
-            PlayerData player = Part7Account.SignIn();
+            PlayerData player = GuestAccount.SignIn();
             bool saved = false;
             player.SetAchievements(new Dictionary<int, int> { { 19, 1 } }, () => saved = true);
             Engine.RunUntil(() => saved, 10);
@@ -94,7 +94,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ADailyChallengeTakesATicketFirstAndNeedsATicketOrDiamonds()
         {
-            PlayerData player = Part7Account.SignIn(server => Part7Account.Account.Ticket = 1);
+            PlayerData player = GuestAccount.SignIn(server => GuestAccount.Account.Ticket = 1);
             Assert.Equal(1, player.Ticket);
             var challenge = ModuleLocator.Get<ChallengeClient>();
             int starts = 0;
@@ -105,7 +105,7 @@ namespace Rebellion.Tests
             Assert.Equal(0, player.Ticket);
             Assert.Equal(100, player.Diamond);
 
-            Part7Account.Account.Diamond = 5;
+            GuestAccount.Account.Diamond = 5;
             challenge.StartGame(() => starts++);
             Engine.RunFrames(5);
             Assert.Equal(1, starts);
@@ -115,10 +115,10 @@ namespace Rebellion.Tests
         [Fact]
         public void AnUpgradeWithoutEnoughGoldLeavesTheLevel()
         {
-            PlayerData player = Part7Account.SignIn(server =>
+            PlayerData player = GuestAccount.SignIn(server =>
             {
-                Part7Account.Account.Pets[3001] = 1;
-                Part7Account.Account.Gold = 50;
+                GuestAccount.Account.Pets[3001] = 1;
+                GuestAccount.Account.Gold = 50;
             });
             bool upgraded = false;
 
@@ -133,21 +133,21 @@ namespace Rebellion.Tests
         [Fact]
         public void TheForgeBuildsOnlyWhileABuildIsPending()
         {
-            PlayerData player = Part7Account.SignIn();
+            PlayerData player = GuestAccount.SignIn();
             bool built = false;
 
             player.BuildSmithyItem(0, 11001, () => built = true);
             Engine.RunFrames(5);
 
             Assert.False(built);
-            Assert.Equal(1000, Part7Account.Account.Gold);
+            Assert.Equal(1000, GuestAccount.Account.Gold);
         }
 
         [Fact]
         public void AnEmptyDrawStillCostsGoldAndNeverShowsThreeEqualSymbols()
         {
-            PlayerData player = Part7Account.SignIn();
-            Part7Account.Server.GamblePrizes = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("empty", 0) };
+            PlayerData player = GuestAccount.SignIn();
+            GuestAccount.Server.GamblePrizes = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("empty", 0) };
             bool answered = false;
             HeroRecord reward = new HeroRecord();
 

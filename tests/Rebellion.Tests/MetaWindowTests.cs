@@ -208,7 +208,7 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => player.WeaponCardIds.Contains(11001), 10));
                 Assert.Equal(95, player.Diamond);
                 Tap(forge.transform, "RightPanel/WeaponPanel/UnlockButton");
-                Assert.True(Engine.RunUntil(() => Part7Account.Account.SmithyWeapons.Contains(11001), 30));
+                Assert.True(Engine.RunUntil(() => GuestAccount.Account.SmithyWeapons.Contains(11001), 30));
                 Assert.Equal(85, player.Diamond);
                 Assert.Contains(11001, Singleton<NpcChoicePool>.Instance.WeaponIds);
             }
@@ -242,7 +242,7 @@ namespace Rebellion.Tests
                 Assert.True(player.IsSmithyBuildPending);
 
                 // With the gold but 2 of the 5 parts: refused for the parts, in the language file's text.
-                (Part7Account.Account.Gold, Part7Account.Account.Parts["weapon"]) = (1000, 2);
+                (GuestAccount.Account.Gold, GuestAccount.Account.Parts["weapon"]) = (1000, 2);
                 player.RequestUserInfo();
                 Assert.True(Engine.RunUntil(() => player.WeaponParts == 2, 30));
                 Tap(forge.transform, "RightPanel/WeaponPanel/ForeButton");
@@ -435,7 +435,7 @@ namespace Rebellion.Tests
                 Tap(window, "RightPanel/Reward/Button");
                 Tap(window, "RightPanel/Reward/Button");
                 Engine.RunFrames(3);
-                Assert.Equal((1200, 150), (Part7Account.Account.Gold, Part7Account.Account.Diamond));
+                Assert.Equal((1200, 150), (GuestAccount.Account.Gold, GuestAccount.Account.Diamond));
                 Assert.Equal(1200, player.Gold);
                 Assert.False(window.Find("RightPanel/Reward/Button").gameObject.activeSelf);
             }
@@ -469,7 +469,7 @@ namespace Rebellion.Tests
                 Engine.RunFrames(30);
                 chest.OnPickUp(GameController.Instance.HeroEntity.GetController());
                 Engine.RunFrames(3);
-                Assert.Equal((10, 1100), (Part7Account.Account.NormalBoxCoin, Part7Account.Account.Gold));
+                Assert.Equal((10, 1100), (GuestAccount.Account.NormalBoxCoin, GuestAccount.Account.Gold));
             }
             finally
             {

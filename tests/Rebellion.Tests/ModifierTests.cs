@@ -14,9 +14,9 @@ namespace Rebellion.Tests
         [Fact]
         public void AModifierChangesSpeedAndImmunityUntilItIsRemovedOrExpires()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(Vector3.zero);
-            var attacker = P4Scene.SpawnCreep(new Vector3(5, 0, 0), UnitKind.Hero);
+            BattleScene.Fresh();
+            var creep = BattleScene.SpawnCreep(Vector3.zero);
+            var attacker = BattleScene.SpawnCreep(new Vector3(5, 0, 0), UnitKind.Hero);
             var modifiers = creep.GetComponent<UnitModifierCmp>();
             var speed = creep.Data.FindComponent<Speed2>();
             Assert.Equal(1.5f, speed.Value);
@@ -52,8 +52,8 @@ namespace Rebellion.Tests
         [Fact]
         public void ALockedOrDeadUnitTakesNoModifierAndAnEqualOneReplacesTheOld()
         {
-            P4Scene.Fresh();
-            var creep = P4Scene.SpawnCreep(Vector3.zero);
+            BattleScene.Fresh();
+            var creep = BattleScene.SpawnCreep(Vector3.zero);
             var modifiers = creep.GetComponent<UnitModifierCmp>();
             var speed = creep.Data.FindComponent<Speed2>();
 

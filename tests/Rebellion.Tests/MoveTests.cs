@@ -47,7 +47,7 @@ namespace Rebellion.Tests
         /// <summary>The bee's orbiting bullet 16075 from its row's prefab, round a point as the bee's body stands for it.</summary>
         private static (Transform moon, CircularMove move) NewOrbit(bool rotateByVelocity)
         {
-            Part5World.Run();
+            GameRun.Run();
             var center = new GameObject("Center").transform;
             var moon = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(ConfigManager.Instance.GetBulletData(16075).Prefab, 16075, UnitKind.Creep, new Vector3(2f, 0f, 0f)).transform;
             var move = moon.gameObject.GetComponent<CircularMove>();

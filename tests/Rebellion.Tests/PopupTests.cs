@@ -10,7 +10,7 @@ namespace Rebellion.Tests
         [Fact]
         public void APopupShowsItsMessageAndClosesWithTheChosenAction()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             string chosen = null;
 
             Popup popup = Popup.Create("Buy?", null, Popup.PopupType.Bomb);
@@ -32,7 +32,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ASinglePopupOffersOnlyItsFirstButton()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
 
             Popup popup = Popup.Create("Done", null, Popup.Type.Simple);
             popup.AddAction("OK");

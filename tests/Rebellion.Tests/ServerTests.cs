@@ -53,7 +53,7 @@ namespace Rebellion.Tests
                 Assert.True(Engine.RunUntil(() => player.HasMedal(1) && player.Gold == 1100, 10));
                 Tap(list, "Item2/bn");
                 Assert.True(Engine.RunUntil(() => player.HasMedal(2), 10));
-                Assert.Equal(new[] { 1, 2 }, Part7Account.Account.Honors);
+                Assert.Equal(new[] { 1, 2 }, GuestAccount.Account.Honors);
 
                 // The next start: the server reads its accounts back, the title signs in with the saved session, and
                 // the hero picked in the basement walks onto the forge, which opens.
@@ -70,13 +70,13 @@ namespace Rebellion.Tests
 
                 // The forge selects its first weapon, 11001 (quality 1): its Make button builds it for
                 // upgrade.json's price, 100 gold and 5 weapon parts (which the account is given here).
-                Part7Account.Account.Parts["weapon"] = 5;
+                GuestAccount.Account.Parts["weapon"] = 5;
                 player.RequestUserInfo();
                 Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
                 Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "RightPanel/WeaponPanel/ForeButton");
                 Assert.True(Engine.RunUntil(() => player.Gold == 1000, 10));
                 Assert.Equal(0, player.WeaponParts);
-                Assert.Equal(0, Part7Account.Account.Parts["weapon"]);
+                Assert.Equal(0, GuestAccount.Account.Parts["weapon"]);
             }
             finally
             {
@@ -91,7 +91,7 @@ namespace Rebellion.Tests
             {
                 // An account with 60 gold and the 5 parts of hero 10001 that level 2 needs.
                 PlayerData player = GameSceneSetup.SignedIn();
-                GameServer.Account account = Part7Account.Account;
+                GameServer.Account account = GuestAccount.Account;
                 account.Gold = 60;
                 account.HeroParts[10001] = 5;
                 player.RequestUserInfo();
@@ -133,7 +133,7 @@ namespace Rebellion.Tests
             {
                 // Hero 10001, the one the basement starts with, at level 10, the top (GameConfig.ConfigInt02).
                 PlayerData player = GameSceneSetup.SignedIn();
-                Part7Account.Account.Heroes[10001] = GameConfig.ConfigInt02;
+                GuestAccount.Account.Heroes[10001] = GameConfig.ConfigInt02;
                 player.RequestUserInfo();
                 Assert.True(Engine.RunUntil(() => player.IsAllDataLoaded(), 30));
                 Basement(player);
@@ -154,7 +154,7 @@ namespace Rebellion.Tests
             try
             {
                 PlayerData player = GameSceneSetup.SignedIn();
-                GameServer.Account account = Part7Account.Account;
+                GameServer.Account account = GuestAccount.Account;
 
                 // Hero 10007 is locked (level 0) and unlocks for 60 diamonds (heroes.json); the account has 100. The unlock
                 // goes through the call that the hero window's Unlock makes (SelectHeroWindow.OnUnlockClicked).
@@ -239,8 +239,8 @@ namespace Rebellion.Tests
                 GameController.Instance.GotoNextChapter(Direction2.Bottom, -1);
                 Engine.RunFrames(5);
                 Assert.True(killed > 0);
-                Assert.Equal(killed, Part7Account.Account.Monsters.Values.Sum(record => record[0]));
-                Assert.All(Part7Account.Account.Monsters.Keys, id => Assert.Contains(id, new[] { 1001, 1002 }));
+                Assert.Equal(killed, GuestAccount.Account.Monsters.Values.Sum(record => record[0]));
+                Assert.All(GuestAccount.Account.Monsters.Keys, id => Assert.Contains(id, new[] { 1001, 1002 }));
             }
             finally
             {
@@ -274,10 +274,10 @@ namespace Rebellion.Tests
         {
             string saves = Application.persistentDataPath;
             GameSceneSetup.End();
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", saves);
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            P3Setup.UnregisterGameModules();
+            EngineSetup.UnregisterGameModules();
             GameServer.Current = new GameServer();
             Engine.RegisterScene("Loading", Program.BuildFirstScene);
             Engine.RegisterScene("StartScene", Program.BuildStartScene);

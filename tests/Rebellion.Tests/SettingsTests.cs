@@ -12,7 +12,7 @@ namespace Rebellion.Tests
         [Fact]
         public void SettingsAreKeptAndAnnouncedUnderThePropertyNamesTheirListenersRead()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             var settings = new GameSettings();
             var changed = new List<string>();
             settings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
@@ -35,7 +35,7 @@ namespace Rebellion.Tests
         [Fact]
         public void TheSettingsWindowsTogglesStoreTheSettings()
         {
-            Part7Account.StartServer();
+            GuestAccount.StartServer();
             ModuleLocator.Unregister<GameSettings>();
             ModuleLocator.Register(new GameSettings());
             GameSettings settings = ModuleLocator.Get<GameSettings>();

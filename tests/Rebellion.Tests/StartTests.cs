@@ -21,7 +21,7 @@ namespace Rebellion.Tests
             Engine.Reset();
             // A clean start: no profile loaded from an earlier test's database.
             typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            P3Setup.UnregisterGameModules();
+            EngineSetup.UnregisterGameModules();
             bool finished = false;
             LoadCallback onFinish = () => finished = true;
             EventBus.AddListener("GAME_INIT_FINISH", onFinish);

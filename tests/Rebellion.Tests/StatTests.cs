@@ -14,8 +14,8 @@ namespace Rebellion.Tests
         [Fact]
         public void ModifiersMoveTheHeroCapsAndATamperedValueIsRestored()
         {
-            P4Scene.Fresh();
-            var hero = P4Scene.SpawnHero(Vector3.zero);
+            BattleScene.Fresh();
+            var hero = BattleScene.SpawnHero(Vector3.zero);
             var health = hero.Data.FindComponent<Health2>();
             var armour = hero.Data.FindComponent<ArmorStats>();
             var modifiers = hero.GetComponent<UnitModifierCmp>();

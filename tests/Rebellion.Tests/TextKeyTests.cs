@@ -8,7 +8,7 @@ namespace Rebellion.Tests
         [Fact]
         public void WeaponDescriptionKeyBuiltFromIdAndSuffixIsShownInTheChosenLanguage()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             ModuleLocator.Unregister<GameStatistics>();
             ModuleLocator.Unregister<LocalDatabase>();
             var db = new LocalDatabase("p3text.db");

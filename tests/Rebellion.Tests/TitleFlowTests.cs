@@ -13,7 +13,7 @@ namespace Rebellion.Tests
         [Fact]
         public void WarningScreenOpensTheLoadingSceneAfterSixSeconds()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             Engine.RegisterScene("Warning", () => new GameObject("Warning").AddComponent<WarningScene>());
             Engine.RegisterScene("Loading", () => new GameObject("LoadingRoot"));
             SceneManager.LoadScene("Warning");
@@ -28,7 +28,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ChoosingAHeroLoadsTheGameScene()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             Engine.RegisterScene("Select", () => new GameObject("Selection").AddComponent<HeroSelection>());
             Engine.RegisterScene("Game", () => new GameObject("GameRoot"));
             SceneManager.LoadScene("Select");
@@ -49,9 +49,9 @@ namespace Rebellion.Tests
         {
             try
             {
-                P3Setup.Fresh();
+                EngineSetup.Fresh();
                 typeof(PlayerProfile).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                P3Setup.UnregisterGameModules();
+                EngineSetup.UnregisterGameModules();
                 GameServer.Current = new GameServer();
                 HttpClient.Instance.SetUrl("http://localhost/api");
                 Engine.RegisterScene("Loading", Program.BuildFirstScene);

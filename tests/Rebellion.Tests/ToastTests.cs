@@ -10,7 +10,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AToastShowsOnTheCanvasAndHidesItselfAfterItsDuration()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             var canvas = new GameObject("UICanvas");
             canvas.tag = "UICanvas";
 

@@ -13,15 +13,15 @@ namespace Rebellion.Tests
         [Fact]
         public void GunFromConfigFiresTheBulletOfItsRowWithTheHoldersDamage()
         {
-            Part5World.Run();
-            UnitController hero = Part5World.Hero;
+            GameRun.Run();
+            UnitController hero = GameRun.Hero;
             // Row 11002 of hero 10001: the pistol (weapon/pistol), bullet 16137, 3 degrees of drift.
             WeaponController pistol = hero.GetComponentInChildren<WeaponController>();
             Assert.Equal(11002, pistol.Data.Id);
 
             pistol.Attack(null, null);
 
-            BulletCmp bullet = Assert.Single(Part5World.LiveBullets());
+            BulletCmp bullet = Assert.Single(GameRun.LiveBullets());
             Assert.Equal(16137, bullet.BulletId);
             float damage = hero.Data.FindComponent<Damage2>().Value;
             Assert.True(damage > 0f);

@@ -16,8 +16,8 @@ namespace Rebellion.Tests
         [Fact]
         public void ThePauseWindowShowsTheHeroLevelAndBothWeaponsWithTheirQualityFrames()
         {
-            P4Scene.Fresh();
-            UnitController hero = P4Scene.SpawnHero(Vector3.zero);
+            BattleScene.Fresh();
+            UnitController hero = BattleScene.SpawnHero(Vector3.zero);
             hero.GetComponent<HeroWeaponCmp>().PickupWeapon(12000, 1, ItemQuality.green, new KVLib.KeyValue[3]);
             GameObject prefab = Resources.Load<GameObject>("Prefab/Window/Pause");
 
@@ -43,7 +43,7 @@ namespace Rebellion.Tests
         public void TheGameOverWindowShowsTheChapterReachedTheKillsAndTheHerosWeapons()
         {
             StartARun();
-            UnitController hero = P4Scene.SpawnHero(Vector3.zero);
+            UnitController hero = BattleScene.SpawnHero(Vector3.zero);
             ModuleLocator.Get<GameStatistics>().IncrementStat(StatType2.CreepKilledThisJourney, 12);
 
             GameOverUI window = EndTheRun(hero);
@@ -58,7 +58,7 @@ namespace Rebellion.Tests
             // The run's reward comes from the server's game/end: the run's archive holds no chapter yet, so the loss is
             // sent as 1-0, the first stage: one medal.
             Assert.True(window.transform.Find("Panel/RewardText").gameObject.activeSelf);
-            Assert.Equal(1, Part7Account.Account.Medal);
+            Assert.Equal(1, GuestAccount.Account.Medal);
         }
 
         [Fact]
@@ -68,12 +68,12 @@ namespace Rebellion.Tests
             // Streak achievement 97 is partway (2 of 3), 98 reached (5).
             player.SetAchievements(new System.Collections.Generic.Dictionary<int, int> { { 97, 2 }, { 98, 5 } }, null);
             Engine.RunFrames(5);
-            UnitController hero = P4Scene.SpawnHero(Vector3.zero);
+            UnitController hero = BattleScene.SpawnHero(Vector3.zero);
 
             EndTheRun(hero);
 
-            Assert.Equal(0, Part7Account.Account.Achievements[97]);
-            Assert.Equal(5, Part7Account.Account.Achievements[98]);
+            Assert.Equal(0, GuestAccount.Account.Achievements[97]);
+            Assert.Equal(5, GuestAccount.Account.Achievements[98]);
             Assert.Equal(0, player.GetAchievementValues()[97]);
         }
 
@@ -83,7 +83,7 @@ namespace Rebellion.Tests
         /// </summary>
         private static PlayerData StartARun()
         {
-            P4Scene.Fresh();
+            BattleScene.Fresh();
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("achievement");
             typeof(AchievementManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             GameServerStandIn.GameServer.Current = new GameServerStandIn.GameServer();

@@ -10,7 +10,7 @@ namespace Rebellion.Tests
     /// Fresh engine state for the framework tests: the repository's data folder, a new persistent
     /// data folder and a reset engine.
     /// </summary>
-    internal static class P3Setup
+    internal static class EngineSetup
     {
         public static string Fresh([CallerFilePath] string callerPath = "")
         {

@@ -9,7 +9,7 @@ namespace Rebellion.Tests
     /// modules that GameManager registers for the account, the loaded tables and the scene's
     /// Audio, and a guest login that loads the account as the title screen does.
     /// </summary>
-    internal static class Part7Account
+    internal static class GuestAccount
     {
         public static GameServer Server => GameServer.Current;
 
@@ -43,7 +43,7 @@ namespace Rebellion.Tests
 
         public static void StartServer()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             ConfigManager.Instance.Load();
             // The loading scene's bundles that the account's tables come from.
             Rebellion.AssetBundles.AssetBundleManager.LoadBundleAndCache("achievement");

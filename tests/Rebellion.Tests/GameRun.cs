@@ -3,8 +3,8 @@ using UnityEngine;
 
 namespace Rebellion.Tests
 {
-    /// <summary>A new run of the example's Game scene that the part-5 tests play in, and the units it spawns from src/Resources.</summary>
-    internal static class Part5World
+    /// <summary>A new run of the example's Game scene that the bullet, weapon, move, danmaku and effect tests play in, and the units it spawns from src/Resources.</summary>
+    internal static class GameRun
     {
         /// <summary>
         /// A fresh engine with the tables, the bullet and weapon bundles and a bullet root, for the bullet-move tests.
@@ -12,7 +12,7 @@ namespace Rebellion.Tests
         /// </summary>
         public static void Reset()
         {
-            P3Setup.Fresh();
+            EngineSetup.Fresh();
             ConfigManager.Instance.Load();
             if (ModuleLocator.Get<Audio>() == null)
             {

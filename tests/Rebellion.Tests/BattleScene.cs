@@ -13,11 +13,11 @@ namespace Rebellion.Tests
     /// tables, the start's Audio and GameController, the battle UI pieces that a hit reaches, and
     /// creeps and heroes built as their prefabs hold them.
     /// </summary>
-    internal static class P4Scene
+    internal static class BattleScene
     {
         public static void Fresh([CallerFilePath] string callerPath = "")
         {
-            P3Setup.Fresh(callerPath);
+            EngineSetup.Fresh(callerPath);
             // Instance ids start again after a reset: drop the units of earlier tests.
             var registry = Singleton<InstanceIdRegistry>.Instance;
             foreach (var entry in System.Linq.Enumerable.ToList(registry))
@@ -38,7 +38,7 @@ namespace Rebellion.Tests
             // The start: GameManager opens the database and registers the game modules (those of
             // an earlier start go first; its database is left open for background saves that may
             // still run); the battle scene's GameController comes after it.
-            P3Setup.UnregisterGameModules();
+            EngineSetup.UnregisterGameModules();
             var manager = GameManager.Instance;
             Engine.RunUntil(() => manager.IsInitFinished, 60);
             new GameObject("GameController").AddComponent<GameController>();
