@@ -8,12 +8,12 @@ using Xunit;
 
 namespace Rebellion.Tests
 {
-    public class P3Host : MonoBehaviour, ScriptHost
+    public class CoroutineHost : MonoBehaviour, ScriptHost
     {
     }
 
     /// <summary>Records the physics messages that its object receives.</summary>
-    public class P3Contacts : MonoBehaviour
+    public class ContactLog : MonoBehaviour
     {
         public readonly List<string> Log = new List<string>();
         void OnTriggerEnter2D(Collider2D other) => Log.Add("trigger enter " + other.name);
@@ -82,7 +82,7 @@ namespace Rebellion.Tests
         public void CoroutineHelpersWaitForTheirConditionOrTimeout()
         {
             EngineSetup.Fresh();
-            var host = new GameObject("P3Host").AddComponent<P3Host>();
+            var host = new GameObject("CoroutineHost").AddComponent<CoroutineHost>();
             var log = new List<string>();
             bool open = false;
             host.StartCoroutine(host.YieldDelay(0.5f, () => log.Add("delay")));
@@ -123,7 +123,7 @@ namespace Rebellion.Tests
                 var go = new GameObject(name);
                 go.transform.position = at;
                 go.AddComponent<BoxCollider2D>().isTrigger = trigger;
-                go.AddComponent<P3Contacts>();
+                go.AddComponent<ContactLog>();
                 return go;
             }
             var walker = Box("Walker", new Vector3(-3f, 0f, 0f), false);
@@ -131,7 +131,7 @@ namespace Rebellion.Tests
             var zone = Box("Zone", Vector3.zero, true);
             var wall = Box("Wall", new Vector3(0f, 5f, 0f), false);
             var post = Box("Post", new Vector3(0f, 5f, 0f), false);
-            List<string> walkerLog = walker.GetComponent<P3Contacts>().Log, zoneLog = zone.GetComponent<P3Contacts>().Log;
+            List<string> walkerLog = walker.GetComponent<ContactLog>().Log, zoneLog = zone.GetComponent<ContactLog>().Log;
 
             // Into a trigger: Enter once, Stay while inside, Exit on leaving; both sides hear it.
             body.velocity = new Vector2(10f, 0f);
@@ -152,7 +152,7 @@ namespace Rebellion.Tests
             Assert.Contains("collision exit Wall", walkerLog);
 
             // Wall and Post overlap, but neither has a body; a layer pair set to ignore never meets.
-            Assert.DoesNotContain(post.GetComponent<P3Contacts>().Log, e => e.Contains("Wall"));
+            Assert.DoesNotContain(post.GetComponent<ContactLog>().Log, e => e.Contains("Wall"));
             Physics2D.IgnoreLayerCollision(0, 8);
             zone.layer = 8;
             body.position = Vector2.zero;
@@ -170,7 +170,7 @@ namespace Rebellion.Tests
             var drop = new GameObject("Drop");
             drop.layer = GameLayers.PickupLayer;
             drop.AddComponent<BoxCollider2D>().isTrigger = true;
-            var log = drop.AddComponent<P3Contacts>().Log;
+            var log = drop.AddComponent<ContactLog>().Log;
             var unit = new GameObject("Unit");
             unit.layer = GameLayers.UnitLayer;
             unit.AddComponent<BoxCollider2D>();

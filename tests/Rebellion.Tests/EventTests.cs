@@ -73,19 +73,19 @@ namespace Rebellion.Tests
 
     public class ModuleLocatorTests
     {
-        private sealed class P3Module : GameModule { }
+        private sealed class TestModule : GameModule { }
 
         [Fact]
         public void FirstRegisteredModuleStaysUntilUnregistered()
         {
-            ModuleLocator.Unregister<P3Module>();
-            Assert.Null(ModuleLocator.Get<P3Module>());
-            var first = new P3Module();
+            ModuleLocator.Unregister<TestModule>();
+            Assert.Null(ModuleLocator.Get<TestModule>());
+            var first = new TestModule();
             ModuleLocator.Register(first);
-            ModuleLocator.Register(new P3Module());
-            Assert.Same(first, ModuleLocator.Get<P3Module>());
-            ModuleLocator.Unregister<P3Module>();
-            Assert.Null(ModuleLocator.Get<P3Module>());
+            ModuleLocator.Register(new TestModule());
+            Assert.Same(first, ModuleLocator.Get<TestModule>());
+            ModuleLocator.Unregister<TestModule>();
+            Assert.Null(ModuleLocator.Get<TestModule>());
         }
     }
 }

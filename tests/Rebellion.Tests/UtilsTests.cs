@@ -8,7 +8,7 @@ namespace Rebellion.Tests
 {
     public class UtilsTests
     {
-        private sealed class P3Payload : IPoolable
+        private sealed class PooledItem : IPoolable
         {
             public object Held = "x";
             public void Reset() => Held = null;
@@ -17,10 +17,10 @@ namespace Rebellion.Tests
         [Fact]
         public void PoolsResetAndReuseWhatIsReleased()
         {
-            var item = ObjectPool<P3Payload>.HKBFHMJGEAA();
-            ObjectPool<P3Payload>.DGBPFEKIMHO(item);
+            var item = ObjectPool<PooledItem>.HKBFHMJGEAA();
+            ObjectPool<PooledItem>.DGBPFEKIMHO(item);
             Assert.Null(item.Held);
-            Assert.Same(item, ObjectPool<P3Payload>.Get());
+            Assert.Same(item, ObjectPool<PooledItem>.Get());
 
             var list = ListPool<string>.Get();
             list.Add("a");
