@@ -11,7 +11,7 @@ namespace Rebellion.Tests
         [Fact]
         public void AbilitiesAreReadFromTheKeyValuesFileByName()
         {
-            string data = Path.Combine(Path.GetTempPath(), "RebellionPart2Data", Guid.NewGuid().ToString("N"));
+            string data = Path.Combine(Path.GetTempPath(), "RebellionAbilityFileTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(data, "Abilities", "Test"));
             File.WriteAllText(Path.Combine(data, "Abilities", "Test", "abilities.txt"),
                 "// test abilities\n\"abilities\"\n{\n" +

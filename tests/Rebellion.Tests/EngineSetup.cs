@@ -16,7 +16,7 @@ namespace Rebellion.Tests
         {
             string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerPath), "..", "..", "src", "Resources"));
             Environment.SetEnvironmentVariable("UNITY_DATA_PATH", resources);
-            string persistent = Path.Combine(Path.GetTempPath(), "RebellionPart3Tests", Guid.NewGuid().ToString("N"));
+            string persistent = Path.Combine(Path.GetTempPath(), "RebellionTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(persistent);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
             Engine.Reset();

@@ -30,22 +30,22 @@ namespace Rebellion.Tests
         public void TrashManReusesDespawnedInstancesAndDestroysOthers()
         {
             EngineSetup.Fresh();
-            var prefab = Engine.CreatePrefab("P3Spark");
-            TrashMan.manageRecycleBin(new TrashManRecycleBin(prefab, "p3/spark"));
+            var prefab = Engine.CreatePrefab("Spark");
+            TrashMan.manageRecycleBin(new TrashManRecycleBin(prefab, "EngineTests/spark"));
             var first = TrashMan.spawn(prefab, new Vector3(1, 2, 0), Quaternion.identity);
             Assert.True(first.activeSelf);
             Assert.Equal(new Vector3(1, 2, 0), first.transform.position);
             TrashMan.despawn(first);
             Assert.False(first.activeSelf);
-            Assert.Same(first, TrashMan.spawn("p3/spark", Vector3.zero, Quaternion.identity));
-            Assert.Same(TrashMan.recycleBinForGameObjectName("p3/spark"), TrashMan.recycleBinForGameObject(first));
+            Assert.Same(first, TrashMan.spawn("EngineTests/spark", Vector3.zero, Quaternion.identity));
+            Assert.Same(TrashMan.recycleBinForGameObjectName("EngineTests/spark"), TrashMan.recycleBinForGameObject(first));
 
             TrashMan.despawnAfterDelay(first, 0.5f);
             Engine.RunFrames(10);
             Assert.True(first.activeSelf);
             Assert.True(Engine.RunUntil(() => !first.activeSelf, 60));
 
-            var loose = new GameObject("P3Loose");
+            var loose = new GameObject("Loose");
             TrashMan.despawn(loose);
             Engine.Step();
             Assert.True(loose == null);

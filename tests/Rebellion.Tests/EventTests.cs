@@ -12,10 +12,10 @@ namespace Rebellion.Tests
         public void EventBusListenerRemovedThroughANewDelegateToTheSameMethod()
         {
             // ConfigManager registers Load under UPDATE_FINISH and later removes a new delegate to it.
-            EventBus.RegisterMsg("P3_UPDATE_FINISH", new LoadCallback(Load));
-            EventBus.Raise("P3_UPDATE_FINISH");
-            EventBus.RemoveListener("P3_UPDATE_FINISH", new LoadCallback(Load));
-            EventBus.EJLEMEMOEPL("P3_UPDATE_FINISH");
+            EventBus.RegisterMsg("EventTests_UPDATE_FINISH", new LoadCallback(Load));
+            EventBus.Raise("EventTests_UPDATE_FINISH");
+            EventBus.RemoveListener("EventTests_UPDATE_FINISH", new LoadCallback(Load));
+            EventBus.EJLEMEMOEPL("EventTests_UPDATE_FINISH");
             Assert.Equal(1, loads);
         }
 
@@ -24,20 +24,20 @@ namespace Rebellion.Tests
         {
             var got = new List<int>();
             MessageHandler<int> handler = v => got.Add(v);
-            EventBus.Register("P3_GoldUpdate", handler);
-            EventBus.EJLEMEMOEPL("P3_GoldUpdate", 7);
-            EventBus.EJLEMEMOEPL("P3_GoldUpdate", "text");
-            EventBus.Raise("P3_GoldUpdate");
-            EventBus.Unregister("P3_GoldUpdate", handler);
-            EventBus.EJLEMEMOEPL("P3_GoldUpdate", 8);
+            EventBus.Register("EventTests_GoldUpdate", handler);
+            EventBus.EJLEMEMOEPL("EventTests_GoldUpdate", 7);
+            EventBus.EJLEMEMOEPL("EventTests_GoldUpdate", "text");
+            EventBus.Raise("EventTests_GoldUpdate");
+            EventBus.Unregister("EventTests_GoldUpdate", handler);
+            EventBus.EJLEMEMOEPL("EventTests_GoldUpdate", 8);
             Assert.Equal(new[] { 7 }, got);
 
             var actionGot = new List<int>();
             System.Action<int> action = v => actionGot.Add(v);
-            EventBus.AddListener("P3_TicketUpdate", action);
-            EventBus.Raise("P3_TicketUpdate", 3);
-            EventBus.RemoveListener("P3_TicketUpdate", action);
-            EventBus.Raise("P3_TicketUpdate", 4);
+            EventBus.AddListener("EventTests_TicketUpdate", action);
+            EventBus.Raise("EventTests_TicketUpdate", 3);
+            EventBus.RemoveListener("EventTests_TicketUpdate", action);
+            EventBus.Raise("EventTests_TicketUpdate", 4);
             Assert.Equal(new[] { 3 }, actionGot);
         }
 
@@ -47,11 +47,11 @@ namespace Rebellion.Tests
             var log = new List<string>();
             NotificationCenter.ParamsHandler failing = args => throw new System.Exception("x");
             NotificationCenter.ParamsHandler counting = args => log.Add("args" + args.Length);
-            NotificationCenter.AddObserver("p3.note", failing);
-            NotificationCenter.AddObserver("p3.note", counting);
-            NotificationCenter.PostNotification("p3.note", new object[] { 1, 2 });
-            NotificationCenter.RemoveObserver("p3.note", counting);
-            NotificationCenter.PostNotification("p3.note", new object[] { 3 });
+            NotificationCenter.AddObserver("EventTests.note", failing);
+            NotificationCenter.AddObserver("EventTests.note", counting);
+            NotificationCenter.PostNotification("EventTests.note", new object[] { 1, 2 });
+            NotificationCenter.RemoveObserver("EventTests.note", counting);
+            NotificationCenter.PostNotification("EventTests.note", new object[] { 3 });
             Assert.Equal(new[] { "args2" }, log);
         }
 
@@ -61,12 +61,12 @@ namespace Rebellion.Tests
             var log = new List<string>();
             NotificationCenter.ParameterlessHandler bare = () => log.Add("bare");
             NotificationCenter.ParamsHandler withArgs = args => log.Add("args" + args.Length);
-            NotificationCenter.AddObserver("p3.mixed", bare);
-            NotificationCenter.AddObserver("p3.mixed", withArgs);
-            NotificationCenter.PostNotification("p3.mixed");
-            NotificationCenter.PostNotification("p3.mixed", new object[] { 1 });
-            NotificationCenter.RemoveObserver("p3.mixed", bare);
-            NotificationCenter.RemoveObserver("p3.mixed", withArgs);
+            NotificationCenter.AddObserver("EventTests.mixed", bare);
+            NotificationCenter.AddObserver("EventTests.mixed", withArgs);
+            NotificationCenter.PostNotification("EventTests.mixed");
+            NotificationCenter.PostNotification("EventTests.mixed", new object[] { 1 });
+            NotificationCenter.RemoveObserver("EventTests.mixed", bare);
+            NotificationCenter.RemoveObserver("EventTests.mixed", withArgs);
             Assert.Equal(new[] { "bare", "args1" }, log);
         }
     }

@@ -11,7 +11,7 @@ namespace Rebellion.Tests
         [Fact]
         public void RowsWrittenThroughTheDatabaseAreReadBackAfterReopening()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "RebellionPart2Tests", Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "RebellionLocalDatabaseTests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
 
             var database = new LocalDatabase("game.db");

@@ -12,7 +12,7 @@ namespace Rebellion.Tests
         public void SettingsReadBackTheLastValueStoredOrTheDefault()
         {
             EngineSetup.Fresh();
-            using (var db = new LocalDatabase("p3settings.db"))
+            using (var db = new LocalDatabase("settings.db"))
             {
                 int changes = 0;
                 db.DataChanged += () => changes++;
@@ -31,7 +31,7 @@ namespace Rebellion.Tests
         {
             EngineSetup.Fresh();
             ModuleLocator.Unregister<LocalDatabase>();
-            var db = new LocalDatabase("p3save.db");
+            var db = new LocalDatabase("save.db");
             ModuleLocator.Register(db);
             try
             {

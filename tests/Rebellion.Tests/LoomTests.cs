@@ -15,7 +15,7 @@ namespace Rebellion.Tests
         {
             EngineSetup.Fresh();
             // A window closes one second after its removal, as RemoveWeaponUI does.
-            var window = new GameObject("P3Window").AddComponent<CoroutineHost>();
+            var window = new GameObject("Window").AddComponent<CoroutineHost>();
             float start = Time.time;
             int runs = 0;
             float ranAt = 0f;

@@ -8,7 +8,7 @@ namespace Rebellion.Tests
         [Fact]
         public void ASavedValueIsKeptSaltedAndTheOffsetRoundTrips()
         {
-            string key = "Part4_StatStore_" + System.Guid.NewGuid();
+            string key = "StatStoreTests_" + System.Guid.NewGuid();
             int stored = StatStore.ToStoredValue(key, 50);
             Assert.Equal(50, StatStore.ToDisplayValue(key, stored));
             Assert.Equal(50f, StatStore.ToDisplayFloat(key, StatStore.ToStoredFloat(key, 50f)));

@@ -11,7 +11,7 @@ namespace Rebellion.Tests
             EngineSetup.Fresh();
             ModuleLocator.Unregister<GameStatistics>();
             ModuleLocator.Unregister<LocalDatabase>();
-            var db = new LocalDatabase("p3text.db");
+            var db = new LocalDatabase("text.db");
             ModuleLocator.Register(db);
             ModuleLocator.Register(new GameStatistics());
             try
