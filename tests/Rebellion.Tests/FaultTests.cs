@@ -11,7 +11,7 @@ using Xunit;
 namespace Rebellion.Tests
 {
     /// <summary>
-    /// Faults met on the jobs' paths (issue 18), each through the game's code as the start joins it.
+    /// Faults met on the jobs' paths, each through the game's code as the start joins it.
     /// </summary>
     [Collection("Engine")]
     public class FaultTests

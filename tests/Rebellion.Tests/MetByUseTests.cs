@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Rebellion.Tests
 {
-    /// <summary>Faults met by use from the start (issue 31).</summary>
+    /// <summary>Faults met by use from the start.</summary>
     [Collection("Engine")]
     public class MetByUseTests : System.IDisposable
     {
