@@ -1,5 +1,5 @@
 // Namespaces that `using` lines of the map, NPC and statue files name while no type of theirs is
-// used (MapSystem: CoreSystem.UI; MapSystem.7: Rebellion.GameMap, Rebellion.NPC; StatueCmp:
+// used (MapSystem: CoreSystem.UI; MapSystem.TablesFogsAndSaves: Rebellion.GameMap, Rebellion.NPC; StatueCmp:
 // Rebellion.UIElements; TarotController: Rebellion.BuffSystem).
 namespace CoreSystem.UI { }
 namespace Rebellion.GameMap { }
