@@ -144,21 +144,21 @@ namespace Rebellion
         /// </summary>
         public bool HasRewardToClaim()
         {
-            bool flag = false;
+            bool hasReward = false;
             foreach (var pair in achievements)
             {
                 AchievementDef def = pair.Value;
                 AchievementState state = GetStatus(pair.Key);
                 if (state == AchievementState.HasReceive)
                 {
-                    flag = true;
+                    hasReward = true;
                 }
-                if (flag)
+                if (hasReward)
                 {
                     break;
                 }
             }
-            return flag;
+            return hasReward;
         }
     }
 }

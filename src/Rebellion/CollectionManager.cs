@@ -617,19 +617,19 @@ namespace Rebellion
 
             foreach (var item in achievementDic)
             {
-                bool flag = false;
+                bool isNewOrHigher = false;
                 if (!userDic.ContainsKey(item.Key))
                 {
-                    flag = true;
+                    isNewOrHigher = true;
                 }
                 else
                 {
                     if (item.Value > userDic[item.Key])
                     {
-                        flag = true;
+                        isNewOrHigher = true;
                     }
                 }
-                if (flag)
+                if (isNewOrHigher)
                 {
                     result.Add(item.Key, item.Value);
                 }

@@ -355,15 +355,15 @@ public sealed class DailyChallengeUI : WindowBase
 	/// The top award arrives as a diamond count and is shown as a single diamond item. A value of 0
 	/// or less does nothing.
 	/// </summary>
-	private void UpdateAwardReward(int num)
+	private void UpdateAwardReward(int diamondCount)
 	{
-		if (num > 0)
+		if (diamondCount > 0)
 		{
 			_awardObj.SetActive(false);
 			var rewardItems = new List<HeroRecord>();
 			var data = new HeroRecord();
 			data.Hero = RewardType.diamond;
-			data.Level = num;
+			data.Level = diamondCount;
 			rewardItems.Add(data);
 			ShowReward(rewardItems);
 			BasementController.Instance.UpdatePropNotification(PropType.DailyChallenge, false, true);

@@ -616,8 +616,8 @@ namespace Rebellion
             this.InitJourneyStartSoul();
             // Resumed runs are counted under GameConfig.EncodedValue6; LoadBasement sets the
             // counter back to 0.
-            int num = UnityEngine.PlayerPrefs.GetInt(GameConfig.EncodedValue6, 0) + 1;
-            UnityEngine.PlayerPrefs.SetInt(GameConfig.EncodedValue6, num);
+            int resumeCount = UnityEngine.PlayerPrefs.GetInt(GameConfig.EncodedValue6, 0) + 1;
+            UnityEngine.PlayerPrefs.SetInt(GameConfig.EncodedValue6, resumeCount);
             UnityEngine.PlayerPrefs.Save();
             ArchiveRecord archiveData = ModuleLocator.Get<GameSessionManager>().Archive;
             MiniMapShown = false;
