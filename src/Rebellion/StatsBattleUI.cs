@@ -12,7 +12,7 @@ namespace Rebellion
 		private void Start()
 		{
 			GameStatistics gameStatistics = ModuleLocator.Get<GameStatistics>();
-			StatType2[] array = new StatType2[8]
+			StatType2[] statTypes = new StatType2[8]
 			{
 				StatType2.CreepKilled,
 				StatType2.NormalCreepKilled,
@@ -23,11 +23,11 @@ namespace Rebellion
 				StatType2.KilledByHardCreep,
 				StatType2.KilledByBoss
 			};
-			string[] array2 = new string[8] { "stats_killed_creep", "stats_normal_creep_killed", "stats_hard_creep_killed", "stats_boss_killed", "stats_hero_death_times", "stats_killed_by_normal_creep", "stats_killed_by_hard_creep", "stats_killed_by_boss" };
-			for (int i = 0; i < array.Length; i++)
+			string[] labelKeys = new string[8] { "stats_killed_creep", "stats_normal_creep_killed", "stats_hard_creep_killed", "stats_boss_killed", "stats_hero_death_times", "stats_killed_by_normal_creep", "stats_killed_by_hard_creep", "stats_killed_by_boss" };
+			for (int i = 0; i < statTypes.Length; i++)
 			{
-				long num = gameStatistics.GetStat(array[i]);
-				StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(array2[i]), num.ToString());
+				long statValue = gameStatistics.GetStat(statTypes[i]);
+				StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(labelKeys[i]), statValue.ToString());
 				EntryItems.Add(item);
 			}
 		}

@@ -9,7 +9,7 @@ namespace Rebellion
 		{
 			GameStatistics gameStatistics = ModuleLocator.Get<GameStatistics>();
 			// Parallel to the key array below, with entry i labelled by key i.
-			StatType2[] array = new StatType2[7]
+			StatType2[] statTypes = new StatType2[7]
 			{
 				StatType2.OpenedTreasureBox,
 				StatType2.UnlockedWeapon,
@@ -19,15 +19,15 @@ namespace Rebellion
 				StatType2.MaximumSoul,
 				StatType2.TotalSoul
 			};
-			string[] array2 = new string[7] { "stats_opened_treasure_box", "stats_unlocked_weapon", "stats_collectted_weapon", "stats_maximum_gold", "stats_total_gold", "stats_maximum_soul", "stats_total_soul" };
-			for (int i = 0; i < array.Length; i++)
+			string[] labelKeys = new string[7] { "stats_opened_treasure_box", "stats_unlocked_weapon", "stats_collectted_weapon", "stats_maximum_gold", "stats_total_gold", "stats_maximum_soul", "stats_total_soul" };
+			for (int i = 0; i < statTypes.Length; i++)
 			{
-				long num = gameStatistics.GetStat(array[i]);
+				long statValue = gameStatistics.GetStat(statTypes[i]);
 				// Index 2 is CollecttedWeapon, which gets per-quality lines. Reordering the arrays
 				// would move this breakdown onto another stat.
 				if (i == 2)
 				{
-					SpecialStatsEntryViewModel specialEntry = new SpecialStatsEntryViewModel(LocalizationManager.Translate(array2[i]), num.ToString());
+					SpecialStatsEntryViewModel specialEntry = new SpecialStatsEntryViewModel(LocalizationManager.Translate(labelKeys[i]), statValue.ToString());
 					// Each line is a rich-text coloured quality name, a colon, then that quality's
 					// count.
 					specialEntry.Entry1 = $"<color=white>{LocalizationManager.Translate("quality_white")}</color>:{gameStatistics.GetStat(StatType2.CollecttedWhiteWeapon)}";
@@ -38,7 +38,7 @@ namespace Rebellion
 				}
 				else
 				{
-					StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(array2[i]), num.ToString());
+					StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(labelKeys[i]), statValue.ToString());
 					EntryItems.Add(item);
 				}
 			}

@@ -10,7 +10,7 @@ namespace Rebellion
 			GameStatistics gameStatistics = ModuleLocator.Get<GameStatistics>();
 			// Parallel to the key array below: each stat is shown under the label at the same
 			// index, so both arrays must change together.
-			StatType2[] array = new StatType2[10]
+			StatType2[] statTypes = new StatType2[10]
 			{
 				StatType2.EnteredRoom,
 				StatType2.UsedPortal,
@@ -23,11 +23,11 @@ namespace Rebellion
 				StatType2.EnterHardChapter3,
 				StatType2.EnterHardChapter4
 			};
-			string[] array2 = new string[10] { "stats_entered_room", "stats_used_portal", "stats_enter_normal_chapter1", "stats_enter_normal_chapter2", "stats_enter_normal_chapter3", "stats_enter_normal_chapter4", "stats_enter_hard_chapter1", "stats_enter_hard_chapter2", "stats_enter_hard_chapte3", "stats_enter_hard_chapter4" };
-			for (int i = 0; i < array.Length; i++)
+			string[] labelKeys = new string[10] { "stats_entered_room", "stats_used_portal", "stats_enter_normal_chapter1", "stats_enter_normal_chapter2", "stats_enter_normal_chapter3", "stats_enter_normal_chapter4", "stats_enter_hard_chapter1", "stats_enter_hard_chapter2", "stats_enter_hard_chapte3", "stats_enter_hard_chapter4" };
+			for (int i = 0; i < statTypes.Length; i++)
 			{
-				long num = gameStatistics.GetStat(array[i]);
-				StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(array2[i]), num.ToString());
+				long statValue = gameStatistics.GetStat(statTypes[i]);
+				StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(labelKeys[i]), statValue.ToString());
 				EntryItems.Add(item);
 			}
 		}
