@@ -210,11 +210,11 @@ namespace Rebellion
             return true;
         }
 
-        public IPromise2 TurnAbilities(int num, bool close = true)
+        public IPromise2 TurnAbilities(int phase, bool close = true)
         {
             var job = new Promise();
 
-            if (num == 3)
+            if (phase == 3)
             {
                 // Undead is cleared only in phase 3, so the boss can die only in its final phase.
                 Unit.Controller.ResetState(UnitState2.Undead);
@@ -233,8 +233,8 @@ namespace Rebellion
             });
 
 
-            // Any num outside 0 to 3 leaves AbilityGroups unchanged.
-            switch (num)
+            // Any phase outside 0 to 3 leaves AbilityGroups unchanged.
+            switch (phase)
             {
                 case 0:
                     AbilityGroups = new int[2][];

@@ -32,14 +32,14 @@ namespace Rebellion
 
             if (Health > 0)
             {
-                int num = Health;
+                int bossHealth = Health;
                 // Hard mode doubles health, so 500 becomes 1000. With Health at 0 or below, no
                 // Health2 is added.
                 if (GameController.Instance.GameMode == GameMode.Hard)
                 {
-                    num *= 2;
+                    bossHealth *= 2;
                 }	
-                unit.AddComponent(new Health2(num));
+                unit.AddComponent(new Health2(bossHealth));
             }
 
             controller.Data = unit;

@@ -207,7 +207,7 @@ namespace Rebellion
 					Singleton<SoundManager>.Instance.PlayThrottled(54009, transform.position, false);
 
 					passTime = 0.0f;
-					bool flag = false;
+					bool landed = false;
 					StartCoroutine(CoroutineExtensions.YieldWaitUntil(this, () =>
 					{
 						passTime += Time.deltaTime;
@@ -228,7 +228,7 @@ namespace Rebellion
 						
 						if (transform.position.z >= 0)
 						{
-							if (flag)
+							if (landed)
 							{
 								return false;
 							}
@@ -241,7 +241,7 @@ namespace Rebellion
 								{
 									return false;
 								}
-								flag = true;
+								landed = true;
 								lastPosition = transform.position;
 				
 								hollow = AssetBundleManager.GetRecycledGameObject("boss/HollowEffect", true);

@@ -393,14 +393,14 @@ namespace Rebellion
             return promise;
         }
         /// <param name="eff">特效</param>
-        /// <param name="num">大炮数量</param>
-        private IPromise2 Fire(int eff, int num)
+        /// <param name="cannonCount">大炮数量</param>
+        private IPromise2 Fire(int eff, int cannonCount)
         {
             var promise = new Promise();
 
             SpineModel.PlayAnimationWithEvent("attack4", delegate
             {
-                _voice.Play(num);
+                _voice.Play(cannonCount);
             }, true).Then(result =>
             {
                 if (!result) return;

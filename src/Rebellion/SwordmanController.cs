@@ -161,13 +161,13 @@ namespace Rebellion
             }
             if (!OrganList[0].Unit.Controller.Data.IsActive)
             {
-                bool flag = true;
+                bool startIntervalOver = true;
                 if (phase == 1 && startInterval > 0)
                 {
-                    flag = false;
+                    startIntervalOver = false;
                     startInterval -= Time.deltaTime;
                 }
-                if (!isWudi && physicalPromise == null && flag)
+                if (!isWudi && physicalPromise == null && startIntervalOver)
                 {
                     if (phase == 3)
                     {

@@ -2505,13 +2505,13 @@ namespace Rebellion.Abilities
             // Only colliders on BulletObjectLayer end the 50-unit probe. Units on other layers do
             // not shorten the line.
             var hit = Physics2D.Linecast(start, end, 1 << GameLayers.BulletObjectLayer);
-            Vector2 temp = hit.collider != null ? hit.point : end;
+            Vector2 stopPoint = hit.collider != null ? hit.point : end;
             float distance = 1;
             // The link count is the distance to the linecast hit divided by the 1-unit spacing,
             // truncated. A hit 7.6 units away gives 7 links, moving at 0.1, 2, 4, … 12.
-            var num = (int) ((temp - start).magnitude / distance);
+            var linkCount = (int) ((stopPoint - start).magnitude / distance);
             float linkRadius = 0.5f;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < linkCount; i++)
             {
                 // This value is passed as the second argument of Move, which SlowDownBulletSpeed
                 // uses as a speed. So link i travels at 2·i units per second (i × 1 / 0.5), and
@@ -2556,29 +2556,29 @@ namespace Rebellion.Abilities
             // Nothing is fired along the aim direction itself.
             angle -= 15;
             float rad = angle * Mathf.Deg2Rad;
-            Vector2 v2 = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
-            v2.Normalize();
-            dirs[0] = v2;
+            Vector2 sideDir = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
+            sideDir.Normalize();
+            dirs[0] = sideDir;
 
             angle = angle + 30;
             rad = angle * Mathf.Deg2Rad;
-            v2 = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
-            v2.Normalize();
-            dirs[1] = v2;
+            sideDir = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
+            sideDir.Normalize();
+            dirs[1] = sideDir;
             for (int j = 0; j < 2; j++)
             {
                 dir = dirs[j];
                 Vector2 end = start + dir * 50.0f;
                 var hit = Physics2D.Linecast(start, end, 1 << GameLayers.BulletObjectLayer);
-                Vector2 temp = hit.collider != null ? hit.point : end;
+                Vector2 stopPoint = hit.collider != null ? hit.point : end;
 
                 float distance = 1;
-                var num = (int) ((temp - start).magnitude / distance);
+                var linkCount = (int) ((stopPoint - start).magnitude / distance);
                 float linkRadius = 0.5f;
                 // One rotation per line, shared by every link on that line.
                 Quaternion q = Quaternion.AngleAxis(Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg,
                     Vector3.forward);
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < linkCount; i++)
                 {
                     float delay = i * distance / linkRadius;
                     if (i == 0)
