@@ -88,24 +88,24 @@ namespace Rebellion
 
             // Regen waits regCooldownStorm seconds after the last hit, then restores one point
             // every regAmountCooldown seconds.
-            bool flag = false;
+            bool regenReady = false;
             if (!regenStopped)
             {
                 if (currentRegCooldown >= regCooldownStorm)
                 {
-                    flag = true;
+                    regenReady = true;
                 }
                 else
                 {
                     currentRegCooldown += Time.deltaTime;
                     if (currentRegCooldown >= regCooldownStorm)
                     {
-                        flag = true;
+                        regenReady = true;
                     }
                 }
             }
 
-            if (flag)
+            if (regenReady)
             {
                 curRegAmountCooldown += Time.deltaTime;
                 if (curRegAmountCooldown >= regAmountCooldown)

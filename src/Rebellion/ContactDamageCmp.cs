@@ -117,15 +117,15 @@ namespace Rebellion
             modifierCmp.ForEach(a => a.RaiseEvent(ModifierTokens.MarkerJuliet, args));
             ObjectPool<UnitEventArgs>.Release(args);
 
-            var list = modifierCmp.GetModifiers();
-            var len = list.Count;
+            var modifiers = modifierCmp.GetModifiers();
+            var modifierCount = modifiers.Count;
 
             var trySpreadFire = false;
             // Only the first Fire modifier decides: if it lacks InfectFire the scan stops and
             // there is no spread.
-            for (var i = 0; i < len; ++i)
+            for (var i = 0; i < modifierCount; ++i)
             {
-                var modifier = list[i];
+                var modifier = modifiers[i];
                 if ((modifier.CurrentAttributes & AbilityAttribute.Fire) == 0)
                     continue;
 
@@ -138,14 +138,14 @@ namespace Rebellion
             if (trySpreadFire == true)
             {
                 var otherModifierCmp = enemy.GetSceneComponent<UnitModifierCmp>();
-                var list2 = otherModifierCmp.GetModifiers();
-                var len2 = list2.Count;
+                var otherModifiers = otherModifierCmp.GetModifiers();
+                var otherModifierCount = otherModifiers.Count;
                 var infectedOtherFire = false;
                 // Same test on the ally: if its first Fire modifier already has InfectFire, fire
                 // is not applied a second time.
-                for (var i = 0; i < len2; ++i)
+                for (var i = 0; i < otherModifierCount; ++i)
                 {
-                    var modifier = list2[i];
+                    var modifier = otherModifiers[i];
                     if ((modifier.CurrentAttributes & AbilityAttribute.Fire) == 0)
                         continue;
 

@@ -250,7 +250,7 @@ namespace Rebellion
             
             if (hits.Length > 0)
             {
-                bool flag = false;
+                bool blocked = false;
                 // Hits come nearest first. Pierced or ignored colliders are skipped, and the first
                 // blocking one ends the scan.
                 for (var i = 0; i < hits.Length; i++)
@@ -267,13 +267,13 @@ namespace Rebellion
                             continue;
                         default:
                             //记录阻挡激光的碰撞体信息
-                            flag = true;
+                            blocked = true;
                             break;
                     }
                     break;
                 }
                 //如果没有阻挡性质碰撞体，让激光延伸至终点
-                if (!flag)
+                if (!blocked)
                 {
                     LaserPoints.Add(origin + direction *
                                                RemainingLength);

@@ -93,13 +93,13 @@ namespace Rebellion
             // Only systems that are not already emitting get started. The fire sound plays only if
             // at least one started, so repeated StartLife calls on a running beam do not restart
             // it.
-            bool flag = false;
+            bool anyStarted = false;
             for (int i = 0; i < particleSystems.Length; i++)
             {
                 if (!particleSystems[i].isEmitting)
                 {
                     particleSystems[i].Play();
-                    flag = true;
+                    anyStarted = true;
                 }
             }
 
@@ -108,7 +108,7 @@ namespace Rebellion
                 cachedContinuousAmmoMeterCmp.StartConsumeAmmo();
             }
 
-            if (flag)
+            if (anyStarted)
             {
                 PlayFireSfx();
             }

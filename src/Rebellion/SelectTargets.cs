@@ -59,7 +59,7 @@ namespace Rebellion
         {
             var Target = e.GetAuxUnit();
             var type = UnitKind2.None;
-            var flag = TargetFlag.None;
+            var flags = TargetFlag.None;
             foreach (var keyValue in data.Children)
             {
                 switch (keyValue.Key)
@@ -68,11 +68,11 @@ namespace Rebellion
                         type = TargetResolver.ParseTypes(keyValue.Value);
                         break;
                     case "Flags":
-                        flag = TargetResolver.ParseFlags(keyValue.Value);
+                        flags = TargetResolver.ParseFlags(keyValue.Value);
                         break;
                 }
             }
-            if (Target != null && Target.IsAnyKindOf(type) && Target.HasAnyAttackStyle(flag))
+            if (Target != null && Target.IsAnyKindOf(type) && Target.HasAnyAttackStyle(flags))
             {
                 targets.Add(new AbilityTarget(Target));
             }

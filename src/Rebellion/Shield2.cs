@@ -36,9 +36,9 @@ namespace Rebellion
         /// This must be set before Equip to affect the equip-time display. Hit handlers read it on
         /// each hit.
         /// </summary>
-        public void AllwaysShow(bool flag)
+        public void AllwaysShow(bool alwaysShow)
         {
-            AlwaysShow = flag;
+            AlwaysShow = alwaysShow;
         }
 
         public void Equip(Unit2 invoker,float showTime = 0.3f)

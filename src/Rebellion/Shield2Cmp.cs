@@ -27,8 +27,8 @@ namespace Rebellion
         /// <summary>
         /// Call this before EnableShield so the display on equip follows the flag.
         /// </summary>
-        public void AllwaysShow(bool flag){
-            m_Shield2.AllwaysShow(flag);
+        public void AllwaysShow(bool alwaysShow){
+            m_Shield2.AllwaysShow(alwaysShow);
         }
 
         public void EnableShield(float showTime = 0.3f)

@@ -34,16 +34,16 @@ namespace Rebellion.Abilities
 
         public override void Execute(Unit2 caster = null)
         {
-            bool flag = false;
+            bool onFire = false;
             // The check reads the aux unit, not the targets, so a single result decides the branch
             // for every target.
             UnitModifierCmp unitModifierCmp = context.GetAuxUnit().GetSceneComponent<UnitModifierCmp>();
             // A null UnitModifierCmp counts as no fire and leads to the OnFalse branch.
             if (unitModifierCmp != null && (unitModifierCmp.CombinedAttributes & AbilityAttribute.Fire) != 0)
             {
-                flag = true;
+                onFire = true;
             }
-            if (flag)
+            if (onFire)
             {
                 List<AbilityTarget> targets = global::Utils.ListPool<AbilityTarget>.Get();
                 TargetResolver.ResolveTargets(targets, targetData, owner, context, caster);
