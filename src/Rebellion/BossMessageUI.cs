@@ -37,28 +37,28 @@ namespace Rebellion
 			Text targetTxt = this.HealthTexts[index];
 			if (changeAnim)
 			{
-				float num = health / max;
+				float targetFill = health / max;
 				Vector2 endValue = new Vector2(health, max);
 				// The constant acts as a rate, so the duration is three times the fill change. A
 				// full bar drains in 3 s, and 1.0 to 0.5 takes 1.5 s.
-				float num2 = Mathf.Abs(num - img.fillAmount) / cBossChangeTime;
+				float duration = Mathf.Abs(targetFill - img.fillAmount) / cBossChangeTime;
 				DOTween.To(() => img.fillAmount, delegate(float x)
 				{
 					img.fillAmount = x;
-				}, num, num2).SetEase(Ease.Linear);
+				}, targetFill, duration).SetEase(Ease.Linear);
 				DOTween.To(delegate()
 				{
 					// The start value is parsed from the current text, which must already read as
 					// two integers around '/'.
-					string[] array = targetTxt.text.Split(new char[]
+					string[] parts = targetTxt.text.Split(new char[]
 					{
 						'/'
 					});
-					return new Vector2((float)int.Parse(array[0]), (float)int.Parse(array[1]));
+					return new Vector2((float)int.Parse(parts[0]), (float)int.Parse(parts[1]));
 				}, delegate(Vector2 x)
 				{
 					targetTxt.text = ((int)x.x).ToString() + "/" + ((int)x.y).ToString();
-				}, endValue, num2).SetEase(Ease.Linear);
+				}, endValue, duration).SetEase(Ease.Linear);
 			}
 			else
 			{

@@ -83,9 +83,9 @@ namespace Rebellion
 			blockAnimations.Clear();
 			// Walks children from the end and keeps Mask and ShadowMask, which are reused by every
 			// rebuild; every other child, including old door pieces and edges, is destroyed.
-			for (int num = base.transform.childCount - 1; num > -1; num--)
+			for (int childIndex = base.transform.childCount - 1; childIndex > -1; childIndex--)
 			{
-				GameObject child = base.transform.GetChild(num).gameObject;
+				GameObject child = base.transform.GetChild(childIndex).gameObject;
 				if (!(child == Mask) && !(child == ShadowMask))
 				{
 					UnityEngine.Object.Destroy(child);
@@ -389,8 +389,8 @@ namespace Rebellion
 			}
 			// A vertical door leaves its last block piece idle. Example: three vertical pieces
 			// animate blocks 0 and 1 only.
-			int num = ((orientation == Orientation.horizontal) ? blockAnimations.Count : (blockAnimations.Count - 1));
-			for (int k = 0; k < num; k++)
+			int animatedBlockCount = ((orientation == Orientation.horizontal) ? blockAnimations.Count : (blockAnimations.Count - 1));
+			for (int k = 0; k < animatedBlockCount; k++)
 			{
 				blockAnimations[k].state.SetAnimation(0, "animation", false);
 			}

@@ -146,7 +146,7 @@ namespace Rebellion
                         .PopDialogAutoHide("不要打扰我！该干什么干什么去！", this.transform.position + new Vector3(0, 1.36f), 0.85f);
                 return;
             }
-            var item1 = new CheckBox.CheckBoxEntry
+            var bet1Entry = new CheckBox.CheckBoxEntry
             {
                 Text = string.Format("1.赌{0}金币，百分之{1}概率获得{2}金币。",
                 this._loseCoin1,
@@ -176,7 +176,7 @@ namespace Rebellion
                     }
                 }
             };
-            var item2 = new CheckBox.CheckBoxEntry
+            var bet2Entry = new CheckBox.CheckBoxEntry
             {
                 Text = string.Format("2.赌{0}金币，百分之{1}概率获得{2}金币",
                 this._loseCoin2,
@@ -205,7 +205,7 @@ namespace Rebellion
             };
 
             var settings = new CheckBox.CheckBoxEntry[] {
-                    item1, item2,
+                    bet1Entry, bet2Entry,
             };
             // The callbacks use the goldCmp captured here, and the round cap is checked again only
             // on the next pickup.

@@ -259,14 +259,14 @@ namespace Rebellion
 					case 1: //大炸弹
 					{
 						// Equal weights over two indexes, plus 1, give 1 or 2 with even odds.
-						int num = RandomHelper.WeightedIndex(new float[] { 1f, 1f }) + 1;
-						shopTable.PlaceItem(new ChestReward(ItemKind.Ammo, num, 1, ItemQuality.white, null));
+						int ammoId = RandomHelper.WeightedIndex(new float[] { 1f, 1f }) + 1;
+						shopTable.PlaceItem(new ChestReward(ItemKind.Ammo, ammoId, 1, ItemQuality.white, null));
 					}
 						break;
 					case 2: //生命水壶
 					{
-						int num = RandomHelper.WeightedIndex(new float[] { 1f, 1f });
-						shopTable.PlaceItem(new ChestReward(ItemKind.LifeFlask, num, 1, ItemQuality.white, null));
+						int flaskId = RandomHelper.WeightedIndex(new float[] { 1f, 1f });
+						shopTable.PlaceItem(new ChestReward(ItemKind.LifeFlask, flaskId, 1, ItemQuality.white, null));
 					}
 						break;
 				}

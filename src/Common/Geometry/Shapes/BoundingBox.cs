@@ -293,16 +293,16 @@ namespace Common.Geometry.Shapes
             // Then the three axes from crossing the segment direction with each box axis. The
             // tolerance absorbs rounding when the segment runs parallel to an axis and both sides
             // are near zero.
-            double num = 1E-12;
-            if (Math.Abs(a.y * c.z - a.z * c.y) > b.y * e.z + b.z * e.y + num)
+            double tolerance = 1E-12;
+            if (Math.Abs(a.y * c.z - a.z * c.y) > b.y * e.z + b.z * e.y + tolerance)
             {
                 return false;
             }
-            if (Math.Abs(a.z * c.x - a.x * c.z) > b.z * e.x + b.x * e.z + num)
+            if (Math.Abs(a.z * c.x - a.x * c.z) > b.z * e.x + b.x * e.z + tolerance)
             {
                 return false;
             }
-            if (Math.Abs(a.x * c.y - a.y * c.x) > b.x * e.y + b.y * e.x + num)
+            if (Math.Abs(a.x * c.y - a.y * c.x) > b.x * e.y + b.y * e.x + tolerance)
             {
                 return false;
             }
