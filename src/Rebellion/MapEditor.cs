@@ -35,48 +35,48 @@ namespace Rebellion
             Gizmos.color = Color.green;
             // SelectedMap counts from 1 while i counts from 0. A value of 0 or less matches no
             // cell.
-            int num = this.SelectedMap - 1;
+            int selectedIndex = this.SelectedMap - 1;
             for (int i = 0; i < this.MapList.Length; i++)
             {
-                MapConfigStructSerializable mapConfigStructSerializable = this.MapList[i];
+                MapConfigStructSerializable cell = this.MapList[i];
                 // Grid coordinates are doubled. With 1-unit cubes this leaves a 1-unit gap, e.g.
                 // cell (3,1) is drawn at (6,2).
-                Vector2 vector = new Vector2((float)mapConfigStructSerializable.X * 2f, (float)mapConfigStructSerializable.Y * 2f);
-                if (i == num)
+                Vector2 cellPos = new Vector2((float)cell.X * CellSpacing, (float)cell.Y * CellSpacing);
+                if (i == selectedIndex)
                 {
                     // The selected cell is drawn hollow so it stands out from the solid ones.
-                    Gizmos.DrawWireCube(vector, this.cellSize);
+                    Gizmos.DrawWireCube(cellPos, this.cellSize);
                 }
                 else
                 {
-                    Gizmos.DrawCube(vector, this.cellSize);
+                    Gizmos.DrawCube(cellPos, this.cellSize);
                 }
                 // A link is an index into MapList and must be in range. Its bar is drawn at the
                 // midpoint between the two cells; linked pairs draw the same bar from both ends.
-                if (mapConfigStructSerializable.Left != -1)
+                if (cell.Left != -1)
                 {
-                    MapConfigStructSerializable mapConfigStructSerializable2 = this.MapList[mapConfigStructSerializable.Left];
-                    Vector2 a = new Vector2((float)mapConfigStructSerializable2.X * 2f, (float)mapConfigStructSerializable2.Y * 2f);
-                    Gizmos.DrawCube((vector + a) / 2f, new Vector2(1f, 0.2f));
+                    MapConfigStructSerializable leftCell = this.MapList[cell.Left];
+                    Vector2 leftPos = new Vector2((float)leftCell.X * CellSpacing, (float)leftCell.Y * CellSpacing);
+                    Gizmos.DrawCube((cellPos + leftPos) / 2f, new Vector2(LinkLength, 0.2f));
                 }
-                if (mapConfigStructSerializable.Bottom != -1)
+                if (cell.Bottom != -1)
                 {
-                    MapConfigStructSerializable mapConfigStructSerializable3 = this.MapList[mapConfigStructSerializable.Bottom];
-                    Vector2 a2 = new Vector2((float)mapConfigStructSerializable3.X * 2f, (float)mapConfigStructSerializable3.Y * 2f);
+                    MapConfigStructSerializable bottomCell = this.MapList[cell.Bottom];
+                    Vector2 bottomPos = new Vector2((float)bottomCell.X * CellSpacing, (float)bottomCell.Y * CellSpacing);
                     // Vertical links use a tall, thin bar; horizontal links use a wide one.
-                    Gizmos.DrawCube((vector + a2) / 2f, new Vector2(0.2f, 1f));
+                    Gizmos.DrawCube((cellPos + bottomPos) / 2f, new Vector2(0.2f, LinkLength));
                 }
-                if (mapConfigStructSerializable.Right != -1)
+                if (cell.Right != -1)
                 {
-                    MapConfigStructSerializable mapConfigStructSerializable4 = this.MapList[mapConfigStructSerializable.Right];
-                    Vector2 a3 = new Vector2((float)mapConfigStructSerializable4.X * 2f, (float)mapConfigStructSerializable4.Y * 2f);
-                    Gizmos.DrawCube((vector + a3) / 2f, new Vector2(1f, 0.2f));
+                    MapConfigStructSerializable rightCell = this.MapList[cell.Right];
+                    Vector2 rightPos = new Vector2((float)rightCell.X * CellSpacing, (float)rightCell.Y * CellSpacing);
+                    Gizmos.DrawCube((cellPos + rightPos) / 2f, new Vector2(LinkLength, 0.2f));
                 }
-                if (mapConfigStructSerializable.Top != -1)
+                if (cell.Top != -1)
                 {
-                    MapConfigStructSerializable mapConfigStructSerializable5 = this.MapList[mapConfigStructSerializable.Top];
-                    Vector2 a4 = new Vector2((float)mapConfigStructSerializable5.X * 2f, (float)mapConfigStructSerializable5.Y * 2f);
-                    Gizmos.DrawCube((vector + a4) / 2f, new Vector2(0.2f, 1f));
+                    MapConfigStructSerializable topCell = this.MapList[cell.Top];
+                    Vector2 topPos = new Vector2((float)topCell.X * CellSpacing, (float)topCell.Y * CellSpacing);
+                    Gizmos.DrawCube((cellPos + topPos) / 2f, new Vector2(0.2f, LinkLength));
                 }
             }
         }
