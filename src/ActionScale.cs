@@ -23,7 +23,7 @@ public class ActionScale : MonoBehaviour
 
     private void Update()
     {
-        float num = this.speed * Time.deltaTime;
+        float step = this.speed * Time.deltaTime;
         // Bounds are checked before stepping, so the scale can overshoot by one frame's step.
         if (this.currentScale > this.maxScale)
         {
@@ -33,7 +33,7 @@ public class ActionScale : MonoBehaviour
         {
             this.direction = 1f;
         }
-        this.currentScale += this.direction * num;
+        this.currentScale += this.direction * step;
         Vector3 localScale = base.gameObject.transform.localScale;
         // Z keeps its current local value.
         base.gameObject.transform.localScale = Vector3.Scale(Vector3.one, new Vector3(this.currentScale, this.currentScale, localScale.z));

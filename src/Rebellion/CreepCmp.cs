@@ -162,12 +162,12 @@ namespace Rebellion
             var dict = ConfigManager.Instance.GetAbilities(creepData.AbilityFile);
             // Levels follow the order of Abilities, starting at 1 when the AiBrain has an attack
             // action and at 0 otherwise.
-            var num = GetComponent<AiBrain>().HasAttackAction ? 1 : 0;
+            var nextLevel = GetComponent<AiBrain>().HasAttackAction ? 1 : 0;
             foreach (var abi in creepData.Abilities)
             {
                 // An ability name that is not in the file throws KeyNotFoundException.
                 var ability = new Ability3(abi, dict[abi], controller.Data, -1);
-                ability.Level = num++;
+                ability.Level = nextLevel++;
                 abilityCmp.AddAbility(ability);
             }
         }

@@ -98,11 +98,11 @@ namespace Rebellion.Danmaku
             var func = new FvCalculation.CurveCalculation();
 
             // The sample count is round(1 / precision), e.g. 0.25 gives 4 and 0.3 gives 3.
-            int num = Mathf.RoundToInt(1 / _precision);
+            int sampleCount = Mathf.RoundToInt(1 / _precision);
             func.LambdaExpression(_expString,
                     _defaultDomain[0], _defaultDomain[1],
                     _defaultCodomain[0], _defaultCodomain[1],
-                    _spacing, num)
+                    _spacing, sampleCount)
                 .Complete(res =>
                 {
                     // Offsets are filled only when the calculation reports success. Otherwise the

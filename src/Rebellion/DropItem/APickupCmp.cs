@@ -156,17 +156,17 @@ namespace Rebellion.DropItem
                 {
                     return true;
                 }
-                Vector3 vector = target.Center - startPosition;
+                Vector3 toTarget = target.Center - startPosition;
                 // The line rotated 90° and scaled. With a line of (4, 0) and offset 0.5, clockwise
                 // gives (0, -2).
-                Vector3 vector2 = (
+                Vector3 sideOffset = (
                     clockwise
-                        ? new Vector3(vector.y * BezierPos1Offset, (0f - vector.x) * BezierPos1Offset)
-                        : new Vector3((0f - vector.y) * BezierPos1Offset, vector.x * BezierPos1Offset)
+                        ? new Vector3(toTarget.y * BezierPos1Offset, (0f - toTarget.x) * BezierPos1Offset)
+                        : new Vector3((0f - toTarget.y) * BezierPos1Offset, toTarget.x * BezierPos1Offset)
                 );
                 // Start (0, 0), line (4, 0), ratio 0.8 and offset (0, -2) give a control point of
                 // (3.2, -2).
-                Vector3 controlPoint = startPosition + vector * BezierPos1Ratio + vector2;
+                Vector3 controlPoint = startPosition + toTarget * BezierPos1Ratio + sideOffset;
                 base.transform.position = QuadraticBezier(startPosition, controlPoint, target.Center, (Time.time - startTime) / duration);
                 return false;
             };
