@@ -355,7 +355,7 @@ namespace Rebellion
                 });
         }
 
-        private void UpdataResult(int rewardNum, int rewardNum2, int points, double seconds, bool flag)
+        private void UpdataResult(int normalBoxCoin, int goldBoxCoin, int points, double seconds, bool newRecord)
         {
             score.text = points.ToString();
             // TimeSpan prints seven fraction digits, and the text is cut two digits after the dot:
@@ -367,8 +367,8 @@ namespace Rebellion
             time.text = index >= 0 ? strTime.Substring(0, index + 3) : strTime;
 
             // Reward counts are shown with an X prefix, for example "X50".
-            reward.Find("Num").GetComponent<Text>().text = "X" + rewardNum;
-            reward.Find("Num2").GetComponent<Text>().text = "X" + rewardNum2;
+            reward.Find("Num").GetComponent<Text>().text = "X" + normalBoxCoin;
+            reward.Find("Num2").GetComponent<Text>().text = "X" + goldBoxCoin;
 
         }
     }

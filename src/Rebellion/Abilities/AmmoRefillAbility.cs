@@ -47,8 +47,8 @@ namespace Rebellion.Abilities
                         {
                             // This is a ratio of MaxAmmo, not the 0-100 scale used by the armor
                             // and health checks.
-                            float num = gun.Ammo / gun.MaxAmmo;
-                            RunFloatComparison(num, percent, targetUnit);
+                            float ammoRatio = gun.Ammo / gun.MaxAmmo;
+                            RunFloatComparison(ammoRatio, percent, targetUnit);
                         }
                     }
                 }

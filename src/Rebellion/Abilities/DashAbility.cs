@@ -44,10 +44,10 @@ namespace Rebellion.Abilities
             {
                 // Speed is distance over Duration, so every dash lasts Duration seconds. For
                 // example, 6 units with a 0.5 s duration gives a speed of 12.
-                float num = Vector2.Distance(target.TargetUnit.GetController().transform.position, movement.transform.position);
+                float distance = Vector2.Distance(target.TargetUnit.GetController().transform.position, movement.transform.position);
                 // Each target starts its own dash, so the end actions run once for each target and
                 // receive the original caster argument.
-                movement.Dash(num / duration, duration, delegate
+                movement.Dash(distance / duration, duration, delegate
                 {
                     if (onDashEndActions != null)
                     {

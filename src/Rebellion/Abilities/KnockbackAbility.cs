@@ -28,7 +28,7 @@ namespace Rebellion.Abilities
 		/// 取的目標朝目標的反方向衝撞
 		public override void Execute(Unit2 target = null)
 		{
-			Vector2 vector2 = TargetResolver.ResolvePoint(data["Center"], context, target);
+			Vector2 center = TargetResolver.ResolvePoint(data["Center"], context, target);
 
 			List<AbilityTarget> targets = ListPool<AbilityTarget>.Get ();
 			TargetResolver.ResolveTargets (targets, targetData, owner, context, target);
@@ -44,7 +44,7 @@ namespace Rebellion.Abilities
                         // Only x and y count. For example, a target at (3,4) and a center at (0,0)
                         // give the direction (0.6,0.8). A target standing exactly on the center
                         // gets a zero direction.
-                        direct = ((Vector2)abilityTarget.TargetUnit.GetController().transform.position - (Vector2)vector2).normalized;
+                        direct = ((Vector2)abilityTarget.TargetUnit.GetController().transform.position - center).normalized;
 					}
 					else
 					{
