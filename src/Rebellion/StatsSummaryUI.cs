@@ -9,8 +9,8 @@ namespace Rebellion
 		private void Start()
 		{
 			GameStatistics gameStatistics = ModuleLocator.Get<GameStatistics>();
-			// The three arrays are parallel, and array3 picks the format for each stat.
-			StatType2[] array = new StatType2[6]
+			// The three arrays are parallel, and entryKinds picks the format for each stat.
+			StatType2[] statTypes = new StatType2[6]
 			{
 				StatType2.TotalGameTime,
 				StatType2.CreepKilled,
@@ -19,8 +19,8 @@ namespace Rebellion
 				StatType2.ShortestHardClearanceTime,
 				StatType2.TotalPlayedTimes
 			};
-			string[] array2 = new string[6] { "stats_total_game_time", "stats_killed_creep", "stats_hero_death_times", "stats_shortest_normal_clearance_time", "stats_shortest_hard_clearance_time", "stats_total_played_times" };
-			StatsEntryViewModel.EntryKind[] array3 = new StatsEntryViewModel.EntryKind[6]
+			string[] nameKeys = new string[6] { "stats_total_game_time", "stats_killed_creep", "stats_hero_death_times", "stats_shortest_normal_clearance_time", "stats_shortest_hard_clearance_time", "stats_total_played_times" };
+			StatsEntryViewModel.EntryKind[] entryKinds = new StatsEntryViewModel.EntryKind[6]
 			{
 				StatsEntryViewModel.EntryKind.DateTime,
 				StatsEntryViewModel.EntryKind.Integer,
@@ -29,38 +29,38 @@ namespace Rebellion
 				StatsEntryViewModel.EntryKind.DateTime,
 				StatsEntryViewModel.EntryKind.Integer
 			};
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < statTypes.Length; i++)
 			{
-				long num = gameStatistics.GetStat(array[i]);
-				string text = null;
+				long value = gameStatistics.GetStat(statTypes[i]);
+				string valueText = null;
 				// Time stats hold seconds and are shown as a TimeSpan. For example, 3725 gives
 				// 01:02:05, and 86400 gives 1.00:00:00.
-				if (array3[i] == StatsEntryViewModel.EntryKind.DateTime)
+				if (entryKinds[i] == StatsEntryViewModel.EntryKind.DateTime)
 				{
-					text = TimeSpan.FromSeconds(num).ToString();
+					valueText = TimeSpan.FromSeconds(value).ToString();
 				}
 				else
 				{
-					text = num.ToString();
+					valueText = value.ToString();
 				}
-				StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(array2[i]), text);
-				EntryItems.Add(item);
+				StatsEntryViewModel entry = new StatsEntryViewModel(LocalizationManager.Translate(nameKeys[i]), valueText);
+				EntryItems.Add(entry);
 			}
 			// Clearance rate is clears over plays to one decimal, so 3 of 8 gives "3 (37.5%)".
 			// Zero plays is handled apart so NaN or Infinity is never shown.
-			string text2 = null;
-			long num2 = gameStatistics.GetStat(StatType2.TotalPlayedTimes);
-			if (num2 == 0)
+			string clearanceText = null;
+			long playedTimes = gameStatistics.GetStat(StatType2.TotalPlayedTimes);
+			if (playedTimes == 0)
 			{
-				text2 = "0 (0.0%)";
+				clearanceText = "0 (0.0%)";
 			}
 			else
 			{
-				long num3 = gameStatistics.GetStat(StatType2.TotalClearanceTimes);
-				text2 = $"{num3} ({(double)num3 / (double)num2 * 100.0:0.0}%)";
+				long clearanceTimes = gameStatistics.GetStat(StatType2.TotalClearanceTimes);
+				clearanceText = $"{clearanceTimes} ({(double)clearanceTimes / (double)playedTimes * 100.0:0.0}%)";
 			}
-			StatsEntryViewModel item2 = new StatsEntryViewModel(LocalizationManager.Translate("stats_clearance_rate"), text2);
-			EntryItems.Add(item2);
+			StatsEntryViewModel clearanceEntry = new StatsEntryViewModel(LocalizationManager.Translate("stats_clearance_rate"), clearanceText);
+			EntryItems.Add(clearanceEntry);
 		}
 	}
 }
