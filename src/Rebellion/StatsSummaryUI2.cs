@@ -13,53 +13,53 @@ namespace Rebellion
 		private void Start()
 		{
 			GameStatistics gameStatistics = ModuleLocator.Get<GameStatistics>();
-			StatType2[] array = new StatType2[4]
+			StatType2[] statTypes = new StatType2[4]
 			{
 				StatType2.TotalGameTime,
 				StatType2.ShortestNormalClearanceTime,
 				StatType2.ShortestHardClearanceTime,
 				StatType2.TotalPlayedTimes
 			};
-			string[] array2 = new string[4] { "stats_total_game_time", "stats_shortest_normal_clearance_time", "stats_shortest_hard_clearance_time", "stats_total_played_times" };
+			string[] nameKeys = new string[4] { "stats_total_game_time", "stats_shortest_normal_clearance_time", "stats_shortest_hard_clearance_time", "stats_total_played_times" };
 			// Parallel to the arrays above; DateTime entries are seconds shown as a TimeSpan, so
 			// 3725 shows 01:02:05.
-			StatsEntryViewModel.EntryKind[] array3 = new StatsEntryViewModel.EntryKind[4]
+			StatsEntryViewModel.EntryKind[] entryKinds = new StatsEntryViewModel.EntryKind[4]
 			{
 				StatsEntryViewModel.EntryKind.DateTime,
 				StatsEntryViewModel.EntryKind.DateTime,
 				StatsEntryViewModel.EntryKind.DateTime,
 				StatsEntryViewModel.EntryKind.Integer
 			};
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < statTypes.Length; i++)
 			{
-				long num = gameStatistics.GetStat(array[i]);
-				string text = null;
-				if (array3[i] == StatsEntryViewModel.EntryKind.DateTime)
+				long value = gameStatistics.GetStat(statTypes[i]);
+				string valueText = null;
+				if (entryKinds[i] == StatsEntryViewModel.EntryKind.DateTime)
 				{
-					text = TimeSpan.FromSeconds(num).ToString();
+					valueText = TimeSpan.FromSeconds(value).ToString();
 				}
 				else
 				{
-					text = num.ToString();
+					valueText = value.ToString();
 				}
-				StatsEntryViewModel item = new StatsEntryViewModel(LocalizationManager.Translate(array2[i]), text);
-				EntryItems.Add(item);
+				StatsEntryViewModel entry = new StatsEntryViewModel(LocalizationManager.Translate(nameKeys[i]), valueText);
+				EntryItems.Add(entry);
 			}
 			// Clears over plays to one decimal; 1 of 4 gives "1 (25.0%)". Zero plays skips the
 			// division, which would otherwise show NaN.
-			string text2 = null;
-			long num2 = gameStatistics.GetStat(StatType2.TotalPlayedTimes);
-			if (num2 == 0)
+			string clearanceText = null;
+			long playedTimes = gameStatistics.GetStat(StatType2.TotalPlayedTimes);
+			if (playedTimes == 0)
 			{
-				text2 = "0 (0.0%)";
+				clearanceText = "0 (0.0%)";
 			}
 			else
 			{
-				long num3 = gameStatistics.GetStat(StatType2.TotalClearanceTimes);
-				text2 = $"{num3} ({(double)num3 / (double)num2 * 100.0:0.0}%)";
+				long clearanceTimes = gameStatistics.GetStat(StatType2.TotalClearanceTimes);
+				clearanceText = $"{clearanceTimes} ({(double)clearanceTimes / (double)playedTimes * 100.0:0.0}%)";
 			}
-			StatsEntryViewModel item2 = new StatsEntryViewModel(LocalizationManager.Translate("stats_clearance_rate"), text2);
-			EntryItems.Add(item2);
+			StatsEntryViewModel clearanceEntry = new StatsEntryViewModel(LocalizationManager.Translate("stats_clearance_rate"), clearanceText);
+			EntryItems.Add(clearanceEntry);
 		}
 	}
 }
