@@ -21,21 +21,21 @@ public class TriggerScript : MonoBehaviour
 	private void OnParticleTrigger()
 	{
 		// The returned counts bound the loops; the lists are reused between callbacks.
-		int num = this.system.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, enterParticles);
-		int num2 = this.system.GetTriggerParticles(ParticleSystemTriggerEventType.Exit, exitParticles);
-		for (int i = 0; i < num; i++)
+		int enterCount = this.system.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, enterParticles);
+		int exitCount = this.system.GetTriggerParticles(ParticleSystemTriggerEventType.Exit, exitParticles);
+		for (int i = 0; i < enterCount; i++)
 		{
 			// Particle is a struct: change a copy, then store it back into the list. Entering
 			// particles turn red, exiting ones green.
-			ParticleSystem.Particle value = enterParticles[i];
-			value.startColor = new Color32(byte.MaxValue, 0, 0, byte.MaxValue);
-			enterParticles[i] = value;
+			ParticleSystem.Particle enterParticle = enterParticles[i];
+			enterParticle.startColor = new Color32(byte.MaxValue, 0, 0, byte.MaxValue);
+			enterParticles[i] = enterParticle;
 		}
-		for (int j = 0; j < num2; j++)
+		for (int j = 0; j < exitCount; j++)
 		{
-			ParticleSystem.Particle value2 = exitParticles[j];
-			value2.startColor = new Color32(0, byte.MaxValue, 0, byte.MaxValue);
-			exitParticles[j] = value2;
+			ParticleSystem.Particle exitParticle = exitParticles[j];
+			exitParticle.startColor = new Color32(0, byte.MaxValue, 0, byte.MaxValue);
+			exitParticles[j] = exitParticle;
 		}
 		// Write-back is required, or the colour changes never reach the system.
 		this.system.SetTriggerParticles(ParticleSystemTriggerEventType.Enter, enterParticles);
