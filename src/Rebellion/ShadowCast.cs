@@ -28,16 +28,16 @@ namespace Rebellion
 			Vector3 position = FollowedObject.transform.position;
 			// Shrinks with negative z: z −1 gives 0.8, and it is floored at 0.7 from z −1.5. Any
 			// positive z gives scale 0.
-			float num = 1f + position.z * 0.2f;
-			if (num < 0.7f)
+			float scale = 1f + position.z * 0.2f;
+			if (scale < 0.7f)
 			{
-				num = 0.7f;
+				scale = 0.7f;
 			}
-			else if (num > 1f)
+			else if (scale > 1f)
 			{
-				num = 0f;
+				scale = 0f;
 			}
-			base.transform.localScale = baseScale * num;
+			base.transform.localScale = baseScale * scale;
 			// Kept Height below the object and flat at z 0.
 			position.y -= Height;
 			position.z = 0f;
