@@ -23,17 +23,17 @@ namespace Rebellion
             {
                 // With Space 0.34, ring r=0 holds 1 (the centre), r=0.34 holds 6, and r=0.68 holds
                 // 12.
-                int num = (int)(2 * Mathf.PI * r / Space);
+                int moonCount = (int)(2 * Mathf.PI * r / Space);
 
-                if (num < 1)
+                if (moonCount < 1)
                 {
-                    num = 1;
+                    moonCount = 1;
                 }
 
-                float deltaAngle = 2 * Mathf.PI / num;
+                float deltaAngle = 2 * Mathf.PI / moonCount;
 
                 // The last ring is left partial when the array runs out.
-                for (int i = 0; i < num && index < MoonLocalPositions.Length; i++, index++)
+                for (int i = 0; i < moonCount && index < MoonLocalPositions.Length; i++, index++)
                 {
                     MoonLocalPositions[index] = new Vector2(Mathf.Cos(deltaAngle * i), Mathf.Sin(deltaAngle * i)) * r;
 
