@@ -36,24 +36,24 @@ namespace Rebellion
 			{
 				return;
 			}
-			Vector2 a = origin + moveDirection * currentSpeed * elapsed;
+			Vector2 linePosition = origin + moveDirection * currentSpeed * elapsed;
 			// One full sine period per Cycle seconds, so Cycle must be non-zero. With Cycle 0.5
 			// and elapsed 0.125 the phase is π/2, the peak offset.
-			float num = elapsed / Cycle * 6.28318548f;
-			float num2 = Anti ? (0f - Mathf.Sin(num)) : Mathf.Sin(num);
+			float phase = elapsed / Cycle * 6.28318548f;
+			float swing = Anti ? (0f - Mathf.Sin(phase)) : Mathf.Sin(phase);
 			// Keeps the swing on one side of the line.
 			if (Abs)
 			{
-				num2 = Mathf.Abs(num2);
+				swing = Mathf.Abs(swing);
 			}
-			base.transform.position = a + swingOffset * num2 * AmplitudeMul;
+			base.transform.position = linePosition + swingOffset * swing * AmplitudeMul;
 			if (RotateByVelocity)
 			{
-				float num3 = Mathf.Atan2(moveDirection.y, moveDirection.x) * 57.29578f;
+				float angle = Mathf.Atan2(moveDirection.y, moveDirection.x) * Mathf.Rad2Deg;
 				// Cosine of the same phase: a tilt of up to ±45° that is largest where the offset
 				// crosses zero.
-				float num4 = Mathf.Cos(num) * (Anti ? (-45) : 45);
-				base.transform.rotation = Quaternion.Euler(0f, 0f, num3 + num4);
+				float tilt = Mathf.Cos(phase) * (Anti ? (-45) : 45);
+				base.transform.rotation = Quaternion.Euler(0f, 0f, angle + tilt);
 			}
 			// Advanced after placing, so the first step sits exactly at origin.
 			elapsed += Time.deltaTime;
@@ -81,7 +81,7 @@ namespace Rebellion
 			}
 			if (SetRotationAtStartMove)
 			{
-				base.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(direction.y, direction.x) * 57.29578f);
+				base.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 			}
 		}
 
