@@ -42,33 +42,33 @@ namespace Rebellion
 			{
 				if (flipxWhenLeft)
 				{
-					float num = 0f;
-					int num2 = 1;
+					float xAngle = 0f;
+					int zSign = 1;
 					if (direction.x < 0f)
 					{
-						num = 180f;
-						num2 = -1;
+						xAngle = 180f;
+						zSign = -1;
 					}
 					// Radians to degrees. The 180° turn about x mirrors the z angle, so it is
 					// negated to keep the sprite pointing along direction with its up side up when
 					// heading left.
-					float num3 = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
-					base.transform.rotation = Quaternion.Euler(num, 0f, (float)num2 * num3);
+					float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
+					base.transform.rotation = Quaternion.Euler(xAngle, 0f, (float)zSign * angle);
 				}
 				else
 				{
-					base.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(direction.y, direction.x) * 57.29578f);
+					base.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 				}
 			}
 			// With no hits the body jumps the full Distance. With hits it stops at the last
 			// handled hit point instead.
-			int num4 = Collider.Cast(moveDirection, castHits, Distance);
-			if (num4 == 0)
+			int hitCount = Collider.Cast(moveDirection, castHits, Distance);
+			if (hitCount == 0)
 			{
 				Body.MovePosition(base.transform.position + moveDirection * Distance);
 				return;
 			}
-			for (int i = 0; i < num4; i++)
+			for (int i = 0; i < hitCount; i++)
 			{
 				// Stops handling further hits once this turns active.
 				if (Bullet.Controller.Data.IsActive)
