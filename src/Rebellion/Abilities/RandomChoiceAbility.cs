@@ -22,42 +22,42 @@ namespace Rebellion.Abilities
             // Chance is a comma-separated list of weights, one per branch index starting at 0.
             string s = "";
             owner.TryGetString(config["Chance"], ref s);
-            string[] array = s.Split(new char[]
+            string[] weights = s.Split(new char[]
             {
                 ','
             });
-            chances = new float[array.Length];
-            for (int i = 0; i < array.Length; i++)
+            chances = new float[weights.Length];
+            for (int i = 0; i < weights.Length; i++)
             {
                 // float.Parse uses the invariant culture and throws on any entry that is not a
                 // number. This includes an empty Chance, which splits into one empty entry.
-                chances[i] = float.Parse(array[i], CultureInfo.InvariantCulture);
+                chances[i] = float.Parse(weights[i], CultureInfo.InvariantCulture);
             }
             // Only OnSuccess0..n-1 and OnFailure0..n-1 are read, with n being the weight count. A
             // key such as OnSuccess3 is ignored when only three weights exist.
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < weights.Length; j++)
             {
-                KeyValue keyValue = config["OnSuccess" + j.ToString()];
-                if (keyValue != null)
+                KeyValue successConfig = config["OnSuccess" + j.ToString()];
+                if (successConfig != null)
                 {
                     if (successActions == null)
                     {
                         successActions = new Dictionary<int, List<AbilityAction2>>();
                     }
-                    List<AbilityAction2> list = new List<AbilityAction2>();
-                    TargetResolver.LoadComponents(keyValue, list, context);
-                    successActions.Add(j, list);
+                    List<AbilityAction2> successList = new List<AbilityAction2>();
+                    TargetResolver.LoadComponents(successConfig, successList, context);
+                    successActions.Add(j, successList);
                 }
-                KeyValue keyValue2 = config["OnFailure" + j.ToString()];
-                if (keyValue2 != null)
+                KeyValue failureConfig = config["OnFailure" + j.ToString()];
+                if (failureConfig != null)
                 {
                     if (failureActions == null)
                     {
                         failureActions = new Dictionary<int, List<AbilityAction2>>();
                     }
-                    List<AbilityAction2> list2 = new List<AbilityAction2>();
-                    TargetResolver.LoadComponents(keyValue2, list2, context);
-                    failureActions.Add(j, list2);
+                    List<AbilityAction2> failureList = new List<AbilityAction2>();
+                    TargetResolver.LoadComponents(failureConfig, failureList, context);
+                    failureActions.Add(j, failureList);
                 }
             }
         }
@@ -66,9 +66,9 @@ namespace Rebellion.Abilities
         {
             // For example, with Chance "1,1,2" and index 2 picked, OnSuccess2 runs, then
             // OnFailure0 and OnFailure1.
-            int num = global::Utils.RandomHelper.WeightedIndex(chances);
+            int chosenIndex = global::Utils.RandomHelper.WeightedIndex(chances);
             List<AbilityAction2> list;
-            if (successActions != null && successActions.TryGetValue(num, out list))
+            if (successActions != null && successActions.TryGetValue(chosenIndex, out list))
             {
                 foreach (AbilityAction2 action in list)
                 {
@@ -81,7 +81,7 @@ namespace Rebellion.Abilities
             {
                 foreach (KeyValuePair<int, List<AbilityAction2>> keyValuePair in failureActions)
                 {
-                    if (keyValuePair.Key != num)
+                    if (keyValuePair.Key != chosenIndex)
                     {
                         foreach (AbilityAction2 action2 in keyValuePair.Value)
                         {
