@@ -105,16 +105,16 @@ namespace Rebellion
             Instance = null;
         }
 
-        void OnDiamondValueChanged(int num)
+        void OnDiamondValueChanged(int diamondValue)
         {
-            Soul = num;
-            diamondText.text = num.ToString();
+            Soul = diamondValue;
+            diamondText.text = diamondValue.ToString();
         }
 
-        void OnGoldValueChanged(int num)
+        void OnGoldValueChanged(int goldValue)
         {
-            Gold = num;
-            goldText.text = num.ToString();
+            Gold = goldValue;
+            goldText.text = goldValue.ToString();
         }
 
         public void OnCreepToggleChanged(bool isOn)
