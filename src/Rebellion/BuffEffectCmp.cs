@@ -38,7 +38,7 @@ namespace Rebellion
         {
             string addOnDescribtion = null;
             string symbol;
-            string num;
+            string magnitude;
             int value_int;
             // The sign is kept apart from the magnitude so the text reads "+5" or "-5". Integers
             // are tried first so whole numbers print with no decimal part. Text that parses as
@@ -48,12 +48,12 @@ namespace Rebellion
                 if (value_int < 0)
                 {
                     symbol = "-";
-                    num = (-value_int).ToString();
+                    magnitude = (-value_int).ToString();
                 }
                 else
                 {
                     symbol = "+";
-                    num = value_int.ToString();
+                    magnitude = value_int.ToString();
                 }
             }
             else
@@ -64,18 +64,18 @@ namespace Rebellion
                     if (value_float < 0)
                     {
                         symbol = "-";
-                        num = (-value_float).ToString();
+                        magnitude = (-value_float).ToString();
                     }
                     else
                     {
                         symbol = "+";
-                        num = value_float.ToString();
+                        magnitude = value_float.ToString();
                     }
                 }
                 else
                 {
                     symbol = "";
-                    num = "";
+                    magnitude = "";
                 }
             }
 
@@ -109,16 +109,16 @@ namespace Rebellion
                 switch (value.Source)
                 {
                     case Rebellion.Abilities.AbilityOperation.Bonus:
-                        addOnDescribtion = symbol + num + unit;
+                        addOnDescribtion = symbol + magnitude + unit;
                         break;
                     case Rebellion.Abilities.AbilityOperation.BonusPercent:
-                        addOnDescribtion = symbol + num + "%" + unit;
+                        addOnDescribtion = symbol + magnitude + "%" + unit;
                         break;
                     case Rebellion.Abilities.AbilityOperation.Constant:
-                        addOnDescribtion = unit + "=" + num;
+                        addOnDescribtion = unit + "=" + magnitude;
                         break;
                     case Rebellion.Abilities.AbilityOperation.Percent:
-                        addOnDescribtion = num + "倍" + unit;
+                        addOnDescribtion = magnitude + "倍" + unit;
                         break;
                 }
             }
