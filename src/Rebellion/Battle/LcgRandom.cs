@@ -31,10 +31,9 @@ namespace Rebellion.Battle
 		{
 			if (min > max)
 			{
-				throw new System.ArgumentOutOfRangeException("minValue", string.Format("'{0}' can not be greater than '{1}'", (object)min, (object)max));
+				throw new System.ArgumentOutOfRangeException("minValue", string.Format("'{0}' can not be greater than '{1}'", min, max));
 			}
-			uint num = max - min;
-			return this.Next(num) + min;
+			return this.Next(max - min) + min;
 		}
 
 		public int Next(int max)
@@ -49,10 +48,9 @@ namespace Rebellion.Battle
 		{
 			if (min > max)
 			{
-				throw new System.ArgumentOutOfRangeException("minValue", string.Format("'{0}' can not be greater than '{1}'", (object)min, (object)max));
+				throw new System.ArgumentOutOfRangeException("minValue", string.Format("'{0}' can not be greater than '{1}'", min, max));
 			}
-			int num = max - min;
-			return this.Next(num) + min;
+			return this.Next(max - min) + min;
 		}
 
 		public Fixed Range(Fixed min, Fixed max)
