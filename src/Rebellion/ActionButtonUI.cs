@@ -89,36 +89,35 @@ namespace Rebellion
 
 		private void ChangeBackgroundPos(PointerEventData eventData)
 		{
-			Vector2 a;
-			if (RectTransformUtility.ScreenPointToLocalPointInRectangle(this.mCanvasTrans, eventData.position, eventData.pressEventCamera, out a))
+			Vector2 localPoint;
+			if (RectTransformUtility.ScreenPointToLocalPointInRectangle(this.mCanvasTrans, eventData.position, eventData.pressEventCamera, out localPoint))
 			{
 				// Keeps the button within 650 units left of and above the local origin.
-				a.x = Mathf.Clamp(a.x, -650f, 0f);
-				a.y = Mathf.Clamp(a.y, 0f, 650f);
-				this.mBackgroundRTrans.localPosition = a;
+				localPoint.x = Mathf.Clamp(localPoint.x, -650f, 0f);
+				localPoint.y = Mathf.Clamp(localPoint.y, 0f, 650f);
+				this.mBackgroundRTrans.localPosition = localPoint;
 			}
 		}
 
 		private void ChangeIconPos(PointerEventData eventData)
 		{
-			Vector2 vector;
-			if (RectTransformUtility.ScreenPointToLocalPointInRectangle(this.mBackgroundRTrans, eventData.position, eventData.pressEventCamera, out vector))
+			Vector2 dragOffset;
+			if (RectTransformUtility.ScreenPointToLocalPointInRectangle(this.mBackgroundRTrans, eventData.position, eventData.pressEventCamera, out dragOffset))
 			{
 				// Keeps the direction but caps the length, so (300, 0) becomes (150, 0).
-				if (vector.magnitude > this.mMaxRadius)
+				if (dragOffset.magnitude > this.mMaxRadius)
 				{
-					float num = Mathf.Atan2(vector.y, vector.x);
-					vector = new Vector2(Mathf.Cos(num), Mathf.Sin(num)) * this.mMaxRadius;
+					float angle = Mathf.Atan2(dragOffset.y, dragOffset.x);
+					dragOffset = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * this.mMaxRadius;
 				}
-				this.mAttackIconTrans.localPosition = vector;
-				this.mPickUpIconTrans.localPosition = vector;
+				this.mAttackIconTrans.localPosition = dragOffset;
+				this.mPickUpIconTrans.localPosition = dragOffset;
 				if (GameController.customAttack)
 				{
-					Vector2 vector2 = vector;
 					// Drags within 100 units are a dead zone and switch aiming off.
-					if (vector2.magnitude > 100f)
+					if (dragOffset.magnitude > 100f)
 					{
-						GameController.shootDir = vector2;
+						GameController.shootDir = dragOffset;
 						GameController.enableAttackDir = true;
 					}
 					else
