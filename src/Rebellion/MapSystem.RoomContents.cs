@@ -197,17 +197,17 @@ namespace Rebellion
 						break;
 					case "LeftTop":
 						// Two equal weights give 0 or 1, used directly as the flask id.
-						var value3 = RandomHelper.WeightedIndex(new float[] { 1f, 1f });
+						var flaskId = RandomHelper.WeightedIndex(new float[] { 1f, 1f });
 						cTable.PlaceItem(new ChestReward()
 						{
 							ItemType = Item.ItemKind.LifeFlask,
-							Id = value3
+							Id = flaskId
 						});
 						break;
 					case "RightTop":
-						int value = RandomHelper.WeightedIndex(new float[] { 1f, 1f });
+						int ammoIndex = RandomHelper.WeightedIndex(new float[] { 1f, 1f });
 						// Ammo ids here are 1 or 2, one higher than the raw weighted index.
-						int ammoId = value + 1;
+						int ammoId = ammoIndex + 1;
 						cTable.PlaceItem(new ChestReward()
 						{
 							ItemType = Item.ItemKind.Ammo,
@@ -302,13 +302,13 @@ namespace Rebellion
 				{
 					case 0:
 						// Ammo id 0 has 70% odds and id 1 has 30%.
-						var value1 = RandomHelper.WeightedIndex(new float[] { 7f, 3f });
-						cTable.PlaceItem(new ChestReward(Item.ItemKind.Ammo, value1, 1, ItemQuality.white, null));
+						var ammoId = RandomHelper.WeightedIndex(new float[] { 7f, 3f });
+						cTable.PlaceItem(new ChestReward(Item.ItemKind.Ammo, ammoId, 1, ItemQuality.white, null));
 						break;
 					case 1:
 						// Flask id 0 has 80% odds and id 1 has 20%.
-						var value = RandomHelper.WeightedIndex(new float[] { 8f, 2f });
-						cTable.PlaceItem(new ChestReward(Item.ItemKind.LifeFlask, value, 1, ItemQuality.white, null));
+						var flaskId = RandomHelper.WeightedIndex(new float[] { 8f, 2f });
+						cTable.PlaceItem(new ChestReward(Item.ItemKind.LifeFlask, flaskId, 1, ItemQuality.white, null));
 						break;
 				}
 			}
