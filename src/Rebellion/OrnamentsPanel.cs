@@ -142,18 +142,18 @@ namespace Rebellion
             var panel = _ornamentPanels[index].GetComponentInChildren<OrnamentInfoUI>(true);
             panel.Ornament = ornament;
             panel.Count = count;
-            var flag = false;
+            var emptySlotFound = false;
             for (int i = index + 1; i < this.SlotCount; i++)
             {
                 var p = _ornamentPanels[i].GetComponentInChildren<OrnamentInfoUI>(true);
                 if (p.Ornament == null)
                 {
                     this.SetSelected(i);
-                    flag = true;
+                    emptySlotFound = true;
                     break;
                 }
             }
-            if (flag == false)
+            if (emptySlotFound == false)
             {
                 for (int i = 0; i < index; i++)
                 {
@@ -161,12 +161,12 @@ namespace Rebellion
                     if (p.Ornament == null)
                     {
                         this.SetSelected(i);
-                        flag = true;
+                        emptySlotFound = true;
                         break;
                     }
                 }
             }
-            if (flag == false)
+            if (emptySlotFound == false)
             {
                 this.SetSelected(index);
             }
