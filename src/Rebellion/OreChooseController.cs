@@ -322,16 +322,16 @@ namespace Rebellion
 
             foreach (var item in _shopTables)
             {
-                int flag;
+                int side;
                 // Ordinal, case-sensitive match: a table named other than "Left" or "Right" gets
                 // no item but is still set to price 0.
                 if (string.Equals(item.gameObject.name, "Left", StringComparison.Ordinal))
-                    flag = 1;
+                    side = 1;
                 else if (string.Equals(item.gameObject.name, "Right", StringComparison.Ordinal))
-                    flag = 2;
+                    side = 2;
                 else
-                    flag = 0;
-                switch (flag)
+                    side = 0;
+                switch (side)
                 {
                     case 1:
                         ChestResult chest = ConfigManager.Instance.GetChest(mapDef, new[]
