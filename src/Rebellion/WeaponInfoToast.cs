@@ -152,8 +152,8 @@ namespace Rebellion
 
         public void SetWeaponInfo(WeaponItem magicWeapon)
         {
-            WeaponData ekaogDataRT = magicWeapon.WeaponData;
-            WeaponName = ekaogDataRT.Name;
+            WeaponData weaponData = magicWeapon.WeaponData;
+            WeaponName = weaponData.Name;
             Level = string.Format("等级.{0}", magicWeapon.Level);
             Attack = $"攻击力: {magicWeapon.Damage}";
             Color color = QualityColors.ToColor(magicWeapon.Quality);
@@ -162,16 +162,16 @@ namespace Rebellion
             WeaponColor = color;
             WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(magicWeapon.WeaponData.Texture);
             GetComponentInChildren<WeaponImageResize>().Resize();
-            float num = 130f;
-            float num2 = 0f;
+            float rowHeight = 130f;
+            float abilitiesHeight = 0f;
             if (magicWeapon.RandomAbilityDatas != null)
             {
-                int num3 = magicWeapon.RandomAbilityDatas.Length;
+                int abilityCount = magicWeapon.RandomAbilityDatas.Length;
                 // Rows beyond the number of abilities are hidden. Abilities beyond the number of
                 // rows are not shown.
                 for (int i = 0; i < m_abilityInfoUIList.Length; i++)
                 {
-                    if (i < num3)
+                    if (i < abilityCount)
                     {
                         KVLib.KeyValue keyValue = magicWeapon.RandomAbilityDatas[i];
                         if (keyValue != null)
@@ -181,7 +181,7 @@ namespace Rebellion
                             m_abilityInfoUIList[i].SetAbilityInfo(keyValue["AbilityTexture"].Value, abilityText);
                             // Only non-null abilities add height. Example: base 220 with two shown
                             // abilities gives 220 + 2 × 130 = 480.
-                            num2 += num;
+                            abilitiesHeight += rowHeight;
                         }
                         else
                         {
@@ -196,8 +196,7 @@ namespace Rebellion
             }
             else
             {
-                WeaponAbilityInfoUI[] abilityInfoUIList = m_abilityInfoUIList;
-                foreach (WeaponAbilityInfoUI weaponAbilityInfoUI in abilityInfoUIList)
+                foreach (WeaponAbilityInfoUI weaponAbilityInfoUI in m_abilityInfoUIList)
                 {
                     weaponAbilityInfoUI.gameObject.SetActive(false);
                 }
@@ -205,7 +204,7 @@ namespace Rebellion
             RectTransform component = GetComponent<RectTransform>();
             Vector2 sizeDelta = component.sizeDelta;
             // Only the height changes; the width set in the prefab is kept.
-            sizeDelta.y = m_fBaseHeight + num2;
+            sizeDelta.y = m_fBaseHeight + abilitiesHeight;
             component.sizeDelta = sizeDelta;
         }
     }
