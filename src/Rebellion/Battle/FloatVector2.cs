@@ -169,19 +169,19 @@ namespace Rebellion.Battle
         /// </summary>
         public void Normalize()
         {
-            float num = X * X + Y * Y;
-            if (num == 0f)
+            float length = X * X + Y * Y;
+            if (length == 0f)
             {
                 return;
             }
-            num = (float)Math.Sqrt(num);
-            if (num < 0.0001f)
+            length = (float)Math.Sqrt(length);
+            if (length < 0.0001f)
             {
                 return;
             }
-            num = 1f / num;
-            X *= num;
-            Y *= num;
+            length = 1f / length;
+            X *= length;
+            Y *= length;
         }
 
         public FloatVector2 Normalized()
