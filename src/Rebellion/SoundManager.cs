@@ -213,15 +213,15 @@ namespace Rebellion
         /// </summary>
         private int CountVariants(string easyName)
         {
-            int num = 0;
-            string text = "sound/" + easyName;
-            if (AssetBundleManager.ContainsAsset(text))
-                num = 1;
-            while (AssetBundleManager.ContainsAsset(text + num))
+            int count = 0;
+            string path = "sound/" + easyName;
+            if (AssetBundleManager.ContainsAsset(path))
+                count = 1;
+            while (AssetBundleManager.ContainsAsset(path + count))
             {
-                num++;
+                count++;
             }
-            return num;
+            return count;
         }
 
         private void RegisterIndexedSfx(Entry entry, string suffix)
