@@ -288,7 +288,7 @@ namespace Rebellion
             SpineModel.PlayAnimation("idle", true, true);
 		}
 
-		private IPromise2 InitMove(bool flag = true)
+		private IPromise2 InitMove(bool stayInMoveSpace = true)
 		{
 			Debug.Log("瞄准目标！");
 
@@ -321,10 +321,10 @@ namespace Rebellion
 				// 目标仍在安全范围
 				bool in_range = true;
 				Rect moveSpace = m_MOwner.GetMoveSpaceInWorld(HandType);
-				// With flag set, the hand chases only while the player is inside its move space,
-				// and it is kept inside that space. With flag clear, it chases anywhere and aims
-				// from its pivot instead of the HitBox center.
-				if (flag)
+				// With stayInMoveSpace set, the hand chases only while the player is inside its move
+				// space, and it is kept inside that space. With stayInMoveSpace clear, it chases
+				// anywhere and aims from its pivot instead of the HitBox center.
+				if (stayInMoveSpace)
 				{
 					in_range = moveSpace.Contains(target.transform.position);
 				}
@@ -334,7 +334,7 @@ namespace Rebellion
 					Rect range = HitBox;
 
 					float vec = target.transform.position.x - range.center.x;
-					if (!flag)
+					if (!stayInMoveSpace)
 						vec = target.transform.position.x - transform.position.x;
 
 					// 目标已经被瞄准
@@ -350,7 +350,7 @@ namespace Rebellion
 						// Each step moves 5 units per second, about 0.083 units per frame at 60
 						// fps.
 						float sign = vec > 0 ? (MoveSpeed * Time.deltaTime) : (-MoveSpeed * Time.deltaTime);
-						if (flag)
+						if (stayInMoveSpace)
 						{
 							float minX = range.min.x + sign;
 							float maxX = range.max.x + sign;
