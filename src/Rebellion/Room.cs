@@ -167,19 +167,19 @@ namespace Rebellion
 				return false;
 			}
 			// Top-left corner. Example: center (4,4) and size (2,2) give (3,5).
-			Vector2 vector = area.center;
-			Vector2 vector2 = area.size / 2f;
-			vector.x -= vector2.x;
-			vector.y += vector2.y;
-			if (!this.IsPointFree(vector))
+			Vector2 topLeft = area.center;
+			Vector2 halfSize = area.size / 2f;
+			topLeft.x -= halfSize.x;
+			topLeft.y += halfSize.y;
+			if (!this.IsPointFree(topLeft))
 			{
 				return false;
 			}
 			// Bottom-right corner. With the same example this is (5,3).
-			Vector2 vector3 = area.center;
-			vector3.x += vector2.x;
-			vector3.y -= vector2.y;
-			return this.IsPointFree(vector3);
+			Vector2 bottomRight = area.center;
+			bottomRight.x += halfSize.x;
+			bottomRight.y -= halfSize.y;
+			return this.IsPointFree(bottomRight);
 		}
 
 		/// <summary>
