@@ -125,11 +125,11 @@ namespace Rebellion
                 float time = mLaser.GetComponent<LifeTimeCmp>().Life;
 
                 var rotateEnd = (int)mLaserState == 0 ? rightEnd : leftEnd;
-                Vector3 vector3 = new Vector3(0, 0, rotateEnd);
+                Vector3 endRotation = new Vector3(0, 0, rotateEnd);
                 // The sweep lasts the laser's Life minus 0.5 s, and its completion handler waits
                 // the remaining 0.5 s. Cleanup therefore runs Life seconds after StartLife: a Life
                 // of 3 gives a 2.5 s sweep and a 0.5 s hold.
-                Tweener t = mLaser.transform.DORotate(vector3, time - 0.5f).SetEase(Ease.Linear);
+                Tweener t = mLaser.transform.DORotate(endRotation, time - 0.5f).SetEase(Ease.Linear);
                 var seq = DOTween.Sequence();
                 seq.Append(t);
                 t.onComplete += () =>
@@ -290,10 +290,10 @@ namespace Rebellion
                float time = mLaser.GetComponent<LifeTimeCmp>().Life;
 
                var rotateEnd = (int)mLaserState == 0 ? rightEnd : leftEnd;
-               Vector3 vector3 = new Vector3(0, 0, rotateEnd);
+               Vector3 endRotation = new Vector3(0, 0, rotateEnd);
                // Same sweep timing and side alternation as Ability0, but nothing here resolves the
                // promise.
-               Tweener t = mLaser.transform.DORotate(vector3, time - 0.5f).SetEase(Ease.Linear);
+               Tweener t = mLaser.transform.DORotate(endRotation, time - 0.5f).SetEase(Ease.Linear);
                var seq = DOTween.Sequence();
                seq.Append(t);
                t.onComplete += () =>
@@ -677,21 +677,21 @@ namespace Rebellion
             int index = 0;
             for (int i = 0; i < amount; i++)
             {
-                var tmpA = holeOrder[index++];
-                var num = 0;
+                var column = holeOrder[index++];
+                var attempts = 0;
                 // New holes stay in columns 5–16 and at least 2 columns from every other hole,
                 // including a carried one.
-                while (tmpA < 5 || tmpA >= 17 || IsNearly(leftBulletHole, tmpA, 1))
+                while (column < 5 || column >= 17 || IsNearly(leftBulletHole, column, 1))
                 {
-                    tmpA = holeOrder[index++];
-                    num++;
-                    if (num >= 999)
+                    column = holeOrder[index++];
+                    attempts++;
+                    if (attempts >= 999)
                     {
                         Debug.LogError("something wrong");
                         break;
                     }
                 }
-                leftBulletHole.Add(tmpA);
+                leftBulletHole.Add(column);
             }
             leftBulletHole.Sort();
 
