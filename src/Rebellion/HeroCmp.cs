@@ -663,7 +663,7 @@ namespace Rebellion
 			}
 
 			// Stays true for every case except Ability, where a failed replacement returns false.
-			bool flag = true;
+			bool pickedUp = true;
 			switch (reward.ItemType)
 			{
 				case ItemKind.Weapon:
@@ -715,8 +715,8 @@ namespace Rebellion
                     break;
 				case ItemKind.Ability:
 					RandomItemAbilityData abilityData = ConfigManager.Instance.GetRandomItemAbilityData(reward.Id);
-                    flag = GameUI.Instance.AbilityDisplay.RepleceAbility(abilityData.Name, position);
-                    if (flag)
+                    pickedUp = GameUI.Instance.AbilityDisplay.RepleceAbility(abilityData.Name, position);
+                    if (pickedUp)
                     {
                         string targetItemEvent1 = StatTracker.Instance.DropAbilityAltMessage;
                         Dictionary<string, object> targetItemParams1 = new Dictionary<string, object>();
@@ -753,7 +753,7 @@ namespace Rebellion
 				default:
 					break;
 			}
-			return flag;
+			return pickedUp;
 		}
 
 		public bool PickUpItem(Rebellion.Item.ItemBase item, UnityEngine.Vector3 position)
@@ -763,7 +763,7 @@ namespace Rebellion
 				return false;
 			}
 
-			bool flag = true;
+			bool pickedUp = true;
 			switch (item.ItemType)
 			{
 				case ItemKind.Weapon:
@@ -819,8 +819,8 @@ namespace Rebellion
                     break;
 				case ItemKind.Ability:
 					RandomItemAbilityData abilityData = item.ItemDataBase as RandomItemAbilityData;
-                    flag = GameUI.Instance.AbilityDisplay.RepleceAbility(abilityData.Name, position);
-					if (flag)
+                    pickedUp = GameUI.Instance.AbilityDisplay.RepleceAbility(abilityData.Name, position);
+					if (pickedUp)
 					{
 						string targetItemEvent1 = StatTracker.Instance.DropAbilityAltMessage;
 						Dictionary<string, object> targetItemParams1 = new Dictionary<string, object>();
@@ -858,7 +858,7 @@ namespace Rebellion
 				default:
 					break;
 			}
-			return flag;
+			return pickedUp;
 		}
 
 		private void GainLifeFlask(int value)
