@@ -134,8 +134,8 @@ namespace Rebellion
                             // Count is scaled by the rate and the loop runs while l is below the
                             // float result, so fractions round up: Count 3 at rate 1.5 gives 4.5
                             // and spawns 5, and a rate of 0 spawns none.
-                            float num = monsterCreepConfig.Count * monsterNumRate;
-                            for (int l = 0; l < num; ++l)
+                            float spawnCount = monsterCreepConfig.Count * monsterNumRate;
+                            for (int l = 0; l < spawnCount; ++l)
                             {
                                 GridPosition monster = new GridPosition(monsterCreepConfig.MonsterId, 1);
                                 map.AddSpawn(j, monster);
@@ -239,7 +239,7 @@ namespace Rebellion
                         list[i - bossAmmoNum].Column = ammoCount[i];
                 }
 
-                List<GridPosition> list2 = new List<GridPosition>(lstMonsters);
+                List<GridPosition> soulPiecePositions = new List<GridPosition>(lstMonsters);
                 var lstSoulPiece = ConfigManager.Instance.SoulPieces;
                 float mapCount = m_MapSystem.CurrentUnit.Weight;
                 int soulPiece = lstSoulPiece.PickCount();
@@ -248,12 +248,12 @@ namespace Rebellion
                 soulPiece = Mathf.RoundToInt(soulPiece * mapCount);
                 if (soulPiece > 0)
                 {
-                    var soulPieceCount = WeightedCountPicker.SplitIntoParts(soulPiece, list2.Count);
-                    RandomHelper.ShuffleList(list2);
+                    var soulPieceCount = WeightedCountPicker.SplitIntoParts(soulPiece, soulPiecePositions.Count);
+                    RandomHelper.ShuffleList(soulPiecePositions);
                     for (var i = 0; i < soulPieceCount.Length; i++)
                     {
                         // Only entries with Depth above 0 get a soul-piece stat when they spawn.
-                        list2[i].Depth = soulPieceCount[i];
+                        soulPiecePositions[i].Depth = soulPieceCount[i];
                     }
                 }
             }
