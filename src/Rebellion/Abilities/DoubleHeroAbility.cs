@@ -49,8 +49,7 @@ namespace Rebellion.Abilities
             {
                 // float.Parse throws on text it cannot parse. Keys other than ShowTime are
                 // ignored.
-                float num = float.Parse(value);
-                AddShowTime(num);
+                AddShowTime(float.Parse(value));
             }
         }
 
