@@ -38,7 +38,7 @@ namespace Rebellion
             Material mat_ = new Material(Shader.Find("Custom/Grayscale"));
             AchievementGroup[] data = AchievementManager.Instance.GetGroups(1);
             int k = 0;
-            bool flag = false;
+            bool found = false;
             AchievementDef def = null;
             for (int i = 0; i < data.Length; i++)
             {
@@ -47,7 +47,7 @@ namespace Rebellion
                     if (k == idx)
                     {
                         def = data[i].Items[j];
-                        flag = true;
+                        found = true;
                         break;
                     }
                     k++;
@@ -55,13 +55,13 @@ namespace Rebellion
 
                 // The outer break is needed because the inner break skips k++, so k still equals
                 // idx. Without it, the next group's first item would match too.
-                if (flag)
+                if (found)
                 {
                     break;
                 }
             }
 
-            if (flag)
+            if (found)
             {
                 GameObject nodeGo = gameObject;
                 Transform nodeTrans = nodeGo.transform;
@@ -195,7 +195,7 @@ namespace Rebellion
                 
                 // Staggered starts of 0, 0.1 ... 0.5 s make the icons arrive one after another.
                 float randomDelay = i * 0.1f;
-                bool flag = i == 0;
+                bool isFirst = i == 0;
 
                 gravity.transform.DOLocalMove(endpos, 0.5f).OnComplete(() =>
                 { 
@@ -203,7 +203,7 @@ namespace Rebellion
                     // staying active. The random flag picks which way the curve bows.
                     AchievementViewController.Instance.StartCoroutine(FlyObjectToTarget(randomDelay, Time.time, 0.3f,
                         gravity.transform.localPosition, endTrans, gravity.transform, Random.value > 0.5f, canvas));
-                    if (flag)
+                    if (isFirst)
                     {
                         int curDmd = itemValue;
                         var userData = ModuleLocator.Get<PlayerData>();
@@ -250,14 +250,14 @@ namespace Rebellion
                 Vector3 endpos = gravity.transform.localPosition + (Vector3) random;
                 
                 float randomDelay = i * 0.1f;
-                bool flag = i == 0;
+                bool isFirst = i == 0;
 
                 gravity.transform.DOLocalMove(endpos, 0.5f).OnComplete(() =>
                 {
                     AchievementViewController.Instance.StartCoroutine(FlyObjectToTarget(randomDelay, Time.time, 0.3f,
                         gravity.transform.localPosition, endTrans, gravity.transform,
                         Random.value > 0.5f, canvas));
-                    if (flag)
+                    if (isFirst)
                     {
                         int curDmd = itemValue;
                         var userData = ModuleLocator.Get<PlayerData>();
