@@ -44,30 +44,30 @@ namespace Rebellion
 			localDatabase.CreateTable<PlayerStats>();
 			localDatabase.CreateTable<CreepKillRecord2>();
 			localDatabase.CreateTable<CreepKillRecord>();
-			foreach (PlayerStats item in localDatabase.GetTable<PlayerStats>().Reverse())
+			foreach (PlayerStats statsRow in localDatabase.GetTable<PlayerStats>().Reverse())
 			{
 				// A PlayerStats row stores the stat type in Value and the count in Timestamp.
-				StatType2 key = (StatType2)item.Value;
+				StatType2 key = (StatType2)statsRow.Value;
 				if (!statsByType.ContainsKey(key))
 				{
-					statsByType.Add(key, item);
-					statsList.Add(item);
+					statsByType.Add(key, statsRow);
+					statsList.Add(statsRow);
 				}
 			}
-			foreach (CreepKillRecord2 item2 in localDatabase.GetTable<CreepKillRecord2>().Reverse())
+			foreach (CreepKillRecord2 keyedRow in localDatabase.GetTable<CreepKillRecord2>().Reverse())
 			{
-				if (!keyedStats.ContainsKey(item2.KillCount))
+				if (!keyedStats.ContainsKey(keyedRow.KillCount))
 				{
-					keyedStats.Add(item2.KillCount, item2);
-					keyedStatsList.Add(item2);
+					keyedStats.Add(keyedRow.KillCount, keyedRow);
+					keyedStatsList.Add(keyedRow);
 				}
 			}
-			foreach (CreepKillRecord item3 in localDatabase.GetTable<CreepKillRecord>().Reverse())
+			foreach (CreepKillRecord creepKillRow in localDatabase.GetTable<CreepKillRecord>().Reverse())
 			{
-				if (!creepKills.ContainsKey(item3.CreepIndex))
+				if (!creepKills.ContainsKey(creepKillRow.CreepIndex))
 				{
-					creepKills.Add(item3.CreepIndex, item3);
-					creepKillsList.Add(item3);
+					creepKills.Add(creepKillRow.CreepIndex, creepKillRow);
+					creepKillsList.Add(creepKillRow);
 				}
 			}
 		}
