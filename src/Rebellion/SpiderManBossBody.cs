@@ -655,11 +655,11 @@ namespace Rebellion
 
         public IPromise2 MoveTo(Vector2 target, float speedScale = 1f, bool playAnimation = true)
         {
-            var vector = target - (Vector2) transform.position;
+            var offset = target - (Vector2) transform.position;
             // Duration is distance over speed. For example, 12 units at speed 6 with a scale of 1
             // takes 2 s.
-            var num = vector.magnitude / MovementSpeed / speedScale;
-            return Move(num, vector, speedScale, playAnimation);
+            var duration = offset.magnitude / MovementSpeed / speedScale;
+            return Move(duration, offset, speedScale, playAnimation);
         }
 
         protected override void OnOrganDeath(Unit2 unit)
