@@ -185,7 +185,7 @@ namespace Rebellion
 			Body.velocity = direction * speed;
 			if (SetRotationAtStartMove)
 			{
-				base.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(direction.y, direction.x) * 57.29578f);
+				base.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 			}
 		}
 
@@ -240,22 +240,21 @@ namespace Rebellion
 				if (TargetEntity != null)
 				{
 					ModelCmp comp = TargetEntity.GetSceneComponent<ModelCmp>();
-					float num = global::Utils.GeometryUtils.SignedAngleBetween(Body.velocity, comp.BodyBounds.center - base.transform.position);
-					float num2 = Mathf.Abs(num);
+					float angle = global::Utils.GeometryUtils.SignedAngleBetween(Body.velocity, comp.BodyBounds.center - base.transform.position);
 					if (ChangeVelImmeidate)
 					{
 						// Turns by the full angle in one step. The motor loads are left unchanged.
-						Vector2 velocity = Quaternion.Euler(0f, 0f, num) * Body.velocity;
+						Vector2 velocity = Quaternion.Euler(0f, 0f, angle) * Body.velocity;
 						Body.velocity = velocity;
 					}
-					else if (num2 > minTurnAngle)
+					else if (Mathf.Abs(angle) > minTurnAngle)
 					{
 						// Floored at one frame so a TraceInterval of 0 still gives a non-zero turn
 						// duration.
-						float num3 = Mathf.Max(TraceInterval, Time.deltaTime);
+						float turnDuration = Mathf.Max(TraceInterval, Time.deltaTime);
 						// Clamped without overshoot. With Omega 180 and a 0.2 s step the cap is
 						// 36°, so a 50° error turns 36°.
-						float turnAngle = ((num > 0f) ? Mathf.Min(Omega * num3, num) : Mathf.Max(0f - Omega * num3, num));
+						float turnAngle = ((angle > 0f) ? Mathf.Min(Omega * turnDuration, angle) : Mathf.Max(0f - Omega * turnDuration, angle));
 						if (RotateByVelocity)
 						{
 							Vector2 targetVelocity = Quaternion.Euler(0f, 0f, turnAngle) * Body.velocity;
@@ -263,8 +262,8 @@ namespace Rebellion
 							{
 								rotateTween.Kill();
 							}
-							rotateTween = base.transform.DORotate(new Vector3(0f, 0f, Mathf.Atan2(targetVelocity.y, targetVelocity.x) * 57.29578f), num3).SetEase(Ease.Linear);
-							float angularStep = turnAngle / num3;
+							rotateTween = base.transform.DORotate(new Vector3(0f, 0f, Mathf.Atan2(targetVelocity.y, targetVelocity.x) * Mathf.Rad2Deg), turnDuration).SetEase(Ease.Linear);
+							float angularStep = turnAngle / turnDuration;
 							// The tween rotates the sprite while onUpdate rotates the velocity at
 							// the same rate. onComplete snaps to the exact target to remove
 							// per-frame drift.
@@ -283,18 +282,18 @@ namespace Rebellion
 							{
 								StopCoroutine(turnCoroutine);
 							}
-							turnCoroutine = StartCoroutine(TurnRoutine(num3, turnAngle));
+							turnCoroutine = StartCoroutine(TurnRoutine(turnDuration, turnAngle));
 						}
 						// A positive angle raises the right load. The load is 1 + 2 × min(|angle|
 						// / MotorMaxLoadAngle, 1), so 45° against 90 gives 2.
-						if (num > 0f)
+						if (angle > 0f)
 						{
 							LeftMotorLoad = 1f;
-							RightMotorLoad = 1f + Mathf.Min(num / MotorMaxLoadAngle, 1f) * 2f;
+							RightMotorLoad = 1f + Mathf.Min(angle / MotorMaxLoadAngle, 1f) * 2f;
 						}
 						else
 						{
-							LeftMotorLoad = 1f + Mathf.Min(-num / MotorMaxLoadAngle, 1f) * 2f;
+							LeftMotorLoad = 1f + Mathf.Min(-angle / MotorMaxLoadAngle, 1f) * 2f;
 							RightMotorLoad = 1f;
 						}
 					}
