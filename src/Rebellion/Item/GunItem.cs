@@ -84,26 +84,26 @@ namespace Rebellion.Item
                     {
                         // The modifier is run on 100 to get a percentage. A result of 150 with
                         // base max 8 gives floor(8 × 1.5) = 12.
-                        ComputeModifiedInt(100, flag, out int num);
-                        num = Mathf.FloorToInt(_baseMaxAmmo * ((float)num / 100f));
+                        ComputeModifiedInt(100, flag, out int newMaxAmmo);
+                        newMaxAmmo = Mathf.FloorToInt(_baseMaxAmmo * (newMaxAmmo / 100f));
                         // When the max grows, a full magazine is refilled to the new max and a
                         // partial one keeps its count. When it shrinks, current ammo is cut down
                         // to the new max.
-                        if (num > _maxAmmo)
+                        if (newMaxAmmo > _maxAmmo)
                         {
                             if (_currentAmmo >= _maxAmmo)
                             {
-                                _maxAmmo = num;
-                                _currentAmmo = num;
+                                _maxAmmo = newMaxAmmo;
+                                _currentAmmo = newMaxAmmo;
                             }
-                            _maxAmmo = num;
+                            _maxAmmo = newMaxAmmo;
                         }
                         else
                         {
-                            _maxAmmo = num;
-                            if (_currentAmmo > num)
+                            _maxAmmo = newMaxAmmo;
+                            if (_currentAmmo > newMaxAmmo)
                             {
-                                _currentAmmo = num;
+                                _currentAmmo = newMaxAmmo;
                             }
                         }
                         // Raised on every MaxAmmo application, even if the value is unchanged.
