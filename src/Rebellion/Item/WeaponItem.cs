@@ -194,8 +194,8 @@ namespace Rebellion.Item
             }
             // Level is 1-based and clamped to the table. For {10, 20, 30}: level 0 gives 10, level
             // 2 with multiplier 1.5 gives 30, and level 5 gives 30.
-            int num = Mathf.Clamp(level - 1, 0, values.Length - 1);
-            return values[num] * multiplier;
+            int index = Mathf.Clamp(level - 1, 0, values.Length - 1);
+            return values[index] * multiplier;
         }
         /// <summary>
         /// 转换数据库数据
@@ -299,8 +299,8 @@ namespace Rebellion.Item
                     // _damage. The multiplier is applied after the modifier, and the cast
                     // truncates: 15 × 1.5 = 22.5 → 22. Assigning through Damage raises
                     // DamageChanged.
-                    ComputeModifiedInt(_weaponData.Damage[_level - 1], flag, out int num);
-                    Damage = (int)((float)num * _damageMultiplier);
+                    ComputeModifiedInt(_weaponData.Damage[_level - 1], flag, out int modifiedDamage);
+                    Damage = (int)(modifiedDamage * _damageMultiplier);
                     break;
                 case ItemFlag.DriftAngle:
                     ComputeModifiedFloat(_baseDriftAngle, flag, out _driftAngle);
