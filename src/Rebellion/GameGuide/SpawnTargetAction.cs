@@ -125,45 +125,45 @@ namespace Rebellion.GameGuide
                 marks = System.Array.FindAll(marks, (MapItemMark m) => m.Type == MapItemMark.MarkType.SupplyPoint);
                 if (marks.Length > 0)
                 {
-                    var mesh1 = marks[0].transform.localToWorldMatrix.MultiplyPoint3x4(marks[0].Point.center);
-                    var mesh2 = marks[1].transform.localToWorldMatrix.MultiplyPoint3x4(marks[1].Point.center);
-                    ShiningItemPickupCmp item1 = null;
-                    ShiningItemPickupCmp item2 = null;
-                    var ItemData = new ItemData
+                    var lifePosition = marks[0].transform.localToWorldMatrix.MultiplyPoint3x4(marks[0].Point.center);
+                    var ornamentPosition = marks[1].transform.localToWorldMatrix.MultiplyPoint3x4(marks[1].Point.center);
+                    ShiningItemPickupCmp lifePickup = null;
+                    ShiningItemPickupCmp ornamentPickup = null;
+                    var lifeData = new ItemData
                     {
                         Id = 0,
                         Name = "Life",
                         Type = 11,
                         Texture = "item/血量上限"
                     };
-                    item1 = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(mesh1, new Rebellion.Item.ItemBase(ItemData, 1, ItemQuality.white), true);
-                    item1.Show(9053);
+                    lifePickup = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(lifePosition, new Rebellion.Item.ItemBase(lifeData, 1, ItemQuality.white), true);
+                    lifePickup.Show(9053);
                     var itemOrnament = ConfigManager.Instance.GetOrnamentData(47);
-                    item2 = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(mesh2, new Rebellion.Item.ItemBase(itemOrnament, 1, (ItemQuality)itemOrnament.Quality), true);
+                    ornamentPickup = MapSystem.Instance2.DropItemManager.SpawnShiningPickup(ornamentPosition, new Rebellion.Item.ItemBase(itemOrnament, 1, (ItemQuality)itemOrnament.Quality), true);
                     // The second item stays hidden and appears half a second later. The check
                     // skips it if it was destroyed in the meantime.
-                    item2.gameObject.SetActive(false);
+                    ornamentPickup.gameObject.SetActive(false);
                     MapSystem.Instance2.StartCoroutine(Utils.CoroutineHelper.WaitSecondsThen(0.5f, () =>
                     {
-                        if (item2)
+                        if (ornamentPickup)
                         {
-                            item2.Show(9054);
+                            ornamentPickup.Show(9054);
                         }
                     }));
                     // Picking up either reward makes the other disappear, so only one can be
                     // taken.
                     System.Action<Unit2, DropItemCmp> pickupItemCallBack = (s, n) =>
                     {
-                        if (n.gameObject == item1.gameObject)
-                            item2.Disappear();
+                        if (n.gameObject == lifePickup.gameObject)
+                            ornamentPickup.Disappear();
                         else
-                            item1.Disappear();
+                            lifePickup.Disappear();
 
-                        item1 = null;
-                        item2 = null;
+                        lifePickup = null;
+                        ornamentPickup = null;
                     };
-                    item1.Picked += pickupItemCallBack;
-                    item2.Picked += pickupItemCallBack;
+                    lifePickup.Picked += pickupItemCallBack;
+                    ornamentPickup.Picked += pickupItemCallBack;
                 }
 
             }
