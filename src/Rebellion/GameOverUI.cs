@@ -401,32 +401,32 @@ namespace Rebellion
             var rewardText = transform.Find("Panel/RewardText");
             rewardText.gameObject.SetActive(true);
             var rewardView = rewardText.Find("list");
-            var item0 = rewardView.GetChild(0);
-            var item1 = rewardView.GetChild(1);
-            var item2 = rewardView.GetChild(2);
+            var baseRow = rewardView.GetChild(0);
+            var goldRow = rewardView.GetChild(1);
+            var totalRow = rewardView.GetChild(2);
             // With no extra count, the count labels in items 0 and 2 are hidden, but their text is
             // still written below.
             if (extraCount == 0)
             {
-                item0.GetChild(0).gameObject.SetActive(false);
-                item2.GetChild(0).gameObject.SetActive(false);
+                baseRow.GetChild(0).gameObject.SetActive(false);
+                totalRow.GetChild(0).gameObject.SetActive(false);
             }
             Medal = medal;
             rewardText.Find("medal").GetComponentInChildren<Text>().text = "+" + medal;
             // A zero gold reward hides the gold row.
             if (goldReward == 0)
             {
-                item1.gameObject.SetActive(false);
+                goldRow.gameObject.SetActive(false);
             }
-            item0.GetChild(0).GetComponentInChildren<Text>(true).text = extraCount.ToString();
-            item0.GetChild(1).GetComponentInChildren<Text>().text = baseReward.ToString();
-            item1.GetChild(1).GetComponentInChildren<Text>(true).text = goldReward.ToString();
-            item2.GetChild(0).GetComponentInChildren<Text>(true).text = extraCount.ToString();
+            baseRow.GetChild(0).GetComponentInChildren<Text>(true).text = extraCount.ToString();
+            baseRow.GetChild(1).GetComponentInChildren<Text>().text = baseReward.ToString();
+            goldRow.GetChild(1).GetComponentInChildren<Text>(true).text = goldReward.ToString();
+            totalRow.GetChild(0).GetComponentInChildren<Text>(true).text = extraCount.ToString();
             // The total shown excludes the medal, e.g. base 100 + gold 20 = 120. rewardMedal and
             // rewardGold are the bases that the video reward adds to.
             rewardMedal = baseReward + goldReward;
             rewardGold = goldReward;
-            item2.GetChild(1).GetComponentInChildren<Text>().text = rewardMedal.ToString();
+            totalRow.GetChild(1).GetComponentInChildren<Text>().text = rewardMedal.ToString();
         }
 
         public void SetHero(DailyChallengeEndUI.DailyChallengeResult heroData)
@@ -501,15 +501,15 @@ namespace Rebellion
             ModuleLocator.Get<GameSessionManager>().ClaimVideoAward((medal,gold) =>
             {
                 var rewardView = transform.Find("Panel/RewardText/list");
-                var item1 = rewardView.GetChild(1);
-                var item2 = rewardView.GetChild(2);
-                item2.gameObject.SetActive(true);
+                var goldRow = rewardView.GetChild(1);
+                var totalRow = rewardView.GetChild(2);
+                totalRow.gameObject.SetActive(true);
                         
                 // The new total adds both video amounts to the earlier total, e.g. 120 + (50 + 10)
                 // = 180. The gold row adds only the video gold, e.g. 20 + 10 = 30.
                 int sum = medal + gold;
-                item2.GetChild(1).GetComponentInChildren<Text>().text = (rewardMedal + sum).ToString();
-                item1.GetChild(1).GetComponentInChildren<Text>().text = (rewardGold + gold).ToString();
+                totalRow.GetChild(1).GetComponentInChildren<Text>().text = (rewardMedal + sum).ToString();
+                goldRow.GetChild(1).GetComponentInChildren<Text>().text = (rewardGold + gold).ToString();
 
                 // The button is greyed and then hidden, so the video reward cannot be requested
                 // again from this window.
