@@ -609,25 +609,25 @@ namespace Rebellion
 
 		private void UnlockWeapon()
 		{
-			AbilityUnlockEntry data1 = Singleton<NpcChoicePool>.Instance.GetEntryAt (this._selectedIndex);
-			WeaponData tempData1 = ConfigManager.Instance.GetWeaponData (data1.Id);
+			AbilityUnlockEntry entry = Singleton<NpcChoicePool>.Instance.GetEntryAt (this._selectedIndex);
+			WeaponData weaponData = ConfigManager.Instance.GetWeaponData (entry.Id);
 			PlayerData playerInventory = ModuleLocator.Get<PlayerData>();
-			if (data1.State == ForgeItemState.Open)
+			if (entry.State == ForgeItemState.Open)
 			{
-				int index = tempData1.Quality - 1;
-				int num = (int)ConfigManager.Instance.UpgradeData ["weapon_diamond"][index];
-				if(data1.Id == 10136)
+				int index = weaponData.Quality - 1;
+				int diamondCost = (int)ConfigManager.Instance.UpgradeData ["weapon_diamond"][index];
+				if(entry.Id == 10136)
 				{
-					num = 0;
+					diamondCost = 0;
 				}
 				// Diamonds are checked before the card, so a player short on both sees the diamond
 				// toast. Nothing is spent in this method; that is left to UnlockSmithyItem.
-				if (playerInventory.Diamond < num)
+				if (playerInventory.Diamond < diamondCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
 					return;
 				}
-				if (!playerInventory.WeaponCardIds.Contains (data1.Id))
+				if (!playerInventory.WeaponCardIds.Contains (entry.Id))
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
 					return;
@@ -645,8 +645,8 @@ namespace Rebellion
 				// The type code passed here is 0 for weapons, 2 for ornaments and 1 for
 				// components, so it does not follow the tab order; BuildSmithyItem calls use the
 				// same mapping.
-				playerInventory.UnlockSmithyItem (0, data1.Id, delegate {
-					Singleton<NpcChoicePool>.Instance.UnlockAbility (data1.Id);
+				playerInventory.UnlockSmithyItem (0, entry.Id, delegate {
+					Singleton<NpcChoicePool>.Instance.UnlockAbility (entry.Id);
 					// After an unlock the list is rebuilt from the top and the first entry is
 					// selected, not the one just unlocked.
 					this._scrollRect.RefillCells (0);
@@ -659,19 +659,19 @@ namespace Rebellion
 
 		private void UnlockOrnament()
 		{
-			AbilityUnlockEntry data2 = Singleton<OrnamentCollection>.Instance.GetEntryByIndex (this._selectedIndex);
-			JsonData tempData2 = ConfigManager.Instance.UpgradeData["other_made"];
-			OrnamentData tempData = ConfigManager.Instance.GetOrnamentData (data2.Id);
+			AbilityUnlockEntry entry = Singleton<OrnamentCollection>.Instance.GetEntryByIndex (this._selectedIndex);
+			JsonData madeCosts = ConfigManager.Instance.UpgradeData["other_made"];
+			OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData (entry.Id);
 			PlayerData playerInventory = ModuleLocator.Get<PlayerData>();
-			if (data2.State == ForgeItemState.Open)
+			if (entry.State == ForgeItemState.Open)
 			{
-				int num = (int)tempData2 ["ornament_unlock"];
-				if (playerInventory.Diamond < num)
+				int diamondCost = (int)madeCosts ["ornament_unlock"];
+				if (playerInventory.Diamond < diamondCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
 					return;
 				}
-				if (!playerInventory.OrnamentCardIds.Contains (data2.Id))
+				if (!playerInventory.OrnamentCardIds.Contains (entry.Id))
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
 					return;
@@ -683,8 +683,8 @@ namespace Rebellion
 				uiSkeleton.EventEvent += delegate {
 					this.IconColor = Color.white;
 				};
-				playerInventory.UnlockSmithyItem (2, data2.Id, delegate {
-					Singleton<OrnamentCollection>.Instance.UnlockOpenOrnament (data2.Id);
+				playerInventory.UnlockSmithyItem (2, entry.Id, delegate {
+					Singleton<OrnamentCollection>.Instance.UnlockOpenOrnament (entry.Id);
 					this._scrollRect.RefillCells (0);
 					ForgeCellIndexCallback cell = _scrollRect.GetCellByIndex(0).GetComponent<ForgeCellIndexCallback>();
 					this.OnSelected (cell, 0);
@@ -695,19 +695,19 @@ namespace Rebellion
 
 		private void UnlockComponent()
 		{
-			AbilityUnlockEntry data3 = Singleton<RandomItemAbilityPool>.Instance.GetEntryAt (this._selectedIndex);
-			KeyValue tempData = ConfigManager.Instance.GetRandomItemAbilityById (data3.Id);
+			AbilityUnlockEntry entry = Singleton<RandomItemAbilityPool>.Instance.GetEntryAt (this._selectedIndex);
+			KeyValue abilityConfig = ConfigManager.Instance.GetRandomItemAbilityById (entry.Id);
 			PlayerData playerInventory = ModuleLocator.Get<PlayerData>();
-			if (data3.State == ForgeItemState.Open)
+			if (entry.State == ForgeItemState.Open)
 			{
-				JsonData tempData3 = ConfigManager.Instance.UpgradeData["other_made"];
-				int num = (int)tempData3 ["component_unlock"];
-				if (playerInventory.Diamond < num)
+				JsonData madeCosts = ConfigManager.Instance.UpgradeData["other_made"];
+				int diamondCost = (int)madeCosts ["component_unlock"];
+				if (playerInventory.Diamond < diamondCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_diamond"), transform.parent).CloseOnTouch = true;
 					return;
 				}
-				if (!playerInventory.ComponentCardIds.Contains (data3.Id))
+				if (!playerInventory.ComponentCardIds.Contains (entry.Id))
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_scroll"), transform.parent).CloseOnTouch = true;
 					return;
@@ -719,8 +719,8 @@ namespace Rebellion
 				uiSkeleton.EventEvent += delegate {
 					this.IconColor = Color.white;
 				};
-				playerInventory.UnlockSmithyItem (1, data3.Id, delegate {
-					Singleton<RandomItemAbilityPool>.Instance.UnlockAbility (data3.Id);
+				playerInventory.UnlockSmithyItem (1, entry.Id, delegate {
+					Singleton<RandomItemAbilityPool>.Instance.UnlockAbility (entry.Id);
 					this._scrollRect.RefillCells (0);
 					ForgeCellIndexCallback cell = _scrollRect.GetCellByIndex(0).GetComponent<ForgeCellIndexCallback>();
 					this.OnSelected (cell, 0);
@@ -756,20 +756,20 @@ namespace Rebellion
 
 		private void MakeWeapon()
 		{
-			AbilityUnlockEntry data1 = Singleton<NpcChoicePool>.Instance.GetEntryAt (this._selectedIndex);
-			WeaponData tempData1 = ConfigManager.Instance.GetWeaponData (data1.Id);
+			AbilityUnlockEntry entry = Singleton<NpcChoicePool>.Instance.GetEntryAt (this._selectedIndex);
+			WeaponData weaponData = ConfigManager.Instance.GetWeaponData (entry.Id);
 			PlayerData playerInventory = ModuleLocator.Get<PlayerData>();
-			if (data1.State == ForgeItemState.Unlock)
+			if (entry.State == ForgeItemState.Unlock)
 			{
-				int index = tempData1.Quality - 1;
-				int num1 = (int)ConfigManager.Instance.UpgradeData ["weapon_gold"][index];
-				int num2 = (int)ConfigManager.Instance.UpgradeData ["weapon_part"][index];
-				if (playerInventory.Gold < num1)
+				int index = weaponData.Quality - 1;
+				int goldCost = (int)ConfigManager.Instance.UpgradeData ["weapon_gold"][index];
+				int partCost = (int)ConfigManager.Instance.UpgradeData ["weapon_part"][index];
+				if (playerInventory.Gold < goldCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
 					return;
 				}
-				if (playerInventory.WeaponParts < num2)
+				if (playerInventory.WeaponParts < partCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
 					return;
@@ -787,11 +787,11 @@ namespace Rebellion
 				};
 				// Runs once the build completes. It refreshes the shown currency, redraws the
 				// panel, records the id for CloseWindow and disables the make button, so one build
-				// is made per pending build. data1.State is the state read before the build.
-				playerInventory.BuildSmithyItem (0, data1.Id, delegate {
+				// is made per pending build. entry.State is the state read before the build.
+				playerInventory.BuildSmithyItem (0, entry.Id, delegate {
 					this.UpdateBindAssets();
-					this.OnWeaponPanel(this._selectedIndex, data1.Id, data1.State);
-					this._itemList.Add(data1.Id);
+					this.OnWeaponPanel(this._selectedIndex, entry.Id, entry.State);
+					this._itemList.Add(entry.Id);
 					((Selectable)this._makeBtn).interactable = false;
 				});
 			}
@@ -799,20 +799,20 @@ namespace Rebellion
 
 		private void MakeOrnament()
 		{
-			AbilityUnlockEntry data2 = Singleton<OrnamentCollection>.Instance.GetEntryByIndex (this._selectedIndex);
-			ConfigManager.Instance.GetOrnamentData (data2.Id);
+			AbilityUnlockEntry entry = Singleton<OrnamentCollection>.Instance.GetEntryByIndex (this._selectedIndex);
+			ConfigManager.Instance.GetOrnamentData (entry.Id);
 			PlayerData playerInventory = ModuleLocator.Get<PlayerData>();
-			if (data2.State == ForgeItemState.Unlock)
+			if (entry.State == ForgeItemState.Unlock)
 			{
-				JsonData tempData2 = ConfigManager.Instance.UpgradeData["other_made"];
-				int num1 = (int)tempData2 ["ornament_gold"];
-				int num2 = (int)tempData2 ["ornament_part"];
-				if (playerInventory.Gold < num1)
+				JsonData madeCosts = ConfigManager.Instance.UpgradeData["other_made"];
+				int goldCost = (int)madeCosts ["ornament_gold"];
+				int partCost = (int)madeCosts ["ornament_part"];
+				if (playerInventory.Gold < goldCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
 					return;
 				}
-				if (playerInventory.OrnamentParts < num2)
+				if (playerInventory.OrnamentParts < partCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
 					return;
@@ -827,10 +827,10 @@ namespace Rebellion
 				uiSkeleton.Stopped += delegate {
 					this.CloseWindow();
 				};
-				playerInventory.BuildSmithyItem (2, data2.Id, delegate {
+				playerInventory.BuildSmithyItem (2, entry.Id, delegate {
 					this.UpdateBindAssets();
-					this.OnOrnamentPanel(this._selectedIndex, data2.Id, data2.State);
-					this._accessoriesList.Add(data2.Id);
+					this.OnOrnamentPanel(this._selectedIndex, entry.Id, entry.State);
+					this._accessoriesList.Add(entry.Id);
 					((Selectable)this._makeBtn).interactable = false;
 				});
 			}
@@ -838,20 +838,20 @@ namespace Rebellion
 
 		private void MakeComponent()
 		{
-			AbilityUnlockEntry data3 = Singleton<RandomItemAbilityPool>.Instance.GetEntryAt (this._selectedIndex);
-			KeyValue basementAbility = ConfigManager.Instance.GetRandomItemAbilityById (data3.Id);
+			AbilityUnlockEntry entry = Singleton<RandomItemAbilityPool>.Instance.GetEntryAt (this._selectedIndex);
+			KeyValue basementAbility = ConfigManager.Instance.GetRandomItemAbilityById (entry.Id);
 			PlayerData playerInventory = ModuleLocator.Get<PlayerData>();
-			if (data3.State == ForgeItemState.Unlock)
+			if (entry.State == ForgeItemState.Unlock)
 			{
-				JsonData tempData3 = ConfigManager.Instance.UpgradeData["other_made"];
-				int num1 = (int)tempData3 ["component_gold"];
-				int num2 = (int)tempData3 ["component_part"];
-				if (playerInventory.Gold < num1)
+				JsonData madeCosts = ConfigManager.Instance.UpgradeData["other_made"];
+				int goldCost = (int)madeCosts ["component_gold"];
+				int partCost = (int)madeCosts ["component_part"];
+				if (playerInventory.Gold < goldCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_gold"), transform.parent).CloseOnTouch = true;
 					return;
 				}
-				if (playerInventory.ComponentParts < num2)
+				if (playerInventory.ComponentParts < partCost)
 				{
 					Toast.Create (LocalizationManager.Translate ("tips_insufficient_part"), transform.parent).CloseOnTouch = true;
 					return;
@@ -866,10 +866,10 @@ namespace Rebellion
 				uiSkeleton.Stopped += delegate {
 					this.CloseWindow();
 				};
-				playerInventory.BuildSmithyItem (1, data3.Id, delegate {
+				playerInventory.BuildSmithyItem (1, entry.Id, delegate {
 					this.UpdateBindAssets();
-					this.OnComponentPanel(this._selectedIndex, data3.Id, data3.State);
-					this._componentList.Add(data3.Id);
+					this.OnComponentPanel(this._selectedIndex, entry.Id, entry.State);
+					this._componentList.Add(entry.Id);
 					((Selectable)this._makeBtn).interactable = false;
 				});
 			}
