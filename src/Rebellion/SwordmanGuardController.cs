@@ -215,7 +215,7 @@ public class SwordmanGuardController : BossOrganController
 		unitController.transform.localScale = Vector3.one;
 		unitController.GetComponent<DeathComponent>().DestoryOnDeath = true;
 		// Radians to degrees, so the sprite's rotation matches its travel direction.
-		float z = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
+		float z = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 		unitController.transform.rotation = Quaternion.AngleAxis(z, Vector3.forward);
 		BulletCmp component = unitController.GetComponent<BulletCmp>();
 		unitController.Owner = Unit.Controller.Data;
@@ -290,36 +290,36 @@ public class SwordmanGuardController : BossOrganController
 	private void FireWaveBullets(Vector2 direction, int bulletId, int lastBulletId)
 	{
 		direction.Normalize();
-		float num = 0.5f;
-		this.ShowAttackRange(direction, num, 30f, 0.15f);
-		base.StartCoroutine(CoroutineExtensions.YieldDelay(this, num, delegate
+		float warningTime = 0.5f;
+		this.ShowAttackRange(direction, warningTime, 30f, 0.15f);
+		base.StartCoroutine(CoroutineExtensions.YieldDelay(this, warningTime, delegate
 		{
 			Unit2 owner = this.Unit.Controller.Data;
-			Vector2 vector = bulletSpawnPoint.position;
-			Vector2 b = vector + direction * 50f;
-			RaycastHit2D raycastHit2D = Physics2D.Linecast(vector, b, 1 << GameLayers.BulletObjectLayer);
+			Vector2 start = bulletSpawnPoint.position;
+			Vector2 end = start + direction * 50f;
+			RaycastHit2D raycastHit2D = Physics2D.Linecast(start, end, 1 << GameLayers.BulletObjectLayer);
 			Vector2 point = raycastHit2D.point;
-			float num2 = 0.8f;
+			float spacing = 0.8f;
 			// One bullet per 0.8 units of clear line, plus one. A 4-unit gap gives 6 bullets.
-			int num3 = (int)((point - vector).magnitude / num2) + 1;
-			float num4 = 0.5f;
-			float z = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
+			int bulletCount = (int)((point - start).magnitude / spacing) + 1;
+			float travelTime = 0.5f;
+			float z = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 			BulletData bulletData = ConfigManager.Instance.GetBulletData(bulletId);
-			for (int i = 0; i < num3; i++)
+			for (int i = 0; i < bulletCount; i++)
 			{
 				// Bullet i moves at i * 0.8 / 0.5 = 1.6 * i, so all bullets fan out along the same
 				// line. Bullet 0 would get speed 0, so it gets 0.1 instead.
-				float num5 = (float)i * num2 / num4;
+				float speed = i * spacing / travelTime;
 				if (i == 0)
 				{
-					num5 = 0.1f;
+					speed = 0.1f;
 				}
 				// Only the last bullet of the wave uses lastBulletId.
-				if (i == num3 - 1)
+				if (i == bulletCount - 1)
 				{
 					bulletData = ConfigManager.Instance.GetBulletData(lastBulletId);
 				}
-				UnitController unitController = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, owner.Team, vector);
+				UnitController unitController = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, owner.Team, start);
 				unitController.transform.localScale = Vector3.one;
 				unitController.GetComponent<DeathComponent>().DestoryOnDeath = true;
 				unitController.transform.rotation = Quaternion.AngleAxis(z, Vector3.forward);
@@ -329,7 +329,7 @@ public class SwordmanGuardController : BossOrganController
 				// FireBullet uses a fixed 3.
 				component.Damage = owner.FindComponent<Damage2>().Value;
 				component.AdjustShadowPosition(0.75f);
-				unitController.GetComponent<BaseMove>().Move(direction, num5);
+				unitController.GetComponent<BaseMove>().Move(direction, speed);
 				component.InitLifeTime();
 				component.StartLife();
 			}
@@ -338,18 +338,18 @@ public class SwordmanGuardController : BossOrganController
 
 	public IPromise2 Ability4_()
 	{
-		Vector2 vector = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
-		vector.y += 12f;
+		Vector2 spawnPosition = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
+		spawnPosition.y += 12f;
 		UnitController target = Boss.PlayerUnit;
 		if (target)
 		{
-			Vector3 v = this.transform.position - target.transform.position;
+			Vector3 fromTarget = this.transform.position - target.transform.position;
 			// The homing bullet spawns 8 units from the target, on the guard's side. With no
 			// target it spawns 12 units above the room centre and flies right.
-			vector = (Vector2)(target.transform.position + v.normalized * 8f);
+			spawnPosition = (Vector2)(target.transform.position + fromTarget.normalized * 8f);
 		}
 		BulletData bulletData = ConfigManager.Instance.GetBulletData(16056);
-		UnitController unitController = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, UnitCmp.Controller.Data.Team, vector);
+		UnitController unitController = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, UnitCmp.Controller.Data.Team, spawnPosition);
 		unitController.Owner = UnitCmp.Controller.Data;
 		BulletCmp homingBullet = unitController.GetComponent<BulletCmp>();
 		homingBullet.Damage = 3f;
@@ -377,11 +377,10 @@ public class SwordmanGuardController : BossOrganController
 			{
 				this.SpineModel.PlayAnimationWithEvent("attack", delegate
 				{
-					int num = 1;
 					// The bullet is stopped, bursts into its danmaku pattern 1, and is then
 					// hidden.
 					homingBullet.GetComponent<BaseMove>().OnExit();
-					homingBullet.GetComponent<DanmakuCmp>().Play(num);
+					homingBullet.GetComponent<DanmakuCmp>().Play(1);
 					homingBullet.GetComponent<HideBullet>().Hide();
 				}, true, 1f, true).Then(delegate(bool finished)
 				{
@@ -408,14 +407,14 @@ public class SwordmanGuardController : BossOrganController
 		UnitController target = Boss.PlayerUnit;
 		if (target)
 		{
-			Vector2 vector = (Vector2)(target.transform.position - base.transform.position);
-			vector.Normalize();
-			SpineModel.Flip(vector);
+			Vector2 toTarget = (Vector2)(target.transform.position - base.transform.position);
+			toTarget.Normalize();
+			SpineModel.Flip(toTarget);
 		}
 		Vector3 position = base.transform.position;
-		Vector2 vector2 = homePosition - position;
+		Vector2 toHome = homePosition - position;
 		// Within 0.1 units of home the guard does not move at all.
-		if (vector2.magnitude <= 0.1f)
+		if (toHome.magnitude <= 0.1f)
 		{
 			this.PlayIdleOrDie();
 			promise.Resolve();
@@ -423,8 +422,8 @@ public class SwordmanGuardController : BossOrganController
 		else
 		{
 			// At 12 units per second, a guard 6 units from home takes 0.5 s to return.
-			float num = vector2.magnitude / MovementSpeed;
-			Move(num, vector2, 1f, true).Then(delegate()
+			float duration = toHome.magnitude / MovementSpeed;
+			Move(duration, toHome, 1f, true).Then(delegate()
 			{
 				// Snap exactly onto home so the next return starts from zero distance.
 				this.transform.position = homePosition;
