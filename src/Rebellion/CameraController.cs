@@ -319,8 +319,8 @@ namespace Rebellion {
 
 		private void UpdateShakes(float deltaTime) {
 			// Walks backwards so removing an entry leaves the unvisited indices unchanged.
-			for (int num = shakeEffects.Count - 1; num > -1; num--) {
-				ShakeEffect shake = shakeEffects[num];
+			for (int i = shakeEffects.Count - 1; i > -1; i--) {
+				ShakeEffect shake = shakeEffects[i];
 				shake.Elapsed += deltaTime;
 				if (shake.Elapsed > shake.Duration) {
 					shakeEffects.Remove(shake);
@@ -377,8 +377,8 @@ namespace Rebellion {
 		}
 
 		private void UpdateRecoils(float deltaTime) {
-			for (int num = recoilEffects.Count - 1; num > -1; num--) {
-				RecoilEffect recoil = recoilEffects[num];
+			for (int i = recoilEffects.Count - 1; i > -1; i--) {
+				RecoilEffect recoil = recoilEffects[i];
 				recoil.Elapsed += deltaTime;
 				if (!(recoil.Elapsed > recoil.RiseTime + recoil.RecoveryTime)) {
 					recoil.Displacement = (!(recoil.Elapsed <= recoil.RiseTime)) ? (recoil.Impulse + recoil.recoveryVelocity * (recoil.Elapsed - recoil.RiseTime)) : (recoil.initialVelocity * recoil.Elapsed + 0.5f * recoil.acceleration * recoil.Elapsed * recoil.Elapsed);
@@ -403,9 +403,9 @@ namespace Rebellion {
 		/// </summary>
 		private Vector3 ToCameraPosition(Vector3 worldPosition) {
 			Vector3 result = worldPosition;
-			float num = result.z - transform.position.z;
-			result.x += viewSlope.x * num;
-			result.y += viewSlope.y * num;
+			float depth = result.z - transform.position.z;
+			result.x += viewSlope.x * depth;
+			result.y += viewSlope.y * depth;
 			result.z = followState.Position.z;
 			return result;
 		}
@@ -416,8 +416,8 @@ namespace Rebellion {
 
 		private void SampleTargetSpeed() {
 			// The cast drops z, so the speed covers x and y only.
-			Vector3 vector = (Vector2)(followTarget.position + LeadOffset - lastTargetPosition);
-			targetVelocity = vector / 0.05f;
+			Vector3 targetStep = (Vector2)(followTarget.position + LeadOffset - lastTargetPosition);
+			targetVelocity = targetStep / 0.05f;
 			targetSpeed = targetVelocity.magnitude;
 			lastTargetPosition = followTarget.position + LeadOffset;
 		}
@@ -427,23 +427,23 @@ namespace Rebellion {
 		}
 
 		private void UpdateFollow(float deltaTime) {
-			Vector3 vector = followTarget.position + LeadOffset;
-			Vector3 vector2 = ToCameraPosition(vector);
-			Vector3 vector3 = vector2 - followState.Position;
-			float sqrMagnitude = vector3.sqrMagnitude;
+			Vector3 targetPosition = followTarget.position + LeadOffset;
+			Vector3 cameraTarget = ToCameraPosition(targetPosition);
+			Vector3 gap = cameraTarget - followState.Position;
+			float sqrMagnitude = gap.sqrMagnitude;
 			// Follows while the squared gap exceeds the squared stop distance by more than 0.0025
 			// or the target moves faster than 0.01. Otherwise it eases back onto the target.
 			if (sqrMagnitude - StopFollowDistanceSquared > 0.0025f || targetSpeed > 0.01f) {
 				// Outside the stop distance, it aims for the point on the line to the target that
 				// lies exactly StopFollowDistance away. Inside, it stays put.
-				Vector3 vector4 = (!(sqrMagnitude > StopFollowDistanceSquared)) ? followState.Position : (vector2 - vector3.normalized * StopFollowDistance);
+				Vector3 revisePosition = (!(sqrMagnitude > StopFollowDistanceSquared)) ? followState.Position : (cameraTarget - gap.normalized * StopFollowDistance);
 				if (followState.Mode != FollowMode.Revise) {
 					followState.Mode = FollowMode.Revise;
 					followState.Elapsed = 0f;
 				}
 				// The blend factor grows with time in this mode. At ReviseSpeed 0.2 it reaches 1
 				// after 5 s and then snaps.
-				transform.position = ((!(ReviseSpeed * followState.Elapsed <= 1f)) ? vector4 : Vector3.Lerp(followState.Position, vector4, ReviseSpeed * followState.Elapsed));
+				transform.position = ((!(ReviseSpeed * followState.Elapsed <= 1f)) ? revisePosition : Vector3.Lerp(followState.Position, revisePosition, ReviseSpeed * followState.Elapsed));
 			} else {
 				if (followState.Mode != FollowMode.Return) {
 					followState.Mode = FollowMode.Return;
@@ -453,13 +453,13 @@ namespace Rebellion {
 				// It depends on Elapsed being reset to exactly zero.
 				if ((double)followState.Elapsed == 0.0) {
 					followState.StartPosition = followState.Position;
-					followState.Acceleration = -2f * (vector2 - followState.StartPosition) / ReturnTime / ReturnTime;
+					followState.Acceleration = -2f * (cameraTarget - followState.StartPosition) / ReturnTime / ReturnTime;
 					followState.Velocity = -followState.Acceleration * ReturnTime;
 				}
 				// Past ReturnTime, it snaps to the target's current position, which may have
 				// drifted since the curve was fixed.
 				if (followState.Elapsed > ReturnTime) {
-					transform.position = vector2;
+					transform.position = cameraTarget;
 				} else {
 					transform.position = followState.StartPosition + followState.Velocity * followState.Elapsed + 0.5f * followState.Acceleration * followState.Elapsed * followState.Elapsed;
 				}
@@ -541,28 +541,28 @@ namespace Rebellion {
 		/// that is 10 by about 17.78, shifted by slope×depth. zoomScale is not applied.
 		/// </summary>
 		public Rect GetCameraLookAtGroundRect(float groundZ) {
-			float num = cameraComponent.orthographicSize * 2f;
-			float num2 = num * cameraComponent.aspect;
-			Vector2 vector = viewSlope * (transform.position.z - groundZ);
+			float height = cameraComponent.orthographicSize * 2f;
+			float width = height * cameraComponent.aspect;
+			Vector2 slopeOffset = viewSlope * (transform.position.z - groundZ);
 			Vector3 position = cameraComponent.transform.position;
-			return new Rect(position.x + vector.x - num2 / 2f, position.y + vector.y - num / 2f, num2, num);
+			return new Rect(position.x + slopeOffset.x - width / 2f, position.y + slopeOffset.y - height / 2f, width, height);
 		}
 
 		public Vector3 ScreenPosToWorldGroundPos(Vector2 screenPosition, float groundZ) {
-			Vector3 vector = cameraComponent.ScreenToWorldPoint(screenPosition);
-			Vector2 vector2 = viewSlope * (vector.z - groundZ);
-			vector.z = groundZ;
-			return vector + (Vector3)vector2;
+			Vector3 worldPosition = cameraComponent.ScreenToWorldPoint(screenPosition);
+			Vector2 slopeOffset = viewSlope * (worldPosition.z - groundZ);
+			worldPosition.z = groundZ;
+			return worldPosition + (Vector3)slopeOffset;
 		}
 
 		public Vector3 OffsetPosition(Vector3 position) {
-			Vector2 vector = viewSlope * (position.z - transform.position.z);
-			return new Vector3(position.x + vector.x, position.y + vector.y, transform.position.z);
+			Vector2 slopeOffset = viewSlope * (position.z - transform.position.z);
+			return new Vector3(position.x + slopeOffset.x, position.y + slopeOffset.y, transform.position.z);
 		}
 
 		public Vector2 GetCameraSize() {
-			float num = cameraComponent.orthographicSize * 2f;
-			return new Vector2(num * cameraComponent.aspect, num);
+			float height = cameraComponent.orthographicSize * 2f;
+			return new Vector2(height * cameraComponent.aspect, height);
 		}
 
 		/// <summary>
