@@ -67,10 +67,10 @@ namespace Rebellion.Abilities
             // For example, with Chance "1,1,2" and index 2 picked, OnSuccess2 runs, then
             // OnFailure0 and OnFailure1.
             int chosenIndex = global::Utils.RandomHelper.WeightedIndex(chances);
-            List<AbilityAction2> list;
-            if (successActions != null && successActions.TryGetValue(chosenIndex, out list))
+            List<AbilityAction2> successList;
+            if (successActions != null && successActions.TryGetValue(chosenIndex, out successList))
             {
-                foreach (AbilityAction2 action in list)
+                foreach (AbilityAction2 action in successList)
                 {
                     action.Execute(caster);
                 }
@@ -96,9 +96,9 @@ namespace Rebellion.Abilities
         {
             if (successActions != null)
             {
-                foreach (List<AbilityAction2> list in successActions.Values)
+                foreach (List<AbilityAction2> successList in successActions.Values)
                 {
-                    foreach (AbilityAction2 action in list)
+                    foreach (AbilityAction2 action in successList)
                     {
                         action.Initialize();
                     }
@@ -106,9 +106,9 @@ namespace Rebellion.Abilities
             }
             if (failureActions != null)
             {
-                foreach (List<AbilityAction2> list2 in failureActions.Values)
+                foreach (List<AbilityAction2> failureList in failureActions.Values)
                 {
-                    foreach (AbilityAction2 action2 in list2)
+                    foreach (AbilityAction2 action2 in failureList)
                     {
                         action2.Initialize();
                     }
