@@ -17,7 +17,7 @@ public class SpineScaleToFlip : MonoBehaviour
 			this.transform.localScale = scale;
 			if (skel.skeleton != null)
 			{
-				skel.skeleton.HOEFOAGDHLL = !skel.skeleton.HOEFOAGDHLL;
+				skel.skeleton.FlipX = !skel.skeleton.FlipX;
 			}
 		}
 	}

@@ -384,13 +384,6 @@ namespace Spine
                 Slots.Add(new Slot(slotData, this));
         }
 
-        /// <summary>FlipX under the name some callers use.</summary>
-        public bool HOEFOAGDHLL
-        {
-            get { return FlipX; }
-            set { FlipX = value; }
-        }
-
         public Bone FindBone(string boneName)
         {
             return Bones.Find(b => b.Data.Name == boneName);

@@ -146,7 +146,7 @@ namespace Rebellion.Abilities
         {
             Vector2 direction= Vector2.right;
             SkeletonAnimation skeletonAnimation=heroTransform.GetComponentInChildren<SkeletonAnimation>();
-            if (skeletonAnimation!=null &&skeletonAnimation.skeleton.HOEFOAGDHLL)
+            if (skeletonAnimation!=null &&skeletonAnimation.skeleton.FlipX)
             {
                 direction*= -1;
             }
@@ -162,7 +162,7 @@ namespace Rebellion.Abilities
             SkeletonAnimation skeletonAnimation = heroTransform.GetComponentInChildren<SkeletonAnimation>();
             // The X offset takes the opposite sign to the one SetFacing uses. With offsets of 0.5
             // and this flag clear, the copy sits at (-0.5, 0.5). Moving upward gives (-0.5, -0.5).
-            if (skeletonAnimation != null && !skeletonAnimation.skeleton.HOEFOAGDHLL)
+            if (skeletonAnimation != null && !skeletonAnimation.skeleton.FlipX)
             {
                 num2 = -1;
             }
