@@ -95,9 +95,9 @@ namespace Rebellion.Tests
             data.AddChild(count);
             float d = 0f;
             int c = 3;
-            Assert.True(ValueReader.CPFHCENAMPL(data["Duration"], ref d));
+            Assert.True(ValueReader.ReadFloat(data["Duration"], ref d));
             Assert.Equal(1.5f, d);
-            Assert.False(ValueReader.PPOAMPPBCMC(data["Count"], ref c));
+            Assert.False(ValueReader.ReadInt(data["Count"], ref c));
             Assert.False(ValueReader.TryGetInt(data["Missing"], ref c));
             Assert.Equal(3, c);
         }

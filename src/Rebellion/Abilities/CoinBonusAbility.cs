@@ -35,7 +35,7 @@ namespace Rebellion.Abilities
                 }
             }
 
-            ValueReader.CPFHCENAMPL(data["Coin"],ref coin);
+            ValueReader.ReadFloat(data["Coin"],ref coin);
         }
 
         public override void Execute(Unit2 target = null)

@@ -60,7 +60,7 @@ namespace Rebellion.Abilities
                 }
             }
 
-            ValueReader.CPFHCENAMPL(data["Damage"],ref damage);
+            ValueReader.ReadFloat(data["Damage"],ref damage);
         }
 
         public override void Execute(Unit2 target = null)

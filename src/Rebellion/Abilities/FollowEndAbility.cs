@@ -17,7 +17,7 @@ namespace Rebellion.Abilities
         
         public FollowEndAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
         {
-            ValueReader.CPFHCENAMPL(data["Duration"],ref duration);
+            ValueReader.ReadFloat(data["Duration"],ref duration);
             var onFollowEndKv = data["OnFollowEnd"];
             if (onFollowEndKv != null)
             {

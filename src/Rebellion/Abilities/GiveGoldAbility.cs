@@ -17,7 +17,7 @@ namespace Rebellion.Abilities
 
         public GiveGoldAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
         {
-            ValueReader.PPOAMPPBCMC(data["Amount"],ref amount);
+            ValueReader.ReadInt(data["Amount"],ref amount);
         }
 
         public override void Execute(Unit2 target = null)

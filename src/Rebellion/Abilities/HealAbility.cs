@@ -20,7 +20,7 @@ namespace Rebellion.Abilities
             // Without a HealthOp key, HealAmount is applied as a flat value.
             healthOp = HealthOp.Const;
             
-            ValueReader.PPOAMPPBCMC(data["HealAmount"],ref healAmount);
+            ValueReader.ReadInt(data["HealAmount"],ref healAmount);
 
             var kv = data["HealthOp"];
             if (kv != null)

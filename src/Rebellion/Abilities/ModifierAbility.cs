@@ -24,12 +24,12 @@ namespace Rebellion.Abilities
 
             ModifierNames = modifierStr.Split('|');
 
-            ValueReader.CPFHCENAMPL(keyValue["Duration"], ref this.Duration);
+            ValueReader.ReadFloat(keyValue["Duration"], ref this.Duration);
 
             // Defaults to "Unit". Only an exact, case-sensitive "Item" switches Execute to the
             // weapon path.
             string baseClass = "Unit";
-            ValueReader.KIABFBNHKEL(keyValue["BaseClass"], ref baseClass);
+            ValueReader.ReadString(keyValue["BaseClass"], ref baseClass);
             isItemCheck = baseClass.Equals("Item", System.StringComparison.Ordinal);
         }
 

@@ -14,7 +14,7 @@ namespace Rebellion.Abilities
         {
             // When the key is absent, playAnimation keeps its default of true.
             if (data["PlayAnimation"] != null)
-                ValueReader.JFFGJJLDGFM(data["PlayAnimation"], ref playAnimation);
+                ValueReader.ReadBool(data["PlayAnimation"], ref playAnimation);
         }
 
         public override void Execute(Unit2 target = null)

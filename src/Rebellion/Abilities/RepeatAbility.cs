@@ -29,8 +29,8 @@ namespace Rebellion.Abilities
         
         public RepeatAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
         {
-            ValueReader.PPOAMPPBCMC(data["Times"],ref times);
-            ValueReader.CPFHCENAMPL(data["Interval"],ref interval);
+            ValueReader.ReadInt(data["Times"],ref times);
+            ValueReader.ReadFloat(data["Interval"],ref interval);
             
             var actionKv = data["Actions"];
             if (actionKv != null)

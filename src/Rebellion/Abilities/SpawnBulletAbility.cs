@@ -33,7 +33,7 @@ namespace Rebellion.Abilities
 
         public SpawnBulletAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
         {
-            ValueReader.PPOAMPPBCMC(data["BulletId"],ref bulletId);
+            ValueReader.ReadInt(data["BulletId"],ref bulletId);
             
             var actionKv = data["OnCreated"];
             if (actionKv != null)

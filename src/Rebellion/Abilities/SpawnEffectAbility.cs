@@ -29,13 +29,13 @@ namespace Rebellion.Abilities
             // The prefab is loaded once here and shared by every Execute call.
             EffectPrefab = Rebellion.AssetBundles.AssetBundleManager.LoadAsset<GameObject>(EffectName);    
             EffectAttachType = TargetResolver.ParseAttachMode(keyValue["EffectAttachType"].Value);
-            ValueReader.CPFHCENAMPL(keyValue["Duration"], ref Duration);
-            ValueReader.CPFHCENAMPL(keyValue["EffectRadius"], ref EffectRadius);
-            ValueReader.CPFHCENAMPL(keyValue["OffsetX"], ref X);
-            ValueReader.CPFHCENAMPL(keyValue["OffsetY"], ref Y);
-            ValueReader.CPFHCENAMPL(keyValue["ScaleBase"], ref ScaleBase);
-            ValueReader.CPFHCENAMPL(keyValue["Scale"], ref Scale);
-            ValueReader.JFFGJJLDGFM(keyValue["Loop"], ref Loop);
+            ValueReader.ReadFloat(keyValue["Duration"], ref Duration);
+            ValueReader.ReadFloat(keyValue["EffectRadius"], ref EffectRadius);
+            ValueReader.ReadFloat(keyValue["OffsetX"], ref X);
+            ValueReader.ReadFloat(keyValue["OffsetY"], ref Y);
+            ValueReader.ReadFloat(keyValue["ScaleBase"], ref ScaleBase);
+            ValueReader.ReadFloat(keyValue["Scale"], ref Scale);
+            ValueReader.ReadBool(keyValue["Loop"], ref Loop);
             
             
             // A recycle bin is registered only if none exists for this prefab, so abilities using

@@ -41,7 +41,7 @@ namespace Rebellion.Abilities
             {
                 Effect = effect.Value;
             }
-            ValueReader.CPFHCENAMPL(keyValue["Delay"], ref Delay);
+            ValueReader.ReadFloat(keyValue["Delay"], ref Delay);
 
             effect = keyValue["OnComplete"];
             if (effect != null)

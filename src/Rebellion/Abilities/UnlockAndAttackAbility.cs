@@ -15,7 +15,7 @@ namespace Rebellion.Abilities {
 
         public UnlockAndAttackAbility(string assetBundleName, KeyValue keyValue, AbilityBase abilitySystem) : base(assetBundleName, keyValue, abilitySystem)
         {
-            ValueReader.JFFGJJLDGFM(keyValue["IsTargetAttack"], ref IsTargetAttack);
+            ValueReader.ReadBool(keyValue["IsTargetAttack"], ref IsTargetAttack);
         }
 
         /// <summary>

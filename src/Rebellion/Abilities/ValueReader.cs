@@ -56,9 +56,9 @@ namespace Rebellion.Abilities
         public static bool ConvertBool(KeyValue kv, ref bool value) => TryGetBool(kv, ref value);
         public static bool ConvertString(KeyValue kv, ref string value) => TryGetString(kv, ref value);
 
-        public static bool PPOAMPPBCMC(KeyValue kv, ref int value) => TryGetInt(kv, ref value);
-        public static bool CPFHCENAMPL(KeyValue kv, ref float value) => TryGetFloat(kv, ref value);
-        public static bool JFFGJJLDGFM(KeyValue kv, ref bool value) => TryGetBool(kv, ref value);
-        public static bool KIABFBNHKEL(KeyValue kv, ref string value) => TryGetString(kv, ref value);
+        public static bool ReadInt(KeyValue kv, ref int value) => TryGetInt(kv, ref value);
+        public static bool ReadFloat(KeyValue kv, ref float value) => TryGetFloat(kv, ref value);
+        public static bool ReadBool(KeyValue kv, ref bool value) => TryGetBool(kv, ref value);
+        public static bool ReadString(KeyValue kv, ref string value) => TryGetString(kv, ref value);
     }
 }

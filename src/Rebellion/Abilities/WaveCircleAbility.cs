@@ -14,8 +14,8 @@ namespace Rebellion.Abilities
         public WaveCircleAbility(string assetBundleName, KeyValue keyValue, AbilityBase abilitySystem) : base(assetBundleName, keyValue, abilitySystem)
         {
             EffectAttachType = TargetResolver.ParseAttachMode(keyValue["EffectAttachType"].Value);
-            ValueReader.CPFHCENAMPL(keyValue["Duration"], ref Duration);
-            ValueReader.CPFHCENAMPL(keyValue["MaxRadius"], ref MaxRadius);
+            ValueReader.ReadFloat(keyValue["Duration"], ref Duration);
+            ValueReader.ReadFloat(keyValue["MaxRadius"], ref MaxRadius);
             // The prefab path is fixed, so every WaveCircleAbility shares one prefab and one
             // recycle bin.
             string prefabPath = "ability/WaveCircle";

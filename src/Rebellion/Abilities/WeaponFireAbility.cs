@@ -14,7 +14,7 @@ namespace Rebellion.Abilities
 
         public WeaponFireAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
         {
-            ValueReader.PPOAMPPBCMC(data["WeaponIndex"], ref weaponIndex);
+            ValueReader.ReadInt(data["WeaponIndex"], ref weaponIndex);
         }
 
         public override void Execute(Unit2 target = null)
