@@ -136,7 +136,7 @@ namespace Rebellion.Abilities
                                 {
                                     // The multiplier is only set when Duration > 0, the source has
                                     // ControllMultiplier, and the modifier's Stun entry has
-                                    // BJOIOHPJBEN set.
+                                    // Enabled set.
                                     if (src.HasStatus(UnitState2.ControllMultiplier))
                                     {
                                         var modDic = dataModifier.GetStates();
