@@ -18,19 +18,19 @@ namespace Rebellion
         [SQLite4Unity3d.Ignore]
         public int mOrnamentId { get => iv_ID; set => iv_ID = value; }
         [SQLite4Unity3d.Ignore]
-        public int KCOMJLDAEBA { get => iv_ID; set => iv_ID = value; }
+        public int OrnamentId { get => iv_ID; set => iv_ID = value; }
         [SQLite4Unity3d.Ignore]
         public int mLevel { get => iv_Phase; set => iv_Phase = value; }
         [SQLite4Unity3d.Ignore]
-        public int MNNNILCJGEC { get => iv_Phase; set => iv_Phase = value; }
+        public int OrnamentLevel { get => iv_Phase; set => iv_Phase = value; }
         [SQLite4Unity3d.Ignore]
         public int mQuality { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
         [SQLite4Unity3d.Ignore]
-        public int COKNKBPHGAF { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
+        public int OrnamentQuality { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
         [SQLite4Unity3d.Ignore]
         public int mCount { get => iv_Count; set => iv_Count = value; }
         [SQLite4Unity3d.Ignore]
-        public int HCJHFNOKCHO { get => iv_Count; set => iv_Count = value; }
+        public int OrnamentCount { get => iv_Count; set => iv_Count = value; }
 
         public void ProgressJson()
         {

@@ -256,12 +256,12 @@ namespace Rebellion
             KeyValue[] magicAbilitys = null;
             // An empty entry leaves a null at its index, so ability positions stay aligned with
             // the saved ids.
-            if (data.HCKBDHBAIGE != null)
+            if (data.AbilityIds != null)
             {
-                magicAbilitys = new KeyValue[data.HCKBDHBAIGE.Length];
-                for (int i = 0; i < data.HCKBDHBAIGE.Length; i++)
+                magicAbilitys = new KeyValue[data.AbilityIds.Length];
+                for (int i = 0; i < data.AbilityIds.Length; i++)
                 {
-                    string magicId = data.HCKBDHBAIGE[i];
+                    string magicId = data.AbilityIds[i];
                     if (!string.IsNullOrEmpty(magicId))
                     {
                         KeyValue ability = ConfigManager.Instance.GetAbility("Item/rand_abilities", magicId);
@@ -270,7 +270,7 @@ namespace Rebellion
                 }
             }
 
-            PickupWeapon(data.KCOMJLDAEBA, data.MNNNILCJGEC, (ItemQuality)data.COKNKBPHGAF, magicAbilitys);
+            PickupWeapon(data.WeaponId, data.WeaponLevel, (ItemQuality)data.WeaponQuality, magicAbilitys);
         }
 
         public void PickupWeapon(HeroData3 data)
@@ -714,12 +714,12 @@ namespace Rebellion
 
         public void PickUpOrnament(CounterRecord record, int slot = 0)
         {
-            OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(record.KCOMJLDAEBA);
+            OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(record.OrnamentId);
             // Each copy is equipped separately, so a count of 3 stacks three items in the same
             // slot.
-            for (int i = 0; i < record.HCJHFNOKCHO; i++)
+            for (int i = 0; i < record.OrnamentCount; i++)
             {
-                PickUpOrnament(ornamentData, record.MNNNILCJGEC, (ItemQuality)record.COKNKBPHGAF, slot);
+                PickUpOrnament(ornamentData, record.OrnamentLevel, (ItemQuality)record.OrnamentQuality, slot);
             }
         }
 

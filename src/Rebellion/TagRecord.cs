@@ -25,19 +25,19 @@ namespace Rebellion
         [Ignore]
         public int Id { get => iv_ID; set => iv_ID = value; }
         [Ignore]
-        public int KCOMJLDAEBA { get => iv_ID; set => iv_ID = value; }
+        public int WeaponId { get => iv_ID; set => iv_ID = value; }
         [Ignore]
         public string[] Abilities { get => iv_AIPersonArray; set => iv_AIPersonArray = value; }
         [Ignore]
-        public string[] HCKBDHBAIGE { get => iv_AIPersonArray; set => iv_AIPersonArray = value; }
+        public string[] AbilityIds { get => iv_AIPersonArray; set => iv_AIPersonArray = value; }
         [Ignore]
         public int Level { get => iv_Phase; set => iv_Phase = value; }
         [Ignore]
-        public int MNNNILCJGEC { get => iv_Phase; set => iv_Phase = value; }
+        public int WeaponLevel { get => iv_Phase; set => iv_Phase = value; }
         [Ignore]
         public int Quality { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
         [Ignore]
-        public int COKNKBPHGAF { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
+        public int WeaponQuality { get => iv_PhaseIndex; set => iv_PhaseIndex = value; }
 
         public void ProgressJson()
         {

@@ -54,9 +54,9 @@ namespace Rebellion.Tests
                 loaded.LoadNameList();
                 Assert.Equal(120, loaded.mGold);
                 Assert.Equal(3, loaded.HeroId);
-                Assert.Equal(new[] { "fire", "" }, loaded.mWeapons[0].HCKBDHBAIGE);
-                Assert.Equal(1001, loaded.mWeapons[0].KCOMJLDAEBA);
-                Assert.Equal(2, loaded.mOrnaments[0].HCJHFNOKCHO);
+                Assert.Equal(new[] { "fire", "" }, loaded.mWeapons[0].AbilityIds);
+                Assert.Equal(1001, loaded.mWeapons[0].WeaponId);
+                Assert.Equal(2, loaded.mOrnaments[0].OrnamentCount);
                 Assert.Equal(new[] { "tarot_sun" }, loaded.mTarots.Names);
             }
             finally
