@@ -17,7 +17,7 @@ namespace Rebellion
 		protected DamageInfo DamageSource;
 
 		//用列表便于查技能是否对应某个技能
-		protected readonly List<KCHKLBIMMAE> Abilities = new List<KCHKLBIMMAE>(4);
+		protected readonly List<BossOrganAbility> Abilities = new List<BossOrganAbility>(4);
 
 		// 衍生类设置BOSS
 		public abstract BossController Boss { get; set; }
@@ -58,7 +58,7 @@ namespace Rebellion
 		}
 
 		/// <summary>
-		/// Each subclass needs methods Ability0 to Ability(n-1) that match KCHKLBIMMAE.
+		/// Each subclass needs methods Ability0 to Ability(n-1) that match BossOrganAbility.
 		/// CreateDelegate throws when one is absent. The list index becomes the organ-local ability
 		/// number.
 		/// </summary>
@@ -68,9 +68,9 @@ namespace Rebellion
 			for (int i = 0; i < AbilityCount(); i++)
 			{
 				//获取方法的委托
-				var d = Delegate.CreateDelegate(typeof(KCHKLBIMMAE), this, "Ability" + i);
+				var d = Delegate.CreateDelegate(typeof(BossOrganAbility), this, "Ability" + i);
 				//添加到技能队列
-				Abilities.Add(d as KCHKLBIMMAE);
+				Abilities.Add(d as BossOrganAbility);
 			}
 
 			SpineModel = GetComponent<ModelSpineCmp>();
