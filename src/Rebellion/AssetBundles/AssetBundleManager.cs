@@ -29,7 +29,7 @@ namespace Rebellion.AssetBundles
             }
             ISLOADED = true;
 
-            var platform = MKBEBNNBNNC.HBFDHHMPACN();
+            var platform = AssetBundlePlatform.GetPlatformName();
 
             Debug.Log($"platform {platform}");
             return LoadBundleWithDependencies(platform, true)

@@ -5,9 +5,9 @@ namespace Rebellion.AssetBundles
     /// <summary>
     /// Names the running platform's asset bundle folder, which also names its manifest bundle.
     /// </summary>
-    public static class MKBEBNNBNNC
+    public static class AssetBundlePlatform
     {
-        public static string HBFDHHMPACN()
+        public static string GetPlatformName()
         {
             switch (Application.platform)
             {
