@@ -41,8 +41,8 @@ namespace Promises
         void Done(Action onResolved);
         void Done(Action onResolved, Action<Exception> onRejected);
 
-        IPromise2 IBJOBKOHHOD(Action onResolved);
-        IPromise2 IBJOBKOHHOD(Action onResolved, Action<Exception> onRejected);
+        IPromise2 AndThen(Action onResolved);
+        IPromise2 AndThen(Action onResolved, Action<Exception> onRejected);
 
         IPromise2 Catch(Action<Exception> onRejected);
         IPromise2 Finally(Action onComplete);
@@ -56,7 +56,7 @@ namespace Promises
         IPromise2 OnComplete(Action onResolved);
         IPromise2 OnCompleted(Action onResolved);
         IPromise2 OnFinished(Action onResolved);
-        IPromise2 PGPAELNFNHM(Action onResolved);
+        IPromise2 WhenResolved(Action onResolved);
     }
 
     /// <summary>
@@ -93,7 +93,7 @@ namespace Promises
             settlement.Resolve(null);
         }
 
-        public void GNIMFPLPLFN()
+        public void Fulfill()
         {
             Resolve();
         }
@@ -180,12 +180,12 @@ namespace Promises
             Then(onResolved, onRejected).Catch(PropagateUnhandled);
         }
 
-        public IPromise2 IBJOBKOHHOD(Action onResolved)
+        public IPromise2 AndThen(Action onResolved)
         {
             return Then(onResolved);
         }
 
-        public IPromise2 IBJOBKOHHOD(Action onResolved, Action<Exception> onRejected)
+        public IPromise2 AndThen(Action onResolved, Action<Exception> onRejected)
         {
             return Then(onResolved, onRejected);
         }
@@ -238,7 +238,7 @@ namespace Promises
         public IPromise2 OnComplete(Action onResolved) => Then(onResolved);
         public IPromise2 OnCompleted(Action onResolved) => Then(onResolved);
         public IPromise2 OnFinished(Action onResolved) => Then(onResolved);
-        public IPromise2 PGPAELNFNHM(Action onResolved) => Then(onResolved);
+        public IPromise2 WhenResolved(Action onResolved) => Then(onResolved);
 
         public static IPromise2 Resolved()
         {

@@ -20,9 +20,9 @@ namespace Promises
         void Done(Action<T> onResolved);
         void Done(Action<T> onResolved, Action<Exception> onRejected);
 
-        IPromise<T> IBJOBKOHHOD(Action onResolved);
-        IPromise<T> IBJOBKOHHOD(Action<T> onResolved);
-        IPromise<T> IBJOBKOHHOD(Action<T> onResolved, Action<Exception> onRejected);
+        IPromise<T> AndThen(Action onResolved);
+        IPromise<T> AndThen(Action<T> onResolved);
+        IPromise<T> AndThen(Action<T> onResolved, Action<Exception> onRejected);
 
         IPromise<T> Catch(Action<Exception> onRejected);
         IPromise<T> Finally(Action onComplete);
@@ -36,7 +36,7 @@ namespace Promises
         IPromise<T> OnResolved(Action<T> onResolved);
         IPromise<T> OnComplete(Action<T> onResolved);
         IPromise<T> OnFinished(Action<T> onResolved);
-        IPromise<T> PGPAELNFNHM(Action<T> onResolved);
+        IPromise<T> WhenResolved(Action<T> onResolved);
     }
 
     /// <summary>
@@ -133,17 +133,17 @@ namespace Promises
             Then(onResolved, onRejected).Catch(Promise.PropagateUnhandled);
         }
 
-        public IPromise<T> IBJOBKOHHOD(Action onResolved)
+        public IPromise<T> AndThen(Action onResolved)
         {
             return Then(_ => onResolved());
         }
 
-        public IPromise<T> IBJOBKOHHOD(Action<T> onResolved)
+        public IPromise<T> AndThen(Action<T> onResolved)
         {
             return Then(onResolved);
         }
 
-        public IPromise<T> IBJOBKOHHOD(Action<T> onResolved, Action<Exception> onRejected)
+        public IPromise<T> AndThen(Action<T> onResolved, Action<Exception> onRejected)
         {
             return Then(onResolved, onRejected);
         }
@@ -196,7 +196,7 @@ namespace Promises
         public IPromise<T> OnResolved(Action<T> onResolved) => Then(onResolved);
         public IPromise<T> OnComplete(Action<T> onResolved) => Then(onResolved);
         public IPromise<T> OnFinished(Action<T> onResolved) => Then(onResolved);
-        public IPromise<T> PGPAELNFNHM(Action<T> onResolved) => Then(onResolved);
+        public IPromise<T> WhenResolved(Action<T> onResolved) => Then(onResolved);
 
         public static IPromise<T> Resolved(T value)
         {

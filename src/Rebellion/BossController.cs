@@ -181,7 +181,7 @@ namespace Rebellion
 			// onFinished(false) if a group's promise fails, and no later group runs.
 			if (!Dead && index < AbilityGroups.Length)
 			{
-				UseAbility(AbilityGroups[index]).IBJOBKOHHOD(delegate
+				UseAbility(AbilityGroups[index]).AndThen(delegate
 				{
 					// The pause is drawn after the group's abilities finish. When loopBody is
 					// given, it can end the pause early.

@@ -517,7 +517,7 @@ namespace Rebellion {
 			// it.
 			if (followState.Elapsed > MoveToLookAtTime) {
 				transform.position = ToCameraPosition(lookAtTarget.Value);
-				lookAtPromise.GNIMFPLPLFN();
+				lookAtPromise.Fulfill();
 				StopLookAt();
 			} else {
 				transform.position = followState.StartPosition + followState.Velocity * followState.Elapsed + 0.5f * followState.Acceleration * followState.Elapsed * followState.Elapsed;

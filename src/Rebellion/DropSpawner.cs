@@ -78,7 +78,7 @@ namespace Rebellion
             // ActivatePickup is chained on the promise from Drop(). It re-enables the trigger
             // before it touches Completion, so anything a caller chains on the returned promise
             // runs after the pickup is active again.
-            component.Drop().IBJOBKOHHOD(new System.Action(context.ActivatePickup));
+            component.Drop().AndThen(new System.Action(context.ActivatePickup));
             return context.Completion;
         }
 
@@ -335,7 +335,7 @@ namespace Rebellion
             // only once the drop's promise completes.
             if (ConfigManager.Instance.GetBlueprintData(id) != null)
             {
-                this.DropItem(obj2, velocity).PGPAELNFNHM(new System.Action(lightContext.ShowBlueprintLight));
+                this.DropItem(obj2, velocity).WhenResolved(new System.Action(lightContext.ShowBlueprintLight));
             }
         }
 
@@ -350,7 +350,7 @@ namespace Rebellion
             lightContext.DropView.Init(weapon);
             // The weapon is initialised on the view before the throw, and its light is shown only
             // after the drop's promise completes.
-            this.DropItem(go, velocity).PGPAELNFNHM(new System.Action(lightContext.ShowManualLight));
+            this.DropItem(go, velocity).WhenResolved(new System.Action(lightContext.ShowManualLight));
         }
 
         public void DropManualItem(Vector3 position, WeaponItem weapon)
@@ -592,7 +592,7 @@ namespace Rebellion
             dropContext.Drop.transform.position = position;
             dropContext.Drop.transform.SetParent(this.DropRoot);
             dropContext.Drop.transform.localScale = new Vector3(ornamentData.Scale, ornamentData.Scale, dropContext.Drop.transform.localScale.z);
-            this.DropItem(dropContext.Drop, velocity).PGPAELNFNHM(new System.Action(dropContext.ShowDropLight));
+            this.DropItem(dropContext.Drop, velocity).WhenResolved(new System.Action(dropContext.ShowDropLight));
             // This overload always reports the drop to analytics. ornament_id holds the
             // untranslated Name, and ornament holds its translation.
             string eventID = StatTracker.Instance.DropOrnamentMessage;
@@ -616,7 +616,7 @@ namespace Rebellion
             dropContext.Drop.transform.position = position;
             dropContext.Drop.transform.SetParent(this.DropRoot);
             dropContext.Drop.transform.localScale = new Vector3(ornamentData.Scale, ornamentData.Scale, dropContext.Drop.transform.localScale.z);
-            this.DropItem(dropContext.Drop, velocity).PGPAELNFNHM(new System.Action(dropContext.ShowDropLight));
+            this.DropItem(dropContext.Drop, velocity).WhenResolved(new System.Action(dropContext.ShowDropLight));
             // Analytics are skipped only when the caller passes silent.
             if (!silent)
             {
@@ -649,7 +649,7 @@ namespace Rebellion
             dropContext.Drop.transform.position = position;
             dropContext.Drop.transform.SetParent(this.DropRoot);
             dropContext.Drop.transform.localScale = new Vector3(randomItemAbilityData.Scale, randomItemAbilityData.Scale, dropContext.Drop.transform.localScale.z);
-            this.DropItem(dropContext.Drop, velocity).PGPAELNFNHM(new System.Action(dropContext.ShowAbilityLight));
+            this.DropItem(dropContext.Drop, velocity).WhenResolved(new System.Action(dropContext.ShowAbilityLight));
             if (!silent)
             {
                 string eventID = StatTracker.Instance.DropAbilityMessage;
@@ -785,7 +785,7 @@ namespace Rebellion
             internal void ActivatePickup()
             {
                 this.Pickup.EnableTrigger(true);
-                this.Completion.GNIMFPLPLFN();
+                this.Completion.Fulfill();
             }
         }
 

@@ -69,7 +69,7 @@ namespace Rebellion
             Dictionary<string, string> data = new Dictionary<string, string>();
             data.Add("session", LoginManager.Session);
 
-            HttpClient.PostJson(url, data).IBJOBKOHHOD(response => 
+            HttpClient.PostJson(url, data).AndThen(response => 
             {
                 // Error replies report false, just like "no archive". Callers cannot tell the two
                 // apart.
@@ -137,7 +137,7 @@ namespace Rebellion
             data.Add("data", SerializeArchive());
             data.Add("aid", ArchiveId.ToString());
 
-            HttpClient.PostJson(url, data).IBJOBKOHHOD(OnSaveArchiveResponse, error => {
+            HttpClient.PostJson(url, data).AndThen(OnSaveArchiveResponse, error => {
                 Toast.Create("请检查网络", null).CloseOnTouch = true; });
         }
 
@@ -147,7 +147,7 @@ namespace Rebellion
             Dictionary<string, string> data = new Dictionary<string, string>();
             data.Add("session", LoginManager.Session);
             data.Add("aid", ArchiveId.ToString());
-            HttpClient.PostJson(url, data).IBJOBKOHHOD(response => 
+            HttpClient.PostJson(url, data).AndThen(response => 
             {
                 // On an error code neither onComplete nor the achievement reload runs, and
                 // IsArchiveUsed keeps its old value.
@@ -203,7 +203,7 @@ namespace Rebellion
             string url = "game/start";
             Dictionary<string, string> data = new Dictionary<string, string>();
             data.Add("session", LoginManager.Session);
-            HttpClient.PostJson(url, data).IBJOBKOHHOD(response =>
+            HttpClient.PostJson(url, data).AndThen(response =>
             {
                 if ((int)response["error"] != 0)
                 {
@@ -244,7 +244,7 @@ namespace Rebellion
             string url = "game/revival";
             Dictionary<string, string> data = new Dictionary<string, string>();
             data.Add("session", LoginManager.Session);
-            HttpClient.PostJson(url, data).IBJOBKOHHOD(response => 
+            HttpClient.PostJson(url, data).AndThen(response => 
             {
                 if ((int)response["error"] != 0)
                 {
@@ -315,7 +315,7 @@ namespace Rebellion
             // and passed to UpdateChallengeUnlock.
             int gameMode = GameController.Instance.GameMode == GameMode.Hard ? 1 : 0;
             data.Add("gameMode", gameMode.ToString());
-            HttpClient.PostJson(url, data).IBJOBKOHHOD(response =>
+            HttpClient.PostJson(url, data).AndThen(response =>
             {
                 if ((int)response["error"] != 0)
                 {
@@ -423,7 +423,7 @@ namespace Rebellion
             Dictionary<string, string> data = new Dictionary<string, string>();
             data.Add("session", LoginManager.Session);
             data.Add("gid", gameId.ToString());
-            HttpClient.PostJson(url, data).IBJOBKOHHOD(response =>
+            HttpClient.PostJson(url, data).AndThen(response =>
             {
                 if ((int)response["error"] != 0)
                 {

@@ -149,7 +149,7 @@ namespace Rebellion
                 }
             }
             // TitleSprite is set inside the callback given here, which receives the loaded bundle.
-            AssetBundleManager.LoadBundleWithDependencies("loading", false).IBJOBKOHHOD((assetBundle) =>
+            AssetBundleManager.LoadBundleWithDependencies("loading", false).AndThen((assetBundle) =>
             {
 
                 string name = $"loading/m{index}";

@@ -123,7 +123,7 @@ namespace Rebellion
                 animationState.SetAnimation(0, gunCloseName, false);
                 yield return new WaitForSeconds(3f);
 
-                MapSystem.Instance2.OpenCurrentMapDoors().IBJOBKOHHOD(delegate
+                MapSystem.Instance2.OpenCurrentMapDoors().AndThen(delegate
                 {
                     // The minimap is only shown from the delegate passed to the result of opening
                     // the doors.
@@ -144,7 +144,7 @@ namespace Rebellion
                 animationState.AddAnimation(0, gunCloseName, false, 0);
                 yield return new WaitForSeconds(2f);
 
-                MapSystem.Instance2.OpenCurrentMapDoors().IBJOBKOHHOD(delegate
+                MapSystem.Instance2.OpenCurrentMapDoors().AndThen(delegate
                 {
                     GameController.Instance.MiniMapShown = true;
                 });
@@ -153,7 +153,7 @@ namespace Rebellion
 
         public void OpenTheDoor()
         {
-            MapSystem.Instance2.OpenCurrentMapDoors().IBJOBKOHHOD(delegate
+            MapSystem.Instance2.OpenCurrentMapDoors().AndThen(delegate
             {
                 GameController.Instance.MiniMapShown = true;
             });

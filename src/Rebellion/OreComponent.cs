@@ -101,11 +101,11 @@ namespace Rebellion {
             if (health.Current > 0) {
                 if (health.Current <= (health.Max / 2)) {
                     animeCmd = modelSpcmp.PlayHurtAnimation(true);
-                    animeCmd.IBJOBKOHHOD(Hurt0End);
+                    animeCmd.AndThen(Hurt0End);
                 }
                 else {
                     animeCmd = modelSpcmp.PlayHurtAnimation(false);
-                    animeCmd.IBJOBKOHHOD(Hurt1End);
+                    animeCmd.AndThen(Hurt1End);
                 }
             }
         }

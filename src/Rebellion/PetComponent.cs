@@ -273,7 +273,7 @@ namespace Rebellion {
             var ai = GetComponent<AiBrain>();
             ai.enabled = false;
             // The AI is re-enabled only by the handler passed with the spawn animation.
-            _mdlCmp.PlaySpawnAnimation().IBJOBKOHHOD(_ => ai.enabled = true);
+            _mdlCmp.PlaySpawnAnimation().AndThen(_ => ai.enabled = true);
         }
     }
 }

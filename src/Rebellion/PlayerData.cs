@@ -382,7 +382,7 @@ namespace Rebellion
 			string path = "user/info";
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -753,7 +753,7 @@ namespace Rebellion
 			{
 				dictionary.Add("hero_id", heroId.ToString());
 			}
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -990,7 +990,7 @@ namespace Rebellion
 			string path = "pet/list";
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1040,7 +1040,7 @@ namespace Rebellion
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
 			dictionary.Add("pet_id", id.ToString());
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1094,7 +1094,7 @@ namespace Rebellion
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				dictionary.Add("session", LoginManager.Session);
 				dictionary.Add("pet_id", id.ToString());
-				HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -1141,7 +1141,7 @@ namespace Rebellion
 			string path = "hero/list";
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1216,7 +1216,7 @@ namespace Rebellion
 			string path = "smithy/list";
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1291,7 +1291,7 @@ namespace Rebellion
 			}
 			dictionary.Add("type", value);
 			dictionary.Add("id", id.ToString());
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1381,7 +1381,7 @@ namespace Rebellion
 				}
 				dictionary.Add("type", value);
 				dictionary.Add("id", id.ToString());
-				HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -1485,7 +1485,7 @@ namespace Rebellion
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
 			dictionary.Add("hero_id", id.ToString());
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1582,7 +1582,7 @@ namespace Rebellion
 			}
 			string value = JsonMapper.ToJson(dictionary2);
 			dictionary.Add("achievement", value);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1618,7 +1618,7 @@ namespace Rebellion
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				dictionary.Add("session", LoginManager.Session);
 				dictionary.Add("achievement_id", id.ToString());
-				HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -1670,7 +1670,7 @@ namespace Rebellion
 			string path = "mission/dailyAward";
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1700,7 +1700,7 @@ namespace Rebellion
 			string path = "gamble";
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1853,7 +1853,7 @@ namespace Rebellion
 			string path = "monster/list";
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1890,7 +1890,7 @@ namespace Rebellion
 			Debug.Log(monsterEntry.Key);
 			dictionary.Add("session", LoginManager.Session);
 			dictionary.Add("id", monsterEntry.Key.ToString());
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1939,7 +1939,7 @@ namespace Rebellion
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
 			dictionary.Add("data", value);
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -2103,7 +2103,7 @@ namespace Rebellion
 					text = JsonMapper.ToJson(HeroLoadout.FromHeroData(GameController.Instance.HeroEntity));
 				}
 				dictionary.Add("data", errorKey + "," + details + "," + text);
-				HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -2126,7 +2126,7 @@ namespace Rebellion
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("session", LoginManager.Session);
 			dictionary.Add("box_type", boxType.ToString());
-			HttpClient.PostJson(path, dictionary).IBJOBKOHHOD(delegate(JsonData response)
+			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{

@@ -49,7 +49,7 @@ namespace Rebellion
             this.StartCoroutine(CoroutineExtensions.YieldDelay(this, 1, () =>
             {
                 IsAwake = true;
-                promise.GNIMFPLPLFN();
+                promise.Fulfill();
             }));
             return promise;
         }
@@ -112,7 +112,7 @@ namespace Rebellion
                 (succeeded) =>
                 {
                     if (succeeded)
-                        promise.GNIMFPLPLFN();
+                        promise.Fulfill();
                     else
                         promise.JJLDKNGKMGL(new System.Exception("ability faield!"));
                 }
@@ -183,12 +183,12 @@ namespace Rebellion
             StopUseAbilityByOrder();
             if (currentOrgan is ShipController ship)
             {
-                ship.TurnAbilities().IBJOBKOHHOD(() =>
+                ship.TurnAbilities().AndThen(() =>
                 {
 
                     // Cleared so Update starts a run that uses the new groups.
                     currentRun = null;
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
 
                 // Undead is held through phases 0–2 and cleared only in phase 3.
@@ -238,10 +238,10 @@ namespace Rebellion
 
             if (currentOrgan is ManController man)
             {
-                man.TurnAbilities(phaseIndex, showMessage).IBJOBKOHHOD(() =>
+                man.TurnAbilities(phaseIndex, showMessage).AndThen(() =>
                 {
                     currentRun = null;
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
                 if (phaseIndex != 3)
                     man.Unit.Controller.SetState(UnitState2.Undead);

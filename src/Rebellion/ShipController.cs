@@ -86,7 +86,7 @@ namespace Rebellion
 			fadeOutTween.onComplete += () =>
 			{
 				Destroy(Overlay);
-				Completion.GNIMFPLPLFN();
+				Completion.Fulfill();
 			};
 			return Completion;
 		}
@@ -123,7 +123,7 @@ namespace Rebellion
 						Instantiate(AssetBundleManager.LoadAsset<GameObject>("boss/DysmBossChangeLight")).transform.position = transform.position;
 						// The caller is released when the second flash reaches full white, not
 						// when it clears.
-						FadeWhiteOverlay(0.5f, 0.5f, 0.5f, () => Completion.GNIMFPLPLFN(), null);
+						FadeWhiteOverlay(0.5f, 0.5f, 0.5f, () => Completion.Fulfill(), null);
 					};
 				}));
 			}, null);
@@ -138,7 +138,7 @@ namespace Rebellion
 			StopAllCoroutines();
 			ship.StopUseAbilityByOrder();
 			SpineModel.PlayAnimation("idle", true, true);
-			DieWithAnimation().IBJOBKOHHOD(() =>
+			DieWithAnimation().AndThen(() =>
 			{
 				// The next organ takes over only after the death sequence completes.
 				ship.SetCurrentOrgan(1);
@@ -196,7 +196,7 @@ namespace Rebellion
 				}, 0.2f, () =>
 				{
 					Idle(true);
-					Completion.GNIMFPLPLFN();
+					Completion.Fulfill();
 				}));
 			}));
 
@@ -230,7 +230,7 @@ namespace Rebellion
 				comp.AdjustShadowPosition(0.75f);
 				// Volleys are spread 1 / Volleys apart, so every call fires over about one second.
 				return ++Index >= Volleys; // 返回true表示协程停止
-			}, 1f / Volleys, () => Completion.GNIMFPLPLFN()));
+			}, 1f / Volleys, () => Completion.Fulfill()));
 
 			return Completion;
 		}
@@ -260,7 +260,7 @@ namespace Rebellion
 				}
 			} while (!moveSpace.Contains(Points[1]));
 
-			MoveToPositionByAcc(Points[0], 5, 1f, true, false).IBJOBKOHHOD(() =>
+			MoveToPositionByAcc(Points[0], 5, 1f, true, false).AndThen(() =>
 			{
 				BackMoveTo(Points[1], 3, false);
 				SpineModel.PlayAnimation("attack2", true, true);
@@ -283,7 +283,7 @@ namespace Rebellion
 				}, 0.05f, () =>
 				{
 					Idle(true);
-					Completion.GNIMFPLPLFN();
+					Completion.Fulfill();
 				}));
 			});
 			return Completion;
@@ -302,9 +302,9 @@ namespace Rebellion
 				// to fit the sequence.
 				Promise flipped = new Promise();
 				SpineModel.Flip((Vector2)ship.transform.position - (Vector2)transform.position);
-				flipped.GNIMFPLPLFN();
+				flipped.Fulfill();
 				return flipped;
-			}, () => MoveToPositionByAcc(Waypoints[1], 15, 1, false, false) }).IBJOBKOHHOD(() =>
+			}, () => MoveToPositionByAcc(Waypoints[1], 15, 1, false, false) }).AndThen(() =>
 			{
 				SpineModel.PlayAnimationWithEvent("attack3", () =>
 				{
@@ -330,11 +330,11 @@ namespace Rebellion
 						// ahead.
 						return ++Index == directions.Length; // 返回true表示协程停止
 					}, 0.1f, null));
-				}, true, 1f, true).IBJOBKOHHOD((finished) =>
+				}, true, 1f, true).AndThen((finished) =>
 				{
 					// The attack resolves only when the animation plays to its end.
 					if (!finished) return;
-					Completion.GNIMFPLPLFN();
+					Completion.Fulfill();
 				});
 			});
 			return Completion;
@@ -381,7 +381,7 @@ namespace Rebellion
 			// The promise resolves after 1 s, whether or not spawning has stopped.
 			StartCoroutine(CoroutineExtensions.YieldDelay(this, 1, () =>
 			{
-				Completion.GNIMFPLPLFN();
+				Completion.Fulfill();
 			}));
 			return Completion;
 		}
@@ -396,7 +396,7 @@ namespace Rebellion
 			Func<IPromise2>[] moves = new Func<IPromise2>[moveCount];
 			moves[0] = () => MoveToPositionByAcc(Waypoints[0], 25, 1.5f, true, false);
 			if (moveCount == 2) moves[1] = () => MoveToPositionByAcc(Waypoints[1], 50, 10, true, false);
-			Promise.CKIAKCPNJEE(moves).IBJOBKOHHOD(() =>
+			Promise.CKIAKCPNJEE(moves).AndThen(() =>
 			{
 				Rect area = ship.MoveSpace;
 				area.position = ship.transform.localToWorldMatrix.MultiplyPoint3x4(area.position);
@@ -426,9 +426,9 @@ namespace Rebellion
 						StartCoroutine(CoroutineExtensions.YieldWaitUntilOrTimeout(this, 1, DropRocketOnPulse, null));
 						StartCoroutine(CoroutineExtensions.YieldDelay(this, 1.5f, () =>
 						{
-							MoveToPositionByAcc(ship.transform.position, 5, 1, true, false).IBJOBKOHHOD(() =>
+							MoveToPositionByAcc(ship.transform.position, 5, 1, true, false).AndThen(() =>
 							{
-								Completion.GNIMFPLPLFN();
+								Completion.Fulfill();
 							});
 						}));
 					}));
@@ -491,7 +491,7 @@ namespace Rebellion
 			}, 1f / 3, null));
 			StartCoroutine(CoroutineExtensions.YieldDelay(this, 1, () =>
 			{
-				Completion.GNIMFPLPLFN();
+				Completion.Fulfill();
 			}));
 			return Completion;
 		}
@@ -585,7 +585,7 @@ namespace Rebellion
 			Promise Completion = new Promise();
 			MoveToPositionByAccRetTime(target, acceleration, speedScale, faceDirection, playIdle, () =>
 			{
-				Completion.GNIMFPLPLFN();
+				Completion.Fulfill();
 			});
 
 			return Completion;
@@ -670,7 +670,7 @@ namespace Rebellion
 				return false;
 			}, () =>
 			{
-				Completion.GNIMFPLPLFN();
+				Completion.Fulfill();
 			}));
 			return Completion;
 		}
@@ -698,7 +698,7 @@ namespace Rebellion
 				return false;
 			}, () =>
 			{
-				Completion.GNIMFPLPLFN();
+				Completion.Fulfill();
 			}));
 			return Completion;
 		}
@@ -746,7 +746,7 @@ namespace Rebellion
 			Invincible(true);
 			// Invincibility lasts 4 s, but the returned promise resolves at once.
 			StartCoroutine(CoroutineExtensions.YieldDelay(this, 4, new Action(EndInvincible)));
-			Completion.GNIMFPLPLFN();
+			Completion.Fulfill();
 			return Completion;
 		}
 		private void EndInvincible()

@@ -124,7 +124,7 @@ namespace Rebellion
             // Loading runs as a chain of callbacks: initialise bundles, load the "sound" bundle,
             // then read the table. Until the last step runs, every dictionary is empty and the
             // play methods return without sound.
-            AssetBundleManager.Initialize().PGPAELNFNHM(OnLoadConfig);
+            AssetBundleManager.Initialize().WhenResolved(OnLoadConfig);
         }
         /// <summary>
         /// 开始加载语音，加载语音配置
@@ -132,7 +132,7 @@ namespace Rebellion
         /// <param name="bundle"></param>
         void OnLoadConfig(AssetBundle bundle)
         {
-            AssetBundleManager.LoadBundleWithDependencies("sound", false).PGPAELNFNHM(OnLoadConfigLoaded);
+            AssetBundleManager.LoadBundleWithDependencies("sound", false).WhenResolved(OnLoadConfigLoaded);
         }
 
         void OnLoadConfigLoaded(AssetBundle soundBundle)

@@ -143,13 +143,13 @@ namespace Rebellion
                             danmaku.Play(0);
                         }
                     }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     // The promise resolves only when the completion flag is true. Otherwise it
                     // stays pending.
                     if (!b) { return; }
 
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }
@@ -179,11 +179,11 @@ namespace Rebellion
                             input.CastAbilityOnPosition(abilityByNamePond, transform.position);
                         }
                     }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     if (!b) { return; }
 
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }
@@ -218,11 +218,11 @@ namespace Rebellion
                             }, 0.1f, null));
                         }
                     }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     if (!b) { return; }
 
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }
@@ -232,7 +232,7 @@ namespace Rebellion
             var promise = new Promise();
             if (spiderCount > MaxSpiderNum)
             {
-                promise.GNIMFPLPLFN();
+                promise.Fulfill();
                 return promise;
             }
 
@@ -265,11 +265,11 @@ namespace Rebellion
                             }
                         }
                     }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     if (!b) { return; }
 
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }
@@ -279,7 +279,7 @@ namespace Rebellion
             var promise = new Promise();
             if (silks.Count >= MaxSilkNum)
             {
-                promise.GNIMFPLPLFN();
+                promise.Fulfill();
                 return promise;
             }
 
@@ -365,11 +365,11 @@ namespace Rebellion
                                 return false;
                             }, 0.2f, null));
                         }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     if (!b) { return; }
 
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }
@@ -379,7 +379,7 @@ namespace Rebellion
             var promise = new Promise();
             if (silks.Count >= MaxSilkNum)
             {
-                promise.GNIMFPLPLFN();
+                promise.Fulfill();
                 return promise;
             }
 
@@ -418,11 +418,11 @@ namespace Rebellion
                             }
                         }
                     }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     if (!b) { return; }
 
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }
@@ -451,7 +451,7 @@ namespace Rebellion
                         {
                             Singleton<SoundManager>.Instance.PlayThrottled(56006, transform.position, false);
                         }
-                    }, true, 1f, true).IBJOBKOHHOD(b =>
+                    }, true, 1f, true).AndThen(b =>
                 {
                     // The boss counts as burrowed even when the animation ends with a false flag.
                     // In that case the clip plane is only reset to -10000, which restores the full
@@ -470,7 +470,7 @@ namespace Rebellion
                             shadow.SetActive(false);
                         }
 
-                        promise.GNIMFPLPLFN();
+                        promise.Fulfill();
                     }
                     else
                     {
@@ -499,7 +499,7 @@ namespace Rebellion
                         SpineModel.EnableBodyCollider(true);
                         onEmerged?.Invoke();
                     }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     // The clip plane is reset whatever the outcome, but isBurrowed is cleared only
                     // when emerging completes.
@@ -511,7 +511,7 @@ namespace Rebellion
                     }
 
                     isBurrowed = false;
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }
@@ -521,7 +521,7 @@ namespace Rebellion
             var promise = new Promise();
             // Sequence: burrow, pick a target, travel hidden, emerge, then fire the lava strikes.
             // The returned promise resolves only after Emerge's chain finishes.
-            Burrow(null, false).PGPAELNFNHM(() =>
+            Burrow(null, false).WhenResolved(() =>
             {
                 var rect = boss.MoveSpace;
                 // Only the corner position is moved into world space. The rect's size stays in the
@@ -562,7 +562,7 @@ namespace Rebellion
 
                 // A speed scale of 5 gives 30 units per second at the default MovementSpeed of 6,
                 // so a 15-unit trip takes 0.5 s.
-                MoveTo(targetPos, 5f, false).PGPAELNFNHM(() =>
+                MoveTo(targetPos, 5f, false).WhenResolved(() =>
                 {
                     Emerge(() =>
                     {
@@ -606,7 +606,7 @@ namespace Rebellion
                             // least 0.05 s apart.
                             return ++pond >= 6;
                         }
-                    }).IBJOBKOHHOD(() => promise.GNIMFPLPLFN());
+                    }).AndThen(() => promise.Fulfill());
                 });
             });
 
@@ -648,7 +648,7 @@ namespace Rebellion
                 () =>
                 {
                     Idle(playAnimation);
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 }));
             return promise;
         }
@@ -796,11 +796,11 @@ namespace Rebellion
                             input.CastAbilityOnPosition(abilityByNamePond, transform.position);
                         }
                     }, true, 1f, true)
-                .IBJOBKOHHOD(b =>
+                .AndThen(b =>
                 {
                     if (!b) { return; }
 
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 });
             return promise;
         }

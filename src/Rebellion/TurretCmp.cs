@@ -22,7 +22,7 @@ namespace Rebellion
             // map. Otherwise the AI stays disabled.
             if (MapSystem.Instance2.Maps.CurrentRoomIndex == controller.Data.GetController().BornMapIndex)
             {
-                GetComponent<ModelSpineCmp>().PlayAnimation("born", false, true).IBJOBKOHHOD(RejectBool);
+                GetComponent<ModelSpineCmp>().PlayAnimation("born", false, true).AndThen(RejectBool);
             }
         }
 

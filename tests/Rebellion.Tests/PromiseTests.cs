@@ -19,7 +19,7 @@ namespace Rebellion.Tests
             Assert.Equal(new[] { "a" }, log);
             first.Resolve();
             Assert.Equal(new[] { "a", "b" }, log);
-            second.GNIMFPLPLFN();
+            second.Fulfill();
             Assert.Equal(new[] { "a", "b", "done" }, log);
         }
 
@@ -29,7 +29,7 @@ namespace Rebellion.Tests
             var a = new Promise();
             var b = new Promise();
             bool resolved = false;
-            Promise.JFKPFOBFNPD(a, b).IBJOBKOHHOD(() => resolved = true);
+            Promise.JFKPFOBFNPD(a, b).AndThen(() => resolved = true);
             a.Resolve();
             Assert.False(resolved);
             b.Resolve();

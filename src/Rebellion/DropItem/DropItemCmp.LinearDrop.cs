@@ -25,13 +25,13 @@ namespace Rebellion.DropItem
                 transform.DOMove(target, duration).SetEase(Ease.Linear).onComplete+= () =>
                 {
                     RaiseCollected();
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 };
             }
             else
             {
                 RaiseCollected();
-                promise.GNIMFPLPLFN();
+                promise.Fulfill();
             }
 
             return promise;

@@ -78,7 +78,7 @@ namespace Rebellion.DropItem
             StartCoroutine(DelayedCall(duration, () => 
                 {
                     RaiseCollected();
-                    promise.GNIMFPLPLFN();
+                    promise.Fulfill();
                 }
             ));
 

@@ -146,7 +146,7 @@ namespace Rebellion.GameGuide
             {
                 StopCoroutine(sliderCoroutine);
             }
-            sliderCoroutine = StartCoroutine(SliderRoutine(() => promise.GNIMFPLPLFN()));
+            sliderCoroutine = StartCoroutine(SliderRoutine(() => promise.Fulfill()));
             return promise;
         }
 
@@ -182,7 +182,7 @@ namespace Rebellion.GameGuide
             {
                 StopCoroutine(moveCoroutine);
             }
-            moveCoroutine = StartCoroutine(MoveRoutine(() => promise.GNIMFPLPLFN()));
+            moveCoroutine = StartCoroutine(MoveRoutine(() => promise.Fulfill()));
             return promise;
         }
 
@@ -206,21 +206,21 @@ namespace Rebellion.GameGuide
             maskTween = maskImage.DOFade(alpha, duration);
             maskTween.onComplete += () =>
             {
-                maskPromise.GNIMFPLPLFN();
+                maskPromise.Fulfill();
                 maskTween = null;
             };
             var highlightPromise = new Promise();
             highlightTween = highlightImage.DOFade(alpha, duration);
             highlightTween.onComplete += () =>
             {
-                highlightPromise.GNIMFPLPLFN();
+                highlightPromise.Fulfill();
                 highlightTween = null;
             };
             var arrowPromise = new Promise();
             arrowTween = arrowGraphic.DOFade(alpha, duration);
             arrowTween.onComplete += () =>
             {
-                arrowPromise.GNIMFPLPLFN();
+                arrowPromise.Fulfill();
                 arrowTween = null;
             };
             return Promise.JFKPFOBFNPD(maskPromise, highlightPromise, arrowPromise);
@@ -266,9 +266,9 @@ namespace Rebellion.GameGuide
             maskImage.raycastTarget = true;
             PlaceArrow(direction);
             // The fade, radius and center animations start together. The returned promise is
-            // completed through IBJOBKOHHOD on what JFKPFOBFNPD builds from them.
+            // completed through AndThen on what JFKPFOBFNPD builds from them.
             Promise.JFKPFOBFNPD(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
-                .IBJOBKOHHOD(() => promise.GNIMFPLPLFN());
+                .AndThen(() => promise.Fulfill());
             return promise;
         }
 
@@ -283,7 +283,7 @@ namespace Rebellion.GameGuide
             maskImage.raycastTarget = true;
             PlaceArrow(direction);
             Promise.JFKPFOBFNPD(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
-                .IBJOBKOHHOD(() => promise.GNIMFPLPLFN());
+                .AndThen(() => promise.Fulfill());
             return promise;
         }
 
@@ -295,7 +295,7 @@ namespace Rebellion.GameGuide
             maskImage.raycastTarget = true;
             PlaceArrow(direction);
             Promise.JFKPFOBFNPD(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
-               .IBJOBKOHHOD(() => promise.GNIMFPLPLFN());
+               .AndThen(() => promise.Fulfill());
             return promise;
         }
 
@@ -344,7 +344,7 @@ namespace Rebellion.GameGuide
             {
                 StopCoroutine(maskTouchCoroutine);
             }
-            maskTouchCoroutine = StartCoroutine(MaskTouchRoutine(duration, () => promise.GNIMFPLPLFN()));
+            maskTouchCoroutine = StartCoroutine(MaskTouchRoutine(duration, () => promise.Fulfill()));
             return promise;
         }
 
@@ -369,7 +369,7 @@ namespace Rebellion.GameGuide
             // OnTargetTouched fires only after the fade to 0 completes.
             maskImage.raycastTarget = false;
             Fade(0, 0.3f)
-                .IBJOBKOHHOD(() => RaiseTargetTouched());
+                .AndThen(() => RaiseTargetTouched());
         }
 
         private void RaiseTargetTouched()

@@ -28,7 +28,7 @@ namespace Rebellion.GameGuide
 			Vector2 vector = (Vector2)transform.position + new Vector2(0f, 2f);
 			// The step completes when the dialog closes. The Hidden handler only restores the idle
 			// animation.
-			gameDialogBoxUI.PopDialog(text, vector, 0.85f).IBJOBKOHHOD((System.Action)OnDialogClosed);
+			gameDialogBoxUI.PopDialog(text, vector, 0.85f).AndThen((System.Action)OnDialogClosed);
 			gameDialogBoxUI.Hidden += OnDialogHidden;
 		}
 
