@@ -149,11 +149,11 @@ namespace Rebellion {
         protected void NotifyAttackLanded(Unit2 target, Unit2 attacker, Vector2 hitPoint, ref DamageInfo damageInfo) {
             var modifiers = base.GetComponent<UnitModifierCmp>();
             if (modifiers) {
-                var context = Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.HKBFHMJGEAA().Initialize(target, attacker, damageInfo, hitPoint);
+                var context = Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.Rent().Initialize(target, attacker, damageInfo, hitPoint);
                 modifiers.ForEach(delegate (Rebellion.Abilities.Ability2 ability) {
                     ability.RaiseEvent(Rebellion.Abilities.ModifierTokens.TokenJuliet, context);
                 });
-                Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.DGBPFEKIMHO(context);
+                Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.Return(context);
             }
             var ATTACK_COMPONENT = controller.Owner.GetSceneComponent<AttackCmp>();
             if (ATTACK_COMPONENT) ATTACK_COMPONENT.OnAttackLanded(target, damageInfo);
@@ -166,11 +166,11 @@ namespace Rebellion {
         protected void NotifyAttackLandedAfter(Unit2 target, Unit2 attacker, Vector2 hitPoint, DamageInfo damageInfo) {
             var modifiers = base.GetComponent<UnitModifierCmp>();
             if (modifiers) {
-                var context = Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.HKBFHMJGEAA().Initialize(target, attacker, damageInfo, hitPoint);
+                var context = Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.Rent().Initialize(target, attacker, damageInfo, hitPoint);
                 modifiers.ForEach(delegate (Rebellion.Abilities.Ability2 ability) {
                     ability.RaiseEvent(Rebellion.Abilities.ModifierTokens.MarkerSierra, context);                    
                 });
-                Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.DGBPFEKIMHO(context);
+                Utils.ObjectPool<Rebellion.Abilities.AttackEventArgs>.Return(context);
             }
             var ATTACK_COMPONENT = controller.Owner.GetSceneComponent<AttackCmp>();
             if (ATTACK_COMPONENT) ATTACK_COMPONENT.OnAttackLandedAfter(target, damageInfo);

@@ -520,10 +520,10 @@ namespace Rebellion
 
         private void NotifyWeaponChanged(WeaponItem weapon)
         {
-            ItemEventArgs args = ObjectPool<ItemEventArgs>.HKBFHMJGEAA().Initialize(weapon);
+            ItemEventArgs args = ObjectPool<ItemEventArgs>.Rent().Initialize(weapon);
 
             Modifiers.ForEach(modifier => modifier.RaiseEvent(ModifierTokens.TokenQuebec, args));
-            ObjectPool<ItemEventArgs>.DGBPFEKIMHO(args);
+            ObjectPool<ItemEventArgs>.Return(args);
 
             if (OnWeaponChanged != null)
             {

@@ -96,9 +96,9 @@ namespace Rebellion
                                 {
                                     // The args come from a pool and go back right after use, so no
                                     // handler should keep a reference to them.
-                                    UnitEventArgs args = ObjectPool<UnitEventArgs>.HKBFHMJGEAA().Initialize(controller.Data);
+                                    UnitEventArgs args = ObjectPool<UnitEventArgs>.Rent().Initialize(controller.Data);
                                     controller.Modifier.ForEach(ability => ability.RaiseEvent(ModifierTokens.MarkerKilo, args));
-                                    ObjectPool<UnitEventArgs>.DGBPFEKIMHO(args);
+                                    ObjectPool<UnitEventArgs>.Return(args);
                                 }
                             }
                         }
@@ -124,11 +124,11 @@ namespace Rebellion
         {
             UnitModifierCmp modifiers = GetComponent<UnitModifierCmp>();
             // Here the pooled args carry the target, not this unit.
-            UnitEventArgs args = ObjectPool<UnitEventArgs>.HKBFHMJGEAA().Initialize(target);
+            UnitEventArgs args = ObjectPool<UnitEventArgs>.Rent().Initialize(target);
 
             modifiers.ForEach(ability => ability.RaiseEvent(ModifierTokens.TokenNovember, args));
 
-            ObjectPool<UnitEventArgs>.DGBPFEKIMHO(args);
+            ObjectPool<UnitEventArgs>.Return(args);
         }
 
 

@@ -11,8 +11,8 @@ namespace Utils
     }
 
     /// <summary>
-    /// Reuses objects of type T. Get (also Fetch, Spawn, HKBFHMJGEAA) hands out a pooled object
-    /// or a new one; Release (also Free, Recycle, DGBPFEKIMHO) resets one and keeps it for later.
+    /// Reuses objects of type T. Get (also Fetch, Spawn, Rent) hands out a pooled object
+    /// or a new one; Release (also Free, Recycle, Return) resets one and keeps it for later.
     /// </summary>
     public static class ObjectPool<T> where T : class, IPoolable, new()
     {
@@ -26,7 +26,7 @@ namespace Utils
 
         public static T Spawn() => Get();
 
-        public static T HKBFHMJGEAA() => Get();
+        public static T Rent() => Get();
 
         public static void Release(T item)
         {
@@ -42,12 +42,12 @@ namespace Utils
 
         public static void Recycle(T item) => Release(item);
 
-        public static void DGBPFEKIMHO(T item) => Release(item);
+        public static void Return(T item) => Release(item);
     }
 
     /// <summary>
-    /// Reuses lists of T. Get (also HKBFHMJGEAA) hands out an empty list; Release (also Set, Free,
-    /// DGBPFEKIMHO) empties one and keeps it for later.
+    /// Reuses lists of T. Get (also Rent) hands out an empty list; Release (also Set, Free,
+    /// Return) empties one and keeps it for later.
     /// </summary>
     public static class ListPool<T>
     {
@@ -57,7 +57,7 @@ namespace Utils
 
         public static List<T> Get() => pool.Count > 0 ? pool.Pop() : new List<T>();
 
-        public static List<T> HKBFHMJGEAA() => Get();
+        public static List<T> Rent() => Get();
 
         public static void Release(List<T> list)
         {
@@ -73,7 +73,7 @@ namespace Utils
 
         public static void Free(List<T> list) => Release(list);
 
-        public static void DGBPFEKIMHO(List<T> list) => Release(list);
+        public static void Return(List<T> list) => Release(list);
     }
 }
 

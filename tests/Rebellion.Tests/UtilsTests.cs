@@ -17,8 +17,8 @@ namespace Rebellion.Tests
         [Fact]
         public void PoolsResetAndReuseWhatIsReleased()
         {
-            var item = ObjectPool<PooledItem>.HKBFHMJGEAA();
-            ObjectPool<PooledItem>.DGBPFEKIMHO(item);
+            var item = ObjectPool<PooledItem>.Rent();
+            ObjectPool<PooledItem>.Return(item);
             Assert.Null(item.Held);
             Assert.Same(item, ObjectPool<PooledItem>.Get());
 

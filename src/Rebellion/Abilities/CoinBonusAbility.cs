@@ -40,7 +40,7 @@ namespace Rebellion.Abilities
 
         public override void Execute(Unit2 target = null)
         {
-            var operatorHashSet = ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var operatorHashSet = ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(operatorHashSet, targetData, owner, context, target);
 
             foreach (var op in operatorHashSet)
@@ -68,7 +68,7 @@ namespace Rebellion.Abilities
                 }
             }
             
-            ListPool<AbilityTarget>.DGBPFEKIMHO(operatorHashSet);
+            ListPool<AbilityTarget>.Return(operatorHashSet);
         }
     }
 }

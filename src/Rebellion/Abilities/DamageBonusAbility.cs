@@ -65,7 +65,7 @@ namespace Rebellion.Abilities
 
         public override void Execute(Unit2 target = null)
         {
-            var operatorHashSet = ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var operatorHashSet = ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(operatorHashSet,targetData, owner, context, target);
         
             foreach (var op in operatorHashSet)
@@ -134,7 +134,7 @@ namespace Rebellion.Abilities
                 }
             }
             
-            ListPool<AbilityTarget>.DGBPFEKIMHO(operatorHashSet);
+            ListPool<AbilityTarget>.Return(operatorHashSet);
         }
         
       

@@ -30,10 +30,10 @@ namespace Rebellion.Abilities
 
         public override void Execute(Unit2 target = null)
         {
-            var operatorUCA = ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var operatorUCA = ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(operatorUCA, targetData, owner, context, target);
 
-            ListPool<AbilityTarget>.DGBPFEKIMHO(operatorUCA);
+            ListPool<AbilityTarget>.Return(operatorUCA);
         }
 
         /// <summary>

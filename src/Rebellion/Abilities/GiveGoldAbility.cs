@@ -22,7 +22,7 @@ namespace Rebellion.Abilities
 
         public override void Execute(Unit2 target = null)
         {
-            var operatorHashSet = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var operatorHashSet = Utils.ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(operatorHashSet,targetData, owner, context, target);
             
      
@@ -36,7 +36,7 @@ namespace Rebellion.Abilities
                 }
             }
             
-            Utils.ListPool<AbilityTarget>.DGBPFEKIMHO(operatorHashSet);
+            Utils.ListPool<AbilityTarget>.Return(operatorHashSet);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Rebellion.Abilities
         {
             // targets comes from ListPool and goes back to it at the end of Execute, so no
             // reference to it may be kept past that point.
-            var targets = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var targets = Utils.ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(targets, targetData, owner, context, Initiator);
 
             for ( var i = 0 ; i < targets.Count ; i ++ )
@@ -161,7 +161,7 @@ namespace Rebellion.Abilities
                 }
             }
 
-            Utils.ListPool<AbilityTarget>.DGBPFEKIMHO(targets);
+            Utils.ListPool<AbilityTarget>.Return(targets);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Rebellion.Abilities
         public override void Execute(Unit2 Initiator = null)
         {
 
-            var targets = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var targets = Utils.ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(targets, targetData, owner, context, Initiator);
 
             
@@ -158,7 +158,7 @@ namespace Rebellion.Abilities
 
             }
 
-            Utils.ListPool<AbilityTarget>.DGBPFEKIMHO(targets);
+            Utils.ListPool<AbilityTarget>.Return(targets);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Rebellion.Abilities
         public override void Execute(Unit2 target = null)
         {
 			//计算目标
-            List<AbilityTarget> targets = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
+            List<AbilityTarget> targets = Utils.ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(targets, targetData, owner, context, target);
             foreach (AbilityTarget abilityTarget in targets)
             {
@@ -80,7 +80,7 @@ namespace Rebellion.Abilities
                 spawned.transform.position = position;
             }
 			
-            Utils.ListPool<AbilityTarget>.DGBPFEKIMHO(targets);
+            Utils.ListPool<AbilityTarget>.Return(targets);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Rebellion.Abilities
         /// </summary>
         public override void Execute(Unit2 Initiator = null)
         {
-            var targets = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var targets = Utils.ListPool<AbilityTarget>.Rent();
             // The same caster is teleported for every resolved target, so several targets schedule
             // several teleports of one unit.
             var sender = owner.GetCaster();
@@ -80,7 +80,7 @@ namespace Rebellion.Abilities
                 }
                 Teleport(sender, target.TargetUnit);
             }
-            Utils.ListPool<AbilityTarget>.DGBPFEKIMHO(targets);
+            Utils.ListPool<AbilityTarget>.Return(targets);
         }
 
         void Teleport(Unit2 src, Unit2 target)

@@ -27,7 +27,7 @@ namespace Rebellion.Abilities {
             // the caster is, and targetData is not used.
             if (IsTargetAttack)
             {
-                var targets = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
+                var targets = Utils.ListPool<AbilityTarget>.Rent();
                 TargetResolver.ResolveTargets(targets, targetData, owner, context, Initiator);
 
                 foreach (var target in targets)
@@ -47,7 +47,7 @@ namespace Rebellion.Abilities {
                     }
                 }
 
-                Utils.ListPool<AbilityTarget>.DGBPFEKIMHO(targets);
+                Utils.ListPool<AbilityTarget>.Return(targets);
             }
             else
             {

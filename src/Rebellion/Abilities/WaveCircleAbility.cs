@@ -29,7 +29,7 @@ namespace Rebellion.Abilities
 
         public override void Execute(Unit2 Initiator = null)
         {
-            var targets = Utils.ListPool<AbilityTarget>.HKBFHMJGEAA();
+            var targets = Utils.ListPool<AbilityTarget>.Rent();
             TargetResolver.ResolveTargets(targets, targetData, owner, context, Initiator);
             for ( var i = 0 ; i < targets.Count ; i ++ )
             {
@@ -65,7 +65,7 @@ namespace Rebellion.Abilities
                 effect.GetComponent<WaveCircle>().BeginWave(context.GetCasterUnit(), TargetFilter.AllEnemies, MaxRadius, Duration);
             }
 
-            Utils.ListPool<AbilityTarget>.DGBPFEKIMHO(targets);
+            Utils.ListPool<AbilityTarget>.Return(targets);
         }
     }
 }
