@@ -49,7 +49,7 @@ public class TrashManRecycleBin
 
     public GameObject RetainGameObject() => spawnInstance();
 
-    public GameObject IOCJIALMPHN() => spawnInstance();
+    public GameObject TakeInstance() => spawnInstance();
 
     public GameObject nextInstance() => spawnInstance();
 

@@ -41,7 +41,7 @@ namespace Rebellion.GameGuide
 				trashManRecycleBin = new TrashManRecycleBin(AssetBundleManager.LoadAsset<GameObject>(TriggerPrefabPath), TriggerPrefabPath);
 				TrashMan.manageRecycleBin(trashManRecycleBin);
 			}
-			GameObject gameObject = trashManRecycleBin.IOCJIALMPHN();
+			GameObject gameObject = trashManRecycleBin.TakeInstance();
 			gameObject.SetActive(true);
 			gameObject.transform.parent = MapSystem.Instance2.MapParent.transform;
 			gameObject.transform.position = vector;
