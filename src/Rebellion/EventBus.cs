@@ -69,7 +69,7 @@ namespace Rebellion
 
         public static void Notify(string eventName) => Raise(eventName);
 
-        public static void EJLEMEMOEPL(string eventName) => Raise(eventName);
+        public static void Broadcast(string eventName) => Raise(eventName);
 
         public static void Register<T>(string eventName, MessageHandler<T> handler) => Add(eventName, handler);
 
@@ -96,6 +96,6 @@ namespace Rebellion
             }
         }
 
-        public static void EJLEMEMOEPL<T>(string eventName, T arg) => Raise(eventName, arg);
+        public static void Broadcast<T>(string eventName, T arg) => Raise(eventName, arg);
     }
 }

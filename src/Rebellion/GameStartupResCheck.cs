@@ -87,7 +87,7 @@ namespace Rebellion
             if (isExtractSuccess && isExtractSuccessKey)
             {
                 Debug.Log("CheckExtractResource()解包完成");
-                EventBus.EJLEMEMOEPL("EXTRACT_FINISH");
+                EventBus.Broadcast("EXTRACT_FINISH");
                 startChekUpdateResource();
                 return;
             }
@@ -131,7 +131,7 @@ namespace Rebellion
             if (string.Equals(tmpPersistentDataPath, tmpStreamingAssetsPath, StringComparison.OrdinalIgnoreCase))
             {
                 PlayerPrefs.SetInt(ExtractCompleteKey, 1);
-                EventBus.EJLEMEMOEPL("EXTRACT_FINISH");
+                EventBus.Broadcast("EXTRACT_FINISH");
                 startChekUpdateResource();
                 yield break;
             }
@@ -235,7 +235,7 @@ namespace Rebellion
             yield return new WaitForEndOfFrame();
             PlayerPrefs.SetInt(ExtractCompleteKey, 1);
             Debug.Log(" 解包完成");
-            EventBus.EJLEMEMOEPL("EXTRACT_FINISH");
+            EventBus.Broadcast("EXTRACT_FINISH");
             startChekUpdateResource();
         }
         #endregion

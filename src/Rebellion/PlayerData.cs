@@ -131,7 +131,7 @@ namespace Rebellion
 				diamond = value;
 				// Every assignment raises the event with the new total, including those made by
 				// the Add methods and by a full reload.
-				EventBus.EJLEMEMOEPL("DiamondUpdate", diamond);
+				EventBus.Broadcast("DiamondUpdate", diamond);
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace Rebellion
 			private set
 			{
 				gold = value;
-				EventBus.EJLEMEMOEPL("GoldUpdate", gold);
+				EventBus.Broadcast("GoldUpdate", gold);
 			}
 		}
 
@@ -326,7 +326,7 @@ namespace Rebellion
 			private set
 			{
 				ticket = value;
-				EventBus.EJLEMEMOEPL("TicketUpdate", ticket);
+				EventBus.Broadcast("TicketUpdate", ticket);
 			}
 		}
 

@@ -82,7 +82,7 @@ namespace Rebellion
         {
             UnityEngine.Object.Destroy(checkObject);
             isFinished = true;
-            EventBus.EJLEMEMOEPL("UPDATE_FINISH");
+            EventBus.Broadcast("UPDATE_FINISH");
         }
 
     }

@@ -15,7 +15,7 @@ namespace Rebellion.Tests
             EventBus.RegisterMsg("EventTests_UPDATE_FINISH", new LoadCallback(Load));
             EventBus.Raise("EventTests_UPDATE_FINISH");
             EventBus.RemoveListener("EventTests_UPDATE_FINISH", new LoadCallback(Load));
-            EventBus.EJLEMEMOEPL("EventTests_UPDATE_FINISH");
+            EventBus.Broadcast("EventTests_UPDATE_FINISH");
             Assert.Equal(1, loads);
         }
 
@@ -25,11 +25,11 @@ namespace Rebellion.Tests
             var got = new List<int>();
             MessageHandler<int> handler = v => got.Add(v);
             EventBus.Register("EventTests_GoldUpdate", handler);
-            EventBus.EJLEMEMOEPL("EventTests_GoldUpdate", 7);
-            EventBus.EJLEMEMOEPL("EventTests_GoldUpdate", "text");
+            EventBus.Broadcast("EventTests_GoldUpdate", 7);
+            EventBus.Broadcast("EventTests_GoldUpdate", "text");
             EventBus.Raise("EventTests_GoldUpdate");
             EventBus.Unregister("EventTests_GoldUpdate", handler);
-            EventBus.EJLEMEMOEPL("EventTests_GoldUpdate", 8);
+            EventBus.Broadcast("EventTests_GoldUpdate", 8);
             Assert.Equal(new[] { 7 }, got);
 
             var actionGot = new List<int>();
