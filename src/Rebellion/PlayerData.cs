@@ -2086,7 +2086,7 @@ namespace Rebellion
 		/// <summary>
 		/// Each error key is reported once until ClearReportedErrors is called. The payload is
 		/// "key,details,loadout". The loadout is empty when there is no hero entity or its
-		/// OEFHKGJGIBM flag is set, for example "speed,12,".
+		/// IsActive flag is set, for example "speed,12,".
 		/// </summary>
 		public void ReportError(string errorKey, string details)
 		{
