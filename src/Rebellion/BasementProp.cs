@@ -249,7 +249,7 @@ namespace Rebellion
                 var unitController = obj.GetComponent<UnitController>();
                 if (unitController)
                 {
-                    if (unitController.Data.HGPKLFOCMJD != UnitKind2.Hero)
+                    if (unitController.Data.Category != UnitKind2.Hero)
                     {
                         return;
                     }
@@ -271,7 +271,7 @@ namespace Rebellion
                 var unitController = obj.GetComponent<UnitController>();
                 if (unitController)
                 {
-                    if (unitController.Data.HGPKLFOCMJD != UnitKind2.Hero)
+                    if (unitController.Data.Category != UnitKind2.Hero)
                     {
                         return;
                     }
@@ -296,7 +296,7 @@ namespace Rebellion
                 var unitController = obj.GetComponent<UnitController>();
                 if (unitController)
                 {
-                    if (unitController.Data.HGPKLFOCMJD != UnitKind2.Hero)
+                    if (unitController.Data.Category != UnitKind2.Hero)
                     {
                         return;
                     }

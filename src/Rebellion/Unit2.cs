@@ -296,7 +296,7 @@ namespace Rebellion
 			get { return this.Kind; }
 		}
 
-		public UnitKind2 HGPKLFOCMJD
+		public UnitKind2 Category
 		{
 			get { return this.Kind; }
 		}
