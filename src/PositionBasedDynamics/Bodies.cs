@@ -119,17 +119,17 @@ namespace PositionBasedDynamics.Bodies
         {
         }
 
-        public int OKBNDIHFLCO
+        public int ParticleCount
         {
             get { return NumParticles; }
         }
 
-        public void DMHJJNKMBBL(Transform target, int particle, Vector3d offset)
+        public void AttachParticle(Transform target, int particle, Vector3d offset)
         {
             ConstraintPosition(target, particle, offset);
         }
 
-        public void JPOMJGCGJJC(Transform target, int particle)
+        public void DetachParticle(Transform target, int particle)
         {
             DetachFromTransform(target, particle);
         }

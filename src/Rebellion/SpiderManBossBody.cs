@@ -87,7 +87,7 @@ namespace Rebellion
             collisionBody = boss.PhysicsWorld.AddCollisionBody(physicsBody, true);
             if (boss.PlayerUnit)
             {
-                physicsBody.DMHJJNKMBBL(boss.PlayerUnit.transform, physicsBody.OKBNDIHFLCO / 2, default(Vector3d));
+                physicsBody.AttachParticle(boss.PlayerUnit.transform, physicsBody.ParticleCount / 2, default(Vector3d));
                 boss.PlayerUnit.GetComponent<DeathComponent>().Died += OnPlayerDied;
             }
 
@@ -701,20 +701,20 @@ namespace Rebellion
         private void OnPlayerDied(Unit2 unit)
         {
             // This undoes the call made in WakeUp and OnHeroSpawned, using the same transform and
-            // half of OKBNDIHFLCO.
-            physicsBody.JPOMJGCGJJC(unit.GetController().transform, physicsBody.OKBNDIHFLCO / 2);
+            // half of ParticleCount.
+            physicsBody.DetachParticle(unit.GetController().transform, physicsBody.ParticleCount / 2);
         }
 
         private void OnHeroSpawned(Unit2 unit)
         {
-            physicsBody.DMHJJNKMBBL(unit.GetController().transform, physicsBody.OKBNDIHFLCO / 2, default(Vector3d));
+            physicsBody.AttachParticle(unit.GetController().transform, physicsBody.ParticleCount / 2, default(Vector3d));
             // Each spawned hero gets its own death handler, which reverses the call above.
             unit.GetSceneComponent<DeathComponent>().Died += OnHeroDied;
         }
 
         private void OnHeroDied(Unit2 unit)
         {
-            physicsBody.JPOMJGCGJJC(unit.GetController().transform, physicsBody.OKBNDIHFLCO / 2);
+            physicsBody.DetachParticle(unit.GetController().transform, physicsBody.ParticleCount / 2);
         }
 
         private void OnSpiderDied(Unit2 unit)
