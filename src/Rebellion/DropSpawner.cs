@@ -599,7 +599,7 @@ namespace Rebellion
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             dictionary.Add("ornament_id", ornamentData.Name);
             dictionary.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
-            AnalyticsTracker.OAEDOIBKGAH(eventID, dictionary);
+            AnalyticsTracker.Event(eventID, dictionary);
             return dropContext.Drop;
         }
 
@@ -624,7 +624,7 @@ namespace Rebellion
                 Dictionary<string, object> dictionary = new Dictionary<string, object>();
                 dictionary.Add("ornament_id", ornamentData.Name);
                 dictionary.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
-                AnalyticsTracker.OAEDOIBKGAH(eventID, dictionary);
+                AnalyticsTracker.Event(eventID, dictionary);
             }
             return dropContext.Drop;
         }
@@ -656,7 +656,7 @@ namespace Rebellion
                 Dictionary<string, object> dictionary = new Dictionary<string, object>();
                 dictionary.Add("ability_id", randomItemAbilityData.Name);
                 dictionary.Add("ability", LocalizationManager.Translate(randomItemAbilityData.Name));
-                AnalyticsTracker.OAEDOIBKGAH(eventID, dictionary);
+                AnalyticsTracker.Event(eventID, dictionary);
             }
         }
 
@@ -684,7 +684,7 @@ namespace Rebellion
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             dictionary.Add("ability_id", randomItemAbilityData.Name);
             dictionary.Add("ability", LocalizationManager.Translate(randomItemAbilityData.Name));
-            AnalyticsTracker.OAEDOIBKGAH(eventID, dictionary);
+            AnalyticsTracker.Event(eventID, dictionary);
             return obj2;
         }
 
@@ -707,7 +707,7 @@ namespace Rebellion
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             dictionary.Add("ornament_id", ornamentData.Name);
             dictionary.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
-            AnalyticsTracker.OAEDOIBKGAH(eventID, dictionary);
+            AnalyticsTracker.Event(eventID, dictionary);
             return obj2;
         }
 

@@ -46,7 +46,7 @@ namespace Rebellion
             attributes.Add("hero_id", HeroIdText);
             // The event sends the raw id text, not the parsed HeroId.
             attributes.Add("hero_level", Level);
-            Umeng.AnalyticsTracker.OAEDOIBKGAH(eventName, attributes);
+            Umeng.AnalyticsTracker.Event(eventName, attributes);
             return true;
         }
 

@@ -25,7 +25,7 @@ namespace Umeng
         {
         }
 
-        public static void OAEDOIBKGAH(string eventId, Dictionary<string, object> attributes)
+        public static void Event(string eventId, Dictionary<string, object> attributes)
         {
         }
     }
