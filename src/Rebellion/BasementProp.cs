@@ -119,33 +119,33 @@ namespace Rebellion
                             if (Prop == PropType.DailyChallenge)
                             {
                                 // The notification and portal are hidden here and shown again only
-                                // in the right watchdog's IOBAFNBPKDC callback.
+                                // in the right watchdog's Complete callback.
                                 notificationTransform.gameObject.SetActive(false);
                                 Transform portalTransform = transform.Find("dailychallengeprotal");
                                 portalTransform.gameObject.SetActive(false);
                                 SkeletonAnimation leftWatchDog = transform.Find("LeftWatchDog").GetComponent<SkeletonAnimation>();
                                 SkeletonAnimation rightWatchDog = transform.Find("RightWatchDog").GetComponent<SkeletonAnimation>();
-                                leftWatchDog.state.BAKKCLGNHGG(0, "idle2", false);
+                                leftWatchDog.state.SetAnimation(0, "idle2", false);
                                 // Only the right watchdog's entry gets the callback, so the rest
                                 // of the sequence follows its timing, not the left one's.
-                                rightWatchDog.state.BAKKCLGNHGG(0, "idle2", false).IOBAFNBPKDC+=(TrackEntry entry)=>
+                                rightWatchDog.state.SetAnimation(0, "idle2", false).Complete+=(TrackEntry entry)=>
                                 {
                                     portalTransform.gameObject.SetActive(true);
                                     notificationTransform.gameObject.SetActive(true);
                                     // Chain: "animation", then "animation2", then a looping
                                     // "animation3" or "animation4". The choice uses isActive as it
                                     // was when ShowNotification was called.
-                                    notificationAnimation.state.BAKKCLGNHGG(0, "animation", false).IOBAFNBPKDC += (TrackEntry firstEntry) =>
+                                    notificationAnimation.state.SetAnimation(0, "animation", false).Complete += (TrackEntry firstEntry) =>
                                     {
-                                        notificationAnimation.state.BAKKCLGNHGG(0, "animation2", false).IOBAFNBPKDC += (TrackEntry secondEntry) =>
+                                        notificationAnimation.state.SetAnimation(0, "animation2", false).Complete += (TrackEntry secondEntry) =>
                                         {
                                             if (isActive)
                                             {
-                                                notificationAnimation.state.BAKKCLGNHGG(0, "animation3", true);
+                                                notificationAnimation.state.SetAnimation(0, "animation3", true);
                                             }
                                             else
                                             {
-                                                notificationAnimation.state.BAKKCLGNHGG(0, "animation4", true);
+                                                notificationAnimation.state.SetAnimation(0, "animation4", true);
                                             }
                                         };
                                     };
@@ -155,10 +155,10 @@ namespace Rebellion
                             {
                                 // The GameEntry prop's title is hidden even when this prop is
                                 // SwitchGameMode. It comes back, and the notification is hidden,
-                                // in the IOBAFNBPKDC callback.
+                                // in the Complete callback.
                                 BasementController.Instance.PropShowTitle(PropType.GameEntry, false);
                                 notificationAnimation.gameObject.SetActive(true);
-                                notificationAnimation.state.BAKKCLGNHGG(0, "animation", false).IOBAFNBPKDC += (TrackEntry entry) =>
+                                notificationAnimation.state.SetAnimation(0, "animation", false).Complete += (TrackEntry entry) =>
                                 {
                                     notificationTransform.gameObject.SetActive(false);
                                     BasementController.Instance.PropShowTitle(PropType.GameEntry, true);
@@ -166,17 +166,17 @@ namespace Rebellion
                             }
                             else
                             {
-                                notificationAnimation.state.BAKKCLGNHGG(0, "animation", false).IOBAFNBPKDC += (TrackEntry entry) =>
+                                notificationAnimation.state.SetAnimation(0, "animation", false).Complete += (TrackEntry entry) =>
                                 {
-                                    notificationAnimation.state.BAKKCLGNHGG(0, "animation2", false).IOBAFNBPKDC += (TrackEntry secondEntry) =>
+                                    notificationAnimation.state.SetAnimation(0, "animation2", false).Complete += (TrackEntry secondEntry) =>
                                     {
                                         if (isActive)
                                         {
-                                            notificationAnimation.state.BAKKCLGNHGG(0, "animation3", true);
+                                            notificationAnimation.state.SetAnimation(0, "animation3", true);
                                         }
                                         else
                                         {
-                                            notificationAnimation.state.BAKKCLGNHGG(0, "animation4", true);
+                                            notificationAnimation.state.SetAnimation(0, "animation4", true);
                                         }
                                     };
                                 };
@@ -191,15 +191,15 @@ namespace Rebellion
                                 transform.Find("dailychallengeprotal").gameObject.SetActive(true);
                                 SkeletonAnimation leftWatchDog = transform.Find("LeftWatchDog").GetComponent<SkeletonAnimation>();
                                 SkeletonAnimation rightWatchDog = transform.Find("RightWatchDog").GetComponent<SkeletonAnimation>();
-                                leftWatchDog.state.BAKKCLGNHGG(0, "idle3", true);
-                                rightWatchDog.state.BAKKCLGNHGG(0, "idle3", true);
+                                leftWatchDog.state.SetAnimation(0, "idle3", true);
+                                rightWatchDog.state.SetAnimation(0, "idle3", true);
                                 if (isActive)
                                 {
-                                    notificationAnimation.state.BAKKCLGNHGG(0, "animation3", true);
+                                    notificationAnimation.state.SetAnimation(0, "animation3", true);
                                 }
                                 else
                                 {
-                                    notificationAnimation.state.BAKKCLGNHGG(0, "animation4", true);
+                                    notificationAnimation.state.SetAnimation(0, "animation4", true);
                                 }
 
                             }
@@ -213,11 +213,11 @@ namespace Rebellion
                             {
                                 if (isActive)
                                 {
-                                    notificationAnimation.state.BAKKCLGNHGG(0, "animation3", true);
+                                    notificationAnimation.state.SetAnimation(0, "animation3", true);
                                 }
                                 else
                                 {
-                                    notificationAnimation.state.BAKKCLGNHGG(0, "animation4", true);
+                                    notificationAnimation.state.SetAnimation(0, "animation4", true);
                                 }
                             }
                         }
@@ -234,8 +234,8 @@ namespace Rebellion
                         transform.Find("dailychallengeprotal").gameObject.SetActive(false);
                         SkeletonAnimation leftWatchDog = transform.Find("LeftWatchDog").GetComponent<SkeletonAnimation>();
                         SkeletonAnimation rightWatchDog = transform.Find("RightWatchDog").GetComponent<SkeletonAnimation>();
-                        leftWatchDog.state.BAKKCLGNHGG(0, "idle1", true);
-                        rightWatchDog.state.BAKKCLGNHGG(0, "idle1", true);
+                        leftWatchDog.state.SetAnimation(0, "idle1", true);
+                        rightWatchDog.state.SetAnimation(0, "idle1", true);
                     }
                 }
             }

@@ -120,7 +120,7 @@ namespace Rebellion
             }
             units = database.GetTable<GridCoord>().ToArray();
 
-                this.player =database.GetTable<DataBundle>().JMGOEDJGEPE();
+                this.player =database.GetTable<DataBundle>().FirstOrDefault();
                 // The three calls on player run only when a row was returned.
                 if (this.player != null)
                 {
@@ -129,7 +129,7 @@ namespace Rebellion
                     this.player.LoadNameList();
                 }
 
-                this.session = database.GetTable<StatsRecord>().JMGOEDJGEPE();
+                this.session = database.GetTable<StatsRecord>().FirstOrDefault();
         }
 
 

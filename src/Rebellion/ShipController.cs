@@ -117,7 +117,7 @@ namespace Rebellion
 				// runs on the new change animation.
 				changeAnimation.StartCoroutine(CoroutineExtensions.YieldDelay(this, 1.5f, () =>
 				{
-					changeAnimation.state.BAKKCLGNHGG(0, "idle2", false).IOBAFNBPKDC += (Spine.TrackEntry entry) =>
+					changeAnimation.state.SetAnimation(0, "idle2", false).Complete += (Spine.TrackEntry entry) =>
 					{
 						Destroy(changeObject);
 						Instantiate(AssetBundleManager.LoadAsset<GameObject>("boss/DysmBossChangeLight")).transform.position = transform.position;

@@ -48,7 +48,7 @@ namespace Rebellion.Tests
                 save.SaveCounterRecords();
                 db.Insert(save);
 
-                var loaded = db.GetTable<DataBundle>().JMGOEDJGEPE();
+                var loaded = db.GetTable<DataBundle>().FirstOrDefault();
                 loaded.LoadTagRecords();
                 loaded.LoadCounterRecords();
                 loaded.LoadNameList();

@@ -22,14 +22,14 @@ namespace Rebellion.DropItem
             // plays during the descent.
             dropCmp.Landed += (sender) =>
             {
-                _skeletonAnimation.state.BAKKCLGNHGG(0, "animation", false);
+                _skeletonAnimation.state.SetAnimation(0, "animation", false);
             };
 
             dropCmp.Collected += (sender) =>
             {
                 // When the second animation's entry reports back, the whole drop object is
                 // despawned, not just this skeleton.
-                _skeletonAnimation.state.BAKKCLGNHGG(0, "animation2", false).IOBAFNBPKDC += entry => 
+                _skeletonAnimation.state.SetAnimation(0, "animation2", false).Complete += entry => 
                 {
                     TrashMan.despawn(dropCmp.gameObject);
                 };
