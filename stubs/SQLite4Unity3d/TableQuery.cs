@@ -8,8 +8,5 @@ namespace SQLite4Unity3d
         public TableQuery(SQLite.SQLiteConnection connection) : base(connection)
         {
         }
-
-        /// <summary>The first row, or null when the table is empty.</summary>
-        public T JMGOEDJGEPE() => FirstOrDefault();
     }
 }

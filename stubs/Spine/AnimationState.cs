@@ -32,13 +32,6 @@ namespace Spine
         public event AnimationState.TrackEntryHandler Complete;
         public event AnimationState.AnimationEventHandler Event;
 
-        /// <summary>The Complete event under the name some callers use.</summary>
-        public event AnimationState.TrackEntryHandler IOBAFNBPKDC
-        {
-            add { Complete += value; }
-            remove { Complete -= value; }
-        }
-
         internal void FireStart()
         {
             if (Start != null) Start(this);
@@ -121,12 +114,6 @@ namespace Spine
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
             return SetAnimation(trackIndex, FindOrPlaceholder(animationName), loop);
-        }
-
-        /// <summary>SetAnimation under the name some callers use.</summary>
-        public TrackEntry BAKKCLGNHGG(int trackIndex, string animationName, bool loop)
-        {
-            return SetAnimation(trackIndex, animationName, loop);
         }
 
         /// <summary>Replaces what the track plays (and drops what was queued on it).</summary>
