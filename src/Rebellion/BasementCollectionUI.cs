@@ -43,7 +43,7 @@ namespace Rebellion
                 items.Add(collectionItem);
             }
 
-            OIPGGEHLEHI = items;
+            ItemData = items;
             // With no items there is no first cell, and nothing is selected.
             var cell = FirstCell();
             if (cell)
@@ -206,7 +206,7 @@ namespace Rebellion
                 var collectionItem = new CollectionItem<int>(bossId[i], collectionManager.IsCreepOwned(bossId[i]), false, m, "creep_icon/" + BossName[i], m.Prefab, collectionManager.IsCreepLocked(bossId[i]));
                 items.Add(collectionItem);
             }
-            OIPGGEHLEHI = items;
+            ItemData = items;
             var cell = FirstCell();
             if (cell)
             {

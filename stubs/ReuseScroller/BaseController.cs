@@ -30,13 +30,6 @@ namespace ReuseScroller
             }
         }
 
-        /// <summary>ItemData under the name some callers use.</summary>
-        public List<T> OIPGGEHLEHI
-        {
-            get { return ItemData; }
-            set { ItemData = value; }
-        }
-
         protected virtual void Start()
         {
         }
