@@ -275,7 +275,7 @@ namespace Rebellion
 
 		private void OnAnimationEvent(TrackEntry entry, SpineEventArgs e)
 		{
-			if (e.AOLHMAMEMHA.PHFOMGNNJBK == "ss")
+			if (e.Data.Name == "ss")
 			{
 				Singleton<SoundManager>.Instance.PlayThrottled(9055, base.transform.position, false);
 			}

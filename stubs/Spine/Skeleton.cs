@@ -163,12 +163,6 @@ namespace Spine
     {
         public string Name { get; private set; }
 
-        /// <summary>Name under the name some callers use.</summary>
-        public string PHFOMGNNJBK
-        {
-            get { return Name; }
-        }
-
         public EventData(string name)
         {
             Name = name;
@@ -180,12 +174,6 @@ namespace Spine
     {
         public EventData Data { get; private set; }
         public float Time { get; private set; }
-
-        /// <summary>Data under the name some callers use.</summary>
-        public EventData AOLHMAMEMHA
-        {
-            get { return Data; }
-        }
 
         public SpineEventArgs(float time, EventData data)
         {

@@ -186,13 +186,6 @@ namespace Spine.Unity
             }
         }
 
-        /// <summary>AnimationName under the name some callers use.</summary>
-        public string JMBFBJMIGNE
-        {
-            get { return AnimationName; }
-            set { AnimationName = value; }
-        }
-
         public override void Initialize(bool overwrite)
         {
             if (valid && !overwrite)

@@ -18,7 +18,7 @@ namespace Rebellion.DropItem
 
         /// <summary>
         /// Icon and shadow share one skeleton asset and differ only in the value set on
-        /// JMBFBJMIGNE. If the asset fails to load, both keep the skeleton they already had.
+        /// AnimationName. If the asset fails to load, both keep the skeleton they already had.
         /// </summary>
         public override void Init(ItemBase item)
         {
@@ -26,12 +26,12 @@ namespace Rebellion.DropItem
             if (asset != null && _icon.state != null)
             {
                 _icon.skeletonDataAsset = asset;
-                _icon.JMBFBJMIGNE = "1";
+                _icon.AnimationName = "1";
                 _icon.loop = true;
                 _icon.Initialize(true);
 
                 _shadow.skeletonDataAsset = asset;
-                _shadow.JMBFBJMIGNE = "2";
+                _shadow.AnimationName = "2";
                 _shadow.loop = true;
                 _shadow.Initialize(true);
             }
