@@ -150,7 +150,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         private TaskStatus interruptStatus = TaskStatus.Inactive;
 
         /// <summary>Interrupts the running child; this task ends with the given status.</summary>
-        public void BHCCLENNPIL(TaskStatus status)
+        public void DoInterrupt(TaskStatus status)
         {
             interruptStatus = status;
         }

@@ -17,7 +17,7 @@ namespace BehaviorDesigner.Runtime.Tasks
             for (int i = 0; i < Tasks.Length; ++i)
             {
                 // Every listed task gets the same status, picked by InterruptSuccess on this tick.
-                Tasks[i].BHCCLENNPIL(InterruptSuccess.Value ? TaskStatus.Success : TaskStatus.Failure);
+                Tasks[i].DoInterrupt(InterruptSuccess.Value ? TaskStatus.Success : TaskStatus.Failure);
             }
 
             // This task itself always reports Success, whatever status the interrupted tasks were
