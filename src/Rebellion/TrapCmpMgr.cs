@@ -192,8 +192,8 @@ namespace Rebellion
             if (!traps.ContainsValue(emitter))
             {
                 emitter.TrapManager = this;
-                int i32XOfCell = TilemapPositionUtil.DJOEKAIIHEO(tilemap, emitter.transform.localPosition);
-                int i32YOfCell = TilemapPositionUtil.HDPOHMIKJHM(tilemap, emitter.transform.localPosition);
+                int i32XOfCell = TilemapPositionUtil.GetGridX(tilemap, emitter.transform.localPosition);
+                int i32YOfCell = TilemapPositionUtil.GetGridY(tilemap, emitter.transform.localPosition);
                 Point2D cell = new Point2D(i32XOfCell, i32YOfCell);
 
                 // The new cell goes before the first cell that is not smaller. For example, (2,1)
@@ -244,8 +244,8 @@ namespace Rebellion
             if (!traps.ContainsValue(trap))
             {
                 trap.TrapManager = this;
-                int i32XOfCell = TilemapPositionUtil.DJOEKAIIHEO(tilemap, trap.transform.localPosition);
-                int i32YOfCell = TilemapPositionUtil.HDPOHMIKJHM(tilemap, trap.transform.localPosition);
+                int i32XOfCell = TilemapPositionUtil.GetGridX(tilemap, trap.transform.localPosition);
+                int i32YOfCell = TilemapPositionUtil.GetGridY(tilemap, trap.transform.localPosition);
                 Point2D cell = new Point2D(i32XOfCell, i32YOfCell);
 
                 if (sortedPoints.IndexOf(cell) == -1)

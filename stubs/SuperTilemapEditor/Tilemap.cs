@@ -203,13 +203,13 @@ namespace CreativeSpore.SuperTilemapEditor
         }
 
         /// <summary>The grid column of a position local to the tilemap.</summary>
-        public static int DJOEKAIIHEO(Tilemap tilemap, Vector3 localPosition)
+        public static int GetGridX(Tilemap tilemap, Vector3 localPosition)
         {
             return Mathf.FloorToInt(localPosition.x / tilemap.CellSize.x);
         }
 
         /// <summary>The grid row of a position local to the tilemap.</summary>
-        public static int HDPOHMIKJHM(Tilemap tilemap, Vector3 localPosition)
+        public static int GetGridY(Tilemap tilemap, Vector3 localPosition)
         {
             return Mathf.FloorToInt(localPosition.y / tilemap.CellSize.y);
         }
