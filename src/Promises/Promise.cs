@@ -103,7 +103,7 @@ namespace Promises
             Resolve();
         }
 
-        public void JJLDKNGKMGL(Exception ex)
+        public void Fail(Exception ex)
         {
             Reject(ex);
         }
@@ -247,7 +247,7 @@ namespace Promises
             return promise;
         }
 
-        public static IPromise2 HOILOGFKOAE()
+        public static IPromise2 AlreadyResolved()
         {
             return Resolved();
         }
@@ -295,12 +295,12 @@ namespace Promises
             return result;
         }
 
-        public static IPromise2 JFKPFOBFNPD(params IPromise2[] promises)
+        public static IPromise2 WhenAll(params IPromise2[] promises)
         {
             return All(promises);
         }
 
-        public static IPromise2 JFKPFOBFNPD(IEnumerable<IPromise2> promises)
+        public static IPromise2 WhenAll(IEnumerable<IPromise2> promises)
         {
             return All(promises);
         }
@@ -322,12 +322,12 @@ namespace Promises
             return chain;
         }
 
-        public static IPromise2 CKIAKCPNJEE(params Func<IPromise2>[] steps)
+        public static IPromise2 InSequence(params Func<IPromise2>[] steps)
         {
             return Sequence(steps);
         }
 
-        public static IPromise2 CKIAKCPNJEE(IEnumerable<Func<IPromise2>> steps)
+        public static IPromise2 InSequence(IEnumerable<Func<IPromise2>> steps)
         {
             return Sequence(steps);
         }

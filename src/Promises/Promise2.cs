@@ -212,7 +212,7 @@ namespace Promises
             return promise;
         }
 
-        public void JJLDKNGKMGL(Exception ex)
+        public void Fail(Exception ex)
         {
             Reject(ex);
         }

@@ -160,7 +160,7 @@ namespace Rebellion
 				}
 			}
 
-			return Promise.JFKPFOBFNPD(promises);
+			return Promise.WhenAll(promises);
 		}
 
 		/// <summary>

@@ -114,7 +114,7 @@ namespace Rebellion
                     if (succeeded)
                         promise.Fulfill();
                     else
-                        promise.JJLDKNGKMGL(new System.Exception("ability faield!"));
+                        promise.Fail(new System.Exception("ability faield!"));
                 }
             );
 

@@ -296,7 +296,7 @@ namespace Rebellion
 				? new Vector2[] { ship.transform.localToWorldMatrix.MultiplyPoint3x4(ship.Points[2]), ship.transform.localToWorldMatrix.MultiplyPoint3x4(ship.Points[0]) }
 				: new Vector2[] { ship.transform.localToWorldMatrix.MultiplyPoint3x4(ship.Points[3]), ship.transform.localToWorldMatrix.MultiplyPoint3x4(ship.Points[1]) };
 
-			Promise.CKIAKCPNJEE(new Func<IPromise2>[] { () => MoveToPositionByAcc(Waypoints[0], 25, 2, true, false), () =>
+			Promise.InSequence(new Func<IPromise2>[] { () => MoveToPositionByAcc(Waypoints[0], 25, 2, true, false), () =>
 			{
 				// Flipping is immediate, so it is wrapped in a promise that is already resolved,
 				// to fit the sequence.
@@ -346,7 +346,7 @@ namespace Rebellion
 			// and it is checked after every single spawn so that a pair cannot overshoot it.
 			if (creepCount >= MaxCreepCount) // 限制召怪数量
 			{
-				return Promise.HOILOGFKOAE();
+				return Promise.AlreadyResolved();
 			}
 			Promise Completion = new Promise();
 			int Index = 0;
@@ -396,7 +396,7 @@ namespace Rebellion
 			Func<IPromise2>[] moves = new Func<IPromise2>[moveCount];
 			moves[0] = () => MoveToPositionByAcc(Waypoints[0], 25, 1.5f, true, false);
 			if (moveCount == 2) moves[1] = () => MoveToPositionByAcc(Waypoints[1], 50, 10, true, false);
-			Promise.CKIAKCPNJEE(moves).AndThen(() =>
+			Promise.InSequence(moves).AndThen(() =>
 			{
 				Rect area = ship.MoveSpace;
 				area.position = ship.transform.localToWorldMatrix.MultiplyPoint3x4(area.position);
@@ -460,7 +460,7 @@ namespace Rebellion
 		{
 			if (creepCount >= MaxCreepCount)
 			{
-				return Promise.HOILOGFKOAE();
+				return Promise.AlreadyResolved();
 			}
 			Promise Completion = new Promise();
 			int Index = 0;

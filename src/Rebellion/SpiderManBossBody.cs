@@ -839,11 +839,11 @@ namespace Rebellion
             {
                 // A burrowed boss emerges first and then slams. Otherwise it slams right away.
                 return isBurrowed
-                    ? Promise.CKIAKCPNJEE(new Func<IPromise2>[] { EmergeStep, InvincibleSlamStep })
+                    ? Promise.InSequence(new Func<IPromise2>[] { EmergeStep, InvincibleSlamStep })
                     : InvincibleSlam();
             }
 
-            return Promise.HOILOGFKOAE();
+            return Promise.AlreadyResolved();
         }
     }
 }

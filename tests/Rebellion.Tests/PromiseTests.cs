@@ -29,7 +29,7 @@ namespace Rebellion.Tests
             var a = new Promise();
             var b = new Promise();
             bool resolved = false;
-            Promise.JFKPFOBFNPD(a, b).AndThen(() => resolved = true);
+            Promise.WhenAll(a, b).AndThen(() => resolved = true);
             a.Resolve();
             Assert.False(resolved);
             b.Resolve();
@@ -38,7 +38,7 @@ namespace Rebellion.Tests
             var c = new Promise();
             Exception caught = null;
             Promise.All(c, new Promise()).Catch(ex => caught = ex);
-            c.JJLDKNGKMGL(new InvalidOperationException("boom"));
+            c.Fail(new InvalidOperationException("boom"));
             Assert.Equal("boom", caught.Message);
         }
 

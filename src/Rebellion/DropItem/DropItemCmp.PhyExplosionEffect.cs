@@ -80,7 +80,7 @@ namespace Rebellion.DropItem
                 }
 
                 // Fading starts only once every piece has finished its drop.
-                Promise.JFKPFOBFNPD(promises).AndThen(() => FadeOutChildren());
+                Promise.WhenAll(promises).AndThen(() => FadeOutChildren());
             }));
         }
 
@@ -97,7 +97,7 @@ namespace Rebellion.DropItem
                         UnityEngine.Random.Range(0.2f, 0.5f));
                 }
 
-                Promise.JFKPFOBFNPD(promises1).AndThen(()=> 
+                Promise.WhenAll(promises1).AndThen(()=> 
                 {
                     // Stop runs only after all fades complete and only when AutoStop is set.
                     if(AutoStop)

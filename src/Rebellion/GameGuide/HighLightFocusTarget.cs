@@ -223,7 +223,7 @@ namespace Rebellion.GameGuide
                 arrowPromise.Fulfill();
                 arrowTween = null;
             };
-            return Promise.JFKPFOBFNPD(maskPromise, highlightPromise, arrowPromise);
+            return Promise.WhenAll(maskPromise, highlightPromise, arrowPromise);
         }
 
         private void PlaceArrow(Direction2 direction)
@@ -266,8 +266,8 @@ namespace Rebellion.GameGuide
             maskImage.raycastTarget = true;
             PlaceArrow(direction);
             // The fade, radius and center animations start together. The returned promise is
-            // completed through AndThen on what JFKPFOBFNPD builds from them.
-            Promise.JFKPFOBFNPD(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
+            // completed through AndThen on what WhenAll builds from them.
+            Promise.WhenAll(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
                 .AndThen(() => promise.Fulfill());
             return promise;
         }
@@ -282,7 +282,7 @@ namespace Rebellion.GameGuide
             WorldToCanvasPos(position, out targetCenter);
             maskImage.raycastTarget = true;
             PlaceArrow(direction);
-            Promise.JFKPFOBFNPD(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
+            Promise.WhenAll(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
                 .AndThen(() => promise.Fulfill());
             return promise;
         }
@@ -294,7 +294,7 @@ namespace Rebellion.GameGuide
             targetCenter = ScreenPointToCanvasPos(Canvas, position);
             maskImage.raycastTarget = true;
             PlaceArrow(direction);
-            Promise.JFKPFOBFNPD(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
+            Promise.WhenAll(Fade(0.7f, 0.3f), AnimateSlider(), AnimateMove())
                .AndThen(() => promise.Fulfill());
             return promise;
         }
