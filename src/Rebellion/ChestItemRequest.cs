@@ -13,11 +13,11 @@ namespace Rebellion
         public Item.ItemKind ItemKind { get => ItemType; set => ItemType = value; }
         public Item.ItemKind Kind { get => ItemType; set => ItemType = value; }
         public Item.ItemKind Item { get => ItemType; set => ItemType = value; }
-        public Item.ItemKind MNOJFMLMMEL { get => ItemType; set => ItemType = value; }
+        public Item.ItemKind RequestedKind { get => ItemType; set => ItemType = value; }
         public float Chance { get => Probability; set => Probability = value; }
         public float Amount { get => Probability; set => Probability = value; }
         public float Weight { get => Probability; set => Probability = value; }
         public float probWeight { get => Probability; set => Probability = value; }
-        public float FOHJDAKAJHJ { get => Probability; set => Probability = value; }
+        public float RequestedWeight { get => Probability; set => Probability = value; }
     }
 }

@@ -108,8 +108,8 @@ namespace Rebellion
 						ChestResult weaponChest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[]{
 							new ChestItemRequest()
 							{
-								MNOJFMLMMEL = Rebellion.Item.ItemKind.Weapon,
-								FOHJDAKAJHJ = 1f,
+								RequestedKind = Rebellion.Item.ItemKind.Weapon,
+								RequestedWeight = 1f,
 							},
 						}, false);
 						ChestReward equipConfig = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, weaponChest, false);
@@ -131,8 +131,8 @@ namespace Rebellion
 						ChestResult chest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[]{
 							new ChestItemRequest()
 							{
-								MNOJFMLMMEL = Rebellion.Item.ItemKind.Ornament,
-								FOHJDAKAJHJ = 1f,
+								RequestedKind = Rebellion.Item.ItemKind.Ornament,
+								RequestedWeight = 1f,
 							},
 						}, false);
 						ChestReward index = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, chest, false);

@@ -85,7 +85,7 @@ namespace Rebellion
                         {
                             MapDef mapDef = new MapDef();
                             mapDef.mapId = new int[] { MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex };
-                            var chest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[] { new ChestItemRequest() { MNOJFMLMMEL = Rebellion.Item.ItemKind.Ornament, FOHJDAKAJHJ = 1f } }, false);
+                            var chest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[] { new ChestItemRequest() { RequestedKind = Rebellion.Item.ItemKind.Ornament, RequestedWeight = 1f } }, false);
                             var reward = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, chest, false);
                             MapSystem.Instance2.DropItemManager.DropOrnament(Vector3, reward.Id);
                         }
@@ -94,7 +94,7 @@ namespace Rebellion
                         {
                             MapDef mapDef = new MapDef();
                             mapDef.mapId = new int[] { MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex};
-                            var chest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[] { new ChestItemRequest() { MNOJFMLMMEL = Rebellion.Item.ItemKind.Ability, FOHJDAKAJHJ = 1f } }, false);
+                            var chest = ConfigManager.Instance.GetChest(mapDef, new ChestItemRequest[] { new ChestItemRequest() { RequestedKind = Rebellion.Item.ItemKind.Ability, RequestedWeight = 1f } }, false);
                             var reward = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, chest, false);
                             MapSystem.Instance2.DropItemManager.DropAbility(Vector3, reward.Id);
                         }

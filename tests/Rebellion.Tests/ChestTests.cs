@@ -128,7 +128,7 @@ namespace Rebellion.Tests
         public void UnknownMapGivesWoodenChestAndIncompleteConfigGivesNone()
         {
             var generator = Generator();
-            var request = new[] { new ChestItemRequest { MNOJFMLMMEL = ItemKind.Ornament, FOHJDAKAJHJ = 0.5f } };
+            var request = new[] { new ChestItemRequest { RequestedKind = ItemKind.Ornament, RequestedWeight = 0.5f } };
             var chest = ChestGenerator.RollChest(new MapDef { mapId = new[] { 9 } }, generator, request);
             Assert.Equal(ChestType.wooden, chest.ChestType);
             Assert.Equal(ItemKind.Ornament, chest.Items[0].ItemType);
