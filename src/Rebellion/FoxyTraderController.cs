@@ -114,7 +114,7 @@ namespace Rebellion
 						}, false);
 						ChestReward equipConfig = ConfigManager.Instance.OpenChest(MapSystem.Instance2.ChapterIndex, weaponChest, false);
 						// The slot count depends on both the chapter and the current unit.
-						int weaponSlotCount = ConfigManager.Instance.CalcWeaponSlotCount(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.CurrentUnit.KCEMMAMHKAO);
+						int weaponSlotCount = ConfigManager.Instance.CalcWeaponSlotCount(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.CurrentUnit.HasBetterChest);
 						MapSystem.Instance2.DropItemManager.DropWeapon(equipConfig.Id, 1, weaponSlotCount, this.transform.position);
 						break;
                     }

@@ -606,6 +606,6 @@ namespace Rebellion
 		public bool				IsTempRoom => IsHidden;
 		public bool				CharacterLevel => IsHidden;
 		public bool				WaveLevel => IsHidden;
-		public bool				KCEMMAMHKAO => IsHidden;
+		public bool				HasBetterChest => IsHidden;
 	}
 }

@@ -118,7 +118,7 @@ namespace Rebellion
             var pos = new Vector3(UnityEngine.Random.Range(-3, 3), UnityEngine.Random.Range(-3, 3), -30);
 
             // The slot count depends on the chapter and on the current unit.
-            var slotCount = ConfigManager.Instance.CalcWeaponSlotCount(mapSystem.ChapterIndex, MapSystem.Instance2.CurrentUnit.KCEMMAMHKAO);
+            var slotCount = ConfigManager.Instance.CalcWeaponSlotCount(mapSystem.ChapterIndex, MapSystem.Instance2.CurrentUnit.HasBetterChest);
 
             DropItemManager.DropWeapon(itemId, chestData.Count, slotCount, this.transform.position, pos);
         }
