@@ -71,7 +71,7 @@ namespace Rebellion
 
             if (!Directory.Exists(Application.persistentDataPath))
             {
-                dataPath = PathConfig.DKOELCJCDIF + "/" + PathConfig.HKLMAOECJDA + "/" + resRootDirName + "/";
+                dataPath = PathConfig.RootFolder + "/" + PathConfig.AppFolderName + "/" + resRootDirName + "/";
             }
 
             return dataPath;

@@ -11,11 +11,11 @@ namespace Rebellion
         /// <summary>
         /// The root folder.
         /// </summary>
-        public static string DKOELCJCDIF => Application.temporaryCachePath;
+        public static string RootFolder => Application.temporaryCachePath;
 
         /// <summary>
         /// The app's folder under the root.
         /// </summary>
-        public static string HKLMAOECJDA => "Rebellion";
+        public static string AppFolderName => "Rebellion";
     }
 }
