@@ -291,7 +291,7 @@ namespace Rebellion
 		public virtual void InitDropItem()
 		{
 			var map = MapSystem.Instance2;
-			RouteType type = GameController.Instance.GameMode == GameMode.Daily ? RouteType.FJIPFBHLNML : RouteType.ODDHCBCCBGH;
+			RouteType type = GameController.Instance.GameMode == GameMode.Daily ? RouteType.Daily : RouteType.Boss;
 			int num = ConfigManager.Instance.Coins.RollCoins(map.ChapterIndex, map.RegionIndex, type);
 			int num2 = 3;
 			Unit.Controller.Data.AddComponent(new GoldStat(num));

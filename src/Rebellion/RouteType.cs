@@ -2,7 +2,7 @@ namespace Rebellion
 {
     /// <summary>
     /// Route of a chapter's route table (the route config's RouteType). Ordinary routes use values
-    /// past the named ones. FJIPFBHLNML and ODDHCBCCBGH are the daily and boss routes under the
+    /// past the named ones. Daily and Boss are the daily and boss routes under the
     /// names the boss drop code uses.
     /// </summary>
     public enum RouteType
@@ -11,7 +11,7 @@ namespace Rebellion
         BossRoute,
         DailyChallengeRoute,
         Test,
-        FJIPFBHLNML = DailyChallengeRoute,
-        ODDHCBCCBGH = BossRoute
+        Daily = DailyChallengeRoute,
+        Boss = BossRoute
     }
 }
