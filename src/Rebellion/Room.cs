@@ -110,7 +110,7 @@ namespace Rebellion
 		}
 
 		/// <summary>
-		/// A point is free only if it lies inside the world bounds and outside the LBBOKDCMHHI rect
+		/// A point is free only if it lies inside the world bounds and outside the Bounds rect
 		/// of each door that has a Door object. Doors without one are skipped. Unity's
 		/// Rect.Contains excludes the max edges, so a point on the room's right or top edge is not
 		/// free.
