@@ -312,14 +312,14 @@ namespace CreativeSpore.SuperTilemapEditor {
                                 p0.y = fOffsetY + CellSize.y * p0.y;
                                 p1.x = fOffsetX + CellSize.x * p1.x;
                                 p1.y = fOffsetY + CellSize.y * p1.y;
-                                int idx0 = 0;
-                                int idx1 = -1;
+                                int matchCount = 0;
+                                int firstMatchIdx = -1;
                                 // Joins this segment to existing outlines. Lists are scanned
                                 // newest first and the scan stops after two endpoint matches. The
                                 // first match extends that list with the segment's other point and
-                                // records it in idx1. A second match means the segment bridges two
+                                // records it in firstMatchIdx. A second match means the segment bridges two
                                 // outlines, so they are merged into one.
-                                for (int i = m_newColPoints.Count - 1; i >= 0 && idx0 < 2; --i) {
+                                for (int i = m_newColPoints.Count - 1; i >= 0 && matchCount < 2; --i) {
                                     var pointList = m_newColPoints[i];
                                     // A list whose first and last points are equal is a closed
                                     // loop and takes no more segments.
@@ -327,102 +327,102 @@ namespace CreativeSpore.SuperTilemapEditor {
                                         continue;
                                     }
                                     if (pointList.Last.Value == p0) {
-                                        if (idx1 >= 0) {
-                                            var pointsList1 = m_newColPoints[idx1];
+                                        if (firstMatchIdx >= 0) {
+                                            var firstMatchList = m_newColPoints[firstMatchIdx];
                                             // The shared end point is skipped while copying so it
                                             // is not duplicated. The copy direction depends on
                                             // which end of the other list touches the match.
-                                            if (p0 == pointsList1.First.Value) {
-                                                for (var node1 = pointsList1.First.Next; node1 != null; node1 = node1.Next) {
-                                                    pointList.AddLast(node1.Value);
+                                            if (p0 == firstMatchList.First.Value) {
+                                                for (var node = firstMatchList.First.Next; node != null; node = node.Next) {
+                                                    pointList.AddLast(node.Value);
                                                 }
                                             } else {
-                                                for (var node1 = pointsList1.Last.Previous; node1 != null; node1 = node1.Previous) {
-                                                    pointList.AddLast(node1.Value);
+                                                for (var node = firstMatchList.Last.Previous; node != null; node = node.Previous) {
+                                                    pointList.AddLast(node.Value);
                                                 }
                                             }
-                                            // idx1 was found earlier in this backward scan, so it
+                                            // firstMatchIdx was found earlier in this backward scan, so it
                                             // is above i. Removing it leaves index i and the
                                             // lower, unvisited entries where they are.
-                                            m_newColPoints.RemoveAt(idx1);
+                                            m_newColPoints.RemoveAt(firstMatchIdx);
                                         } else {
-                                            idx1 = i;
+                                            firstMatchIdx = i;
                                             pointList.AddLast(p1);
                                         }
-                                        idx0++;
+                                        matchCount++;
                                         continue;
                                     }
 
                                     if (pointList.Last.Value == p1) {
-                                        if (idx1 >= 0) {
-                                            var pointsList1 = m_newColPoints[idx1];
-                                            if (p1 == pointsList1.First.Value) {
-                                                for (var node1 = pointsList1.First.Next; node1 != null; node1 = node1.Next) {
-                                                    pointList.AddLast(node1.Value);
+                                        if (firstMatchIdx >= 0) {
+                                            var firstMatchList = m_newColPoints[firstMatchIdx];
+                                            if (p1 == firstMatchList.First.Value) {
+                                                for (var node = firstMatchList.First.Next; node != null; node = node.Next) {
+                                                    pointList.AddLast(node.Value);
                                                 }
                                             } else {
-                                                for (var node1 = pointsList1.Last.Previous; node1 != null; node1 = node1.Previous) {
-                                                    pointList.AddLast(node1.Value);
+                                                for (var node = firstMatchList.Last.Previous; node != null; node = node.Previous) {
+                                                    pointList.AddLast(node.Value);
                                                 }
                                             }
-                                            m_newColPoints.RemoveAt(idx1);
+                                            m_newColPoints.RemoveAt(firstMatchIdx);
                                         } else {
-                                            idx1 = i;
+                                            firstMatchIdx = i;
                                             pointList.AddLast(p0);
                                         }
-                                        idx0++;
+                                        matchCount++;
                                         continue;
                                     }
 
                                     if (pointList.First.Value == p0) {
-                                        if (idx1 >= 0) {
-                                            var pointsList1 = m_newColPoints[idx1];
-                                            if (p0 == pointsList1.Last.Value) {
-                                                for(var node1 = pointList.First.Next; node1 != null; node1 = node1.Next) {
-                                                    pointsList1.AddLast(node1.Value);
+                                        if (firstMatchIdx >= 0) {
+                                            var firstMatchList = m_newColPoints[firstMatchIdx];
+                                            if (p0 == firstMatchList.Last.Value) {
+                                                for(var node = pointList.First.Next; node != null; node = node.Next) {
+                                                    firstMatchList.AddLast(node.Value);
                                                 }
                                             } else {
-                                                for(var node1 = pointList.First.Next; node1 != null; node1 = node1.Next) {
-                                                    pointsList1.AddFirst(node1.Value);
+                                                for(var node = pointList.First.Next; node != null; node = node.Next) {
+                                                    firstMatchList.AddFirst(node.Value);
                                                 }
                                             }
-                                            // Here the current list is folded into the one at idx1
-                                            // instead, so index i is removed. idx1 is above i and
+                                            // Here the current list is folded into the one at firstMatchIdx
+                                            // instead, so index i is removed. firstMatchIdx is above i and
                                             // keeps its position.
                                             m_newColPoints.RemoveAt(i);
                                         } else {
-                                            idx1 = i;
+                                            firstMatchIdx = i;
                                             pointList.AddFirst(p1);
                                         }
-                                        idx0++;
+                                        matchCount++;
                                         continue;
                                     }
 
                                     if (pointList.First.Value == p1) {
-                                        if (idx1 >= 0) {
-                                            var pointsList1 = m_newColPoints[idx1];
-                                            if (p1 == pointsList1.Last.Value) {
-                                                for (var node1 = pointList.First.Next; node1 != null; node1 = node1.Next) {
-                                                    pointsList1.AddLast(node1.Value);
+                                        if (firstMatchIdx >= 0) {
+                                            var firstMatchList = m_newColPoints[firstMatchIdx];
+                                            if (p1 == firstMatchList.Last.Value) {
+                                                for (var node = pointList.First.Next; node != null; node = node.Next) {
+                                                    firstMatchList.AddLast(node.Value);
                                                 }
                                             } else {
-                                                for (var node1 = pointList.First.Next; node1 != null; node1 = node1.Next) {
-                                                    pointsList1.AddFirst(node1.Value);
+                                                for (var node = pointList.First.Next; node != null; node = node.Next) {
+                                                    firstMatchList.AddFirst(node.Value);
                                                 }
                                             }
                                             m_newColPoints.RemoveAt(i);
                                         } else {
-                                            idx1 = i;
+                                            firstMatchIdx = i;
                                             pointList.AddFirst(p0);
                                         }
-                                        idx0++;
+                                        matchCount++;
                                         continue;
                                     }
 
                                 }
                                 // No outline ends at p0 or p1, so the segment starts a new
                                 // two-point list.
-                                if (idx0 == 0) {
+                                if (matchCount == 0) {
                                     var newList = new LinkedList<Vector2>();
                                     newList.AddFirst(p0);
                                     newList.AddLast(p1);
@@ -539,9 +539,9 @@ namespace CreativeSpore.SuperTilemapEditor {
         }
 
         float TriangleArea(Vector2 A, Vector2 B, Vector2 C) {
-            Vector2 aux1 = B - A;
-            Vector2 aux2 = C - A;
-            return TriangleArea(aux1, aux2);
+            Vector2 ab = B - A;
+            Vector2 ac = C - A;
+            return TriangleArea(ab, ac);
         }
 
         float TriangleArea(Vector2 a, Vector2 b) {
