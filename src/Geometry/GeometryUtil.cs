@@ -262,8 +262,8 @@ namespace Geometry
         /// </summary>
         public static int IntersectLineSegment(Line line, LineSegment segment, out Vector2[] points)
         {
-            var l2 = new Line(segment.StartPoint, segment.EndPoint);
-            var t = IntersectLines(line, l2, out points);
+            var segmentLine = new Line(segment.StartPoint, segment.EndPoint);
+            var t = IntersectLines(line, segmentLine, out points);
             if (t == 0) { return t; }
             if (t == 1)
             {
@@ -341,37 +341,37 @@ namespace Geometry
                     // between the second and third ends. Sort by y when segment1 is vertical,
                     // otherwise by x. Example: (0,0)-(1,1) with (0.5,0.5)-(2,2) sorts by x to 0,
                     // 0.5, 1, 2, giving (0.5,0.5)-(1,1).
-                    var lv = segment1.EndPoint - segment1.StartPoint;
-                    var pp = new Vector2[]
+                    var direction = segment1.EndPoint - segment1.StartPoint;
+                    var ends = new Vector2[]
                     {
                         segment1.StartPoint,segment1.EndPoint,
                         segment2.StartPoint,segment2.EndPoint
                     };
 
-                    if (ApproximatelyEqual(lv.x, 0))
+                    if (ApproximatelyEqual(direction.x, 0))
                     {
-                        System.Array.Sort(pp, (v1, v2) => { if (v1.y < v2.y) { return -1; } else { return 1; } });
+                        System.Array.Sort(ends, (v1, v2) => { if (v1.y < v2.y) { return -1; } else { return 1; } });
                         // Equal middle ends mean the segments only touch. For example, (0,0)-(1,0)
                         // and (1,0)-(2,0) meet only at (1,0).
-                        if (ApproximatelyEqual(pp[1].y, pp[2].y))
+                        if (ApproximatelyEqual(ends[1].y, ends[2].y))
                         {
-                            result = 1; points = new Vector2[] { pp[1] };
+                            result = 1; points = new Vector2[] { ends[1] };
                         }
                         else
                         {
-                            result = -1; points = new Vector2[] { pp[1], pp[2] };
+                            result = -1; points = new Vector2[] { ends[1], ends[2] };
                         }
                     }
                     else
                     {
-                        System.Array.Sort(pp, (v1, v2) => { if (v1.x < v2.x) { return -1; } else { return 1; } });
-                        if (ApproximatelyEqual(pp[1].x, pp[2].x))
+                        System.Array.Sort(ends, (v1, v2) => { if (v1.x < v2.x) { return -1; } else { return 1; } });
+                        if (ApproximatelyEqual(ends[1].x, ends[2].x))
                         {
-                            result = 1; points = new Vector2[] { pp[1] };
+                            result = 1; points = new Vector2[] { ends[1] };
                         }
                         else
                         {
-                            result = -1; points = new Vector2[] { pp[1], pp[2] };
+                            result = -1; points = new Vector2[] { ends[1], ends[2] };
                         }
                     }
                     return result;
@@ -390,7 +390,7 @@ namespace Geometry
             Vector2 p3 = new Vector2(rect.xMax, rect.yMax);
             Vector2 p4 = new Vector2(rect.xMin, rect.yMax);
 
-            var ss = new LineSegment[]
+            var edges = new LineSegment[]
             {
                 new LineSegment(p1, p2), new LineSegment(p2, p3),
                 new LineSegment(p3, p4), new LineSegment(p4,p1)
@@ -398,14 +398,14 @@ namespace Geometry
 
             var result = 0;
             points = null;
-            for (int i = 0; i < ss.Length; i++)
+            for (int i = 0; i < edges.Length; i++)
             {
-                var t = IntersectSegments(segment, ss[i], out Vector2[] pps);
+                var t = IntersectSegments(segment, edges[i], out Vector2[] edgePoints);
                 // An overlap along an edge is returned at once.
-                if (t == -1) { points = pps; return t; }
+                if (t == -1) { points = edgePoints; return t; }
                 // Later point hits overwrite earlier ones, so a segment crossing two edges reports
                 // only the last. A corner hit is reported by both adjacent edges.
-                if (t == 1) { points = pps; result = t; }
+                if (t == 1) { points = edgePoints; result = t; }
             }
 
             return result;
@@ -420,20 +420,21 @@ namespace Geometry
             if (weights.Length != 0)
             {
                 var sum = 0.0f;
-                var pp = new float[weights.Length];
+                var cumulativeShares = new float[weights.Length];
                 for (int j = 0; j < weights.Length; j++) { sum += weights[j]; }
-                pp[0] = weights[0] / sum;
-                // pp holds running shares. Example: weights {1, 3} give sum 4 and pp {0.25, 1.0},
-                // so r below 0.25 picks 0 and any other r below 1.0 picks 1.
-                for (int j = 1; j < weights.Length; j++) { pp[j] = pp[j - 1] + weights[j] / sum; }
+                cumulativeShares[0] = weights[0] / sum;
+                // cumulativeShares holds running shares. Example: weights {1, 3} give sum 4 and
+                // cumulativeShares {0.25, 1.0}, so r below 0.25 picks 0 and any other r below 1.0
+                // picks 1.
+                for (int j = 1; j < weights.Length; j++) { cumulativeShares[j] = cumulativeShares[j - 1] + weights[j] / sum; }
 
                 var r = UnityEngine.Random.Range(0.0f, 1.0f);
 
                 // If no entry exceeds r, the last positive weight is picked. All-zero weights leave
                 // i at -1, because 0/0 is NaN and every comparison with NaN is false.
-                for (int j = 0; j < pp.Length; j++)
+                for (int j = 0; j < cumulativeShares.Length; j++)
                 {
-                    if (r < pp[j])
+                    if (r < cumulativeShares[j])
                     {
                         i = j;
                         break;
@@ -514,16 +515,16 @@ namespace Geometry
             // Crossing diagonals give one point, (0.5, 0.5).
             var s1 = new LineSegment(Vector2.up, Vector2.right);
             var s2 = new LineSegment(Vector2.zero, Vector2.one);
-            if (IntersectSegments(s1, s2, out Vector2[] pp) != 0 && pp != null)
+            if (IntersectSegments(s1, s2, out Vector2[] points) != 0 && points != null)
             {
-                if (pp.Length > 1)
+                if (points.Length > 1)
                 {
-                    Debug.Log("l:" + pp[0]);
-                    Debug.Log("r:" + pp[1]);
+                    Debug.Log("l:" + points[0]);
+                    Debug.Log("r:" + points[1]);
                 }
                 else
                 {
-                    Debug.Log(pp[0]);
+                    Debug.Log(points[0]);
                 }
             }
 
@@ -531,16 +532,16 @@ namespace Geometry
             // A shared end gives one point, (0, 0).
             s1 = new LineSegment(Vector2.zero, Vector2.right);
             s2 = new LineSegment(Vector2.zero, Vector2.up);
-            if (IntersectSegments(s1, s2, out pp) != 0 && pp != null)
+            if (IntersectSegments(s1, s2, out points) != 0 && points != null)
             {
-                if (pp.Length > 1)
+                if (points.Length > 1)
                 {
-                    Debug.Log("l:" + pp[0]);
-                    Debug.Log("r:" + pp[1]);
+                    Debug.Log("l:" + points[0]);
+                    Debug.Log("r:" + points[1]);
                 }
                 else
                 {
-                    Debug.Log(pp[0]);
+                    Debug.Log(points[0]);
                 }
             }
 
@@ -548,16 +549,16 @@ namespace Geometry
             // The segments meet only at (1, 0).
             s1 = new LineSegment(Vector2.zero, Vector2.right);
             s2 = new LineSegment(Vector2.up, Vector2.right);
-            if (IntersectSegments(s1, s2, out pp) != 0 && pp != null)
+            if (IntersectSegments(s1, s2, out points) != 0 && points != null)
             {
-                if (pp.Length > 1)
+                if (points.Length > 1)
                 {
-                    Debug.Log("l:" + pp[0]);
-                    Debug.Log("r:" + pp[1]);
+                    Debug.Log("l:" + points[0]);
+                    Debug.Log("r:" + points[1]);
                 }
                 else
                 {
-                    Debug.Log(pp[0]);
+                    Debug.Log(points[0]);
                 }
             }
 
@@ -566,32 +567,32 @@ namespace Geometry
             // logged.
             s1 = new LineSegment(Vector2.zero, Vector2.right);
             s2 = new LineSegment(Vector2.up, Vector2.one);
-            if (IntersectSegments(s1, s2, out pp) != 0 && pp != null)
+            if (IntersectSegments(s1, s2, out points) != 0 && points != null)
             {
-                if (pp.Length > 1)
+                if (points.Length > 1)
                 {
-                    Debug.Log("l:" + pp[0]);
-                    Debug.Log("r:" + pp[1]);
+                    Debug.Log("l:" + points[0]);
+                    Debug.Log("r:" + points[1]);
                 }
                 else
                 {
-                    Debug.Log(pp[0]);
+                    Debug.Log(points[0]);
                 }
             }
 
             // Collinear: the overlap (0,0)-(1,1) is logged as l and r.
             s1 = new LineSegment(Vector2.zero, Vector2.one);
             s2 = new LineSegment(-Vector2.one, Vector2.one * 2);
-            if (IntersectSegments(s1, s2, out pp) != 0 && pp != null)
+            if (IntersectSegments(s1, s2, out points) != 0 && points != null)
             {
-                if (pp.Length > 1)
+                if (points.Length > 1)
                 {
-                    Debug.Log("l:" + pp[0]);
-                    Debug.Log("r:" + pp[1]);
+                    Debug.Log("l:" + points[0]);
+                    Debug.Log("r:" + points[1]);
                 }
                 else
                 {
-                    Debug.Log(pp[0]);
+                    Debug.Log(points[0]);
                 }
             }
 
@@ -599,16 +600,16 @@ namespace Geometry
             // Collinear, but the boxes are disjoint, so the result is 0.
             s1 = new LineSegment(Vector2.zero, Vector2.one);
             s2 = new LineSegment(-Vector2.one * 2, -Vector2.one);
-            if (IntersectSegments(s1, s2, out pp) != 0 && pp != null)
+            if (IntersectSegments(s1, s2, out points) != 0 && points != null)
             {
-                if (pp.Length > 1)
+                if (points.Length > 1)
                 {
-                    Debug.Log("l:" + pp[0]);
-                    Debug.Log("r:" + pp[1]);
+                    Debug.Log("l:" + points[0]);
+                    Debug.Log("r:" + points[1]);
                 }
                 else
                 {
-                    Debug.Log(pp[0]);
+                    Debug.Log(points[0]);
                 }
             }
 
@@ -616,16 +617,16 @@ namespace Geometry
             // Collinear: the overlap is (0.5,0.5)-(1,1).
             s1 = new LineSegment(Vector2.zero, Vector2.one);
             s2 = new LineSegment(new Vector2(0.5f, 0.5f), new Vector2(2, 2));
-            if (IntersectSegments(s1, s2, out pp) != 0 && pp != null)
+            if (IntersectSegments(s1, s2, out points) != 0 && points != null)
             {
-                if (pp.Length > 1)
+                if (points.Length > 1)
                 {
-                    Debug.Log("l:" + pp[0]);
-                    Debug.Log("r:" + pp[1]);
+                    Debug.Log("l:" + points[0]);
+                    Debug.Log("r:" + points[1]);
                 }
                 else
                 {
-                    Debug.Log(pp[0]);
+                    Debug.Log(points[0]);
                 }
             }
 
