@@ -83,8 +83,8 @@ namespace Common.Mathematics.LinearAlgebra {
 			get {
 				// A zero quaternion gives 1/0 = infinity and 0 * infinity = NaN, so every
 				// component of the result is NaN.
-				double ae = 1.0/Length;
-				return new DoubleQuaternion(X*ae, Y*ae, Z*ae, W*ae);
+				double invLength = 1.0/Length;
+				return new DoubleQuaternion(X*invLength, Y*invLength, Z*invLength, W*invLength);
 			}
 		}
 			
@@ -309,11 +309,11 @@ namespace Common.Mathematics.LinearAlgebra {
 		/// </summary>
 		public void Normalize() 
 		{
-			double ae = 1.0 / Length;
-			X *= ae;
-			Y *= ae;
-			Z *= ae;
-			W *= ae;
+			double invLength = 1.0 / Length;
+			X *= invLength;
+			Y *= invLength;
+			Z *= invLength;
+			W *= invLength;
 		}
 
 
@@ -344,10 +344,10 @@ namespace Common.Mathematics.LinearAlgebra {
 			// are used and the final normalize restores unit length.
 			if (1 - d > 0.000001) { // SLERP!
 				double angle = SafeAcos(d);
-				double isina = 1.0 / Math.Sin(angle);
+				double invSinAngle = 1.0 / Math.Sin(angle);
 				// Example: angle = pi/2 and t = 0.5 give both factors sin(pi/4) = 0.7071.
-				factorA = Math.Sin((1.0-t) * angle) * isina;
-				factorB = Math.Sin((t) * angle) * isina;
+				factorA = Math.Sin((1.0-t) * angle) * invSinAngle;
+				factorB = Math.Sin((t) * angle) * invSinAngle;
 			} else { // lerp is good enough
 				factorA = 1.0-t;
 				factorB = t;

@@ -83,8 +83,8 @@ namespace Common.Mathematics.LinearAlgebra {
 			get {
 				// A zero quaternion gives 1/0 = infinity and 0 * infinity = NaN, so every
 				// component of the result is NaN.
-				float ae = 1.0f/Length;
-				return new FloatQuaternion(X*ae, Y*ae, Z*ae, W*ae);
+				float invLength = 1.0f/Length;
+				return new FloatQuaternion(X*invLength, Y*invLength, Z*invLength, W*invLength);
 			}
 		}
 			
@@ -306,11 +306,11 @@ namespace Common.Mathematics.LinearAlgebra {
 		/// </summary>
 		public void Normalize() 
 		{
-			float ae = 1.0f / Length;
-			X *= ae;
-			Y *= ae;
-			Z *= ae;
-			W *= ae;
+			float invLength = 1.0f / Length;
+			X *= invLength;
+			Y *= invLength;
+			Z *= invLength;
+			W *= invLength;
 		}
 
 
@@ -337,9 +337,9 @@ namespace Common.Mathematics.LinearAlgebra {
 			// final normalize restores unit length.
 			if (1 - d > 0.000001f) { // SLERP!
 				float angle = SafeAcos(d);
-				float isina = 1.0f / (float)Math.Sin(angle);
-				factorA = (float)Math.Sin((1.0f-t) * angle) * isina;
-				factorB = (float)Math.Sin((t) * angle) * isina;
+				float invSinAngle = 1.0f / (float)Math.Sin(angle);
+				factorA = (float)Math.Sin((1.0f-t) * angle) * invSinAngle;
+				factorB = (float)Math.Sin((t) * angle) * invSinAngle;
 			} else { // lerp is good enough
 				factorA = 1.0f-t;
 				factorB = t;
