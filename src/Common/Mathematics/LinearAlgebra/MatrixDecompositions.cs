@@ -85,30 +85,30 @@ namespace Common.Mathematics.LinearAlgebra
 
 		public static void ComputeSvd(Matrix3x32 a, out Matrix3x32 i, out Matrix3x32 e, out Matrix3x32 s)
 		{
-			Matrix3x32 ASTASSTAT = default(Matrix3x32);
+			Matrix3x32 aTimesATranspose = default(Matrix3x32);
 			// Rows are dotted with rows, so this is a times its transpose.
-			ASTASSTAT.M00 = a.M00*a.M00 + a.M01*a.M01 + a.M02*a.M02;
-			ASTASSTAT.M11 = a.M10*a.M10 + a.M11*a.M11 + a.M12*a.M12;
-			ASTASSTAT.M22 = a.M20*a.M20 + a.M21*a.M21 + a.M22*a.M22;
-			ASTASSTAT.M01 = a.M00*a.M10 + a.M01*a.M11 + a.M02*a.M12;
-			ASTASSTAT.M02 = a.M00*a.M20 + a.M01*a.M21 + a.M02*a.M22;
-			ASTASSTAT.M12 = a.M10*a.M20 + a.M11*a.M21 + a.M12*a.M22;
-			ASTASSTAT.M10 = ASTASSTAT.M01;
-			ASTASSTAT.M20 = ASTASSTAT.M02;
-			ASTASSTAT.M21 = ASTASSTAT.M12;
+			aTimesATranspose.M00 = a.M00*a.M00 + a.M01*a.M01 + a.M02*a.M02;
+			aTimesATranspose.M11 = a.M10*a.M10 + a.M11*a.M11 + a.M12*a.M12;
+			aTimesATranspose.M22 = a.M20*a.M20 + a.M21*a.M21 + a.M22*a.M22;
+			aTimesATranspose.M01 = a.M00*a.M10 + a.M01*a.M11 + a.M02*a.M12;
+			aTimesATranspose.M02 = a.M00*a.M20 + a.M01*a.M21 + a.M02*a.M22;
+			aTimesATranspose.M12 = a.M10*a.M20 + a.M11*a.M21 + a.M12*a.M22;
+			aTimesATranspose.M10 = aTimesATranspose.M01;
+			aTimesATranspose.M20 = aTimesATranspose.M02;
+			aTimesATranspose.M21 = aTimesATranspose.M12;
 
 			i = Matrix3x32.Identity;
 
-			Vector3d sigma_2;
+			Vector3d sigmaSquared;
 
-			JacobiEigen(ASTASSTAT, out e, out sigma_2);
+			JacobiEigen(aTimesATranspose, out e, out sigmaSquared);
 
 			s = default(Matrix3x32);
-			s.M00 = Math.Sqrt(Math.Max(0.0, sigma_2.x));
-			s.M11 = Math.Sqrt(Math.Max(0.0, sigma_2.y));
-			s.M22 = Math.Sqrt(Math.Max(0.0, sigma_2.z));
+			s.M00 = Math.Sqrt(Math.Max(0.0, sigmaSquared.x));
+			s.M11 = Math.Sqrt(Math.Max(0.0, sigmaSquared.y));
+			s.M22 = Math.Sqrt(Math.Max(0.0, sigmaSquared.z));
 			
-			double recipsigma_x = sigma_2.x;
+			double recipsigma_x = sigmaSquared.x;
 			if (recipsigma_x<=1e-15)
 			{
 				recipsigma_x = 0;
@@ -118,7 +118,7 @@ namespace Common.Mathematics.LinearAlgebra
 				recipsigma_x = 1 / s.M00;
 			}
 
-			double recipsigma_y = sigma_2.y;
+			double recipsigma_y = sigmaSquared.y;
 			if (recipsigma_y <= 1e-15)
 			{
 				recipsigma_y = 0;
@@ -128,7 +128,7 @@ namespace Common.Mathematics.LinearAlgebra
 				recipsigma_y = 1 / s.M11;
 			}
 
-			double recipsigma_z = sigma_2.z;
+			double recipsigma_z = sigmaSquared.z;
 			if (recipsigma_z <= 1e-15)
 			{
 				recipsigma_z = 0;
@@ -140,77 +140,77 @@ namespace Common.Mathematics.LinearAlgebra
 
 			// e * diag(1/sigma) * e^T, an inverse square root of a*a^T. Squared values at or below
 			// 1e-15 (sigma below about 3e-8) contribute nothing.
-			Matrix3x32 BTB = default(Matrix3x32);
-			BTB.M00 = recipsigma_x * e.M00 * e.M00 + recipsigma_y * e.M01 * e.M01 + recipsigma_z * e.M02 * e.M02;
-			BTB.M11 = recipsigma_x * e.M10 * e.M10 + recipsigma_y * e.M11 * e.M11 + recipsigma_z * e.M12 * e.M12;
-			BTB.M22 = recipsigma_x * e.M20 * e.M20 + recipsigma_y * e.M21 * e.M21 + recipsigma_z * e.M22 * e.M22;
-			BTB.M01 = recipsigma_x * e.M00 * e.M10 + recipsigma_y * e.M01 * e.M11 + recipsigma_z * e.M02 * e.M12;
-			BTB.M02 = recipsigma_x * e.M00 * e.M20 + recipsigma_y * e.M01 * e.M21 + recipsigma_z * e.M02 * e.M22;
-			BTB.M12 = recipsigma_x * e.M10 * e.M20 + recipsigma_y * e.M11 * e.M21 + recipsigma_z * e.M12 * e.M22;
-			BTB.M10 = BTB.M01;
-			BTB.M20 = BTB.M02;
-			BTB.M21 = BTB.M12;
+			Matrix3x32 inverseSqrt = default(Matrix3x32);
+			inverseSqrt.M00 = recipsigma_x * e.M00 * e.M00 + recipsigma_y * e.M01 * e.M01 + recipsigma_z * e.M02 * e.M02;
+			inverseSqrt.M11 = recipsigma_x * e.M10 * e.M10 + recipsigma_y * e.M11 * e.M11 + recipsigma_z * e.M12 * e.M12;
+			inverseSqrt.M22 = recipsigma_x * e.M20 * e.M20 + recipsigma_y * e.M21 * e.M21 + recipsigma_z * e.M22 * e.M22;
+			inverseSqrt.M01 = recipsigma_x * e.M00 * e.M10 + recipsigma_y * e.M01 * e.M11 + recipsigma_z * e.M02 * e.M12;
+			inverseSqrt.M02 = recipsigma_x * e.M00 * e.M20 + recipsigma_y * e.M01 * e.M21 + recipsigma_z * e.M02 * e.M22;
+			inverseSqrt.M12 = recipsigma_x * e.M10 * e.M20 + recipsigma_y * e.M11 * e.M21 + recipsigma_z * e.M12 * e.M22;
+			inverseSqrt.M10 = inverseSqrt.M01;
+			inverseSqrt.M20 = inverseSqrt.M02;
+			inverseSqrt.M21 = inverseSqrt.M12;
 
-			i = Matrix3x32.Multiply(BTB, a);
+			i = Matrix3x32.Multiply(inverseSqrt, a);
 
-			Vector3d clmn0 = i.GetColumn(0);
-			Vector3d clmn1 = i.GetColumn(1);
-			Vector3d clmn2 = i.GetColumn(2);
+			Vector3d column0 = i.GetColumn(0);
+			Vector3d column1 = i.GetColumn(1);
+			Vector3d column2 = i.GetColumn(2);
 
-			if (clmn0.SqrMagnitude < 1e-15)
+			if (column0.SqrMagnitude < 1e-15)
 			{
-				clmn0 = clmn1.Cross(clmn2);
+				column0 = column1.Cross(column2);
 			}
-			else if (clmn1.SqrMagnitude < 1e-15)
+			else if (column1.SqrMagnitude < 1e-15)
 			{
-				clmn1 = clmn2.Cross(clmn0);
+				column1 = column2.Cross(column0);
 			}
 			else
 			{
-				clmn2 = clmn0.Cross(clmn1);
+				column2 = column0.Cross(column1);
 			}
 
-			i.SetColumn(0, clmn0);
-			i.SetColumn(1, clmn1);
-			i.SetColumn(2, clmn2);
+			i.SetColumn(0, column0);
+			i.SetColumn(1, column1);
+			i.SetColumn(2, column2);
 		}
 
 		public static double MaxColumnSumNorm(Matrix3x32 a)
 		{
-			double op0 = Math.Abs(a.M00) + Math.Abs(a.M10) + Math.Abs(a.M20);
-			double op1 = Math.Abs(a.M01) + Math.Abs(a.M11) + Math.Abs(a.M21);
-			double op2 = Math.Abs(a.M02) + Math.Abs(a.M12) + Math.Abs(a.M22);
+			double column0Sum = Math.Abs(a.M00) + Math.Abs(a.M10) + Math.Abs(a.M20);
+			double column1Sum = Math.Abs(a.M01) + Math.Abs(a.M11) + Math.Abs(a.M21);
+			double column2Sum = Math.Abs(a.M02) + Math.Abs(a.M12) + Math.Abs(a.M22);
 
-			double op = op0;
-			if (op1>op)
+			double norm = column0Sum;
+			if (column1Sum>norm)
 			{
-				op = op1;
+				norm = column1Sum;
 			}
-			if (op2 > op)
+			if (column2Sum > norm)
 			{
-				op = op2;
+				norm = column2Sum;
 			}
 
-			return op;
+			return norm;
 		}
 
 		public static double MaxRowSumNorm(Matrix3x32 a)
 		{
-			double op0 = Math.Abs(a.M00) + Math.Abs(a.M01) + Math.Abs(a.M02);
-			double op1 = Math.Abs(a.M10) + Math.Abs(a.M11) + Math.Abs(a.M12);
-			double op2 = Math.Abs(a.M20) + Math.Abs(a.M21) + Math.Abs(a.M22);
+			double row0Sum = Math.Abs(a.M00) + Math.Abs(a.M01) + Math.Abs(a.M02);
+			double row1Sum = Math.Abs(a.M10) + Math.Abs(a.M11) + Math.Abs(a.M12);
+			double row2Sum = Math.Abs(a.M20) + Math.Abs(a.M21) + Math.Abs(a.M22);
 
-			double op = op0;
-			if (op1 > op)
+			double norm = row0Sum;
+			if (row1Sum > norm)
 			{
-				op = op1;
+				norm = row1Sum;
 			}
-			if (op2 > op)
+			if (row2Sum > norm)
 			{
-				op = op2;
+				norm = row2Sum;
 			}
 
-			return op;
+			return norm;
 		}
 
 		public static void ComputePolarDecomposition(Matrix3x32 a, double epsilon, out Matrix3x32 ret)
@@ -273,15 +273,15 @@ namespace Common.Mathematics.LinearAlgebra
 				// fourth root of (inverse norms / A norms).
 				double gamma = Math.Sqrt(Math.Sqrt(B1 * B_1 / (A1 * A_1)) / Math.Abs(det));
 
-				double A2 = gamma * 0.5;
-				double A3 = 0.5 / (gamma * det);
+				double weightA = gamma * 0.5;
+				double weightB = 0.5 / (gamma * det);
 
 				for (int i = 0;i<3 ;i++)
 				{
 					for (int j = 0; j < 3; j++)
 					{
 						Ek[i, j] = A[i, j];
-						A[i, j] = A2 * A[i, j] + A3 * B[i, j];
+						A[i, j] = weightA * A[i, j] + weightB * B[i, j];
 						Ek[i, j] -= A[i, j];
 					}
 				}
@@ -295,13 +295,13 @@ namespace Common.Mathematics.LinearAlgebra
 			ret = A.Transpose;
 		}
 
-		public static void ComputeSignedSvd(Matrix3x32 TInput, out Vector3d Diagnolization, out Matrix3x32 ItransfromTrans, out Matrix3x32 xtransform)
+		public static void ComputeSignedSvd(Matrix3x32 TInput, out Vector3d singularValues, out Matrix3x32 u, out Matrix3x32 vTransposed)
 		{
-			Vector3d um0;
+			Vector3d eigenvalues;
 			Matrix3x32 L;
-			JacobiEigen(Matrix3x32.Multiply(TInput.Transpose, TInput), out L, out um0);
+			JacobiEigen(Matrix3x32.Multiply(TInput.Transpose, TInput), out L, out eigenvalues);
 
-			int infinalized;
+			int column;
 			int zeroCount;
 
 			// Flip the eigenvector with the smallest eigenvalue so L has positive determinant.
@@ -309,49 +309,49 @@ namespace Common.Mathematics.LinearAlgebra
 			{
 				double minv = double.PositiveInfinity;
 
-				infinalized = 0;
+				column = 0;
 				for (int i = 0; i < 3; i++)
 				{
-					if (um0[i] < minv)
+					if (eigenvalues[i] < minv)
 					{
-						infinalized = i;
-						minv = um0[i];
+						column = i;
+						minv = eigenvalues[i];
 					}
 				}
 
-				L[0, infinalized] = -L[0, infinalized];
-				L[1, infinalized] = -L[1, infinalized];
-				L[2, infinalized] = -L[2, infinalized];
+				L[0, column] = -L[0, column];
+				L[1, column] = -L[1, column];
+				L[2, column] = -L[2, column];
 			}
 
 			// Rounding can make eigenvalues of T^T T slightly negative, and Sqrt would then return
 			// NaN.
-			if (um0.x < 0)
+			if (eigenvalues.x < 0)
 			{
-				um0.x = 0;
+				eigenvalues.x = 0;
 			}
-			if (um0.y < 0)
+			if (eigenvalues.y < 0)
 			{
-				um0.y = 0;
+				eigenvalues.y = 0;
 			}
-			if (um0.z < 0)
+			if (eigenvalues.z < 0)
 			{
-				um0.z = 0;
+				eigenvalues.z = 0;
 			}
 
-			Diagnolization.x = Math.Sqrt(um0.x);
-			Diagnolization.y = Math.Sqrt(um0.y);
-			Diagnolization.z = Math.Sqrt(um0.z);
+			singularValues.x = Math.Sqrt(eigenvalues.x);
+			singularValues.y = Math.Sqrt(eigenvalues.y);
+			singularValues.z = Math.Sqrt(eigenvalues.z);
 
-			xtransform = L.Transpose;
+			vTransposed = L.Transpose;
 
 			zeroCount = 0;
-			infinalized = 0;
+			column = 0;
 			for (int i = 0; i < 3; i++)
 			{
-				if (Math.Abs(Diagnolization[i]) < 0.0001)
+				if (Math.Abs(singularValues[i]) < 0.0001)
 				{
-					infinalized = i;
+					column = i;
 					zeroCount++;
 				}
 			}
@@ -360,75 +360,75 @@ namespace Common.Mathematics.LinearAlgebra
 			{
 				if (zeroCount > 1)
 				{
-					ItransfromTrans = Matrix3x32.Identity;
+					u = Matrix3x32.Identity;
 				}
 				else
 				{
-					ItransfromTrans = Matrix3x32.Multiply(TInput, L);
+					u = Matrix3x32.Multiply(TInput, L);
 					for (int j = 0; j < 3; j++)
 					{
-						if (j!= infinalized)
+						if (j!= column)
 						{
 							for (int i = 0; i < 3; i++)
 							{
-								ItransfromTrans[i, j] *= (1 / Diagnolization[j]);
+								u[i, j] *= (1 / singularValues[j]);
 							}
 						}
 					}
-					Vector3d[] omg = new Vector3d[2];
-					int mn = 0;
+					Vector3d[] otherColumns = new Vector3d[2];
+					int otherCount = 0;
 
 					for (int i = 0; i < 3; i++)
 					{
-						if (i != infinalized)
+						if (i != column)
 						{
-							omg[mn++] = new Vector3d(ItransfromTrans[0, i], ItransfromTrans[1, i], ItransfromTrans[2, i]);
+							otherColumns[otherCount++] = new Vector3d(u[0, i], u[1, i], u[2, i]);
 						}
 					}
 
 					// The cross product is not oriented. The determinant check below fixes the
 					// handedness.
-					Vector3d mg = (omg[0].Cross(omg[1]));
-					mg.Normalize();
-					ItransfromTrans[0, infinalized] = mg[0];
-					ItransfromTrans[1, infinalized] = mg[1];
-					ItransfromTrans[2, infinalized] = mg[2];
+					Vector3d normal = (otherColumns[0].Cross(otherColumns[1]));
+					normal.Normalize();
+					u[0, column] = normal[0];
+					u[1, column] = normal[1];
+					u[2, column] = normal[2];
 				}
 			}
 			else
 			{
-				Vector3d frv = new Vector3d(1 / Diagnolization.x, 1 / Diagnolization.y, 1 / Diagnolization.z);
-				ItransfromTrans = Matrix3x32.Multiply(TInput, L);
+				Vector3d inverseSingularValues = new Vector3d(1 / singularValues.x, 1 / singularValues.y, 1 / singularValues.z);
+				u = Matrix3x32.Multiply(TInput, L);
 				for (int j = 0; j < 3; j++)
 				{
 					for (int i = 0; i < 3; i++)
 					{
-						ItransfromTrans[i, j] *= frv[j];
+						u[i, j] *= inverseSingularValues[j];
 					}
 				}
 			}
 
-			// The reflection is moved into the smallest singular value, so ItransfromTrans stays a
-			// rotation while ItransfromTrans * diag * xtransform is unchanged.
-			if (ItransfromTrans.Determinant < 0)
+			// The reflection is moved into the smallest singular value, so u stays a
+			// rotation while u * diag * vTransposed is unchanged.
+			if (u.Determinant < 0)
 			{
 				double minv = double.PositiveInfinity;
 
-				infinalized = 0;
+				column = 0;
 				for (int i = 0; i < 3; i++)
 				{
-					if (Diagnolization[i] < minv)
+					if (singularValues[i] < minv)
 					{
-						infinalized = i;
-						minv = Diagnolization[i];
+						column = i;
+						minv = singularValues[i];
 					}
 				}
 
-				Diagnolization[infinalized] = - Diagnolization[infinalized];
+				singularValues[column] = - singularValues[column];
 
-				ItransfromTrans[0, infinalized] = -ItransfromTrans[0, infinalized];
-				ItransfromTrans[1, infinalized] = -ItransfromTrans[1, infinalized];
-				ItransfromTrans[2, infinalized] = -ItransfromTrans[2, infinalized];
+				u[0, column] = -u[0, column];
+				u[1, column] = -u[1, column];
+				u[2, column] = -u[2, column];
 			}
 		}
 	}
