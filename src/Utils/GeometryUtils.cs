@@ -31,12 +31,11 @@ namespace Utils
 
         public static Vector3 VectorAnglesDegrees(Vector3 vector)
         {
-            // 57.29578 equals Mathf.Rad2Deg. Each component is the angle of the vector projected
-            // onto one plane, from -180 to 180. A zero vector gives 0 for all three because
-            // Atan2(0, 0) is 0.
-            float x = Mathf.Atan2(vector.z, vector.y) * 57.29578f; // 1 rad = 57.29578 deg
-            float y = Mathf.Atan2(vector.z, vector.x) * 57.29578f;
-            float z = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
+            // Each component is the angle of the vector projected onto one plane, from -180 to
+            // 180. A zero vector gives 0 for all three because Atan2(0, 0) is 0.
+            float x = Mathf.Atan2(vector.z, vector.y) * Mathf.Rad2Deg;
+            float y = Mathf.Atan2(vector.z, vector.x) * Mathf.Rad2Deg;
+            float z = Mathf.Atan2(vector.y, vector.x) * Mathf.Rad2Deg;
 
             return new Vector3(x, y, z);
         }

@@ -616,8 +616,8 @@ namespace Common.Mathematics.LinearAlgebra
         /// </summary>
         public static Matrix3x3 CreateRotationX(double degrees)
         {
-            float cos = (float)Math.Cos(degrees * 3.1415926535897931 / 180.0);
-            float sin = (float)Math.Sin(degrees * 3.1415926535897931 / 180.0);
+            float cos = (float)Math.Cos(degrees * Math.PI / 180.0);
+            float sin = (float)Math.Sin(degrees * Math.PI / 180.0);
             return new Matrix3x3(1f, 0f, 0f, 0f, cos, -sin, 0f, sin, cos);
         }
         /// <summary>
@@ -625,8 +625,8 @@ namespace Common.Mathematics.LinearAlgebra
         /// </summary>
         public static Matrix3x3 CreateRotationY(double degrees)
         {
-            float cos = (float)Math.Cos(degrees * 3.1415926535897931 / 180.0);
-            float sin = (float)Math.Sin(degrees * 3.1415926535897931 / 180.0);
+            float cos = (float)Math.Cos(degrees * Math.PI / 180.0);
+            float sin = (float)Math.Sin(degrees * Math.PI / 180.0);
             return new Matrix3x3(cos, 0f, sin, 0f, 1f, 0f, -sin, 0f, cos);
         }
         /// <summary>
@@ -635,8 +635,8 @@ namespace Common.Mathematics.LinearAlgebra
         /// </summary>
         public static Matrix3x3 CreateRotationZ(double degrees)
         {
-            float cos = (float)Math.Cos(degrees * 3.1415926535897931 / 180.0);
-            float sin = (float)Math.Sin(degrees * 3.1415926535897931 / 180.0);
+            float cos = (float)Math.Cos(degrees * Math.PI / 180.0);
+            float sin = (float)Math.Sin(degrees * Math.PI / 180.0);
             return new Matrix3x3(cos, -sin, 0f, sin, cos, 0f, 0f, 0f, 1f);
         }
         public static Matrix3x3 CreateFromRotationVector(Vector32 eulerDegrees)
