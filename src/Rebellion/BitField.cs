@@ -19,10 +19,10 @@ namespace Rebellion
         public ulong[] Blocks { get; protected set; }
 
         /// <summary>
-        /// Width is size blocks. With enable, only bit nn is set: nn 70 lands in block 1, bit 6. nn
-        /// must be below size*64.
+        /// Width is size blocks. With enable, only bit bitIndex is set: bitIndex 70 lands in block
+        /// 1, bit 6. bitIndex must be below size*64.
         /// </summary>
-        public BitField(int size, int nn, bool enable)
+        public BitField(int size, int bitIndex, bool enable)
         {
             BitCount = size * BitsPerBlock;
             BlockCount = size;
@@ -32,11 +32,11 @@ namespace Rebellion
             {
                 Blocks[j] = 0UL;
             }
-            // 设置任意第 nn 位
+            // 设置任意第 bitIndex 位
             if (enable)
             {
-                int i = nn / BitsPerBlock;
-                int b = nn % BitsPerBlock;
+                int i = bitIndex / BitsPerBlock;
+                int b = bitIndex % BitsPerBlock;
                 Blocks[i] = (1UL << b);
             }
         }
@@ -97,12 +97,12 @@ namespace Rebellion
         /// </summary>
         public override int GetHashCode()
         {
-            int gc = 0;
+            int hash = 0;
             for (int j = 0; j < BlockCount; j++)
             {
-                gc = gc ^ Blocks[j].GetHashCode();
+                hash = hash ^ Blocks[j].GetHashCode();
             }
-            return gc;
+            return hash;
         }
 
         /// <summary>
@@ -114,19 +114,19 @@ namespace Rebellion
             string s = "";
             for (int j = BlockCount - 1; j > -1; j--)
             {
-                var f = Blocks[j];
+                var block = Blocks[j];
                 for (int i = BitsPerBlock - 1; i > -1; i--)
                 {
-                    s += ((f >> i) & 1UL) == 0UL ? '0' : '1';
+                    s += ((block >> i) & 1UL) == 0UL ? '0' : '1';
                 }
             }
             return s;
         }
 
-        private bool GetValue(int nn)
+        private bool GetValue(int bitIndex)
         {
-            int i = nn / BitsPerBlock;
-            int b = nn % BitsPerBlock;
+            int i = bitIndex / BitsPerBlock;
+            int b = bitIndex % BitsPerBlock;
             // Bit 63 becomes the sign bit of the long, which still compares nonzero.
             return (((long)Blocks[i] & (1L << b)) != 0L);
         }
@@ -188,31 +188,31 @@ namespace Rebellion
         /// </summary>
         public static void LogFlagExamples()
         {
-            BitField js2 = new BitField(1UL, 4UL);
-            BitField js3 = new BitField(1UL, 2UL);
-            var and = js2 & js3;
-            var or = js2 | js3;
-            var xor = js2 ^ js3;
-            var not = ~js2;
-            var ls5 = js2 << 1;
-            var rs5 = js2 >> 1;
-            var lsex5 = js2 << 64;
-            var rsex5 = js2 >> 64;
-            var ls6 = js2 << 80;
-            var rs6 = js2 >> 80;
+            BitField flagsA = new BitField(1UL, 4UL);
+            BitField flagsB = new BitField(1UL, 2UL);
+            var and = flagsA & flagsB;
+            var or = flagsA | flagsB;
+            var xor = flagsA ^ flagsB;
+            var not = ~flagsA;
+            var shiftedLeft1 = flagsA << 1;
+            var shiftedRight1 = flagsA >> 1;
+            var shiftedLeft64 = flagsA << 64;
+            var shiftedRight64 = flagsA >> 64;
+            var shiftedLeft80 = flagsA << 80;
+            var shiftedRight80 = flagsA >> 80;
 
-            Debug.Log("flagsex1: " + js2.ToString());
-            Debug.Log("flagsex2: " + js3.ToString());
+            Debug.Log("flagsex1: " + flagsA.ToString());
+            Debug.Log("flagsex2: " + flagsB.ToString());
             Debug.Log("flagsex3: " + and.ToString());
             Debug.Log("flagsex4: " + or.ToString());
             Debug.Log("flagsex5: " + xor.ToString());
             Debug.Log("flagsex6: " + not.ToString());
-            Debug.Log("flagsex7: " + ls5.ToString());
-            Debug.Log("flagsex8: " + rs5.ToString());
-            Debug.Log("flagsex9: " + lsex5.ToString());
-            Debug.Log("flagsex10: " + rsex5.ToString());
-            Debug.Log("flagsex11: " + ls6.ToString());
-            Debug.Log("flagsex12: " + rs6.ToString());
+            Debug.Log("flagsex7: " + shiftedLeft1.ToString());
+            Debug.Log("flagsex8: " + shiftedRight1.ToString());
+            Debug.Log("flagsex9: " + shiftedLeft64.ToString());
+            Debug.Log("flagsex10: " + shiftedRight64.ToString());
+            Debug.Log("flagsex11: " + shiftedLeft80.ToString());
+            Debug.Log("flagsex12: " + shiftedRight80.ToString());
         }
     }
 
@@ -225,50 +225,50 @@ namespace Rebellion
 
         public static T And(T x, T y)
         {
-            ulong[] temp = new ulong[x.BlockCount];
+            ulong[] blocks = new ulong[x.BlockCount];
             for (int i = 0; i < x.BlockCount; i++)
             {
-                temp[i] = x.Blocks[i] & y.Blocks[i];
+                blocks[i] = x.Blocks[i] & y.Blocks[i];
             }
-            T bs = new T();
-            bs.SetBlocks(temp);
-            return bs;
+            T result = new T();
+            result.SetBlocks(blocks);
+            return result;
         }
 
         public static T Or(T x, T y)
         {
-            ulong[] temp = new ulong[x.BlockCount];
+            ulong[] blocks = new ulong[x.BlockCount];
             for (int i = 0; i < x.BlockCount; i++)
             {
-                temp[i] = x.Blocks[i] | y.Blocks[i];
+                blocks[i] = x.Blocks[i] | y.Blocks[i];
             }
-            T bs = new T();
-            bs.SetBlocks(temp);
-            return bs;
+            T result = new T();
+            result.SetBlocks(blocks);
+            return result;
         }
 
         public static T Xor(T x, T y)
         {
-            ulong[] temp = new ulong[x.BlockCount];
+            ulong[] blocks = new ulong[x.BlockCount];
             for (int i = 0; i < x.BlockCount; i++)
             {
-                temp[i] = x.Blocks[i] ^ y.Blocks[i];
+                blocks[i] = x.Blocks[i] ^ y.Blocks[i];
             }
-            T bs = new T();
-            bs.SetBlocks(temp);
-            return bs;
+            T result = new T();
+            result.SetBlocks(blocks);
+            return result;
         }
 
         public static T Not(T x)
         {
-            ulong[] temp = new ulong[x.BlockCount];
+            ulong[] blocks = new ulong[x.BlockCount];
             for (int i = 0; i < x.BlockCount; i++)
             {
-                temp[i] = ~x.Blocks[i];
+                blocks[i] = ~x.Blocks[i];
             }
-            T bs = new T();
-            bs.SetBlocks(temp);
-            return bs;
+            T result = new T();
+            result.SetBlocks(blocks);
+            return result;
         }
 
         /// <summary>
@@ -281,37 +281,37 @@ namespace Rebellion
             int j = n % BitField.BitsPerBlock;  // 小数部分
             int k = x.BlockCount - 1;
 
-            ulong[] temp = new ulong[x.BlockCount];
+            ulong[] blocks = new ulong[x.BlockCount];
             if (i > 0) // 整数位大于0
             {
                 // 整数部分先移动(向右)
                 for (int a = i - 1, b = k; b > a; b--)
                 {
-                    temp[b] = x.Blocks[b - i];
+                    blocks[b] = x.Blocks[b - i];
                 }
                 // 整数部分前置0
                 for (int a = 0; a < i; a++)
                 {
-                    temp[a] = 0UL;
+                    blocks[a] = 0UL;
                 }
             }
             else // 整数位等于0
             {
-                Array.Copy(x.Blocks, temp, x.BlockCount);
+                Array.Copy(x.Blocks, blocks, x.BlockCount);
             }
             // 小数部分(有溢出风险)
             for (int a = k; a > 0; a--)
             {
-                // Runs from the top block down so temp[a-1] is read before it is shifted itself.
+                // Runs from the top block down so blocks[a-1] is read before it is shifted itself.
                 // The j == 0 guard is needed because C# masks a ulong shift count to 6 bits, so >>
                 // 64 would return the block unchanged instead of 0.
-                temp[a] = (temp[a] << j) | (j == 0 ? 0UL : temp[a - 1] >> (BitField.BitsPerBlock - j));
+                blocks[a] = (blocks[a] << j) | (j == 0 ? 0UL : blocks[a - 1] >> (BitField.BitsPerBlock - j));
             }
-            temp[0] = (temp[0] << j);
+            blocks[0] = (blocks[0] << j);
 
-            T bs = new T();
-            bs.SetBlocks(temp);
-            return bs;
+            T result = new T();
+            result.SetBlocks(blocks);
+            return result;
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace Rebellion
             int i = n / BitField.BitsPerBlock;  // 整数部分
             int j = n % BitField.BitsPerBlock;  // 小数部分
 
-            ulong[] temp = new ulong[x.BlockCount];
+            ulong[] blocks = new ulong[x.BlockCount];
             int k = x.BlockCount - 1;
             if (i > 0) // 有整数位
             {
@@ -331,30 +331,30 @@ namespace Rebellion
                 int kk = x.BlockCount - i;
                 for (int a = 0; a < kk; a++)
                 {
-                    temp[a] = x.Blocks[a + i];
+                    blocks[a] = x.Blocks[a + i];
                 }
                 // 整数部分后置0
                 for (int a = kk; a < x.BlockCount; a++)
                 {
-                    temp[a] = 0UL;
+                    blocks[a] = 0UL;
                 }
             }
             else  // 整数位等于0
             {
-                Array.Copy(x.Blocks, temp, x.BlockCount);
+                Array.Copy(x.Blocks, blocks, x.BlockCount);
             }
             // 小数部分(无溢出风险)
             for (int a = 0; a < k; a++)
             {
-                // Runs from the bottom up so temp[a+1] is still unshifted when read. The j == 0
+                // Runs from the bottom up so blocks[a+1] is still unshifted when read. The j == 0
                 // guard avoids << 64, which C# treats as << 0.
-                temp[a] = (temp[a] >> j) | (j == 0 ? 0UL : temp[a + 1] << (BitField.BitsPerBlock - j));
+                blocks[a] = (blocks[a] >> j) | (j == 0 ? 0UL : blocks[a + 1] << (BitField.BitsPerBlock - j));
             }
-            temp[k] = (temp[k] >> j);
+            blocks[k] = (blocks[k] >> j);
 
-            T bs = new T();
-            bs.SetBlocks(temp);
-            return bs;
+            T result = new T();
+            result.SetBlocks(blocks);
+            return result;
         }
     }
 

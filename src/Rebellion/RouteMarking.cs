@@ -28,22 +28,22 @@ namespace Rebellion
     /// </summary>
     public void Init()
     {
-      var component0 = LeftMark.GetComponent<Pickable>();
-      component0.EnterRangeEvent += OnEnterLeftMark;
-      component0.ExitRangeEvent += OnExitMark;
-      component0.ActivePick(false);
-      var component1 = RightMark.GetComponent<Pickable>();
-      component1.EnterRangeEvent += OnEnterRightMark;
-      component1.ExitRangeEvent += OnExitMark;
-      component1.ActivePick(false);
-      var component2 = TopMark.GetComponent<Pickable>();
-      component2.EnterRangeEvent += OnEnterTopMark;
-      component2.ExitRangeEvent += OnExitMark;
-      component2.ActivePick(false);
-      var component3 = BottomMark.GetComponent<Pickable>();
-      component3.EnterRangeEvent += OnEnterBottomMark;
-      component3.ExitRangeEvent += OnExitMark;
-      component3.ActivePick(false);
+      var leftPickable = LeftMark.GetComponent<Pickable>();
+      leftPickable.EnterRangeEvent += OnEnterLeftMark;
+      leftPickable.ExitRangeEvent += OnExitMark;
+      leftPickable.ActivePick(false);
+      var rightPickable = RightMark.GetComponent<Pickable>();
+      rightPickable.EnterRangeEvent += OnEnterRightMark;
+      rightPickable.ExitRangeEvent += OnExitMark;
+      rightPickable.ActivePick(false);
+      var topPickable = TopMark.GetComponent<Pickable>();
+      topPickable.EnterRangeEvent += OnEnterTopMark;
+      topPickable.ExitRangeEvent += OnExitMark;
+      topPickable.ActivePick(false);
+      var bottomPickable = BottomMark.GetComponent<Pickable>();
+      bottomPickable.EnterRangeEvent += OnEnterBottomMark;
+      bottomPickable.ExitRangeEvent += OnExitMark;
+      bottomPickable.ActivePick(false);
     }
 
     /// <summary>
