@@ -763,27 +763,27 @@ namespace Rebellion
 			for (int i = 0; i < Maps.RoomCount; i++)
 			{
 				var rect = Maps.GetRoom(i).WorldBounds;
-				Vector2 v1 = rect.min + mapOffset;
-				Vector2 v2 = rect.max - mapOffset;
+				Vector2 minCenter = rect.min + mapOffset;
+				Vector2 maxCenter = rect.max - mapOffset;
 
-				if (v1.x < minx)
+				if (minCenter.x < minx)
 				{
-					minx = v1.x;
+					minx = minCenter.x;
 				}
 
-				if (v1.y < miny)
+				if (minCenter.y < miny)
 				{
-					miny = v1.y;
+					miny = minCenter.y;
 				}
 
-				if (v2.x > maxx)
+				if (maxCenter.x > maxx)
 				{
-					maxx = v2.x;
+					maxx = maxCenter.x;
 				}
 
-				if (v2.y > maxy)
+				if (maxCenter.y > maxy)
 				{
-					maxy = v2.y;
+					maxy = maxCenter.y;
 				}
 			}
 

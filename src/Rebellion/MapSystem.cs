@@ -229,31 +229,31 @@ public partial class MapSystem : MonoBehaviour {
     var promises = new List<IPromise2>();
 
     state.map = Maps.CurrentRoom;
-    var cp = state.map;
+    var room = state.map;
 
     for (int i = (int)Direction2.Left; i != (int)Direction2.End; ++i)
     {
-      var g = cp.GetDoor((Direction2)i);
-      if (Maps.IsValidRoomIndex(g.SourceMapId) && Maps.GetRoom(g.SourceMapId).IsEntryAllowed())
+      var exit = room.GetDoor((Direction2)i);
+      if (Maps.IsValidRoomIndex(exit.SourceMapId) && Maps.GetRoom(exit.SourceMapId).IsEntryAllowed())
       {
         // Pass rooms have no doors of their own to open, but the neighbour's door on the far side
         // is still handled.
-        if (cp.Kind != MapCellType.Hori_Pass && cp.Kind != MapCellType.Vert_Pass)
+        if (room.Kind != MapCellType.Hori_Pass && room.Kind != MapCellType.Vert_Pass)
         {
-          if (g.Door && !g.Door.IsOpen)
+          if (exit.Door && !exit.Door.IsOpen)
           {
-            promises.Add(g.Door.OpenTheDoor());
+            promises.Add(exit.Door.OpenTheDoor());
           }
         }
 
-        var map2 = Maps.GetRoom(g.SourceMapId);
+        var neighbour = Maps.GetRoom(exit.SourceMapId);
         // 如果传送门那边的传送门状态还是关闭状态，也同时打开
-        if (map2.Kind != MapCellType.Hori_Pass && map2.Kind != MapCellType.Vert_Pass)
+        if (neighbour.Kind != MapCellType.Hori_Pass && neighbour.Kind != MapCellType.Vert_Pass)
         {
-          var g2 = map2.GetDoor(ExitPoint.Opposite((Direction2)i));
-          if (g2.Door && !g2.Door.IsOpen)
+          var neighbourExit = neighbour.GetDoor(ExitPoint.Opposite((Direction2)i));
+          if (neighbourExit.Door && !neighbourExit.Door.IsOpen)
           {
-            g2.Door.OpenTheDoor();
+            neighbourExit.Door.OpenTheDoor();
           }
         }
       }
