@@ -97,11 +97,11 @@ namespace Rebellion
 				return HitResult.Bounce;
 			}
 
-			var position1 = GetContactPoint(collider2D);
-			DispatchAbilityHit(collider2D, HitEffectKind.DirectionBlock, position1);
+			var contactPoint = GetContactPoint(collider2D);
+			DispatchAbilityHit(collider2D, HitEffectKind.DirectionBlock, contactPoint);
 			if(explosion)
 			{
-				explosion.HitObject(position1);
+				explosion.HitObject(contactPoint);
 			}
             // collisionCmp is read only when a BulletDieCmp exists.
             if(hasDie && collisionCmp.DieOnCollision)

@@ -33,9 +33,9 @@ namespace Rebellion
         {
             // The Vector2 conversion drops z, so the shadow is placed at z 0, BulletHeight below
             // the bullet.
-            Vector2 v2 = Bullet.transform.position;
-            v2.y -= _BulletHeight;
-            transform.position = v2;
+            Vector2 shadowPosition = Bullet.transform.position;
+            shadowPosition.y -= _BulletHeight;
+            transform.position = shadowPosition;
             if (followRotation)
             {
                 transform.rotation = Bullet.transform.rotation;

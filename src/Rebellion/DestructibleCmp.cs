@@ -14,10 +14,10 @@ namespace Rebellion
         /// </summary>
         public override void SetUnit(int UnitID, UnitKind Team)
         {
-            var data0 = new Unit2(UnitID, Type, Team);
-            data0.AddComponent(new Health2(Health));
+            var unit = new Unit2(UnitID, Type, Team);
+            unit.AddComponent(new Health2(Health));
 
-            controller.Init(data0);
+            controller.Init(unit);
             AddAbilities();
         }
 

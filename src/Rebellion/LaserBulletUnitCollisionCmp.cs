@@ -73,14 +73,14 @@ namespace Rebellion
                 bool hasNearTarget = false;
                 for (var i = 0; i < count; i++)
                 {
-                    var t = OverlapBuffer[i];
-                    var unit = t.GetComponentInParent<UnitController>();
+                    var candidate = OverlapBuffer[i];
+                    var unit = candidate.GetComponentInParent<UnitController>();
                     if (unit != null
                         && Collision.Filter(unit.Data)
                         && !DamagedUnits.HasUnit(unit.Data))
                     {
-                        var pos2 = (Vector2)t.transform.position + t.offset;
-                        var toTarget = pos2 - hitPoint;
+                        var targetCenter = (Vector2)candidate.transform.position + candidate.offset;
+                        var toTarget = targetCenter - hitPoint;
                         var distance = toTarget.magnitude;
 
                         // Skips candidates that have a BulletObjectLayer collider in the way.

@@ -175,13 +175,13 @@ namespace Rebellion
                 else
                 {
                     //没路可走 那就沿着直线前进
-                    var p1 = bodyPoints[0];
+                    var head = bodyPoints[0];
                     // Needs at least one body node to know which way is straight ahead.
-                    var p2 = bodyPoints[1];
+                    var neck = bodyPoints[1];
 
                     // Continues the head-minus-neck direction. With head (5,3) and neck (4,3),
                     // next is (6,3).
-                    next = new Algorithms.Point2D(p1.X + p1.X - p2.X, p1.Y + p1.Y - p2.Y);
+                    next = new Algorithms.Point2D(head.X + head.X - neck.X, head.Y + head.Y - neck.Y);
                 }
 
 

@@ -135,13 +135,13 @@ namespace Rebellion
             // Treats impulse.z as the vertical launch speed: time is the up-and-down flight time
             // and length is the horizontal range. Example: impulse (3,0,5), mass 1 and gravity 10
             // give time 1, length 3 and a rope of 3.5.
-            Vector3 v = impulse / endRigi.mass;
+            Vector3 velocity = impulse / endRigi.mass;
             float gravity = Physics.gravity.magnitude;
-            float time = 2f * Mathf.Abs(v.z / gravity);
-            Vector3 v2 = v;
-            v2.z = 0;
+            float time = 2f * Mathf.Abs(velocity.z / gravity);
+            Vector3 horizontalVelocity = velocity;
+            horizontalVelocity.z = 0;
 
-            float length = v2.magnitude * time;
+            float length = horizontalVelocity.magnitude * time;
 
             ropeBody.Length = length + 0.5f;
 

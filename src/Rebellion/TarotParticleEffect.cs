@@ -53,8 +53,8 @@ namespace Rebellion
         /// </summary>
         public void SetSpreadDirect(Vector3 spreadDirect)
         {
-            var temp_ = spreadDirect.normalized;
-            fp_SpreadPoint = transform.position + temp_ * SpreadDistance;
+            var direction = spreadDirect.normalized;
+            fp_SpreadPoint = transform.position + direction * SpreadDistance;
 
 
             var vDis = Target.position - fp_SpreadPoint;
