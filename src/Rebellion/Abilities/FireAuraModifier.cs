@@ -15,26 +15,26 @@ namespace Rebellion.Abilities
 		{
 			float duration = 1f;
 			Unit2 thinker = UnitSpawnMgr.Instance.CreateThinker(caster, target.GetController().transform.position);
-			KeyValue keyValue = new KeyValue("modifier_fire_aura_debuff");
-			KeyValue keyValue2 = new KeyValue("EffectName");
-			keyValue2.Set("ability/HitFire");
-			keyValue.AddChild(keyValue2);
-			KeyValue keyValue3 = new KeyValue("EffectAttachType");
-			keyValue3.Set("ATTACH_ORIGIN");
-			keyValue.AddChild(keyValue3);
-			KeyValue keyValue4 = new KeyValue("TargetTeam");
-			keyValue4.Set("TARGET_TEAM_ENEMY");
-			keyValue.AddChild(keyValue4);
-			KeyValue keyValue5 = new KeyValue("AuraRadius");
-			keyValue5.Set(radius.ToString());
-			keyValue.AddChild(keyValue5);
-			KeyValue keyValue6 = new KeyValue("Duration");
-			keyValue6.Set(duration.ToString());
-			keyValue.AddChild(keyValue6);
-			KeyValue keyValue7 = new KeyValue("Attributes");
-			keyValue7.Set("MODIFIER_ATTRIBUTE_FIRE");
-			keyValue.AddChild(keyValue7);
-			AuraModifier aura = new AuraModifier(caster, thinker, "modifier_fire_aura_debuff", ability, keyValue);
+			KeyValue auraKv = new KeyValue("modifier_fire_aura_debuff");
+			KeyValue effectNameKv = new KeyValue("EffectName");
+			effectNameKv.Set("ability/HitFire");
+			auraKv.AddChild(effectNameKv);
+			KeyValue effectAttachTypeKv = new KeyValue("EffectAttachType");
+			effectAttachTypeKv.Set("ATTACH_ORIGIN");
+			auraKv.AddChild(effectAttachTypeKv);
+			KeyValue targetTeamKv = new KeyValue("TargetTeam");
+			targetTeamKv.Set("TARGET_TEAM_ENEMY");
+			auraKv.AddChild(targetTeamKv);
+			KeyValue auraRadiusKv = new KeyValue("AuraRadius");
+			auraRadiusKv.Set(radius.ToString());
+			auraKv.AddChild(auraRadiusKv);
+			KeyValue durationKv = new KeyValue("Duration");
+			durationKv.Set(duration.ToString());
+			auraKv.AddChild(durationKv);
+			KeyValue attributesKv = new KeyValue("Attributes");
+			attributesKv.Set("MODIFIER_ATTRIBUTE_FIRE");
+			auraKv.AddChild(attributesKv);
+			AuraModifier aura = new AuraModifier(caster, thinker, "modifier_fire_aura_debuff", ability, auraKv);
 			// The thinker is given the same one-second duration as the aura.
 			UnitSpawnMgr.Instance.InitThinker(thinker, aura, duration, null);
 		}

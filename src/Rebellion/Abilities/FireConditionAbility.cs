@@ -18,17 +18,17 @@ namespace Rebellion.Abilities
 
         public FireConditionAbility(string name, KeyValue config, AbilityBase ability) : base(name, config, ability)
         {
-            KeyValue keyValue = config["OnTrue"];
-            if (keyValue != null)
+            KeyValue onTrueKv = config["OnTrue"];
+            if (onTrueKv != null)
             {
                 trueActions = new List<AbilityAction2>();
-                TargetResolver.LoadComponents(keyValue, trueActions, context);
+                TargetResolver.LoadComponents(onTrueKv, trueActions, context);
             }
-            KeyValue keyValue2 = config["OnFalse"];
-            if (keyValue2 != null)
+            KeyValue onFalseKv = config["OnFalse"];
+            if (onFalseKv != null)
             {
                 falseActions = new List<AbilityAction2>();
-                TargetResolver.LoadComponents(keyValue2, falseActions, context);
+                TargetResolver.LoadComponents(onFalseKv, falseActions, context);
             }
         }
 

@@ -31,33 +31,33 @@ namespace Rebellion.Abilities
 			}
 			// Damages every 0.5 seconds; heroes are ticked every 2 seconds instead.
 			ThinkInterval = 0.5f;
-			KeyValue keyValue = new KeyValue("EffectName");
-			keyValue.Set("ability/FireCluster");
-			KeyValue keyValue2 = new KeyValue("EffectAttachType");
-			keyValue2.Set("FOLLOW_ORIGIN");
-			SetEffect(keyValue, keyValue2);
-			KeyValue keyValue3 = new KeyValue("Target");
-			keyValue3.Set("TARGET");
-			KeyValue keyValue4 = new KeyValue("Damage");
+			KeyValue effectNameKv = new KeyValue("EffectName");
+			effectNameKv.Set("ability/FireCluster");
+			KeyValue effectAttachTypeKv = new KeyValue("EffectAttachType");
+			effectAttachTypeKv.Set("FOLLOW_ORIGIN");
+			SetEffect(effectNameKv, effectAttachTypeKv);
+			KeyValue targetKv = new KeyValue("Target");
+			targetKv.Set("TARGET");
+			KeyValue damageAmountKv = new KeyValue("Damage");
 			// Placeholder amount; SetStacks overwrites it through damageAction.
-			keyValue4.Set("%damage");
-			KeyValue keyValue5 = new KeyValue("Type");
-			keyValue5.Set("DAMAGE_TYPE_FIRE");
-			KeyValue keyValue6 = new KeyValue("Damage");
-			keyValue6.AddChild(keyValue3);
-			keyValue6.AddChild(keyValue4);
-			keyValue6.AddChild(keyValue5);
-			KeyValue keyValue7 = new KeyValue("OnIntervalThink");
-			keyValue7.AddChild(keyValue6);
-			EventAbility intervalAbility = new EventAbility(this, keyValue7.Key, keyValue7);
-			TriggerHandlers[keyValue7.Key] = intervalAbility;
+			damageAmountKv.Set("%damage");
+			KeyValue damageTypeKv = new KeyValue("Type");
+			damageTypeKv.Set("DAMAGE_TYPE_FIRE");
+			KeyValue damageActionKv = new KeyValue("Damage");
+			damageActionKv.AddChild(targetKv);
+			damageActionKv.AddChild(damageAmountKv);
+			damageActionKv.AddChild(damageTypeKv);
+			KeyValue onIntervalThinkKv = new KeyValue("OnIntervalThink");
+			onIntervalThinkKv.AddChild(damageActionKv);
+			EventAbility intervalAbility = new EventAbility(this, onIntervalThinkKv.Key, onIntervalThinkKv);
+			TriggerHandlers[onIntervalThinkKv.Key] = intervalAbility;
 			// Kept so SetStacks can change the damage of the registered OnIntervalThink handler.
 			damageAction = (intervalAbility.FindEntry("Damage") as DealDamage);
 			if (target.Kind == UnitKind2.Hero)
 			{
-				KeyValue keyValue8 = new KeyValue("MODIFIER_PROPERTY_MOVEMENT_SPEED_BONUS");
-				keyValue8.Set(1);
-				ParseProperties(keyValue8);
+				KeyValue moveSpeedBonusKv = new KeyValue("MODIFIER_PROPERTY_MOVEMENT_SPEED_BONUS");
+				moveSpeedBonusKv.Set(1);
+				ParseProperties(moveSpeedBonusKv);
 				ThinkInterval = 2f;
 			}
 		}

@@ -43,22 +43,22 @@ namespace Rebellion.Abilities
 		public IceDebuffModifier(Unit2 caster, Unit2 target, string name, Ability3 ability, KeyValue config) : base(caster, target, name, ability, config)
 		{
 			Attributes = AbilityAttribute.Ice;
-			KeyValue keyValue = new KeyValue("EffectName");
-			keyValue.Set("ability/IceClumn");
-			KeyValue keyValue2 = new KeyValue("EffectAttachType");
-			keyValue2.Set("FOLLOW_ORIGIN");
-			KeyValue keyValue3 = new KeyValue("MODIFIER_STATE_STUN");
-			keyValue3.Set("true");
-			KeyValue keyValue4 = new KeyValue("MODIFIER_STATE_NO_MOVE_INPUT");
-			keyValue4.Set("true");
-			KeyValue keyValue5 = new KeyValue("States");
-			keyValue5.AddChild(keyValue3);
-			keyValue5.AddChild(keyValue4);
-			SetEffect(keyValue, keyValue2);
+			KeyValue effectNameKv = new KeyValue("EffectName");
+			effectNameKv.Set("ability/IceClumn");
+			KeyValue effectAttachTypeKv = new KeyValue("EffectAttachType");
+			effectAttachTypeKv.Set("FOLLOW_ORIGIN");
+			KeyValue stunKv = new KeyValue("MODIFIER_STATE_STUN");
+			stunKv.Set("true");
+			KeyValue noMoveInputKv = new KeyValue("MODIFIER_STATE_NO_MOVE_INPUT");
+			noMoveInputKv.Set("true");
+			KeyValue statesKv = new KeyValue("States");
+			statesKv.AddChild(stunKv);
+			statesKv.AddChild(noMoveInputKv);
+			SetEffect(effectNameKv, effectAttachTypeKv);
 			// Boss and BossOrgan targets show the effect but get neither stun nor no-move.
 			if (target.Kind != UnitKind2.BossOrgan && target.Kind != UnitKind2.Boss)
 			{
-				ParseStates(keyValue5);
+				ParseStates(statesKv);
 			}
 		}
 

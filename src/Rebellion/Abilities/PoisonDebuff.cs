@@ -26,26 +26,26 @@ namespace Rebellion.Abilities
 			Attributes = AbilityAttribute.Poison;
 			// particle
 			ThinkInterval = 1f;
-			KVLib.KeyValue keyValue = new KVLib.KeyValue("EffectName");
-			keyValue.Set("ability/PoisonCluster");
-			KVLib.KeyValue keyValue2 = new KVLib.KeyValue("EffectAttachType");
-			keyValue2.Set("FOLLOW_ORIGIN");
-			SetEffect(keyValue, keyValue2);
+			KVLib.KeyValue effectNameKv = new KVLib.KeyValue("EffectName");
+			effectNameKv.Set("ability/PoisonCluster");
+			KVLib.KeyValue effectAttachTypeKv = new KVLib.KeyValue("EffectAttachType");
+			effectAttachTypeKv.Set("FOLLOW_ORIGIN");
+			SetEffect(effectNameKv, effectAttachTypeKv);
 			// with main script
-			KVLib.KeyValue keyValue3 = new KVLib.KeyValue("Target");
-			keyValue3.Set("TARGET");
-			KVLib.KeyValue keyValue4 = new KVLib.KeyValue("Damage");
-			keyValue4.Set("%damage");
-			KVLib.KeyValue keyValue5 = new KVLib.KeyValue("Type");
-			keyValue5.Set("DAMAGE_TYPE_POISON");
-			KVLib.KeyValue keyValue6 = new KVLib.KeyValue("Damage");
-			keyValue6.AddChild(keyValue3);
-			keyValue6.AddChild(keyValue4);
-			keyValue6.AddChild(keyValue5);
-			KVLib.KeyValue keyValue7 = new KVLib.KeyValue("OnIntervalThink");
-			keyValue7.AddChild(keyValue6);
-			EventAbility handler = new EventAbility(this, keyValue7.Key, keyValue7);
-			TriggerHandlers[keyValue7.Key] = handler;
+			KVLib.KeyValue targetKv = new KVLib.KeyValue("Target");
+			targetKv.Set("TARGET");
+			KVLib.KeyValue damageAmountKv = new KVLib.KeyValue("Damage");
+			damageAmountKv.Set("%damage");
+			KVLib.KeyValue damageTypeKv = new KVLib.KeyValue("Type");
+			damageTypeKv.Set("DAMAGE_TYPE_POISON");
+			KVLib.KeyValue damageActionKv = new KVLib.KeyValue("Damage");
+			damageActionKv.AddChild(targetKv);
+			damageActionKv.AddChild(damageAmountKv);
+			damageActionKv.AddChild(damageTypeKv);
+			KVLib.KeyValue onIntervalThinkKv = new KVLib.KeyValue("OnIntervalThink");
+			onIntervalThinkKv.AddChild(damageActionKv);
+			EventAbility handler = new EventAbility(this, onIntervalThinkKv.Key, onIntervalThinkKv);
+			TriggerHandlers[onIntervalThinkKv.Key] = handler;
 			// SetDamageTier needs this entry; the "as" cast leaves it null if the "Damage" entry
 			// is not a DealDamage.
 			damageAction = handler.FindEntry("Damage") as DealDamage;
@@ -55,9 +55,9 @@ namespace Rebellion.Abilities
 			if (target.Kind == UnitKind2.Hero)
 			{
 				// slow
-				KVLib.KeyValue keyValue8 = new KVLib.KeyValue("MODIFIER_PROPERTY_MOVEMENT_SPEED_BONUS");
-				keyValue8.Set(-0.5f);
-				ParseProperties(keyValue8);
+				KVLib.KeyValue moveSpeedBonusKv = new KVLib.KeyValue("MODIFIER_PROPERTY_MOVEMENT_SPEED_BONUS");
+				moveSpeedBonusKv.Set(-0.5f);
+				ParseProperties(moveSpeedBonusKv);
 				ThinkInterval = 2f;
 			}
 		}

@@ -14,13 +14,13 @@ namespace Rebellion.Abilities
 		public StunDebuff(Unit2 caster, Unit2 target, string name, Ability3 ability, KVLib.KeyValue keyValues) : base(caster, target, name, ability, keyValues)
 		{
 			Attributes = AbilityAttribute.Stun;
-			KVLib.KeyValue keyValue = new KVLib.KeyValue("MODIFIER_STATE_STUN");
-			keyValue.Set("true");
-			KVLib.KeyValue keyValue2 = new KVLib.KeyValue("MODIFIER_STATE_NO_MOVE_INPUT");
-			keyValue2.Set("true");
-			KVLib.KeyValue keyValue3 = new KVLib.KeyValue("States");
-			keyValue3.AddChild(keyValue);
-			keyValue3.AddChild(keyValue2);
+			KVLib.KeyValue stunKv = new KVLib.KeyValue("MODIFIER_STATE_STUN");
+			stunKv.Set("true");
+			KVLib.KeyValue noMoveInputKv = new KVLib.KeyValue("MODIFIER_STATE_NO_MOVE_INPUT");
+			noMoveInputKv.Set("true");
+			KVLib.KeyValue statesKv = new KVLib.KeyValue("States");
+			statesKv.AddChild(stunKv);
+			statesKv.AddChild(noMoveInputKv);
 			// 持续状态
 			TextureName = "modifier_stun";
 			IsHidden = false;
@@ -28,7 +28,7 @@ namespace Rebellion.Abilities
 			// neither the stun nor the no-move-input state.
 			if (target.Kind != UnitKind2.BossOrgan && target.Kind != UnitKind2.Boss)
 			{
-				ParseStates(keyValue3);
+				ParseStates(statesKv);
 			}
 			// Plays at construction, so it sounds even if the modifier is never activated.
 			Singleton<SoundManager>.Instance.PlayThrottled(9035, target.GetController().transform.position, false);
