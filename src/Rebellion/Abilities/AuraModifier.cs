@@ -40,52 +40,51 @@ namespace Rebellion.Abilities
 			TargetTeam targetTeam = TargetTeam.None;
 			UnitKind2 targetType = UnitKind2.None;
 			TargetFlag targetFlag = TargetFlag.None;
-			foreach (KeyValue keyValue in config.Children)
+			foreach (KeyValue entry in config.Children)
 			{
-				string key;
-				switch (key = keyValue.Key)
+				switch (entry.Key)
 				{
 					case "Aura":
-						auraModifierName = keyValue.Value;
+						auraModifierName = entry.Value;
 						break;
 					case "AuraRadius":
 						// With no ability the radius is read straight from config; otherwise the
 						// ability resolves the value.
 						if (ability == null)
 						{
-							auraRadius = keyValue.GetFloat();
+							auraRadius = entry.GetFloat();
 						}
 						else
 						{
-							ability.TryGetFloat(keyValue, ref auraRadius);
+							ability.TryGetFloat(entry, ref auraRadius);
 						}
 						break;
 					case "AuraPrefab":
-						auraPrefab = keyValue.Value;
+						auraPrefab = entry.Value;
 						break;
 					case "TargetTeam":
-						targetTeam = TargetResolver.ParseTeam(keyValue.Value);
+						targetTeam = TargetResolver.ParseTeam(entry.Value);
 						break;
 					case "TargetType":
-						targetType = TargetResolver.ParseTypes(keyValue.Value);
+						targetType = TargetResolver.ParseTypes(entry.Value);
 						break;
 					case "TargetFlag":
-						targetFlag = TargetResolver.ParseFlags(keyValue.Value);
+						targetFlag = TargetResolver.ParseFlags(entry.Value);
 						break;
 					case "Damage":
-						damage = keyValue.GetInt();
+						damage = entry.GetInt();
 						break;
 					case "CollisionBullet":
-						CollidesWithBullets = TargetResolver.ParseBool(keyValue.Value);
+						CollidesWithBullets = TargetResolver.ParseBool(entry.Value);
 						break;
 					case "OffY":
 						if (ability == null)
 						{
-							offsetY = keyValue.GetFloat();
+							offsetY = entry.GetFloat();
 						}
 						else
 						{
-							ability.TryGetFloat(keyValue, ref offsetY);
+							ability.TryGetFloat(entry, ref offsetY);
 						}
 
 						break;
@@ -140,16 +139,16 @@ namespace Rebellion.Abilities
 		public bool ApplyAura(Unit2 target) {
 			// The event reaches the holder's modifiers before any filtering, so it is raised even
 			// for targets rejected below. The pooled args are released straight after.
-			UnitModifierCmp component = AffectedUnit.GetSceneComponent<UnitModifierCmp>();
-			if (component) {
+			UnitModifierCmp holderModifierCmp = AffectedUnit.GetSceneComponent<UnitModifierCmp>();
+			if (holderModifierCmp) {
 				UnitEventArgs args = ObjectPool<UnitEventArgs>.Get().Initialize(target);
-				component.ForEach(modifier => modifier.RaiseEvent(ModifierTokens.MarkerVictor, args));
+				holderModifierCmp.ForEach(modifier => modifier.RaiseEvent(ModifierTokens.MarkerVictor, args));
 				ObjectPool<UnitEventArgs>.Release(args);
 			}
 
 			if (target == null || !targetFilter.IsTargetType(CasterUnit, target)) return false;
-			UnitModifierCmp component2 = target.GetSceneComponent<UnitModifierCmp>();
-			if (!component2) return false;
+			UnitModifierCmp targetModifierCmp = target.GetSceneComponent<UnitModifierCmp>();
+			if (!targetModifierCmp) return false;
 			if (Attributes == AbilityAttribute.Poison)
 			{
 				if (target.HasStatus(UnitState2.DamageImmue) || target.HasStatus(UnitState2.PoisonImmune) || target.HasStatus(UnitState2.AuraPoisonImmune)) return false;
@@ -157,7 +156,7 @@ namespace Rebellion.Abilities
 				Ability2 poisonModifier = null;
 				// Only the first modifier carrying the Poison bit is reused, so a target never
 				// gets a second poison from this aura.
-				foreach (Ability2 modifier in component2.GetModifiers())
+				foreach (Ability2 modifier in targetModifierCmp.GetModifiers())
 				{
 					if ((modifier.CurrentAttributes & AbilityAttribute.Poison) != AbilityAttribute.None)
 					{
@@ -173,7 +172,7 @@ namespace Rebellion.Abilities
 					// Lasts the aura's remaining time plus 3 seconds: Duration 10 and Elapsed 4
 					// give 9.
 					poisonModifier.DurationSeconds = 3f + Duration - Elapsed;
-					component2.AddModifier(poisonModifier);
+					targetModifierCmp.AddModifier(poisonModifier);
 					if (target.Kind == UnitKind2.Hero)
 					{
 						ModuleLocator.Get<CollectionManager>().TrackAction23();
@@ -213,7 +212,7 @@ namespace Rebellion.Abilities
 				if (target.HasStatus(UnitState2.DamageImmue) || target.HasStatus(UnitState2.FireImmune) || target.HasStatus(UnitState2.AuraFireImmune)) return false;
 				bool found = false;
 				Ability2 fireModifier = null;
-				foreach (Ability2 modifier in component2.GetModifiers())
+				foreach (Ability2 modifier in targetModifierCmp.GetModifiers())
 				{
 					if ((modifier.CurrentAttributes & AbilityAttribute.Fire) != AbilityAttribute.None)
 					{
@@ -227,7 +226,7 @@ namespace Rebellion.Abilities
 				{
 					fireModifier = FireDebuffModifier.CreateFireDebuff(CasterUnit, target, ModifierSource, MapSystem.Instance2.ChapterIndex - 1, damage);
 					fireModifier.DurationSeconds = 3f + Duration - Elapsed;
-					component2.AddModifier(fireModifier);
+					targetModifierCmp.AddModifier(fireModifier);
 				}
 				else if (fireModifier.DurationSeconds > 0f)
 				{
@@ -239,10 +238,10 @@ namespace Rebellion.Abilities
 				Ability3 durationAbility = null;
 				if (CasterUnit != null)
 				{
-					AbilityCmp abilityCmp2 = CasterUnit.GetSceneComponent<AbilityCmp>();
-					if (abilityCmp2 != null)
+					AbilityCmp abilityCmp = CasterUnit.GetSceneComponent<AbilityCmp>();
+					if (abilityCmp != null)
 					{
-						durationAbility = abilityCmp2.GetAbilityByName("fire_times_duration");
+						durationAbility = abilityCmp.GetAbilityByName("fire_times_duration");
 					}
 				}
 
@@ -261,7 +260,7 @@ namespace Rebellion.Abilities
 				// A new named modifier is added on every call. Its timer is stopped so it holds
 				// while the target is in range; RemoveAura restarts it.
 				Ability2 newModifier = ModifierSource.CreateModifier(CasterUnit, target, auraModifierName);
-				component2.AddModifier(newModifier);
+				targetModifierCmp.AddModifier(newModifier);
 				if (newModifier.DurationSeconds > 0f)
 				{
 					newModifier.StopDurationTimer();
@@ -272,21 +271,21 @@ namespace Rebellion.Abilities
 		}
 
 		public bool RemoveAura(Unit2 target) {
-			UnitModifierCmp component = AffectedUnit.GetSceneComponent<UnitModifierCmp>();
-			if (component) {
+			UnitModifierCmp holderModifierCmp = AffectedUnit.GetSceneComponent<UnitModifierCmp>();
+			if (holderModifierCmp) {
 				UnitEventArgs args = ObjectPool<UnitEventArgs>.Get().Initialize(target);
-				component.ForEach(modifier => modifier.RaiseEvent(ModifierTokens.MarkerWhiskey, args));
+				holderModifierCmp.ForEach(modifier => modifier.RaiseEvent(ModifierTokens.MarkerWhiskey, args));
 				ObjectPool<UnitEventArgs>.Release(args);
 			}
 
 			if (target == null || !targetFilter.IsTargetType(CasterUnit, target)) return false;
-			UnitModifierCmp component2 = target.GetSceneComponent<UnitModifierCmp>();
-			if (!component2) return false;
-			Ability2 modifierByNameAndCasterAndAbility = component2.GetModifierByNameAndCasterAndAbility(auraModifierName, CasterUnit, ModifierSource);
+			UnitModifierCmp targetModifierCmp = target.GetSceneComponent<UnitModifierCmp>();
+			if (!targetModifierCmp) return false;
+			Ability2 namedModifier = targetModifierCmp.GetModifierByNameAndCasterAndAbility(auraModifierName, CasterUnit, ModifierSource);
 			if (Attributes == AbilityAttribute.Poison)
 			{
 				if (target.HasStatus(UnitState2.DamageImmue) || target.HasStatus(UnitState2.PoisonImmune) || target.HasStatus(UnitState2.AuraPoisonImmune)) return false;
-				foreach (Ability2 modifier in component2.GetModifiers())
+				foreach (Ability2 modifier in targetModifierCmp.GetModifiers())
 				{
 					if ((modifier.CurrentAttributes & AbilityAttribute.Poison) != AbilityAttribute.None)
 					{
@@ -301,7 +300,7 @@ namespace Rebellion.Abilities
 			else if (Attributes == AbilityAttribute.Fire)
 			{
 				if (target.HasStatus(UnitState2.DamageImmue) || target.HasStatus(UnitState2.FireImmune) || target.HasStatus(UnitState2.AuraFireImmune)) return false;
-				foreach (Ability2 modifier in component2.GetModifiers())
+				foreach (Ability2 modifier in targetModifierCmp.GetModifiers())
 				{
 					if ((modifier.CurrentAttributes & AbilityAttribute.Fire) != AbilityAttribute.None)
 					{
@@ -313,14 +312,14 @@ namespace Rebellion.Abilities
 			}
 			else
 			{
-				if (modifierByNameAndCasterAndAbility == null) return false;
+				if (namedModifier == null) return false;
 				// On a damage-immune target a modifier without duration is removed and the call
 				// reports false.
 				if (target.HasStatus(UnitState2.DamageImmue))
 				{
-					if (modifierByNameAndCasterAndAbility.DurationSeconds <= 0f)
+					if (namedModifier.DurationSeconds <= 0f)
 					{
-						component2.RemoveModifierByNameAndAbilityAndCaster(auraModifierName, GetModifierHost(), CasterUnit);
+						targetModifierCmp.RemoveModifierByNameAndAbilityAndCaster(auraModifierName, GetModifierHost(), CasterUnit);
 					}
 
 					return false;
@@ -328,14 +327,14 @@ namespace Rebellion.Abilities
 
 				// Timed modifiers restart their timer from zero on exit; untimed ones end
 				// immediately.
-				if (modifierByNameAndCasterAndAbility.DurationSeconds > 0f)
+				if (namedModifier.DurationSeconds > 0f)
 				{
-					modifierByNameAndCasterAndAbility.ElapsedTime = 0f;
-					modifierByNameAndCasterAndAbility.StartDurationTimer();
+					namedModifier.ElapsedTime = 0f;
+					namedModifier.StartDurationTimer();
 				}
 				else
 				{
-					component2.RemoveModifierByNameAndAbilityAndCaster(auraModifierName, GetModifierHost(), CasterUnit);
+					targetModifierCmp.RemoveModifierByNameAndAbilityAndCaster(auraModifierName, GetModifierHost(), CasterUnit);
 				}
 			}
 
