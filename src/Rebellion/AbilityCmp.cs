@@ -71,16 +71,16 @@ namespace Rebellion
         {
             if (item.IntrinsicAbilityDatas != null)
             {
-                foreach (KVLib.KeyValue kv in item.IntrinsicAbilityDatas)
+                foreach (KVLib.KeyValue abilityKv in item.IntrinsicAbilityDatas)
                 {
-                    KVLib.KeyValue kv2 = kv["BaseClass"];
-                    if (kv2 == null || !string.Equals(kv2.Value, "Item", StringComparison.OrdinalIgnoreCase))
+                    KVLib.KeyValue baseClassKv = abilityKv["BaseClass"];
+                    if (baseClassKv == null || !string.Equals(baseClassKv.Value, "Item", StringComparison.OrdinalIgnoreCase))
                     {
                         // A failing intrinsic entry is logged and skipped, so the remaining
                         // entries are still added.
                         try
                         {
-                            Ability3 ability = new Ability3(kv.Key, kv, item, -1)
+                            Ability3 ability = new Ability3(abilityKv.Key, abilityKv, item, -1)
                             {
                                 Owner = AbilityScope.Item
                             };
@@ -89,7 +89,7 @@ namespace Rebellion
                         }
                         catch (Exception e)
                         {
-                            Debug.LogErrorFormat("Failed to add ability {0}:{1}", kv.Key, e.Message);
+                            Debug.LogErrorFormat("Failed to add ability {0}:{1}", abilityKv.Key, e.Message);
                         }
                     }
                 }
@@ -100,23 +100,23 @@ namespace Rebellion
             {
                 for (int i = 0; i < item.RandomAbilityDatas.Length; i++)
                 {
-                    KVLib.KeyValue kv3 = item.RandomAbilityDatas[i];
-                    if (kv3 != null)
+                    KVLib.KeyValue randomAbilityKv = item.RandomAbilityDatas[i];
+                    if (randomAbilityKv != null)
                     {
-                        Debug.Log("Item ability " + kv3.Key);
+                        Debug.Log("Item ability " + randomAbilityKv.Key);
 
-                        KVLib.KeyValue kv4 = kv3["BaseClass"];
-                        if (kv4 == null || string.Compare(kv4.Value, "Item", StringComparison.OrdinalIgnoreCase) != 0)
+                        KVLib.KeyValue baseClassKv = randomAbilityKv["BaseClass"];
+                        if (baseClassKv == null || string.Compare(baseClassKv.Value, "Item", StringComparison.OrdinalIgnoreCase) != 0)
                         {
                             // Passing the slot index i lets the ability tell which random slot it
                             // came from, for example 2 for the third entry.
-                            Ability3 ability2 = new Ability3(kv3.Key, kv3, item, i)
+                            Ability3 randomAbility = new Ability3(randomAbilityKv.Key, randomAbilityKv, item, i)
                             {
                                 Owner = AbilityScope.Random
                             };
                             // Passive modifiers are applied before the ability joins the list.
-                            ability2.ApplyPassiveModifiers(controller.Data);
-                            AddAbility(ability2);
+                            randomAbility.ApplyPassiveModifiers(controller.Data);
+                            AddAbility(randomAbility);
                         }
                     }
                 }
@@ -131,8 +131,8 @@ namespace Rebellion
         {
             try
             {
-                KVLib.KeyValue kv = abilityData["BaseClass"];
-                if (kv != null && string.Equals(kv.Value, "Item", StringComparison.OrdinalIgnoreCase))
+                KVLib.KeyValue baseClassKv = abilityData["BaseClass"];
+                if (baseClassKv != null && string.Equals(baseClassKv.Value, "Item", StringComparison.OrdinalIgnoreCase))
                 {
                     return null;
                 }
@@ -159,17 +159,17 @@ namespace Rebellion
         {
             if (item != null && (item.IntrinsicAbilityDatas != null))
             {
-                foreach (KVLib.KeyValue kv in item.IntrinsicAbilityDatas)
+                foreach (KVLib.KeyValue abilityKv in item.IntrinsicAbilityDatas)
                 {
-                    KVLib.KeyValue kv2 = kv["BaseClass"];
-                    if (kv2 == null || !string.Equals(kv2.Value, "Item", StringComparison.OrdinalIgnoreCase))
+                    KVLib.KeyValue baseClassKv = abilityKv["BaseClass"];
+                    if (baseClassKv == null || !string.Equals(baseClassKv.Value, "Item", StringComparison.OrdinalIgnoreCase))
                     {
                         // Only the first match is removed, so each entry removes at most one
                         // ability.
-                        Ability3 abilityByName = GetAbilityByName(kv.Key, item);
-                        if (abilityByName != null)
+                        Ability3 ability = GetAbilityByName(abilityKv.Key, item);
+                        if (ability != null)
                         {
-                            RemoveAbility(abilityByName);
+                            RemoveAbility(ability);
                         }
                     }
                 }
@@ -178,16 +178,16 @@ namespace Rebellion
             {
                 for (int i = 0; i < item.RandomAbilityDatas.Length; i++)
                 {
-                    KVLib.KeyValue kv3 = item.RandomAbilityDatas[i];
-                    if (kv3 != null)
+                    KVLib.KeyValue randomAbilityKv = item.RandomAbilityDatas[i];
+                    if (randomAbilityKv != null)
                     {
-                        KVLib.KeyValue kv4 = kv3["BaseClass"];
-                        if (kv4 == null || !string.Equals(kv4.Value, "Item", StringComparison.OrdinalIgnoreCase))
+                        KVLib.KeyValue baseClassKv = randomAbilityKv["BaseClass"];
+                        if (baseClassKv == null || !string.Equals(baseClassKv.Value, "Item", StringComparison.OrdinalIgnoreCase))
                         {
-                            Ability3 abilityByName2 = GetAbilityByName(kv3.Key, item);
-                            if (abilityByName2 != null)
+                            Ability3 randomAbility = GetAbilityByName(randomAbilityKv.Key, item);
+                            if (randomAbility != null)
                             {
-                                RemoveAbility(abilityByName2);
+                                RemoveAbility(randomAbility);
                             }
                         }
                     }
@@ -197,10 +197,10 @@ namespace Rebellion
 
         public void RemoveItemAbility(Item.Item item, string abilityName)
         {
-            Ability3 abilityByName = GetAbilityByName(abilityName, item);
-            if (abilityByName != null)
+            Ability3 ability = GetAbilityByName(abilityName, item);
+            if (ability != null)
             {
-                RemoveAbility(abilityByName);
+                RemoveAbility(ability);
             }
         }
 
@@ -218,10 +218,10 @@ namespace Rebellion
         /// </summary>
         public void RemoveAbility(string abilityName)
         {
-            Ability3 abilityByName = GetAbilityByName(abilityName);
-            if (abilityByName != null)
+            Ability3 ability = GetAbilityByName(abilityName);
+            if (ability != null)
             {
-                RemoveAbility(abilityByName);
+                RemoveAbility(ability);
             }
         }
 
@@ -258,8 +258,7 @@ namespace Rebellion
         /// </summary>
         public void LevelUpAbility(string abilityName)
         {
-            Ability3 abilityByName = GetAbilityByName(abilityName);
-            abilityByName.IncrementRevision();
+            GetAbilityByName(abilityName).IncrementRevision();
         }
 
         /// <summary>
