@@ -20,18 +20,18 @@ namespace Rebellion.Abilities
 
         public ArmorBranchAbility(string name, KeyValue data, AbilityBase ability) : base(name, data, ability)
         {
-            var actionKv = data["OnTrue"];
-            if (actionKv != null)
+            var onTrueKv = data["OnTrue"];
+            if (onTrueKv != null)
             {
                 onTrueActions = new List<AbilityAction2>();
-                TargetResolver.LoadComponents(actionKv,onTrueActions, context);
+                TargetResolver.LoadComponents(onTrueKv,onTrueActions, context);
             }
             
-            var actionKv2 = data["OnFalse"];
-            if (actionKv2 != null)
+            var onFalseKv = data["OnFalse"];
+            if (onFalseKv != null)
             {
                 onFalseActions = new List<AbilityAction2>();
-                TargetResolver.LoadComponents(actionKv2,onFalseActions, context);
+                TargetResolver.LoadComponents(onFalseKv,onFalseActions, context);
             }
         }
 

@@ -14,28 +14,28 @@ namespace Rebellion.Abilities
 		/// every stored unit. It also copies the owner's aim target when it has none. Without data,
 		/// the target's death hands ownership on to its friends.
 		/// </summary>
-		public static void AssignOwner(KeyValue data, AbilityBase e, Unit2 t)
+		public static void AssignOwner(KeyValue data, AbilityBase abilityBase, Unit2 target)
 		{
-			Ability3 manager = e.GetParamReader();
-			var result = ListPool<AbilityTarget>.Get();
-			TargetResolver.ResolveTargets(result, data["Target"], manager, e, t);
-			foreach (AbilityTarget item in result)
+			Ability3 context = abilityBase.GetParamReader();
+			var targets = ListPool<AbilityTarget>.Get();
+			TargetResolver.ResolveTargets(targets, data["Target"], context, abilityBase, target);
+			foreach (AbilityTarget abilityTarget in targets)
 			{
-				UnitController starsystemcmp = item.TargetUnit.GetController();
+				UnitController targetController = abilityTarget.TargetUnit.GetController();
 
-				if (e.Modifiers.Data != null)
+				if (abilityBase.Modifiers.Data != null)
 				{
 					// Every stored value is treated as a unit. Owner becomes null if "unit0" is
 					// absent or is not a Unit2.
-					object[] values = e.Modifiers.Data.Values.ToArray();
-					starsystemcmp.Owner = e.Modifiers.Get("unit0") as Unit2;
-					AiBrain ai = item.TargetUnit.GetSceneComponent<AiBrain>();
+					object[] values = abilityBase.Modifiers.Data.Values.ToArray();
+					targetController.Owner = abilityBase.Modifiers.Get("unit0") as Unit2;
+					AiBrain ai = abilityTarget.TargetUnit.GetSceneComponent<AiBrain>();
 					for (int i = 0; i < values.Length; i++)
 					{
 
-						var target = values[i] as Unit2;
-						ai.AddFriend(target);
-						target.GetSceneComponent<AiBrain>().AddFriend(item.TargetUnit);
+						var friend = values[i] as Unit2;
+						ai.AddFriend(friend);
+						friend.GetSceneComponent<AiBrain>().AddFriend(abilityTarget.TargetUnit);
 					}
 					// The search handler is added on every call, so repeated assignment stacks
 					// handlers.
@@ -53,10 +53,10 @@ namespace Rebellion.Abilities
 				}
 				else
 				{
-					item.TargetUnit.GetSceneComponent<DeathComponent>().Died += new System.Action<Unit2>(OwnerDieCallback);
+					abilityTarget.TargetUnit.GetSceneComponent<DeathComponent>().Died += new System.Action<Unit2>(OwnerDieCallback);
 				}
 			}
-			ListPool<AbilityTarget>.Release(result);
+			ListPool<AbilityTarget>.Release(targets);
 		}
 
 

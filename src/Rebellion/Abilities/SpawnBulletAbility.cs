@@ -35,23 +35,23 @@ namespace Rebellion.Abilities
         {
             ValueReader.ReadInt(data["BulletId"],ref bulletId);
             
-            var actionKv = data["OnCreated"];
-            if (actionKv != null)
+            var onCreatedKv = data["OnCreated"];
+            if (onCreatedKv != null)
             {
                 onCreatedActions = new List<AbilityAction2>();
-                TargetResolver.LoadComponents(actionKv,onCreatedActions,context);
+                TargetResolver.LoadComponents(onCreatedKv,onCreatedActions,context);
             }
             
-            var actionKv2 = data["WeaponIndex"];
-            if (actionKv2 != null)
+            var optionKv = data["WeaponIndex"];
+            if (optionKv != null)
             {
-                weaponIndex = actionKv2.GetInt();
+                weaponIndex = optionKv.GetInt();
             }
 
-            actionKv2 = data["Rotation"];
-            if (actionKv2 != null)
+            optionKv = data["Rotation"];
+            if (optionKv != null)
             {
-                applyRotation = TargetResolver.ParseBool(actionKv2.Value);
+                applyRotation = TargetResolver.ParseBool(optionKv.Value);
             }
 
             randomSize = false;
@@ -90,8 +90,8 @@ namespace Rebellion.Abilities
                         var aimDirection = fireCmp.AimDirection;
                         // Angle in degrees about the z axis: aim (0,1) gives 90 and aim (-1,0)
                         // gives 180.
-                        float l = Mathf.Atan2(aimDirection.y, aimDirection.x)*Mathf.Rad2Deg;
-                        bulletUnit.transform.rotation = Quaternion.AngleAxis(l,Vector3.forward);
+                        float aimAngle = Mathf.Atan2(aimDirection.y, aimDirection.x)*Mathf.Rad2Deg;
+                        bulletUnit.transform.rotation = Quaternion.AngleAxis(aimAngle,Vector3.forward);
                     }
                     
                     var bulletCmp = bulletUnit.GetComponent<BulletCmp>();
@@ -104,9 +104,9 @@ namespace Rebellion.Abilities
                     {
                         // The float overload of Random.Range includes both ends, so with FireScale
                         // 2 the scale falls between 0.6 and 2.
-                        var f = Random.Range(0.3f, 1f);
-                        f *= fireCmp.FireScale;
-                        var scale = new Vector3(f, f, f);
+                        var sizeFactor = Random.Range(0.3f, 1f);
+                        sizeFactor *= fireCmp.FireScale;
+                        var scale = new Vector3(sizeFactor, sizeFactor, sizeFactor);
                         bulletCmp.gameObject.transform.localScale = scale;
                     }
                     

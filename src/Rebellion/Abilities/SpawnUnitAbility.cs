@@ -106,7 +106,7 @@ namespace Rebellion.Abilities
             ValueReader.ConvertInt(data["GrantAttack"], ref mModifyAttack);
         }
 
-        public override void Execute(Unit2 intentCatster = null)
+        public override void Execute(Unit2 intentCaster = null)
         {
             // Runs before targets are resolved so every branch below sees this cast's count,
             // lifetime and unit.
@@ -114,11 +114,11 @@ namespace Rebellion.Abilities
             // Pooled list, returned at the end of Execute. The deferred callbacks below never read
             // it.
             List<AbilityTarget> spawnInfos = global::Utils.ListPool<AbilityTarget>.Get();
-            TargetResolver.ResolveTargets(spawnInfos, targetData, owner, context, intentCatster);
+            TargetResolver.ResolveTargets(spawnInfos, targetData, owner, context, intentCaster);
 
             // The caster owns the spawned units and holds the modifier and abilities that can end
             // them.
-            var createIdx = context.GetCasterUnit();
+            var caster = context.GetCasterUnit();
             var spawnIdx = 0;
             if (mUnitCount > 0)
             {
@@ -157,19 +157,19 @@ namespace Rebellion.Abilities
                                 var mapPos = MapSystem.Instance2.FindPointEmpty(spawnRandomPos, MapSystem.Instance2.Maps.CurrentRoomIndex);
                                 if (mapPos != null)
                                 {
-                                    SpawnUnit(spawnIdx++, createIdx, mapPos.Value, spawnInfo.GetPosition());
+                                    SpawnUnit(spawnIdx++, caster, mapPos.Value, spawnInfo.GetPosition());
                                 }
                                 else
                                 {
-                                    SpawnUnit(spawnIdx++, createIdx, spawnInfo.GetPosition(), spawnInfo.GetPosition());
+                                    SpawnUnit(spawnIdx++, caster, spawnInfo.GetPosition(), spawnInfo.GetPosition());
                                 }
                             }
                         }
                         else
                         {
                             // Looked up once and shared by every effect in this cast.
-                            var modfierCmp = createIdx.GetController().GetComponent<UnitModifierCmp>();
-                            var modifiler = modfierCmp.GetModifierByNameAndCaster(mModifierName, createIdx);
+                            var casterModifierCmp = caster.GetController().GetComponent<UnitModifierCmp>();
+                            var casterModifier = casterModifierCmp.GetModifierByNameAndCaster(mModifierName, caster);
 
                             foreach (var spawnRandomPos in spawnRandomPoss)
                             {
@@ -178,14 +178,14 @@ namespace Rebellion.Abilities
                                 bool isValidSpawn = true;
                                 if (mDieOnModifierDestroy)
                                 {
-                                    if (modifiler == null)
+                                    if (casterModifier == null)
                                     {
                                         Debug.LogError("can not find modifier:" + mModifierName);
                                         isValidSpawn = false;
                                     }
                                     else
                                     {
-                                        modifiler.Removed += (_, _) =>
+                                        casterModifier.Removed += (_, _) =>
                                         {
                                             isValidSpawn = false;
                                         };
@@ -214,7 +214,7 @@ namespace Rebellion.Abilities
                                     if (isValidSpawn)
                                     {
                                         // No moveFrom is passed, so a PhyDrop unit jumps in place.
-                                        SpawnUnit(spawnIdx++, createIdx, effect.transform.position);
+                                        SpawnUnit(spawnIdx++, caster, effect.transform.position);
                                     }
                                 };
                             }
@@ -235,27 +235,27 @@ namespace Rebellion.Abilities
                             for (var i = 0; i < mUnitCount; i++)
                             {
                                 var basePos = spawnInfo.GetPosition();
-                                SpawnUnit(spawnIdx++, createIdx, basePos);
+                                SpawnUnit(spawnIdx++, caster, basePos);
                             }
                         }
                         else
                         {
-                            var modfierCmp = createIdx.GetController().GetComponent<UnitModifierCmp>();
-                            var modifiler = modfierCmp.GetModifierByNameAndCaster(mModifierName, createIdx);
+                            var casterModifierCmp = caster.GetController().GetComponent<UnitModifierCmp>();
+                            var casterModifier = casterModifierCmp.GetModifierByNameAndCaster(mModifierName, caster);
 
                             for (var i = 0; i < mUnitCount; i++)
                             {
                                 bool isValidSpawn = true;
                                 if (mDieOnModifierDestroy)
                                 {
-                                    if (modifiler == null)
+                                    if (casterModifier == null)
                                     {
                                         Debug.LogError("can not find modifier:" + mModifierName);
                                         isValidSpawn = false;
                                     }
                                     else
                                     {
-                                        modifiler.Removed += (_, _) =>
+                                        casterModifier.Removed += (_, _) =>
                                         {
                                             isValidSpawn = false;
                                         };
@@ -273,7 +273,7 @@ namespace Rebellion.Abilities
                                 {
                                     if (isValidSpawn)
                                     {
-                                        SpawnUnit(spawnIdx++, createIdx, effect.transform.position);
+                                        SpawnUnit(spawnIdx++, caster, effect.transform.position);
                                     }
                                 };
                             }
@@ -288,27 +288,27 @@ namespace Rebellion.Abilities
                         for (var i = 0; i < mUnitCount && spawnInfos.Count > 0; i++)
                         {
                             var basePos = spawnInfos[spawnInfoIdx++ % spawnInfos.Count].GetPosition();
-                            SpawnUnit(spawnIdx++, createIdx, basePos);
+                            SpawnUnit(spawnIdx++, caster, basePos);
                         }
                     }
                     else
                     {
-                        var modfierCmp = createIdx.GetController().GetComponent<UnitModifierCmp>();
-                        var modifiler = modfierCmp.GetModifierByNameAndCaster(mModifierName, createIdx);
+                        var casterModifierCmp = caster.GetController().GetComponent<UnitModifierCmp>();
+                        var casterModifier = casterModifierCmp.GetModifierByNameAndCaster(mModifierName, caster);
 
                         for (var i = 0; i < mUnitCount && spawnInfos.Count > 0; i++)
                         {
                             bool isValidSpawn = true;
                             if (mDieOnModifierDestroy)
                             {
-                                if (modifiler == null)
+                                if (casterModifier == null)
                                 {
                                     Debug.LogError("can not find modifier:" + mModifierName);
                                     isValidSpawn = false;
                                 }
                                 else
                                 {
-                                    modifiler.Removed += (_, _) =>
+                                    casterModifier.Removed += (_, _) =>
                                     {
                                         isValidSpawn = false;
                                     };
@@ -326,7 +326,7 @@ namespace Rebellion.Abilities
                             {
                                 if (isValidSpawn)
                                 {
-                                    SpawnUnit(spawnIdx++, createIdx, effect.transform.position);
+                                    SpawnUnit(spawnIdx++, caster, effect.transform.position);
                                 }
                             };
                         }
@@ -342,27 +342,27 @@ namespace Rebellion.Abilities
                     foreach (var spawnInfo in spawnInfos)
                     {
                         var basePos = spawnInfo.GetPosition();
-                        SpawnUnit(spawnIdx++, createIdx, basePos);
+                        SpawnUnit(spawnIdx++, caster, basePos);
                     }
                 }
                 else
                 {
-                    var modfierCmp = createIdx.GetController().GetComponent<UnitModifierCmp>();
-                    var modifiler = modfierCmp.GetModifierByNameAndCaster(mModifierName, createIdx);
+                    var casterModifierCmp = caster.GetController().GetComponent<UnitModifierCmp>();
+                    var casterModifier = casterModifierCmp.GetModifierByNameAndCaster(mModifierName, caster);
 
                     foreach (var spawnInfo in spawnInfos)
                     {
                         bool isValidSpawn = true;
                         if (mDieOnModifierDestroy)
                         {
-                            if (modifiler == null)
+                            if (casterModifier == null)
                             {
                                 Debug.LogError("can not find modifier:" + mModifierName);
                                 isValidSpawn = false;
                             }
                             else
                             {
-                                modifiler.Removed += (_, _) =>
+                                casterModifier.Removed += (_, _) =>
                                 {
                                     isValidSpawn = false;
                                 };
@@ -378,7 +378,7 @@ namespace Rebellion.Abilities
                         {
                             if (isValidSpawn)
                             {
-                                SpawnUnit(spawnIdx++, createIdx, effect.transform.position);
+                                SpawnUnit(spawnIdx++, caster, effect.transform.position);
                             }
                         };
                     }
@@ -392,7 +392,7 @@ namespace Rebellion.Abilities
         /// Creates one unit, configures it and wires its event hooks. curSpawnIdx names the context
         /// key this unit gets.
         /// </summary>
-        private void SpawnUnit(int curSpawnIdx, Unit2 createIdx, Vector2 mapPos, Vector2? moveFrom = null)
+        private void SpawnUnit(int curSpawnIdx, Unit2 caster, Vector2 mapPos, Vector2? moveFrom = null)
         {
             UnitController unit = null;
             if (mPhyDrop)
@@ -405,12 +405,12 @@ namespace Rebellion.Abilities
                     freeFallBeginPoint = moveFrom.Value;
                 }
 
-                unit = UnitSpawnMgr.Instance.SpawnUnit(createIdx, mUnitId, mUnitName, freeFallBeginPoint,
+                unit = UnitSpawnMgr.Instance.SpawnUnit(caster, mUnitId, mUnitName, freeFallBeginPoint,
                     mIsCreep, mIsAddUnitToMap, true);
             }
             else
             {
-                unit = UnitSpawnMgr.Instance.SpawnUnit(createIdx, mUnitId, mUnitName, mapPos, mIsCreep, mIsAddUnitToMap, true);
+                unit = UnitSpawnMgr.Instance.SpawnUnit(caster, mUnitId, mUnitName, mapPos, mIsCreep, mIsAddUnitToMap, true);
             }
 
             // Reuses an existing ModeHolder so a unit never carries two priorities.
@@ -443,7 +443,7 @@ namespace Rebellion.Abilities
             {
                 // Looked up again at spawn time. If the modifier is gone by now, the unit dies at
                 // once.
-                var modifier = createIdx.GetController().GetComponent<UnitModifierCmp>().GetModifierByNameAndCaster(mModifierName, createIdx);
+                var modifier = caster.GetController().GetComponent<UnitModifierCmp>().GetModifierByNameAndCaster(mModifierName, caster);
                 if (modifier == null)
                 {
                     Debug.LogError("can not find modifier:" + mModifierName);
@@ -463,7 +463,7 @@ namespace Rebellion.Abilities
             {
                 // The unit dies whenever the caster's main ability activates. The handler stays
                 // attached after that.
-                createIdx.GetController().GetComponent<AbilityCmp>().GetAbilityByName(mMainAbilityName).CastStarted += (_, _) =>
+                caster.GetController().GetComponent<AbilityCmp>().GetAbilityByName(mMainAbilityName).CastStarted += (_, _) =>
                 {
                     dieCmp.Die(null, null, true);
                 };
@@ -474,16 +474,16 @@ namespace Rebellion.Abilities
             if (mListenMasterHurt)
             {
                 // Every hit on the caster raises MarkerLima on all of this unit's modifiers.
-                createIdx.GetController().GetComponent<HurtBaseCmp>().AfterDamage += (Unit2 entity, Rebellion.DamageInfo damage) =>
+                caster.GetController().GetComponent<HurtBaseCmp>().AfterDamage += (Unit2 entity, Rebellion.DamageInfo damage) =>
                 {
                     // Pooled arguments are freed right after dispatch, so modifiers must not keep
                     // them.
-                    var t1 = global::Utils.ObjectPool<UnitEventArgs>.Get().Initialize(unit.Data);
+                    var eventArgs = global::Utils.ObjectPool<UnitEventArgs>.Get().Initialize(unit.Data);
                     modifierCmp.ForEach((modifier) =>
                     {
-                        modifier.RaiseEvent(ModifierTokens.MarkerLima, t1);
+                        modifier.RaiseEvent(ModifierTokens.MarkerLima, eventArgs);
                     });
-                    global::Utils.ObjectPool<UnitEventArgs>.Free(t1);
+                    global::Utils.ObjectPool<UnitEventArgs>.Free(eventArgs);
                 };
             }
 
@@ -492,12 +492,12 @@ namespace Rebellion.Abilities
                 // Every ability start on the owner raises MarkerMike on this unit's modifiers.
                 owner.CastStarted += (_, _) =>
                 {
-                    var t3 = global::Utils.ObjectPool<UnitEventArgs>.Get().Initialize(unit.Data);
+                    var eventArgs = global::Utils.ObjectPool<UnitEventArgs>.Get().Initialize(unit.Data);
                     modifierCmp.ForEach((modifier) =>
                     {
-                        modifier.RaiseEvent(ModifierTokens.MarkerMike, t3);
+                        modifier.RaiseEvent(ModifierTokens.MarkerMike, eventArgs);
                     });
-                    global::Utils.ObjectPool<UnitEventArgs>.Free(t3);
+                    global::Utils.ObjectPool<UnitEventArgs>.Free(eventArgs);
                 };
             }
 
@@ -531,13 +531,13 @@ namespace Rebellion.Abilities
         }
 
 
-        private void CauseUnitSpawn(Unit2 spawedUnit)
+        private void CauseUnitSpawn(Unit2 spawnedUnit)
         {
             if (mOnSpawnAbilities != null)
             {
                 foreach (var ability in mOnSpawnAbilities)
                 {
-                    ability.Execute(spawedUnit);
+                    ability.Execute(spawnedUnit);
                 }
             }
         }
