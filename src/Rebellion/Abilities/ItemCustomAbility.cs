@@ -966,8 +966,8 @@ namespace Rebellion.Abilities
             e.GetParamReader().TryGetSpecialInt("gold_per_attack", ref goldPerAttack);
             // gold_per_attack needs a nonzero value in the ability data, because its fallback here
             // is 0. With 250 gold and gold_per_attack 50 the damage bonus is 5.
-            var v = gold.Value / goldPerAttack;
-            modifier.SetProperty(StatType.Damage, AbilityOperation.Bonus, v.ToString());
+            var damageBonus = gold.Value / goldPerAttack;
+            modifier.SetProperty(StatType.Damage, AbilityOperation.Bonus, damageBonus.ToString());
             caster.GetSceneComponent<UnitModifierCmp>().AddModifier(modifier);
         }
 
@@ -1008,7 +1008,7 @@ namespace Rebellion.Abilities
                     WeaponItem weapon = weaponCmp.GetWeapon(i);
                     if (weapon != null)
                     {
-                        ((Component)Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId)).GetComponent<FireCmp>().Rotatable = rotatable;
+                        Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId).GetComponent<FireCmp>().Rotatable = rotatable;
                     }
                 }
             }
@@ -2393,7 +2393,7 @@ namespace Rebellion.Abilities
                 {
                     // The fire component is looked up by instance id on every shot, not once up
                     // front.
-                    var fireBulletCmp = ((Component)Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId))
+                    var fireBulletCmp = Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId)
                         .GetComponent<FireBulletCmp>();
                     if (fireBulletCmp)
                         fireBulletCmp.FireBulletWidthDelayMove(index * delayTime, raiseEvent);
@@ -2434,7 +2434,7 @@ namespace Rebellion.Abilities
                 }
 
                 var starSystemCmp =
-                    ((Component)Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId))
+                    Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId)
                         .GetComponent<FireStarSystemBulletCmp>();
                 if (starSystemCmp)
                     starSystemCmp.Fire();
@@ -2467,29 +2467,29 @@ namespace Rebellion.Abilities
             var currentPos = (Vector2) e.GetCasterUnit().GetController().transform
                 .position;
             //在攻击范围内随机产生3位置
-            float tempRange = 3;
+            float scatterRange = 3;
             // Three points drawn uniformly from a 6 × 6 square centred on the caster, ±3 on each
             // axis, not from a circle.
-            Vector2 v1 = currentPos +
-                         new Vector2(UnityEngine.Random.Range(-tempRange, tempRange),
-                             UnityEngine.Random.Range(-tempRange, tempRange));
-            Vector2 v2 = currentPos +
-                         new Vector2(UnityEngine.Random.Range(-tempRange, tempRange),
-                             UnityEngine.Random.Range(-tempRange, tempRange));
-            Vector2 v3 = currentPos +
-                         new Vector2(UnityEngine.Random.Range(-tempRange, tempRange),
-                             UnityEngine.Random.Range(-tempRange, tempRange));
-            Vector2[] tempPos = new Vector2[] {v1, v2, v3};
+            Vector2 firstPoint = currentPos +
+                         new Vector2(UnityEngine.Random.Range(-scatterRange, scatterRange),
+                             UnityEngine.Random.Range(-scatterRange, scatterRange));
+            Vector2 secondPoint = currentPos +
+                         new Vector2(UnityEngine.Random.Range(-scatterRange, scatterRange),
+                             UnityEngine.Random.Range(-scatterRange, scatterRange));
+            Vector2 thirdPoint = currentPos +
+                         new Vector2(UnityEngine.Random.Range(-scatterRange, scatterRange),
+                             UnityEngine.Random.Range(-scatterRange, scatterRange));
+            Vector2[] poisonPoints = new Vector2[] {firstPoint, secondPoint, thirdPoint};
             //产生毒液区
 
             for (int i = 0; i < 3; i++)
             {
-                var v = tempPos[i];
+                var poisonPoint = poisonPoints[i];
                 Component poisonZone = UnitSpawnMgr.Instance.SpawnUnit(e.GetCasterUnit(), 0,
-                    "item/SlimePoison", v, false, true, true);
+                    "item/SlimePoison", poisonPoint, false, true, true);
                 // Reparented under the map, then the position is set again to the chosen point.
                 poisonZone.transform.parent = MapSystem.Instance2.MapParent.transform;
-                poisonZone.transform.position = v;
+                poisonZone.transform.position = poisonPoint;
             }
         }
 
@@ -2497,7 +2497,7 @@ namespace Rebellion.Abilities
         {
             Unit2 caster = e.GetCasterUnit();
             WeaponItem weapon = caster.GetSceneComponent<WeaponCmp>().GetWeapon(0);
-            FireCmp fc = ((Component)Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId))
+            FireCmp fc = Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId)
                 .GetComponent<FireCmp>();
             Vector2 start = fc.Firepoint.position;
             Vector2 dir = fc.AimDirection;
@@ -2545,7 +2545,7 @@ namespace Rebellion.Abilities
         {
             Unit2 caster = e.GetCasterUnit();
             WeaponItem weapon = caster.GetSceneComponent<WeaponCmp>().GetWeapon(0);
-            FireCmp fc = ((Component)Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId))
+            FireCmp fc = Singleton<InstanceIdRegistry>.Instance.GetItem(weapon.InstanceId)
                 .GetComponent<FireCmp>();
             Vector2 start = fc.Firepoint.position;
             Vector2 dir = fc.AimDirection;
@@ -2966,8 +2966,8 @@ namespace Rebellion.Abilities
                         if (weapon is GunItem)
                         {
                             //消耗全部弹药
-                            var temp = weapon as GunItem;
-                            if (temp.Ammo > 0)
+                            var gun = weapon as GunItem;
+                            if (gun.Ammo > 0)
                             {
                                 UnitController bulletController = vtargetData.TargetUnit.GetController();
                                 if (bulletController.GetComponent<BulletCmp>() != null)
@@ -2981,7 +2981,7 @@ namespace Rebellion.Abilities
                                     // first: 12 rounds give +110%, and a single round gives 0. It
                                     // reads Ammo, so it has to run before ConsumeAmmo
                                     // below empties the gun.
-                                    int percentage = (int) ((temp.Ammo - 1) * 10f);
+                                    int percentage = (int) ((gun.Ammo - 1) * 10f);
                                     modifier.SetProperty(StatType.Damage,
                                         AbilityOperation.BonusPercent,
                                         percentage.ToString());
@@ -2990,10 +2990,10 @@ namespace Rebellion.Abilities
 
                                 // The ammo is spent whether or not the target carries a BulletCmp.
                                 // The muzzle flash, recoil and camera shake follow either way.
-                                temp.ConsumeAmmo(temp.Ammo);
+                                gun.ConsumeAmmo(gun.Ammo);
                                 //消耗弹药爆炸效果
                                 FireCmp fireCmp =
-                                    ((Component)Singleton<InstanceIdRegistry>.Instance.GetItem(temp.InstanceId)).GetComponent<FireCmp>();
+                                    Singleton<InstanceIdRegistry>.Instance.GetItem(gun.InstanceId).GetComponent<FireCmp>();
                                 GameObject fireLight =
                                     AssetBundles.AssetBundleManager.GetRecycledGameObject(
                                         "weapon/BigLauncherFireLightEffect", true);
@@ -3294,16 +3294,16 @@ namespace Rebellion.Abilities
             {
                 Ability3 ability = e.GetParamReader();
                 var now = Time.time;
-                object d1 = ability.GetData("KillTime");
+                object killTimeData = ability.GetData("KillTime");
                 Queue<float> killTimeQueue;
-                if (d1 == null)
+                if (killTimeData == null)
                 {
                     killTimeQueue = new Queue<float>();
                     ability.SetData("KillTime", killTimeQueue);
                 }
                 else
                 {
-                    killTimeQueue = d1 as Queue<float>;
+                    killTimeQueue = killTimeData as Queue<float>;
                 }
 
                 bool effect = false;
@@ -3390,11 +3390,11 @@ namespace Rebellion.Abilities
                     if (goldCmp)
                     {
                         var currentGold = goldCmp.CurrentGold();
-                        object d = ability.GetData("lastgold");
+                        object lastGoldData = ability.GetData("lastgold");
                         int lastGold = 0;
-                        if (d != null)
+                        if (lastGoldData != null)
                         {
-                            lastGold = (int) d;
+                            lastGold = (int) lastGoldData;
                         }
                         else
                         {
@@ -3507,11 +3507,11 @@ namespace Rebellion.Abilities
                 var effect = false;
                 var maxLivingPhantom = 8;
                 ability.TryGetSpecialInt("max_living_count", ref maxLivingPhantom);
-                object d1 = ability.GetData("livingCount");
+                object livingCountData = ability.GetData("livingCount");
                 int currentLifePhantom = 0;
-                if (d1 != null)
+                if (livingCountData != null)
                 {
-                    currentLifePhantom = (int) d1;
+                    currentLifePhantom = (int) livingCountData;
                 }
 
                 // livingCount is compared with max_living_count, fallback 8, once before the loop.
@@ -3591,11 +3591,11 @@ namespace Rebellion.Abilities
             {
                 Ability3 ability = e.GetParamReader();
                 var caster = e.GetCasterUnit();
-                object d1 = ability.GetData("killCount");
+                object killCountData = ability.GetData("killCount");
                 int currentKillCount = 0;
-                if (d1 != null)
+                if (killCountData != null)
                 {
-                    currentKillCount = (int) d1;
+                    currentKillCount = (int) killCountData;
                 }
 
                 List<AbilityTarget> list = ListPool<AbilityTarget>.Get();
@@ -3908,11 +3908,11 @@ namespace Rebellion.Abilities
                             
                             var hit = Physics2D.Linecast(start, end, 1 << GameLayers.BulletObjectLayer);
                             
-                            Vector2 temp = hit.point;
+                            Vector2 hitPoint = hit.point;
                             
                             if(hit.transform != null)
                             {
-                               end = temp;
+                               end = hitPoint;
                             }
                             
                             bc.InitLifeTime();
@@ -3975,18 +3975,18 @@ namespace Rebellion.Abilities
             // The first vector comes straight from insideUnitCircle, and the others are that
             // vector rotated by i × 360 / number degrees. For 4 that is 0°, 90°, 180° and 270°.
             // The vectors are not normalized here.
-            var v1 = UnityEngine.Random.insideUnitCircle;
+            var firstDirection = UnityEngine.Random.insideUnitCircle;
             Vector2[] forwards = new Vector2[number];
             var step = 360f / number;
             for (int i = 0; i < number; i++)
             {
                 if (i == 0)
                 {
-                    forwards[i] = v1;
+                    forwards[i] = firstDirection;
                 }
                 else
                 {
-                    forwards[i] = GeometryUtils.RotateVector2(v1, step * i);
+                    forwards[i] = GeometryUtils.RotateVector2(firstDirection, step * i);
                 }
             }
 
