@@ -319,38 +319,38 @@ namespace Rebellion
 		/// </summary>
 		private int _selectedIndex = -1;
 
-		void OnSelected(ForgeCellIndexCallback item, int index)
+		void OnSelected(ForgeCellIndexCallback cell, int index)
 		{
 			this._selectedIndex = index;
 			// The size captured in Start is restored before the outline moves to the new cell.
 			_outlineTrans.sizeDelta = this._outlineSizeDelta;
-			item.AttachOutline(_outlineTrans);
+			cell.AttachOutline(_outlineTrans);
 
 			switch (_selectPanel) {
 				case 0:
-					AbilityUnlockEntry data1 = Singleton<NpcChoicePool>.Instance.GetEntryAt (index);
-					OnWeaponPanel (index, data1.Id, data1.State);
+					AbilityUnlockEntry weaponEntry = Singleton<NpcChoicePool>.Instance.GetEntryAt (index);
+					OnWeaponPanel (index, weaponEntry.Id, weaponEntry.State);
 					break;
 				case 1:
-					AbilityUnlockEntry data2 = Singleton<OrnamentCollection>.Instance.GetEntryByIndex (index);
-					OnOrnamentPanel (index, data2.Id, data2.State);
+					AbilityUnlockEntry ornamentEntry = Singleton<OrnamentCollection>.Instance.GetEntryByIndex (index);
+					OnOrnamentPanel (index, ornamentEntry.Id, ornamentEntry.State);
 					break;
 				case 2:
-					AbilityUnlockEntry data3 = Singleton<RandomItemAbilityPool>.Instance.GetEntryAt (index);
-					OnComponentPanel (index, data3.Id, data3.State);
+					AbilityUnlockEntry componentEntry = Singleton<RandomItemAbilityPool>.Instance.GetEntryAt (index);
+					OnComponentPanel (index, componentEntry.Id, componentEntry.State);
 					break;
 			}
 		}
 
 		/// <summary>
-		/// achiveIndex receives the entry's Id and rarity its State; the ornament and component
+		/// entryId receives the entry's Id and state its State; the ornament and component
 		/// panels take the same arguments.
 		/// </summary>
-		private void OnWeaponPanel(int key, int achiveIndex, ForgeItemState rarity)
+		private void OnWeaponPanel(int cellIndex, int entryId, ForgeItemState state)
 		{
 			// Loaded even for unknown entries, because the icon below still needs data.Texture.
-			WeaponData data = ConfigManager.Instance.GetWeaponData(achiveIndex);
-			if (rarity == ForgeItemState.Unknow) {
+			WeaponData data = ConfigManager.Instance.GetWeaponData(entryId);
+			if (state == ForgeItemState.Unknow) {
 				WeaponAttack = "?";
 				AttackSpeed = "?";
 				Ammo = "?";
@@ -361,10 +361,10 @@ namespace Rebellion
 				// Shown as attacks per second: an interval of 0.5 shows "2".
 				AttackSpeed = (1 / data.AttackInterval).ToString ();
 				if ((Item.WeaponKind)data.WeaponType == Item.WeaponKind.Gun) {
-					GunData tempData = data as GunData;
+					GunData gunData = data as GunData;
 					// Only the first ammo value is shown.
-					Ammo = tempData.Ammo [0].ToString ();
-					Accuracy = tempData.DriftAngle.ToString ();
+					Ammo = gunData.Ammo [0].ToString ();
+					Accuracy = gunData.DriftAngle.ToString ();
 				} else {
 					Ammo = "-";
 					Accuracy = "-";
@@ -378,7 +378,7 @@ namespace Rebellion
 			// Turned back on for every weapon shown, because the free entry below hides it.
 			_diamondBtnObj.SetActive(true);
 			_freeBtnObj.SetActive(false);
-			switch (rarity) {
+			switch (state) {
 			case ForgeItemState.Unlock:
 				this.IconMaterial = null;
 				this.IconColor = Color.white;
@@ -387,24 +387,24 @@ namespace Rebellion
 				this._makeBtnObj.SetActive (true);
 				this._partPanel.SetActive (true);
 				this._partIcon.sprite = AssetBundleManager.LoadAsset<Sprite>("coin_icon/weapon");
-				JsonData expList = ConfigManager.Instance.UpgradeData ["weapon_part"];
+				JsonData weaponPartTable = ConfigManager.Instance.UpgradeData ["weapon_part"];
 				// Quality is 1-based and indexes the weapon_part, weapon_gold and weapon_diamond
 				// tables; quality 3 reads element 2.
 				int index = data.Quality - 1;
-				int weaponPriceGold = (int)expList [index];
-				int tmpHad = ModuleLocator.Get<PlayerData>().WeaponParts;
+				int weaponPartCount = (int)weaponPartTable [index];
+				int had = ModuleLocator.Get<PlayerData>().WeaponParts;
 				// The bar is clamped but the text is not: 15 parts against 10 needed fills the bar
 				// and reads "15/10".
-				float barFillAmount = (float)tmpHad / (float)weaponPriceGold;
+				float barFillAmount = (float)had / (float)weaponPartCount;
 				if (barFillAmount > 1f) {
 					barFillAmount = 1f;
 				}
 
 				this._barIcon.fillAmount = barFillAmount;
-				this._countValueText.text = tmpHad + "/" + weaponPriceGold;
+				this._countValueText.text = had + "/" + weaponPartCount;
 				
-				JsonData expList1 = ConfigManager.Instance.UpgradeData ["weapon_gold"];
-				this.PriceGold = (int)expList1 [index];
+				JsonData weaponGoldTable = ConfigManager.Instance.UpgradeData ["weapon_gold"];
+				this.PriceGold = (int)weaponGoldTable [index];
 				break;
 			case ForgeItemState.Open:
 				this.IconMaterial = null;
@@ -413,13 +413,13 @@ namespace Rebellion
 				this._unlockBtnObj.SetActive (true);
 				this._makeBtnObj.SetActive (false);
 				this._partPanel.SetActive (false);
-				int index2 = data.Quality - 1;
-				JsonData expList2 = ConfigManager.Instance.UpgradeData ["weapon_diamond"];
-				this.PriceDiamond = (int)expList2 [index2];
+				int diamondIndex = data.Quality - 1;
+				JsonData weaponDiamondTable = ConfigManager.Instance.UpgradeData ["weapon_diamond"];
+				this.PriceDiamond = (int)weaponDiamondTable [diamondIndex];
 				// Entry 10136 unlocks for no diamonds, and UnlockWeapon zeroes its price the same
 				// way, so both places must change together. The free tip replaces the diamond
 				// cost.
-				if (achiveIndex == 10136) {
+				if (entryId == 10136) {
 					this.PriceDiamond = 0;
 					_diamondBtnObj.SetActive (false);
 					_freeBtnObj.SetActive (true);
@@ -439,14 +439,14 @@ namespace Rebellion
 			this.desText.gameObject.SetActive (false);
 		}
 
-		private void OnOrnamentPanel(int key, int achiveIndex, ForgeItemState rarity)
+		private void OnOrnamentPanel(int cellIndex, int entryId, ForgeItemState state)
 		{
-			OrnamentData data = ConfigManager.Instance.GetOrnamentData(achiveIndex);
+			OrnamentData data = ConfigManager.Instance.GetOrnamentData(entryId);
 			this.WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(data.Texture);
 			this._weaponPanelObj.SetActive (true);
 			this.propertyPanel.SetActive (false);
 			_weaponIconResize.Resize ();
-			switch (rarity)
+			switch (state)
 			{
 			case ForgeItemState.Unlock:
 				this.IconMaterial = null;
@@ -456,8 +456,8 @@ namespace Rebellion
 				this._makeBtnObj.SetActive(true);
 				this._partPanel.SetActive(true);
 				this._partIcon.sprite = AssetBundleManager.LoadAsset<Sprite>("coin_icon/ornament");
-				JsonData tempData = ConfigManager.Instance.UpgradeData["other_made"];
-				int ornamentPartCount = (int)tempData ["ornament_part"];
+				JsonData madeCosts = ConfigManager.Instance.UpgradeData["other_made"];
+				int ornamentPartCount = (int)madeCosts ["ornament_part"];
 				int had = ModuleLocator.Get<PlayerData>().OrnamentParts;
 				float barFillAmount = (float)had / (float)ornamentPartCount;
 				if (barFillAmount > 1f) {
@@ -466,7 +466,7 @@ namespace Rebellion
 				this._barIcon.fillAmount = barFillAmount;
 				this._countValueText.text = had + "/" + ornamentPartCount;
 
-				this.PriceGold = (int)tempData ["ornament_gold"];
+				this.PriceGold = (int)madeCosts ["ornament_gold"];
 				// The description key is the first ability's name plus "_description".
 				this.desText.text = LocalizationManager.Translate(data.Abilities[0] + "_description");
 				this.WeaponName = data.Name;
@@ -480,8 +480,8 @@ namespace Rebellion
 				_freeBtnObj.SetActive(false);
 				this._makeBtnObj.SetActive(false);
 				this._partPanel.SetActive(false);
-				JsonData tempData2 = ConfigManager.Instance.UpgradeData["other_made"];
-				this.PriceDiamond = (int)tempData2 ["ornament_unlock"];
+				JsonData unlockCosts = ConfigManager.Instance.UpgradeData["other_made"];
+				this.PriceDiamond = (int)unlockCosts ["ornament_unlock"];
 				this.desText.text = LocalizationManager.Translate(data.Abilities[0] + "_description");
 				this.WeaponName = data.Name;
 				break;
@@ -498,16 +498,16 @@ namespace Rebellion
 			this.desText.gameObject.SetActive(true);
 			propertyPanel.SetActive (false);
 		}
-		private void OnComponentPanel(int key, int achiveIndex, ForgeItemState rarity)
+		private void OnComponentPanel(int cellIndex, int entryId, ForgeItemState state)
 		{
-			KeyValue data = ConfigManager.Instance.GetRandomItemAbilityById(achiveIndex);
+			KeyValue data = ConfigManager.Instance.GetRandomItemAbilityById(entryId);
 			// The component's config is a key-value record: its key gives the name and description
 			// keys, AbilityTexture the icon.
 			this.WeaponIcon = AssetBundleManager.LoadAsset<Sprite>(data["AbilityTexture"].Value);
 			this._weaponPanelObj.SetActive (true);
 			this.propertyPanel.SetActive (false);
 			_weaponIconResize.Resize ();
-			switch (rarity)
+			switch (state)
 			{
 			case ForgeItemState.Unlock:
 				this.IconMaterial = null;
@@ -517,8 +517,8 @@ namespace Rebellion
 				this._makeBtnObj.SetActive(true);
 				this._partPanel.SetActive(true);
 				this._partIcon.sprite = AssetBundleManager.LoadAsset<Sprite>("coin_icon/component");
-				JsonData tempData2 = ConfigManager.Instance.UpgradeData["other_made"];
-				int componentPartCount = (int)tempData2 ["component_part"];
+				JsonData madeCosts = ConfigManager.Instance.UpgradeData["other_made"];
+				int componentPartCount = (int)madeCosts ["component_part"];
 				int had = ModuleLocator.Get<PlayerData>().ComponentParts;
 				float barFillAmount = (float)had / (float)componentPartCount;
 				if (barFillAmount > 1f) {
@@ -526,7 +526,7 @@ namespace Rebellion
 				}
 				this._barIcon.fillAmount = barFillAmount;
 				this._countValueText.text = had + "/" + componentPartCount;
-				this.PriceGold = (int)tempData2 ["component_gold"];
+				this.PriceGold = (int)madeCosts ["component_gold"];
 				this.desText.text = LocalizationManager.Translate(data.Key + "_description");
 				this.WeaponName = LocalizationManager.Translate(data.Key);
 				break;
@@ -539,8 +539,8 @@ namespace Rebellion
 				_freeBtnObj.SetActive(false);
 				this._makeBtnObj.SetActive(false);
 				this._partPanel.SetActive(false);
-				JsonData tempData1 = ConfigManager.Instance.UpgradeData["other_made"];
-				this.PriceDiamond = (int)tempData1 ["component_unlock"];
+				JsonData unlockCosts = ConfigManager.Instance.UpgradeData["other_made"];
+				this.PriceDiamond = (int)unlockCosts ["component_unlock"];
 				this.desText.text = LocalizationManager.Translate(data.Key + "_description");
 				this.WeaponName = LocalizationManager.Translate(data.Key);
 				break;
@@ -563,9 +563,9 @@ namespace Rebellion
 		/// index gets the outline back through OnSelected; any other cell has a leftover Outline
 		/// child hidden.
 		/// </summary>
-		private void OnInstantiateCell(RectTransform item)
+		private void OnInstantiateCell(RectTransform cellTransform)
 		{
-			ForgeCellIndexCallback cell = item.GetComponent<ForgeCellIndexCallback>();
+			ForgeCellIndexCallback cell = cellTransform.GetComponent<ForgeCellIndexCallback>();
 
 			if (cell.CellIndex == this._selectedIndex)
 			{
@@ -574,10 +574,10 @@ namespace Rebellion
 			}
 			else
 			{
-				Transform childByName = item.Find("Outline");
-				if (childByName != null)
+				Transform outline = cellTransform.Find("Outline");
+				if (outline != null)
 				{
-					childByName.gameObject.SetActive(false);
+					outline.gameObject.SetActive(false);
 				}
 			}
 		}
@@ -792,7 +792,7 @@ namespace Rebellion
 					this.UpdateBindAssets();
 					this.OnWeaponPanel(this._selectedIndex, entry.Id, entry.State);
 					this._itemList.Add(entry.Id);
-					((Selectable)this._makeBtn).interactable = false;
+					this._makeBtn.interactable = false;
 				});
 			}
 		}
@@ -831,7 +831,7 @@ namespace Rebellion
 					this.UpdateBindAssets();
 					this.OnOrnamentPanel(this._selectedIndex, entry.Id, entry.State);
 					this._accessoriesList.Add(entry.Id);
-					((Selectable)this._makeBtn).interactable = false;
+					this._makeBtn.interactable = false;
 				});
 			}
 		}
@@ -870,7 +870,7 @@ namespace Rebellion
 					this.UpdateBindAssets();
 					this.OnComponentPanel(this._selectedIndex, entry.Id, entry.State);
 					this._componentList.Add(entry.Id);
-					((Selectable)this._makeBtn).interactable = false;
+					this._makeBtn.interactable = false;
 				});
 			}
 		}
@@ -918,24 +918,24 @@ namespace Rebellion
 			if (_selectPanel != panel) {
 				_selectPanel = panel;
 				this._selectedIndex = -1;//reset selected
-				int index = 0;
+				int totalCount = 0;
 				switch (_selectPanel) {
 				case 0:
-					index = Singleton<NpcChoicePool>.Instance.TotalCount;
+					totalCount = Singleton<NpcChoicePool>.Instance.TotalCount;
 					InfoText = LocalizationManager.Translate ("tips_help_random_weapon");
 					break;
 				case 1:
-					index = Singleton<OrnamentCollection>.Instance.TotalCount;
+					totalCount = Singleton<OrnamentCollection>.Instance.TotalCount;
 					InfoText = LocalizationManager.Translate ("tips_help_random_weapon");
 					break;
 				case 2:
-					index = Singleton<RandomItemAbilityPool>.Instance.TotalCount;
+					totalCount = Singleton<RandomItemAbilityPool>.Instance.TotalCount;
 					InfoText = LocalizationManager.Translate ("tips_help_random_weapon");
 					break;
 				default:
 					break;
 				}
-				this._scrollRect.totalCount = index;
+				this._scrollRect.totalCount = totalCount;
 				this._scrollRect.RefillCells(0);
 
 				UnlockedWeaponCount = "";
