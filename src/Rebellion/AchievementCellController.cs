@@ -32,29 +32,29 @@ namespace Rebellion
         void ScrollCellIndex(int idx)
         {
             Material _grayMaterial = new Material(Shader.Find("Custom/Grayscale"));
-            AchievementGroup[] a_defs = AchievementManager.Instance.GetGroups(0);
-            int start_id = 0;
-            bool _find = false;
+            AchievementGroup[] groups = AchievementManager.Instance.GetGroups(0);
+            int itemIndex = 0;
+            bool found = false;
             AchievementDef def = null;
-            for (int i = 0; i < a_defs.Length; ++i)
+            for (int i = 0; i < groups.Length; ++i)
             {
-                AchievementGroup classDef = a_defs[i];
-                for (int j = 0; j < classDef.Items.Count; ++j)
+                AchievementGroup group = groups[i];
+                for (int j = 0; j < group.Items.Count; ++j)
                 {
-                    if (start_id == idx)
+                    if (itemIndex == idx)
                     {
-                        def = classDef.Items[j];
-                        _find = true;
+                        def = group.Items[j];
+                        found = true;
                         break;
                     }
-                    start_id++;
+                    itemIndex++;
                 }
-                if (_find)
+                if (found)
                 {
                     break;
                 }
             }
-            if (_find)
+            if (found)
             {
                 var viewCell = gameObject.transform;
                 viewCell.name = def.Name;
@@ -294,10 +294,10 @@ namespace Rebellion
         private float duration = 0.8f;
         private float rad = 0.5f;
         /// <summary>
-        /// dt is the time the burst finished. The flight starts at dt + flyDelay and lasts
-        /// flyDuration.
+        /// burstEndTime is the time the burst finished. The flight starts at burstEndTime +
+        /// flyDelay and lasts flyDuration.
         /// </summary>
-        IEnumerator BezierMove(float flyDelay, float dt, float flyDuration, Vector3 startPos, Transform endPos, Transform coin, bool isLeft, Canvas canvas)
+        IEnumerator BezierMove(float flyDelay, float burstEndTime, float flyDuration, Vector3 startPos, Transform endPos, Transform coin, bool isLeft, Canvas canvas)
         {
             yield return new WaitForSeconds(flyDelay);
             Vector3 p0 = startPos;
@@ -310,9 +310,9 @@ namespace Rebellion
             Vector3 p1 = p0 + dir * duration + normal;
             // The last frame may stop short of t = 1, so the shrink below pins the icon to the
             // counter every update before destroying it.
-            while (Time.time < dt + flyDelay + flyDuration)
+            while (Time.time < burstEndTime + flyDelay + flyDuration)
             {
-                coin.localPosition = BezierCurvePoint(p0, p1, p2, (Time.time - dt - flyDelay) / (flyDuration));
+                coin.localPosition = BezierCurvePoint(p0, p1, p2, (Time.time - burstEndTime - flyDelay) / (flyDuration));
                 yield return null;
             }
             coin.transform.DOScale(new Vector3(0.1f, 0.1f, 0.1f), 0.5f).OnUpdate(() => { coin.localPosition = Vector3.zero; }).OnComplete(() =>

@@ -35,26 +35,26 @@ namespace Rebellion
         {
             // A new grayscale material is created on every call; it is only applied when the item
             // is locked.
-            Material mat_ = new Material(Shader.Find("Custom/Grayscale"));
-            AchievementGroup[] data = AchievementManager.Instance.GetGroups(1);
-            int k = 0;
+            Material grayMaterial = new Material(Shader.Find("Custom/Grayscale"));
+            AchievementGroup[] groups = AchievementManager.Instance.GetGroups(1);
+            int itemIndex = 0;
             bool found = false;
             AchievementDef def = null;
-            for (int i = 0; i < data.Length; i++)
+            for (int i = 0; i < groups.Length; i++)
             {
-                for (int j = 0; j < data[i].Items.Count; j++)
+                for (int j = 0; j < groups[i].Items.Count; j++)
                 {
-                    if (k == idx)
+                    if (itemIndex == idx)
                     {
-                        def = data[i].Items[j];
+                        def = groups[i].Items[j];
                         found = true;
                         break;
                     }
-                    k++;
+                    itemIndex++;
                 }
 
-                // The outer break is needed because the inner break skips k++, so k still equals
-                // idx. Without it, the next group's first item would match too.
+                // The outer break is needed because the inner break skips itemIndex++, so itemIndex
+                // still equals idx. Without it, the next group's first item would match too.
                 if (found)
                 {
                     break;
@@ -92,7 +92,7 @@ namespace Rebellion
                     // dim brown label.
                     case AchievementState.NoReceive:
                     {
-                        item_icon.GetComponent<Image>().material = mat_;
+                        item_icon.GetComponent<Image>().material = grayMaterial;
                         item_icon.GetComponent<Button>().enabled = false;
                         grayscaleIcon = true;
                         normal.gameObject.SetActive(true);
@@ -131,7 +131,7 @@ namespace Rebellion
                 // background when refilled in another state.
                 if (grayscaleIcon)
                 {
-                    normal.GetComponent<Image>().material = mat_;
+                    normal.GetComponent<Image>().material = grayMaterial;
                 }
                 else
                 {
@@ -176,49 +176,49 @@ namespace Rebellion
             Canvas canvas = GetComponentInParent<Canvas>();
             for (int i = 0; i < 6; i++)
             {
-                Vector2 random = Random.insideUnitCircle * 150f;
-                GameObject gravity = new GameObject();
-                gravity.layer = LayerMask.NameToLayer("UI");
-                var icon = gravity.AddComponent<Image>();
+                Vector2 scatterOffset = Random.insideUnitCircle * 150f;
+                GameObject flyIcon = new GameObject();
+                flyIcon.layer = LayerMask.NameToLayer("UI");
+                var icon = flyIcon.AddComponent<Image>();
                 icon.sprite = AchievementViewController.Instance.diamondIcon.sprite;
                 icon.SetNativeSize();
-                gravity.transform.position = startTrans.position;
+                flyIcon.transform.position = startTrans.position;
                 // Parented under the wallet icon, whose local origin is where every flight ends.
-                gravity.transform.SetParent(endTrans, true);
-                gravity.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
+                flyIcon.transform.SetParent(endTrans, true);
+                flyIcon.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
                 Vector2 localPos;
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(endTrans as RectTransform, startTrans.position,
                     canvas.worldCamera, out localPos);
-                gravity.transform.localPosition = localPos;//寻找本地坐标
+                flyIcon.transform.localPosition = localPos;//寻找本地坐标
 
-                Vector3 endpos = gravity.transform.localPosition + (Vector3) random;
+                Vector3 endpos = flyIcon.transform.localPosition + (Vector3) scatterOffset;
                 
                 // Staggered starts of 0, 0.1 ... 0.5 s make the icons arrive one after another.
                 float randomDelay = i * 0.1f;
                 bool isFirst = i == 0;
 
-                gravity.transform.DOLocalMove(endpos, 0.5f).OnComplete(() =>
+                flyIcon.transform.DOLocalMove(endpos, 0.5f).OnComplete(() =>
                 { 
                     // Runs on the view controller, so the flight does not depend on this cell
                     // staying active. The random flag picks which way the curve bows.
                     AchievementViewController.Instance.StartCoroutine(FlyObjectToTarget(randomDelay, Time.time, 0.3f,
-                        gravity.transform.localPosition, endTrans, gravity.transform, Random.value > 0.5f, canvas));
+                        flyIcon.transform.localPosition, endTrans, flyIcon.transform, Random.value > 0.5f, canvas));
                     if (isFirst)
                     {
-                        int curDmd = itemValue;
+                        int reward = itemValue;
                         var userData = ModuleLocator.Get<PlayerData>();
 
                         // The stored balance already includes the reward, so over 1 s the text
                         // counts from Diamond minus the reward up to Diamond. With 120 held and 20
                         // granted, it runs from 100 to 120.
-                        int targetDmd = userData.Diamond - curDmd;
-                        int curDiaVal = targetDmd;
-                        float curDiaPro = 0f;
+                        int startBalance = userData.Diamond - reward;
+                        int shownBalance = startBalance;
+                        float progress = 0f;
 
-                        DOTween.To(() => curDiaPro, (val) => curDiaPro = val, 1f, 1f).onUpdate += () =>
+                        DOTween.To(() => progress, (val) => progress = val, 1f, 1f).onUpdate += () =>
                         {
-                            curDiaVal = targetDmd + Mathf.FloorToInt(curDmd * curDiaPro);
-                            AchievementViewController.Instance.diamondText.text = curDiaVal.ToString();
+                            shownBalance = startBalance + Mathf.FloorToInt(reward * progress);
+                            AchievementViewController.Instance.diamondText.text = shownBalance.ToString();
                         };
                     }
                 });
@@ -233,43 +233,43 @@ namespace Rebellion
             Canvas canvas = GetComponentInParent<Canvas>();
             for (int i = 0; i < 6; i++)
             {
-                Vector2 random = Random.insideUnitCircle * 150f;
-                GameObject gravity = new GameObject();
-                gravity.layer = LayerMask.NameToLayer("UI");
-                var icon = gravity.AddComponent<Image>();
+                Vector2 scatterOffset = Random.insideUnitCircle * 150f;
+                GameObject flyIcon = new GameObject();
+                flyIcon.layer = LayerMask.NameToLayer("UI");
+                var icon = flyIcon.AddComponent<Image>();
                 icon.sprite = AchievementViewController.Instance.goldIcon.sprite;
                 icon.SetNativeSize();
-                gravity.transform.position = startTrans.position;
-                gravity.transform.SetParent(endTrans, true);
-                gravity.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
+                flyIcon.transform.position = startTrans.position;
+                flyIcon.transform.SetParent(endTrans, true);
+                flyIcon.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
                 Vector2 localPos;
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(endTrans as RectTransform, startTrans.position,
                     canvas.worldCamera, out localPos);
-                gravity.transform.localPosition = localPos;//寻找本地坐标
+                flyIcon.transform.localPosition = localPos;//寻找本地坐标
 
-                Vector3 endpos = gravity.transform.localPosition + (Vector3) random;
+                Vector3 endpos = flyIcon.transform.localPosition + (Vector3) scatterOffset;
                 
                 float randomDelay = i * 0.1f;
                 bool isFirst = i == 0;
 
-                gravity.transform.DOLocalMove(endpos, 0.5f).OnComplete(() =>
+                flyIcon.transform.DOLocalMove(endpos, 0.5f).OnComplete(() =>
                 {
                     AchievementViewController.Instance.StartCoroutine(FlyObjectToTarget(randomDelay, Time.time, 0.3f,
-                        gravity.transform.localPosition, endTrans, gravity.transform,
+                        flyIcon.transform.localPosition, endTrans, flyIcon.transform,
                         Random.value > 0.5f, canvas));
                     if (isFirst)
                     {
-                        int curDmd = itemValue;
+                        int reward = itemValue;
                         var userData = ModuleLocator.Get<PlayerData>();
 
-                        int targetDmd = userData.Gold - curDmd;
-                        int curDiaVal = targetDmd;
-                        float curDiaPro = 0f;
+                        int startBalance = userData.Gold - reward;
+                        int shownBalance = startBalance;
+                        float progress = 0f;
 
-                        DOTween.To(() => curDiaPro, (val) => curDiaPro = val, 1f, 1f).onUpdate += () =>
+                        DOTween.To(() => progress, (val) => progress = val, 1f, 1f).onUpdate += () =>
                         {
-                            curDiaVal = targetDmd + Mathf.FloorToInt(curDmd * curDiaPro);
-                            AchievementViewController.Instance.goldText.text = curDiaVal.ToString();
+                            shownBalance = startBalance + Mathf.FloorToInt(reward * progress);
+                            AchievementViewController.Instance.goldText.text = shownBalance.ToString();
                         };
                     }
                 });
