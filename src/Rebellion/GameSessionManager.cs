@@ -84,9 +84,9 @@ namespace Rebellion
                     return;
                 }
                 // An empty data string means the server has no saved run.
-                string data1 = response["data"]["data"].ToString();
+                string archiveJson = response["data"]["data"].ToString();
                 ArchiveId = (int)response["data"]["aid"];
-                if (string.IsNullOrEmpty(data1))
+                if (string.IsNullOrEmpty(archiveJson))
                 {
                     HasArchiveData = false;
                 }
@@ -103,7 +103,7 @@ namespace Rebellion
 
                 if (HasArchiveData)
                 {
-                    Archive = DeserializeArchive(data1);
+                    Archive = DeserializeArchive(archiveJson);
                     if (onComplete != null)
                     {
                         onComplete(true);
@@ -216,7 +216,7 @@ namespace Rebellion
                     // The archive is reset and onComplete runs only when the reply carries
                     // data.ticket. A success reply without a ticket still clears IsArchiveUsed but
                     // leaves the old archive.
-                    if (response.TryGetValue("data", out LitJson.JsonData d) && d.TryGetValue("ticket", out LitJson.JsonData ticket))
+                    if (response.TryGetValue("data", out LitJson.JsonData replyData) && replyData.TryGetValue("ticket", out LitJson.JsonData ticket))
                     {
                         ResetArchive();
                         Archive.ticket = ticket.ToString();
@@ -255,7 +255,7 @@ namespace Rebellion
                 PlayerData playerData = ModuleLocator.Get<PlayerData>();
                 // The cost is taken from the reply's soul value as a negative AddDiamond.
                 // onComplete is skipped when soul is absent.
-                if (response.TryGetValue("data", out LitJson.JsonData d) && d.TryGetValue("soul", out LitJson.JsonData soul))
+                if (response.TryGetValue("data", out LitJson.JsonData replyData) && replyData.TryGetValue("soul", out LitJson.JsonData soul))
                 {
                     int soulValue = (int)soul;
                     playerData.AddDiamond(-soulValue);
@@ -289,17 +289,17 @@ namespace Rebellion
                 // at lower 5. For example, 3/1 is sent as 2/5 and 3/4 is sent as 3/3.
                 if (Archive.ChapterLower == 0 || Archive.ChapterLower == 1)
                 {
-                    int tempChapterUpper = Archive.ChapterUpper - 1;
+                    int reportedChapterUpper = Archive.ChapterUpper - 1;
                     // There is no chapter below 1. A run that stops at 1/0 or 1/1 is sent as 1/0.
-                    if (tempChapterUpper < 1)
+                    if (reportedChapterUpper < 1)
                     {
-                        tempChapterUpper = 1;
-                        data.Add("chapterUpper", tempChapterUpper.ToString());
+                        reportedChapterUpper = 1;
+                        data.Add("chapterUpper", reportedChapterUpper.ToString());
                         data.Add("chapterLower", "0");
                     }
                     else
                     {
-                        data.Add("chapterUpper", tempChapterUpper.ToString());
+                        data.Add("chapterUpper", reportedChapterUpper.ToString());
                         data.Add("chapterLower", "5");
                     }
                 }
@@ -324,15 +324,15 @@ namespace Rebellion
                 }
 
                 PlayerData playerData = ModuleLocator.Get<PlayerData>();
-                if (response.TryGetValue("data", out LitJson.JsonData d))
+                if (response.TryGetValue("data", out LitJson.JsonData replyData))
                 {
                     int normal_box_coin = 0;
                     int gold_box_coin = 0;
                     int medal = 0;
                     int double_normal_box_coin = 0;
-                    if (d.TryGetValue("normal_box_coin", out LitJson.JsonData nbc))
+                    if (replyData.TryGetValue("normal_box_coin", out LitJson.JsonData fieldValue))
                     {
-                        normal_box_coin = (int)nbc;
+                        normal_box_coin = (int)fieldValue;
                         // The update time is stamped before the coins are added. Any
                         // normal_box_coin_update in this same reply is applied further down and
                         // overrides it.
@@ -342,58 +342,58 @@ namespace Rebellion
                         }
                         playerData.AddNormalBoxCoin(normal_box_coin);
                     }
-                    if (d.TryGetValue("gold_box_coin", out nbc))
+                    if (replyData.TryGetValue("gold_box_coin", out fieldValue))
                     {
-                        gold_box_coin = (int)nbc;
+                        gold_box_coin = (int)fieldValue;
                         if (gold_box_coin > 0 && playerData.GoldBoxCoinLimit == ServerSettings.MinRefreshSeconds)
                         {
                             playerData.GoldBoxCoinUpdate = (int)ServerSettings.ServerTimestamp;
                         }
                         playerData.AddGoldBoxCoin(gold_box_coin);
                     }
-                    if (d.TryGetValue("medal", out nbc))
+                    if (replyData.TryGetValue("medal", out fieldValue))
                     {
-                        medal = (int)nbc;
+                        medal = (int)fieldValue;
                         playerData.AddMedal(medal);
                     }
-                    if (d.TryGetValue("soul", out nbc))
+                    if (replyData.TryGetValue("soul", out fieldValue))
                     {
-                        int soul = (int)nbc;
+                        int soul = (int)fieldValue;
                         playerData.AddDiamond(soul);
                     }
                     // This is the only place gameId is set. If a reply has no gid, ClaimVideoAward
                     // sends the previous run's id, or 0 before any run has ended.
-                    if (d.TryGetValue("gid", out nbc))
+                    if (replyData.TryGetValue("gid", out fieldValue))
                     {
-                        gameId = (int)nbc;
+                        gameId = (int)fieldValue;
                     }
-                    if (d.TryGetValue("double_normal_box_coin", out nbc))
+                    if (replyData.TryGetValue("double_normal_box_coin", out fieldValue))
                     {//奖励加倍后的宝箱币
-                        double_normal_box_coin = (int)nbc;
+                        double_normal_box_coin = (int)fieldValue;
                         playerData.AddDoubleNormalBoxCoin(-double_normal_box_coin);//扣掉原先的宝箱币收益
                         playerData.AddNormalBoxCoin(double_normal_box_coin);//加上加倍后的宝箱币收益
                     }
 
                     // Server limits and update times are applied last, so they win over the local
                     // timestamps set above.
-                    if (d.TryGetValue("normal_box_coin_limit", out nbc))
+                    if (replyData.TryGetValue("normal_box_coin_limit", out fieldValue))
                     {//累积币上限
-                        int normal_box_coin_limit = (int)nbc;
+                        int normal_box_coin_limit = (int)fieldValue;
                         playerData.NormalBoxCoinLimit = normal_box_coin_limit;
                     }
-                    if (d.TryGetValue("normal_box_coin_update", out nbc))
+                    if (replyData.TryGetValue("normal_box_coin_update", out fieldValue))
                     {//累积币更新时间
-                        int normal_box_coin_update = (int)nbc;
+                        int normal_box_coin_update = (int)fieldValue;
                         playerData.NormalBoxCoinUpdate = normal_box_coin_update;
                     }
-                    if (d.TryGetValue("gold_box_coin_limit", out nbc))
+                    if (replyData.TryGetValue("gold_box_coin_limit", out fieldValue))
                     {//镇妖币上限
-                        int gold_box_coin_limit = (int)nbc;
+                        int gold_box_coin_limit = (int)fieldValue;
                         playerData.GoldBoxCoinLimit = gold_box_coin_limit;
                     }
-                    if (d.TryGetValue("gold_box_coin_update", out nbc))
+                    if (replyData.TryGetValue("gold_box_coin_update", out fieldValue))
                     {//镇妖币更新时间
-                        int gold_box_coin_update = (int)nbc;
+                        int gold_box_coin_update = (int)fieldValue;
                         playerData.GoldBoxCoinUpdate = gold_box_coin_update;
                     }
 
@@ -404,13 +404,13 @@ namespace Rebellion
                 }
 
                 // 存储关卡
-                var melamineItem = playerData.FindHeroById(Archive.HeroArchive.HeroId);//获取当前美术图以及游戏模式下保存的关卡信息
-                if (melamineItem != null)
+                var heroData = playerData.FindHeroById(Archive.HeroArchive.HeroId);//获取当前美术图以及游戏模式下保存的关卡信息
+                if (heroData != null)
                 {
-                    melamineItem.Quality = gameMode;
-                    melamineItem.Power = Archive.ChapterUpper;
-                    melamineItem.Skill = Archive.ChapterLower;
-                    melamineItem.MarkUnlocked();//保存数据
+                    heroData.Quality = gameMode;
+                    heroData.Power = Archive.ChapterUpper;
+                    heroData.Skill = Archive.ChapterLower;
+                    heroData.MarkUnlocked();//保存数据
                 }
                 ModuleLocator.Get<PlayerData>().UpdateChallengeUnlock(Archive.ChapterUpper, Archive.ChapterLower, gameMode);
             }, error => {
@@ -431,20 +431,20 @@ namespace Rebellion
                     return;
                 }
                 PlayerData playerData = ModuleLocator.Get<PlayerData>();
-                if (response.TryGetValue("data", out LitJson.JsonData d))
+                if (response.TryGetValue("data", out LitJson.JsonData replyData))
                 {
                     int double_normal_box_coin = 0;
                     int normal_box_coin = 0;
                     // Both fields are added to the balance. onComplete receives them in the order
                     // (normal, doubled), which differs from the read order here.
-                    if (d.TryGetValue("double_normal_box_coin", out LitJson.JsonData nbc))
+                    if (replyData.TryGetValue("double_normal_box_coin", out LitJson.JsonData fieldValue))
                     {//奖励加倍后的宝箱币
-                        double_normal_box_coin = (int)nbc;
+                        double_normal_box_coin = (int)fieldValue;
                         playerData.AddNormalBoxCoin(double_normal_box_coin);//加上加倍后的宝箱币收益
                     }
-                    if (d.TryGetValue("normal_box_coin", out nbc))
+                    if (replyData.TryGetValue("normal_box_coin", out fieldValue))
                     {//相差的宝箱币
-                        normal_box_coin = (int)nbc;
+                        normal_box_coin = (int)fieldValue;
                         playerData.AddNormalBoxCoin(normal_box_coin);
                     }
                     if (onComplete != null)
@@ -482,7 +482,7 @@ namespace Rebellion
             else
             {
                 // The server may issue a new aid on save. Later saves and UseArchive send it.
-                if (response.TryGetValue("data", out LitJson.JsonData d) && d.TryGetValue("aid", out LitJson.JsonData aid))
+                if (response.TryGetValue("data", out LitJson.JsonData replyData) && replyData.TryGetValue("aid", out LitJson.JsonData aid))
                 {
                     ArchiveId = (int)aid;
                 }
