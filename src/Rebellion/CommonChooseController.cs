@@ -122,11 +122,10 @@ namespace Rebellion
             opGoName = go.gameObject.name;
             // Boxes are matched to go by name only. Every box whose name equals go's name is
             // spared, and all others summon.
-            var tempBoxes = boxes;
-            for (int i = 0; i < tempBoxes.Length; i++)
+            for (int i = 0; i < boxes.Length; i++)
             {
-                var temp = tempBoxes[i];
-                if (temp.gameObject.name == opGoName)
+                var box = boxes[i];
+                if (box.gameObject.name == opGoName)
                 {
                     continue;
                 }
@@ -137,13 +136,13 @@ namespace Rebellion
                 // 开始召怪
                 System.Action callback = () =>
                 {
-                    temp.gameObject.SetActive(false);
+                    box.gameObject.SetActive(false);
                     var mapId = MapSystem.Instance2.Maps.CurrentRoomIndex;
                     int[] bossIds = {10083,10084};
                     // With equal weights, each of the two bosses is picked half of the time.
                     int bossindex = RandomHelper.WeightedIndex(new float[] { 0.5f, 0.5f });
                     var monsterId = bossIds[bossindex];
-                    var createPos = temp.gameObject.transform.position;
+                    var createPos = box.gameObject.transform.position;
                     var npc = UnitSpawnMgr.Instance.SpawnCreep(monsterId, createPos, mapId, UnitKind.Creep, true);
                     npc.transform.position = createPos;
                     npc.GetComponent<MovementCmp>().enabled = false;//暂时关闭移动组件避免攻击player
@@ -165,8 +164,7 @@ namespace Rebellion
         {
             // The handler is removed first so the same unit cannot run this twice.
             unit.GetSceneComponent<DeathComponent>().Died -= OnBossDead;
-            var temp2 = boxes;
-            foreach (var box in temp2)
+            foreach (var box in boxes)
             {
                 if (box.gameObject.name == opGoName)
                 {

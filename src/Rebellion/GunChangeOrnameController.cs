@@ -60,10 +60,9 @@ public class GunChangeOrnameController : MonoBehaviour {
         // Four equal weights, so each of the four ids has a 0.25 chance.
         int index = global::Utils.RandomHelper.WeightedIndex(new float[] { 0.25f, 0.25f, 0.25f, 0.25f });
         int itemId = itemIndexes[index];
-        var pos = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
-        var pos2 = (Vector2)gameObject.transform.position + new Vector2(2, 2);
+        var dropPos = MapSystem.Instance2.Maps.CurrentRoom.WorldBounds.center;
         var velocity = new Vector3(-0, 6, -10);
-        MapSystem.Instance2.DropItemManager.DropOrnament(pos, itemId, velocity);
+        MapSystem.Instance2.DropItemManager.DropOrnament(dropPos, itemId, velocity);
     }
     public void Disappear()
     {

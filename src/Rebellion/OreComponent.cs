@@ -55,8 +55,8 @@ namespace Rebellion {
         void IBulletEvents.OnDead(Unit2 me, Unit2 atker) {
             switch (dropType) {
                 case 0:
-                    Vector3 pos = transform.position;
-                    pos.z = -1f;
+                    Vector3 coinPos = transform.position;
+                    coinPos.z = -1f;
                     // Slots 4 to 6 match no case and drop nothing.
                     switch (dropItemIndex) {
                         case 0:
@@ -68,16 +68,16 @@ namespace Rebellion {
                         case 2:
                             // Gold scales with chapter: chapter 3 gives 15 here and 30 in the next
                             // case.
-                            MapSystem.Instance2.DropItemManager.SpawnCoins(pos, MapSystem.Instance2.ChapterIndex * 5, atker);
+                            MapSystem.Instance2.DropItemManager.SpawnCoins(coinPos, MapSystem.Instance2.ChapterIndex * 5, atker);
                             break;
                         case 3:
-                            MapSystem.Instance2.DropItemManager.SpawnCoins(pos, MapSystem.Instance2.ChapterIndex * 10, atker);
+                            MapSystem.Instance2.DropItemManager.SpawnCoins(coinPos, MapSystem.Instance2.ChapterIndex * 10, atker);
                             break;
                     }
                     break;
                 case 1:
-                    Vector3 pos1 = transform.position;
-                    pos1.z = -1f;
+                    Vector3 goldPos = transform.position;
+                    goldPos.z = -1f;
                     int itemIdx;
                     int gold;
                     // random generate
@@ -88,7 +88,7 @@ namespace Rebellion {
                     }                    
                     // Chapter 3 gives 20 + 30 = 50 gold.
                     gold = 20 + MapSystem.Instance2.ChapterIndex * 10;
-                    MapSystem.Instance2.DropItemManager.SpawnCoins(pos1, gold, atker);                    
+                    MapSystem.Instance2.DropItemManager.SpawnCoins(goldPos, gold, atker);                    
                     break;
             }
         }
@@ -97,7 +97,7 @@ namespace Rebellion {
         /// At or below half of Max (Current 200 of 400) the heavy hurt variant plays and returns to
         /// idle2; above half it returns to idle.
         /// </summary>
-        void Hurt(Unit2 attacker, DamageInfo wpn) {
+        void Hurt(Unit2 attacker, DamageInfo damage) {
             if (health.Current > 0) {
                 if (health.Current <= (health.Max / 2)) {
                     animeCmd = modelSpcmp.PlayHurtAnimation(true);

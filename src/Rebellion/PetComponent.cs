@@ -103,9 +103,9 @@ namespace Rebellion {
                 // conf.Weapon[i] goes to child WeaponController i and slot i, so the pet needs at
                 // least as many WeaponController children as weapons.
                 for (int i = 0; i < conf.Weapon.Length; i++) {
-                    var data2 = ConfigManager.Instance.GetCreepWeaponData(conf.Weapon[i]);
+                    var weaponData = ConfigManager.Instance.GetCreepWeaponData(conf.Weapon[i]);
 
-                    var wpn = _wpnCmp.CreateWeapon(data2, 1, ItemQuality.white, 0);
+                    var wpn = _wpnCmp.CreateWeapon(weaponData, 1, ItemQuality.white, 0);
                     if (wpn != null) {
                         wpn.WeaponData.AttackAnimation = AttackAnimation;
 

@@ -189,9 +189,9 @@ namespace Rebellion
         /// </summary>
         private void UpdateRemainTime()
         {
-            var tunixTime = ServerSettings.ServerTime;
-            var toTime = global::Utils.GeometryUtils.AddOneDayDateOnly(tunixTime);
-            var span = toTime.Subtract(tunixTime);
+            var serverTime = ServerSettings.ServerTime;
+            var nextDayStart = global::Utils.GeometryUtils.AddOneDayDateOnly(serverTime);
+            var span = nextDayStart.Subtract(serverTime);
             // While the tile is hidden the text is not updated, but the repeating call keeps
             // running.
             if (gameObject.activeInHierarchy)

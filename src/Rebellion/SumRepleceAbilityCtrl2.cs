@@ -137,7 +137,7 @@ namespace Rebellion
             RepleceAbility(_key);
         }
 
-        void RepleceAbility(string val)
+        void RepleceAbility(string abilityName)
         {
             int unitCount;
             int traitKVIdx;
@@ -160,14 +160,14 @@ namespace Rebellion
 
                     // Puts the window and its mask at ItemMessageUI2's sibling index, so they
                     // layer with that panel.
-                    var idx2 = global::Singleton<DialogManager>.Instance.Find<ItemMessageUI2>(null).transform.GetSiblingIndex();
-                    _repleceAbilityUI.transform.SetSiblingIndex(idx2);
+                    var siblingIndex = global::Singleton<DialogManager>.Instance.Find<ItemMessageUI2>(null).transform.GetSiblingIndex();
+                    _repleceAbilityUI.transform.SetSiblingIndex(siblingIndex);
 
-                    _repleceAbilityUI.Mask.transform.SetSiblingIndex(idx2);
+                    _repleceAbilityUI.Mask.transform.SetSiblingIndex(siblingIndex);
                 }
                 
                 _repleceAbilityUI.dropOldAbility = false;
-                _repleceAbilityUI.PlaceAbility(val);
+                _repleceAbilityUI.PlaceAbility(abilityName);
                 _repleceAbilityUI.SettingUIByWeaponAbility(unitCount, traitKVIdx);
 
                 _repleceAbilityUI.Show(false);
