@@ -674,11 +674,11 @@ namespace Rebellion
 				case ItemKind.Coin:
 					CoinData coinData = ConfigManager.Instance.GetCoinData(reward.Id);
 					mGoldCmp.GetGold(coinData.Coin);
-                    GameStatistics playerStat1 = ModuleLocator.Get<GameStatistics>();
+                    GameStatistics coinStats = ModuleLocator.Get<GameStatistics>();
 					// TotalGold counts pickups, adding 1 each time whatever the coin value.
 					// MaximumGold records the gold held after this pickup.
-					playerStat1.IncrementStat(StatType2.TotalGold, 1);
-					playerStat1.SetMaximumStat(StatType2.MaximumGold, mGoldCmp.CurrentGold());
+					coinStats.IncrementStat(StatType2.TotalGold, 1);
+					coinStats.SetMaximumStat(StatType2.MaximumGold, mGoldCmp.CurrentGold());
 					Singleton<SoundManager>.Instance.PlayThrottled(coinData.PickupSoundId, transform.position, false);
 					break;
 				case ItemKind.Ammo:
@@ -705,11 +705,11 @@ namespace Rebellion
                     }
                     mHeroWeapon.PickUpOrnament(ornamentData, reward.Count, reward.Quality, index);
 
-					string targetItemEvent = StatTracker.Instance.PickupOrnamentMessage;
-					Dictionary<string, object> targetItemParams = new Dictionary<string, object>();
-					targetItemParams.Add("ornament_id", ornamentData.Name);
-					targetItemParams.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
-					AnalyticsTracker.TrackEvent(targetItemEvent, targetItemParams);
+					string ornamentEvent = StatTracker.Instance.PickupOrnamentMessage;
+					Dictionary<string, object> ornamentEventParams = new Dictionary<string, object>();
+					ornamentEventParams.Add("ornament_id", ornamentData.Name);
+					ornamentEventParams.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
+					AnalyticsTracker.TrackEvent(ornamentEvent, ornamentEventParams);
 
                     Singleton<SoundManager>.Instance.PlayThrottled(9033, transform.position, false);
                     break;
@@ -718,11 +718,11 @@ namespace Rebellion
                     pickedUp = GameUI.Instance.AbilityDisplay.RepleceAbility(abilityData.Name, position);
                     if (pickedUp)
                     {
-                        string targetItemEvent1 = StatTracker.Instance.DropAbilityAltMessage;
-                        Dictionary<string, object> targetItemParams1 = new Dictionary<string, object>();
-                        targetItemParams1.Add("ability_id", abilityData.Name);
-                        targetItemParams1.Add("ability", LocalizationManager.Translate(abilityData.Name));
-                        AnalyticsTracker.TrackEvent(targetItemEvent1, targetItemParams1);
+                        string abilityEvent = StatTracker.Instance.DropAbilityAltMessage;
+                        Dictionary<string, object> abilityEventParams = new Dictionary<string, object>();
+                        abilityEventParams.Add("ability_id", abilityData.Name);
+                        abilityEventParams.Add("ability", LocalizationManager.Translate(abilityData.Name));
+                        AnalyticsTracker.TrackEvent(abilityEvent, abilityEventParams);
                         Singleton<SoundManager>.Instance.PlayThrottled(9029, transform.position, false);
                     }
                     break;
@@ -775,9 +775,9 @@ namespace Rebellion
 				case ItemKind.Coin:
 					CoinData coinData = item.ItemDataBase as CoinData;
 					mGoldCmp.GetGold(coinData.Coin);
-					GameStatistics playerStat1 = ModuleLocator.Get<GameStatistics>();
-                    playerStat1.IncrementStat(StatType2.TotalGold, 1);
-					playerStat1.SetMaximumStat(StatType2.MaximumGold, mGoldCmp.CurrentGold());
+					GameStatistics coinStats = ModuleLocator.Get<GameStatistics>();
+                    coinStats.IncrementStat(StatType2.TotalGold, 1);
+					coinStats.SetMaximumStat(StatType2.MaximumGold, mGoldCmp.CurrentGold());
 					break;
 				case ItemKind.Ammo:
 					AmmoData ammoData = item.ItemDataBase as AmmoData;
@@ -809,11 +809,11 @@ namespace Rebellion
                     }
                     mHeroWeapon.PickUpOrnament(ornament.ItemDataBase as OrnamentData, ornament.Level, ornament.Quality, index);
 
-					string targetItemEvent = StatTracker.Instance.PickupOrnamentMessage;
-					Dictionary<string, object> targetItemParams = new Dictionary<string, object>();
-					targetItemParams.Add("ornament_id", ornament.ItemDataBase.Name);
-					targetItemParams.Add("ornament", LocalizationManager.Translate(ornament.ItemDataBase.Name));
-					AnalyticsTracker.TrackEvent(targetItemEvent, targetItemParams);
+					string ornamentEvent = StatTracker.Instance.PickupOrnamentMessage;
+					Dictionary<string, object> ornamentEventParams = new Dictionary<string, object>();
+					ornamentEventParams.Add("ornament_id", ornament.ItemDataBase.Name);
+					ornamentEventParams.Add("ornament", LocalizationManager.Translate(ornament.ItemDataBase.Name));
+					AnalyticsTracker.TrackEvent(ornamentEvent, ornamentEventParams);
 
                     Singleton<SoundManager>.Instance.PlayThrottled(9033, transform.position, false);
                     break;
@@ -822,11 +822,11 @@ namespace Rebellion
                     pickedUp = GameUI.Instance.AbilityDisplay.RepleceAbility(abilityData.Name, position);
 					if (pickedUp)
 					{
-						string targetItemEvent1 = StatTracker.Instance.DropAbilityAltMessage;
-						Dictionary<string, object> targetItemParams1 = new Dictionary<string, object>();
-						targetItemParams1.Add("ability_id", abilityData.Name);
-						targetItemParams1.Add("ability", LocalizationManager.Translate(abilityData.Name));
-						AnalyticsTracker.TrackEvent(targetItemEvent1, targetItemParams1);
+						string abilityEvent = StatTracker.Instance.DropAbilityAltMessage;
+						Dictionary<string, object> abilityEventParams = new Dictionary<string, object>();
+						abilityEventParams.Add("ability_id", abilityData.Name);
+						abilityEventParams.Add("ability", LocalizationManager.Translate(abilityData.Name));
+						AnalyticsTracker.TrackEvent(abilityEvent, abilityEventParams);
 						Singleton<SoundManager>.Instance.PlayThrottled(9029, transform.position, false);
 					}
                     break;
@@ -837,9 +837,9 @@ namespace Rebellion
 				case ItemKind.CoinBag:
 					int coin = (item.ItemDataBase as CoinBagItemData).coinCount;
 					mGoldCmp.GetGold(coin);
-                    GameStatistics playerStat2 = ModuleLocator.Get<GameStatistics>();
-					playerStat2.IncrementStat(StatType2.TotalGold, 1);
-					playerStat2.SetMaximumStat(StatType2.MaximumGold, mGoldCmp.CurrentGold());
+                    GameStatistics coinBagStats = ModuleLocator.Get<GameStatistics>();
+					coinBagStats.IncrementStat(StatType2.TotalGold, 1);
+					coinBagStats.SetMaximumStat(StatType2.MaximumGold, mGoldCmp.CurrentGold());
 					break;
 				case ItemKind.TempArmor:
 					controller.Data.FindComponent<ArmorTempStats>().TempArmorValue += 2;
@@ -865,10 +865,10 @@ namespace Rebellion
 		{
 			// Adds the player entity's ZeroIntStat, when present, as a flat bonus on top of the
 			// flask's heal.
-			ZeroIntStat temp = GameController.Instance.PlayerHeroEntity.FindComponent<ZeroIntStat>();
-			if (temp != null)
+			ZeroIntStat healBonusStat = GameController.Instance.PlayerHeroEntity.FindComponent<ZeroIntStat>();
+			if (healBonusStat != null)
 			{
-				value += temp.Value;
+				value += healBonusStat.Value;
 			}
 			mHealthCmp.Heal(value, true);
 			ModuleLocator.Get<CollectionManager>().TrackAction19();
@@ -1184,11 +1184,11 @@ namespace Rebellion
 				ModuleLocator.Get<PlayerData>().UpdateTaskProgress(24, 1);
 			}
 
-			string targetItemEvent = StatTracker.Instance.PickupTarotMessage;
-			Dictionary<string, object> targetItemParams = new Dictionary<string, object>();
-			targetItemParams.Add("tarot_id", abilityName);
-			targetItemParams.Add("tarot", LocalizationManager.Translate(abilityName));
-			AnalyticsTracker.TrackEvent(targetItemEvent, targetItemParams);
+			string tarotEvent = StatTracker.Instance.PickupTarotMessage;
+			Dictionary<string, object> tarotEventParams = new Dictionary<string, object>();
+			tarotEventParams.Add("tarot_id", abilityName);
+			tarotEventParams.Add("tarot", LocalizationManager.Translate(abilityName));
+			AnalyticsTracker.TrackEvent(tarotEvent, tarotEventParams);
 		}
 
 		public List<string> GetTarotList()
