@@ -36,7 +36,6 @@ namespace Rebellion
             {
                 this.CoinDenominations.Add(new KeyValuePair<int, int>(data.Id, data.Coin));
             }
-            List<KeyValuePair<int, int>> list = this.CoinDenominations;
             // The comparison delegate is created once and cached in a static, so later calls reuse
             // it.
             Comparison<KeyValuePair<int, int>> comparison = SortComparer.CachedComparison;
@@ -44,7 +43,7 @@ namespace Rebellion
             {
                 comparison = SortComparer.CachedComparison = new Comparison<KeyValuePair<int, int>>(SortComparer.Instance.CompareByValueDescending);
             }
-            list.Sort(comparison);
+            this.CoinDenominations.Sort(comparison);
         }
 
         /// <summary>
@@ -54,9 +53,9 @@ namespace Rebellion
         /// </summary>
         private Vector3 RandomDropVelocity()
         {
-            float num = UnityEngine.Random.Range(0f, 6.28318548f);
-            float num2 = UnityEngine.Random.Range(0.5f, 3f);
-            return new Vector3(Mathf.Cos(num) * num2, Mathf.Sin(num) * num2, -15f);
+            float angle = UnityEngine.Random.Range(0f, 6.28318548f);
+            float speed = UnityEngine.Random.Range(0.5f, 3f);
+            return new Vector3(Mathf.Cos(angle) * speed, Mathf.Sin(angle) * speed, -15f);
         }
 
         /// <summary>
@@ -85,21 +84,21 @@ namespace Rebellion
         public void SpawnCoins(Vector3 position, int coinCount, Unit2 owner = null, Vector3? velocity = new Vector3?(), float pickupRadius = 3f)
         {
             // Greedy split from the largest denomination down. With values 10, 5 and 1, a count of
-            // 27 gives 2, 1 and 2 coins. list[i] lines up with CoinDenominations[i].
-            int num = coinCount;
-            List<int> list = new List<int>(this.CoinDenominations.Count);
-            foreach (KeyValuePair<int, int> pair1 in this.CoinDenominations)
+            // 27 gives 2, 1 and 2 coins. counts[i] lines up with CoinDenominations[i].
+            int remaining = coinCount;
+            List<int> counts = new List<int>(this.CoinDenominations.Count);
+            foreach (KeyValuePair<int, int> denomination in this.CoinDenominations)
             {
-                int item = num / pair1.Value;
-                num -= item * pair1.Value;
-                list.Add(item);
+                int coinsOfValue = remaining / denomination.Value;
+                remaining -= coinsOfValue * denomination.Value;
+                counts.Add(coinsOfValue);
             }
             // Each coin is an auto-pickup set to fly to the hero entity right away, with a trail
             // following it. It is not thrown through DropItem.
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < counts.Count; i++)
             {
                 CoinData coinData = ConfigManager.Instance.GetCoinData(this.CoinDenominations[i].Key);
-                for (int j = 0; j < list[i]; j++)
+                for (int j = 0; j < counts[i]; j++)
                 {
                     CoinTrailContext trailContext = new CoinTrailContext();
                     GameObject gameObject = AssetBundleManager.GetRecycledGameObject("item/AnimatorAutoPickupDropItem", true);
@@ -107,10 +106,10 @@ namespace Rebellion
                     gameObject.transform.SetParent(this.DropRoot);
                     gameObject.transform.localScale = new Vector3(coinData.Scale, coinData.Scale, gameObject.transform.localScale.z);
                     gameObject.GetComponent<DropItemCmp>().Init(new ItemBase(coinData, 1, ItemQuality.white));
-                    AutoPickupCmp component = gameObject.GetComponent<AutoPickupCmp>();
-                    component.SetPickupRadius(pickupRadius);
-                    component.SetOwner(GameController.Instance.HeroEntity);
-                    component.FlyToTarget(GameController.Instance.HeroEntity);
+                    AutoPickupCmp pickup = gameObject.GetComponent<AutoPickupCmp>();
+                    pickup.SetPickupRadius(pickupRadius);
+                    pickup.SetOwner(GameController.Instance.HeroEntity);
+                    pickup.FlyToTarget(GameController.Instance.HeroEntity);
                     trailContext.Trail = AssetBundleManager.GetRecycledGameObject("item/CoinTrailEffect", false);
                     trailContext.Trail.transform.SetParent(this.DropRoot);
                     trailContext.Follower = trailContext.Trail.GetComponent<FollowTarget>();
@@ -119,7 +118,7 @@ namespace Rebellion
                     trailContext.Trail.SetActive(true);
                     // When the coin is picked, the trail stops following it and returns to the
                     // pool 0.2 s later.
-                    component.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
+                    pickup.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
                 }
             }
         }
@@ -128,18 +127,18 @@ namespace Rebellion
         {
             // Same greedy split as in SpawnCoins. With values 10, 5 and 1, a count of 27 gives 2,
             // 1 and 2 coins.
-            int num = coinCount;
-            List<int> list = new List<int>(this.CoinDenominations.Count);
-            foreach (KeyValuePair<int, int> pair1 in this.CoinDenominations)
+            int remaining = coinCount;
+            List<int> counts = new List<int>(this.CoinDenominations.Count);
+            foreach (KeyValuePair<int, int> denomination in this.CoinDenominations)
             {
-                int item = num / pair1.Value;
-                num -= item * pair1.Value;
-                list.Add(item);
+                int coinsOfValue = remaining / denomination.Value;
+                remaining -= coinsOfValue * denomination.Value;
+                counts.Add(coinsOfValue);
             }
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < counts.Count; i++)
             {
                 CoinData coinData = ConfigManager.Instance.GetCoinData(this.CoinDenominations[i].Key);
-                for (int j = 0; j < list[i]; j++)
+                for (int j = 0; j < counts[i]; j++)
                 {
                     SpreadTrailContext trailContext = new SpreadTrailContext();
                     GameObject gameObject = AssetBundleManager.GetRecycledGameObject("item/AnimatorAutoPickupDropItem", true);
@@ -147,10 +146,10 @@ namespace Rebellion
                     gameObject.transform.SetParent(this.DropRoot);
                     gameObject.transform.localScale = new Vector3(coinData.Scale, coinData.Scale, gameObject.transform.localScale.z);
                     gameObject.GetComponent<DropItemCmp>().Init(new ItemBase(coinData, 1, ItemQuality.white));
-                    AutoPickupCmp component = gameObject.GetComponent<AutoPickupCmp>();
-                    component.SetPickupRadius(3f);
-                    component.SetOwner(GameController.Instance.HeroEntity);
-                    component.FlyToTarget(GameController.Instance.HeroEntity);
+                    AutoPickupCmp pickup = gameObject.GetComponent<AutoPickupCmp>();
+                    pickup.SetPickupRadius(3f);
+                    pickup.SetOwner(GameController.Instance.HeroEntity);
+                    pickup.FlyToTarget(GameController.Instance.HeroEntity);
                     Vector3 vel = UnityEngine.Quaternion.Euler(0f, 0f, UnityEngine.Random.Range(-spreadAngle, spreadAngle)) * velocity;
                     vel.z += UnityEngine.Random.Range(-spreadDepth, spreadDepth);
                     trailContext.Trail = AssetBundleManager.GetRecycledGameObject("item/CoinTrailEffect", false);
@@ -159,7 +158,7 @@ namespace Rebellion
                     trailContext.Follower.Target = gameObject.transform;
                     trailContext.Trail.transform.position = gameObject.transform.position;
                     trailContext.Trail.SetActive(true);
-                    component.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
+                    pickup.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
                 }
             }
         }
@@ -205,16 +204,16 @@ namespace Rebellion
         {
             AmmoTrailContext trailContext = new AmmoTrailContext();
             AmmoData ammoData = ConfigManager.Instance.GetAmmoData(id);
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(ammoData, 1, ItemQuality.white));
-            AutoPickupCmp component = obj2.GetComponent<AutoPickupCmp>();
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(ammoData, 1, ItemQuality.white));
+            AutoPickupCmp pickup = dropObject.GetComponent<AutoPickupCmp>();
             // Ammo and temporary armor use a pickup radius of 2.04. Coins, flasks and soul pieces
             // default to 3.
-            component.SetPickupRadius(2.04f);
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(ammoData.Scale, ammoData.Scale, obj2.transform.localScale.z);
-            this.DropItem(obj2, velocity);
+            pickup.SetPickupRadius(2.04f);
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(ammoData.Scale, ammoData.Scale, dropObject.transform.localScale.z);
+            this.DropItem(dropObject, velocity);
             trailContext.Trail = AssetBundleManager.GetRecycledGameObject("item/CoinTrailEffect", false);
             // A recycled trail can come back still active, holding points from its last use.
             // Clearing it and turning it off keeps the old streak from showing when it is
@@ -227,30 +226,30 @@ namespace Rebellion
             }
             trailContext.Trail.transform.SetParent(this.DropRoot);
             trailContext.Follower = trailContext.Trail.GetComponent<FollowTarget>();
-            trailContext.Follower.Target = obj2.transform;
+            trailContext.Follower.Target = dropObject.transform;
             // The trail is moved onto the item before SetActive(true), so its first point starts
             // at the item and not at the trail's previous position.
-            trailContext.Trail.transform.position = obj2.transform.position;
+            trailContext.Trail.transform.position = dropObject.transform.position;
             trailContext.Trail.SetActive(true);
-            component.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
+            pickup.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
         }
 
         public GameObject SpawnAmmoNoDrop(Vector3 position, int id, bool floating = true)
         {
             AmmoData ammoData = ConfigManager.Instance.GetAmmoData(id);
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupNoDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(ammoData, 1, ItemQuality.white));
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(ammoData.Scale, ammoData.Scale, obj2.transform.localScale.z);
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupNoDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(ammoData, 1, ItemQuality.white));
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(ammoData.Scale, ammoData.Scale, dropObject.transform.localScale.z);
             // There is no throw, so the trigger is enabled at once.
-            obj2.GetComponent<AutoPickupCmp>().EnableTrigger(true);
-            HarmonicMove componentInChildren = obj2.GetComponentInChildren<HarmonicMove>();
+            dropObject.GetComponent<AutoPickupCmp>().EnableTrigger(true);
+            HarmonicMove harmonicMove = dropObject.GetComponentInChildren<HarmonicMove>();
             // Origin is always set to the spawn position. floating only decides whether
             // HarmonicMove runs.
-            componentInChildren.Origin = position;
-            componentInChildren.enabled = floating;
-            return obj2;
+            harmonicMove.Origin = position;
+            harmonicMove.enabled = floating;
+            return dropObject;
         }
 
         public void DropTempArmor(Vector3 position)
@@ -268,37 +267,37 @@ namespace Rebellion
                 Type = 9,
                 Texture = "item/临时护盾"
             };
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(data, 1, ItemQuality.white));
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(data, 1, ItemQuality.white));
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
             // Temporary armor has no data scale and always spawns at unit X/Y scale, keeping the
             // object's own z scale.
-            obj2.transform.localScale = new Vector3(1f, 1f, obj2.transform.localScale.z);
-            AutoPickupCmp component = obj2.GetComponent<AutoPickupCmp>();
+            dropObject.transform.localScale = new Vector3(1f, 1f, dropObject.transform.localScale.z);
+            AutoPickupCmp pickup = dropObject.GetComponent<AutoPickupCmp>();
             // DropItem below turns the APickupCmp trigger off again until the throw has finished.
-            component.EnableTrigger(true);
-            component.SetPickupRadius(2.04f);
-            this.DropItem(obj2, velocity);
+            pickup.EnableTrigger(true);
+            pickup.SetPickupRadius(2.04f);
+            this.DropItem(dropObject, velocity);
             trailContext.Trail = AssetBundleManager.GetRecycledGameObject("item/CoinTrailEffect", false);
             trailContext.Trail.transform.SetParent(this.DropRoot);
             trailContext.Follower = trailContext.Trail.GetComponent<FollowTarget>();
-            trailContext.Follower.Target = obj2.transform;
-            trailContext.Trail.transform.position = obj2.transform.position;
+            trailContext.Follower.Target = dropObject.transform;
+            trailContext.Trail.transform.position = dropObject.transform.position;
             trailContext.Trail.SetActive(true);
-            component.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
+            pickup.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
         }
 
         public void DropLifeFlask(Vector3 position, Vector3 velocity, int id)
         {
             LifeFlaskData lifeFlask = ConfigManager.Instance.GetLifeFlask(id);
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(lifeFlask, 1, ItemQuality.white));
-            obj2.GetComponent<AutoPickupCmp>().SetPickupRadius(3f);
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(lifeFlask.Scale, lifeFlask.Scale, obj2.transform.localScale.z);
-            this.DropItem(obj2, velocity);
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(lifeFlask, 1, ItemQuality.white));
+            dropObject.GetComponent<AutoPickupCmp>().SetPickupRadius(3f);
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(lifeFlask.Scale, lifeFlask.Scale, dropObject.transform.localScale.z);
+            this.DropItem(dropObject, velocity);
         }
 
         public void DropLifeFlask(Vector3 position, int id)
@@ -309,16 +308,16 @@ namespace Rebellion
         public GameObject SpawnLifeFlaskNoDrop(Vector3 position, int id, bool floating = true)
         {
             LifeFlaskData lifeFlask = ConfigManager.Instance.GetLifeFlask(id);
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupNoDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(lifeFlask, 1, ItemQuality.white));
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(lifeFlask.Scale, lifeFlask.Scale, obj2.transform.localScale.z);
-            obj2.GetComponent<AutoPickupCmp>().EnableTrigger(true);
-            HarmonicMove componentInChildren = obj2.GetComponentInChildren<HarmonicMove>();
-            componentInChildren.Origin = position;
-            componentInChildren.enabled = floating;
-            return obj2;
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupNoDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(lifeFlask, 1, ItemQuality.white));
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(lifeFlask.Scale, lifeFlask.Scale, dropObject.transform.localScale.z);
+            dropObject.GetComponent<AutoPickupCmp>().EnableTrigger(true);
+            HarmonicMove harmonicMove = dropObject.GetComponentInChildren<HarmonicMove>();
+            harmonicMove.Origin = position;
+            harmonicMove.enabled = floating;
+            return dropObject;
         }
 
         public void DropBlueprint(Vector3 position, Vector3 velocity, int id)
@@ -365,11 +364,11 @@ namespace Rebellion
         /// </summary>
         public List<ShiningItemPickupCmp> CreateShiningPickups(Vector3[] positions, ItemKind[] kinds)
         {
-            List<ShiningItemPickupCmp> list = new List<ShiningItemPickupCmp>();
+            List<ShiningItemPickupCmp> pickups = new List<ShiningItemPickupCmp>();
             int length = kinds.Length;
-            List<OrnamentData> list2 = null;
-            List<float> list3 = null;
-            List<int> list4 = null;
+            List<OrnamentData> ornamentPool = null;
+            List<float> typeWeights = null;
+            List<int> ornamentTypes = null;
             for (int i = 0; i < length; i++)
             {
                 ItemBase item = null;
@@ -379,71 +378,71 @@ namespace Rebellion
                     {
                         // Coin, life flask and ammo picks are weighted draws over the current
                         // MapSelect list, using each entry's Chance as its weight.
-                        List<Id_Chance> list5 = ConfigManager.Instance.MapSelect.GetSecondIdChances();
-                        float[] floats = new float[list5.Count];
-                        for (int num5 = 0; num5 < list5.Count; num5++)
+                        List<Id_Chance> coinChances = ConfigManager.Instance.MapSelect.GetSecondIdChances();
+                        float[] weights = new float[coinChances.Count];
+                        for (int chanceIndex = 0; chanceIndex < coinChances.Count; chanceIndex++)
                         {
-                            floats[num5] = list5[num5].Chance;
+                            weights[chanceIndex] = coinChances[chanceIndex].Chance;
                         }
-                        int num4 = RandomHelper.WeightedIndex(floats);
-                        item = new ItemBase(ConfigManager.Instance.GetCoinData(list5[num4].Id), 1, ItemQuality.white);
+                        int pickedIndex = RandomHelper.WeightedIndex(weights);
+                        item = new ItemBase(ConfigManager.Instance.GetCoinData(coinChances[pickedIndex].Id), 1, ItemQuality.white);
                         break;
                     }
                     case ItemKind.TempArmor:
                     {
-                        ItemData data3 = new ItemData {
+                        ItemData tempArmorData = new ItemData {
                             Id = 0,
                             Name = "TempArmor",
                             Type = 9,
                             Texture = "item/临时护盾"
                         };
-                        item = new ItemBase(data3, 1, ItemQuality.white);
+                        item = new ItemBase(tempArmorData, 1, ItemQuality.white);
                         break;
                     }
                     case ItemKind.LifeFlask:
                     {
-                        List<Id_Chance> list2_2 = ConfigManager.Instance.MapSelect.GetFirstIdChances();
-                        float[] floats2 = new float[list2_2.Count];
-                        for (int num2 = 0; num2 < list2_2.Count; num2++)
+                        List<Id_Chance> flaskChances = ConfigManager.Instance.MapSelect.GetFirstIdChances();
+                        float[] weights = new float[flaskChances.Count];
+                        for (int chanceIndex = 0; chanceIndex < flaskChances.Count; chanceIndex++)
                         {
-                            floats2[num2] = list2_2[num2].Chance;
+                            weights[chanceIndex] = flaskChances[chanceIndex].Chance;
                         }
-                        int num = RandomHelper.WeightedIndex(floats2);
-                        item = new ItemBase(ConfigManager.Instance.GetLifeFlask(list2_2[num].Id), 1, ItemQuality.white);
+                        int pickedIndex = RandomHelper.WeightedIndex(weights);
+                        item = new ItemBase(ConfigManager.Instance.GetLifeFlask(flaskChances[pickedIndex].Id), 1, ItemQuality.white);
                         break;
                     }
                     case ItemKind.Ammo:
                     {
-                        List<Id_Chance> list6 = ConfigManager.Instance.MapSelect.GetThirdIdChances();
-                        float[] floats = new float[list6.Count];
-                        for (int num6 = 0; num6 < list6.Count; num6++)
+                        List<Id_Chance> ammoChances = ConfigManager.Instance.MapSelect.GetThirdIdChances();
+                        float[] weights = new float[ammoChances.Count];
+                        for (int chanceIndex = 0; chanceIndex < ammoChances.Count; chanceIndex++)
                         {
-                            floats[num6] = list6[num6].Chance;
+                            weights[chanceIndex] = ammoChances[chanceIndex].Chance;
                         }
-                        int num5 = RandomHelper.WeightedIndex(floats);
-                        item = new ItemBase(ConfigManager.Instance.GetAmmoData(list6[num5].Id), 1, ItemQuality.white);
+                        int pickedIndex = RandomHelper.WeightedIndex(weights);
+                        item = new ItemBase(ConfigManager.Instance.GetAmmoData(ammoChances[pickedIndex].Id), 1, ItemQuality.white);
                         break;
                     }
                     case ItemKind.MaxArmor:
                     {
-                        ItemData data2 = new ItemData {
+                        ItemData maxArmorData = new ItemData {
                             Id = 0,
                             Name = "Armor",
                             Type = 10,
                             Texture = "item/护盾上限"
                         };
-                        item = new ItemBase(data2, 1, ItemQuality.white);
+                        item = new ItemBase(maxArmorData, 1, ItemQuality.white);
                         break;
                     }
                     case ItemKind.MaxLife:
                     {
-                        ItemData data = new ItemData {
+                        ItemData maxLifeData = new ItemData {
                             Id = 0,
                             Name = "Life",
                             Type = 11,
                             Texture = "item/血量上限"
                         };
-                        item = new ItemBase(data, 1, ItemQuality.white);
+                        item = new ItemBase(maxLifeData, 1, ItemQuality.white);
                         break;
                     }
                     case ItemKind.Ornament:
@@ -452,28 +451,28 @@ namespace Rebellion
                         // The pool and weight tables are built once per call, on the first
                         // ornament, and shared by every later ornament in the same call. This is
                         // what keeps types and ornaments distinct within one call.
-                        if (list2 == null)
+                        if (ornamentPool == null)
                         {
-                            list2 = new List<OrnamentData>();
-                            list2.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(1, 0));
-                            list2.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(2, 0));
-                            list2.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(3, 0));
-                            list2.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(4, 0));
+                            ornamentPool = new List<OrnamentData>();
+                            ornamentPool.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(1, 0));
+                            ornamentPool.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(2, 0));
+                            ornamentPool.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(3, 0));
+                            ornamentPool.AddRange(Singleton<OrnamentCollection>.Instance.GetOrnamentsByType(4, 0));
                             // Relative weights for ornament types 1 to 4, out of 100. The first
                             // ornament rolls 10%, 15%, 45% and 30%. Each pick removes its type's
                             // weight and entry, so later ornaments in the same call get a
                             // different type. For example, if type 3 goes first, the next roll is
                             // 10:15:30 out of 55. Four ornaments use up the table.
-                            list3 = new List<float>(new float[] { 10f, 15f, 45f, 30f });
-                            list4 = new List<int>(new int[] { 1, 2, 3, 4 });
+                            typeWeights = new List<float>(new float[] { 10f, 15f, 45f, 30f });
+                            ornamentTypes = new List<int>(new int[] { 1, 2, 3, 4 });
                         }
-                        int index = RandomHelper.WeightedIndex(list3.ToArray());
-                        pick.Kind = list4[index];
-                        list3.RemoveAt(index);
-                        list4.RemoveAt(index);
+                        int index = RandomHelper.WeightedIndex(typeWeights.ToArray());
+                        pick.Kind = ornamentTypes[index];
+                        typeWeights.RemoveAt(index);
+                        ornamentTypes.RemoveAt(index);
                         pick.Ornament = null;
-                        List<OrnamentData> allDatas = list2.FindAll(new Predicate<OrnamentData>(pick.MatchesOrnamentType));
-                        bool flag = false;
+                        List<OrnamentData> candidates = ornamentPool.FindAll(new Predicate<OrnamentData>(pick.MatchesOrnamentType));
+                        bool slotSteered = false;
                         for (int j = 0; j < this.itemSlots.Length; j++)
                         {
                             SlotContext slotContext = new SlotContext {
@@ -492,24 +491,24 @@ namespace Rebellion
                                 }
                                 else
                                 {
-                                    allDatas.RemoveAll(new Predicate<OrnamentData>(slotContext.MatchesSlotItem));
-                                    pick.Ornament = RandomHelper.SampleList<OrnamentData>(allDatas, 1)[0];
+                                    candidates.RemoveAll(new Predicate<OrnamentData>(slotContext.MatchesSlotItem));
+                                    pick.Ornament = RandomHelper.SampleList<OrnamentData>(candidates, 1)[0];
                                 }
-                                flag = true;
+                                slotSteered = true;
                                 break;
                             }
                         }
                         // No slot steered this pick, so any ornament of the rolled type may be
                         // chosen.
-                        if (!flag)
+                        if (!slotSteered)
                         {
-                            pick.Ornament = RandomHelper.SampleList<OrnamentData>(allDatas, 1)[0];
+                            pick.Ornament = RandomHelper.SampleList<OrnamentData>(candidates, 1)[0];
                         }
                         if (pick.Ornament != null)
                         {
                             // The chosen ornament is removed from the shared pool, so later
                             // ornaments in this call can't repeat it.
-                            list2.RemoveAll(new Predicate<OrnamentData>(pick.MatchesOrnamentId));
+                            ornamentPool.RemoveAll(new Predicate<OrnamentData>(pick.MatchesOrnamentId));
                             item = new ItemBase(pick.Ornament, 1, (ItemQuality) pick.Ornament.Quality);
                         }
                         break;
@@ -519,30 +518,30 @@ namespace Rebellion
                 // returned list can be shorter than kinds and is not index-aligned with it.
                 if (item != null)
                 {
-                    list.Add(this.SpawnShiningPickup(positions[i], item, true));
+                    pickups.Add(this.SpawnShiningPickup(positions[i], item, true));
                 }
             }
-            return list;
+            return pickups;
         }
 
         public ShiningItemPickupCmp SpawnShiningPickup(Vector3 position, ItemBase item, bool floating = true)
         {
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/LightSpriteManualPickupNoDropItem", true);
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.position = position;
-            obj2.transform.localScale = new Vector3(item.ItemDataBase.Scale, item.ItemDataBase.Scale, obj2.transform.localScale.z);
-            obj2.GetComponent<DropItemCmp>().Init(item);
-            HarmonicMove componentInChildren = obj2.GetComponentInChildren<HarmonicMove>();
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/LightSpriteManualPickupNoDropItem", true);
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.position = position;
+            dropObject.transform.localScale = new Vector3(item.ItemDataBase.Scale, item.ItemDataBase.Scale, dropObject.transform.localScale.z);
+            dropObject.GetComponent<DropItemCmp>().Init(item);
+            HarmonicMove harmonicMove = dropObject.GetComponentInChildren<HarmonicMove>();
             // The float origin is a point 0.68 units up in the HarmonicMove transform's local
             // space, converted to world space. It is computed after the scale is set, so scale 2
             // with no rotation or child offset puts it 1.36 above. Setting the origin doesn't
             // depend on floating, so enabling the component later still uses it.
-            componentInChildren.Origin = componentInChildren.transform.localToWorldMatrix.MultiplyPoint3x4(new Vector3(0f, 0.68f, 0f));
-            componentInChildren.enabled = floating;
-            ShiningItemPickupCmp component = obj2.GetComponent<ShiningItemPickupCmp>();
+            harmonicMove.Origin = harmonicMove.transform.localToWorldMatrix.MultiplyPoint3x4(new Vector3(0f, 0.68f, 0f));
+            harmonicMove.enabled = floating;
+            ShiningItemPickupCmp pickup = dropObject.GetComponent<ShiningItemPickupCmp>();
             // Returned inactive. The caller has to activate the pickup for it to appear.
-            obj2.SetActive(false);
-            return component;
+            dropObject.SetActive(false);
+            return pickup;
         }
 
         /// <summary>
@@ -558,21 +557,21 @@ namespace Rebellion
             // An id with no weapon data drops nothing.
             if (weaponData != null)
             {
-                WeaponItem go;
+                WeaponItem weapon;
                 // WeaponType 0 builds a gun and any other value builds a sword. The data is cast
                 // with as, so a mismatched data type passes null to the constructor.
                 if (weaponData.WeaponType == 0)
                 {
-                    go = new GunItem(weaponData as GunData, count, (ItemQuality) weaponData.Quality, level);
+                    weapon = new GunItem(weaponData as GunData, count, (ItemQuality) weaponData.Quality, level);
                 }
                 else
                 {
-                    go = new SwordItem(weaponData as SwordData, count, (ItemQuality) weaponData.Quality, level);
+                    weapon = new SwordItem(weaponData as SwordData, count, (ItemQuality) weaponData.Quality, level);
                 }
                 // Intrinsic abilities are loaded before DropManualItem initialises the drop view
                 // with this item.
-                go.LoadIntrinsicAbilities();
-                this.DropManualItem(position, velocity, go);
+                weapon.LoadIntrinsicAbilities();
+                this.DropManualItem(position, velocity, weapon);
             }
         }
 
@@ -720,14 +719,14 @@ namespace Rebellion
                 Texture = "item/soul_piece",
                 Type = 7
             };
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
-            ItemBase base2 = new ItemBase(data, 1, ItemQuality.white);
-            obj2.GetComponent<DropItemCmp>().Init(base2);
-            obj2.GetComponent<AutoPickupCmp>().SetPickupRadius(3f);
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(data.Scale, data.Scale, obj2.transform.localScale.z);
-            this.DropItem(obj2, velocity);
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
+            ItemBase item = new ItemBase(data, 1, ItemQuality.white);
+            dropObject.GetComponent<DropItemCmp>().Init(item);
+            dropObject.GetComponent<AutoPickupCmp>().SetPickupRadius(3f);
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(data.Scale, data.Scale, dropObject.transform.localScale.z);
+            this.DropItem(dropObject, velocity);
         }
 
         public void DropSoulPiece(Vector2 position)
@@ -750,16 +749,16 @@ namespace Rebellion
             KindMatchContext match = new KindMatchContext {
                 Kind = kind
             };
-            int num = Array.FindIndex<ItemSlot>(this.itemSlots, new Predicate<ItemSlot>(match.MatchesKind));
+            int slotIndex = Array.FindIndex<ItemSlot>(this.itemSlots, new Predicate<ItemSlot>(match.MatchesKind));
             // A fill fails if no slot has this kind or the slot already holds an id. The first id
             // stored wins until ResetSlots clears it.
-            if ((num == -1) || (this.itemSlots[num].ItemId != -1))
+            if ((slotIndex == -1) || (this.itemSlots[slotIndex].ItemId != -1))
             {
                 return false;
             }
             // ItemSlot is a struct, so the write must go through the array element. Writing to a
             // copy held in a local would leave the stored slot unchanged.
-            this.itemSlots[num].ItemId = id;
+            this.itemSlots[slotIndex].ItemId = id;
             return true;
         }
 
