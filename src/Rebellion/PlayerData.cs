@@ -363,12 +363,12 @@ namespace Rebellion
 		/// </summary>
 		public Dictionary<int, int> GetAchievementValues()
 		{
-			Dictionary<int, int> dictionary = new Dictionary<int, int>();
-			foreach (KeyValuePair<int, DataRecord> item in achievements)
+			Dictionary<int, int> values = new Dictionary<int, int>();
+			foreach (KeyValuePair<int, DataRecord> achievement in achievements)
 			{
-				dictionary.Add(item.Key, item.Value.Count);
+				values.Add(achievement.Key, achievement.Value.Count);
 			}
-			return dictionary;
+			return values;
 		}
 
 		/// <summary>
@@ -668,7 +668,7 @@ namespace Rebellion
 			bool result = false;
 			if (achievements.ContainsKey(1))
 			{
-				result = ((achievements[1].Count >= 1) ? true : false);
+				result = achievements[1].Count >= 1;
 			}
 			return result;
 		}
@@ -679,12 +679,12 @@ namespace Rebellion
 		/// </summary>
 		public int GetFirstUnclaimedHonorId()
 		{
-			foreach (RongYaoItemConfig allRongYaoConfig in ConfigManager.Instance.GetAllRongYaoConfig())
+			foreach (RongYaoItemConfig honor in ConfigManager.Instance.GetAllRongYaoConfig())
 			{
-				int num = allRongYaoConfig.Id;
-				if (!claimedHonorIds.Contains(num))
+				int honorId = honor.Id;
+				if (!claimedHonorIds.Contains(honorId))
 				{
-					return num;
+					return honorId;
 				}
 			}
 			return -1;
@@ -698,12 +698,12 @@ namespace Rebellion
 		/// </summary>
 		public float GetHonorProgress(int medalCount)
 		{
-			int num = GetFirstUnclaimedHonorId();
-			if (num == -1)
+			int honorId = GetFirstUnclaimedHonorId();
+			if (honorId == -1)
 			{
 				return 0f;
 			}
-			RongYaoItemConfig rongYaoConfig = ConfigManager.Instance.GetRongYaoConfig(num);
+			RongYaoItemConfig rongYaoConfig = ConfigManager.Instance.GetRongYaoConfig(honorId);
 			if (rongYaoConfig == null)
 			{
 				return 0f;
@@ -712,7 +712,7 @@ namespace Rebellion
 			{
 				return 1f;
 			}
-			if (num == 1)
+			if (honorId == 1)
 			{
 				if (medalCount >= rongYaoConfig.Count)
 				{
@@ -722,15 +722,15 @@ namespace Rebellion
 			}
 			// Honor ids are treated as consecutive. The config for id - 1 supplies the lower bound
 			// of the range.
-			int num2 = num - 1;
-			RongYaoItemConfig rongYaoConfig2 = ConfigManager.Instance.GetRongYaoConfig(num2);
-			int num3 = rongYaoConfig.Count - rongYaoConfig2.Count;
-			int num4 = medalCount - rongYaoConfig2.Count;
-			if (num4 >= num3)
+			int previousId = honorId - 1;
+			RongYaoItemConfig previousConfig = ConfigManager.Instance.GetRongYaoConfig(previousId);
+			int countRange = rongYaoConfig.Count - previousConfig.Count;
+			int countInRange = medalCount - previousConfig.Count;
+			if (countInRange >= countRange)
 			{
 				return 1f;
 			}
-			return (float)num4 / (float)num3;
+			return (float)countInRange / (float)countRange;
 		}
 
 		/// <summary>
@@ -973,15 +973,15 @@ namespace Rebellion
 		{
 			if (!achievements.ContainsKey(id))
 			{
-				Dictionary<int, int> dictionary = new Dictionary<int, int>();
-				dictionary.Add(id, count);
-				SetAchievements(dictionary, null);
+				Dictionary<int, int> achievementValues = new Dictionary<int, int>();
+				achievementValues.Add(id, count);
+				SetAchievements(achievementValues, null);
 			}
 			else if (achievements[id].Count < count)
 			{
-				Dictionary<int, int> dictionary2 = new Dictionary<int, int>();
-				dictionary2.Add(id, count);
-				SetAchievements(dictionary2, null);
+				Dictionary<int, int> achievementValues = new Dictionary<int, int>();
+				achievementValues.Add(id, count);
+				SetAchievements(achievementValues, null);
 			}
 		}
 
@@ -1975,17 +1975,17 @@ namespace Rebellion
 		/// </summary>
 		public List<HeroData2> GetLeveledHeroes()
 		{
-			List<HeroData2> list = new List<HeroData2>();
+			List<HeroData2> leveledHeroes = new List<HeroData2>();
 			for (int i = 0; i < Heroes.Count; i++)
 			{
 				HeroData2 hero = Heroes[i];
 				if (hero.Level > 0)
 				{
-					list.Add(hero);
+					leveledHeroes.Add(hero);
 				}
 			}
-			list.Sort(((HeroData2 left, HeroData2 right) => left.HeroId - right.HeroId));
-			return list;
+			leveledHeroes.Sort(((HeroData2 left, HeroData2 right) => left.HeroId - right.HeroId));
+			return leveledHeroes;
 		}
 
 		public void AddGold(int amount)
@@ -2171,38 +2171,38 @@ namespace Rebellion
 		/// </summary>
 		public List<HeroRecord> ParseRewards(JsonData data)
 		{
-			List<HeroRecord> list = new List<HeroRecord>();
+			List<HeroRecord> rewards = new List<HeroRecord>();
 			JsonData field;
 			if (data.TryGetValue("base", out field))
 			{
 				JsonData baseData = field;
 				if (baseData.TryGetValue("gold", out field))
 				{
-					int num = (int)field;
-					if (num > 0)
+					int goldAmount = (int)field;
+					if (goldAmount > 0)
 					{
 						// A gold record carries HeroId 1. The other amount records leave HeroId at
 						// its default or 0.
-						list.Add(new HeroRecord
+						rewards.Add(new HeroRecord
 						{
 							Hero = RewardType.gold,
 							HeroId = 1,
-							Level = num
+							Level = goldAmount
 						});
-						AddGold(num);
+						AddGold(goldAmount);
 					}
 				}
 				if (baseData.TryGetValue("weapon", out field))
 				{
-					int num2 = (int)field;
-					if (num2 > 0)
+					int weaponPartCount = (int)field;
+					if (weaponPartCount > 0)
 					{
-						list.Add(new HeroRecord
+						rewards.Add(new HeroRecord
 						{
 							Hero = RewardType.weapon,
-							Level = num2
+							Level = weaponPartCount
 						});
-						AddWeaponParts(num2);
+						AddWeaponParts(weaponPartCount);
 					}
 				}
 				if (baseData.TryGetValue("hero", out field) && field.Count > 0)
@@ -2213,45 +2213,45 @@ namespace Rebellion
 						JsonData entryField;
 						if (entry.TryGetValue("id", out entryField))
 						{
-							int num3 = (int)entryField;
+							int heroId = (int)entryField;
 							if (entry.TryGetValue("cnt", out entryField))
 							{
-								int num4 = (int)entryField;
-								list.Add(new HeroRecord
+								int heroPartCount = (int)entryField;
+								rewards.Add(new HeroRecord
 								{
 									Hero = RewardType.hero,
-									HeroId = num3,
-									Level = num4
+									HeroId = heroId,
+									Level = heroPartCount
 								});
-								AddHeroPart(num3, num4);
+								AddHeroPart(heroId, heroPartCount);
 							}
 						}
 					}
 				}
 				if (baseData.TryGetValue("component", out field))
 				{
-					int num5 = (int)field;
-					if (num5 > 0)
+					int componentPartCount = (int)field;
+					if (componentPartCount > 0)
 					{
-						list.Add(new HeroRecord
+						rewards.Add(new HeroRecord
 						{
 							Hero = RewardType.component,
-							Level = num5
+							Level = componentPartCount
 						});
-						AddComponentParts(num5);
+						AddComponentParts(componentPartCount);
 					}
 				}
 				if (baseData.TryGetValue("decorations", out field))
 				{
-					int num6 = (int)field;
-					if (num6 > 0)
+					int ornamentPartCount = (int)field;
+					if (ornamentPartCount > 0)
 					{
-						list.Add(new HeroRecord
+						rewards.Add(new HeroRecord
 						{
 							Hero = RewardType.ornament,
-							Level = num6
+							Level = ornamentPartCount
 						});
-						AddOrnamentParts(num6);
+						AddOrnamentParts(ornamentPartCount);
 					}
 				}
 			}
@@ -2260,45 +2260,45 @@ namespace Rebellion
 				JsonData extendData = field;
 				if (extendData.TryGetValue("diamond", out field))
 				{
-					int num7 = (int)field;
-					if (num7 > 0)
+					int diamondCount = (int)field;
+					if (diamondCount > 0)
 					{
-						list.Add(new HeroRecord
+						rewards.Add(new HeroRecord
 						{
 							Hero = RewardType.diamond,
 							HeroId = 0,
-							Level = num7
+							Level = diamondCount
 						});
-						AddDiamond(num7);
+						AddDiamond(diamondCount);
 					}
 				}
 				if (extendData.TryGetValue("ticket", out field))
 				{
-					int num8 = (int)field;
-					if (num8 > 0)
+					int ticketCount = (int)field;
+					if (ticketCount > 0)
 					{
-						list.Add(new HeroRecord
+						rewards.Add(new HeroRecord
 						{
 							Hero = RewardType.DailyChallengeTicket,
 							HeroId = 0,
-							Level = num8
+							Level = ticketCount
 						});
-						AddTicket(num8);
+						AddTicket(ticketCount);
 					}
 				}
 				if (extendData.TryGetValue("weapon", out field) && field.Count > 0)
 				{
 					for (int j = 0; j < field.Count; j++)
 					{
-						int num9 = (int)field[j];
+						int weaponCardId = (int)field[j];
 						// A card id already owned is skipped, so it is neither added nor listed.
-						if (!WeaponCardIds.Contains(num9))
+						if (!WeaponCardIds.Contains(weaponCardId))
 						{
-							WeaponCardIds.Add(num9);
-							list.Add(new HeroRecord
+							WeaponCardIds.Add(weaponCardId);
+							rewards.Add(new HeroRecord
 							{
 								Hero = RewardType.weaponScroll,
-								HeroId = num9
+								HeroId = weaponCardId
 							});
 						}
 					}
@@ -2307,14 +2307,14 @@ namespace Rebellion
 				{
 					for (int k = 0; k < field.Count; k++)
 					{
-						int num10 = (int)field[k];
-						if (!ComponentCardIds.Contains(num10))
+						int componentCardId = (int)field[k];
+						if (!ComponentCardIds.Contains(componentCardId))
 						{
-							ComponentCardIds.Add(num10);
-							list.Add(new HeroRecord
+							ComponentCardIds.Add(componentCardId);
+							rewards.Add(new HeroRecord
 							{
 								Hero = RewardType.componentScroll,
-								HeroId = num10
+								HeroId = componentCardId
 							});
 						}
 					}
@@ -2323,20 +2323,20 @@ namespace Rebellion
 				{
 					for (int l = 0; l < field.Count; l++)
 					{
-						int num11 = (int)field[l];
-						if (!OrnamentCardIds.Contains(num11))
+						int ornamentCardId = (int)field[l];
+						if (!OrnamentCardIds.Contains(ornamentCardId))
 						{
-							OrnamentCardIds.Add(num11);
-							list.Add(new HeroRecord
+							OrnamentCardIds.Add(ornamentCardId);
+							rewards.Add(new HeroRecord
 							{
 								Hero = RewardType.ornamentScroll,
-								HeroId = num11
+								HeroId = ornamentCardId
 							});
 						}
 					}
 				}
 			}
-			return list;
+			return rewards;
 		}
 	}
 }
