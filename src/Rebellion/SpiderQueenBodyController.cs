@@ -119,8 +119,8 @@ namespace Rebellion {
             Promise promise = new Promise();
             int count = 8;
             float interval = 0.5f;
-            Vector2 vector = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
-            FastMove(vector).Then(
+            Vector2 movePoint = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
+            FastMove(movePoint).Then(
                 () => {
                     Singleton<SoundManager>.Instance.PlayThrottled(57012, transform.position, false);
                     SpineModel.PlayAnimationWithEvent(
@@ -136,8 +136,8 @@ namespace Rebellion {
                                                                   }
 
                                                                   for (int j = 0; j < 12; j++) {
-                                                                      Vector2 vector2 = UnityEngine.Random.insideUnitCircle;
-                                                                      _danmakuCmp.SetDirect(0, vector2);
+                                                                      Vector2 direction = UnityEngine.Random.insideUnitCircle;
+                                                                      _danmakuCmp.SetDirect(0, direction);
                                                                       _danmakuCmp.Play(0);
                                                                   }
 
@@ -160,8 +160,8 @@ namespace Rebellion {
         public IPromise2 Ability1() {
             Promise promise = new Promise();
             float duration = 1.2f;
-            Vector2 vector = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
-            FastMove(vector).Then(
+            Vector2 movePoint = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
+            FastMove(movePoint).Then(
                 () => {
                     Singleton<SoundManager>.Instance.PlayThrottled(57002, transform.position, false);
                     int step = 0;
@@ -274,30 +274,30 @@ namespace Rebellion {
             }));
         }
 
-        private void ShowIndicator(Vector2 vector2, float duration)
+        private void ShowIndicator(Vector2 direction, float duration)
         {
             string path = "weapon/LaserIndicator";
             
-            GameObject go = AssetBundleManager.LoadAsset<GameObject>(path);
+            GameObject prefab = AssetBundleManager.LoadAsset<GameObject>(path);
             // The recycle bin is registered only the first time a path is used.
             if (TrashMan.recycleBinForGameObjectName(path) == null) {
-                TrashMan.manageRecycleBin(new TrashManRecycleBin(go, path));
+                TrashMan.manageRecycleBin(new TrashManRecycleBin(prefab, path));
             }
 
-            GameObject gameObject = TrashMan.spawn(path, default(Vector3), default(Quaternion));
-            LaserIndicator indicator = gameObject.GetComponent<LaserIndicator>();
-            gameObject.transform.position = _fireCmp.Firepoint.position;
-            indicator.transform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(vector2.y, vector2.x) * Mathf.Rad2Deg);
+            GameObject indicatorObject = TrashMan.spawn(path, default(Vector3), default(Quaternion));
+            LaserIndicator indicator = indicatorObject.GetComponent<LaserIndicator>();
+            indicatorObject.transform.position = _fireCmp.Firepoint.position;
+            indicator.transform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 
             // The indicator is returned to the pool when its path display finishes.
-            indicator.ShowLaserPath(40, duration, null).Then(() => { TrashMan.despawn(gameObject); });
+            indicator.ShowLaserPath(40, duration, null).Then(() => { TrashMan.despawn(indicatorObject); });
         }
 
         public IPromise2 Ability2() {
             Promise promise = new Promise();
             float duration = 1.2f;
-            Vector2 vector = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
-            FastMove(vector).Then(
+            Vector2 movePoint = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
+            FastMove(movePoint).Then(
                 () => {
                     SpineModel.PlayAnimationWithEvent("attack3",
                         ()=>{
@@ -428,17 +428,17 @@ namespace Rebellion {
          private Vector2 RotateVector(Vector2 vector,float angle){
             // The result always has length 1 whatever the input length, because it is rebuilt from
             // the angle.
-            float num = (Mathf.Atan2(vector.y, vector.x) * Mathf.Rad2Deg + angle) * Mathf.Deg2Rad;
-                return new Vector2(Mathf.Cos(num), Mathf.Sin(num));
+            float radians = (Mathf.Atan2(vector.y, vector.x) * Mathf.Rad2Deg + angle) * Mathf.Deg2Rad;
+                return new Vector2(Mathf.Cos(radians), Mathf.Sin(radians));
             }
-        public void BosssVisible(bool flag){
+        public void BosssVisible(bool visible){
             Collider2D collider2D = GetComponent<Collider2D>();
-            collider2D.enabled = flag;
+            collider2D.enabled = visible;
             // Child 0 and child 1 must both exist; they are hidden along with the collider.
             Transform model = transform.GetChild(0);
-            model.gameObject.SetActive(flag);
+            model.gameObject.SetActive(visible);
             Transform model2 = transform.GetChild(1); 
-            model2.gameObject.SetActive(flag);
+            model2.gameObject.SetActive(visible);
         }
 
         /// <summary>
@@ -446,36 +446,36 @@ namespace Rebellion {
         /// </summary>
         private void _createSpider()
         {
-            int val = 1;
+            int spawnCount = 1;
             // Parent position plus localPosition equals the world position only while the parent
             // has no rotation or scale.
             Vector2 point = (Vector2)(this.transform.parent.position + transform.localPosition); 
             
-            List<Vector2> list = new List<Vector2>();
+            List<Vector2> points = new List<Vector2>();
             // 蜘蛛出场范围
-            float num = 6f;
-            for (int i = 0; i < val; i++)
+            float spawnRadius = 6f;
+            for (int i = 0; i < spawnCount; i++)
             {
-                Vector2 vector = UnityEngine.Random.insideUnitCircle * num;
-                int num2 = 0;
+                Vector2 offset = UnityEngine.Random.insideUnitCircle * spawnRadius;
+                int tries = 0;
                 // Rejection sampling keeps the spawn offset in a ring of radius 4 to 6. After 100
                 // tries the last sample is kept even if it is inside 4.
-                while (vector.magnitude < 4f)
+                while (offset.magnitude < 4f)
                 {
-                    vector = UnityEngine.Random.insideUnitCircle * num;
-                    num2++;
-                    if (num2 > 99)
+                    offset = UnityEngine.Random.insideUnitCircle * spawnRadius;
+                    tries++;
+                    if (tries > 99)
                     {
                         break;
                     }
                 }
 
-                list.Add(vector +  point);
+                points.Add(offset +  point);
             }
-            foreach (Vector2 item in list)
+            foreach (Vector2 spawnPoint in points)
             {
                 // Points with no empty map cell are dropped, so a cast can spawn nothing.
-                Vector2? emptyPoint = MapSystem.Instance2.FindPointEmpty(item, MapSystem.Instance2.Maps.CurrentRoomIndex);
+                Vector2? emptyPoint = MapSystem.Instance2.FindPointEmpty(spawnPoint, MapSystem.Instance2.Maps.CurrentRoomIndex);
                 if(emptyPoint.HasValue){
                     // position1 is in the parent's local space (FastMove compares it with
                     // localPosition), so the parent position is added to get a world launch point.
@@ -487,7 +487,7 @@ namespace Rebellion {
             
         }
         private void CreateSpider(Unit2 owner, Vector2 point, Vector2? root = default){
-            int num = 10097;
+            int eggCreepId = 10097;
             BulletData data = ConfigManager.Instance.GetBulletData(16098);
             // root is read with .Value, so callers must pass a position even though the parameter
             // is nullable.
@@ -501,15 +501,15 @@ namespace Rebellion {
             parabolaMove.Move(direction, direction.magnitude, 1f, move => {
                     unitController.GetComponent<DeathComponent>().Die(null, null, true);
                     UnitController giantSpider = UnitSpawnMgr.Instance.SpawnCreep(
-                        num,
+                        eggCreepId,
                         point + new Vector2(0f, -0.3f),
                         MapSystem.Instance2.Maps.CurrentRoomIndex,
                         UnitKind.Creep,
                         false
                     );
-                    GameObject fullNamePrefab = AssetBundleManager.GetRecycledGameObject("creep/SpawnBoxMonsterEffect", true);
-                    fullNamePrefab.transform.position = giantSpider.transform.position;
-                    TrashMan.despawnAfterDelay(fullNamePrefab, 3);
+                    GameObject spawnEffect = AssetBundleManager.GetRecycledGameObject("creep/SpawnBoxMonsterEffect", true);
+                    spawnEffect.transform.position = giantSpider.transform.position;
+                    TrashMan.despawnAfterDelay(spawnEffect, 3);
                     giantSpider.GetComponent<ModelSpineCmp>().PlayAnimation("dan", true, true);
                     Singleton<SoundManager>.Instance.PlayThrottled(57007, transform.position, false);
                     _pendingEggs++;
@@ -520,9 +520,9 @@ namespace Rebellion {
                         if (giantSpider != null && !giantSpider.Data.IsActive)
                         {
                         giantSpider.GetComponent<ModelSpineCmp>().PlayAnimationWithEvent("dan2", () => {
-                            GameObject fullNamePrefab0 = AssetBundleManager.GetRecycledGameObject("creep/EggExplosionEffect", true);
-                            fullNamePrefab0.transform.position = giantSpider.transform.position;
-                            TrashMan.despawnAfterDelay(fullNamePrefab0, 3);
+                            GameObject explosionEffect = AssetBundleManager.GetRecycledGameObject("creep/EggExplosionEffect", true);
+                            explosionEffect.transform.position = giantSpider.transform.position;
+                            TrashMan.despawnAfterDelay(explosionEffect, 3);
                             Singleton<SoundManager>.Instance.PlayThrottled(57006, transform.position, false);
                         },true, 1f, true).Then(bo=>{
                             giantSpider.GetComponent<DeathComponent>().Die(null, null, true);
@@ -552,8 +552,8 @@ namespace Rebellion {
         public IPromise2 Ability4() {
             Promise promise = new Promise();
             float duration = 3f;
-            Vector2 vector = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
-            FastMove(vector).Then(
+            Vector2 movePoint = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
+            FastMove(movePoint).Then(
                 () => {
                     SpineModel.PlayAnimationWithEvent(
                         "attack5",
@@ -586,7 +586,7 @@ namespace Rebellion {
                 return promise;
             }
             // The diagonals are not unit length; ShootBullet normalizes every direction.
-            Vector3[] vectors = new Vector3[] {
+            Vector3[] directions = new Vector3[] {
                 new Vector3(1, 0, 0),
                 new Vector3(1, 1, 0),
                 new Vector3(0, 1, 0),
@@ -597,7 +597,7 @@ namespace Rebellion {
                 new Vector3(1, -1, 0)
             };
             MoveToCenter().Then(()=>{
-                SpineModel.PlayAnimationWithEvent("attack6",()=>_shoot(vectors),
+                SpineModel.PlayAnimationWithEvent("attack6",()=>_shoot(directions),
                                                         false, 1f, true).Then(
                                                             b => {
                                                                 Idle();
@@ -607,18 +607,18 @@ namespace Rebellion {
             return promise;
         }
 
-        private void _shoot(Vector3[]vectors){
+        private void _shoot(Vector3[]directions){
             if (!_spiderQueenController.PlayerUnit) {
                 return;
             }
             //为玩家绑定一个连线节点
             _rigidBody.ConstraintPosition(_spiderQueenController.PlayerUnit.transform, 0, default(Common.Mathematics.LinearAlgebra.Vector3d));
                 List<Transform>[] bulletLists = new List<Transform>[8];
-                for (int i = 0; i < vectors.Length; i++)
+                for (int i = 0; i < directions.Length; i++)
                 {
-                    List<Transform> list = new List<Transform>();
-                    bulletLists[i] = list;
-                    ShootBullet(vectors[i], 16093, list);
+                    List<Transform> rayBullets = new List<Transform>();
+                    bulletLists[i] = rayBullets;
+                    ShootBullet(directions[i], 16093, rayBullets);
                 }
                 StartCoroutine(CoroutineExtensions.YieldDelay(this, 0.5f,()=>{
                     Singleton<SoundManager>.Instance.PlayThrottled(57010, transform.position, false);
@@ -703,8 +703,8 @@ namespace Rebellion {
             Promise promise = new Promise();
             int count = 12;
             float interval = 0.5f;
-            Vector2 vector = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
-            FastMove(vector).Then(        
+            Vector2 movePoint = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
+            FastMove(movePoint).Then(        
             () => {
                     Singleton<SoundManager>.Instance.PlayThrottled(57012, transform.position, false);
                     SpineModel.PlayAnimationWithEvent(
@@ -720,8 +720,8 @@ namespace Rebellion {
                                                                   }
 
                                                                   for (int j = 0; j < 8; j++) {
-                                                                      Vector2 vector2 = UnityEngine.Random.insideUnitCircle;
-                                                                      _danmakuCmp.SetDirect(0, vector2);
+                                                                      Vector2 direction = UnityEngine.Random.insideUnitCircle;
+                                                                      _danmakuCmp.SetDirect(0, direction);
                                                                       _danmakuCmp.Play(0);
                                                                   }
                                                                   Singleton<SoundManager>.Instance.PlayThrottled(57009, transform.position, false);
@@ -743,8 +743,8 @@ namespace Rebellion {
         public IPromise2 Ability8() {
             Promise promise = new Promise();
             float duration = 1.2f;
-            Vector2 vector = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
-            FastMove(vector).Then(
+            Vector2 movePoint = _spiderQueenController.position1 + UnityEngine.Random.insideUnitCircle * moveRadius;
+            FastMove(movePoint).Then(
                 () => {
                     Singleton<SoundManager>.Instance.PlayThrottled(57002, transform.position, false);
                     int step = 0;
@@ -792,55 +792,55 @@ namespace Rebellion {
                 UnitController target = Boss.PlayerUnit;
                 if (target) {
                     Rect rect = Geometry.GeometryUtil.ToRect(target.GetComponent<ModelCmp>().RootBounds);
-                    Vector2 targetPoint = rect.center;
+                    Vector2 leftPoint = rect.center;
                     // The candidates sit AttackRange outside the left and right edges of the
                     // target's bounds. The nearer one inside the move space is chosen, then any
                     // one inside, otherwise the boss stops.
-                    targetPoint.x -= (rect.width / 2 + AttackRange);
-                    Vector2 targetPoint2 = rect.center;
-                    targetPoint2.x += (rect.width / 2 + AttackRange);
-                    Vector2 vector2 = targetPoint - (Vector2)transform.position;
-                    Vector2 vector3 = targetPoint2 - (Vector2)transform.position;
+                    leftPoint.x -= (rect.width / 2 + AttackRange);
+                    Vector2 rightPoint = rect.center;
+                    rightPoint.x += (rect.width / 2 + AttackRange);
+                    Vector2 toLeft = leftPoint - (Vector2)transform.position;
+                    Vector2 toRight = rightPoint - (Vector2)transform.position;
                     // 目标点到自己的距离
-                    float magnitude = vector2.sqrMagnitude;
+                    float leftSqrDistance = toLeft.sqrMagnitude;
                     // 目标点到自己的距离2
-                    float magnitude2 = vector3.sqrMagnitude;
-                    bool flag = moveSpace.Contains(targetPoint);
-                    bool flag2 = moveSpace.Contains(targetPoint2);
-                    if (magnitude < magnitude2 && flag) {
+                    float rightSqrDistance = toRight.sqrMagnitude;
+                    bool leftInSpace = moveSpace.Contains(leftPoint);
+                    bool rightInSpace = moveSpace.Contains(rightPoint);
+                    if (leftSqrDistance < rightSqrDistance && leftInSpace) {
                         // Arrival means within 0.3 on each axis, not within a radius.
-                        if (Mathf.Abs(vector2.x) < 0.3f && Mathf.Abs(vector2.y) < 0.3f) {
+                        if (Mathf.Abs(toLeft.x) < 0.3f && Mathf.Abs(toLeft.y) < 0.3f) {
                             Idle();
                             return true;
                         }
-                        Move(vector2, 1f, interrupt);
+                        Move(toLeft, 1f, interrupt);
                         return false;
                     }
 
-                    if (magnitude >= magnitude2 && flag2) {
-                        if (Mathf.Abs(vector3.x) < 0.3f && Mathf.Abs(vector3.y) < 0.3f) {
+                    if (leftSqrDistance >= rightSqrDistance && rightInSpace) {
+                        if (Mathf.Abs(toRight.x) < 0.3f && Mathf.Abs(toRight.y) < 0.3f) {
                             Idle();
                             return true;
                         }
-                        Move(vector3, 1f, interrupt);
+                        Move(toRight, 1f, interrupt);
                         return false;
                     }
 
-                    if (flag) {
-                        if (Mathf.Abs(vector2.x) < 0.3f && Mathf.Abs(vector2.y) < 0.3f) {
+                    if (leftInSpace) {
+                        if (Mathf.Abs(toLeft.x) < 0.3f && Mathf.Abs(toLeft.y) < 0.3f) {
                             Idle();
                             return true;
                         }
-                        Move(vector2, 1f, interrupt);
+                        Move(toLeft, 1f, interrupt);
                         return false;
                     }
 
-                    if (flag2) {
-                        if (Mathf.Abs(vector3.x) < 0.3f && Mathf.Abs(vector3.y) < 0.3f) {
+                    if (rightInSpace) {
+                        if (Mathf.Abs(toRight.x) < 0.3f && Mathf.Abs(toRight.y) < 0.3f) {
                             Idle();
                             return true;
                         }
-                        Move(vector3, 1f, interrupt);
+                        Move(toRight, 1f, interrupt);
                         return false;
                     }
 
@@ -869,14 +869,14 @@ namespace Rebellion {
                 if (Boss.PlayerUnit) {
                     // position1 is compared with localPosition, so it is in the parent's space.
                     // Arrival is within 0.1.
-                    Vector2 vector = _spiderQueenController.position1 - (Vector2)this.transform.localPosition;
+                    Vector2 toCenter = _spiderQueenController.position1 - (Vector2)this.transform.localPosition;
 
-                    if (vector.magnitude <= 0.1f) {
+                    if (toCenter.magnitude <= 0.1f) {
                         Idle();
                         return true;
                     }
 
-                    Move(vector, 1f, interrupt);
+                    Move(toCenter, 1f, interrupt);
                     return false;
                 }
 
@@ -903,17 +903,17 @@ namespace Rebellion {
                 // With no player, the move ends at once and the attack plays from the current
                 // spot.
                 if (Boss.PlayerUnit) {
-                    Vector2 vector = forcePoint - (Vector2)this.transform.localPosition;
+                    Vector2 toTarget = forcePoint - (Vector2)this.transform.localPosition;
                     // Velocity is zeroed even when interrupt is false, because Idle is skipped in
                     // that case.
-                    if (vector.magnitude <= 0.15f) {
+                    if (toTarget.magnitude <= 0.15f) {
                         if (interrupt) {
                             Idle();
                         }
                         rigidbody2D.velocity = Vector3.zero;
                         return true;
                     }
-                    Move(vector, 1f, interrupt);
+                    Move(toTarget, 1f, interrupt);
                     return false;
                 }
                 Idle();
@@ -947,10 +947,10 @@ namespace Rebellion {
         /// <summary>
         /// 静止
         /// </summary>
-        public void Idle(bool flag = true) {
+        public void Idle(bool playAnimation = true) {
             // The idle animation is also skipped while Data.IsActive is set; velocity is always
             // cleared.
-            if (flag && !Unit.Controller.Data.IsActive) {
+            if (playAnimation && !Unit.Controller.Data.IsActive) {
                 SpineModel.PlayAnimation("idle", true, true);
             }
             rigidbody2D.velocity = Vector2.zero;
@@ -981,8 +981,8 @@ namespace Rebellion {
             }
             _spiderQueenController.DropItem(transform.position);
 
-            GameObject fullNamePrefab = AssetBundleManager.GetRecycledGameObject("boss/BossDeathEffect", true);
-            fullNamePrefab.transform.position = transform.position + new Vector3(0f,1.36f);
+            GameObject deathEffect = AssetBundleManager.GetRecycledGameObject("boss/BossDeathEffect", true);
+            deathEffect.transform.position = transform.position + new Vector3(0f,1.36f);
             CameraController.Instance.Shake(0.1f, 0f, 80, 4, CameraController.ShakeType.Displace);
             
             // This is started after StopAllCoroutines so the late shake survives it.
@@ -1069,9 +1069,9 @@ namespace Rebellion {
             }
         }
 
-        public override void Invincible(bool flag) {
-            base.Invincible(flag);
-            if (flag) {
+        public override void Invincible(bool invincible) {
+            base.Invincible(invincible);
+            if (invincible) {
                 // 无敌
                 _shieldCmp.EnableShield();
             } else {
