@@ -41,12 +41,12 @@ namespace Rebellion.Danmaku {
             this.BulletId = config["BulletId"].GetInt();
             this.BulletCount = config["BulletCount"].GetInt();
             KeyValue keyValue = config["BulletHeight"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 this.BulletHeight = keyValue.GetFloat();
             }
 
             keyValue = config["BulletParent"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 // 0 selects Common and any other number selects Owner, which is not the enum's own
                 // order.
                 if (keyValue.GetInt() == 0) {
@@ -57,37 +57,34 @@ namespace Rebellion.Danmaku {
             }
 
             keyValue = config["PlaySound"];
-            if (keyValue != (KeyValue)null) {
-                int @int = keyValue.GetInt();
-                this.PlaySound = @int;
+            if (keyValue != null) {
+                this.PlaySound = keyValue.GetInt();
             }
 
             keyValue = config["OnePlaySound"];
-            if (keyValue != (KeyValue)null) {
-                int int2 = keyValue.GetInt();
-                this.OnePlaySound = int2;
+            if (keyValue != null) {
+                this.OnePlaySound = keyValue.GetInt();
             }
 
             // This key starts with a lowercase d, unlike the others.
             keyValue = config["downPlaySound"];
-            if (keyValue != (KeyValue)null) {
-                int int3 = keyValue.GetInt();
-                this.DownPlaySound = int3;
+            if (keyValue != null) {
+                this.DownPlaySound = keyValue.GetInt();
             }
 
             keyValue = config["BulletDamage"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 this.BulletDamage = keyValue.GetInt();
             }
 
             this.Shooter = DanmakuFactory.CreateBulletEffect(config["Shooter"]);
             keyValue = config["EnableDirect"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 this.EnableDirect = keyValue.GetBool();
             }
 
             keyValue = config["BulletRotation"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 // An unrecognised name leaves the current mode, which is Identity unless set
                 // earlier.
                 switch (keyValue.Value) {
@@ -116,23 +113,23 @@ namespace Rebellion.Danmaku {
             }
 
             keyValue = config["ShootEntry"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 // Cast without a range check: 0 is One and 1 is All.
                 this.ShootEntry = (ShootScope)keyValue.GetInt();
             }
 
             keyValue = config["ShootDelay"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 this.ShootDelay = keyValue.GetFloat();
             }
 
             keyValue = config["ShootInterval"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 this.ShootInterval = keyValue.GetFloat();
             }
 
             keyValue = config["StartAngle"];
-            if (keyValue != (KeyValue)null) {
+            if (keyValue != null) {
                 this.StartAngle = keyValue.GetFloat();
             }
 
@@ -174,48 +171,47 @@ namespace Rebellion.Danmaku {
                 // Turns the world aim direction into Origin's local frame, so the added rotation
                 // lines local +x up with it; local (0, 1) gives 90 degrees. This adds to any
                 // StartAngle turn, since both rotate about z.
-                Vector3 vector = this.Origin.worldToLocalMatrix.MultiplyVector(this.Direction);
-                float num = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
-                Quaternion rotation2 = Quaternion.Euler(0f, 0f, num);
-                localToWorldMatrix *= Matrix4x4.TRS(Vector3.zero, rotation2, Vector3.one);
+                Vector3 localDirection = this.Origin.worldToLocalMatrix.MultiplyVector(this.Direction);
+                float aimAngle = Mathf.Atan2(localDirection.y, localDirection.x) * Mathf.Rad2Deg;
+                Quaternion aimRotation = Quaternion.Euler(0f, 0f, aimAngle);
+                localToWorldMatrix *= Matrix4x4.TRS(Vector3.zero, aimRotation, Vector3.one);
             }
 
             Vector3 position = this.Origin.position;
             // Spawned at zero and moved below. Each result is paired with Offsets[i], so the
             // returned array must be no longer than Offsets.
-            UnitController[] array = Singleton<UnitSpawnRoot>.Instance.SpawnUnits(this.bulletData.Prefab, this.bulletData.Id, this.team, Vector2.zero, this.Offsets.Count);
-            for (int i = 0; i < array.Length; i++) {
-                UnitController unitController = array[i];
+            UnitController[] spawned = Singleton<UnitSpawnRoot>.Instance.SpawnUnits(this.bulletData.Prefab, this.bulletData.Id, this.team, Vector2.zero, this.Offsets.Count);
+            for (int i = 0; i < spawned.Length; i++) {
+                UnitController unitController = spawned[i];
                 unitController.transform.position = localToWorldMatrix.MultiplyPoint3x4(Offsets[i]);
-                Vector2 vector2 = Vector2.right;
+                Vector2 facing = Vector2.right;
                 switch (this.RotationMode) {
                 case BulletRotation.Radial:
                     // Uses the origin position captured before spawning. A bullet sitting on the
                     // origin gets a zero vector, and Atan2(0, 0) turns it to face right.
-                    vector2 = (Vector2)(unitController.transform.position - position);
+                    facing = (Vector2)(unitController.transform.position - position);
                     break;
                 case BulletRotation.OwnerDirect:
-                    vector2 = this.Direction;
+                    facing = this.Direction;
                     break;
                 case BulletRotation.Left:
-                    vector2 = Vector2.left;
+                    facing = Vector2.left;
                     break;
                 case BulletRotation.Down:
-                    vector2 = Vector2.down;
+                    facing = Vector2.down;
                     break;
                 case BulletRotation.Right:
-                    vector2 = Vector2.right;
+                    facing = Vector2.right;
                     break;
                 case BulletRotation.Up:
-                    vector2 = Vector2.up;
+                    facing = Vector2.up;
                     break;
                 }
 
-                // 57.29578 converts radians to degrees; Identity falls through with Vector2.right
-                // and gets 0.
-                float num2 = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
-                unitController.transform.rotation = Quaternion.Euler(0f, 0f, num2);
-                BulletCmp component = unitController.GetComponent<BulletCmp>();
+                // Identity falls through with Vector2.right and gets 0.
+                float facingAngle = Mathf.Atan2(facing.y, facing.x) * Mathf.Rad2Deg;
+                unitController.transform.rotation = Quaternion.Euler(0f, 0f, facingAngle);
+                BulletCmp bullet = unitController.GetComponent<BulletCmp>();
                 // Parented after placement; Unity's parent setter keeps the world position and
                 // rotation just set.
                 if (this.BulletParent == BulletParentType.Owner) {
@@ -223,12 +219,12 @@ namespace Rebellion.Danmaku {
                 }
 
                 unitController.Owner = this.unit;
-                component.Damage = this.BulletDamage;
-                component.AdjustShadowPosition(this.BulletHeight);
+                bullet.Damage = this.BulletDamage;
+                bullet.AdjustShadowPosition(this.BulletHeight);
                 // One fires each bullet as soon as it is set up, while All waits until the whole
                 // group exists. Any other value fires nothing here.
                 if (this.ShootEntry == ShootScope.One) {
-                    Fire(position, component);
+                    Fire(position, bullet);
                 }
             }
 
@@ -238,12 +234,12 @@ namespace Rebellion.Danmaku {
             }
 
             if (ShootEntry == ShootScope.All) {
-                List<BulletCmp> list = new List<BulletCmp>(array.Length);
-                for (int j = 0; j < array.Length; j++) {
-                    list.Add(array[j].GetComponent<BulletCmp>());
+                List<BulletCmp> bullets = new List<BulletCmp>(spawned.Length);
+                for (int j = 0; j < spawned.Length; j++) {
+                    bullets.Add(spawned[j].GetComponent<BulletCmp>());
                 }
 
-                Fire(position, list);
+                Fire(position, bullets);
             }
         }
 
@@ -271,10 +267,10 @@ namespace Rebellion.Danmaku {
 
             if (this.EnableDirect) {
                 Matrix4x4 worldToLocalMatrix = this.Origin.worldToLocalMatrix;
-                Vector3 vector = worldToLocalMatrix.MultiplyVector(context.Direction);
-                float num = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
-                Quaternion rotation2 = Quaternion.Euler(0f, 0f, num);
-                context.OriginMatrix *= Matrix4x4.TRS(Vector3.zero, rotation2, Vector3.one);
+                Vector3 localDirection = worldToLocalMatrix.MultiplyVector(context.Direction);
+                float aimAngle = Mathf.Atan2(localDirection.y, localDirection.x) * Mathf.Rad2Deg;
+                Quaternion aimRotation = Quaternion.Euler(0f, 0f, aimAngle);
+                context.OriginMatrix *= Matrix4x4.TRS(Vector3.zero, aimRotation, Vector3.one);
             }
 
             context.OriginPosition = this.Origin.position;
@@ -295,18 +291,17 @@ namespace Rebellion.Danmaku {
                         // Catches up on every whole interval passed since the last spawn and keeps
                         // the remainder. With interval 0.05 and a 0.02 fixed step, the third step
                         // reaches 0.06, spawns one bullet and carries 0.01.
-                        int count2 = (int)(elapse / this.interval);
-                        for (int i = 0; i < count2; i++) {
-                            int num15 = currentIndex + 1;
-                            currentIndex = num15;
-                            if (num15 >= this.Offsets.Count) {
+                        int dueCount = (int)(elapse / this.interval);
+                        for (int i = 0; i < dueCount; i++) {
+                            currentIndex++;
+                            if (currentIndex >= this.Offsets.Count) {
                                 break;
                             }
 
                             spawn(this.Offsets[currentIndex]);
                         }
 
-                        elapse -= count2 * this.interval;
+                        elapse -= dueCount * this.interval;
                     }
 
                     // Stops once the index passes the last offset; the inner break keeps it from
@@ -316,26 +311,25 @@ namespace Rebellion.Danmaku {
                     }
                 }
             } else {
-                float num17 = -this.interval;
+                float period = -this.interval;
                 currentIndex = this.Offsets.Count - 1;
                 spawn(this.Offsets[currentIndex]);
                 // Ends after the bullet at index 0 has been spawned.
                 do {
                     yield return new WaitForFixedUpdate();
                     elapse += Time.fixedDeltaTime;
-                    if (elapse >= num17) {
-                        int count2 = (int)(elapse / num17);
-                        for (int j = 0; j < count2; j++) {
-                            int num19 = currentIndex - 1;
-                            currentIndex = num19;
-                            if (num19 < 0) {
+                    if (elapse >= period) {
+                        int dueCount = (int)(elapse / period);
+                        for (int j = 0; j < dueCount; j++) {
+                            currentIndex--;
+                            if (currentIndex < 0) {
                                 break;
                             }
 
                             spawn(this.Offsets[currentIndex]);
                         }
 
-                        elapse -= count2 * num17;
+                        elapse -= dueCount * period;
                     }
                 }
                 while (currentIndex > 0);
@@ -375,17 +369,17 @@ namespace Rebellion.Danmaku {
                     // exactly count times in total. With count 2, period 0.01 and a 0.02 step, two
                     // periods have passed but only one more call is made. The first call is
                     // immediate, so the callback runs at least once even for count below 1.
-                    int num = (int)(elapse / period);
-                    totalCount += num;
+                    int dueCalls = (int)(elapse / period);
+                    totalCount += dueCalls;
                     if (totalCount > count) {
-                        num -= totalCount - count;
+                        dueCalls -= totalCount - count;
                     }
 
-                    for (int i = 0; i < num; i++) {
+                    for (int i = 0; i < dueCalls; i++) {
                         callback();
                     }
 
-                    elapse -= num * period;
+                    elapse -= dueCalls * period;
                 }
             }
             while (totalCount < count);
@@ -481,21 +475,21 @@ namespace Rebellion.Danmaku {
                     break;
                 }
 
-                float angle = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
+                float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
                 unitController.transform.rotation = Quaternion.Euler(0f, 0f, angle);
-                BulletCmp component = unitController.GetComponent<BulletCmp>();
+                BulletCmp bullet = unitController.GetComponent<BulletCmp>();
                 // Spawned grows in spawn order, so on a reverse walk the All group is fired last
                 // offset first.
-                this.Spawned.Add(component);
+                this.Spawned.Add(bullet);
                 if (this.Emitter.BulletParent == BulletParentType.Owner) {
                     unitController.transform.parent = this.Emitter.Origin;
                 }
 
                 unitController.Owner = this.Emitter.unit;
-                component.Damage = this.Emitter.BulletDamage;
-                component.AdjustShadowPosition(this.Emitter.BulletHeight);
+                bullet.Damage = this.Emitter.BulletDamage;
+                bullet.AdjustShadowPosition(this.Emitter.BulletHeight);
                 if (this.Emitter.ShootEntry == ShootScope.One) {
-                    this.Emitter.Fire(this.OriginPosition, component);
+                    this.Emitter.Fire(this.OriginPosition, bullet);
                 }
             }
         }
