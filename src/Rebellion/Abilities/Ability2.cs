@@ -566,51 +566,51 @@ namespace Rebellion.Abilities
 			// "MODIFIER_PROPERTY_DAMAGE_BONUS_PERCENT" the last underscore is at 30 and the one
 			// before it at 24. "BONUS" sits between them, so the operation is "BONUS_PERCENT" and
 			// the stat is the 6 characters from 18 to 24, "DAMAGE".
-			int length = "MODIFIER_PROPERTY_".Length;
+			int prefixLength = "MODIFIER_PROPERTY_".Length;
 			foreach (global::KVLib.KeyValue child in properties.Children)
 			{
-				int num = child.Key.LastIndexOf('_');
-				if (num == -1)
+				int lastUnderscore = child.Key.LastIndexOf('_');
+				if (lastUnderscore == -1)
 				{
 					UnityEngine.Debug.LogErrorFormat("Invalid property: {0} in {1}:{2}", child.Key, ModifierSource.AbilityName, Key);
 				}
-				int num2 = child.Key.LastIndexOf('_', num - 1);
-				if (num2 == -1)
+				int previousUnderscore = child.Key.LastIndexOf('_', lastUnderscore - 1);
+				if (previousUnderscore == -1)
 				{
 					UnityEngine.Debug.LogErrorFormat("Invalid property: {0} in {1}:{2}", child.Key, ModifierSource.AbilityName, Key);
 				}
-				string key = string.Empty;
-				int num3 = 0;
+				string operationName = string.Empty;
+				int statEnd = 0;
 				// BONUS_PERCENT is the only operation name made of two words. The word before the
 				// last underscore decides whether the operation covers one segment or two. For
 				// "MODIFIER_PROPERTY_CRIT_CHANCE_PERCENT" that word is "CHANCE", so the operation
 				// is "PERCENT" and the stat keeps its own underscore as "CRIT_CHANCE".
-				if (child.Key.IndexOf("BONUS", num2 + 1, num - num2, StringComparison.Ordinal) != -1)
+				if (child.Key.IndexOf("BONUS", previousUnderscore + 1, lastUnderscore - previousUnderscore, StringComparison.Ordinal) != -1)
 				{
-					key = child.Key.Substring(num2 + 1);
-					num3 = num2;
+					operationName = child.Key.Substring(previousUnderscore + 1);
+					statEnd = previousUnderscore;
 				}
 				else
 				{
-					key = child.Key.Substring(num + 1);
-					num3 = num;
+					operationName = child.Key.Substring(lastUnderscore + 1);
+					statEnd = lastUnderscore;
 				}
-				if (!operationsByName.TryGetValue(key, out var value))
+				if (!operationsByName.TryGetValue(operationName, out var operation))
 				{
-					key = child.Key.Substring(num3 + 1);
-					if (!operationsByName.TryGetValue(key, out value))
+					operationName = child.Key.Substring(statEnd + 1);
+					if (!operationsByName.TryGetValue(operationName, out operation))
 					{
 						UnityEngine.Debug.LogErrorFormat("Invalid property: {0} in {1}:{2}", child.Key, ModifierSource.AbilityName, Key);
 					}
 				}
 				// The stat name is the text between the end of the prefix and the underscore at
-				// num3. Only the prefix's length is skipped; its text is never compared.
-				string key2 = child.Key.Substring(length, num3 - length);
+				// statEnd. Only the prefix's length is skipped; its text is never compared.
+				string statName = child.Key.Substring(prefixLength, statEnd - prefixLength);
 				// An unknown stat is only logged. The entry is still written below, keyed by the
 				// default StatType.
-				if (!statsByName.TryGetValue(key2, out var value2))
+				if (!statsByName.TryGetValue(statName, out var stat))
 				{
-					UnityEngine.Debug.LogErrorFormat("Invalid property: {0} in {1}:{2},typeStr:{3}", child.Key, ModifierSource.AbilityName, Key, key2);
+					UnityEngine.Debug.LogErrorFormat("Invalid property: {0} in {1}:{2},typeStr:{3}", child.Key, ModifierSource.AbilityName, Key, statName);
 				}
 				string text = string.Empty;
 				// Without a source the text is taken as written. With one, the source resolves it
@@ -625,7 +625,7 @@ namespace Rebellion.Abilities
 				}
 				// A stat listed twice keeps the later entry. Text stays the raw string; no number
 				// is parsed here.
-				Properties[value2] = new global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType> { Value = value2, Source = value, Text = text };
+				Properties[stat] = new global::Rebellion.Abilities.ParsedValue<global::Rebellion.StatType> { Value = stat, Source = operation, Text = text };
 			}
 		}
 		protected void ParseStates(global::KVLib.KeyValue states)
@@ -633,18 +633,18 @@ namespace Rebellion.Abilities
 			States = new global::System.Collections.Generic.Dictionary<global::Rebellion.UnitState2, global::Rebellion.Abilities.ImmunityEntry>();
 			// The prefix "MODIFIER_STATE_" is 15 characters, so "MODIFIER_STATE_STUN" looks up
 			// "STUN". A key shorter than the prefix makes Substring throw.
-			int length = "MODIFIER_STATE_".Length;
+			int prefixLength = "MODIFIER_STATE_".Length;
 			foreach (global::KVLib.KeyValue child in states.Children)
 			{
-				string key = child.Key.Substring(length);
-				if (!statesByName.TryGetValue(key, out var value))
+				string stateName = child.Key.Substring(prefixLength);
+				if (!statesByName.TryGetValue(stateName, out var state))
 				{
-					UnityEngine.Debug.LogError("Invalid state:" + child.Key + "," + key);
+					UnityEngine.Debug.LogError("Invalid state:" + child.Key + "," + stateName);
 				}
 				// Only "true", in any letter case, enables the state. "1", "yes" or an empty value
 				// give false. A state listed twice keeps the later entry.
 				bool enabled = string.Equals(child.Value, "true", StringComparison.OrdinalIgnoreCase);
-				States[value] = new global::Rebellion.Abilities.ImmunityEntry { State = value, Enabled = enabled };
+				States[state] = new global::Rebellion.Abilities.ImmunityEntry { State = state, Enabled = enabled };
 			}
 		}
 		public void SetProperty(global::Rebellion.StatType stat, global::Rebellion.Abilities.AbilityOperation operation, string value)
@@ -743,9 +743,9 @@ namespace Rebellion.Abilities
 			// Effects are stopped first. Clearing the list means a second Remove stops nothing.
 			if (SpawnedEffects != null)
 			{
-				foreach (global::Rebellion.BaseEffect item in SpawnedEffects)
+				foreach (global::Rebellion.BaseEffect effect in SpawnedEffects)
 				{
-					item.Stop();
+					effect.Stop();
 				}
 				SpawnedEffects.Clear();
 			}
@@ -779,20 +779,20 @@ namespace Rebellion.Abilities
 				// The keys are copied first. On older runtimes such as Mono, assigning through the
 				// indexer counts as a change and makes an enumerator over the dictionary's own
 				// keys throw.
-				foreach (global::Rebellion.UnitState2 item2 in new global::System.Collections.Generic.List<global::Rebellion.UnitState2>(States.Keys))
+				foreach (global::Rebellion.UnitState2 state in new global::System.Collections.Generic.List<global::Rebellion.UnitState2>(States.Keys))
 				{
 					// The entry is read, changed and stored back, which works whether
 					// ImmunityEntry is a value type or a reference type.
-					global::Rebellion.Abilities.ImmunityEntry value = States[item2];
-					value.Enabled = false;
-					States[item2] = value;
+					global::Rebellion.Abilities.ImmunityEntry entry = States[state];
+					entry.Enabled = false;
+					States[state] = entry;
 				}
 			}
 			Attributes = global::Rebellion.Abilities.AbilityAttribute.None;
 			// Each "On" handler is disposed before the table is cleared.
-			foreach (global::System.Collections.Generic.KeyValuePair<string, global::Rebellion.Abilities.EventAbility> item3 in TriggerHandlers)
+			foreach (global::System.Collections.Generic.KeyValuePair<string, global::Rebellion.Abilities.EventAbility> handler in TriggerHandlers)
 			{
-				item3.Value.Dispose();
+				handler.Value.Dispose();
 			}
 			TriggerHandlers.Clear();
 		}
@@ -926,13 +926,13 @@ namespace Rebellion.Abilities
 			}
 			// Two modifiers are equal when they have the same host (both null counts as the same),
 			// the same caster and the same key, compared ordinally.
-			bool flag = (ModifierSource == null && other.GetModifierHost() == null) || (ModifierSource != null && ModifierSource.Equals(other.GetModifierHost()));
+			bool sameHost = (ModifierSource == null && other.GetModifierHost() == null) || (ModifierSource != null && ModifierSource.Equals(other.GetModifierHost()));
 			global::Rebellion.Unit2 otherCaster = other.GetCaster();
-			bool num = CasterUnit.Equals(otherCaster);
-			bool flag2 = string.Equals(Key, other.AbilityKey, StringComparison.Ordinal);
+			bool sameCaster = CasterUnit.Equals(otherCaster);
+			bool sameKey = string.Equals(Key, other.AbilityKey, StringComparison.Ordinal);
 			// The affected unit is not compared, so the same modifier from the same caster on two
 			// different units counts as equal.
-			return flag & num && flag2;
+			return sameHost & sameCaster && sameKey;
 		}
 		/// <summary>
 		/// Lookup tables for config names. Matching is case-sensitive and must equal the text after
