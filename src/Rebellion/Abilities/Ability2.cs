@@ -504,60 +504,60 @@ namespace Rebellion.Abilities
 		}
 		protected virtual void SpawnEffect()
 		{
-			global::UnityEngine.GameObject gameObject = global::Rebellion.AssetBundles.AssetBundleManager.LoadAsset<global::UnityEngine.GameObject>(EffectName);
+			global::UnityEngine.GameObject prefab = global::Rebellion.AssetBundles.AssetBundleManager.LoadAsset<global::UnityEngine.GameObject>(EffectName);
 			// A recycle bin is registered once per prefab; later spawns of the same effect reuse
 			// it.
-			if (global::TrashMan.recycleBinForGameObject(gameObject) == null)
+			if (global::TrashMan.recycleBinForGameObject(prefab) == null)
 			{
-				global::TrashMan.manageRecycleBin(new global::TrashManRecycleBin(gameObject, EffectName));
+				global::TrashMan.manageRecycleBin(new global::TrashManRecycleBin(prefab, EffectName));
 			}
-			global::UnityEngine.GameObject gameObject2 = null;
+			global::UnityEngine.GameObject effectObject = null;
 			global::Rebellion.UnitController controller = AffectedUnit.GetController();
 			if (EffectAttachType == global::Rebellion.AttachMode.AttachOrigin)
 			{
 				// AttachOrigin spawns at the unit's position without a parent, so the effect stays
 				// where the unit was.
-				gameObject2 = global::TrashMan.spawn(gameObject, controller.transform.position, gameObject.transform.rotation);
+				effectObject = global::TrashMan.spawn(prefab, controller.transform.position, prefab.transform.rotation);
 			}
 			else if (EffectAttachType == global::Rebellion.AttachMode.Attach)
 			{
-				gameObject2 = global::TrashMan.spawn(gameObject, controller.transform.position, gameObject.transform.rotation);
-				global::Rebellion.ModelCmp component = controller.GetComponent<global::Rebellion.ModelCmp>();
+				effectObject = global::TrashMan.spawn(prefab, controller.transform.position, prefab.transform.rotation);
+				global::Rebellion.ModelCmp model = controller.GetComponent<global::Rebellion.ModelCmp>();
 				// Attach prefers ModelCmp's own attach. Without a ModelCmp the effect is parented
 				// to the controller's transform so it follows the unit.
-				if (component)
+				if (model)
 				{
-					component.AttachEffect(gameObject2);
+					model.AttachEffect(effectObject);
 				}
 				else
 				{
-					gameObject2.transform.SetParent(controller.transform);
+					effectObject.transform.SetParent(controller.transform);
 				}
 			}
-			global::Rebellion.BaseEffect component2 = gameObject2.GetComponent<global::Rebellion.BaseEffect>();
-			if (component2 == null)
+			global::Rebellion.BaseEffect effect = effectObject.GetComponent<global::Rebellion.BaseEffect>();
+			if (effect == null)
 			{
 				UnityEngine.Debug.LogError("null:" + EffectName);
 			}
-			component2.Recycled = true;
+			effect.Recycled = true;
 			// Automatic play and stop are turned off. This class calls Play below and Stop in
 			// Remove.
-			component2.AutoPlay = false;
-			component2.AutoStop = false;
-			component2.DestroyOnComplete = true;
+			effect.AutoPlay = false;
+			effect.AutoStop = false;
+			effect.DestroyOnComplete = true;
 			if (EffectAttachType == global::Rebellion.AttachMode.Attach)
 			{
-				component2.SetAttachedUnit(controller.Data);
+				effect.SetAttachedUnit(controller.Data);
 			}
 			// If the unit's data is active, the effect is stopped at once and not tracked, so
 			// Remove never sees it.
 			if (controller.Data.IsActive)
 			{
-				component2.Stop();
+				effect.Stop();
 				return;
 			}
-			component2.Play(true, Duration);
-			TrackEffect(component2);
+			effect.Play(true, Duration);
+			TrackEffect(effect);
 		}
 		protected void ParseProperties(global::KVLib.KeyValue properties)
 		{
@@ -941,98 +941,98 @@ namespace Rebellion.Abilities
 		/// </summary>
 		static Ability2()
 		{
-			global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.AbilityOperation> dictionary = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.AbilityOperation>();
-			dictionary.Add("CONST", global::Rebellion.Abilities.AbilityOperation.Constant);
-			dictionary.Add("BONUS", global::Rebellion.Abilities.AbilityOperation.Bonus);
-			dictionary.Add("PERCENT", global::Rebellion.Abilities.AbilityOperation.Percent);
-			dictionary.Add("BONUS_PERCENT", global::Rebellion.Abilities.AbilityOperation.BonusPercent);
-			operationsByName = dictionary;
-			global::System.Collections.Generic.Dictionary<string, global::Rebellion.StatType> dictionary2 = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.StatType>();
-			dictionary2.Add("DAMAGE", global::Rebellion.StatType.Damage);
-			dictionary2.Add("CRIT_CHANCE", global::Rebellion.StatType.CritChance);
-			dictionary2.Add("CRIT_MULTIPLIER", global::Rebellion.StatType.CritMultiplier);
-			dictionary2.Add("MAX_HEALTH", global::Rebellion.StatType.MaxHealth);
-			dictionary2.Add("MOVEMENT_SPEED", global::Rebellion.StatType.MovementSpeed);
-			dictionary2.Add("MAX_ARMOR", global::Rebellion.StatType.MaxArmor);
-			dictionary2.Add("DAMAGE_ALLEVIATION", global::Rebellion.StatType.DamageAlleviation);
-			dictionary2.Add("DISCOUNT_RATE", global::Rebellion.StatType.Discount);
-			dictionary2.Add("SOUL_RATE", global::Rebellion.StatType.SoulRate);
-			dictionary2.Add("GOLD", global::Rebellion.StatType.Gold);
-			dictionary2.Add("AIM_ACCURACY", global::Rebellion.StatType.AimAccuracy);
-			dictionary2.Add("RESPAWN_TIME", global::Rebellion.StatType.RespawnTime);
-			dictionary2.Add("HAZARD_BUFF_DAMAGE_MULTIPLIER", global::Rebellion.StatType.HazardBuffDamageMultiplier);
-			dictionary2.Add("HEALTH_FLASK", global::Rebellion.StatType.HealthFlaskBonus);
-			dictionary2.Add("BODYSIZE", global::Rebellion.StatType.BodySize);
-			dictionary2.Add("FIRE_DAMAGE_MULTIPLIER", global::Rebellion.StatType.FireDamageMultiplier);
-			dictionary2.Add("BULLET_SPEED_MULTIPLIER", global::Rebellion.StatType.BulletSpeedMultiplier);
-			dictionary2.Add("FIRE_CHANCE", global::Rebellion.StatType.FireChance);
-			dictionary2.Add("POISON_CHANCE", global::Rebellion.StatType.PoisonChance);
-			dictionary2.Add("POISON_MULTIPLIER", global::Rebellion.StatType.PoisonMultiplier);
-			dictionary2.Add("ICE_CHANCE", global::Rebellion.StatType.IceChance);
-			dictionary2.Add("ICE_MULTIPLIER", global::Rebellion.StatType.IceMultiplier);
-			dictionary2.Add("ICE_DURATION", global::Rebellion.StatType.IceDuration);
-			dictionary2.Add("ICE_FIRST_FREEZE", global::Rebellion.StatType.IceFirstFreeze);
-			dictionary2.Add("ICE_BREAK_FREEZE", global::Rebellion.StatType.IceBreakFreeze);
-			dictionary2.Add("ICE_OUT_FREEZE_BOMB", global::Rebellion.StatType.IceOutFreezeBomb);
-			dictionary2.Add("ICE_BOMB_MULTIPLIER", global::Rebellion.StatType.IceBombMultiplier);
-			dictionary2.Add("SLOW_CHANCE", global::Rebellion.StatType.SlowChance);
-			dictionary2.Add("SLOW_MULTIPLIER", global::Rebellion.StatType.SlowMultiplier);
-			dictionary2.Add("SLOW_DURATION", global::Rebellion.StatType.SlowDuration);
-			dictionary2.Add("FIRE_RADIUS", global::Rebellion.StatType.FireRadius);
-			dictionary2.Add("FIRE_INFECT", global::Rebellion.StatType.FireInfect);
-			dictionary2.Add("ABILITY_CRIT_CHANCE", global::Rebellion.StatType.AbilityCritChance);
-			dictionary2.Add("DAMAGE_REDUCE", global::Rebellion.StatType.DamageReduce);
-			dictionary2.Add("ORNAMENT_SLOT_COUNT", global::Rebellion.StatType.OrnamentSlotCount);
-			dictionary2.Add("SHOT_RANGE", global::Rebellion.StatType.ShotRange);
-			dictionary2.Add("MAX_TEMP_ARMOR", global::Rebellion.StatType.MaxTempArmor);
-			dictionary2.Add("SEARCH_RANGE", global::Rebellion.StatType.SearchRange);
-			dictionary2.Add("ATTACK_SPEED", global::Rebellion.StatType.AttackSpeed);
-			dictionary2.Add("STUN_CHANCE", global::Rebellion.StatType.StunChance);
-			dictionary2.Add("STUN_DURATION", global::Rebellion.StatType.StunDuration);
-			dictionary2.Add("HEADSHOT_CHANCE", global::Rebellion.StatType.HeadShotChance);
-			dictionary2.Add("BODYAURA_DAMAGE", global::Rebellion.StatType.BodyAuraDamage);
-			dictionary2.Add("SUMMON_DAMAGE", global::Rebellion.StatType.SummonDamage);
-			dictionary2.Add("MIN_TAKE_DAMAGE", global::Rebellion.StatType.MinTakeDamage);
-			dictionary2.Add("MAX_TAKE_DAMAGE", global::Rebellion.StatType.MaxTakeDamage);
-			statsByName = dictionary2;
-			global::System.Collections.Generic.Dictionary<string, global::Rebellion.UnitState2> dictionary3 = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.UnitState2>();
-			dictionary3.Add("KNOCK_OFF_BULLET", global::Rebellion.UnitState2.KnockOffBullet);
-			dictionary3.Add("KNOCK_OFF_UNIT", global::Rebellion.UnitState2.KnockOffUnit);
-			dictionary3.Add("CRITICAL", global::Rebellion.UnitState2.Critical);
-			dictionary3.Add("NO_MOVE_INPUT", global::Rebellion.UnitState2.NoMoveInput);
-			dictionary3.Add("DAMAGE_IMMUNE", global::Rebellion.UnitState2.DamageImmue);
-			dictionary3.Add("CONTACT_DAMAGE", global::Rebellion.UnitState2.ContactDamage);
-			dictionary3.Add("NO_UNIT_COLLISION", global::Rebellion.UnitState2.NoUnitCollision);
-			dictionary3.Add("TRAP_IMMUNE", global::Rebellion.UnitState2.TrapImmune);
-			dictionary3.Add("STUN", global::Rebellion.UnitState2.Stun);
-			dictionary3.Add("NO_CAMERA_SHAKE", global::Rebellion.UnitState2.NoCameraShake);
-			dictionary3.Add("PIERCE_ON_CRITICAL", global::Rebellion.UnitState2.PierceOnCritilcal);
-			dictionary3.Add("CONTACT_EFFECT", global::Rebellion.UnitState2.ContactEffect);
-			dictionary3.Add("FIRE_IMMUNE", global::Rebellion.UnitState2.FireImmune);
-			dictionary3.Add("POISON_IMMUNE", global::Rebellion.UnitState2.PoisonImmune);
-			dictionary3.Add("ICE_IMMUNE", global::Rebellion.UnitState2.IceImmune);
-			dictionary3.Add("BEST_INIT_TREASURE_BOX", global::Rebellion.UnitState2.BestInitTreasureBox);
-			dictionary3.Add("BETTER_TREASURE_BOX", global::Rebellion.UnitState2.BetterTreasureBox);
-			dictionary3.Add("TWO_TREASURE_BOX", global::Rebellion.UnitState2.TwoTreasureBox);
-			dictionary3.Add("NO_COST_AMMO", global::Rebellion.UnitState2.NoCostAmmo);
-			dictionary3.Add("HEAL_ADD_ONE", global::Rebellion.UnitState2.HealAddOne);
-			dictionary3.Add("POP_UP_BULLET", global::Rebellion.UnitState2.PopUpBullet);
-			dictionary3.Add("CONTROLL_MULTIPLIER", global::Rebellion.UnitState2.ControllMultiplier);
-			dictionary3.Add("POISON_DOUBLE_DURATION", global::Rebellion.UnitState2.PoisonDoubleDuration);
-			dictionary3.Add("FIRE_DOUBLE_DURATION", global::Rebellion.UnitState2.FireDoubleDuration);
-			dictionary3.Add("H_S_EXPLOSION", global::Rebellion.UnitState2.HSExplosion);
-			dictionary3.Add("BODY_AURA_DAMAGE_DOUBLE", global::Rebellion.UnitState2.BodyAuraDamageDouble);
-			dictionary3.Add("HERO_RESPAWN", global::Rebellion.UnitState2.HeroRespawn);
-			dictionary3.Add("POISON_MASTER", global::Rebellion.UnitState2.PoisonMaster);
-			dictionary3.Add("KONCK_BACK_IMMUNE", global::Rebellion.UnitState2.KnockBackImmune);
-			dictionary3.Add("AURA_POISON_IMMUNE", global::Rebellion.UnitState2.AuraPoisonImmune);
-			dictionary3.Add("AURA_FIRE_IMMUNE", global::Rebellion.UnitState2.AuraFireImmune);
-			dictionary3.Add("LAST_COIN", global::Rebellion.UnitState2.LastCoin);
-			dictionary3.Add("REDUCE_ENEMY_BULLET_SPEED", global::Rebellion.UnitState2.ReduceEnemyBulletSpeed);
-			dictionary3.Add("HAS_STEALTH", global::Rebellion.UnitState2.HasStealth);
-			dictionary3.Add("MAX_TAKE_DAMAGE", global::Rebellion.UnitState2.MaxTakeDamage);
-			dictionary3.Add("MIN_TAKE_DAMAGE", global::Rebellion.UnitState2.MinTakeDamage);
-			statesByName = dictionary3;
+			global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.AbilityOperation> operations = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.Abilities.AbilityOperation>();
+			operations.Add("CONST", global::Rebellion.Abilities.AbilityOperation.Constant);
+			operations.Add("BONUS", global::Rebellion.Abilities.AbilityOperation.Bonus);
+			operations.Add("PERCENT", global::Rebellion.Abilities.AbilityOperation.Percent);
+			operations.Add("BONUS_PERCENT", global::Rebellion.Abilities.AbilityOperation.BonusPercent);
+			operationsByName = operations;
+			global::System.Collections.Generic.Dictionary<string, global::Rebellion.StatType> stats = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.StatType>();
+			stats.Add("DAMAGE", global::Rebellion.StatType.Damage);
+			stats.Add("CRIT_CHANCE", global::Rebellion.StatType.CritChance);
+			stats.Add("CRIT_MULTIPLIER", global::Rebellion.StatType.CritMultiplier);
+			stats.Add("MAX_HEALTH", global::Rebellion.StatType.MaxHealth);
+			stats.Add("MOVEMENT_SPEED", global::Rebellion.StatType.MovementSpeed);
+			stats.Add("MAX_ARMOR", global::Rebellion.StatType.MaxArmor);
+			stats.Add("DAMAGE_ALLEVIATION", global::Rebellion.StatType.DamageAlleviation);
+			stats.Add("DISCOUNT_RATE", global::Rebellion.StatType.Discount);
+			stats.Add("SOUL_RATE", global::Rebellion.StatType.SoulRate);
+			stats.Add("GOLD", global::Rebellion.StatType.Gold);
+			stats.Add("AIM_ACCURACY", global::Rebellion.StatType.AimAccuracy);
+			stats.Add("RESPAWN_TIME", global::Rebellion.StatType.RespawnTime);
+			stats.Add("HAZARD_BUFF_DAMAGE_MULTIPLIER", global::Rebellion.StatType.HazardBuffDamageMultiplier);
+			stats.Add("HEALTH_FLASK", global::Rebellion.StatType.HealthFlaskBonus);
+			stats.Add("BODYSIZE", global::Rebellion.StatType.BodySize);
+			stats.Add("FIRE_DAMAGE_MULTIPLIER", global::Rebellion.StatType.FireDamageMultiplier);
+			stats.Add("BULLET_SPEED_MULTIPLIER", global::Rebellion.StatType.BulletSpeedMultiplier);
+			stats.Add("FIRE_CHANCE", global::Rebellion.StatType.FireChance);
+			stats.Add("POISON_CHANCE", global::Rebellion.StatType.PoisonChance);
+			stats.Add("POISON_MULTIPLIER", global::Rebellion.StatType.PoisonMultiplier);
+			stats.Add("ICE_CHANCE", global::Rebellion.StatType.IceChance);
+			stats.Add("ICE_MULTIPLIER", global::Rebellion.StatType.IceMultiplier);
+			stats.Add("ICE_DURATION", global::Rebellion.StatType.IceDuration);
+			stats.Add("ICE_FIRST_FREEZE", global::Rebellion.StatType.IceFirstFreeze);
+			stats.Add("ICE_BREAK_FREEZE", global::Rebellion.StatType.IceBreakFreeze);
+			stats.Add("ICE_OUT_FREEZE_BOMB", global::Rebellion.StatType.IceOutFreezeBomb);
+			stats.Add("ICE_BOMB_MULTIPLIER", global::Rebellion.StatType.IceBombMultiplier);
+			stats.Add("SLOW_CHANCE", global::Rebellion.StatType.SlowChance);
+			stats.Add("SLOW_MULTIPLIER", global::Rebellion.StatType.SlowMultiplier);
+			stats.Add("SLOW_DURATION", global::Rebellion.StatType.SlowDuration);
+			stats.Add("FIRE_RADIUS", global::Rebellion.StatType.FireRadius);
+			stats.Add("FIRE_INFECT", global::Rebellion.StatType.FireInfect);
+			stats.Add("ABILITY_CRIT_CHANCE", global::Rebellion.StatType.AbilityCritChance);
+			stats.Add("DAMAGE_REDUCE", global::Rebellion.StatType.DamageReduce);
+			stats.Add("ORNAMENT_SLOT_COUNT", global::Rebellion.StatType.OrnamentSlotCount);
+			stats.Add("SHOT_RANGE", global::Rebellion.StatType.ShotRange);
+			stats.Add("MAX_TEMP_ARMOR", global::Rebellion.StatType.MaxTempArmor);
+			stats.Add("SEARCH_RANGE", global::Rebellion.StatType.SearchRange);
+			stats.Add("ATTACK_SPEED", global::Rebellion.StatType.AttackSpeed);
+			stats.Add("STUN_CHANCE", global::Rebellion.StatType.StunChance);
+			stats.Add("STUN_DURATION", global::Rebellion.StatType.StunDuration);
+			stats.Add("HEADSHOT_CHANCE", global::Rebellion.StatType.HeadShotChance);
+			stats.Add("BODYAURA_DAMAGE", global::Rebellion.StatType.BodyAuraDamage);
+			stats.Add("SUMMON_DAMAGE", global::Rebellion.StatType.SummonDamage);
+			stats.Add("MIN_TAKE_DAMAGE", global::Rebellion.StatType.MinTakeDamage);
+			stats.Add("MAX_TAKE_DAMAGE", global::Rebellion.StatType.MaxTakeDamage);
+			statsByName = stats;
+			global::System.Collections.Generic.Dictionary<string, global::Rebellion.UnitState2> states = new global::System.Collections.Generic.Dictionary<string, global::Rebellion.UnitState2>();
+			states.Add("KNOCK_OFF_BULLET", global::Rebellion.UnitState2.KnockOffBullet);
+			states.Add("KNOCK_OFF_UNIT", global::Rebellion.UnitState2.KnockOffUnit);
+			states.Add("CRITICAL", global::Rebellion.UnitState2.Critical);
+			states.Add("NO_MOVE_INPUT", global::Rebellion.UnitState2.NoMoveInput);
+			states.Add("DAMAGE_IMMUNE", global::Rebellion.UnitState2.DamageImmue);
+			states.Add("CONTACT_DAMAGE", global::Rebellion.UnitState2.ContactDamage);
+			states.Add("NO_UNIT_COLLISION", global::Rebellion.UnitState2.NoUnitCollision);
+			states.Add("TRAP_IMMUNE", global::Rebellion.UnitState2.TrapImmune);
+			states.Add("STUN", global::Rebellion.UnitState2.Stun);
+			states.Add("NO_CAMERA_SHAKE", global::Rebellion.UnitState2.NoCameraShake);
+			states.Add("PIERCE_ON_CRITICAL", global::Rebellion.UnitState2.PierceOnCritilcal);
+			states.Add("CONTACT_EFFECT", global::Rebellion.UnitState2.ContactEffect);
+			states.Add("FIRE_IMMUNE", global::Rebellion.UnitState2.FireImmune);
+			states.Add("POISON_IMMUNE", global::Rebellion.UnitState2.PoisonImmune);
+			states.Add("ICE_IMMUNE", global::Rebellion.UnitState2.IceImmune);
+			states.Add("BEST_INIT_TREASURE_BOX", global::Rebellion.UnitState2.BestInitTreasureBox);
+			states.Add("BETTER_TREASURE_BOX", global::Rebellion.UnitState2.BetterTreasureBox);
+			states.Add("TWO_TREASURE_BOX", global::Rebellion.UnitState2.TwoTreasureBox);
+			states.Add("NO_COST_AMMO", global::Rebellion.UnitState2.NoCostAmmo);
+			states.Add("HEAL_ADD_ONE", global::Rebellion.UnitState2.HealAddOne);
+			states.Add("POP_UP_BULLET", global::Rebellion.UnitState2.PopUpBullet);
+			states.Add("CONTROLL_MULTIPLIER", global::Rebellion.UnitState2.ControllMultiplier);
+			states.Add("POISON_DOUBLE_DURATION", global::Rebellion.UnitState2.PoisonDoubleDuration);
+			states.Add("FIRE_DOUBLE_DURATION", global::Rebellion.UnitState2.FireDoubleDuration);
+			states.Add("H_S_EXPLOSION", global::Rebellion.UnitState2.HSExplosion);
+			states.Add("BODY_AURA_DAMAGE_DOUBLE", global::Rebellion.UnitState2.BodyAuraDamageDouble);
+			states.Add("HERO_RESPAWN", global::Rebellion.UnitState2.HeroRespawn);
+			states.Add("POISON_MASTER", global::Rebellion.UnitState2.PoisonMaster);
+			states.Add("KONCK_BACK_IMMUNE", global::Rebellion.UnitState2.KnockBackImmune);
+			states.Add("AURA_POISON_IMMUNE", global::Rebellion.UnitState2.AuraPoisonImmune);
+			states.Add("AURA_FIRE_IMMUNE", global::Rebellion.UnitState2.AuraFireImmune);
+			states.Add("LAST_COIN", global::Rebellion.UnitState2.LastCoin);
+			states.Add("REDUCE_ENEMY_BULLET_SPEED", global::Rebellion.UnitState2.ReduceEnemyBulletSpeed);
+			states.Add("HAS_STEALTH", global::Rebellion.UnitState2.HasStealth);
+			states.Add("MAX_TAKE_DAMAGE", global::Rebellion.UnitState2.MaxTakeDamage);
+			states.Add("MIN_TAKE_DAMAGE", global::Rebellion.UnitState2.MinTakeDamage);
+			statesByName = states;
 		}
 	}
 }
