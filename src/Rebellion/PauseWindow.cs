@@ -206,16 +206,16 @@ namespace Rebellion
             _unit = runtimeData.GetController();
             string resGroup = "hero_icon";
             string resName = "head_";
-            int iD = runtimeData.Rank;
-            string name = resName + iD;
-            Sprite sprite = AssetBundleManager.LoadAsset<Sprite>(resGroup, name);
+            int heroRank = runtimeData.Rank;
+            string iconName = resName + heroRank;
+            Sprite sprite = AssetBundleManager.LoadAsset<Sprite>(resGroup, iconName);
             // If the head icon fails to load, the previous avatar stays.
-            if ((bool)sprite)
+            if (sprite)
             {
                 AvatarSprite = sprite;
             }
-            HeroWeaponCmp component = _unit.GetComponent<HeroWeaponCmp>();
-            WeaponItem weapon = component.GetWeapon(0);
+            HeroWeaponCmp heroWeapons = _unit.GetComponent<HeroWeaponCmp>();
+            WeaponItem weapon = heroWeapons.GetWeapon(0);
             // With no equipped weapon, the weapon 1 sprite, name, colour and icons keep whatever
             // they showed before.
             if (weapon != null)
@@ -229,22 +229,22 @@ namespace Rebellion
                     weapon1IconTrans.gameObject.SetActive(true);
                     // "icons" must have at least as many children as there are ability entries, or
                     // GetChild throws. Children past the array's length are left as they were.
-                    Transform transform = weapon1IconTrans.Find("icons");
-                    int num = randomAbilityDatas.Length;
-                    for (int i = 0; i < num; i++)
+                    Transform icons = weapon1IconTrans.Find("icons");
+                    int abilityCount = randomAbilityDatas.Length;
+                    for (int i = 0; i < abilityCount; i++)
                     {
-                        KVLib.KeyValue keyValue = randomAbilityDatas[i];
+                        KVLib.KeyValue abilityData = randomAbilityDatas[i];
                         // A null entry is an empty ability slot, so its icon is hidden.
-                        if (keyValue == null)
+                        if (abilityData == null)
                         {
-                            transform.GetChild(i).GetComponent<Image>().enabled = false;
+                            icons.GetChild(i).GetComponent<Image>().enabled = false;
                             continue;
                         }
-                        transform.GetChild(i).GetComponent<Image>().enabled = true;
-                        string des = LocalizationManager.Translate(keyValue.Key + GameConfig.DescriptionSuffix);
-                        transform.GetChild(i).GetComponent<PauseUISelectAbilityItemController>().description = des;
-                        KVLib.KeyValue keyValue2 = keyValue["AbilityTexture"];
-                        transform.GetChild(i).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue2.Value);
+                        icons.GetChild(i).GetComponent<Image>().enabled = true;
+                        string description = LocalizationManager.Translate(abilityData.Key + GameConfig.DescriptionSuffix);
+                        icons.GetChild(i).GetComponent<PauseUISelectAbilityItemController>().description = description;
+                        KVLib.KeyValue abilityTexture = abilityData["AbilityTexture"];
+                        icons.GetChild(i).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(abilityTexture.Value);
                     }
                 }
                 else
@@ -252,7 +252,7 @@ namespace Rebellion
                     weapon1IconTrans.gameObject.SetActive(false);
                 }
             }
-            WeaponItem backpackWeapon = component.GetBackpackWeapon(0);
+            WeaponItem backpackWeapon = heroWeapons.GetBackpackWeapon(0);
             if (backpackWeapon != null)
             {
                 _hasWeapon2Obj.SetActive(true);
@@ -260,25 +260,25 @@ namespace Rebellion
                 Weapon2Sprite = AssetBundleManager.LoadAsset<Sprite>(backpackWeapon.WeaponData.Texture);
                 Weapon2Name = backpackWeapon.WeaponData.Name;
                 Weapon2ColorSprite = GetColorSprite(backpackWeapon.Quality);
-                KVLib.KeyValue[] randomAbilityDatas2 = backpackWeapon.RandomAbilityDatas;
-                if (randomAbilityDatas2 != null)
+                KVLib.KeyValue[] backpackAbilityDatas = backpackWeapon.RandomAbilityDatas;
+                if (backpackAbilityDatas != null)
                 {
                     weapon2IconTrans.gameObject.SetActive(true);
-                    Transform transform2 = weapon2IconTrans.Find("icons");
-                    int num2 = randomAbilityDatas2.Length;
-                    for (int j = 0; j < num2; j++)
+                    Transform icons = weapon2IconTrans.Find("icons");
+                    int abilityCount = backpackAbilityDatas.Length;
+                    for (int j = 0; j < abilityCount; j++)
                     {
-                        KVLib.KeyValue keyValue3 = randomAbilityDatas2[j];
-                        if (keyValue3 == null)
+                        KVLib.KeyValue abilityData = backpackAbilityDatas[j];
+                        if (abilityData == null)
                         {
-                            transform2.GetChild(j).GetComponent<Image>().enabled = false;
+                            icons.GetChild(j).GetComponent<Image>().enabled = false;
                             continue;
                         }
-                        transform2.GetChild(j).GetComponent<Image>().enabled = true;
-                        string des2 = LocalizationManager.Translate(keyValue3.Key + GameConfig.DescriptionSuffix);
-                        transform2.GetChild(j).GetComponent<PauseUISelectAbilityItemController>().description = des2;
-                        KVLib.KeyValue keyValue4 = keyValue3["AbilityTexture"];
-                        transform2.GetChild(j).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue4.Value);
+                        icons.GetChild(j).GetComponent<Image>().enabled = true;
+                        string description = LocalizationManager.Translate(abilityData.Key + GameConfig.DescriptionSuffix);
+                        icons.GetChild(j).GetComponent<PauseUISelectAbilityItemController>().description = description;
+                        KVLib.KeyValue abilityTexture = abilityData["AbilityTexture"];
+                        icons.GetChild(j).GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(abilityTexture.Value);
                     }
                 }
                 else
@@ -290,23 +290,21 @@ namespace Rebellion
             {
                 _hasWeapon2Obj.SetActive(false);
                 _noWeapon2Obj.SetActive(true);
-                Transform transform3 = weapon2IconTrans.Find("icons");
-                int childCount = transform3.childCount;
+                Transform icons = weapon2IconTrans.Find("icons");
+                int childCount = icons.childCount;
                 for (int k = 0; k < childCount; k++)
                 {
-                    transform3.GetChild(k).GetComponent<Image>().enabled = false;
+                    icons.GetChild(k).GetComponent<Image>().enabled = false;
                 }
                 Weapon2ColorSprite = GetColorSprite(ItemQuality.white);
             }
-            SingleStat abstractComponent = runtimeData.FindComponent<SingleStat>();
-            HeroLevel = abstractComponent.Value;
+            SingleStat heroLevelStat = runtimeData.FindComponent<SingleStat>();
+            HeroLevel = heroLevelStat.Value;
             _ = runtimeData.FindComponent<HeroDataHolder>().Hero;
             PlayerProfile.Instance.GetHero(runtimeData.Rank);
             // Runs after both weapon sprites are assigned above, so each resize works on the
             // current sprites.
-            WeaponImageResize[] componentsInChildren = GetComponentsInChildren<WeaponImageResize>();
-            WeaponImageResize[] array = componentsInChildren;
-            foreach (WeaponImageResize weaponImageResize in array)
+            foreach (WeaponImageResize weaponImageResize in GetComponentsInChildren<WeaponImageResize>())
             {
                 weaponImageResize.Resize();
             }
@@ -314,20 +312,20 @@ namespace Rebellion
             // children and 5 tarots give 2 clones and 5 slots. With 2 tarots, slots 3 to 5 stay
             // but are hidden.
             List<string> tarotList = _unit.GetComponent<HeroCmp>().GetTarotList();
-            GameObject gameObject = tarotTrans.GetChild(0).gameObject;
-            int num3 = tarotTrans.childCount;
-            if (tarotList.Count > num3)
+            GameObject tarotTemplate = tarotTrans.GetChild(0).gameObject;
+            int tarotSlotCount = tarotTrans.childCount;
+            if (tarotList.Count > tarotSlotCount)
             {
-                int num4 = tarotList.Count - tarotTrans.childCount;
-                for (int l = 0; l < num4; l++)
+                int missingTarotSlots = tarotList.Count - tarotTrans.childCount;
+                for (int l = 0; l < missingTarotSlots; l++)
                 {
-                    GameObject tarotObj = Object.Instantiate(gameObject);
+                    GameObject tarotObj = Object.Instantiate(tarotTemplate);
                     tarotObj.transform.SetParent(tarotTrans);
                     tarotObj.transform.localScale = Vector3.one;
-                    num3++;
+                    tarotSlotCount++;
                 }
             }
-            for (int m = 0; m < num3; m++)
+            for (int m = 0; m < tarotSlotCount; m++)
             {
                 // The icon of a tarot slot is the slot's first child, not the slot itself.
                 Transform child = tarotTrans.GetChild(m).GetChild(0);
@@ -335,20 +333,20 @@ namespace Rebellion
                 {
                     child.GetComponent<Image>().enabled = true;
                     KVLib.KeyValue ability = ConfigManager.Instance.GetAbility("Tarot/tarot_abilities", tarotList[m]);
-                    string des3 = LocalizationManager.Translate(ability.Key + GameConfig.DescriptionSuffix);
-                    child.GetComponent<PauseUISelectAbilityItemController>().description = des3;
-                    KVLib.KeyValue keyValue5 = ability["AbilityTexture"];
-                    child.GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(keyValue5.Value);
+                    string description = LocalizationManager.Translate(ability.Key + GameConfig.DescriptionSuffix);
+                    child.GetComponent<PauseUISelectAbilityItemController>().description = description;
+                    KVLib.KeyValue abilityTexture = ability["AbilityTexture"];
+                    child.GetComponent<Image>().sprite = AssetBundleManager.LoadAsset<Sprite>(abilityTexture.Value);
                 }
                 else
                 {
                     child.GetComponent<Image>().enabled = false;
                 }
             }
-            Inventory[] ornaments = component.GetOrnaments();
-            GameObject gameObject2 = ornamentTrans.GetChild(0).gameObject;
-            int num5 = ornamentTrans.childCount;
-            List<Inventory> list = new List<Inventory>();
+            Inventory[] ornaments = heroWeapons.GetOrnaments();
+            GameObject ornamentTemplate = ornamentTrans.GetChild(0).gameObject;
+            int ornamentSlotCount = ornamentTrans.childCount;
+            List<Inventory> shownOrnaments = new List<Inventory>();
             if (ornaments != null)
             {
                 for (int n = 0; n < ornaments.Length; n++)
@@ -358,53 +356,53 @@ namespace Rebellion
                     // A null ornament array hides every slot.
                     if (ornamentRuntimeData != null && ornamentRuntimeData.Slot != -1)
                     {
-                        list.Add(ornamentRuntimeData);
+                        shownOrnaments.Add(ornamentRuntimeData);
                     }
                 }
-                if (list.Count > num5)
+                if (shownOrnaments.Count > ornamentSlotCount)
                 {
-                    int num6 = list.Count - num5;
-                    for (int num7 = 0; num7 < num6; num7++)
+                    int missingOrnamentSlots = shownOrnaments.Count - ornamentSlotCount;
+                    for (int cloneIndex = 0; cloneIndex < missingOrnamentSlots; cloneIndex++)
                     {
-                        GameObject obj = Object.Instantiate(gameObject2);
-                        obj.transform.SetParent(ornamentTrans);
+                        GameObject ornamentObj = Object.Instantiate(ornamentTemplate);
+                        ornamentObj.transform.SetParent(ornamentTrans);
                         // SetParent keeps the world scale by default, which would carry the canvas
                         // scale into the clone. The scale is reset so it matches the existing
                         // slots.
-                        obj.transform.localScale = Vector3.one;
-                        num5++;
+                        ornamentObj.transform.localScale = Vector3.one;
+                        ornamentSlotCount++;
                     }
                 }
             }
-            for (int num8 = 0; num8 < num5; num8++)
+            for (int slot = 0; slot < ornamentSlotCount; slot++)
             {
-                Transform transform4 = ornamentTrans.GetChild(num8);
-                Image component2 = transform4.GetComponent<Image>();
-                Text component3 = transform4.Find("Text").GetComponent<Text>();
-                if (num8 < list.Count)
+                Transform slotTransform = ornamentTrans.GetChild(slot);
+                Image icon = slotTransform.GetComponent<Image>();
+                Text countText = slotTransform.Find("Text").GetComponent<Text>();
+                if (slot < shownOrnaments.Count)
                 {
-                    component2.enabled = true;
-                    OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(list[num8].Slot);
+                    icon.enabled = true;
+                    OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(shownOrnaments[slot].Slot);
                     // Only the first ability of the ornament supplies the description.
-                    string des4 = LocalizationManager.Translate(ornamentData.Abilities[0] + GameConfig.DescriptionSuffix);
-                    transform4.GetComponent<PauseUISelectAbilityItemController>().description = des4;
+                    string description = LocalizationManager.Translate(ornamentData.Abilities[0] + GameConfig.DescriptionSuffix);
+                    slotTransform.GetComponent<PauseUISelectAbilityItemController>().description = description;
                     string texture = ornamentData.Texture;
-                    component2.sprite = AssetBundleManager.LoadAsset<Sprite>(texture);
+                    icon.sprite = AssetBundleManager.LoadAsset<Sprite>(texture);
                     // A count is shown only for stacks. Example: 3 items show "3", while 1 item
                     // shows nothing.
-                    if (list[num8].Items.Count > 1)
+                    if (shownOrnaments[slot].Items.Count > 1)
                     {
-                        component3.text = list[num8].Items.Count.ToString();
+                        countText.text = shownOrnaments[slot].Items.Count.ToString();
                     }
                     else
                     {
-                        component3.text = "";
+                        countText.text = "";
                     }
                 }
                 else
                 {
-                    component2.enabled = false;
-                    component3.text = "";
+                    icon.enabled = false;
+                    countText.text = "";
                 }
             }
         }
@@ -440,15 +438,15 @@ namespace Rebellion
         public void OnWeapon1Clicked(GameObject effect)
         {
             Singleton<SoundManager>.Instance.PlaySound(9008, false);
-            HeroWeaponCmp component = _unit.GetComponent<HeroWeaponCmp>();
-            ShowWeaponInfo(component.GetWeapon(0), effect);
+            HeroWeaponCmp heroWeapons = _unit.GetComponent<HeroWeaponCmp>();
+            ShowWeaponInfo(heroWeapons.GetWeapon(0), effect);
         }
 
         public void OnWeapon2Clicked(GameObject effect)
         {
             Singleton<SoundManager>.Instance.PlaySound(9008, false);
-            HeroWeaponCmp component = _unit.GetComponent<HeroWeaponCmp>();
-            ShowWeaponInfo(component.GetBackpackWeapon(0), effect);
+            HeroWeaponCmp heroWeapons = _unit.GetComponent<HeroWeaponCmp>();
+            ShowWeaponInfo(heroWeapons.GetBackpackWeapon(0), effect);
         }
 
         /// <summary>
@@ -460,19 +458,19 @@ namespace Rebellion
             {
                 return;
             }
-            Canvas componentInParent = GetComponentInParent<Canvas>();
-            WeaponInfoToast component = WeaponInfoToast.Create(magicWeapon, componentInParent.transform);
-            component.SetWeaponInfo(magicWeapon);
-            RectTransform component2 = effect.GetComponent<RectTransform>();
-            Vector3[] array = new Vector3[4];
+            Canvas canvas = GetComponentInParent<Canvas>();
+            WeaponInfoToast toast = WeaponInfoToast.Create(magicWeapon, canvas.transform);
+            toast.SetWeaponInfo(magicWeapon);
+            RectTransform clickedRect = effect.GetComponent<RectTransform>();
+            Vector3[] corners = new Vector3[4];
             // Corners come back in the order bottom-left, top-left, top-right, bottom-right, so
             // index 2 is the top-right of the clicked element.
-            component2.GetWorldCorners(array);
+            clickedRect.GetWorldCorners(corners);
             // MultiplyVector ignores translation. The (10, 10) canvas-local offset is turned into
             // a world-space offset that scales with the canvas.
-            Vector3 a = componentInParent.transform.localToWorldMatrix.MultiplyVector(new Vector3(10f, 10f, 0f));
-            Vector2 position = array[2] + a;
-            component.SetPosition(position, new Vector2(1f, 1f));
+            Vector3 offset = canvas.transform.localToWorldMatrix.MultiplyVector(new Vector3(10f, 10f, 0f));
+            Vector2 position = corners[2] + offset;
+            toast.SetPosition(position, new Vector2(1f, 1f));
         }
 
         public void OnHeadClicked(GameObject effect)
@@ -483,15 +481,15 @@ namespace Rebellion
 
         private void ShowHeroInfo(Unit2 unit, GameObject effect)
         {
-            Canvas componentInParent = GetComponentInParent<Canvas>();
-            HeroInfoToast component = HeroInfoToast.Create(unit, componentInParent.transform);
-            RectTransform component2 = effect.GetComponent<RectTransform>();
-            Vector3[] array = new Vector3[4];
-            component2.GetWorldCorners(array);
+            Canvas canvas = GetComponentInParent<Canvas>();
+            HeroInfoToast toast = HeroInfoToast.Create(unit, canvas.transform);
+            RectTransform clickedRect = effect.GetComponent<RectTransform>();
+            Vector3[] corners = new Vector3[4];
+            clickedRect.GetWorldCorners(corners);
             // Same anchoring as the weapon popup, but shifted 300 canvas units to the right.
-            Vector3 a = componentInParent.transform.localToWorldMatrix.MultiplyVector(new Vector3(300f, 10f, 0f));
-            Vector2 position = array[2] + a;
-            component.SetPosition(position, new Vector2(1f, 1f));
+            Vector3 offset = canvas.transform.localToWorldMatrix.MultiplyVector(new Vector3(300f, 10f, 0f));
+            Vector2 position = corners[2] + offset;
+            toast.SetPosition(position, new Vector2(1f, 1f));
         }
 
         public override void CloseWindow()
