@@ -718,7 +718,7 @@ namespace Rebellion.Abilities
 		private void AttachStatusIcon()
 		{
 			global::Rebellion.ModelSpineCmp modelSpineCmp = AffectedUnit.GetSceneComponent<global::Rebellion.ModelSpineCmp>();
-			if ((bool)modelSpineCmp)
+			if (modelSpineCmp)
 			{
 				global::UnityEngine.GameObject original = global::Rebellion.AssetBundles.AssetBundleManager.LoadAsset<global::UnityEngine.GameObject>("buff_icon/" + textureName);
 				modelSpineCmp.AttachStatusIcon(global::UnityEngine.Object.Instantiate(original));
@@ -727,7 +727,7 @@ namespace Rebellion.Abilities
 		private void RemoveStatusIcon()
 		{
 			global::Rebellion.ModelSpineCmp modelSpineCmp = AffectedUnit.GetSceneComponent<global::Rebellion.ModelSpineCmp>();
-			if ((bool)modelSpineCmp)
+			if (modelSpineCmp)
 			{
 				modelSpineCmp.RemoveStatsIcon();
 			}
