@@ -203,12 +203,12 @@ namespace Rebellion {
             }
             ShootBullet(ray, 15065);
 
-            float rad2angle = Mathf.Atan2(ray.y, ray.x) * Mathf.Rad2Deg;
+            float aimDegrees = Mathf.Atan2(ray.y, ray.x) * Mathf.Rad2Deg;
             for (int i = 0; i < count; i++)
             {
                 // Extra rays step 15 degrees either side of the aim. Count 3 gives 7 rays covering
                 // ±45 degrees; count 4 gives 9 rays covering ±60 degrees.
-                float angle = (rad2angle + 15 * (i + 1)) * Mathf.Deg2Rad;
+                float angle = (aimDegrees + 15 * (i + 1)) * Mathf.Deg2Rad;
                 Vector2 newRay = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
                 newRay.Normalize();
                 ShootBullet(newRay, 15065);
@@ -216,7 +216,7 @@ namespace Rebellion {
 
             for (int i = 0; i < count; i++)
             {
-                float angle = (rad2angle - 15 * (i + 1)) * Mathf.Deg2Rad;
+                float angle = (aimDegrees - 15 * (i + 1)) * Mathf.Deg2Rad;
                 Vector2 newRay = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
                 newRay.Normalize();
                 ShootBullet(newRay, 15065);
@@ -243,12 +243,12 @@ namespace Rebellion {
                 // Bullets are laid 1.5 units apart up to the linecast hit. A hit 9 units away
                 // gives 7 bullets. A default RaycastHit2D has point zero, so with no hit the count
                 // depends on the distance to the world origin.
-                int value = (int)((p - point).magnitude / distance) + 1;
+                int bulletCount = (int)((p - point).magnitude / distance) + 1;
                 float animTime = 0.5f;
                 //特效方向
-                float rad2angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
+                float degrees = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
                 BulletData data = ConfigManager.Instance.GetBulletData(bulletID);
-                for (int i = 0; i < value; i++) {
+                for (int i = 0; i < bulletCount; i++) {
                     // This grows by 3 for each bullet (1.5 / 0.5 per index), giving 0.1, 3, 6, 9
                     // and so on. The first is forced to 0.1 because 0 would come out for index 0.
                     float waitTime = i * distance / animTime;
@@ -262,7 +262,7 @@ namespace Rebellion {
                         bulletTransforms.Add(unitController.transform);
                     }
                     
-                    unitController.transform.rotation = Quaternion.AngleAxis(rad2angle, Vector3.forward);
+                    unitController.transform.rotation = Quaternion.AngleAxis(degrees, Vector3.forward);
                     BulletCmp controller = unitController.GetComponent<BulletCmp>();
                     unitController.Owner = owner;
                     controller.Damage = owner.FindComponent<Damage2>().Value;
