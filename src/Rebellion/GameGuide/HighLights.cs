@@ -178,21 +178,21 @@ namespace Rebellion.GameGuide
                 corners[0].y + (corners[1].y - corners[0].y) / 2f,
                 corners[0].z + (corners[2].z - corners[0].z) / 2f);
 
-            Vector2 v0;
+            Vector2 screenPoint;
             var canva = image.GetComponentInParent<Canvas>();
             // A Screen Space Overlay canvas has no world camera, and its world positions are
             // already screen pixels.
             if (canva.worldCamera)
             {
-                v0 = canva.worldCamera.WorldToScreenPoint(center);
+                screenPoint = canva.worldCamera.WorldToScreenPoint(center);
             }
             else
             {
-                v0 = center;
+                screenPoint = center;
             }
            
             
-            hl.FocusScreenPoint(v0, _diameter, HighLightFocusTarget.Direction2.up);
+            hl.FocusScreenPoint(screenPoint, _diameter, HighLightFocusTarget.Direction2.up);
             hl.OnTargetTouched += Complete;
 
             if (_duration > 0)

@@ -17,11 +17,11 @@ namespace Rebellion.GameGuide
 		public override void Execute()
 		{
 			GameObject target = GameGuide.Instance.GetTarget(portalName);
-			Protal component = target.GetComponent<Protal>();
+			Protal portal = target.GetComponent<Protal>();
 			// Plain assignment replaces any TeleportEvent handlers already on this portal.
-			component.TeleportEvent = RemoveBasementHero;
-			UnitController component2 = GameGuide.Instance.GetTarget("hero").GetComponent<UnitController>();
-			component.OnPickUp(component2);
+			portal.TeleportEvent = RemoveBasementHero;
+			UnitController hero = GameGuide.Instance.GetTarget("hero").GetComponent<UnitController>();
+			portal.OnPickUp(hero);
 			// The step completes as soon as OnPickUp returns.
 			Complete();
 		}
