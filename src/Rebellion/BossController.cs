@@ -47,10 +47,10 @@ namespace Rebellion
 		{
 			get
 			{
-				Unit2 castleUnit = GameController.Instance.HeroEntity;
-				if (castleUnit != null && !castleUnit.IsActive)
+				Unit2 hero = GameController.Instance.HeroEntity;
+				if (hero != null && !hero.IsActive)
 				{
-					return castleUnit.GetController();
+					return hero.GetController();
 				}
 				return null;
 			}
@@ -193,18 +193,18 @@ namespace Rebellion
 					{
 						if (onIterationEnd != null)
 							onIterationEnd();
-						int num = index + 1;
-						index = num;
-						ExecuteAbilityLoop(num, minDelay, maxDelay, onBegin, loopBody, onIterationEnd, onFinished);
+						int nextIndex = index + 1;
+						index = nextIndex;
+						ExecuteAbilityLoop(nextIndex, minDelay, maxDelay, onBegin, loopBody, onIterationEnd, onFinished);
 					}));
 					else 
 					StartCoroutine(CoroutineExtensions.YieldDelay(this, seconds, delegate
 					{
 						if (onIterationEnd != null)
 							onIterationEnd();
-						int num = index + 1;
-						index = num;
-						ExecuteAbilityLoop(num, minDelay, maxDelay, onBegin, loopBody, onIterationEnd, onFinished);
+						int nextIndex = index + 1;
+						index = nextIndex;
+						ExecuteAbilityLoop(nextIndex, minDelay, maxDelay, onBegin, loopBody, onIterationEnd, onFinished);
 					}));
 				}, delegate(Exception exception)
 				{
@@ -270,10 +270,10 @@ namespace Rebellion
 		{
 			// No portal is shown in the chapter equal to GameConfig.ConfigInt01.
 			if (MapSystem.Instance2.ChapterIndex == GameConfig.ConfigInt01) return;
-			GameObject item = AssetBundles.AssetBundleManager.GetRecycledGameObject("item/protal3", true);
+			GameObject portal = AssetBundles.AssetBundleManager.GetRecycledGameObject("item/protal3", true);
 			//实体传送门
-			item.transform.position = transform.position;
-			item.transform.parent = MapSystem.Instance2.MapParent.transform;
+			portal.transform.position = transform.position;
+			portal.transform.parent = MapSystem.Instance2.MapParent.transform;
 		}
 
 		public AbstractBossOrganController Organ(int index)
@@ -292,10 +292,10 @@ namespace Rebellion
 		{
 			var map = MapSystem.Instance2;
 			RouteType type = GameController.Instance.GameMode == GameMode.Daily ? RouteType.Daily : RouteType.Boss;
-			int num = ConfigManager.Instance.Coins.RollCoins(map.ChapterIndex, map.RegionIndex, type);
-			int num2 = 3;
-			Unit.Controller.Data.AddComponent(new GoldStat(num));
-			Unit.Controller.Data.AddComponent(new AmmoStat(num2));
+			int gold = ConfigManager.Instance.Coins.RollCoins(map.ChapterIndex, map.RegionIndex, type);
+			int ammo = 3;
+			Unit.Controller.Data.AddComponent(new GoldStat(gold));
+			Unit.Controller.Data.AddComponent(new AmmoStat(ammo));
 			Unit.Controller.UpdateProperty(StatType.Gold);
 			Unit.Controller.UpdateProperty(StatType.Ammo);
 		}
