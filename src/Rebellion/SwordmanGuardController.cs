@@ -61,8 +61,8 @@ public class SwordmanGuardController : BossOrganController
 	protected override void Awake()
 	{
 		base.Awake();
-		Transform transform = base.transform.Find("Model");
-		bulletSpawnPoint = transform.Find("Bullet1");
+		Transform model = base.transform.Find("Model");
+		bulletSpawnPoint = model.Find("Bullet1");
 		body = GetComponent<Rigidbody2D>();
 		weaponCmp = GetComponent<WeaponCmp>();
 		abilityCmp = GetComponent<AbilityCmp>();
@@ -149,15 +149,15 @@ public class SwordmanGuardController : BossOrganController
 
 	private void ShowAttackRange(Vector2 direction, float duration, float distance, float width = 0.15f)
 	{
-		string text = "ability/WolfKingAttackRangeShowEffect";
-		GameObject gameObject = AssetBundleManager.LoadAsset<GameObject>(text);
-		if (TrashMan.recycleBinForGameObjectName(text) == null)
+		string effectPath = "ability/WolfKingAttackRangeShowEffect";
+		GameObject effectPrefab = AssetBundleManager.LoadAsset<GameObject>(effectPath);
+		if (TrashMan.recycleBinForGameObjectName(effectPath) == null)
 		{
-			TrashMan.manageRecycleBin(new TrashManRecycleBin(gameObject, text));
+			TrashMan.manageRecycleBin(new TrashManRecycleBin(effectPrefab, effectPath));
 		}
-		GameObject gameObject2 = TrashMan.spawn(text, default(Vector3), default(Quaternion));
-		gameObject2.transform.position = (Vector2)base.transform.position + direction * distance;
-		TrashMan.despawnAfterDelay(gameObject2, 1f);
+		GameObject effect = TrashMan.spawn(effectPath, default(Vector3), default(Quaternion));
+		effect.transform.position = (Vector2)base.transform.position + direction * distance;
+		TrashMan.despawnAfterDelay(effect, 1f);
 	}
 
 	public IPromise2 Ability1()
@@ -166,32 +166,32 @@ public class SwordmanGuardController : BossOrganController
 		UnitController target = Boss.PlayerUnit;
 		if (target)
 		{
-			Vector2 vector = (Vector2)(target.transform.position - base.transform.position);
-			vector.Normalize();
-			SpineModel.Flip(vector);
-			Move(0.5f, vector, 0.5f, true).Then(delegate()
+			Vector2 direction = (Vector2)(target.transform.position - base.transform.position);
+			direction.Normalize();
+			SpineModel.Flip(direction);
+			Move(0.5f, direction, 0.5f, true).Then(delegate()
 			{
 				// Aim is taken again after the approach move, because the target has moved in the
 				// meantime.
-				vector = (Vector2)(target.transform.position - this.transform.position);
-				vector.Normalize();
+				direction = (Vector2)(target.transform.position - this.transform.position);
+				direction.Normalize();
 				if (this.Unit.Controller.Data.IsActive)
 				{
 					promise.Resolve();
 					return;
 				}
-				vector = (Vector2)(target.transform.position - this.transform.position);
-				vector.Normalize();
-				this.SpineModel.Flip(vector);
+				direction = (Vector2)(target.transform.position - this.transform.position);
+				direction.Normalize();
+				this.SpineModel.Flip(direction);
 				this.SpineModel.PlayAnimationWithEvent("attack2", delegate
 				{
 					int bulletId = 16099;
-					this.FireBullet(bulletId, vector);
+					this.FireBullet(bulletId, direction);
 					this.StartCoroutine(CoroutineExtensions.YieldDelay(this, 0.5f, delegate
 					{
 						// The follow-up shot is rotated by a whole-degree angle from -30 to 29,
 						// since the int overload of Random.Range excludes the upper bound.
-						Vector2 spreadDirection = global::Utils.GeometryUtils.RotateVector2(vector, UnityEngine.Random.Range(-30, 30));
+						Vector2 spreadDirection = global::Utils.GeometryUtils.RotateVector2(direction, UnityEngine.Random.Range(-30, 30));
 						this.FireBullet(bulletId, spreadDirection);
 					}));
 				}, true, 1f, true).Then(delegate(bool finished)
@@ -217,13 +217,13 @@ public class SwordmanGuardController : BossOrganController
 		// Radians to degrees, so the sprite's rotation matches its travel direction.
 		float z = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 		unitController.transform.rotation = Quaternion.AngleAxis(z, Vector3.forward);
-		BulletCmp component = unitController.GetComponent<BulletCmp>();
+		BulletCmp bullet = unitController.GetComponent<BulletCmp>();
 		unitController.Owner = Unit.Controller.Data;
-		component.Damage = 3f;
-		component.AdjustShadowPosition(0.75f);
+		bullet.Damage = 3f;
+		bullet.AdjustShadowPosition(0.75f);
 		unitController.GetComponent<BaseMove>().Move(direction, bulletData.Speed);
-		component.InitLifeTime();
-		component.StartLife();
+		bullet.InitLifeTime();
+		bullet.StartLife();
 	}
 
 	public IPromise2 Ability2()
@@ -232,22 +232,22 @@ public class SwordmanGuardController : BossOrganController
 		UnitController target = Boss.PlayerUnit;
 		if (target)
 		{
-			Vector2 vector = (Vector2)(target.transform.position - base.transform.position);
-			vector.Normalize();
-			SpineModel.Flip(vector);
-			Move(0.5f, vector, 0.5f, true).Then(delegate()
+			Vector2 direction = (Vector2)(target.transform.position - base.transform.position);
+			direction.Normalize();
+			SpineModel.Flip(direction);
+			Move(0.5f, direction, 0.5f, true).Then(delegate()
 			{
-				vector = (Vector2)(target.transform.position - this.transform.position);
-				vector.Normalize();
+				direction = (Vector2)(target.transform.position - this.transform.position);
+				direction.Normalize();
 				if (this.Unit.Controller.Data.IsActive)
 				{
 					promise.Resolve();
 					return;
 				}
-				this.SpineModel.Flip(vector);
+				this.SpineModel.Flip(direction);
 				this.SpineModel.PlayAnimationWithEvent("attack3", delegate
 				{
-					this.danmakuCmp.SetDirect(1, vector);
+					this.danmakuCmp.SetDirect(1, direction);
 					this.danmakuCmp.Play(1);
 				}, true, 1f, true).Then(delegate(bool finished)
 				{
@@ -323,15 +323,15 @@ public class SwordmanGuardController : BossOrganController
 				unitController.transform.localScale = Vector3.one;
 				unitController.GetComponent<DeathComponent>().DestoryOnDeath = true;
 				unitController.transform.rotation = Quaternion.AngleAxis(z, Vector3.forward);
-				BulletCmp component = unitController.GetComponent<BulletCmp>();
+				BulletCmp bullet = unitController.GetComponent<BulletCmp>();
 				unitController.Owner = owner;
 				// Wave damage comes from the Damage2 component added in Start (4), while
 				// FireBullet uses a fixed 3.
-				component.Damage = owner.FindComponent<Damage2>().Value;
-				component.AdjustShadowPosition(0.75f);
+				bullet.Damage = owner.FindComponent<Damage2>().Value;
+				bullet.AdjustShadowPosition(0.75f);
 				unitController.GetComponent<BaseMove>().Move(direction, speed);
-				component.InitLifeTime();
-				component.StartLife();
+				bullet.InitLifeTime();
+				bullet.StartLife();
 			}
 		}));
 	}
@@ -582,7 +582,7 @@ public class SwordmanGuardController : BossOrganController
 		}
 	}
 
-	protected override void OnOrganDeath(Unit2 killer)
+	protected override void OnOrganDeath(Unit2 unit)
 	{
 		// Kills any tweens that were started with this object's instance id as their id.
 		DOTween.Kill(base.GetInstanceID(), false);
