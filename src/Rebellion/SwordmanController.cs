@@ -260,10 +260,10 @@ namespace Rebellion
         /// <summary>
         /// 死亡
         /// </summary>
-        /// <param name="dam">导致死亡的伤害情况.</param>
-        protected override void HandleDeath(Unit2 dam)
+        /// <param name="unit">导致死亡的伤害情况.</param>
+        protected override void HandleDeath(Unit2 unit)
         {
-            base.HandleDeath(dam);
+            base.HandleDeath(unit);
             Debug.LogError("剑士死亡!");
             foreach (AbstractBossOrganController controller in Organs)
             {
@@ -295,13 +295,13 @@ namespace Rebellion
                 BossMessageUI.Instance.SetOtherBloodVisible(false);
             }
             body.EnableBodyCol(false);
-            var idam = Health.UnitData;
+            var bodyHealth = Health.UnitData;
             // The body's health bar is forced to zero even when death came from a guard or from a
             // fraction left over.
-            idam.Current = 0;
+            bodyHealth.Current = 0;
             if (bossMessageUI)
             {
-                BossMessageUI.Instance.SetBossMessage(idam, false, 0);
+                BossMessageUI.Instance.SetBossMessage(bodyHealth, false, 0);
             }
         }
 
@@ -439,24 +439,24 @@ namespace Rebellion
                 }
                 dieThisFrame = true;
             }
-            var bodyIdam = Health.UnitData;
+            var bodyHealth = Health.UnitData;
             if (!OrganList[0].Unit.Controller.Data.IsActive)
             {
-                bodyIdam.Current -= i_dec;
+                bodyHealth.Current -= i_dec;
             }
             else
             {
-                bodyIdam.Current = 0;
+                bodyHealth.Current = 0;
                 var bossMessageUI = BossMessageUI.Instance;
                 if (bossMessageUI)
                 {
-                    BossMessageUI.Instance.SetBossMessage(bodyIdam, false, 0);
+                    BossMessageUI.Instance.SetBossMessage(bodyHealth, false, 0);
                 }
                 dieThisFrame = true;
             }
             // An organ found already in its death state above forces the boss's death here, even
             // if the body still has health left.
-            if (bodyIdam.Current <= 0 || dieThisFrame)
+            if (bodyHealth.Current <= 0 || dieThisFrame)
             {
                 GetComponent<DeathComponent>().Die(null, null, true);
                 dieThisFrame = true;
@@ -465,12 +465,12 @@ namespace Rebellion
 
         public void CheckPhase()
         {
-            var bodyIdam = Health.UnitData;
+            var bodyHealth = Health.UnitData;
             // The phase is chosen from the combined health of all three parts. With three maxima
             // of 100, total 300: 240 or less starts phase 1, 201 or less phase 2, and 120 or less
             // phase 3.
-            int total = this.leftGuard.Stats.Max + this.rightGuard.Stats.Max + bodyIdam.Max;
-            int curr = this.leftGuard.Stats.Current + this.rightGuard.Stats.Current + bodyIdam.Current;
+            int total = this.leftGuard.Stats.Max + this.rightGuard.Stats.Max + bodyHealth.Max;
+            int curr = this.leftGuard.Stats.Current + this.rightGuard.Stats.Current + bodyHealth.Current;
             // The checks run in order and SetPhase moves only one step at a time, so one large hit
             // can pass through several phases in a single call.
             if (curr <= 0.8f * total)
@@ -481,10 +481,10 @@ namespace Rebellion
             {
                 // Below 40% the pooled health is split evenly and rounded down, so 110 becomes 36
                 // for each part. This repeats on every call while below the threshold.
-                int v = Mathf.FloorToInt(curr / 3f);
-                bodyIdam.Current = v;
-                this.leftGuard.Stats.Current = v;
-                this.rightGuard.Stats.Current = v;
+                int share = Mathf.FloorToInt(curr / 3f);
+                bodyHealth.Current = share;
+                this.leftGuard.Stats.Current = share;
+                this.rightGuard.Stats.Current = share;
                 // Phase 3 guards wait for the body to start an attack before they get new moves.
                 canPhase3GuardAttack = false;
                 SetPhase(3);
