@@ -99,23 +99,23 @@ namespace Rebellion
                 BulletData data = ConfigManager.Instance.GetBulletData(16001);
                 var bullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(data.Prefab, data.Id, UnitCmp.Controller.Data.Team, _bullet1.position);
                 bullet.Owner = UnitCmp.Controller.Data;
-                StarSystemBulletCmp ssbcmp = bullet.GetComponent<StarSystemBulletCmp>();
+                StarSystemBulletCmp sword = bullet.GetComponent<StarSystemBulletCmp>();
                 // The moons are filled before the sword starts moving so that they travel with it.
-                ssbcmp.ActiveMoonCount = ssbcmp.MaxMoonBulletCount;//大剑往前走之前先配置好大剑带的小星星
-                ssbcmp.Damage = 3f;//大剑的伤害
+                sword.ActiveMoonCount = sword.MaxMoonBulletCount;//大剑往前走之前先配置好大剑带的小星星
+                sword.Damage = 3f;//大剑的伤害
 
                 target = Boss.PlayerUnit;
                 if (target)
                 {
-                    ssbcmp.StartMoveBullet(target.transform.position - ssbcmp.transform.position);//状态机只有大剑没死就会贴着主角走
+                    sword.StartMoveBullet(target.transform.position - sword.transform.position);//状态机只有大剑没死就会贴着主角走
                 }
                 else
                 {
-                    ssbcmp.StartMoveBullet(Vector2.right);
+                    sword.StartMoveBullet(Vector2.right);
                 }
 
-                ssbcmp.AdjustShadowPosition(0.75f);
-                var ins = ObjectPool<UnitEventArgs>.Get().Initialize(bullet.Data);
+                sword.AdjustShadowPosition(0.75f);
+                var eventArgs = ObjectPool<UnitEventArgs>.Get().Initialize(bullet.Data);
 
                 var sword_light_split = _abilityCmp.GetAbilityByName("sword_light_split");//大剑一直会释放碎光波
                 if (sword_light_split != null)
@@ -132,12 +132,13 @@ namespace Rebellion
                     }
                 }
 
-                _abilityCmp.ForEach(ab => ab.RaiseEvent(Abilities2.Ability09, ins));
-                GetComponent<UnitModifierCmp>().ForEach(mod => mod.RaiseEvent(ModifierTokens.TokenSierra, ins));
+                _abilityCmp.ForEach(ab => ab.RaiseEvent(Abilities2.Ability09, eventArgs));
+                GetComponent<UnitModifierCmp>().ForEach(mod => mod.RaiseEvent(ModifierTokens.TokenSierra, eventArgs));
                 bullet.GetComponent<UnitModifierCmp>().EnableOrdinalModifier();
 
-                // ins goes back to the pool right after both events, so handlers must not keep it.
-                ObjectPool<UnitEventArgs>.Release(ins);
+                // eventArgs goes back to the pool right after both events, so handlers must not
+                // keep it.
+                ObjectPool<UnitEventArgs>.Release(eventArgs);
 
                 var rct = _swordmanCtrl.MoveSpace;
                 var from = transform.position;//开始位置
@@ -167,8 +168,7 @@ namespace Rebellion
                 // frame.
                 StartCoroutine(CoroutineExtensions.YieldWaitUntilOrTimeout(this, MOVINGDURRATION, delegate
                 {
-                    var x = from + v0 * t + accel * t * t;
-                    transform.position = x;
+                    transform.position = from + v0 * t + accel * t * t;
                     // t advances after the position is written, so the first frame draws `from` at
                     // t = 0.
                     t += Time.deltaTime;
@@ -200,7 +200,7 @@ namespace Rebellion
 
         public IPromise2 Ability1()
         {
-            var threePos = new[] {
+            var positions = new[] {
                 _swordmanCtrl.position1,
                 _swordmanCtrl.position2,
                 _swordmanCtrl.position3,
@@ -209,13 +209,13 @@ namespace Rebellion
             };
 
             //打乱顺序
-            RandomHelper.Shuffle(threePos);
+            RandomHelper.Shuffle(positions);
 
-            int index = 1;
+            int blinkCount = 1;
 
-            // index is 1, so only the first of the five shuffled offsets is used. Each call blinks
-            // to one random preset position.
-            var go = new System.Func<IPromise2>[index];
+            // blinkCount is 1, so only the first of the five shuffled offsets is used. Each call
+            // blinks to one random preset position.
+            var steps = new System.Func<IPromise2>[blinkCount];
 
             int count = 0;
 
@@ -223,13 +223,13 @@ namespace Rebellion
             {
                 // The engaged count (4) is passed to Fire as the pattern index given to
                 // _voice.Play; otherwise pattern 0 plays.
-                count = (index * 4);
+                count = (blinkCount * 4);
             }
 
-            for (int i = 0; i < index; i++)
+            for (int i = 0; i < blinkCount; i++)
             {
-                Vector2 nextPos = threePos[i] + (Vector2)_swordmanCtrl.transform.position;
-                go[i] = delegate
+                Vector2 nextPos = positions[i] + (Vector2)_swordmanCtrl.transform.position;
+                steps[i] = delegate
                 {
                     return Promise.Sequence(
                         () => Blink(nextPos),
@@ -237,7 +237,7 @@ namespace Rebellion
                         );
                 };
             }
-            return Promise.Sequence(go);
+            return Promise.Sequence(steps);
         }
 
 
@@ -279,49 +279,49 @@ namespace Rebellion
                     var target = _swordmanCtrl.PlayerUnit;
                     if (target)
                     {
-                        var tmodel = target.GetComponent<ModelCmp>();
-                        var trect = _swordmanCtrl.MoveSpace;
-                        trect.position += (Vector2)_swordmanCtrl.transform.position;
+                        var targetModel = target.GetComponent<ModelCmp>();
+                        var moveSpace = _swordmanCtrl.MoveSpace;
+                        moveSpace.position += (Vector2)_swordmanCtrl.transform.position;
 
-                        var rct = GeometryUtil.ToRect(tmodel.RootBounds);
+                        var targetRect = GeometryUtil.ToRect(targetModel.RootBounds);
 
-                        var p1 = rct.center;
+                        var leftPoint = targetRect.center;
                         // Takes the two points AttackRange beyond each side of the target's
                         // bounds. For example, centre x 10, width 2 and range 6 give x 3 and x 17.
-                        p1.x -= rct.width / 2 + AttackRange;
+                        leftPoint.x -= targetRect.width / 2 + AttackRange;
 
-                        var p2 = rct.center;
-                        p2.x += rct.width / 2 + AttackRange;
+                        var rightPoint = targetRect.center;
+                        rightPoint.x += targetRect.width / 2 + AttackRange;
 
-                        var disp1 = p1 - (Vector2)transform.position;
-                        var disp2 = p2 - (Vector2)transform.position;
+                        var toLeft = leftPoint - (Vector2)transform.position;
+                        var toRight = rightPoint - (Vector2)transform.position;
 
-                        var mg1 = disp1.sqrMagnitude;
-                        var mg2 = disp2.sqrMagnitude;
+                        var leftSqr = toLeft.sqrMagnitude;
+                        var rightSqr = toRight.sqrMagnitude;
 
 
-                        var elem = MapSystem.Instance2.Layout;
-                        bool inMovableArea1 = trect.Contains(p1);
-                        bool inMovableArea2 = trect.Contains(p2);
+                        var layout = MapSystem.Instance2.Layout;
+                        bool leftInside = moveSpace.Contains(leftPoint);
+                        bool rightInside = moveSpace.Contains(rightPoint);
 
 
                         // Prefers the nearer point that lies inside the world-space move area and
-                        // falls back to the other one. A tie in distance goes to p2.
-                        if (mg1 < mg2 && inMovableArea1)
+                        // falls back to the other one. A tie in distance goes to rightPoint.
+                        if (leftSqr < rightSqr && leftInside)
                         {
-                            transform.position = p1;
+                            transform.position = leftPoint;
                         }
-                        else if (mg1 >= mg2 && inMovableArea2)
+                        else if (leftSqr >= rightSqr && rightInside)
                         {
-                            transform.position = p2;
+                            transform.position = rightPoint;
                         }
-                        else if (inMovableArea1)
+                        else if (leftInside)
                         {
-                            transform.position = p1;
+                            transform.position = leftPoint;
                         }
-                        else if (inMovableArea2)
+                        else if (rightInside)
                         {
-                            transform.position = p2;
+                            transform.position = rightPoint;
                         }
                         else // 极端条件下前后安全点都不可行
                         {
@@ -874,7 +874,7 @@ namespace Rebellion
 
             // chop_ability has to exist on the AbilityCmp, because it is used without a null
             // check.
-            var abl = _abilityCmp.GetAbilityByName("chop_ability");
+            var chopAbility = _abilityCmp.GetAbilityByName("chop_ability");
 
             int att_index = 0;
             // enter attact animation
@@ -894,15 +894,15 @@ namespace Rebellion
                     var thinker = UnitSpawnMgr.Instance.CreateThinker
                         (Unit.Controller.Data, _chopPoint.position);
 
-                    var dispImpl = abl.CreateModifier(Unit.Controller.Data, thinker, "modifier_attention");
+                    var modifier = chopAbility.CreateModifier(Unit.Controller.Data, thinker, "modifier_attention");
 
-                    UnitSpawnMgr.Instance.InitThinker(thinker, dispImpl, .3f, null);
+                    UnitSpawnMgr.Instance.InitThinker(thinker, modifier, .3f, null);
 
                 }
                 else
                 {
                     CameraController.Instance.Shake(2, 5, 3, 0.2f, CameraController.ShakeType.Rotation);
-                    _inputCmp.CastAbilityOnPosition(abl, _chopPoint.position);
+                    _inputCmp.CastAbilityOnPosition(chopAbility, _chopPoint.position);
                 }
 
                 att_index++;
@@ -922,31 +922,31 @@ namespace Rebellion
         /// <summary>
         /// Manipulate moving direction and animation
         /// </summary>
-        public void Move(Vector2 dir, float dur = 1, bool showAnime = false)
+        public void Move(Vector2 dir, float speedScale = 1, bool showAnime = false)
         {
             SpineModel.Flip(dir);
             if (showAnime)
                 SpineModel.PlayAnimation("move", true, true);
-            _rigidbody2d.velocity = dir.normalized * MovementSpeed * dur;
+            _rigidbody2d.velocity = dir.normalized * MovementSpeed * speedScale;
         }
 
-        public IPromise2 Move(float ur, Vector2 dir, float dur = 1, bool showAnime = false)
+        public IPromise2 Move(float duration, Vector2 dir, float speedScale = 1, bool showAnime = false)
         {
             var promise = new Promise();
 
             SpineModel.Flip(dir);
             if (showAnime)
                 SpineModel.PlayAnimation("move", true, true);
-            // dur scales speed, not time. For example, dur 0.5 with MovementSpeed 12 gives 6
-            // units/s. ur is how long the move lasts before Idle.
-            _rigidbody2d.velocity = dir.normalized * MovementSpeed * dur;
+            // speedScale scales speed, not time. For example, speedScale 0.5 with MovementSpeed 12
+            // gives 6 units/s. duration is how long the move lasts before Idle.
+            _rigidbody2d.velocity = dir.normalized * MovementSpeed * speedScale;
 
             if (movement != null)
             {
                 StopCoroutine(movement);
             }
 
-            movement = StartCoroutine(CoroutineExtensions.YieldDelay(this, ur, delegate
+            movement = StartCoroutine(CoroutineExtensions.YieldDelay(this, duration, delegate
             {
                 Idle(showAnime);
                 promise.Resolve();
@@ -979,27 +979,27 @@ namespace Rebellion
             // entries, none of this runs again.
             if (lasers.Length != mixedLaserSize)
             {
-                var G0 = lasers[0].gameObject;
-                var L0 = lasers[0];
+                var laserTemplate = lasers[0].gameObject;
+                var firstLaser = lasers[0];
 
                 // Serialized lasers other than index 0 drop out of the array here.
                 lasers = new LaserBulletCmp[mixedLaserSize];
-                lasers[0] = L0;
+                lasers[0] = firstLaser;
 
-                G0.transform.localEulerAngles = Vector3.zero;
+                laserTemplate.transform.localEulerAngles = Vector3.zero;
 
                 _minusAngle = new Vector2[mixedLaserSize];
                 _minusAngle[0] = Vector2.right;
 
                 for (int i = 1; i < mixedLaserSize; i++)
                 {
-                    var G1 = Instantiate(G0);
-                    G1.transform.parent = G0.transform.parent;
-                    G1.transform.localScale = Vector3.one;
-                    G1.transform.localPosition = Vector3.zero;
+                    var clone = Instantiate(laserTemplate);
+                    clone.transform.parent = laserTemplate.transform.parent;
+                    clone.transform.localScale = Vector3.one;
+                    clone.transform.localPosition = Vector3.zero;
 
-                    lasers[i] = G1.GetComponent<LaserBulletCmp>();
-                    G1.transform.localEulerAngles = new Vector3(0, 0, -1 * 12 * i);
+                    lasers[i] = clone.GetComponent<LaserBulletCmp>();
+                    clone.transform.localEulerAngles = new Vector3(0, 0, -1 * 12 * i);
 
                     _minusAngle[i] = GeometryUtils.RotateVector2(Vector2.right, -1 * 12 * i);
                 }
@@ -1059,16 +1059,16 @@ namespace Rebellion
             // initial guy's blood
             HurtCmp.HealthComponent = _swordmanCtrl.Health;
 
-            Damage2 hardness = new Damage2(4);
+            Damage2 damage = new Damage2(4);
 
-            UnitCmp.Controller.Data.AddComponent(hardness);
+            UnitCmp.Controller.Data.AddComponent(damage);
 
-            WeaponController wp = GetComponentInChildren<WeaponController>();
-            WeaponData wd = ConfigManager.Instance.GetCreepWeaponData(25014);
-            WeaponItem weapon = _weaponCmp.CreateWeapon(wd, 1, ItemQuality.white, 0);
+            WeaponController weaponController = GetComponentInChildren<WeaponController>();
+            WeaponData weaponData = ConfigManager.Instance.GetCreepWeaponData(25014);
+            WeaponItem weapon = _weaponCmp.CreateWeapon(weaponData, 1, ItemQuality.white, 0);
 
             // equip weapon
-            wp.Init(weapon, UnitCmp.Controller.Data);
+            weaponController.Init(weapon, UnitCmp.Controller.Data);
             _weaponCmp.EquipWeapon(weapon, 0);
 
             // Recorded after base.Start, and it is the point ReturnToSpawn teleports back to.
@@ -1081,11 +1081,11 @@ namespace Rebellion
 
             // Model, with its children Bullet1, Bullet2, ChopPoint and Body, must exist under this
             // object.
-            var turnaround = transform.Find("Model"); //得到转身的动画物体
+            var model = transform.Find("Model"); //得到转身的动画物体
 
-            _bullet1 = turnaround.Find("Bullet1"); //得到枪口位置
-            _bullet2 = turnaround.Find("Bullet2");
-            _chopPoint = turnaround.Find("ChopPoint");
+            _bullet1 = model.Find("Bullet1"); //得到枪口位置
+            _bullet2 = model.Find("Bullet2");
+            _chopPoint = model.Find("ChopPoint");
 
             _rigidbody2d = GetComponent<Rigidbody2D>(); //自己身上的刚体
             _weaponCmp = GetComponent<WeaponCmp>();
@@ -1096,7 +1096,7 @@ namespace Rebellion
 
             _voice = GetComponent<Danmaku.DanmakuCmp>();
 
-            _bodyCol = turnaround.Find("Body").GetComponent<Collider2D>();
+            _bodyCol = model.Find("Body").GetComponent<Collider2D>();
 
         }
         #endregion
@@ -1145,24 +1145,24 @@ namespace Rebellion
         }
 
         //为了无敌放烟雾  小怪打不些boss 
-        public void PlayWudi(System.Action _cb)
+        public void PlayWudi(System.Action callback)
         {
-            StartCoroutine(PlayWudiRoutine(_cb));
+            StartCoroutine(PlayWudiRoutine(callback));
         }
 
-        IEnumerator PlayWudiRoutine(System.Action _cb)
+        IEnumerator PlayWudiRoutine(System.Action callback)
         {
 
 
             yield return null;
             yield return null;
 
-            // _cb runs whether or not the wudi animation completes.
+            // callback runs whether or not the wudi animation completes.
             SpineModel.PlayAnimation("wudi", false, true).Then(isDone =>
             {
-                if(_cb != null)
+                if(callback != null)
                 {
-                    _cb();
+                    callback();
                 }
             });
         }
@@ -1170,20 +1170,20 @@ namespace Rebellion
 
 
 
-        public override void OnTakeDamage(Unit2 context, DamageInfo args)
+        public override void OnTakeDamage(Unit2 attacker, DamageInfo damage)
         {
             var health = _swordmanCtrl.Health.UnitData;
 
             // when phase three, blood summed by the second blood and the third blood
 
-            if (args.Total != 0 && _swordmanCtrl.phase == 3)
+            if (damage.Total != 0 && _swordmanCtrl.phase == 3)
             {
                 // In phase 3 the hit's Total is added back onto the shared health and charged to
                 // DecreaseThreeBlood instead. The int cast drops fractions, so a 2.7 hit adds back
                 // 2. Zero-total hits skip this branch, but they still refresh the UI and run
                 // CheckPhase below.
-                health.Current = health.Current + (int)args.Total;
-                _swordmanCtrl.DecreaseThreeBlood(args.Total);
+                health.Current = health.Current + (int)damage.Total;
+                _swordmanCtrl.DecreaseThreeBlood(damage.Total);
             }
 
             if (BossMessageUI.Instance)
