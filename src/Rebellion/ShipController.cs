@@ -130,7 +130,7 @@ namespace Rebellion
 			return Completion;
 		}
 
-		protected override void OnOrganDeath(Unit2 damage)
+		protected override void OnOrganDeath(Unit2 unit)
 		{
 			// Running moves, tweens and ability coroutines are stopped first, so nothing moves the
 			// boss during the death sequence.
@@ -142,7 +142,7 @@ namespace Rebellion
 			{
 				// The next organ takes over only after the death sequence completes.
 				ship.SetCurrentOrgan(1);
-				Debug.Log(damage.Rank);
+				Debug.Log(unit.Rank);
 				Debug.Log("杀死了boss，Id = " + 50003);
 				ModuleLocator.Get<CollectionManager>().IncrementCreep(50003);
 			});
@@ -178,16 +178,16 @@ namespace Rebellion
 					// the first pair is fired at ±35°; with Duration 6 it is ±72.5°.
 					Vector3 leftDirection = Quaternion.Euler(0, 0, -(stepCount - Index) * Count / 2f) * bulletPoints[2].right;
 					Vector3 rightDirection = Quaternion.Euler(0, 0, (stepCount - Index) * Count / 2f) * bulletPoints[2].right;
-					UnitController bullet1 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[1].position);
-					BulletCmp comp = bullet1.GetComponent<BulletCmp>();
-					bullet1.Owner = UnitCmp.Controller.Data;
+					UnitController leftBullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[1].position);
+					BulletCmp comp = leftBullet.GetComponent<BulletCmp>();
+					leftBullet.Owner = UnitCmp.Controller.Data;
 					comp.Damage = 3;
 					comp.StartMoveBullet(leftDirection);
 					comp.AdjustShadowPosition(0.75f);
 
-					UnitController bullet2 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[2].position);
-					comp = bullet2.GetComponent<BulletCmp>();
-					bullet2.Owner = UnitCmp.Controller.Data;
+					UnitController rightBullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[2].position);
+					comp = rightBullet.GetComponent<BulletCmp>();
+					rightBullet.Owner = UnitCmp.Controller.Data;
 					comp.Damage = 3;
 					comp.StartMoveBullet(rightDirection);
 					comp.AdjustShadowPosition(0.75f);
@@ -213,18 +213,18 @@ namespace Rebellion
 			int Index = 0;
 			StartCoroutine(CoroutineExtensions.YieldWaitUntilThenDelay(this, () =>
 			{
-				UnitController bullet1 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[3].position);
-				BulletCmp comp = bullet1.GetComponent<BulletCmp>();
-				bullet1.Owner = UnitCmp.Controller.Data;
+				UnitController leftBullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[3].position);
+				BulletCmp comp = leftBullet.GetComponent<BulletCmp>();
+				leftBullet.Owner = UnitCmp.Controller.Data;
 				comp.Damage = 3;
 				// Each volley aims along the next bullet point's direction, so Volleys may not
 				// exceed the 10 points.
 				comp.StartMoveBullet(bulletPoints[Index].right);
 				comp.AdjustShadowPosition(0.75f);
 
-				UnitController bullet2 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[6].position);
-				comp = bullet2.GetComponent<BulletCmp>();
-				bullet2.Owner = UnitCmp.Controller.Data;
+				UnitController rightBullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(Bullet.Prefab, Bullet.Id, UnitCmp.Team, bulletPoints[6].position);
+				comp = rightBullet.GetComponent<BulletCmp>();
+				rightBullet.Owner = UnitCmp.Controller.Data;
 				comp.Damage = 3;
 				comp.StartMoveBullet(bulletPoints[Index].right);
 				comp.AdjustShadowPosition(0.75f);
@@ -267,16 +267,16 @@ namespace Rebellion
 				StartCoroutine(CoroutineExtensions.YieldFixedStepPoll(this, 3, () =>
 				{
 					BulletData bulletData = ConfigManager.Instance.GetBulletData(16150);
-					UnitController bullet1 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, UnitCmp.Team, bulletPoints[1].position);
-					BulletCmp comp = bullet1.GetComponent<BulletCmp>();
-					bullet1.Owner = UnitCmp.Controller.Data;
+					UnitController leftBullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, UnitCmp.Team, bulletPoints[1].position);
+					BulletCmp comp = leftBullet.GetComponent<BulletCmp>();
+					leftBullet.Owner = UnitCmp.Controller.Data;
 					comp.StartMoveBullet(bulletPoints[1].right);
 					comp.Damage = 3;
 
 					bulletData = ConfigManager.Instance.GetBulletData(16150);
-					UnitController bullet2 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, UnitCmp.Team, bulletPoints[2].position);
-					comp = bullet2.GetComponent<BulletCmp>();
-					bullet2.Owner = UnitCmp.Controller.Data;
+					UnitController rightBullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(bulletData.Prefab, bulletData.Id, UnitCmp.Team, bulletPoints[2].position);
+					comp = rightBullet.GetComponent<BulletCmp>();
+					rightBullet.Owner = UnitCmp.Controller.Data;
 					comp.StartMoveBullet(bulletPoints[2].right);
 					comp.Damage = 3;
 					return false;
