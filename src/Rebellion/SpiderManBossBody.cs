@@ -101,10 +101,9 @@ namespace Rebellion
             DamageSource = new DamageInfo(3f, 0f, false, DamageKind.Normal, true);
             HurtCmp.HealthComponent = boss.Health;
             silkEmitters = GetComponentsInChildren<SilkEmitter>();
-            var cdhPond = silkEmitters;
-            foreach (var graphEmitter in cdhPond)
+            foreach (var emitter in silkEmitters)
             {
-                graphEmitter.Owner = boss;
+                emitter.Owner = boss;
             }
 
             // The boss starts underground, silently and with no shadow. WakeUp later brings it up
@@ -134,10 +133,10 @@ namespace Rebellion
                         }
                         else
                         {
-                            var hundunPond = boss.PlayerUnit;
-                            if (hundunPond != null)
+                            var player = boss.PlayerUnit;
+                            if (player != null)
                             {
-                                danmaku.SetDirect(0, hundunPond.transform.position - danmaku.Danmakus[0].Center.position);
+                                danmaku.SetDirect(0, player.transform.position - danmaku.Danmakus[0].Center.position);
                             }
 
                             danmaku.Play(0);
@@ -172,11 +171,11 @@ namespace Rebellion
                         {
                             Singleton<SoundManager>.Instance.PlayThrottled(56003, transform.position, false);
 
-                            var wavePond = AssetBundleManager.GetRecycledGameObject("ability/SpiderManWaveEffect", true);
-                            wavePond.transform.position = transform.position + Vector3.up * 4;
-                            wavePond.GetComponent<BaseEffect>().Play(false, -1f);
-                            var abilityByNamePond = abilities.GetAbilityByName("spiderman_sound_wave");
-                            input.CastAbilityOnPosition(abilityByNamePond, transform.position);
+                            var waveEffect = AssetBundleManager.GetRecycledGameObject("ability/SpiderManWaveEffect", true);
+                            waveEffect.transform.position = transform.position + Vector3.up * 4;
+                            waveEffect.GetComponent<BaseEffect>().Play(false, -1f);
+                            var soundWave = abilities.GetAbilityByName("spiderman_sound_wave");
+                            input.CastAbilityOnPosition(soundWave, transform.position);
                         }
                     }, true, 1f, true)
                 .AndThen(b =>
@@ -210,8 +209,8 @@ namespace Rebellion
                             var angle = 2f * Mathf.PI / 3;
                             StartCoroutine(CoroutineExtensions.YieldFixedStepPoll(this, 0.25f, () =>
                             {
-                                var normalPond = GeometryUtils.RadianToVector2(Random.Range((index - 1) * angle, index * angle));
-                                danmaku.SetDirect(index, normalPond);
+                                var direction = GeometryUtils.RadianToVector2(Random.Range((index - 1) * angle, index * angle));
+                                danmaku.SetDirect(index, direction);
                                 danmaku.Play(index);
                                 index++;
                                 return false;
@@ -254,14 +253,14 @@ namespace Rebellion
 
                             for (var i = 0; i < 2; i++)
                             {
-                                var normalPond = GeometryUtils.RadianToVector2(Random.Range(0f, 2 * Mathf.PI));
+                                var direction = GeometryUtils.RadianToVector2(Random.Range(0f, 2 * Mathf.PI));
                                 // The first spider (i = 0) spawns exactly on the model's point.
                                 // The second spawns one unit away in a random direction.
-                                var what = (Vector2) SpineModel.WorldPosition + normalPond * i;
-                                var unitByNamePond =
-                                    UnitSpawnMgr.Instance.SpawnCreep(10016, what, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
-                                unitByNamePond.Data.AddComponent(new AmmoStat(1));
-                                unitByNamePond.GetComponent<DeathComponent>().Died += OnSpiderDied;
+                                var spawnPosition = (Vector2) SpineModel.WorldPosition + direction * i;
+                                var spider =
+                                    UnitSpawnMgr.Instance.SpawnCreep(10016, spawnPosition, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
+                                spider.Data.AddComponent(new AmmoStat(1));
+                                spider.GetComponent<DeathComponent>().Died += OnSpiderDied;
                             }
                         }
                     }, true, 1f, true)
@@ -286,8 +285,8 @@ namespace Rebellion
             SpineModel.PlayAnimationWithEvent("attack5",
                     () =>
                     {
-                        var config = ConfigManager.Instance.GetBulletData(16121);
-                        var config1 = ConfigManager.Instance.GetBulletData(16124);
+                        var anchorBulletData = ConfigManager.Instance.GetBulletData(16121);
+                        var hookBulletData = ConfigManager.Instance.GetBulletData(16124);
                         // count is an angle cursor in radians. Each poll picks a direction inside
                         // the next 120-degree sector and then advances the cursor by 2π/3.
                         var angle = 2f * Mathf.PI / 3;
@@ -296,40 +295,40 @@ namespace Rebellion
                         StartCoroutine(CoroutineExtensions.YieldFixedStepPoll(this, 0.5f,
                             () =>
                             {
-                                var normalPond =
+                                var direction =
                                     GeometryUtils.RadianToVector2(Random.Range(count, count + angle));
                                 count += angle;
-                                var value = 90;
-                                var num = 3;
+                                var sideAngle = 90;
+                                var sideDistance = 3;
                                 // The two anchor bullets start 3 units to either side of the
                                 // travel direction, at -90 and +90 degrees. Both move the same
                                 // way, so the silk between them sweeps forward as a wall.
-                                var vector = Quaternion.Euler(0f, 0f, -value) * (Vector3) normalPond;
-                                var vector2 = Quaternion.Euler(0f, 0f, value) * (Vector3) normalPond;
-                                var abullettpondo =
-                                    Singleton<UnitSpawnRoot>.Instance.SpawnUnit(config.Prefab, config.Id, UnitCmp.Team,
-                                        transform.position + vector * num);
+                                var rightSide = Quaternion.Euler(0f, 0f, -sideAngle) * (Vector3) direction;
+                                var leftSide = Quaternion.Euler(0f, 0f, sideAngle) * (Vector3) direction;
+                                var rightAnchor =
+                                    Singleton<UnitSpawnRoot>.Instance.SpawnUnit(anchorBulletData.Prefab, anchorBulletData.Id, UnitCmp.Team,
+                                        transform.position + rightSide * sideDistance);
 
-                                abullettpondo.Owner =
+                                rightAnchor.Owner =
                                     UnitCmp.Controller.Data;
-                                var component = abullettpondo.GetComponent<BulletCmp>();
-                                abullettpondo.GetComponent<BulletCmp>().StartMoveBullet((Vector3) normalPond);
-                                component.AdjustShadowPosition(0f);
-                                var bullettpond2 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(config.Prefab, config.Id, UnitCmp.Team,
-                                    transform.position + vector2 * num);
+                                var rightAnchorBullet = rightAnchor.GetComponent<BulletCmp>();
+                                rightAnchor.GetComponent<BulletCmp>().StartMoveBullet((Vector3) direction);
+                                rightAnchorBullet.AdjustShadowPosition(0f);
+                                var leftAnchor = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(anchorBulletData.Prefab, anchorBulletData.Id, UnitCmp.Team,
+                                    transform.position + leftSide * sideDistance);
 
-                                bullettpond2.Owner =
+                                leftAnchor.Owner =
                                     UnitCmp.Controller.Data;
-                                var component2 = bullettpond2.GetComponent<BulletCmp>();
-                                bullettpond2.GetComponent<BulletCmp>().StartMoveBullet((Vector3) normalPond);
-                                component2.AdjustShadowPosition(0f);
-                                SilkCmp silkCmpPond = silkEmitters[0].Stick(component.transform,
-                                    component2.transform, 20f);
-                                silkCmpPond.SetStickTarget(collisionBody);
+                                var leftAnchorBullet = leftAnchor.GetComponent<BulletCmp>();
+                                leftAnchor.GetComponent<BulletCmp>().StartMoveBullet((Vector3) direction);
+                                leftAnchorBullet.AdjustShadowPosition(0f);
+                                SilkCmp silk = silkEmitters[0].Stick(rightAnchorBullet.transform,
+                                    leftAnchorBullet.transform, 20f);
+                                silk.SetStickTarget(collisionBody);
                                 // The despawn handler detaches the silk from the player's
                                 // collision body and from the list, so the MaxSilkNum check counts
                                 // only live silks.
-                                silkCmpPond.Despawned += silkCmp =>
+                                silk.Despawned += silkCmp =>
                                 {
                                     silkCmp.RemoveStickTarget(collisionBody);
                                     silks.Remove(silkCmp);
@@ -338,30 +337,30 @@ namespace Rebellion
 
                                 // Hooked bullets go on every second particle, skipping the first
                                 // two and the last two. With 10 particles they land on 2, 4 and 6.
-                                for (var i = 2; i < silkCmpPond.ParticleCount - 2; i += 2)
+                                for (var i = 2; i < silk.ParticleCount - 2; i += 2)
                                 {
-                                    var bullettpond3 = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(config1.Prefab, config1.Id, UnitCmp.Team,
-                                        silkCmpPond.ParticlePosition(i));
+                                    var hookUnit = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(hookBulletData.Prefab, hookBulletData.Id, UnitCmp.Team,
+                                        silk.ParticlePosition(i));
 
-                                    bullettpond3.Owner =
+                                    hookUnit.Owner =
                                         UnitCmp.Controller.Data;
-                                    var component3 = bullettpond3.GetComponent<BulletCmp>();
-                                    bullettpond3.GetComponent<BulletCmp>().StartMoveBullet((Vector3) normalPond);
-                                    component3.AdjustShadowPosition(0f);
-                                    silkCmpPond.HookBullet(component3, i);
+                                    var hookBullet = hookUnit.GetComponent<BulletCmp>();
+                                    hookUnit.GetComponent<BulletCmp>().StartMoveBullet((Vector3) direction);
+                                    hookBullet.AdjustShadowPosition(0f);
+                                    silk.HookBullet(hookBullet, i);
                                 }
 
                                 // When either anchor dies, its transform mark is removed from the
                                 // silk. The same handler serves both anchors.
-                                Action<Unit2> onDeath = (cmp) =>
+                                Action<Unit2> onDeath = (anchorUnit) =>
                                 {
-                                    silkCmpPond.RemoveTransformMark(cmp.GetController().transform, -1);
+                                    silk.RemoveTransformMark(anchorUnit.GetController().transform, -1);
                                 };
-                                component.GetComponent<DeathComponent>().Died +=
+                                rightAnchorBullet.GetComponent<DeathComponent>().Died +=
                                     onDeath;
-                                component2.GetComponent<DeathComponent>().Died +=
+                                leftAnchorBullet.GetComponent<DeathComponent>().Died +=
                                     onDeath;
-                                silks.Add(silkCmpPond);
+                                silks.Add(silk);
                                 return false;
                             }, 0.2f, null));
                         }, true, 1f, true)
@@ -394,26 +393,26 @@ namespace Rebellion
                         }
                         else
                         {
-                            var hundunPond = boss.PlayerUnit;
-                            if (hundunPond)
+                            var player = boss.PlayerUnit;
+                            if (player)
                             {
                                 Singleton<SoundManager>.Instance.PlayThrottled(56001, transform.position, false);
                                 for (int i = 0; i < silkEmitters.Length; i++)
                                 {
-                                    var graphEmitter = silkEmitters[i];
-                                    var right = graphEmitter.transform.right;
+                                    var emitter = silkEmitters[i];
+                                    var right = emitter.transform.right;
                                     // The z component is set before normalizing, so the shot tilts
                                     // out of the plane and still keeps a speed of exactly 20.
                                     right.z = -0.5f;
                                     var initVelocity = right.normalized * 20f;
-                                    var silkCmpPond = graphEmitter.Fire(initVelocity, 20f);
-                                    silkCmpPond.SetStickTarget(collisionBody);
-                                    silkCmpPond.Despawned += silkCmp =>
+                                    var silk = emitter.Fire(initVelocity, 20f);
+                                    silk.SetStickTarget(collisionBody);
+                                    silk.Despawned += silkCmp =>
                                     {
                                         silkCmp.RemoveStickTarget(collisionBody);
                                         silks.Remove(silkCmp);
                                     };
-                                    silks.Add(silkCmpPond);
+                                    silks.Add(silk);
                                 }
                             }
                         }
@@ -566,45 +565,45 @@ namespace Rebellion
                 {
                     Emerge(() =>
                     {
-                        var abilityByNamePond = abilities.GetAbilityByName("spiderman_magma");
-                        input.CastAbilityOnPosition(abilityByNamePond, transform.position);
-                        var bulletByIdPond = ConfigManager.Instance.GetBulletData(16122);
+                        var magma = abilities.GetAbilityByName("spiderman_magma");
+                        input.CastAbilityOnPosition(magma, transform.position);
+                        var strikeBulletData = ConfigManager.Instance.GetBulletData(16122);
                         // The first strike lives for 60% of the configured bullet life, and each
                         // later strike lives 0.1 s longer. With a Life of 2 the lives are 1.2,
                         // 1.3, ... 1.7 s.
-                        var minTime = bulletByIdPond.Life * 0.6f;
-                        var pond = 0;
+                        var minTime = strikeBulletData.Life * 0.6f;
+                        var strikeCount = 0;
                         StartCoroutine(CoroutineExtensions.YieldWaitUntilThenDelay(this, ShotTarget, 0.05f, null));
 
                         bool ShotTarget()
                         {
-                            var vector2 =new Vector2(UnityEngine.Random.Range(rect.xMin, rect.xMax),
+                            var toTarget =new Vector2(UnityEngine.Random.Range(rect.xMin, rect.xMax),
                                 UnityEngine.Random.Range(rect.yMin, rect.yMax)) - (Vector2)transform.position;
-                            var unitByName =
+                            var strikeUnit =
                                 Singleton<UnitSpawnRoot>.Instance.SpawnUnit(
-                                    bulletByIdPond.Prefab, bulletByIdPond.Id,
+                                    strikeBulletData.Prefab, strikeBulletData.Id,
                                     UnitCmp.Team,
                                     transform.position);
-                            unitByName.Owner = UnitCmp.Controller.Data;
-                            var component = unitByName.GetComponent<BulletCmp>();
-                            var move = component.MoveBehaviour as ParabolaMove;
+                            strikeUnit.Owner = UnitCmp.Controller.Data;
+                            var strike = strikeUnit.GetComponent<BulletCmp>();
+                            var move = strike.MoveBehaviour as ParabolaMove;
                             Singleton<SoundManager>.Instance.PlayThrottled(56011, transform.position, false);
                             // Flight time is 0.1 s shorter than the bullet's life, so the landing
                             // callback runs before the bullet expires.
-                            move.Move(vector2.normalized, vector2.magnitude, minTime-0.1f, ban =>
+                            move.Move(toTarget.normalized, toTarget.magnitude, minTime-0.1f, landedMove =>
                             {
                                 Singleton<SoundManager>.Instance.PlayThrottled(56013, transform.position, false);
                                 CameraController.Instance.Shake(0.1f, 0, 2f, 0.2f,
                                     CameraController.ShakeType.Displace);
-                                input.CastAbilityOnPosition(abilityByNamePond, ban.transform.position);
+                                input.CastAbilityOnPosition(magma, landedMove.transform.position);
                             });
-                            component.SetLife(minTime);
-                            component.StartLife();
-                            component.AdjustShadowPosition(0.1f);
+                            strike.SetLife(minTime);
+                            strike.StartLife();
+                            strike.AdjustShadowPosition(0.1f);
                             minTime += 0.1f;
                             // Returning true ends the wait after the sixth strike. Strikes are at
                             // least 0.05 s apart.
-                            return ++pond >= 6;
+                            return ++strikeCount >= 6;
                         }
                     }).AndThen(() => promise.Fulfill());
                 });
@@ -672,8 +671,8 @@ namespace Rebellion
             danmaku.StopAll();
             Idle(false);
             boss.DropItem(transform.position);
-            var pond = AssetBundleManager.GetRecycledGameObject("boss/BossDeathEffect", true);
-            pond.transform.position = transform.position + new Vector3(0f, 1.36f);
+            var deathEffect = AssetBundleManager.GetRecycledGameObject("boss/BossDeathEffect", true);
+            deathEffect.transform.position = transform.position + new Vector3(0f, 1.36f);
             // A long, strong shake plays first, followed by a shorter, weaker one 4 s later.
             CameraController.Instance.Shake(0.1f, 0f, 80f, 4f, CameraController.ShakeType.Displace);
             StartCoroutine(CoroutineExtensions.YieldDelay(this, 4f, delegate
@@ -730,17 +729,17 @@ namespace Rebellion
                 boss.TurnAbilities(boss.Phase, true);
             }
 
-            var what = boss.Health.UnitData;
+            var health = boss.Health.UnitData;
             // Zero or negative health kills the boss, and the boss UI is then updated with the
             // same health value.
-            if (what.Current <= 0)
+            if (health.Current <= 0)
             {
                 boss.GetComponent<DeathComponent>().Die(null, null, true);
             }
 
             if (BossMessageUI.Instance)
             {
-                BossMessageUI.Instance.SetBossMessage(what, false, 0);
+                BossMessageUI.Instance.SetBossMessage(health, false, 0);
             }
         }
 
@@ -789,11 +788,11 @@ namespace Rebellion
                         {
                             Singleton<SoundManager>.Instance.PlayThrottled(56003, transform.position, false);
 
-                            var wavePond = AssetBundleManager.GetRecycledGameObject("ability/SpiderManWaveEffect", true);
-                            wavePond.transform.position = transform.position + Vector3.up * 4;
-                            wavePond.GetComponent<BaseEffect>().Play(false, -1f);
-                            var abilityByNamePond = abilities.GetAbilityByName("spiderman_sound_wave");
-                            input.CastAbilityOnPosition(abilityByNamePond, transform.position);
+                            var waveEffect = AssetBundleManager.GetRecycledGameObject("ability/SpiderManWaveEffect", true);
+                            waveEffect.transform.position = transform.position + Vector3.up * 4;
+                            waveEffect.GetComponent<BaseEffect>().Play(false, -1f);
+                            var soundWave = abilities.GetAbilityByName("spiderman_sound_wave");
+                            input.CastAbilityOnPosition(soundWave, transform.position);
                         }
                     }, true, 1f, true)
                 .AndThen(b =>
