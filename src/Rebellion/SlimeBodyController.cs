@@ -68,10 +68,10 @@ namespace Rebellion
 
             var weaponController = GetComponentInChildren<Rebellion.Item.WeaponController>();
 
-            var data = ConfigManager.Instance.GetCreepWeaponData(15080);
-            var item = weaponCmp.CreateWeapon(data, 1, ItemQuality.white, 0);
-            weaponController.Init(item, UnitCmp.Controller.Data);
-            weaponCmp.EquipWeapon(item, 0);
+            var weaponData = ConfigManager.Instance.GetCreepWeaponData(15080);
+            var weapon = weaponCmp.CreateWeapon(weaponData, 1, ItemQuality.white, 0);
+            weaponController.Init(weapon, UnitCmp.Controller.Data);
+            weaponCmp.EquipWeapon(weapon, 0);
             danmagu = GetComponent<Danmaku.DanmakuCmp>();
         }
 
@@ -152,8 +152,8 @@ namespace Rebellion
         }
         private void CastPrimaryAbility(Vector3 target)
         {
-            var data = abilityCmp.GetAbilities()[0];
-            inputCmp.CastAbilityNoTarget(data);
+            var ability = abilityCmp.GetAbilities()[0];
+            inputCmp.CastAbilityNoTarget(ability);
         }
         private IPromise2 noDrawGhostKnife()
         {
@@ -401,14 +401,14 @@ namespace Rebellion
         {
             // Minions jump back to the parent's position plus the body's local offset, over 1.5 s
             // each, and are despawned on landing.
-            Vector3 v3 = transform.parent.position + transform.localPosition;
+            Vector3 landingPoint = transform.parent.position + transform.localPosition;
             for (int i = 0; i < monsters.Count; i++)
             {
 
                 // The GameObject is captured on each pass because the list is cleared below before
                 // any jump completes, so the callback cannot index monsters.
                 var go = monsters[i].gameObject;
-                monsters[i].DOJump(v3, 2f, 1, 1.5f).OnComplete(() =>
+                monsters[i].DOJump(landingPoint, 2f, 1, 1.5f).OnComplete(() =>
                 {
                     TrashMan.despawn(go);
                 });
@@ -424,24 +424,23 @@ namespace Rebellion
         {
             // This picks 15 random points within 6 units of the body. Points where FindPointEmpty
             // finds no free spot are dropped, so fewer than 15 minions may appear.
-            int n = 15;
-            Vector2 pos = transform.parent.position + transform.localPosition;
-            List<Vector2> PeasVec = new List<Vector2>();
+            int count = 15;
+            Vector2 center = transform.parent.position + transform.localPosition;
+            List<Vector2> points = new List<Vector2>();
             float range = 6;
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < count; i++)
             {
-                Vector2 pos2 = Random.insideUnitCircle * range;
-                PeasVec.Add(pos2 + pos);
+                Vector2 offset = Random.insideUnitCircle * range;
+                points.Add(offset + center);
             }
 
 
-            foreach (var item in PeasVec)
+            foreach (var point in points)
             {
-                var tem = item;
-                var pos1 = MapSystem.Instance2.FindPointEmpty(tem, MapSystem.Instance2.Maps.CurrentRoomIndex);
-                if (pos1.HasValue)
+                var freePoint = MapSystem.Instance2.FindPointEmpty(point, MapSystem.Instance2.Maps.CurrentRoomIndex);
+                if (freePoint.HasValue)
                 {
-                    SendMonster(Unit.Controller.Data, pos1.Value, (Vector2)transform.parent.position + BossController.position1);
+                    SendMonster(Unit.Controller.Data, freePoint.Value, (Vector2)transform.parent.position + BossController.position1);
                 }
             }
         }
@@ -449,14 +448,14 @@ namespace Rebellion
         {
             int MonsterID = 10095;
             UnitController currentMonster = null;
-            Vector2 pos_ = pos;
+            Vector2 spawnPoint = pos;
             if (Offset != null)
             {
-                pos_ = (Vector2)Offset;
+                spawnPoint = (Vector2)Offset;
             }
             // Every minion spawns at the point given in Offset and jumps to pos from there. Its AI
             // stays off until the jump lands.
-            currentMonster = UnitSpawnMgr.Instance.SpawnCreep(MonsterID, pos_, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
+            currentMonster = UnitSpawnMgr.Instance.SpawnCreep(MonsterID, spawnPoint, MapSystem.Instance2.Maps.CurrentRoomIndex, UnitKind.Creep, false);
             var die = currentMonster.GetComponent<DeathComponent>();
             currentMonster.GetComponent<AiBrain>().enabled = false;
             // A minion is tracked, given its jump and linked to the boss only while the boss is
@@ -468,16 +467,16 @@ namespace Rebellion
                 {
                     currentMonster.GetComponent<AiBrain>().enabled = true;
                 });
-                HurtBaseCmp com = currentMonster.GetComponent<HurtBaseCmp>();
-                if (com)
+                HurtBaseCmp hurt = currentMonster.GetComponent<HurtBaseCmp>();
+                if (hurt)
                 {
                     // Every hit a minion takes also passes a share of its damage to the boss.
-                    com.AfterDamage += (source, damage) =>
+                    hurt.AfterDamage += (source, damage) =>
                     {
                         StatusField_SlimeBody(source, damage);
                     };
                 }
-                die.Died += (killer) =>
+                die.Died += (deadUnit) =>
                 {
                     // This keeps monsters limited to minions that have not died.
                     monsters.Remove(die.transform);
@@ -605,13 +604,13 @@ namespace Rebellion
                 {
                     // position1 is compared with localPosition, so it is a point in the parent's
                     // space. Arrival counts within 0.1 units.
-                    Vector2 v = BossController.position1 - (Vector2)transform.localPosition;
-                    if (v.magnitude <= 0.1f)
+                    Vector2 offset = BossController.position1 - (Vector2)transform.localPosition;
+                    if (offset.magnitude <= 0.1f)
                     {
                         Idle();
                         return true;
                     }
-                    Move(v, 1, allowAttack);
+                    Move(offset, 1, allowAttack);
                     return false;
                 }
                 else
@@ -646,8 +645,8 @@ namespace Rebellion
                     // The target is in the parent's space and arrival counts within 0.15 units.
                     // Velocity is zeroed on arrival even when allowAttack is false. Idle is
                     // skipped in that case, so the current animation keeps playing between legs.
-                    Vector2 v = targetPoint - (Vector2)transform.localPosition;
-                    if (v.magnitude <= 0.15f)
+                    Vector2 offset = targetPoint - (Vector2)transform.localPosition;
+                    if (offset.magnitude <= 0.15f)
                     {
                         if (allowAttack)
                         {
@@ -656,7 +655,7 @@ namespace Rebellion
                         rigidbody2d.velocity = Vector2.zero;
                         return true;
                     }
-                    Move(v, 1, allowAttack);
+                    Move(offset, 1, allowAttack);
                     return false;
                 }
                 else
@@ -672,22 +671,22 @@ namespace Rebellion
             }));
             return promise;
         }
-        public void Move(Vector2 mov, float rate = 1, bool force = false)
+        public void Move(Vector2 direction, float rate = 1, bool force = false)
         {
-            SpineModel.Flip(mov);
+            SpineModel.Flip(direction);
             // The attack animation starts only when forced and the unit data is not active. While
             // IsActive is true, the body is held still.
             if (Unit.Controller.Data.IsActive == false && force)
             {
-                var list = SpineModel.PlayAnimationRetTrack("attack3", 1f, true, true);
-                for (int i = 0; i < list.Count; i++)
+                var tracks = SpineModel.PlayAnimationRetTrack("attack3", 1f, true, true);
+                for (int i = 0; i < tracks.Count; i++)
                 {
-                    if (list[i] != null)
+                    if (tracks[i] != null)
                     {
                         // Removing the handler before adding it keeps the sound handler attached
                         // once, even when a track entry that already has it is returned again.
-                        list[i].Event -= OnAttackTrackEvent;
-                        list[i].Event += OnAttackTrackEvent;
+                        tracks[i].Event -= OnAttackTrackEvent;
+                        tracks[i].Event += OnAttackTrackEvent;
                     }
 
                 }
@@ -695,7 +694,7 @@ namespace Rebellion
 
             if (Unit.Controller.Data.IsActive == false)
             {
-                rigidbody2d.velocity = mov.normalized * MovementSpeed * rate;
+                rigidbody2d.velocity = direction.normalized * MovementSpeed * rate;
             }
             else
             {
@@ -759,7 +758,7 @@ namespace Rebellion
             return promise;
         }
 
-        protected override void OnOrganDeath(Unit2 killer)
+        protected override void OnOrganDeath(Unit2 unit)
         {
             Singleton<SoundManager>.Instance.PlayThrottled(52012, transform.position, false);
             transform.parent.DOMoveZ(0.1f, 1).OnComplete(() =>
