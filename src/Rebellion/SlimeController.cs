@@ -182,13 +182,13 @@ namespace Rebellion
         /// </summary>
         public Rect GetMoveSpaceInWorld()
         {
-            var _temp = MoveSpace;
-            _temp.position += (Vector2)transform.position;
-            return _temp;
+            var rect = MoveSpace;
+            rect.position += (Vector2)transform.position;
+            return rect;
         }
-        protected override void HandleDeath(Unit2 _source)
+        protected override void HandleDeath(Unit2 unit)
         {
-            base.HandleDeath(_source);
+            base.HandleDeath(unit);
             Debug.LogError("史莱姆死亡");
             SlimeBodyController slimeBodyController = Organs[0] as SlimeBodyController;
             slimeBodyController.Stop(false);
@@ -197,16 +197,16 @@ namespace Rebellion
             // The follow target is cleared so it does not pull the camera away from the death
             // position. It is restored 1 second after the camera arrives, and only if there was
             // one.
-            Transform tempCautionPoint = cameraController.FollowTarget;
+            Transform previousFollowTarget = cameraController.FollowTarget;
             cameraController.FollowTarget = null;
 
             cameraController.MoveToLookAt(OriginPosition(), 1f).Then(() =>
             {
                 StartCoroutine(CoroutineExtensions.YieldDelay(this, 1f, delegate ()
                 {
-                    if (tempCautionPoint != null)
+                    if (previousFollowTarget != null)
                     {
-                        cameraController.FollowTarget = tempCautionPoint;
+                        cameraController.FollowTarget = previousFollowTarget;
                     }
                 }));
             });
@@ -215,15 +215,15 @@ namespace Rebellion
         /// <summary>
         /// 进入下一阶段
         /// </summary>
-        /// <param name="newindex"></param>
-        public void SetPhase(int newindex)
+        /// <param name="newPhase"></param>
+        public void SetPhase(int newPhase)
         {
             // Only a step to phase + 1 is accepted; a repeat or a skipped phase is ignored.
-            if (newindex != phase)
+            if (newPhase != phase)
             {
-                if (newindex == phase + 1)
+                if (newPhase == phase + 1)
                 {
-                    Debug.Log("phase:" + (newindex + 1));
+                    Debug.Log("phase:" + (newPhase + 1));
                     isPhaseChanging = true;
                     SlimeBodyController slimeBodyController = Organs[0] as SlimeBodyController;
                     slimeBodyController.Invincible(true);
@@ -232,7 +232,7 @@ namespace Rebellion
                     // come from the new phase.
                     abilityPromise = null;
                     moveAbilities.Clear();
-                    phase = newindex;
+                    phase = newPhase;
                     // Undead stays on through phases 0 to 2 and is cleared only on entering phase
                     // 3.
                     if (phase != 3)
