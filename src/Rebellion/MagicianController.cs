@@ -230,9 +230,9 @@ namespace Rebellion
             return r;
         }
 
-        protected override void HandleDeath(Unit2 dmg)
+        protected override void HandleDeath(Unit2 unit)
         {
-            base.HandleDeath(dmg);
+            base.HandleDeath(unit);
             foreach (var organ in Organs)
             {
                 organ.Die2.Die(null, null, true);
@@ -322,12 +322,12 @@ namespace Rebellion
         /// Drops item 10104 only when the pool returns at least one entry for that id. Otherwise
         /// reports no drop.
         /// </summary>
-        protected override bool TryHandleDrop(Vector2 position, Vector3 rotation)
+        protected override bool TryHandleDrop(Vector2 position, Vector3 direction)
         {
-            var posList = Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10104 });
-            if (posList.Length > 0)
+            var unlocked = Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10104 });
+            if (unlocked.Length > 0)
             {
-                MapSystem.Instance2.DropItemManager.DropWeapon(10104, 1, 3, position, rotation);
+                MapSystem.Instance2.DropItemManager.DropWeapon(10104, 1, 3, position, direction);
                 return true;
             }
             return false;

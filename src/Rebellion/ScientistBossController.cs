@@ -123,9 +123,9 @@ namespace Rebellion
             return r;
         }
 
-        protected override void HandleDeath(Unit2 killer)
+        protected override void HandleDeath(Unit2 unit)
         {
-            base.HandleDeath(killer);
+            base.HandleDeath(unit);
 
             foreach (AbstractBossOrganController organ in Organs) organ.Die2.Die(null, null, true);
 
@@ -144,12 +144,12 @@ namespace Rebellion
             });
 
             body.Idle(true);
-            foreach (AbstractBossOrganController ob in Organs)
+            foreach (AbstractBossOrganController organ in Organs)
             {
                 // Tweens and coroutines still running on the organs are stopped so they cannot
                 // move or act on the dead boss.
-                ob.transform.DOKill();
-                ob.StopAllCoroutines();
+                organ.transform.DOKill();
+                organ.StopAllCoroutines();
             }
         }
 
@@ -163,9 +163,9 @@ namespace Rebellion
                 if (value == phase + 1)
                 {
                     isChangingPhase = true;
-                    ScientistBodyController action = (ScientistBodyController)Organs[0];
-                    action.Invincible(true);
-                    action.Stop();
+                    ScientistBodyController scientistBody = (ScientistBodyController)Organs[0];
+                    scientistBody.Invincible(true);
+                    scientistBody.Stop();
                     // The running ability is dropped and the queue cleared, so the next refill
                     // uses the new phase's list.
                     currentAbility = null;
@@ -178,25 +178,25 @@ namespace Rebellion
                     }
                     else Unit.Controller.ResetState(UnitState2.Undead);
 
-                    action.PlayWudi(() => { isChangingPhase = false; });
+                    scientistBody.PlayWudi(() => { isChangingPhase = false; });
                     // Invincibility is lifted four seconds later whether or not PlayWudi has
                     // finished.
-                    StartCoroutine(DelayCo(action));
+                    StartCoroutine(DelayCo(scientistBody));
                 }
             }
         }
 
-        IEnumerator<object> DelayCo(ScientistBodyController action)
+        IEnumerator<object> DelayCo(ScientistBodyController scientistBody)
         {
             yield return new WaitForSeconds(4f);
-            action.Invincible(false);
+            scientistBody.Invincible(false);
         }
 
         protected override bool TryHandleDrop(Vector2 pos, Vector3 dir)
         {
-            int[] a = Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10096 });
+            int[] unlocked = Singleton<NpcChoicePool>.Instance.FilterUnlocked(new int[] { 10096 });
             // An empty result means nothing is dropped and false is returned.
-            if (a.Length != 0)
+            if (unlocked.Length != 0)
             {
                 MapSystem.Instance2.DropItemManager.DropWeapon(10096, 1, 3, pos, dir);
                 return true;

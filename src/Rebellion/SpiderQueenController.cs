@@ -204,8 +204,8 @@ namespace Rebellion
         {
             Promise promise = new Promise();
             RandomHelper.Shuffle<int[]>(AbilityGroups);
-            var omc = this.Organs[0] as SpiderQueenBodyController;
-            var model = omc.GetComponent<ModelCmp>();
+            var body = this.Organs[0] as SpiderQueenBodyController;
+            var model = body.GetComponent<ModelCmp>();
             Vector2 dir = new Vector2();
             this.ExecuteAbilityLoop(0, AbilityCooldown, WakeupDelay,
                 () =>
@@ -214,21 +214,21 @@ namespace Rebellion
                     // otherwise it picks a random direction.
                     if (Random.Range(-1f, 1f) > 0f && PlayerUnit)
                     {
-                        dir = PlayerUnit.transform.position - omc.transform.position;
+                        dir = PlayerUnit.transform.position - body.transform.position;
                     }
                     else
                     {
                         dir = GeometryUtils.RadianToVector2(Random.Range(0, Mathf.PI * 2f));
                     }
 
-                    omc.Move(dir, 0.7f);
+                    body.Move(dir, 0.7f);
                     return false;
                 }, () =>
                 {
                     // Looks ahead by one frame of movement plus the model's width, so it turns
                     // before its edge leaves MoveSpace.
-                    var nextPos = omc.transform.localPosition +
-                                  (Vector3)dir * (omc.MovementSpeed * 0.7f * Time.deltaTime + model.RootBounds.size.x);
+                    var nextPos = body.transform.localPosition +
+                                  (Vector3)dir * (body.MovementSpeed * 0.7f * Time.deltaTime + model.RootBounds.size.x);
                     if (MoveSpace.Contains(nextPos) == false)
                     {
                         // The int overload of Random.Range excludes its maximum, so the turn is 90
@@ -236,11 +236,11 @@ namespace Rebellion
                         dir = Quaternion.Euler(0, 0, Random.Range(90, 135)) * dir;
                     }
 
-                    omc.Move(dir, 0.7f, false);
+                    body.Move(dir, 0.7f, false);
                     return false;
                 }, () =>
                 {
-                    omc.Idle();
+                    body.Idle();
 
                     return false;
                 }
@@ -276,9 +276,9 @@ namespace Rebellion
             return ret;
         }
 
-        protected override void HandleDeath(Unit2 killer)
+        protected override void HandleDeath(Unit2 unit)
         {
-            base.HandleDeath(killer);
+            base.HandleDeath(unit);
             Debug.LogError("蜘蛛女王死亡");
             foreach (var organ in Organs)
             {
@@ -289,7 +289,7 @@ namespace Rebellion
             var oldLookAt = cam.FollowTarget;
             // Follow is cleared so it does not pull the camera away during the move to the body.
             cam.FollowTarget = null;
-            var youarehere = cam.MoveToLookAt(OriginPosition(), 1f).Then(() =>
+            cam.MoveToLookAt(OriginPosition(), 1f).Then(() =>
             {
                 this.StartCoroutine(CoroutineExtensions.YieldDelay(this, 1f, () =>
                 {
@@ -303,10 +303,10 @@ namespace Rebellion
             });
 
             // Tweens and coroutines on the organs are stopped after the organs' Die calls.
-            foreach (var VARIABLE in Organs)
+            foreach (var organ in Organs)
             {
-                VARIABLE.transform.DOKill();
-                VARIABLE.StopAllCoroutines();
+                organ.transform.DOKill();
+                organ.StopAllCoroutines();
             }
         }
 
@@ -314,10 +314,10 @@ namespace Rebellion
         {
             StopUseAbilityByOrder();
             abilityOrderPromise = null;
-            foreach (var VARIABLE in Organs)
+            foreach (var organ in Organs)
             {
-                VARIABLE.transform.DOKill();
-                VARIABLE.StopAllCoroutines();
+                organ.transform.DOKill();
+                organ.StopAllCoroutines();
             }
 
             (Organs[0] as SpiderQueenBodyController).Idle();
@@ -334,9 +334,9 @@ namespace Rebellion
             if (newPhase == phase || newPhase != phase + 1) return;
 
             isChangingPhase = true;
-            var omc = Organs[0] as SpiderQueenBodyController;
-            omc.Invincible(true);
-            omc.Stop();
+            var body = Organs[0] as SpiderQueenBodyController;
+            body.Invincible(true);
+            body.Stop();
             // The queued order and the running ability belong to the old phase, so both are
             // dropped.
             this.abilityQueue.Clear();
@@ -354,12 +354,12 @@ namespace Rebellion
 
             // Abilities restart only when this animation's callback runs, which is separate from
             // the 4-second invincibility below.
-            omc.PlayWudi(() => { this.isChangingPhase = false; });
+            body.PlayWudi(() => { this.isChangingPhase = false; });
 
             IEnumerator DelayCancelInvincible()
             {
                 yield return new WaitForSeconds(4f);
-                omc.Invincible(false);
+                body.Invincible(false);
             }
 
             StartCoroutine(DelayCancelInvincible());
@@ -369,10 +369,10 @@ namespace Rebellion
         {
             StopUseAbilityByOrder();
             abilityOrderPromise = null;
-            foreach (var VARIABLE in Organs)
+            foreach (var organ in Organs)
             {
-                VARIABLE.transform.DOKill();
-                VARIABLE.StopAllCoroutines();
+                organ.transform.DOKill();
+                organ.StopAllCoroutines();
             }
 
             (Organs[0] as SpiderQueenBodyController).Idle();
