@@ -64,15 +64,15 @@ namespace Rebellion
 
             DamageSource = new DamageInfo(4f, 0f, false, DamageKind.Normal, true);
             HurtCmp.HealthComponent = magicianController.Health;
-            var p = new Damage2(4.0f);
-            UnitCmp.Controller.Data.AddComponent(p);
+            var damage = new Damage2(4.0f);
+            UnitCmp.Controller.Data.AddComponent(damage);
             UnitCmp.Controller.Data.AddComponent(new SecondaryStats(0));
-            var fct = GetComponentInChildren<WeaponController>();
-            var data = ConfigManager.Instance.GetCreepWeaponData(15080);
-            var awpWeapon = weaponCmp.CreateWeapon(data, 1, ItemQuality.white, 0);
-            fct.Init(awpWeapon, UnitCmp.Controller.Data);
-            fct.GetComponent<FireCmp>().GunpointHeight = 1.71f;
-            weaponCmp.EquipWeapon(awpWeapon, 0);
+            var weaponController = GetComponentInChildren<WeaponController>();
+            var weaponData = ConfigManager.Instance.GetCreepWeaponData(15080);
+            var weapon = weaponCmp.CreateWeapon(weaponData, 1, ItemQuality.white, 0);
+            weaponController.Init(weapon, UnitCmp.Controller.Data);
+            weaponController.GetComponent<FireCmp>().GunpointHeight = 1.71f;
+            weaponCmp.EquipWeapon(weapon, 0);
             danmakuCmp = GetComponent<DanmakuCmp>();
         }
 
@@ -124,35 +124,35 @@ namespace Rebellion
                     // that the event does nothing.
                     if (ghostKnife != null)
                     {
-                        var a = radius;
+                        var knifeRadius = radius;
                         // Widens the knife ring from the resting radius (2) out to 10 over 2
                         // seconds; the second tween brings it back over another 2 seconds.
-                        var taget = DOTween.To(() => a, b => a = b, 10, 2);
-                        taget.onUpdate += () =>
+                        var expand = DOTween.To(() => knifeRadius, value => knifeRadius = value, 10, 2);
+                        expand.onUpdate += () =>
                         {
-                            ghostKnife.SetRadius(a);
+                            ghostKnife.SetRadius(knifeRadius);
                             if (Boss.Dead)
                             {
-                                taget.Kill();
+                                expand.Kill();
                             }
                         };
-                        var taget2 = DOTween.To(() => a, b => a = b, radius, 2);
-                        taget2.onUpdate += () =>
+                        var shrink = DOTween.To(() => knifeRadius, value => knifeRadius = value, radius, 2);
+                        shrink.onUpdate += () =>
                         {
-                            ghostKnife.SetRadius(a);
+                            ghostKnife.SetRadius(knifeRadius);
                             if (Boss.Dead)
                             {
-                                taget.Kill();
+                                expand.Kill();
                             }
                         };
                         ghostKnife.RotationSpeed = 300;
-                        var sq = DOTween.Sequence();
-                        sq.Append(taget);
-                        sq.Append(taget2);
+                        var sequence = DOTween.Sequence();
+                        sequence.Append(expand);
+                        sequence.Append(shrink);
                         // The first half of the sequence completes with the knife ring at 10
                         // units, so sequence completion resolves the promise after about 4 seconds
                         // in all.
-                        sq.onComplete += () =>
+                        sequence.onComplete += () =>
                         {
                             promise.Resolve();
                             Invincible(false);
@@ -185,10 +185,10 @@ namespace Rebellion
             Singleton<SoundManager>.Instance.PlayThrottled(51002, transform.position, false);
             // Resolves only when both clips report true. Otherwise the promise stays pending, and
             // a Sequence waiting on it does not go on.
-            SpineModel.PlayAnimation("shan1", false, true).Then(b =>
+            SpineModel.PlayAnimation("shan1", false, true).Then(isDone =>
             {
 
-                if (!b)
+                if (!isDone)
                     return;
                 //闪避特效
                 StartCoroutine(CoroutineExtensions.YieldDelay(this, 0.2f, () =>
@@ -197,9 +197,9 @@ namespace Rebellion
                     transform.localPosition = pos;
                     Singleton<SoundManager>.Instance.PlayThrottled(51003, transform.position, false);
                     SpineModel.PlayAnimation("shan2", false, true)
-                    .Then((b2) =>
+                    .Then((ok) =>
                     {
-                        if (!b2)
+                        if (!ok)
                             return;
                         Idle();
                         promise.Resolve();
@@ -240,15 +240,15 @@ namespace Rebellion
             // pattern. The integer Random.Range picks 0 to 3.
             var idx = new int[4] { 2, 3, 4, 5 };
             var pos = new Vector2[4] { magicianController.position3, magicianController.position2, magicianController.position4, magicianController.position5 };
-            var ran = UnityEngine.Random.Range(0, 4);
+            var choice = UnityEngine.Random.Range(0, 4);
 
-            MoveToTargetPosition(pos[ran], true)
+            MoveToTargetPosition(pos[choice], true)
                 .Then(() =>
                 {
                     SpineModel
                     .PlayAnimationWithEvent("attack6", () =>
                     {
-                        FireGhostKnife(idx[ran]);
+                        FireGhostKnife(idx[choice]);
                         promise.Resolve();
                     }, true, 1f, true);
                 });
@@ -346,9 +346,9 @@ namespace Rebellion
                         {
                             Singleton<SoundManager>.Instance.PlayThrottled(51005, transform.position, false);
                             var targetPos = target.transform.position;
-                            var me = Gun.position;
-                            var dir = targetPos - me;
-                            danmakuCmp.SetDirect(1, dir);
+                            var gunPosition = Gun.position;
+                            var direction = targetPos - gunPosition;
+                            danmakuCmp.SetDirect(1, direction);
                             danmakuCmp.Play(1);
                         }
                     }
@@ -462,13 +462,13 @@ namespace Rebellion
                 {
                     // Moves toward position1 until within 0.1 units, in the same local space as
                     // MoveToTargetPosition.
-                    Vector2 target = magicianController.position1 - (Vector2)(this.transform.localPosition);
-                    if (target.magnitude <= 0.1f)
+                    Vector2 offset = magicianController.position1 - (Vector2)(this.transform.localPosition);
+                    if (offset.magnitude <= 0.1f)
                     {
                         Idle();
                         return true;
                     }
-                    Move(target, 1, moveSpeedAni);
+                    Move(offset, 1, moveSpeedAni);
                     return false;
                 }
                 Idle();
@@ -505,9 +505,9 @@ namespace Rebellion
                 {
                     // Target positions are compared with localPosition, so they must be in the
                     // parent's local space, as Blink also writes them.
-                    Vector2 me = transform.localPosition;
-                    var v = targetPos - me;
-                    if (v.magnitude <= 0.1f)
+                    Vector2 current = transform.localPosition;
+                    var offset = targetPos - current;
+                    if (offset.magnitude <= 0.1f)
                     {
                         // Passing false skips the idle clip, but the velocity is still zeroed on
                         // arrival.
@@ -519,7 +519,7 @@ namespace Rebellion
                         return true;
                     }
 
-                    Move(v, 1, moveSpeedAni);
+                    Move(offset, 1, moveSpeedAni);
                     return false;
                 }
 
@@ -572,7 +572,7 @@ namespace Rebellion
             {
                 Singleton<SoundManager>.Instance.PlayThrottled(51010, transform.position, false);
             }, false, 1f, true)
-            .Then((bo) =>
+            .Then((done) =>
             {
                 CreateMagicKnife();
                 Idle();
@@ -588,42 +588,39 @@ namespace Rebellion
                 var owner = Boss.Unit.Controller.Data;
                 owner.GetSceneComponent<ModelCmp>();
                 var count = 2;
-                var delay = 2;
+                var damage = 2;
                 var bulletID = 16066;
                 var data = ConfigManager.Instance.GetBulletData(bulletID);
-                var gos = new List<GameObject>();
+                var knives = new List<GameObject>();
                 for (var i = 0; i < count; i++)
                 {
                     // Spawns two bullets at the model center. Each is given Damage 2.
                     var bullet = Singleton<UnitSpawnRoot>.Instance.SpawnUnit(data.Prefab, bulletID, owner.Team, SpineModel.Center);
                     bullet.Owner = owner;
-                    bullet.GetComponent<BulletCmp>().Damage = delay;
-                    gos.Add(bullet.gameObject);
+                    bullet.GetComponent<BulletCmp>().Damage = damage;
+                    knives.Add(bullet.gameObject);
                 }
 
                 var parent = transform.Find("Model/GunRotateCenter");
-                var obj = parent.Find("FlyKnife1");
+                var ring = parent.Find("FlyKnife1");
                 // On the first wake the ring is built with radius 2 and speed 300. On later calls
                 // the new bullets are added to the existing ring.
-                if (obj == null)
+                if (ring == null)
                 {
-                    var go = new GameObject("FlyKnife1");
-                    obj = go.transform;
-                    obj.SetParent(parent, false);
-                    ghostKnife = go.AddComponent<GhostKnife>();
+                    var ringObject = new GameObject("FlyKnife1");
+                    ring = ringObject.transform;
+                    ring.SetParent(parent, false);
+                    ghostKnife = ringObject.AddComponent<GhostKnife>();
                     ghostKnife.childNotRotate = true;
-                    var radius = this.radius;
-                    ghostKnife.SetRadius(radius, gos);
-                    var rotation = 300;
-                    ghostKnife.RotationSpeed = rotation;
+                    ghostKnife.SetRadius(radius, knives);
+                    ghostKnife.RotationSpeed = 300;
                 }
                 else
                 {
-                    ghostKnife = obj.GetComponent<GhostKnife>();
+                    ghostKnife = ring.GetComponent<GhostKnife>();
                     for (var i = 0; i < count; i++)
                     {
-                        var go = gos[i];
-                        ghostKnife.AddChild(go);
+                        ghostKnife.AddChild(knives[i]);
                     }
                 }
             }
@@ -635,7 +632,7 @@ namespace Rebellion
             }
         }
 
-        protected override void OnOrganDeath(Unit2 killer)
+        protected override void OnOrganDeath(Unit2 unit)
         {
             DG.Tweening.DOTween.Kill(GetInstanceID());
             // Coroutines are stopped before the delayed shake is started, so that second shake
@@ -670,18 +667,17 @@ namespace Rebellion
             Idle();
         }
 
-        public void PlayWudi(Action cb)
+        public void PlayWudi(Action callback)
         {
-            StartCoroutine(PlayWudiAction(cb));
+            StartCoroutine(PlayWudiAction(callback));
         }
 
-        IEnumerator PlayWudiAction(Action cb)
+        IEnumerator PlayWudiAction(Action callback)
         {
             // Waits two frames before playing the clip. The callback runs when the clip ends,
             // whatever its result.
             yield return null;
             yield return null;
-            var callback = cb;
             SpineModel.PlayAnimation("wudi", false, true).Then(b =>
             {
                 if (callback != null)
@@ -697,12 +693,12 @@ namespace Rebellion
         /// </summary>
         public override void OnTakeDamage(Unit2 source, DamageInfo damage)
         {
-            var status = magicianController.Health.UnitData;
-            if (status.Current <= 0)
+            var health = magicianController.Health.UnitData;
+            if (health.Current <= 0)
             {
                 magicianController.GetComponent<DeathComponent>().Die(null, null, true);
                 if (BossMessageUI.Instance)
-                    BossMessageUI.Instance.SetBossMessage(status, false);
+                    BossMessageUI.Instance.SetBossMessage(health, false);
                 return;
             }
             switch (magicianController.phase)
@@ -711,24 +707,24 @@ namespace Rebellion
                 // large hit cannot also skip phase 2. With Max 1000 and Current 650, Current
                 // becomes 700.
                 case 0:
-                    if (status.Current <= 0.7f * status.Max)
+                    if (health.Current <= 0.7f * health.Max)
                     {
-                        status.Current = Mathf.CeilToInt(0.7f * status.Max);
+                        health.Current = Mathf.CeilToInt(0.7f * health.Max);
                         magicianController.SetPhase(1);
                     }
                     break;
                 case 1:
                     // Same rule at 40%: with Max 1000 and Current 300, Current becomes 400 and
                     // phase 2 starts.
-                    if (status.Current <= 0.4f * status.Max)
+                    if (health.Current <= 0.4f * health.Max)
                     {
-                        status.Current = Mathf.CeilToInt(0.4f * status.Max);
+                        health.Current = Mathf.CeilToInt(0.4f * health.Max);
                         magicianController.SetPhase(2);
                     }
                     break;
             }
             if (BossMessageUI.Instance)
-                BossMessageUI.Instance.SetBossMessage(status, false);
+                BossMessageUI.Instance.SetBossMessage(health, false);
         }
 
         /// <summary>
