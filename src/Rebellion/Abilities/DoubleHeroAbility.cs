@@ -68,60 +68,60 @@ namespace Rebellion.Abilities
             Unit2 herodata = GameController.Instance.HeroEntity;
             herodata.GetController().GetComponent<ArmorCmp>().TakeDamage(armorCost, false, true);
             Transform heroTransform = herodata.GetController().transform;
-            UnitController UnitController;
+            UnitController copy;
             // The copy is built only once and then reused, so the setup in the else branch runs
             // only on the first cast.
             if (GameController.Instance.HeroController!=null)
             {
-                UnitController = GameController.Instance.HeroController;
-                UnitController.gameObject.SetActive(true);
+                copy = GameController.Instance.HeroController;
+                copy.gameObject.SetActive(true);
             }
             else
             {
-                UnitController = UnitSpawnMgr.Instance.SpawnHero(herodata.Rank, new Vector3(0, 0), false);
+                copy = UnitSpawnMgr.Instance.SpawnHero(herodata.Rank, new Vector3(0, 0), false);
                 // Parenting the copy to the hero's "Copy" child makes it follow the hero, and
                 // later offsets are local to that child.
-                UnitController.transform.parent = heroTransform.Find("Copy");
-                UnitController.transform.localPosition=new Vector3(0,0);
+                copy.transform.parent = heroTransform.Find("Copy");
+                copy.transform.localPosition=new Vector3(0,0);
                 // The copy is a trigger with its physics off, so it neither pushes nor is pushed
                 // by other bodies.
-                UnitController.GetComponent<CircleCollider2D>().isTrigger = true;
-                UnitController.GetComponent<Rigidbody2D>().simulated = false;
-                UnitController.GetComponent<ModelSpineCmp>().Tint(new Color(1, 1, 1, 0.5f));
+                copy.GetComponent<CircleCollider2D>().isTrigger = true;
+                copy.GetComponent<Rigidbody2D>().simulated = false;
+                copy.GetComponent<ModelSpineCmp>().Tint(new Color(1, 1, 1, 0.5f));
                 //加载层级顺序
-                UnitController.transform.Find("Model").GetComponent<SkeletonAnimation>().transform.GetComponent<SortingGroup>().sortingOrder = -1;
+                copy.transform.Find("Model").GetComponent<SkeletonAnimation>().transform.GetComponent<SortingGroup>().sortingOrder = -1;
                 UnitState2 ammoState = UnitState2.NoCostAmmo;
-                UnitController.UpdateState(ammoState, ammoState);
-                string text = "berserker_double_hero_add_show_time";
-                KeyValue ability = ConfigManager.Instance.GetAbility("Hero/berserker_abilities", text);
+                copy.UpdateState(ammoState, ammoState);
+                string abilityName = "berserker_double_hero_add_show_time";
+                KeyValue ability = ConfigManager.Instance.GetAbility("Hero/berserker_abilities", abilityName);
                 if (ability != null)
                 {
-                    Ability3 addShowTimeAbility = new Ability3(text, ability, UnitController.Data, -1);
-                    UnitController.GetComponent<AbilityCmp>().AddAbility(addShowTimeAbility);
+                    Ability3 addShowTimeAbility = new Ability3(abilityName, ability, copy.Data, -1);
+                    copy.GetComponent<AbilityCmp>().AddAbility(addShowTimeAbility);
                 }
 
-                GameUI.Instance.SecondaryHeroInput = UnitController.GetComponent<HeroInputCmp>();
-                UnitController.GetComponent<HeroInputCmp>().MoveRequested+=OnMoveRequested;
-                GameController.Instance.HeroController = UnitController;
+                GameUI.Instance.SecondaryHeroInput = copy.GetComponent<HeroInputCmp>();
+                copy.GetComponent<HeroInputCmp>().MoveRequested+=OnMoveRequested;
+                GameController.Instance.HeroController = copy;
             }
 
-            SetFacing(heroTransform, UnitController);
-            CopyWeapon(herodata, UnitController);
+            SetFacing(heroTransform, copy);
+            CopyWeapon(herodata, copy);
             herodata.GetSceneComponent<HeroWeaponCmp>().OnWeaponChanged += delegate(WeaponItem weapon)
             {
                 // Weapon changes are mirrored only while the copy is visible.
                 if (GameController.Instance.HeroController.gameObject.activeSelf)
                 {
-                    CopyWeapon(herodata, UnitController);
+                    CopyWeapon(herodata, copy);
                 }
             };
             // Resetting elapsed restarts the countdown, so recasting while the copy is out gives
             // it a full showTime again.
             elapsed = 0;
-            UnitController.StartCoroutine(WaitShowTime(showTime, delegate
+            copy.StartCoroutine(WaitShowTime(showTime, delegate
             {
-                UnitController o= GameController.Instance.HeroController;
-                UnitSpawnMgr.Instance.RemoveHero(o);
+                UnitController currentCopy= GameController.Instance.HeroController;
+                UnitSpawnMgr.Instance.RemoveHero(currentCopy);
                 // The copy is hidden rather than destroyed, so the next cast takes the reuse
                 // branch and reactivates it.
                 GameController.Instance.HeroController.gameObject.SetActive(false);
@@ -158,24 +158,24 @@ namespace Rebellion.Abilities
         void UpdateCopyPosition(float dirX, float dirY)
         {
             Transform heroTransform = GameController.Instance.HeroEntity.GetController().transform;
-            float num2 = 1;
+            float sideSign = 1;
             SkeletonAnimation skeletonAnimation = heroTransform.GetComponentInChildren<SkeletonAnimation>();
             // The X offset takes the opposite sign to the one SetFacing uses. With offsets of 0.5
             // and this flag clear, the copy sits at (-0.5, 0.5). Moving upward gives (-0.5, -0.5).
             if (skeletonAnimation != null && !skeletonAnimation.skeleton.FlipX)
             {
-                num2 = -1;
+                sideSign = -1;
             }
 
             UnitController copy = GameController.Instance.HeroController;
-            var num = num2 * offsetX;
-            float num3 = offsetY;
+            var copyX = sideSign * offsetX;
+            float copyY = offsetY;
             if (dirY > 0f)
             {
-                num3 = 0f - offsetY;
+                copyY = 0f - offsetY;
             }
 
-            copy.transform.localPosition = new Vector2(num, num3);
+            copy.transform.localPosition = new Vector2(copyX, copyY);
         }
 
         void OnMoveRequested(Vector2 direction)
