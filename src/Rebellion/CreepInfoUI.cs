@@ -227,63 +227,63 @@ namespace Rebellion
             for (int i = 0; i < 6; i++)
             {
                 Vector2 circel = UnityEngine.Random.insideUnitCircle * 150f;
-                var instObj1 = new GameObject();
-                instObj1.layer = LayerMask.NameToLayer("UI");
+                var icon = new GameObject();
+                icon.layer = LayerMask.NameToLayer("UI");
 
-                var img = instObj1.AddComponent<Image>();
+                var img = icon.AddComponent<Image>();
                 img.sprite = CollectionsUI.Instance.diamondIcon.sprite;
                 img.SetNativeSize();
-                instObj1.transform.position = points.position;
+                icon.transform.position = points.position;
 
-                instObj1.transform.SetParent(mTransform, true);
-                instObj1.transform.localScale = new Vector3(0.7f, 0.7f, 1);
+                icon.transform.SetParent(mTransform, true);
+                icon.transform.localScale = new Vector3(0.7f, 0.7f, 1);
                 Vector2 pos;
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(mTransform as RectTransform, points.position,
                     canvas.worldCamera, out pos);
-                instObj1.transform.localPosition = pos;
-                var toPos = instObj1.transform.localPosition + (Vector3)circel;
+                icon.transform.localPosition = pos;
+                var toPos = icon.transform.localPosition + (Vector3)circel;
 
                 // Icon i waits i * 0.1 s, so the six icons leave at 0, 0.1, ... 0.5 s.
                 var delay = i * 0.1f;
-                instObj1.transform.DOLocalMove(toPos, 0.5f)
+                icon.transform.DOLocalMove(toPos, 0.5f)
                     .OnComplete(() =>
                     {
                         // The coroutine runs on CollectionsUI.Instance, so disabling this panel's
                         // object does not stop it. Time.time at the end of the scatter becomes its
                         // time base.
-                        CollectionsUI.Instance.StartCoroutine(AnimiteItem(delay, Time.time, 0.3f, instObj1.transform.localPosition, mTransform, instObj1.transform, UnityEngine.Random.value > 0.5f, canvas));
+                        CollectionsUI.Instance.StartCoroutine(AnimiteItem(delay, Time.time, 0.3f, icon.transform.localPosition, mTransform, icon.transform, UnityEngine.Random.value > 0.5f, canvas));
                     });
                     
             }
 
         }
-        void AnimiteToPanelGOLD(Transform points, Transform mTransform, int DIAMONDS)
+        void AnimiteToPanelGOLD(Transform points, Transform mTransform, int GOLD)
         {
             var canvas = GetComponentInParent<Canvas>();
             for (int i = 0; i < 6; i++)
             {
                 Vector2 circel = UnityEngine.Random.insideUnitCircle * 150f;
-                var instObj1 = new GameObject();
-                instObj1.layer = LayerMask.NameToLayer("UI");
+                var icon = new GameObject();
+                icon.layer = LayerMask.NameToLayer("UI");
 
-                var img = instObj1.AddComponent<Image>();
+                var img = icon.AddComponent<Image>();
                 img.sprite = CollectionsUI.Instance.goldIcon.sprite;
                 img.SetNativeSize();
-                instObj1.transform.position = points.position;
+                icon.transform.position = points.position;
 
-                instObj1.transform.SetParent(mTransform, true);
-                instObj1.transform.localScale = new Vector3(0.7f, 0.7f, 1);
+                icon.transform.SetParent(mTransform, true);
+                icon.transform.localScale = new Vector3(0.7f, 0.7f, 1);
                 Vector2 pos;
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(mTransform as RectTransform, points.position,
                     canvas.worldCamera, out pos);
-                instObj1.transform.localPosition = pos;
-                var toPos = instObj1.transform.localPosition + (Vector3)circel;
+                icon.transform.localPosition = pos;
+                var toPos = icon.transform.localPosition + (Vector3)circel;
 
                 var delay = i * 0.1f;
-                instObj1.transform.DOLocalMove(toPos, 0.5f)
+                icon.transform.DOLocalMove(toPos, 0.5f)
                     .OnComplete(() =>
                     {
-                        CollectionsUI.Instance.StartCoroutine(AnimiteItem(delay, Time.time, 0.3f, instObj1.transform.localPosition, mTransform, instObj1.transform, UnityEngine.Random.value > 0.5f, canvas));
+                        CollectionsUI.Instance.StartCoroutine(AnimiteItem(delay, Time.time, 0.3f, icon.transform.localPosition, mTransform, icon.transform, UnityEngine.Random.value > 0.5f, canvas));
                     });
 
             }
@@ -304,16 +304,16 @@ namespace Rebellion
         {
             yield return new WaitForSeconds(delay);
             //positions
-            Vector3 p1 = startPoints;
-            Vector3 p2 = Vector3.zero;
-            Vector3 diff = p2 - p1;
+            Vector3 startPos = startPoints;
+            Vector3 endPos = Vector3.zero;
+            Vector3 diff = endPos - startPos;
             var center = isLeftArc ? new Vector3(diff.y * arcHeightFactor, (-diff.x) * arcHeightFactor) : new Vector3((-diff.y) * arcHeightFactor, (diff.x) * arcHeightFactor);
-            Vector3 centerPos = p1 + (Vector3)diff * distanceFactor + (Vector3)center;
+            Vector3 centerPos = startPos + diff * distanceFactor + center;
             // offsetTime was taken before the wait, so t runs from about 0 to just under 1. The
             // last frame may stop short of the end point.
             while (offsetTime + delay + duration > Time.time)
             {
-                childTransform.localPosition = QuadraticCurve(startPoints, centerPos, p2, (Time.time - offsetTime - delay) / duration);
+                childTransform.localPosition = QuadraticCurve(startPoints, centerPos, endPos, (Time.time - offsetTime - delay) / duration);
                 yield return null;
             }
 
@@ -334,9 +334,9 @@ namespace Rebellion
         /// </summary>
         Vector3 QuadraticCurve(Vector3 sp, Vector3 cp, Vector3 ep, float t)
         {
-            Vector3 d1 = (1 - t) * sp + t * cp;
-            Vector3 d2 = (1 - t) * cp + t * ep;
-            return (1 - t) * d1 + t * d2;
+            Vector3 startToControl = (1 - t) * sp + t * cp;
+            Vector3 controlToEnd = (1 - t) * cp + t * ep;
+            return (1 - t) * startToControl + t * controlToEnd;
         }
     }
 }
