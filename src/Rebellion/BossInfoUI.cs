@@ -134,8 +134,8 @@ namespace Rebellion
                 // straight from it.
                 if (data.Prefab == "boss/BOSSKING_SkeletonData")
                 {
-                    var skeletonGraphic = AssetBundles.AssetBundleManager.LoadAsset<Spine.Unity.SkeletonDataAsset>(data.Prefab);
-                    skeletonAnimation = Spine.Unity.SkeletonGraphic.NewSkeletonGraphicGameObject(skeletonGraphic, IconGO.transform);
+                    var skeletonData = AssetBundles.AssetBundleManager.LoadAsset<Spine.Unity.SkeletonDataAsset>(data.Prefab);
+                    skeletonAnimation = Spine.Unity.SkeletonGraphic.NewSkeletonGraphicGameObject(skeletonData, IconGO.transform);
                 }
                 else
                 {
@@ -294,8 +294,8 @@ namespace Rebellion
                     anima = "attack5";
                 }
 
-                var trnaimaTION = skeletonAnimation.Skeleton.FindAnimation(anima);
-                skeletonAnimation.AnimationState.SetAnimation(0, trnaimaTION, false);
+                var attackAnimation = skeletonAnimation.Skeleton.FindAnimation(anima);
+                skeletonAnimation.AnimationState.SetAnimation(0, attackAnimation, false);
                 // The handler removes itself when it runs, so it fires once per attack.
                 skeletonAnimation.AnimationState.Complete += OnAttackComplete;
             }
@@ -315,10 +315,10 @@ namespace Rebellion
         {
             if (skeletonAnimation != null)
             {
-                var trnaimaTION = skeletonAnimation.Skeleton.FindAnimation("idle");
-                if (trnaimaTION != null)
+                var idleAnimation = skeletonAnimation.Skeleton.FindAnimation("idle");
+                if (idleAnimation != null)
                 {
-                    skeletonAnimation.AnimationState.SetAnimation(0, trnaimaTION, true);
+                    skeletonAnimation.AnimationState.SetAnimation(0, idleAnimation, true);
                 }
                 else
                 {
