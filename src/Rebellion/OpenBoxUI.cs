@@ -49,11 +49,11 @@ namespace Rebellion
             showOne = transform.Find("ShowOne").gameObject;
             remainText = transform.Find("TextRemain").GetComponent<TMPro.TextMeshProUGUI>();
             background = transform.Find("bg").gameObject;
-            var comBar = showOne.transform.Find("ShowHeroBar");
-            heroBar = comBar.gameObject;
-            heroBarFill = comBar.Find("bar").GetComponent<Image>();
-            heroBarIcon = comBar.Find("icon").GetComponent<Image>();
-            heroBarText = comBar.Find("Text").GetComponent<Text>();
+            var heroBarRoot = showOne.transform.Find("ShowHeroBar");
+            heroBar = heroBarRoot.gameObject;
+            heroBarFill = heroBarRoot.Find("bar").GetComponent<Image>();
+            heroBarIcon = heroBarRoot.Find("icon").GetComponent<Image>();
+            heroBarText = heroBarRoot.Find("Text").GetComponent<Text>();
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace Rebellion
                 // Each icon waits 0.1s longer than the one before it before flying to the bar.
                 float delay = i * 0.1f;
                 // Random burst offset within 150 units, in the bar icon's local space.
-                Vector2 ratio = UnityEngine.Random.insideUnitCircle * 150;
+                Vector2 burstOffset = UnityEngine.Random.insideUnitCircle * 150;
                 GameObject particle = new GameObject();
                 flyingIcons.Add(particle);
                 particle.layer = LayerMask.NameToLayer("UI");
@@ -320,7 +320,7 @@ namespace Rebellion
                 // through the canvas camera into the bar icon's local space.
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(targetParent as RectTransform, sourceIcon.position, canvas.worldCamera, out Vector2 pos);
                 particle.transform.localPosition = pos;
-                Vector3 targetPosition = particle.transform.localPosition + (Vector3)(ratio);
+                Vector3 targetPosition = particle.transform.localPosition + (Vector3)(burstOffset);
                 particle.transform.DOLocalMove(targetPosition, 0.5f, false).OnComplete(() => {
                     this.StartCoroutine(this.FlyParticle(delay, Time.time, 0.3f, particle.transform.localPosition, targetParent, particle.transform, UnityEngine.Random.value > 0.5f, canvas));
                 });
@@ -367,8 +367,7 @@ namespace Rebellion
         {
             Vector3 first = (1 - t) * p0 + t * p1;
             Vector3 second = (1 - t) * p1 + t * p2;
-            Vector3 value = (1 - t) * first + t * second;
-            return value;
+            return (1 - t) * first + t * second;
         }
 
         private void ShowAllRewards(List<HeroRecord> rewardList)
@@ -396,9 +395,9 @@ namespace Rebellion
                 // Staggered by 0.2s per cell. Each cell scales in 0.2s after its light animation
                 // starts. Example: the third cell's light plays at 0.4s and it scales from 0.6s.
                 float delay = i * 0.2f;
-                Transform lttr = item.transform;
-                lttr.localScale = Vector3.zero;
-                lttr.DOScale(1.5f, 0.5f).SetEase(Ease.OutExpo).SetDelay(delay + 0.2f);
+                Transform cellTransform = item.transform;
+                cellTransform.localScale = Vector3.zero;
+                cellTransform.DOScale(1.5f, 0.5f).SetEase(Ease.OutExpo).SetDelay(delay + 0.2f);
                 SkeletonGraphic lightAni = item.transform.Find("lightAni").GetComponent<SkeletonGraphic>();
                 lightAni.gameObject.SetActive(false);
                 this.StartCoroutine(DelayedPlay(lightAni, delay));
@@ -571,9 +570,9 @@ namespace Rebellion
         /// </summary>
         private void FitImageWidth(Image image, float width = 100f)
         {
-            float w0 = image.sprite.rect.size.x;
-            float h0 = image.sprite.rect.size.y;
-            Vector2 size = new Vector2(width, h0 * (width / w0));
+            float spriteWidth = image.sprite.rect.size.x;
+            float spriteHeight = image.sprite.rect.size.y;
+            Vector2 size = new Vector2(width, spriteHeight * (width / spriteWidth));
             image.GetComponent<RectTransform>().sizeDelta = size;
         }
     }
