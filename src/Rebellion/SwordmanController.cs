@@ -385,57 +385,57 @@ namespace Rebellion
             int delta = Mathf.FloorToInt(dec / 3);
             if (!OrganList[1].Unit.Controller.Data.IsActive)
             {
-                var g1 = Organs[1] as SwordmanGuardController;
-                g1.Stats.Current -= delta;
+                var leftGuardOrgan = Organs[1] as SwordmanGuardController;
+                leftGuardOrgan.Stats.Current -= delta;
                 i_dec -= delta;
-                if (g1.Stats.Current <= 0)
+                if (leftGuardOrgan.Stats.Current <= 0)
                 {
-                    g1.Stats.Current = 0;
-                    g1.Die2.Die(null, null, true);
+                    leftGuardOrgan.Stats.Current = 0;
+                    leftGuardOrgan.Die2.Die(null, null, true);
                 }
 
                 var bossMessageUI = BossMessageUI.Instance;
                 if (bossMessageUI)
                 {
-                    BossMessageUI.Instance.SetBossMessage(g1.Stats, false, 1);
+                    BossMessageUI.Instance.SetBossMessage(leftGuardOrgan.Stats, false, 1);
                 }
             }
             else
             {
-                var g1 = Organs[1] as SwordmanGuardController;
-                g1.Stats.Current = 0;
+                var leftGuardOrgan = Organs[1] as SwordmanGuardController;
+                leftGuardOrgan.Stats.Current = 0;
                 var bossMessageUI = BossMessageUI.Instance;
                 if (bossMessageUI)
                 {
-                    BossMessageUI.Instance.SetBossMessage(g1.Stats, false, 1);
+                    BossMessageUI.Instance.SetBossMessage(leftGuardOrgan.Stats, false, 1);
                 }
                 dieThisFrame = true;
             }
             if (!OrganList[2].Unit.Controller.Data.IsActive)
             {
-                var g2 = Organs[2] as SwordmanGuardController;
-                g2.Stats.Current -= delta;
+                var rightGuardOrgan = Organs[2] as SwordmanGuardController;
+                rightGuardOrgan.Stats.Current -= delta;
                 i_dec -= delta;
-                if (g2.Stats.Current <= 0)
+                if (rightGuardOrgan.Stats.Current <= 0)
                 {
-                    g2.Stats.Current = 0;
-                    g2.Die2.Die(null, null, true);
+                    rightGuardOrgan.Stats.Current = 0;
+                    rightGuardOrgan.Die2.Die(null, null, true);
                 }
 
                 var bossMessageUI = BossMessageUI.Instance;
                 if (bossMessageUI)
                 {
-                    BossMessageUI.Instance.SetBossMessage(g2.Stats, false, 2);
+                    BossMessageUI.Instance.SetBossMessage(rightGuardOrgan.Stats, false, 2);
                 }
             }
             else
             {
-                var g2 = Organs[2] as SwordmanGuardController;
-                g2.Stats.Current = 0;
+                var rightGuardOrgan = Organs[2] as SwordmanGuardController;
+                rightGuardOrgan.Stats.Current = 0;
                 var bossMessageUI = BossMessageUI.Instance;
                 if (bossMessageUI)
                 {
-                    BossMessageUI.Instance.SetBossMessage(g2.Stats, false, 2);
+                    BossMessageUI.Instance.SetBossMessage(rightGuardOrgan.Stats, false, 2);
                 }
                 dieThisFrame = true;
             }
