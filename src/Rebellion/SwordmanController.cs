@@ -260,7 +260,7 @@ namespace Rebellion
         /// <summary>
         /// 死亡
         /// </summary>
-        /// <param name="unit">导致死亡的伤害情况.</param>
+        /// <param name="unit">死亡的单位.</param>
         protected override void HandleDeath(Unit2 unit)
         {
             base.HandleDeath(unit);
