@@ -68,8 +68,8 @@ namespace Rebellion
             DropItemContext context = new DropItemContext {
                 Completion = new Promise()
             };
-            ADropCmp component = dropObject.GetComponent<ADropCmp>();
-            component.SetVel(velocity);
+            ADropCmp drop = dropObject.GetComponent<ADropCmp>();
+            drop.SetVel(velocity);
             context.Pickup = dropObject.GetComponent<APickupCmp>();
             // The pickup trigger stays off from here until ActivatePickup runs, so the item can't
             // be collected while it is still being thrown.
@@ -77,7 +77,7 @@ namespace Rebellion
             // ActivatePickup is chained on the promise from Drop(). It re-enables the trigger
             // before it touches Completion, so anything a caller chains on the returned promise
             // runs after the pickup is active again.
-            component.Drop().AndThen(new System.Action(context.ActivatePickup));
+            drop.Drop().AndThen(new System.Action(context.ActivatePickup));
             return context.Completion;
         }
 
@@ -101,20 +101,20 @@ namespace Rebellion
                 for (int j = 0; j < counts[i]; j++)
                 {
                     CoinTrailContext trailContext = new CoinTrailContext();
-                    GameObject gameObject = AssetBundleManager.GetRecycledGameObject("item/AnimatorAutoPickupDropItem", true);
-                    gameObject.transform.position = position;
-                    gameObject.transform.SetParent(this.DropRoot);
-                    gameObject.transform.localScale = new Vector3(coinData.Scale, coinData.Scale, gameObject.transform.localScale.z);
-                    gameObject.GetComponent<DropItemCmp>().Init(new ItemBase(coinData, 1, ItemQuality.white));
-                    AutoPickupCmp pickup = gameObject.GetComponent<AutoPickupCmp>();
+                    GameObject coin = AssetBundleManager.GetRecycledGameObject("item/AnimatorAutoPickupDropItem", true);
+                    coin.transform.position = position;
+                    coin.transform.SetParent(this.DropRoot);
+                    coin.transform.localScale = new Vector3(coinData.Scale, coinData.Scale, coin.transform.localScale.z);
+                    coin.GetComponent<DropItemCmp>().Init(new ItemBase(coinData, 1, ItemQuality.white));
+                    AutoPickupCmp pickup = coin.GetComponent<AutoPickupCmp>();
                     pickup.SetPickupRadius(pickupRadius);
                     pickup.SetOwner(GameController.Instance.HeroEntity);
                     pickup.FlyToTarget(GameController.Instance.HeroEntity);
                     trailContext.Trail = AssetBundleManager.GetRecycledGameObject("item/CoinTrailEffect", false);
                     trailContext.Trail.transform.SetParent(this.DropRoot);
                     trailContext.Follower = trailContext.Trail.GetComponent<FollowTarget>();
-                    trailContext.Follower.Target = gameObject.transform;
-                    trailContext.Trail.transform.position = gameObject.transform.position;
+                    trailContext.Follower.Target = coin.transform;
+                    trailContext.Trail.transform.position = coin.transform.position;
                     trailContext.Trail.SetActive(true);
                     // When the coin is picked, the trail stops following it and returns to the
                     // pool 0.2 s later.
@@ -141,12 +141,12 @@ namespace Rebellion
                 for (int j = 0; j < counts[i]; j++)
                 {
                     SpreadTrailContext trailContext = new SpreadTrailContext();
-                    GameObject gameObject = AssetBundleManager.GetRecycledGameObject("item/AnimatorAutoPickupDropItem", true);
-                    gameObject.transform.position = position;
-                    gameObject.transform.SetParent(this.DropRoot);
-                    gameObject.transform.localScale = new Vector3(coinData.Scale, coinData.Scale, gameObject.transform.localScale.z);
-                    gameObject.GetComponent<DropItemCmp>().Init(new ItemBase(coinData, 1, ItemQuality.white));
-                    AutoPickupCmp pickup = gameObject.GetComponent<AutoPickupCmp>();
+                    GameObject coin = AssetBundleManager.GetRecycledGameObject("item/AnimatorAutoPickupDropItem", true);
+                    coin.transform.position = position;
+                    coin.transform.SetParent(this.DropRoot);
+                    coin.transform.localScale = new Vector3(coinData.Scale, coinData.Scale, coin.transform.localScale.z);
+                    coin.GetComponent<DropItemCmp>().Init(new ItemBase(coinData, 1, ItemQuality.white));
+                    AutoPickupCmp pickup = coin.GetComponent<AutoPickupCmp>();
                     pickup.SetPickupRadius(3f);
                     pickup.SetOwner(GameController.Instance.HeroEntity);
                     pickup.FlyToTarget(GameController.Instance.HeroEntity);
@@ -155,8 +155,8 @@ namespace Rebellion
                     trailContext.Trail = AssetBundleManager.GetRecycledGameObject("item/CoinTrailEffect", false);
                     trailContext.Trail.transform.SetParent(this.DropRoot);
                     trailContext.Follower = trailContext.Trail.GetComponent<FollowTarget>();
-                    trailContext.Follower.Target = gameObject.transform;
-                    trailContext.Trail.transform.position = gameObject.transform.position;
+                    trailContext.Follower.Target = coin.transform;
+                    trailContext.Trail.transform.position = coin.transform.position;
                     trailContext.Trail.SetActive(true);
                     pickup.Picked += new System.Action<Unit2, DropItemCmp>(trailContext.ReleaseTrail);
                 }
@@ -174,25 +174,25 @@ namespace Rebellion
                 coinCount = coinCount,
                 Texture = "item/钱袋子"
             };
-            GameObject gameObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
-            gameObject.GetComponent<DropItemCmp>().Init(new ItemBase(data, 1, ItemQuality.white));
-            AutoPickupCmp component = gameObject.GetComponent<AutoPickupCmp>();
-            component.SetPickupRadius(pickupRadius);
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteAutoPickupDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(data, 1, ItemQuality.white));
+            AutoPickupCmp pickup = dropObject.GetComponent<AutoPickupCmp>();
+            pickup.SetPickupRadius(pickupRadius);
             // An owner is set only when the given unit is a hero. Any other unit, or null, leaves
             // the bag without an owner.
             if (((owner != null) && (owner.Kind == UnitKind2.Hero)))
             {
-                component.SetOwner(owner);
+                pickup.SetOwner(owner);
             }
-            gameObject.transform.position = position;
-            gameObject.transform.SetParent(this.DropRoot);
-            gameObject.transform.localScale = new Vector3(data.Scale, data.Scale, gameObject.transform.localScale.z);
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(data.Scale, data.Scale, dropObject.transform.localScale.z);
             // A null velocity means a random throw from RandomDropVelocity.
             if (velocity == null)
             {
                 velocity = new Vector3?(this.RandomDropVelocity());
             }
-            this.DropItem(gameObject, velocity.Value);
+            this.DropItem(dropObject, velocity.Value);
         }
 
         public void DropAmmo(Vector3 position, int id)
@@ -324,32 +324,32 @@ namespace Rebellion
         {
             BlueprintLightContext lightContext = new BlueprintLightContext();
             ItemDataBase blueprintData = ConfigManager.Instance.GetBlueprintData(id);
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpineManualPickupDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(blueprintData, 1, ItemQuality.white));
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(blueprintData.Scale, blueprintData.Scale, obj2.transform.localScale.z);
-            lightContext.DropView = obj2.GetComponent<DropItemCmp>();
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpineManualPickupDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(blueprintData, 1, ItemQuality.white));
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(blueprintData.Scale, blueprintData.Scale, dropObject.transform.localScale.z);
+            lightContext.DropView = dropObject.GetComponent<DropItemCmp>();
             // The light is chained only when blueprint data exists for this id, and it appears
             // only once the drop's promise completes.
             if (ConfigManager.Instance.GetBlueprintData(id) != null)
             {
-                this.DropItem(obj2, velocity).WhenResolved(new System.Action(lightContext.ShowBlueprintLight));
+                this.DropItem(dropObject, velocity).WhenResolved(new System.Action(lightContext.ShowBlueprintLight));
             }
         }
 
         public void DropManualItem(Vector3 position, Vector3 velocity, WeaponItem weapon)
         {
             ManualLightContext lightContext = new ManualLightContext();
-            GameObject go = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupDropItem", true);
-            go.transform.position = position;
-            go.transform.SetParent(this.DropRoot);
-            go.transform.localScale = new Vector3(weapon.ItemDataBase.Scale, weapon.ItemDataBase.Scale, go.transform.localScale.z);
-            lightContext.DropView = go.GetComponent<DropItemCmp>();
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupDropItem", true);
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(weapon.ItemDataBase.Scale, weapon.ItemDataBase.Scale, dropObject.transform.localScale.z);
+            lightContext.DropView = dropObject.GetComponent<DropItemCmp>();
             lightContext.DropView.Init(weapon);
             // The weapon is initialised on the view before the throw, and its light is shown only
             // after the drop's promise completes.
-            this.DropItem(go, velocity).WhenResolved(new System.Action(lightContext.ShowManualLight));
+            this.DropItem(dropObject, velocity).WhenResolved(new System.Action(lightContext.ShowManualLight));
         }
 
         public void DropManualItem(Vector3 position, WeaponItem weapon)
@@ -595,10 +595,10 @@ namespace Rebellion
             // This overload always reports the drop to analytics. ornament_id holds the
             // untranslated Name, and ornament holds its translation.
             string eventID = StatTracker.Instance.DropOrnamentMessage;
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add("ornament_id", ornamentData.Name);
-            dictionary.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
-            AnalyticsTracker.Event(eventID, dictionary);
+            Dictionary<string, object> attributes = new Dictionary<string, object>();
+            attributes.Add("ornament_id", ornamentData.Name);
+            attributes.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
+            AnalyticsTracker.Event(eventID, attributes);
             return dropContext.Drop;
         }
 
@@ -620,10 +620,10 @@ namespace Rebellion
             if (!silent)
             {
                 string eventID = StatTracker.Instance.DropOrnamentMessage;
-                Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                dictionary.Add("ornament_id", ornamentData.Name);
-                dictionary.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
-                AnalyticsTracker.Event(eventID, dictionary);
+                Dictionary<string, object> attributes = new Dictionary<string, object>();
+                attributes.Add("ornament_id", ornamentData.Name);
+                attributes.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
+                AnalyticsTracker.Event(eventID, attributes);
             }
             return dropContext.Drop;
         }
@@ -643,8 +643,8 @@ namespace Rebellion
             AbilityDropContext dropContext = new AbilityDropContext();
             RandomItemAbilityData randomItemAbilityData = ConfigManager.Instance.GetRandomItemAbilityData(id);
             dropContext.Drop = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupDropItem", true);
-            ItemBase base2 = new ItemBase(randomItemAbilityData, 1, (ItemQuality) randomItemAbilityData.Quality);
-            dropContext.Drop.GetComponent<DropItemCmp>().Init(base2);
+            ItemBase item = new ItemBase(randomItemAbilityData, 1, (ItemQuality) randomItemAbilityData.Quality);
+            dropContext.Drop.GetComponent<DropItemCmp>().Init(item);
             dropContext.Drop.transform.position = position;
             dropContext.Drop.transform.SetParent(this.DropRoot);
             dropContext.Drop.transform.localScale = new Vector3(randomItemAbilityData.Scale, randomItemAbilityData.Scale, dropContext.Drop.transform.localScale.z);
@@ -652,10 +652,10 @@ namespace Rebellion
             if (!silent)
             {
                 string eventID = StatTracker.Instance.DropAbilityMessage;
-                Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                dictionary.Add("ability_id", randomItemAbilityData.Name);
-                dictionary.Add("ability", LocalizationManager.Translate(randomItemAbilityData.Name));
-                AnalyticsTracker.Event(eventID, dictionary);
+                Dictionary<string, object> attributes = new Dictionary<string, object>();
+                attributes.Add("ability_id", randomItemAbilityData.Name);
+                attributes.Add("ability", LocalizationManager.Translate(randomItemAbilityData.Name));
+                AnalyticsTracker.Event(eventID, attributes);
             }
         }
 
@@ -671,20 +671,20 @@ namespace Rebellion
         public GameObject SpawnAbilityNoDrop(Vector3 position, int id, bool floating = true)
         {
             RandomItemAbilityData randomItemAbilityData = ConfigManager.Instance.GetRandomItemAbilityData(id);
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupNoDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(randomItemAbilityData, 1, (ItemQuality) randomItemAbilityData.Quality));
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(randomItemAbilityData.Scale, randomItemAbilityData.Scale, obj2.transform.localScale.z);
-            HarmonicMove componentInChildren = obj2.GetComponentInChildren<HarmonicMove>();
-            componentInChildren.Origin = position;
-            componentInChildren.enabled = floating;
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupNoDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(randomItemAbilityData, 1, (ItemQuality) randomItemAbilityData.Quality));
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(randomItemAbilityData.Scale, randomItemAbilityData.Scale, dropObject.transform.localScale.z);
+            HarmonicMove harmonicMove = dropObject.GetComponentInChildren<HarmonicMove>();
+            harmonicMove.Origin = position;
+            harmonicMove.enabled = floating;
             string eventID = StatTracker.Instance.DropAbilityMessage;
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add("ability_id", randomItemAbilityData.Name);
-            dictionary.Add("ability", LocalizationManager.Translate(randomItemAbilityData.Name));
-            AnalyticsTracker.Event(eventID, dictionary);
-            return obj2;
+            Dictionary<string, object> attributes = new Dictionary<string, object>();
+            attributes.Add("ability_id", randomItemAbilityData.Name);
+            attributes.Add("ability", LocalizationManager.Translate(randomItemAbilityData.Name));
+            AnalyticsTracker.Event(eventID, attributes);
+            return dropObject;
         }
 
         /// <summary>
@@ -694,20 +694,20 @@ namespace Rebellion
         public GameObject SpawnOrnamentNoDrop(Vector3 position, int id, bool floating = true)
         {
             OrnamentData ornamentData = ConfigManager.Instance.GetOrnamentData(id);
-            GameObject obj2 = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupNoDropItem", true);
-            obj2.GetComponent<DropItemCmp>().Init(new ItemBase(ornamentData, 1, (ItemQuality) ornamentData.Quality));
-            obj2.transform.position = position;
-            obj2.transform.SetParent(this.DropRoot);
-            obj2.transform.localScale = new Vector3(ornamentData.Scale, ornamentData.Scale, obj2.transform.localScale.z);
-            HarmonicMove componentInChildren = obj2.GetComponentInChildren<HarmonicMove>();
-            componentInChildren.Origin = position;
-            componentInChildren.enabled = floating;
+            GameObject dropObject = AssetBundleManager.GetRecycledGameObject("item/SpriteManualPickupNoDropItem", true);
+            dropObject.GetComponent<DropItemCmp>().Init(new ItemBase(ornamentData, 1, (ItemQuality) ornamentData.Quality));
+            dropObject.transform.position = position;
+            dropObject.transform.SetParent(this.DropRoot);
+            dropObject.transform.localScale = new Vector3(ornamentData.Scale, ornamentData.Scale, dropObject.transform.localScale.z);
+            HarmonicMove harmonicMove = dropObject.GetComponentInChildren<HarmonicMove>();
+            harmonicMove.Origin = position;
+            harmonicMove.enabled = floating;
             string eventID = StatTracker.Instance.DropOrnamentMessage;
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add("ornament_id", ornamentData.Name);
-            dictionary.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
-            AnalyticsTracker.Event(eventID, dictionary);
-            return obj2;
+            Dictionary<string, object> attributes = new Dictionary<string, object>();
+            attributes.Add("ornament_id", ornamentData.Name);
+            attributes.Add("ornament", LocalizationManager.Translate(ornamentData.Name));
+            AnalyticsTracker.Event(eventID, attributes);
+            return dropObject;
         }
 
         /// <summary>
