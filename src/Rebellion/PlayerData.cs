@@ -380,9 +380,9 @@ namespace Rebellion
 		{
 			ResetLoadedFlags();
 			string path = "user/info";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -450,8 +450,8 @@ namespace Rebellion
 				{
 					for (int k = 0; k < value.Count; k++)
 					{
-						int item = (int)value[k];
-						HeroCardIds.Add(item);
+						int heroCardId = (int)value[k];
+						HeroCardIds.Add(heroCardId);
 					}
 				}
 				WeaponCardIds.Clear();
@@ -459,8 +459,8 @@ namespace Rebellion
 				{
 					for (int l = 0; l < value.Count; l++)
 					{
-						int item2 = (int)value[l];
-						WeaponCardIds.Add(item2);
+						int weaponCardId = (int)value[l];
+						WeaponCardIds.Add(weaponCardId);
 					}
 				}
 				ComponentCardIds.Clear();
@@ -468,8 +468,8 @@ namespace Rebellion
 				{
 					for (int m = 0; m < value.Count; m++)
 					{
-						int item3 = (int)value[m];
-						ComponentCardIds.Add(item3);
+						int componentCardId = (int)value[m];
+						ComponentCardIds.Add(componentCardId);
 					}
 				}
 				OrnamentCardIds.Clear();
@@ -477,8 +477,8 @@ namespace Rebellion
 				{
 					for (int n = 0; n < value.Count; n++)
 					{
-						int item4 = (int)value[n];
-						OrnamentCardIds.Add(item4);
+						int ornamentCardId = (int)value[n];
+						OrnamentCardIds.Add(ornamentCardId);
 					}
 				}
 				// Achievements are not cleared. Each listed entry replaces the record with the
@@ -486,9 +486,9 @@ namespace Rebellion
 				JsonData achievementList = data["achievement"];
 				{
 					int achievementCount = achievementList.Count;
-					for (int num = 0; num < achievementCount; num++)
+					for (int achievementIndex = 0; achievementIndex < achievementCount; achievementIndex++)
 					{
-						JsonData entry = achievementList[num];
+						JsonData entry = achievementList[achievementIndex];
 						DataRecord record = new DataRecord();
 						record.Id = (int)entry["id"];
 						record.Count = (int)entry["value"];
@@ -517,10 +517,10 @@ namespace Rebellion
 				if (data.TryGetValue("medal_award", out value))
 				{
 					claimedHonorIds.Clear();
-					for (int num2 = 0; num2 < value.Count; num2++)
+					for (int honorIndex = 0; honorIndex < value.Count; honorIndex++)
 					{
-						int item5 = (int)value[num2];
-						claimedHonorIds.Add(item5);
+						int honorId = (int)value[honorIndex];
+						claimedHonorIds.Add(honorId);
 					}
 				}
 				if (data.TryGetValue("ticket", out value))
@@ -746,14 +746,14 @@ namespace Rebellion
 			}
 			isHonorReceiving = true;
 			string path = "honor/receive";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			dictionary.Add("id", honor.Id.ToString());
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			parameters.Add("id", honor.Id.ToString());
 			if (heroId != -1)
 			{
-				dictionary.Add("hero_id", heroId.ToString());
+				parameters.Add("hero_id", heroId.ToString());
 			}
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -803,8 +803,8 @@ namespace Rebellion
 							break;
 						case 10:
 						{
-							JsonData data2 = response["data"];
-							rewards = ParseRewards(data2);
+							JsonData data = response["data"];
+							rewards = ParseRewards(data);
 							break;
 						}
 						}
@@ -988,9 +988,9 @@ namespace Rebellion
 		public void RequestPetList()
 		{
 			string path = "pet/list";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1037,10 +1037,10 @@ namespace Rebellion
 			}
 			isPetUpgrading = true;
 			string path = "pet/upgrade";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			dictionary.Add("pet_id", id.ToString());
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			parameters.Add("pet_id", id.ToString());
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1049,12 +1049,12 @@ namespace Rebellion
 				else
 				{
 					JsonData data = response["data"];
-					int result = 0;
-					if (!int.TryParse(data["pet_id"].ToString(), out result))
+					int petId = 0;
+					if (!int.TryParse(data["pet_id"].ToString(), out petId))
 					{
 						UnityEngine.Debug.LogError("erro pet_id:" + data["pet_id"].ToString());
 					}
-					HeroProgress pet = FindPetById(result);
+					HeroProgress pet = FindPetById(petId);
 					if (pet != null)
 					{
 						int level = (int)data["level"];
@@ -1063,7 +1063,7 @@ namespace Rebellion
 						// Level 1 is the unlock: the profile gets the pet's save data, which its life and attack upgrades raise.
 						if (level == 1)
 						{
-							PlayerProfile.Instance.AddPet(result);
+							PlayerProfile.Instance.AddPet(petId);
 						}
 					}
 					int cost = (int)data["gold"];
@@ -1091,10 +1091,10 @@ namespace Rebellion
 			{
 				isPetSelecting = true;
 				string path = "pet/select";
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("session", LoginManager.Session);
-				dictionary.Add("pet_id", id.ToString());
-				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+				Dictionary<string, string> parameters = new Dictionary<string, string>();
+				parameters.Add("session", LoginManager.Session);
+				parameters.Add("pet_id", id.ToString());
+				HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -1139,9 +1139,9 @@ namespace Rebellion
 		public void RequestHeroList()
 		{
 			string path = "hero/list";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1155,7 +1155,7 @@ namespace Rebellion
 					Heroes.Clear();
 					JsonData data = response["data"];
 					int count = data.Count;
-					bool flag = false;
+					bool anyHeroAboveLevelOne = false;
 					for (int i = 0; i < count; i++)
 					{
 						JsonData entry = data[i];
@@ -1170,7 +1170,7 @@ namespace Rebellion
 							hero.Level = (int)value;
 							if (hero.Level > 1)
 							{
-								flag = true;
+								anyHeroAboveLevelOne = true;
 							}
 						}
 						// chapterUpper, chapterLower and gameMode are stored in Power, Skill and
@@ -1200,7 +1200,7 @@ namespace Rebellion
 					}
 					IsHeroDataLoaded = true;
 					// Task 3 is recorded once per load if any hero is above level 1.
-					if (flag)
+					if (anyHeroAboveLevelOne)
 					{
 						UpdateTaskProgress(3, 1);
 					}
@@ -1214,9 +1214,9 @@ namespace Rebellion
 		public void RequestSmithyList()
 		{
 			string path = "smithy/list";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1230,31 +1230,31 @@ namespace Rebellion
 					JsonData data;
 					if (response.TryGetValue("data", out data))
 					{
-						JsonData list;
-						if (data.TryGetValue("weapon", out list))
+						JsonData ids;
+						if (data.TryGetValue("weapon", out ids))
 						{
-							for (int i = 0; i < list.Count; i++)
+							for (int i = 0; i < ids.Count; i++)
 							{
-								int item = (int)list[i];
-								OwnedWeaponIds.Add(item);
+								int weaponId = (int)ids[i];
+								OwnedWeaponIds.Add(weaponId);
 							}
 							Singleton<NpcChoicePool>.Instance.Refresh();
 						}
-						if (data.TryGetValue("component", out list))
+						if (data.TryGetValue("component", out ids))
 						{
-							for (int j = 0; j < list.Count; j++)
+							for (int j = 0; j < ids.Count; j++)
 							{
-								int item2 = (int)list[j];
-								OwnedComponentIds.Add(item2);
+								int componentId = (int)ids[j];
+								OwnedComponentIds.Add(componentId);
 							}
 							Singleton<RandomItemAbilityPool>.Instance.RefreshAbilities();
 						}
-						if (data.TryGetValue("decorations", out list))
+						if (data.TryGetValue("decorations", out ids))
 						{
-							for (int k = 0; k < list.Count; k++)
+							for (int k = 0; k < ids.Count; k++)
 							{
-								int item3 = (int)list[k];
-								OwnedOrnamentIds.Add(item3);
+								int ornamentId = (int)ids[k];
+								OwnedOrnamentIds.Add(ornamentId);
 							}
 							Singleton<OrnamentCollection>.Instance.RefreshLists();
 						}
@@ -1274,24 +1274,24 @@ namespace Rebellion
 		public void UnlockSmithyItem(int itemKind, int id, Action onComplete)
 		{
 			string path = "smithy/unlock";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			string value = "";
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			string itemType = "";
 			switch (itemKind)
 			{
 			case 0:
-				value = "weapon";
+				itemType = "weapon";
 				break;
 			case 1:
-				value = "component";
+				itemType = "component";
 				break;
 			case 2:
-				value = "decorations";
+				itemType = "decorations";
 				break;
 			}
-			dictionary.Add("type", value);
-			dictionary.Add("id", id.ToString());
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			parameters.Add("type", itemType);
+			parameters.Add("id", id.ToString());
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1364,24 +1364,24 @@ namespace Rebellion
 			{
 				isSmithyBuilding = true;
 				string path = "smithy/build";
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("session", LoginManager.Session);
-				string value = "";
+				Dictionary<string, string> parameters = new Dictionary<string, string>();
+				parameters.Add("session", LoginManager.Session);
+				string itemType = "";
 				switch (itemKind)
 				{
 				case 0:
-					value = "weapon";
+					itemType = "weapon";
 					break;
 				case 1:
-					value = "component";
+					itemType = "component";
 					break;
 				case 2:
-					value = "decorations";
+					itemType = "decorations";
 					break;
 				}
-				dictionary.Add("type", value);
-				dictionary.Add("id", id.ToString());
-				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+				parameters.Add("type", itemType);
+				parameters.Add("id", id.ToString());
+				HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -1482,10 +1482,10 @@ namespace Rebellion
 			}
 			isHeroUpgrading = true;
 			string path = "hero/upgrade";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			dictionary.Add("hero_id", id.ToString());
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			parameters.Add("hero_id", id.ToString());
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1562,27 +1562,27 @@ namespace Rebellion
 		{
 			if (achievementValues == null)
 			{
-				UnityEngine.Debug.LogError((object)"SetAchievement dic == null");
+				UnityEngine.Debug.LogError("SetAchievement dic == null");
 				return;
 			}
 			if (achievementValues.Count == 0)
 			{
-				UnityEngine.Debug.LogError((object)"SetAchievement dic count=0");
+				UnityEngine.Debug.LogError("SetAchievement dic count=0");
 				return;
 			}
 			string path = "achievement/set";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
 			// Keys are sent as strings because JSON object keys are strings. For example, {1: 3}
 			// is sent as {"1":3}.
-			Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
-			foreach (KeyValuePair<int, int> item in achievementValues)
+			Dictionary<string, int> stringKeyedValues = new Dictionary<string, int>();
+			foreach (KeyValuePair<int, int> achievement in achievementValues)
 			{
-				dictionary2.Add(item.Key.ToString(), item.Value);
+				stringKeyedValues.Add(achievement.Key.ToString(), achievement.Value);
 			}
-			string value = JsonMapper.ToJson(dictionary2);
-			dictionary.Add("achievement", value);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			string achievementJson = JsonMapper.ToJson(stringKeyedValues);
+			parameters.Add("achievement", achievementJson);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1590,9 +1590,9 @@ namespace Rebellion
 				}
 				else
 				{
-					foreach (KeyValuePair<int, int> item2 in achievementValues)
+					foreach (KeyValuePair<int, int> achievement in achievementValues)
 					{
-						GetOrCreateAchievement(item2.Key).Count = item2.Value;
+						GetOrCreateAchievement(achievement.Key).Count = achievement.Value;
 					}
 					if (onComplete != null)
 					{
@@ -1615,10 +1615,10 @@ namespace Rebellion
 			{
 				isAchievementReceiving = true;
 				string path = "achievement/receive";
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("session", LoginManager.Session);
-				dictionary.Add("achievement_id", id.ToString());
-				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+				Dictionary<string, string> parameters = new Dictionary<string, string>();
+				parameters.Add("session", LoginManager.Session);
+				parameters.Add("achievement_id", id.ToString());
+				HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -1627,29 +1627,29 @@ namespace Rebellion
 					else
 					{
 						JsonData data = response["data"];
-						int num = 0;
-						int num2 = 0;
+						int goldAmount = 0;
+						int diamondAmount = 0;
 						JsonData field;
 						if (data.TryGetValue("gold", out field))
 						{
-							num = (int)field;
-							if (num > 0)
+							goldAmount = (int)field;
+							if (goldAmount > 0)
 							{
-								AddGold(num);
+								AddGold(goldAmount);
 							}
 						}
 						if (data.TryGetValue("diamond", out field))
 						{
-							num2 = (int)field;
-							if (num2 > 0)
+							diamondAmount = (int)field;
+							if (diamondAmount > 0)
 							{
-								AddDiamond(num2);
+								AddDiamond(diamondAmount);
 							}
 						}
 						achievements[id].IsEnabled = true;
 						if (onComplete != null)
 						{
-							onComplete(num, num2);
+							onComplete(goldAmount, diamondAmount);
 						}
 					}
 					isAchievementReceiving = false;
@@ -1668,9 +1668,9 @@ namespace Rebellion
 		public void ClaimDailyAward(Action<int> onComplete)
 		{
 			string path = "mission/dailyAward";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1698,9 +1698,9 @@ namespace Rebellion
 		public void Gamble(Action<HeroRecord> onComplete)
 		{
 			string path = "gamble";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1720,12 +1720,12 @@ namespace Rebellion
 								AddGold(-cost);
 							}
 						}
-						bool flag = false;
+						bool isEmpty = false;
 						if (data.TryGetValue("empty", out field))
 						{
-							flag = (bool)field;
+							isEmpty = (bool)field;
 						}
-						if (flag)
+						if (isEmpty)
 						{
 							if (onComplete != null)
 							{
@@ -1762,33 +1762,33 @@ namespace Rebellion
 							}
 							if (reward == null && data.TryGetValue("hero", out field))
 							{
-								int num = 0;
-								int num2 = 0;
+								int heroId = 0;
+								int heroPartCount = 0;
 								JsonData heroField;
 								if (field.TryGetValue("id", out heroField))
 								{
-									num = (int)heroField;
+									heroId = (int)heroField;
 								}
 								if (field.TryGetValue("cnt", out heroField))
 								{
-									num2 = (int)heroField;
+									heroPartCount = (int)heroField;
 								}
 								// A hero reward is applied only when its id is not 0. Its cnt is
 								// added as given.
-								if (num != 0)
+								if (heroId != 0)
 								{
-									if (HeroPartsCounts.ContainsKey(num))
+									if (HeroPartsCounts.ContainsKey(heroId))
 									{
-										HeroPartsCounts[num] += num2;
+										HeroPartsCounts[heroId] += heroPartCount;
 									}
 									else
 									{
-										HeroPartsCounts.Add(num, num2);
+										HeroPartsCounts.Add(heroId, heroPartCount);
 									}
 									reward = new HeroRecord();
 									reward.Hero = RewardType.hero;
-									reward.HeroId = num;
-									reward.Level = num2;
+									reward.HeroId = heroId;
+									reward.Level = heroPartCount;
 								}
 							}
 							if (reward == null && data.TryGetValue("component", out field))
@@ -1851,9 +1851,9 @@ namespace Rebellion
 		public void RequestMonsterList()
 		{
 			string path = "monster/list";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1886,11 +1886,11 @@ namespace Rebellion
 		public void AwardMonster(CollectionItem<int> monsterEntry, Action<int, int> onComplete)
 		{
 			string path = "monster/award";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
 			Debug.Log(monsterEntry.Key);
-			dictionary.Add("session", LoginManager.Session);
-			dictionary.Add("id", monsterEntry.Key.ToString());
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			parameters.Add("session", LoginManager.Session);
+			parameters.Add("id", monsterEntry.Key.ToString());
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -1929,17 +1929,17 @@ namespace Rebellion
 		/// </summary>
 		public void UpdateMonsters(Dictionary<int, CreepRecord> monsters, Action<bool> onComplete)
 		{
-			List<TripleValue> list = new List<TripleValue>();
-			foreach (KeyValuePair<int, CreepRecord> item in monsters)
+			List<TripleValue> triples = new List<TripleValue>();
+			foreach (KeyValuePair<int, CreepRecord> monster in monsters)
 			{
-				list.Add(new TripleValue(item.Value.Id, item.Value.PlayerKills, item.Value.CreepKills));
+				triples.Add(new TripleValue(monster.Value.Id, monster.Value.PlayerKills, monster.Value.CreepKills));
 			}
-			string value = JsonMapper.ToJson(list);
+			string monstersJson = JsonMapper.ToJson(triples);
 			string path = "monster/update";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			dictionary.Add("data", value);
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			parameters.Add("data", monstersJson);
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
@@ -2095,15 +2095,15 @@ namespace Rebellion
 				reportedErrors.Add(errorKey);
 				Debug.LogError(("ZuoBi le:" + errorKey));
 				string path = "report";
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("session", LoginManager.Session);
-				string text = "";
+				Dictionary<string, string> parameters = new Dictionary<string, string>();
+				parameters.Add("session", LoginManager.Session);
+				string loadoutJson = "";
 				if (GameController.Instance.HeroEntity != null && !GameController.Instance.HeroEntity.IsActive)
 				{
-					text = JsonMapper.ToJson(HeroLoadout.FromHeroData(GameController.Instance.HeroEntity));
+					loadoutJson = JsonMapper.ToJson(HeroLoadout.FromHeroData(GameController.Instance.HeroEntity));
 				}
-				dictionary.Add("data", errorKey + "," + details + "," + text);
-				HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+				parameters.Add("data", errorKey + "," + details + "," + loadoutJson);
+				HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 				{
 					if ((int)response["error"] != 0)
 					{
@@ -2123,10 +2123,10 @@ namespace Rebellion
 		public void OpenBox(int boxType, Action<List<HeroRecord>> onComplete)
 		{
 			string path = "box/open";
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("session", LoginManager.Session);
-			dictionary.Add("box_type", boxType.ToString());
-			HttpClient.PostJson(path, dictionary).AndThen(delegate(JsonData response)
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("session", LoginManager.Session);
+			parameters.Add("box_type", boxType.ToString());
+			HttpClient.PostJson(path, parameters).AndThen(delegate(JsonData response)
 			{
 				if ((int)response["error"] != 0)
 				{
