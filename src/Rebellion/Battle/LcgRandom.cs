@@ -57,10 +57,9 @@ namespace Rebellion.Battle
 		{
 			if (Fixed.GreaterThan(min, max))
 			{
-				throw new System.ArgumentOutOfRangeException("minValue", string.Format("'{0}' can not be greater than '{1}'", (object)min, (object)max));
+				throw new System.ArgumentOutOfRangeException("minValue", string.Format("'{0}' can not be greater than '{1}'", min, max));
 			}
-			uint num = (uint) (max.RawValue - min.RawValue);
-			return Fixed.FromRaw(Next(num) + min.RawValue);
+			return Fixed.FromRaw(Next((uint) (max.RawValue - min.RawValue)) + min.RawValue);
 		}
 	}//랜덤을 이런식으로 돌릴수 있단다.
 }
