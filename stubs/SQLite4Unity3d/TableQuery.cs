@@ -1,5 +1,4 @@
 // Stands in for SQLite4Unity3d's TableQuery<T>: sqlite-net-pcl's query over one table.
-using System.Linq;
 
 namespace SQLite4Unity3d
 {
