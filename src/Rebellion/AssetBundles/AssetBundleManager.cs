@@ -133,7 +133,7 @@ namespace Rebellion.AssetBundles
             IPromise<AssetBundle> promise = LoadBundleInternal(assetBundleName, loadMainifest);
             if (!loadMainifest && !DEPENDENCIES.ContainsKey(assetBundleName))
             {
-                return promise.Then(p => LoadDependencies(assetBundleName));
+                return promise.Then(p => LoadDependencies(assetBundleName).Then(deps => Promise2<AssetBundle>.Resolved(p)));
             }
 
             return promise;
@@ -195,23 +195,25 @@ namespace Rebellion.AssetBundles
             return promise;
         }
 
-        protected static void LoadDependencies(string assetBundleName)
+        protected static IPromise<IEnumerable<AssetBundle>> LoadDependencies(string assetBundleName)
         {
             if (MANIFEST == null)
             {
                 Debug.LogError("Please initialize AssetBundleManifest by calling AssetBundleManager.Initialize()");
-                return;
+                return Promise2<AssetBundle>.All();
             }
 
             var all = MANIFEST.GetAllDependencies(assetBundleName);
-            if (all.Length == 0) return;
+            if (all.Length == 0) return Promise2<AssetBundle>.All();
 
             DEPENDENCIES.Add(assetBundleName, all);
 
+            var loads = new IPromise<AssetBundle>[all.Length];
             for (int i = 0; i < all.Length; i++)
             {
-                LoadBundleInternal(all[i], false);
+                loads[i] = LoadBundleInternal(all[i], false);
             }
+            return Promise2<AssetBundle>.All(loads);
         }
 
         public static string[] GetAllDependencies(string[] assetBundleNames)
