@@ -81,5 +81,13 @@ namespace Rebellion.Tests
             Assert.False(box.IntersectsSegment(new Vector3d(-1, 2, 0.5), new Vector3d(2, 2, 0.5)));
             Assert.Equal(0.5, box.Center.x, 9);
         }
+
+        [Fact]
+        public void BoundingBoxClosestPointKeepsAPointInsideAndClampsOneOutside()
+        {
+            var box = new BoundingBox2(new Vector32(0, 0, 0), new Vector32(10, 10, 10));
+            Assert.Equal(new Vector32(4, 6, 5), box.ClosestPoint(new Vector32(4, 6, 5)));
+            Assert.Equal(new Vector32(10, 3, 0), box.ClosestPoint(new Vector32(12, 3, -2)));
+        }
     }
 }

@@ -213,17 +213,8 @@ namespace Common.Geometry.Shapes
             }
             else
             {
-                // Inside the box on an axis, the coordinate snaps to the nearer face, and a tie
-                // goes to Max: with Min.X 0, Max.X 10 and point.X 5, 5 < 5 is false, so X becomes
-                // 10.
-                if ((point.X - Min.X) < SizeX * 0.5f)
-                {
-                    result.X = Min.X;
-                }
-                else
-                {
-                    result.X = Max.X;
-                }
+                // Inside the box on an axis, the point's own coordinate is the nearest.
+                result.X = point.X;
             }
 
             if (point.Y < Min.Y)
@@ -236,14 +227,7 @@ namespace Common.Geometry.Shapes
             }
             else
             {
-                if ((point.Y - Min.Y) < SizeY * 0.5f)
-                {
-                    result.Y = Min.Y;
-                }
-                else
-                {
-                    result.Y = Max.Y;
-                }
+                result.Y = point.Y;
             }
 
             if (point.Z < Min.Z)
@@ -256,14 +240,7 @@ namespace Common.Geometry.Shapes
             }
             else
             {
-                if ((point.Z - Min.Z) < SizeZ * 0.5f)
-                {
-                    result.Z = Min.Z;
-                }
-                else
-                {
-                    result.Z = Max.Z;
-                }
+                result.Z = point.Z;
             }
 
             return result;
