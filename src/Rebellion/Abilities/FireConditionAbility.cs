@@ -49,13 +49,13 @@ namespace Rebellion.Abilities
                 TargetResolver.ResolveTargets(targets, targetData, owner, context, caster);
                 foreach (AbilityTarget target in targets)
                 {
-                    // The actions receive the caster argument rather than the target. With three
-                    // non-null targets, the list therefore runs three times.
+                    // Each action receives the resolved target, so with three non-null targets
+                    // the list runs three times, once on each.
                     if (target.TargetUnit != null && trueActions != null)
                     {
                         foreach (AbilityAction2 action in trueActions)
                         {
-                            action.Execute(caster);
+                            action.Execute(target.TargetUnit);
                         }
                     }
                 }
@@ -72,7 +72,7 @@ namespace Rebellion.Abilities
                 {
                     foreach (AbilityAction2 action2 in falseActions)
                     {
-                        action2.Execute(caster);
+                        action2.Execute(target2.TargetUnit);
                     }
                 }
             }
