@@ -73,8 +73,8 @@ namespace Rebellion.Abilities
         /// </summary>
         public static void AddDamageHook(KeyValue data, AbilityBase e, UnitController target)
         {
-            // Each call adds one more subscription. DamageHook removes one subscription after each
-            // absorbed hit.
+            // Each call adds one more subscription. DamageHook removes one subscription once a hit
+            // spends the rest of the shield.
             e.GetCasterUnit().GetSceneComponent<HurtHealthCmp>().IncomingDamageHook += DamageHook;
         }
 
@@ -100,6 +100,8 @@ namespace Rebellion.Abilities
 
                 remainDamage = damage.Total - remainingShield;
                 attrib.RemoveModifierByNameAndCaster("modifier_absorb_damage", target);
+                // The shield is spent, so the hook detaches; while some remains it stays.
+                controller.GetComponent<HurtHealthCmp>().IncomingDamageHook -= DamageHook;
             }
             else
             {
@@ -108,8 +110,6 @@ namespace Rebellion.Abilities
                 controller.SetContext(REMAINING_SHIELD_KEY, newShield);
             }
 
-            // Reached after any absorbed hit, so the hook detaches even when some shield remains.
-            controller.GetComponent<HurtHealthCmp>().IncomingDamageHook -= DamageHook;
             return remainDamage;
         }
 
