@@ -132,7 +132,7 @@ namespace Rebellion
                         for (int j = 0; j < i; j++)
                         {
                             var unitController2 = _colliders[j].GetComponentInParent<UnitController>();
-                            if (unitController.Data.Kind == UnitKind2.Creep && unitController2.Data.Kind != UnitKind2.Creep)
+                            if (unitController.Data.Kind == UnitKind2.Creep && (unitController2 == null || unitController2.Data.Kind != UnitKind2.Creep))
                             {
                                 var temp = _colliders[j];
                                 _colliders[j] = _colliders[i];
