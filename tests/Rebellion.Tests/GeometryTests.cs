@@ -88,6 +88,8 @@ namespace Rebellion.Tests
             var box = new BoundingBox2(new Vector32(0, 0, 0), new Vector32(10, 10, 10));
             Assert.Equal(new Vector32(4, 6, 5), box.ClosestPoint(new Vector32(4, 6, 5)));
             Assert.Equal(new Vector32(10, 3, 0), box.ClosestPoint(new Vector32(12, 3, -2)));
+            var box3d = new BoundingBox(new Vector3d(0, 0, 0), new Vector3d(10, 10, 10));
+            Assert.Equal(new Vector3d(4, 6, 5), box3d.ClosestPoint(new Vector3d(4, 6, 5)));
         }
     }
 }

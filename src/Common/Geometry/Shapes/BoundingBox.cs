@@ -189,9 +189,8 @@ namespace Common.Geometry.Shapes
             return true;
         }
         /// <summary>
-        /// Every axis ends at either Min or Max, so the result is always one of the eight corners.
-        /// Axes where the point lies outside are clamped. Axes where it lies inside snap to the
-        /// nearer face.
+        /// Axes where the point lies outside are clamped to the face it lies beyond. Axes where it
+        /// lies inside keep the point's own coordinate, so a point in the box is its own closest point.
         /// </summary>
         public Vector3d ClosestPoint(Vector3d point)
         {
@@ -208,16 +207,7 @@ namespace Common.Geometry.Shapes
                 }
                 else
                 {
-                    // A point exactly at the midpoint goes to Max, e.g. Min 0, Max 10: 4 gives 0
-                    // and 5 gives 10.
-                    if (point.x - this.Min.x < this.SizeX * 0.5)
-                    {
-                        result.x = this.Min.x;
-                    }
-                    else
-                    {
-                        result.x = this.Max.x;
-                    }
+                    result.x = point.x;
                 }
             }
             if (point.y < this.Min.y)
@@ -232,14 +222,7 @@ namespace Common.Geometry.Shapes
                 }
                 else
                 {
-                    if (point.y - this.Min.y < this.SizeY * 0.5)
-                    {
-                        result.y = this.Min.y;
-                    }
-                    else
-                    {
-                        result.y = this.Max.y;
-                    }
+                    result.y = point.y;
                 }
             }
             if (point.z < this.Min.z)
@@ -254,14 +237,7 @@ namespace Common.Geometry.Shapes
                 }
                 else
                 {
-                    if (point.z - this.Min.z < this.SizeZ * 0.5)
-                    {
-                        result.z = this.Min.z;
-                    }
-                    else
-                    {
-                        result.z = this.Max.z;
-                    }
+                    result.z = point.z;
                 }
             }
             return result;
