@@ -97,8 +97,8 @@ namespace Rebellion.Abilities
 
         public static void AddDamageHook(KeyValue data, AbilityBase abilityBase, UnitController target)
         {
-            // Each call adds one more subscription. DamageHook removes itself after any hit that
-            // meets a positive shield, but stays subscribed while the shield is 0 or less.
+            // Each call adds one more subscription. DamageHook removes itself on the hit that spends
+            // the shield, but stays subscribed while the shield is 0 or less.
             abilityBase.GetCasterUnit().GetSceneComponent<HurtHealthCmp>().IncomingDamageHook += DamageHook;
         }
 
@@ -122,6 +122,7 @@ namespace Rebellion.Abilities
                 var modifierCmp = sourceCtrl.GetComponent<UnitModifierCmp>();
                 value = damage.Total - shield;
                 modifierCmp.RemoveModifierByNameAndCaster("modifier_absorb_damage", target);
+                sourceCtrl.GetComponent<HurtHealthCmp>().IncomingDamageHook -= DamageHook;
             }
             else
             {
@@ -129,7 +130,6 @@ namespace Rebellion.Abilities
                 // The int cast drops fractions, so a 10.7 hit costs 10 shield points.
                 sourceCtrl.SetContext(ShieldCount, shield - (int)damage.Total);
             }
-            sourceCtrl.GetComponent<HurtHealthCmp>().IncomingDamageHook -= DamageHook;
             return value;
         }
     }
