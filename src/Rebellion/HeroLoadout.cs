@@ -26,7 +26,9 @@ namespace Rebellion {
             SingleStat component = unit.FindComponent<SingleStat>();
             normalMode.HeroLevel = component.Value;
             var weapon1 = heroWeaponCmp.GetWeapon(0);
-            normalMode.weapon1Id = weapon1.Id;
+            if (weapon1 != null) {
+                normalMode.weapon1Id = weapon1.Id;
+            }
             Item.WeaponItem bagWeapon1 = null;
             if (heroWeaponCmp.BackpackWeapons.Count > 0) {
                 bagWeapon1 = heroWeaponCmp.GetBackpackWeapon(0);

@@ -213,5 +213,35 @@ namespace Rebellion.Tests
             Assert.Equal(id, weapons.GetWeapon(0).Id);
             GoesOn(room);
         }
+
+        /// <summary>The combining table takes both weapons and lends the hero the default gun, which a death does not keep: he comes
+        /// back through the Respawn window's free revive with no weapon in hand, and his next death still ends the run.</summary>
+        [Fact]
+        public void AHeroLeftWithoutAWeaponByTheCombiningTableStillDies()
+        {
+            Room room = Run(MapCellType.GunCombine);
+            var table = room.Tilemap.GetComponentInChildren<GunCombineController>(true);
+            var hero = WalkIn(room, table.transform.position);
+            TakeWeapon(hero, 12000, 1, 3);
+            WalkTo(hero, table.transform.position);
+            Action();
+            Ok();
+            try
+            {
+                hero.GetComponent<DeathComponent>().Die();
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is RespawnUI, 600));
+                Tap(Singleton<WindowManager>.Instance.CurrentWindow.transform, "Panel/VideoButton");
+                // His spawn clip plays out before he is hit again.
+                Engine.RunFrames(300);
+                hero = GameController.Instance.HeroEntity.GetController();
+                Assert.Null(hero.GetComponent<HeroWeaponCmp>().GetWeapon(0));
+                hero.GetComponent<DeathComponent>().Die();
+                Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is GameOverUI, 600));
+            }
+            finally
+            {
+                Time.timeScale = 1f;
+            }
+        }
     }
 }
