@@ -731,11 +731,10 @@ namespace Rebellion
             // Both events go to the same handler, which re-reads the slots and ignores its
             // argument.
             weaponCmp.OnWeaponRemoved += OnWeaponChanged;
-            _triggerType =
-                (AttackTriggerType) _weaponCmp.GetWeapon(0).WeaponData.TriggerType;
             
             if (tempWeapon != null)
             {
+                _triggerType = (AttackTriggerType) tempWeapon.WeaponData.TriggerType;
                 WeaponSprite = AssetBundleManager.LoadAsset<Sprite>(tempWeapon.WeaponData.Texture);
             }
             else
