@@ -60,14 +60,14 @@ namespace Rebellion
             var moveStep = new PositionStep((callback, current) =>
             {
                 var offset = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * radius;
-                // current is the previous step's result, so each offset is added to the last
-                // position rather than to a fixed point.
+                // current is the centre: the start for the head of a chain, which gets back what
+                // this step returns, or the previous handle's position for a chained handle.
                 var position = current + offset;
                 // angularSpeed is in turns per second: 1 gives 2π radians per second.
                 angle += Time.deltaTime * 2 * Mathf.PI * angularSpeed;
                 callback(position);
 
-                return position;
+                return current;
             });
 
             return new CoroutineHandle(host, duration, moveStep);

@@ -218,6 +218,21 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void ACircleAroundChainStaysAtItsRadiiFromTheStart()
+        {
+            EngineSetup.Fresh();
+            // TestMonoTranslation circles its start at radius 3, and a second circle of radius 1 around that point.
+            var host = new GameObject("Orbit");
+            host.transform.position = new Vector3(10f, 0f, 0f);
+            host.AddComponent<TestMonoTranslation>();
+            for (int frame = 0; frame < 360; frame++)
+            {
+                Engine.Step();
+                Assert.InRange(Vector3.Distance(host.transform.position, new Vector3(10f, 0f, 0f)), 2f - 1e-3f, 4f + 1e-3f);
+            }
+        }
+
+        [Fact]
         public void AChapterLoadSetsThePlayedHeroAsTheRole()
         {
             ConfigProxy.Instance.RoleData.Rid = 0;
