@@ -223,7 +223,7 @@ namespace Rebellion
 						Transform doorTransform = doorObject.transform.Find("Door");
 						doorAnimations.Add(doorTransform.GetComponent<SkeletonAnimation>());
 						shadowAnimations.Add(doorObject.transform.Find("Shadow").GetComponent<SkeletonAnimation>());
-						if (side == Direction2.Bottom)
+						if (side == Direction2.Left)
 						{
 							blockAnimations.Add(doorObject.transform.Find("Block1").GetComponent<SkeletonAnimation>());
 						}
@@ -238,7 +238,7 @@ namespace Rebellion
 				// allowance.
 				Mask.transform.localScale = new Vector2((bottomRight.x - bottomLeft.x) * 1.3f, topLeft.y - bottomLeft.y + maps.Grid.CellSize.y * 3f);
 				ShadowMask.transform.localScale = new Vector2(bottomRight.x - bottomLeft.x, 0f - (topLeft.y - bottomLeft.y + maps.Grid.CellSize.y));
-				if (side == Direction2.Bottom)
+				if (side == Direction2.Left)
 				{
 					GameObject startEdge = UnityEngine.Object.Instantiate(edgePrefab);
 					startEdge.transform.localScale = new Vector2(edgeScale, edgeScale);

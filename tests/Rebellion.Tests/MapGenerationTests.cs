@@ -39,6 +39,14 @@ namespace Rebellion.Tests
             Assert.Equal(Direction2.Right, rooms[0].RightDoor.Door.Side);
             Assert.Equal(Direction2.Left, rooms[3].LeftDoor.Door.Side);
             Assert.False(rooms[0].LeftDoor.Door);
+            // A door's two edge towers (its children other than the masks and the door pieces) stand one column inside its room, on either side.
+            foreach (var (room, door) in new[] { (rooms[0], rooms[0].RightDoor.Door), (rooms[3], rooms[3].LeftDoor.Door) })
+            {
+                var edges = Enumerable.Range(0, door.transform.childCount).Select(door.transform.GetChild)
+                    .Where(c => c.gameObject != door.Mask && c.gameObject != door.ShadowMask && !c.Find("Door")).ToArray();
+                Assert.Equal(2, edges.Length);
+                Assert.All(edges, e => Assert.True(room.WorldBounds.Contains(e.position)));
+            }
 
             // Rooms are 20x12 tiles of 0.68, in a row, 16 cells of corridor apart.
             Assert.All(rooms, r => Assert.Equal(new Vector2(13.6f, 8.16f), r.WorldBounds.size));
