@@ -44,6 +44,7 @@ namespace Rebellion
 			localDatabase.CreateTable<PlayerStats>();
 			localDatabase.CreateTable<CreepKillRecord2>();
 			localDatabase.CreateTable<CreepKillRecord>();
+			localDatabase.CreateTable<WeaponStatRecord>();
 			foreach (PlayerStats statsRow in localDatabase.GetTable<PlayerStats>().Reverse())
 			{
 				// A PlayerStats row stores the stat type in Value and the count in Timestamp.
@@ -68,6 +69,14 @@ namespace Rebellion
 				{
 					creepKills.Add(creepKillRow.CreepIndex, creepKillRow);
 					creepKillsList.Add(creepKillRow);
+				}
+			}
+			foreach (WeaponStatRecord weaponStatRow in localDatabase.GetTable<WeaponStatRecord>().Reverse())
+			{
+				if (!weaponStats.ContainsKey(weaponStatRow.WeaponIndex))
+				{
+					weaponStats.Add(weaponStatRow.WeaponIndex, weaponStatRow);
+					weaponStatsList.Add(weaponStatRow);
 				}
 			}
 		}
@@ -299,6 +308,15 @@ namespace Rebellion
 				{
 					localDatabase.Insert(creepKillRecord, true);
 					creepKillRecord.IsDirty = false;
+				}
+			}
+			for (int l = 0; l < weaponStatsList.Count; l++)
+			{
+				WeaponStatRecord weaponStatRecord = weaponStatsList[l];
+				if (weaponStatRecord != null && weaponStatRecord.IsDirty)
+				{
+					localDatabase.Insert(weaponStatRecord, true);
+					weaponStatRecord.IsDirty = false;
 				}
 			}
 		}

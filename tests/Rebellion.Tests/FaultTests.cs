@@ -139,9 +139,11 @@ namespace Rebellion.Tests
                 Start();
                 var stats = ModuleLocator.Get<GameStatistics>();
                 MethodInfo saveWorker = typeof(GameStatistics).GetMethod("SaveWorker", BindingFlags.NonPublic | BindingFlags.Instance);
-                // Two deaths, each saved as HeroCmp.OnDead saves it; two rewards, each saved as GameController saves one.
+                // Two deaths, each saved as HeroCmp.OnDead saves it, each after a weapon picked up (HeroWeaponCmp.PickupWeapon);
+                // two rewards, each saved as GameController saves one.
                 for (int death = 0; death < 2; death++)
                 {
+                    stats.IncrementWeaponStat(12000, 1);
                     stats.IncrementStat(StatType2.HeroDeathTimes, 1);
                     saveWorker.Invoke(stats, null);
                     PlayerProfile.Instance.Currency += 30;
@@ -154,6 +156,7 @@ namespace Rebellion.Tests
                 Engine.Reset();
                 Start();
                 Assert.Equal(2, ModuleLocator.Get<GameStatistics>().GetStat(StatType2.HeroDeathTimes));
+                Assert.Equal(2, ModuleLocator.Get<GameStatistics>().GetWeaponStat(12000));
                 Assert.Equal((id, 60), (PlayerProfile.Instance.Id, PlayerProfile.Instance.Currency));
             }
             finally
