@@ -138,6 +138,7 @@ namespace Rebellion
 
                 // hasTaken is set before Combine, so a later pickup only shows the used tip.
                 hasTaken = true;
+                owner.GetComponent<GoldCmp>().ConsumeGold(needGold);
                 Combine(owner);
             });
             popup.AddAction(LocalizationManager.Translate("button_cancel"), () =>
@@ -191,8 +192,8 @@ namespace Rebellion
 
 
         /// <summary>
-        /// Merging needs a weapon in backpack slot 0. This also stores the price that the popup
-        /// shows.
+        /// Merging needs a weapon in backpack slot 0 and the chapter's base price in gold. This
+        /// also stores the price that the popup shows and OK takes.
         /// </summary>
         bool SlotCheck(UnitController unit)
         {
@@ -204,9 +205,14 @@ namespace Rebellion
                 return false;
             }
 
-            unit.GetComponent<HeroWeaponCmp>();
+            GoldCmp goldCmp = unit.GetComponent<HeroWeaponCmp>().GetComponent<GoldCmp>();
             Chapter curChapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
             needGold = ConfigManager.Instance.ItemPrices.GetBasePrice(curChapter);
+            if (goldCmp.CurrentGold() < needGold)
+            {
+                NoticeInfo(string.Format(LocalizationManager.Translate("change_gun_money_tip"), needGold), (Vector2)transform.position + Vector2.up * 2f);
+                return false;
+            }
             return true;
         }
 

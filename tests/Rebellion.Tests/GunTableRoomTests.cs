@@ -185,8 +185,9 @@ namespace Rebellion.Tests
             GoesOn(room);
         }
 
-        /// <summary>The combining table wants a weapon in the backpack, and its tip says so; with one it takes both weapons and, once its animation
-        /// has played, drops its combined weapon (one of five the hero does not hold), which the hero takes with Action.</summary>
+        /// <summary>The combining table wants a weapon in the backpack, and its tip says so; with one it refuses 19 gold (chapter 1's base price is 20),
+        /// and at 25 its popup's OK takes the 20 and both weapons and, once its animation has played, drops its combined weapon (one of five the
+        /// hero does not hold), which the hero takes with Action.</summary>
         [Fact]
         public void TheGunCombineRoomCombinesTwoWeaponsIntoItsOwn()
         {
@@ -202,8 +203,14 @@ namespace Rebellion.Tests
             TakeWeapon(hero, 12000, 1, 3);
             Assert.Equal((12000, first), (weapons.GetWeapon(0).Id, weapons.GetBackpackWeapon(0).Id));
             WalkTo(hero, table.transform.position);
+            hero.GetProperty<GoldStat>().Value = 19;
+            Action();
+            Assert.Null(Object.FindObjectOfType<Popup>());
+            Assert.Equal("金币不足", tip.GetComponent<UnityEngine.UI.Text>().text);
+            hero.GetProperty<GoldStat>().Value = 25;
             Action();
             Ok();
+            Assert.Equal(5, hero.GetComponent<GoldCmp>().CurrentGold());
             Assert.Null(weapons.GetBackpackWeapon(0));
             Rebellion.DropItem.DropItemCmp combined = null;
             Assert.True(Engine.RunUntil(() => (combined = Drops().FirstOrDefault(d => d.Item.ItemType == Item.ItemKind.Weapon)) != null, 300));
