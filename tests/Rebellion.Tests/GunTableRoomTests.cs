@@ -231,6 +231,7 @@ namespace Rebellion.Tests
             var hero = WalkIn(room, table.transform.position);
             TakeWeapon(hero, 12000, 1, 3);
             WalkTo(hero, table.transform.position);
+            hero.GetProperty<GoldStat>().Value = 20;
             Action();
             Ok();
             try
