@@ -81,7 +81,10 @@ namespace Rebellion
             WeaponItem backupWeapon = unitWeapon.GetBackpackWeapon(0);
 
             Dictionary<int, bool> ignoreId = new Dictionary<int, bool>();
-            ignoreId[heroWeapon.Id] = true;
+            if (heroWeapon != null)
+            {
+                ignoreId[heroWeapon.Id] = true;
+            }
             if (backupWeapon != null)
             {
                 ignoreId[backupWeapon.Id] = true;

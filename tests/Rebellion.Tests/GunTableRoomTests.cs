@@ -222,9 +222,10 @@ namespace Rebellion.Tests
         }
 
         /// <summary>The combining table takes both weapons and lends the hero the default gun, which a death does not keep: he comes
-        /// back through the Respawn window's free revive with no weapon in hand, and his next death still ends the run.</summary>
+        /// back through the Respawn window's free revive with no weapon in hand, the next chapter's combining table still merges
+        /// two weapons he picks up, and his next death still ends the run.</summary>
         [Fact]
-        public void AHeroLeftWithoutAWeaponByTheCombiningTableStillDies()
+        public void AHeroLeftWithoutAWeaponByTheCombiningTableCombinesAtTheNextAndStillDies()
         {
             Room room = Run(MapCellType.GunCombine);
             var table = room.Tilemap.GetComponentInChildren<GunCombineController>(true);
@@ -243,6 +244,16 @@ namespace Rebellion.Tests
                 Engine.RunFrames(300);
                 hero = GameController.Instance.HeroEntity.GetController();
                 Assert.Null(hero.GetComponent<HeroWeaponCmp>().GetWeapon(0));
+                room = MapGenerationScene.RouteRoom(1, MapCellType.GunCombine, Direction2.Bottom);
+                table = room.Tilemap.GetComponentInChildren<GunCombineController>(true);
+                hero = WalkIn(room, table.transform.position);
+                TakeWeapon(hero, 12000, 1, 3);
+                TakeWeapon(hero, 11002, 1, 3);
+                WalkTo(hero, table.transform.position);
+                hero.GetProperty<GoldStat>().Value = 20;
+                Action();
+                Ok();
+                Assert.True(Engine.RunUntil(() => Drops().Any(d => new[] { 10117, 10079, 10140, 10118, 10110 }.Contains(d.Item.Id)), 300));
                 hero.GetComponent<DeathComponent>().Die();
                 Assert.True(Engine.RunUntil(() => Singleton<WindowManager>.Instance.CurrentWindow is GameOverUI, 600));
             }
