@@ -58,5 +58,31 @@ namespace Rebellion.Tests
             Assert.False(strike.IsCoolingDown());
             Assert.False(strike.CanDoAbility(near.Data));
         }
+
+        [Fact]
+        public void AShootAbilityReleasedMidBurstGivesBackTheWeaponAndItsAim()
+        {
+            GameRun.Run();
+            var hero = GameRun.Hero;
+            // A burst of 3 shots 0.2 s apart that locks the aim, released by removing its ability mid-burst.
+            var burst = new Ability3("burst", KVLib.KVParser.KV1.Parse("""
+                "burst" { "AbilityBehavior" "BEHAVIOR_NO_TARGET" "OnAbilityStart" {
+                    "MultipleShoot" { "Multiple" "3" "ShootInterval" "0.2" "LockShootDirect" "true" } } }
+                """), hero.Data);
+            hero.GetComponent<AbilityCmp>().AddAbility(burst);
+            // The pistol's row (11002) fires no continuous shots.
+            var pistol = hero.GetComponent<HeroWeaponCmp>().GetWeapon(0);
+            burst.CastNoTarget();
+            Engine.RunFrames(20);
+            Assert.Equal(3, pistol.ContinuousFireCount);
+            Assert.False(hero.GetComponent<ModelCmp>().CanRotate);
+
+            hero.GetComponent<AbilityCmp>().RemoveAbility(burst);
+            Engine.RunFrames(120);
+            Assert.Equal(0, pistol.ContinuousFireCount);
+            Assert.Equal(0f, pistol.ContinuousFireChance);
+            Assert.True(hero.GetComponent<ModelCmp>().CanRotate);
+            Assert.True(hero.GetComponent<ModelCmp>().CanFlip);
+        }
     }
 }

@@ -26,6 +26,15 @@ namespace Rebellion.Abilities
         /// </summary>
         Coroutine shootCoroutine;
 
+        /// <summary>
+        /// The weapon of the running burst and its values from before it; null once they are
+        /// written back.
+        /// </summary>
+        WeaponItem weapon;
+        int magazine;
+        float bulletSpace;
+        float attackSpeedPct;
+
 		public ShootAbility (string name, KVLib.KeyValue keyValue, AbilityBase ability) : base (name, keyValue, ability)
 		{
 			owner.TryGetInt(keyValue["WeaponIndex"], ref weaponIndex); 
@@ -59,13 +68,14 @@ namespace Rebellion.Abilities
 
             WeaponCmp weaponCmp = caster.GetSceneComponent<WeaponCmp>();
 
-            WeaponItem weapon = weaponCmp.GetWeapon(weaponIndex);
+            weapon = weaponCmp.GetWeapon(weaponIndex);
 
             // The magazine, bullet space and attack speed are saved here and overridden for the
-            // burst, then written back once the routine reaches its end.
-            int magazine = weapon.ContinuousFireCount;
-            float bulletSpace = weapon.ContinuousFireInterval;
-            float attackSpeedPct = weapon.ContinuousFireChance;
+            // burst, then written back once the routine reaches its end, or by Initialize when it
+            // stops the routine first.
+            magazine = weapon.ContinuousFireCount;
+            bulletSpace = weapon.ContinuousFireInterval;
+            attackSpeedPct = weapon.ContinuousFireChance;
 
             weapon.ContinuousFireCount = shotCount;
             weapon.ContinuousFireInterval = shootInterval;
@@ -113,6 +123,7 @@ namespace Rebellion.Abilities
             weapon.ContinuousFireCount = magazine;
             weapon.ContinuousFireInterval = bulletSpace;
             weapon.ContinuousFireChance = attackSpeedPct;
+            weapon = null;
 
             if (caster != null && !caster.IsActive)
             {
@@ -129,14 +140,27 @@ namespace Rebellion.Abilities
 
         public override void Initialize()
         {
-            // Stopping the routine here ends it before the restore step, so the weapon keeps the
-            // burst values.
+            // Stopping the routine here ends it before its restore step, so the weapon's values
+            // and the rotation and flip are given back here.
             if (shootCoroutine != null)
             {
                 Unit2 caster = context.GetCasterUnit();
                 if (caster != null)
                 {
                     caster.GetController().StopCoroutine(shootCoroutine);
+                    if (weapon != null)
+                    {
+                        weapon.ContinuousFireCount = magazine;
+                        weapon.ContinuousFireInterval = bulletSpace;
+                        weapon.ContinuousFireChance = attackSpeedPct;
+                        weapon = null;
+                    }
+                    if (lockShootDirect)
+                    {
+                        ModelCmp modelCmp = caster.GetSceneComponent<ModelCmp>();
+                        modelCmp.ToggleRotation(owner.AbilityName, true);
+                        modelCmp.ToggleFlip(owner.AbilityName, true);
+                    }
                 }
             }
 
