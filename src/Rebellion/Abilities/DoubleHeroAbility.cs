@@ -102,19 +102,19 @@ namespace Rebellion.Abilities
 
                 GameUI.Instance.SecondaryHeroInput = copy.GetComponent<HeroInputCmp>();
                 copy.GetComponent<HeroInputCmp>().MoveRequested+=OnMoveRequested;
+                herodata.GetSceneComponent<HeroWeaponCmp>().OnWeaponChanged += delegate(WeaponItem weapon)
+                {
+                    // Weapon changes are mirrored only while the copy is visible.
+                    if (GameController.Instance.HeroController.gameObject.activeSelf)
+                    {
+                        CopyWeapon(herodata, copy);
+                    }
+                };
                 GameController.Instance.HeroController = copy;
             }
 
             SetFacing(heroTransform, copy);
             CopyWeapon(herodata, copy);
-            herodata.GetSceneComponent<HeroWeaponCmp>().OnWeaponChanged += delegate(WeaponItem weapon)
-            {
-                // Weapon changes are mirrored only while the copy is visible.
-                if (GameController.Instance.HeroController.gameObject.activeSelf)
-                {
-                    CopyWeapon(herodata, copy);
-                }
-            };
             // Resetting elapsed restarts the countdown, so recasting while the copy is out gives
             // it a full showTime again.
             elapsed = 0;
