@@ -79,6 +79,19 @@ namespace Rebellion.Tests
         }
 
         [Fact]
+        public void ABundleRequestedAgainWhileItLoadsIsLoadedOnceForBoth()
+        {
+            EngineSetup.Fresh();
+            AssetBundleManager.UnloadBundle(true);
+            AssetBundle first = null, second = null;
+            AssetBundleManager.LoadBundleAndCache("languages").Done(ab => first = ab);
+            AssetBundleManager.LoadBundleAndCache("languages").Done(ab => second = ab);
+            Assert.True(Engine.RunUntil(() => second != null, 60));
+            Assert.Same(first, second);
+            Assert.Same(first, AssetBundleManager.GetLoadedBundle("languages"));
+        }
+
+        [Fact]
         public void CoroutineHelpersWaitForTheirConditionOrTimeout()
         {
             EngineSetup.Fresh();

@@ -12,6 +12,7 @@ namespace Rebellion.AssetBundles
         // Dictionary<name,AssetBundle>
         static Dictionary<string, AssetBundle> ASSETBUNDLES = new Dictionary<string, AssetBundle>();
         static Dictionary<string, string[]> DEPENDENCIES = new Dictionary<string, string[]>();
+        static Dictionary<string, IPromise<AssetBundle>> LOADING = new Dictionary<string, IPromise<AssetBundle>>();
         static AssetBundleManifest MANIFEST = null;
         static bool ISLOADED;
 
@@ -175,8 +176,15 @@ namespace Rebellion.AssetBundles
             {
                 return Promise2<AssetBundle>.Resolved(bundle);
             }
+            IPromise<AssetBundle> loading;
+            if (LOADING.TryGetValue(assetBundleName, out loading))
+            {
+                return loading;
+            }
 
             var promise = AssetBundleLoader.LoadAssetBundle(assetBundleName);
+            LOADING.Add(assetBundleName, promise);
+            promise.Finally(() => LOADING.Remove(assetBundleName));
             promise.Done(ab => { ASSETBUNDLES.Add(assetBundleName, ab); });
             return promise;
         }
@@ -189,8 +197,15 @@ namespace Rebellion.AssetBundles
             {
                 return Promise2<AssetBundle>.Resolved(bundle);
             }
+            IPromise<AssetBundle> loading;
+            if (LOADING.TryGetValue(assetBundleName, out loading))
+            {
+                return loading;
+            }
 
             var promise = AssetBundleLoader.LoadAssetBundle(assetBundleName);
+            LOADING.Add(assetBundleName, promise);
+            promise.Finally(() => LOADING.Remove(assetBundleName));
             promise.Done(ab => { ASSETBUNDLES.Add(assetBundleName, ab); });
             return promise;
         }
@@ -206,7 +221,7 @@ namespace Rebellion.AssetBundles
             var all = MANIFEST.GetAllDependencies(assetBundleName);
             if (all.Length == 0) return Promise2<AssetBundle>.All();
 
-            DEPENDENCIES.Add(assetBundleName, all);
+            DEPENDENCIES[assetBundleName] = all;
 
             var loads = new IPromise<AssetBundle>[all.Length];
             for (int i = 0; i < all.Length; i++)
