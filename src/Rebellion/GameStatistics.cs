@@ -277,8 +277,8 @@ namespace Rebellion
 		}
 
 		/// <summary>
-		/// Writes each row whose flag is set, then clears the flag, so a row is written again only
-		/// after another change.
+		/// Clears each set flag, then writes the row, so a row is written again only after another
+		/// change, and a change made while the row is written is kept for the next save.
 		/// </summary>
 		private void SaveWorker()
 		{
@@ -288,8 +288,8 @@ namespace Rebellion
 				PlayerStats playerStats = statsList[i];
 				if (playerStats != null && playerStats.IsLocal)
 				{
-					localDatabase.Insert(playerStats, true);
 					playerStats.IsLocal = false;
+					localDatabase.Insert(playerStats, true);
 				}
 			}
 			for (int j = 0; j < keyedStatsList.Count; j++)
@@ -297,8 +297,8 @@ namespace Rebellion
 				CreepKillRecord2 keyedRecord = keyedStatsList[j];
 				if (keyedRecord != null && keyedRecord.IsLocal)
 				{
-					localDatabase.Insert(keyedRecord, true);
 					keyedRecord.IsLocal = false;
+					localDatabase.Insert(keyedRecord, true);
 				}
 			}
 			for (int k = 0; k < creepKillsList.Count; k++)
@@ -306,8 +306,8 @@ namespace Rebellion
 				CreepKillRecord creepKillRecord = creepKillsList[k];
 				if (creepKillRecord != null && creepKillRecord.IsDirty)
 				{
-					localDatabase.Insert(creepKillRecord, true);
 					creepKillRecord.IsDirty = false;
+					localDatabase.Insert(creepKillRecord, true);
 				}
 			}
 			for (int l = 0; l < weaponStatsList.Count; l++)
@@ -315,8 +315,8 @@ namespace Rebellion
 				WeaponStatRecord weaponStatRecord = weaponStatsList[l];
 				if (weaponStatRecord != null && weaponStatRecord.IsDirty)
 				{
-					localDatabase.Insert(weaponStatRecord, true);
 					weaponStatRecord.IsDirty = false;
+					localDatabase.Insert(weaponStatRecord, true);
 				}
 			}
 		}

@@ -167,6 +167,37 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>A coin picked up while the save thread writes the gold row (DataChanged follows each row's insert)
+        /// is written by the next save.</summary>
+        [Fact]
+        public void AStatChangedWhileTheSaveWritesItIsWrittenByTheNextSave()
+        {
+            EngineSetup.Fresh();
+            try
+            {
+                Start();
+                var stats = ModuleLocator.Get<GameStatistics>();
+                MethodInfo saveWorker = typeof(GameStatistics).GetMethod("SaveWorker", BindingFlags.NonPublic | BindingFlags.Instance);
+                stats.IncrementStat(StatType2.TotalGold, 1);
+                Action coin = null;
+                coin = () => { ModuleLocator.Get<LocalDatabase>().DataChanged -= coin; stats.IncrementStat(StatType2.TotalGold, 1); };
+                ModuleLocator.Get<LocalDatabase>().DataChanged += coin;
+                saveWorker.Invoke(stats, null);
+                saveWorker.Invoke(stats, null);
+                ModuleLocator.Get<LocalDatabase>().Dispose();
+
+                Engine.Reset();
+                Start();
+                Assert.Equal(2, ModuleLocator.Get<GameStatistics>().GetStat(StatType2.TotalGold));
+            }
+            finally
+            {
+                ModuleLocator.Get<LocalDatabase>()?.Dispose();
+                EngineSetup.UnregisterGameModules();
+                Engine.Reset();
+            }
+        }
+
         /// <summary>A start: GameManager opens the save folder's database, loads the profile and registers the statistics.</summary>
         private static void Start()
         {
