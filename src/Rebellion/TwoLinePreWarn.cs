@@ -21,9 +21,9 @@ namespace Rebellion
 
         public void Play(float delay, float distance, float offset, float duration, Action callback)
         {
-            // This setup runs only if Start has not filled the array yet. Either way the tween
-            // rewrites both key points on every update.
-            if (lightningBoltScripts == null)
+            // This setup runs if Start has not filled the array yet or the bolts have no key points
+            // yet. Either way the tween rewrites both key points on every update.
+            if (lightningBoltScripts == null || lightningBoltScripts[0].KeyPoints.Count == 0)
             {
                 lightningBoltScripts = GetComponentsInChildren<LightningBoltScript>();
                 // Requires at least two LightningBoltScript children. Only the first two are used.
