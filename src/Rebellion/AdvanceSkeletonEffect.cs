@@ -30,10 +30,6 @@ namespace Rebellion
             // Play touches the skeleton only once _isPlaying is true, after anim has been fetched.
             // An earlier Play from OnEnable runs just the base logic.
             Play(SetLoop || looping, duration);
-            if (StartEvent != null)
-            {
-                StartEvent();
-            }
         }
 
         protected override void OnDisable()
@@ -59,6 +55,11 @@ namespace Rebellion
                     // Stretches the main animation to fill the duration. For example, a 2 s
                     // animation over 4 s gives timeScale 0.5.
                     anim.timeScale = e.Animation.Duration / duration;
+                }
+                // Raised on each play, so a recycled instance calls its new owner's callback.
+                if (StartEvent != null)
+                {
+                    StartEvent();
                 }
             }
         }
