@@ -15,6 +15,7 @@ namespace Rebellion
     {
         public LayerMask InvincibleLayer;
 
+        [SerializeField]
         private LayerMask _damageLayer = 0;
 
         private LaserPathCaster _castLaser = null;
