@@ -164,6 +164,7 @@ namespace Rebellion.AssetBundles
             }
             ASSETBUNDLES.Clear();
             DEPENDENCIES.Clear();
+            LOADING.Clear();
             ISLOADED = false;
         }
 
