@@ -318,8 +318,8 @@ namespace Rebellion
                         unitCtrl.UpdateProperty(StatType.SoulPiece);
                     }
 
-                    // Only a Group above 0 attaches a holder, so flask choice 0 adds nothing here.
-                    if (cmd.Group > 0)
+                    // A Group of -1 means no flask; any other value is the flask id the holder carries.
+                    if (cmd.Group > -1)
                     {
                         unit.AddComponent(new IntValueHolder(cmd.Group));
                     }

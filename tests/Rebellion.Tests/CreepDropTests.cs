@@ -82,6 +82,48 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>A room whose flask roll picks the first flask (small, 2 health) gives it to one creep of its waves, who drops it.</summary>
+        [Fact]
+        public void TheFirstFlaskOfARoomsRollDropsFromOneOfItsCreeps()
+        {
+            try
+            {
+                GameSceneSetup.NewRun(() =>
+                {
+                    var roll = ConfigManager.Instance.LifeFlaskDrops.Find(1, 0, MonsterType.Normal);
+                    roll.LifeFlask1 = 1f;
+                    roll.LifeFlask2 = roll.None = 0f;
+                });
+                var hero = GameController.Instance.HeroEntity.GetController();
+                var maps = MapSystem.Instance2.Maps;
+                int roomIndex = System.Linq.Enumerable.First(System.Linq.Enumerable.Range(0, maps.RoomCount), i => maps.GetRoom(i).Kind == MapCellType.Normal);
+                Room room = maps.GetRoom(roomIndex);
+                Assert.True(Engine.RunUntil(() => GameController.Instance.MiniMapShown, 300));
+                hero.transform.position = room.WorldBounds.center;
+                Assert.True(Engine.RunUntil(() => maps.CurrentRoomIndex == roomIndex, 60));
+
+                // Killed one by one, each creep's drops are counted before any is picked up (the clear's supply is not a creep's).
+                int flasks = 0;
+                System.Func<int> lying = () => System.Linq.Enumerable.Count(MapSystem.Instance2.DropItemManager.DropRoot.GetComponentsInChildren<Rebellion.DropItem.AutoPickupCmp>(),
+                    d => d.GetComponent<Rebellion.DropItem.DropItemCmp>().Item is { ItemType: Item.ItemKind.LifeFlask, Id: 0 });
+                for (int wave = 1; wave <= room.EnemyCount; wave++)
+                {
+                    Assert.True(Engine.RunUntil(() => System.Linq.Enumerable.All(room.Units, u => u.gameObject.activeSelf), 600));
+                    foreach (var creep in System.Linq.Enumerable.ToList(room.Units))
+                    {
+                        int before = lying();
+                        creep.GetComponent<HurtHealthCmp>().TakeDamage(hero.Data, new DamageInfo(1000f, 0f, false, DamageKind.Normal));
+                        flasks += lying() - before;
+                    }
+                }
+                Assert.Equal(1, flasks);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         /// <summary>The hero's starting pistol (heroes.json Weapon) is not the default gun that an ammo pick-up puts
         /// away: after the pick-up the pistol is still in hand, and the next kill reads it.</summary>
         [Fact]

@@ -39,11 +39,12 @@ namespace Rebellion.Tests
 
         /// <summary>
         /// A new run as a player reaches it (the guide done, hero 10001 played, Again tapped): loads Game and returns
-        /// once GameController.HeroEntity is set and MapSystem has built chapter 1-0.
+        /// once GameController.HeroEntity is set and MapSystem has built chapter 1-0. tables, when given, runs once the tables are read.
         /// </summary>
-        public static void NewRun()
+        public static void NewRun(System.Action tables = null)
         {
             PlayerData player = SignedIn();
+            tables?.Invoke();
             player.UpdateTaskProgress(1, 1);
             Engine.RunUntil(() => player.HasFirstAchievementProgress(), 30);
             player.ExtraCounter = 10001;
