@@ -112,8 +112,7 @@ namespace Rebellion
                 switch (direction)
                 {
                     // Each room in the chain beyond the neighbour moves one more cell outward to
-                    // make space. The walk follows the first door with a valid source index in
-                    // each room.
+                    // make space. The walk follows each room's door on the same side, outward.
                     case Direction2.Left:
                         {
                             Room current = neighbor;
@@ -134,7 +133,7 @@ namespace Rebellion
                                     side++)
                                 {
                                     int nextIndex = current.GetDoor(side).SourceMapId;
-                                    if (nextIndex != -1)
+                                    if (side == direction && nextIndex != -1)
                                     {
                                         current = Maps.GetRoom(nextIndex);
                                         moved = true;
@@ -161,7 +160,7 @@ namespace Rebellion
                                     side++)
                                 {
                                     int nextIndex = current.GetDoor(side).SourceMapId;
-                                    if (nextIndex != -1)
+                                    if (side == direction && nextIndex != -1)
                                     {
                                         current = Maps.GetRoom(nextIndex);
                                         moved = true;
@@ -184,7 +183,7 @@ namespace Rebellion
                                     side++)
                                 {
                                     int nextIndex = current.GetDoor(side).SourceMapId;
-                                    if (nextIndex != -1)
+                                    if (side == direction && nextIndex != -1)
                                     {
                                         current = Maps.GetRoom(nextIndex);
                                         moved = true;
@@ -207,7 +206,7 @@ namespace Rebellion
                                     side++)
                                 {
                                     int nextIndex = current.GetDoor(side).SourceMapId;
-                                    if (nextIndex != -1)
+                                    if (side == direction && nextIndex != -1)
                                     {
                                         current = Maps.GetRoom(nextIndex);
                                         moved = true;
