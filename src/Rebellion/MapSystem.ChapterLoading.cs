@@ -685,9 +685,9 @@ namespace Rebellion
                             }
                             else
                             {
-                                // A type seen for the first time is recorded with a count of 1
-                                // even before it is picked.
-                                appearRoutes.Add(route.Chapter, 1);
+                                // A type seen for the first time is recorded with a count of 0;
+                                // only its picks below count.
+                                appearRoutes.Add(route.Chapter, 0);
                             }
                         }
                     }

@@ -191,6 +191,20 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>Chapter 2's random route, let appear twice in a game (AppearTimes) and twice on a path (AppearTimesInChapter), is picked under route_2 and again under itself.</summary>
+        [Fact]
+        public void ARandomRouteLetAppearTwiceIsPickedTwiceOnTheChaptersPath()
+        {
+            var maps = MapGenerationScene.Fresh();
+            MapDefinition random = ConfigManager.Instance.GetChapterRoutes(2, true).Single();
+            random.Level = random.Cost = 2;
+            Assert.True(MapGenerationScene.Load(maps, 2, 0, Direction2.Left));
+            TreeNode<MapDefinition> first = maps.StartHolder[0];
+            Assert.Same(random, first.Value);
+            Assert.Equal(1, first.ChildCount);
+            Assert.Same(random, first[0].Value);
+        }
+
         [Fact]
         public void Chapter2EnteredFromTheLeftPutsTheHeroInASidePassThatLeadsIntoItsFirstRoom()
         {
