@@ -106,9 +106,11 @@ namespace Rebellion
                 // read before the Add.
                 room.GetDoor(direction).SourceMapId = Maps.RoomConfigs.Count;
 
-                // The new room keeps the same outward door, now pointing at the old neighbour, so
-                // the chain reads room -> new room -> neighbour.
+                // The new room keeps the same outward door, now pointing at the old neighbour, and
+                // the neighbour's door back points at the new room, so the chain reads room -> new
+                // room -> neighbour.
                 newRoom.GetDoor(direction).SourceMapId = neighborIndex;
+                neighbor.GetDoor(opposite).SourceMapId = Maps.RoomConfigs.Count;
                 switch (direction)
                 {
                     // Each room in the chain beyond the neighbour moves one more cell outward to
