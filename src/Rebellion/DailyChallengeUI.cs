@@ -113,8 +113,9 @@ public sealed class DailyChallengeUI : WindowBase
 		UpdateContent();
 	}
 
-	private void OnDestroy()
+	protected override void OnDestroy()
 	{
+		base.OnDestroy();
 	}
 
 	private void UpdateRemainTime()

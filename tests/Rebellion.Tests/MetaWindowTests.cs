@@ -445,6 +445,28 @@ namespace Rebellion.Tests
             }
         }
 
+        /// <summary>The daily challenge window is destroyed with its basement, unclosed; the window manager is told it
+        /// closed, as for any window.</summary>
+        [Fact]
+        public void TheDailyChallengeWindowDestroyedUnclosedTellsTheWindowManager()
+        {
+            try
+            {
+                Basement(account => Honors(account, 10));
+                Assert.Equal(WindowId.DailyChallenge, Prop("DailyChallenge").GetComponent<WindowBase>().WindowType);
+                WindowId? closed = null;
+                Singleton<WindowManager>.Instance.CloseCallback += id => closed = id;
+                GameController.Instance.DestoryBasement();
+                Engine.RunFrames(3);
+                Assert.Equal(WindowId.DailyChallenge, closed);
+                Assert.Null(Singleton<WindowManager>.Instance.CurrentWindow);
+            }
+            finally
+            {
+                GameSceneSetup.End();
+            }
+        }
+
         /// <summary>The normal reward chest opens for its box coins and shows its rewards; with too few coins left it stays shut.</summary>
         [Fact]
         public void ARewardChestOpensForItsBoxCoins()
