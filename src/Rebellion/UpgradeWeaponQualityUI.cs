@@ -356,6 +356,7 @@ namespace Rebellion
                 _errMsgText.text = LocalizationManager.Translate("gold_not_enough") + $"<color='#ff0000'>{gold}</color>";
                 return;
             }
+            m.ConsumeGold(gold);
             _weapon.SlotCount++;
             // Guns below their JunkQuality are flushed up to that quality before the new slot is
             // rolled.
