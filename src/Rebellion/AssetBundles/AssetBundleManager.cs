@@ -192,23 +192,7 @@ namespace Rebellion.AssetBundles
 
         public static IPromise<AssetBundle> LoadBundleAndCache(string assetBundleName)
         {
-            AssetBundle bundle = null;
-            ASSETBUNDLES.TryGetValue(assetBundleName, out bundle);
-            if (bundle != null)
-            {
-                return Promise2<AssetBundle>.Resolved(bundle);
-            }
-            IPromise<AssetBundle> loading;
-            if (LOADING.TryGetValue(assetBundleName, out loading))
-            {
-                return loading;
-            }
-
-            var promise = AssetBundleLoader.LoadAssetBundle(assetBundleName);
-            LOADING.Add(assetBundleName, promise);
-            promise.Finally(() => LOADING.Remove(assetBundleName));
-            promise.Done(ab => { ASSETBUNDLES.Add(assetBundleName, ab); });
-            return promise;
+            return LoadBundleInternal(assetBundleName, false);
         }
 
         protected static IPromise<IEnumerable<AssetBundle>> LoadDependencies(string assetBundleName)
