@@ -208,10 +208,10 @@ namespace Rebellion
                 return false;
             }
 
-            GoldCmp goldCmp = unit.GetComponent<HeroWeaponCmp>().GetComponent<GoldCmp>();
+            unit.GetComponent<HeroWeaponCmp>();
             Chapter curChapter = new Chapter(MapSystem.Instance2.ChapterIndex, MapSystem.Instance2.RegionIndex);
             needGold = ConfigManager.Instance.ItemPrices.GetBasePrice(curChapter);
-            if (goldCmp.CurrentGold() < needGold)
+            if (!unit.GetComponent<GoldCmp>().HasEnoughGold(needGold))
             {
                 NoticeInfo(string.Format(LocalizationManager.Translate("change_gun_money_tip"), needGold), (Vector2)transform.position + Vector2.up * 2f);
                 return false;
