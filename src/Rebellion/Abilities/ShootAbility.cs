@@ -111,19 +111,7 @@ namespace Rebellion.Abilities
                 yield return new WaitForSeconds(shootInterval * shotCount);
             }
 
-            if (lockShootDirect)
-            {
-                string nodeName = owner.AbilityName;
-                ModelCmp modelCmp = caster.GetSceneComponent<ModelCmp>();
-                modelCmp.ToggleRotation(nodeName, true);
-                modelCmp.ToggleFlip(nodeName, true);
-            }
-
-            //復原武器狀態
-            weapon.ContinuousFireCount = magazine;
-            weapon.ContinuousFireInterval = bulletSpace;
-            weapon.ContinuousFireChance = attackSpeedPct;
-            weapon = null;
+            EndBurst(caster);
 
             if (caster != null && !caster.IsActive)
             {
@@ -138,6 +126,29 @@ namespace Rebellion.Abilities
             }
         }
 
+        /// <summary>
+        /// Unlocks rotation and flip, and writes the weapon's saved values back unless they already are.
+        /// </summary>
+        void EndBurst(Unit2 caster)
+        {
+            if (lockShootDirect)
+            {
+                string nodeName = owner.AbilityName;
+                ModelCmp modelCmp = caster.GetSceneComponent<ModelCmp>();
+                modelCmp.ToggleRotation(nodeName, true);
+                modelCmp.ToggleFlip(nodeName, true);
+            }
+
+            //復原武器狀態
+            if (weapon != null)
+            {
+                weapon.ContinuousFireCount = magazine;
+                weapon.ContinuousFireInterval = bulletSpace;
+                weapon.ContinuousFireChance = attackSpeedPct;
+                weapon = null;
+            }
+        }
+
         public override void Initialize()
         {
             // Stopping the routine here ends it before its restore step, so the weapon's values
@@ -148,19 +159,7 @@ namespace Rebellion.Abilities
                 if (caster != null)
                 {
                     caster.GetController().StopCoroutine(shootCoroutine);
-                    if (weapon != null)
-                    {
-                        weapon.ContinuousFireCount = magazine;
-                        weapon.ContinuousFireInterval = bulletSpace;
-                        weapon.ContinuousFireChance = attackSpeedPct;
-                        weapon = null;
-                    }
-                    if (lockShootDirect)
-                    {
-                        ModelCmp modelCmp = caster.GetSceneComponent<ModelCmp>();
-                        modelCmp.ToggleRotation(owner.AbilityName, true);
-                        modelCmp.ToggleFlip(owner.AbilityName, true);
-                    }
+                    EndBurst(caster);
                 }
             }
 
